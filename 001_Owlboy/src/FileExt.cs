@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+
+namespace Owlboy
+{
+    /// <summary>
+    /// Same helpers as ResExt, but OpenRead returns a Stream instead of a FileStream.
+    /// </summary>
+    public static class FileExt
+    {
+        public static bool Exists(string path)
+        {
+            return File.Exists(Safe(path));
+        }
+
+        public static FileStream MakeFileStream(this string path, FileMode mode, FileAccess access)
+        {
+            return new FileStream(Safe(path), mode, access);
+        }
+
+        public static Stream OpenRead(this string path)
+        {
+            return File.OpenRead(Safe(path));
+        }
+
+        public static byte[] ReadAllBytes(this string path)
+        {
+            return File.ReadAllBytes(Safe(path));
+        }
+
+        public static string ReadAllText(this string path)
+        {
+            return File.ReadAllText(Safe(path));
+        }
+
+        public static string[] ReadAllLines(this string path)
+        {
+            return File.ReadAllLines(Safe(path));
+        }
+
+        public static void WriteAllText(this string path, string text)
+        {
+            File.WriteAllText(Safe(path), text);
+        }
+
+        /// <summary>
+        /// Turns '\\' into '/' before any file access.
+        /// </summary>
+        static string Safe(string path)
+        {
+            return path.Replace('\\', '/');
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Microsoft.Xna.Framework;
+using Owlboy.ScreenManagement.New;
+
+namespace Owlboy.GameEvents.EventClasses
+{
+    /// <summary>
+    /// Instant event that reverses DuckMusicEvent through AudioManager and then finishes.
+    /// </summary>
+    public class UnduckMusicEvent : GameEvent
+    {
+        public override event EventFinishedHandler onFinish;
+
+        public UnduckMusicEvent(EventQueue thisQueue)
+            : base(thisQueue)
+        { }
+
+        public override void createEvent()
+        {
+            base.createEvent();
+            Owlboy.ScreenManagement.AudioManager.UnduckMusic();
+
+            // This is a one time instant effect, inform the queue this event is done, and remove itself from the queue.
+            onFinish(this, new EventFinishedArgs());
+            destroy();
+        }
+    }
+}

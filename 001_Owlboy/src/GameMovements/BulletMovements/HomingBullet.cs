@@ -1,0 +1,50 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Owlboy.GameMovements.BulletMovements
+{
+	/// <summary>
+	/// The closest visible, on-screen enemy is worked out from pos, but the result is not used for
+	/// steering and pos never changes.
+	/// </summary>
+	public class HomingBullet : LightweightBullet
+	{
+		public HomingBullet(Level level, TextureSprite self, Vector2 endPos) : base(level, self)
+		{
+			this.origPos = new Vector2((float)self.X, (float)self.Y);
+			this.pos = this.origPos;
+			this.endPos = endPos;
+		}
+
+		public override void Update(Sprite parent)
+		{
+			if (this.level.enemyList.Values.Count > 0)
+			{
+				// The first enemy is the starting candidate even when it is hidden or off screen.
+				Sprite sprite = this.level.enemyList.Values[0];
+				Vector2 vector = new Vector2((float)sprite.X, (float)sprite.Y);
+				foreach (Sprite sprite2 in this.level.enemyList.Values)
+				{
+					if (sprite2.Visible && sprite2.IsInsideView(this.level))
+					{
+						Vector2 value = new Vector2((float)sprite2.X, (float)sprite2.Y);
+						if (Vector2.Distance(this.pos, value) < Vector2.Distance(this.pos, vector))
+						{
+							vector = value;
+							sprite = sprite2;
+						}
+					}
+				}
+			}
+			base.Update(parent);
+		}
+
+		private Vector2 pos;
+
+		private Vector2 origPos;
+
+		private Vector2 endPos;
+
+		private float factor;
+	}
+}

@@ -1,0 +1,13 @@
+namespace Owlboy.GameMovements.EnemyMovements
+{
+    /// <summary>
+    /// Adds no behaviour to SetPiece.
+    /// </summary>
+    public class ArchSetPiece : SetPiece
+    {
+        public ArchSetPiece(Level level, TextureSprite self, SetPiece.Arguments args)
+            : base(level, self, args)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.Xna.Framework;
+using Owlboy.ScreenManagement.Animators;
+using Owlboy.GameMovements.Movements;
+using GamedevUtility;
+
+namespace Owlboy.GameMovements.EnemyMovements
+{
+    public class PillarSetPiece : BigSetPiece
+    {
+        public PillarSetPiece(Level level, TextureSprite self, Arguments args) : base(level, self, args)
+        {
+        }
+    }
+}

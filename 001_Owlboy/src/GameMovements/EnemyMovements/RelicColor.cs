@@ -1,0 +1,12 @@
+namespace Owlboy.GameMovements.EnemyMovements
+{
+  public enum RelicColor
+  {
+    /// <summary>
+    /// Red is 0, the default value.
+    /// </summary>
+    Red,
+    Green,
+    Blue,
+  }
+}

@@ -1,0 +1,21 @@
+using GamedevUtility;
+using Owlboy.ScreenManagement;
+using Owlboy.TileEngine;
+
+namespace Owlboy.GameMovements.EnemyMovements
+{
+    /// <summary>
+    /// Speedster spikeball with the same smaller solid obstacle box as SuperSpikeBall.
+    /// </summary>
+    public class SuperSpikeballSpeedster : SpikeballSpeedster
+    {
+        public SuperSpikeballSpeedster(Level level, TextureSprite self, string[] args)
+            : base(level, self, args)
+        {
+            self.SetObstacleRect(self.collisionDefinition.WithInflate(-10, -10));
+            self.ObstacleEnabled = true;
+
+            level.AddToObstacleList(self);
+        }
+    }
+}

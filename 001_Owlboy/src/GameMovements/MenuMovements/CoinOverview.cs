@@ -1,0 +1,149 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Owlboy.GameMovements.Movements;
+using Owlboy.ScreenManagement;
+using Owlboy.ScreenManagement.Renderers;
+using Owlboy.Screens;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Owlboy.GameMovements.MenuMovements
+{
+	/// <summary>
+	/// Lists coins collected and the total for each visited area, one 16 px row each.
+	/// </summary>
+	public class CoinOverview : MenuSpriteAnimator
+	{
+		private class CoinOverviewEntry : MenuSpriteAnimator
+		{
+			private readonly bool allCoinsCollected;
+			public readonly Label placeName;
+			public CoinOverviewEntry(MenuScreen screen, TextureSprite self, string labelName, int money, int maxMoney) : base(screen, self)
+			{
+				// Coins above the total are clamped before this point, so equality means all coins
+				// were found.
+				allCoinsCollected = (money == maxMoney);
+				placeName = CreateLabel(labelName, (int)self.X, (int)self.Y, false);
+				// Right-aligned number columns end at x+200 and x+250 from the row start, with "/"
+				// ending at x+220.
+				CreateLabel(money.ToString(CultureInfo.InvariantCulture), (int)self.X + 200, (int)self.Y, true);
+				CreateLabel("/", (int)self.X + 220, (int)self.Y, true);
+				CreateLabel(maxMoney.ToString(CultureInfo.InvariantCulture), (int)self.X + 250, (int)self.Y, true);
+				TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\star_15x14", 15, 14, (int)self.X + 260, (int)self.Y + 2, self.Layer, true);
+				// The filled star is drawn over the empty one and shown only when every coin is
+				// collected.
+				TextureSprite textureSprite = TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\activeStar_15x14", 15, 14, (int)self.X + 260, (int)self.Y + 2, self.Layer, true);
+				textureSprite.Visible = allCoinsCollected;
+				self.SpriteRenderer = new GenericRenderer(self, Draw);
+			}
+			private void Draw(ScaledSpriteBatch sb, Sprite parent, TextureSpriteRenderer render)
+			{
+				Color color = Color.FromNonPremultiplied(235, 220, 189, 255);
+				Texture2D texture = self.TexRenderer._texture[0];
+				// Draws two 1 px underlines below the name and number columns by stretching the
+				// sprite's own texture.
+				Rectangle destinationRectangle = new Rectangle((int)self.X, (int)self.Y + 16, 145, 1);
+				Rectangle value = new Rectangle(0, 0, 32, 32);
+				sb.Draw(texture, destinationRectangle, value, color);
+				Rectangle destinationRectangle2 = new Rectangle((int)self.X + 175, (int)self.Y + 16, 85, 1);
+				sb.Draw(texture, destinationRectangle2, value, color);
+			}
+			private Label CreateLabel(string text, int x, int y, bool rightAlign = false)
+			{
+				TextureSprite textureSprite = TextureSprite.CreateSprite(_spriteHandler, "white", 32, 32, x, y, self.Layer, true);
+				PaddedLabel paddedLabel = new PaddedLabel(screen, textureSprite);
+				paddedLabel.Text = text;
+				if (allCoinsCollected)
+				{
+					paddedLabel.Tint = Color.Yellow;
+				}
+				if (rightAlign)
+				{
+					// Right alignment: the label is moved left by its text width so the text ends
+					// at x.
+					int num = (int)paddedLabel.TextWidth(text);
+					textureSprite.X -= num;
+				}
+				textureSprite.AddAnimator(paddedLabel);
+				return paddedLabel;
+			}
+		}
+		private readonly List<Label> placeNames;
+		private int currentY;
+		public CoinOverview(MenuScreen screen, TextureSprite self) : base(screen, self)
+		{
+			placeNames = new List<Label>();
+			currentY = (int)self.Y;
+			AddLocation("Vellie Cave", "DungeonVellie");
+			AddLocation("Vellie", "Vellie");
+			if (screen.GameLevel.Flags["NowEnteringStrato"] == 1)
+			{
+				AddLocation("Tropos/Strato", "StratosSkies");
+			}
+			else
+			{
+				AddLocation("Tropos", "StratosSkies");
+			}
+			AddLocation("Owl Temple Entrance", "dungeon1_entrance");
+			AddLocation("Owl Temple", "dungeon1");
+			AddLocation("Floating Continent Jungle", "dungeon2_jungle");
+			AddLocation("Floating Continent Molten", "dungeon2_lava");
+			AddLocation("Mesos", "mesosVillage");
+			AddLocation("Mesos Passage", "MesosCorridor");
+			AddLocation("Boguin Cannon", "tropos_cannonArea");
+		}
+		public override void LoadAdditionalContent()
+		{
+			base.LoadAdditionalContent();
+			bool flag = false;
+            foreach (var placeName in placeNames)
+            {
+                if (placeName.forceSpriteFont)
+                {
+					flag = true;
+                }
+            }
+			// If any place name needs the sprite font, every name uses it, so all rows render
+			// alike.
+			if (flag)
+			{
+				foreach (var placeName in placeNames)
+				{
+					placeName.forceSpriteFont = true;
+				}
+			}
+		}
+		private void AddLocation(string name, string mapName)
+		{
+			int x = (int)self.X;
+			// Areas not yet visited have no flag greater than 0 and get no row.
+			bool flag = screen.GameLevel.Flags["CoinsIn_" + mapName] > 0;
+			if (flag)
+			{
+				int num = 0;
+				// For the current level the live count is used, because the stored flag may not
+				// include this visit yet.
+				if (mapName == screen.GameLevel.fileName)
+				{
+					num = screen.GameLevel.CoinsPickedUpThisLevel;
+				}
+				else
+				{
+					num = screen.GameLevel.Flags["CoinsIn_" + mapName];
+				}
+				TextureSprite entrySprite = TextureSprite.CreateSprite(_spriteHandler, "white", 32, 32, x, currentY, self.Layer, true);
+				int num2 = screen.GameLevel.CoinDictionary[mapName];
+				if (num > num2)
+				{
+					num = num2;
+				}
+				CoinOverviewEntry entry = new CoinOverviewEntry(screen, entrySprite, name, num, num2);
+				entrySprite.AddAnimator(entry);
+				placeNames.Add(entry.placeName);
+				currentY += 16;
+				// Any row with coins hides the "No coins found" message.
+				screen.MenuSprites["No coins found"].Visible = false;
+			}
+		}
+	}
+}

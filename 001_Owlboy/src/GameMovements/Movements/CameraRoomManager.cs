@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using GamedevUtility;
+using Microsoft.Xna.Framework;
+using Owlboy.ScreenManagement.SpriteClasses;
+using Owlboy.ScreenSystem;
+
+namespace Owlboy.GameMovements.Movements
+{
+    /// <summary>
+    /// Spatial grid of camera rooms. Each room is stored in every cell its bounds touch, so a query
+    /// only has to visit the cells under a rectangle.
+    /// </summary>
+    public class CameraRoomManager
+    {
+        private readonly List<Room> allRooms;
+        private readonly FastClearList<Room> result;
+        private readonly HashSet<Room> roomExcluder;
+        private readonly int cellWidth;
+        private readonly int cellHeight;
+        private HashSet<Room>[] buckets;
+        private int xCells;
+        private int yCells;
+        private int lastCount;
+        /// <summary>
+        /// Cache key for GetCloseRooms, set to a sum that no real query produces at first so the
+        /// first call always builds the result.
+        /// </summary>
+        private uint lastIndexes = int.MaxValue;
+
+        public CameraRoomManager(IEnumerable<Room> rooms, int cellWidth, int cellHeight, int mapWidth, int mapHeight)
+        {
+            allRooms = new List<Room>();
+            result = new FastClearList<Room>();
+            roomExcluder = new HashSet<Room>();
+            this.cellWidth = cellWidth;
+            this.cellHeight = cellHeight;
+            InitializeBuckets(mapWidth, mapHeight);
+            foreach (var room in rooms)
+                AddRoom(room);
+        }
+
+        private void InitializeBuckets(int mapWidth, int mapHeight)
+        {
+            // Ceil already rounds up, so the extra increments below add one more column or row
+            // whenever the map size is not a multiple of the cell size. For example, a width of
+            // 100 with cells of 30 gives 4, then 5.
+            xCells = GamedevUtility.Utility.Ceil((mapWidth / (float)cellWidth));
+            yCells = GamedevUtility.Utility.Ceil((mapHeight / (float)cellHeight));
+            if (mapWidth % cellWidth != 0)
+                xCells++;
+            if (mapHeight % cellHeight != 0)
+                yCells++;
+            buckets = new HashSet<Room>[xCells * yCells];
+            for (int i = 0; i < buckets.Length; i++)
+                buckets[i] = new HashSet<Room>();
+        }
+
+        /// <summary>
+        /// Returns the rooms in the cells under r, each room at most once. The returned list is
+        /// shared and is overwritten by the next query that misses the cache.
+        /// </summary>
+        public FastClearList<Room> GetCloseRooms(Rectangle r)
+        {
+            var p0 = new Point(r.X, r.Y);
+            var p1 = new Point(r.X + r.Width, r.Y + r.Height);
+            var i0 = GetBucketIndexFromPosition(p0.X, p0.Y);
+            var i1 = GetBucketIndexFromPosition(p1.X, p1.Y);
+            // Column and row come from the flat index. A point past the right edge therefore wraps
+            // into the next row instead of clamping.
+            var x0 = i0 % xCells;
+            var x1 = i1 % xCells;
+            var y0 = i0 / xCells;
+            var y1 = i1 / xCells;
+            x0 = Math.Max(0, x0);
+            x1 = Math.Min(xCells - 1, x1);
+            y0 = Math.Max(0, y0);
+            y1 = Math.Min(yCells - 1, y1);
+            // The cache compares only i0 + i1, so two different rectangles whose corner indexes
+            // have the same sum get the cached result back.
+            if ((int)lastIndexes == i0 + i1)
+                return result;
+            result.Clear();
+            // The set removes rooms that span several cells before they are copied into the result
+            // list.
+            roomExcluder.Clear();
+            for (var x = x0; x <= x1; x++)
+                for (var y = y0; y <= y1; y++)
+                {
+                    var index = y * xCells + x;
+                    var list = buckets[index];
+                    foreach (Room handler in list)
+                        roomExcluder.Add(handler);
+                }
+            foreach (Room handler in roomExcluder)
+                result.Add(handler);
+            lastCount = result.Count;
+            lastIndexes = (uint)(i0 + i1);
+            return result;
+        }
+
+        public int Count => lastCount;
+
+        public void AddRoom(Room room)
+        {
+            int minX;
+            int minY;
+            int maxX;
+            int maxY;
+            // Room bounds are inclusive, so the loops run to max + 1 exclusive.
+            GetMinMax(room, out minX, out minY, out maxX, out maxY);
+            for (int x = minX; x < maxX + 1; x++)
+                for (int y = minY; y < maxY + 1; y++)
+                {
+                    int index = y * xCells + x;
+                    // GetMaybe and Try skip indexes outside the bucket array, so a room that
+                    // extends past the map is not added there.
+                    var list = buckets.GetMaybe(index);
+                    list.Try(r => r.Add(room));
+                }
+            allRooms.Add(room);
+        }
+
+        public void RemoveSprite(Room room)
+        {
+            allRooms.Remove(room);
+
+            int minX;
+            int minY;
+            int maxX;
+            int maxY;
+            GetMinMax(room, out minX, out minY, out maxX, out maxY);
+            // These loops run one cell past the inclusive bounds that AddRoom uses. Cells that
+            // never held the room are simply not found in the removal.
+            for (int x = minX; x <= maxX + 1; x++)
+                for (int y = minY; y <= maxY + 1; y++)
+                {
+                    int index = y * xCells + x;
+                    var list = buckets.GetMaybe(index);
+                    list.Try(r => r.Remove(room));
+                }
+        }
+
+        /// <summary>
+        /// The index refers to allRooms, but allRooms itself is not changed here. Later calls with
+        /// the same index still find the room that was there before.
+        /// </summary>
+        public void UpdateSpritePosition(int index, Room room)
+        {
+            var oldRoom = allRooms[index];
+            int minX;
+            int minY;
+            int maxX;
+            int maxY;
+            GetMinMax(oldRoom, out minX, out minY, out maxX, out maxY);
+            for (int x = minX; x <= maxX + 1; x++)
+                for (int y = minY; y <= maxY + 1; y++)
+                {
+                    int oldIndex = y * xCells + x;
+                    var list = buckets.GetMaybe(oldIndex);
+                    list.Try(r => r.Remove(oldRoom));
+                }
+            GetMinMax(room, out minX, out minY, out maxX, out maxY);
+
+            for (int x = minX; x <= maxX + 1; x++)
+                for (int y = minY; y <= maxY + 1; y++)
+                {
+                    int newIndex = y * xCells + x;
+                    var list = buckets.GetMaybe(newIndex);
+                    list.Try(r => r.Add(room));
+                }
+        }
+
+        private void GetMinMax(Room room, out int minX, out int minY, out int maxX, out int maxY)
+        {
+            var i0 = GetBucketIndexFromPosition(room.minX, room.minY);
+            var i1 = GetBucketIndexFromPosition(room.maxX, room.maxY);
+            minX = i0 % xCells;
+            maxX = i1 % xCells;
+            minY = i0 / xCells;
+            maxY = i1 / xCells;
+            // The clamp uses the total bucket count rather than xCells or yCells, so it only
+            // catches negative values.
+            minX = GamedevUtility.Utility.Clamp(minX, 0, buckets.Length - 1);
+            minY = GamedevUtility.Utility.Clamp(minY, 0, buckets.Length - 1);
+            maxX = GamedevUtility.Utility.Clamp(maxX, 0, buckets.Length - 1);
+            maxY = GamedevUtility.Utility.Clamp(maxY, 0, buckets.Length - 1);
+        }
+
+        /// <summary>
+        /// Integer division truncates toward zero, so negative coordinates from -cellWidth+1 up to
+        /// -1 fall in column 0.
+        /// </summary>
+        private int GetBucketIndexFromPosition(int x, int y)
+        {
+            var row = y / cellHeight;
+            var column = x / cellWidth;
+            return row * xCells + column;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using GamedevUtility;
+
+namespace Owlboy.ScreenManagement
+{
+    /// <summary>
+    /// Size and frame count read from a sprite name; each field can be missing.
+    /// </summary>
+    public struct SpriteInfo
+    {
+        public Option<int> Width;
+        public Option<int> Height;
+        public Option<int> Frames;
+
+        public SpriteInfo(int width, int height, Option<int> frames)
+        {
+            Width = width;
+            Height = height;
+            Frames = frames;
+        }
+    }
+
+    public static class ParseExtensions
+    {
+        /// <summary>
+        /// Forgiving version: parts that are absent or not numbers stay None instead of throwing.
+        /// </summary>
+        public static SpriteInfo TryAsSpriteInfo(this string sprName)
+        {
+            // Splits on both '_' and 'x', so a name like "spr_name_32x16" gives the parts spr,
+            // name, 32, 16.
+            string[] splitted = sprName.Split('_', 'x');
+            int index = 0;
+
+            var info = new SpriteInfo();
+
+            // (Some Tiled sprites don't start with '_', and it makes things complicated. This is a hackish method for that.)
+            index += (splitted[0] == "spr" ? 0 : 1);
+
+            info.Width = Option.GetMaybe(splitted, index++).Map(Parse.MaybeInt).Value;
+            info.Height = Option.GetMaybe(splitted, index++).Map(Parse.MaybeInt).Value;
+
+            // The frames part must be longer than 5 characters; its first 5 characters are dropped
+            // and the rest is parsed as the count.
+            info.Frames = Option.GetMaybe(splitted, index)
+                    .SuchThat((string val) => val.Length > 5)
+                    .Map((string val) => Parse.MaybeInt(val.Remove(0, 5))).Value;
+
+            return info;
+        }
+
+        /// <summary>
+        /// Strict version: int.Parse throws when a size part is missing or is not a number.
+        /// </summary>
+        public static SpriteInfo AsSpriteInfo(this string sprName)
+        {
+            string[] splitted = sprName.Split('_', 'x');
+
+            Option<int> frames = Option<int>.None;
+
+            int x, y;
+            if (splitted[0] == "spr")
+            {
+                x = int.Parse(splitted[2]);
+                y = int.Parse(splitted[3]);
+                if (splitted.Length > 4)
+                {
+                    frames = Parse.MaybeInt(splitted[4].Remove(0, 5));
+                }
+            }
+            else
+            {
+                x = int.Parse(splitted[1]);
+                y = int.Parse(splitted[2]);
+                if (splitted.Length > 3)
+                {
+                    frames = Parse.MaybeInt(splitted[3].Remove(0, 5));
+                }
+            }
+
+            var info = new SpriteInfo(x, y, frames);
+            return info;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using GamedevUtility;
+using Owlboy.ScreenManagement.Animators;
+
+/// <summary>
+/// Runs a looping list of script instructions each frame; non-blocking instructions are started
+/// together until a blocking one is reached.
+/// </summary>
+public class ScriptedMovement2 : SpriteAnimator
+{
+
+    private List<ScriptInstruction> instructions;
+    private List<ScriptInstruction> currentTasks;
+
+    private int nextTask;
+
+    public ScriptedMovement2(Owlboy.Level level, Owlboy.TextureSprite self, string[] args): base(level)
+    {
+        instructions = new List<ScriptInstruction>();
+        currentTasks = new List<ScriptInstruction>();
+    }
+
+    public override void Update(Owlboy.Sprite parent)
+    {
+        base.Update(parent);
+
+        bool blocking = false;
+        // Finished tasks are reset and removed; the index steps back so the element shifted into
+        // slot i is not skipped.
+        for (int i = 0; i < currentTasks.Count; i++)
+        {
+            var task = currentTasks[i];
+            if (task.Completed)
+            {
+                currentTasks[i].Completed = false;
+                currentTasks.RemoveAt(i);
+                i--;
+            }
+            else if (task.Blocking)
+            {
+                blocking = true;
+            }
+        }
+
+        if (!blocking)
+        {
+            // New tasks are only queued once no unfinished blocking task remains.
+            AddMoreTasks();
+        }
+
+        foreach (var task in currentTasks)
+        {
+            task.Update(this.self);
+        }
+    }
+
+
+    /// <summary>
+    /// Sets the index that AddMoreTasks reads next.
+    /// </summary>
+    public void GoToInstruction(int index)
+    {
+        nextTask = index;
+    }
+
+    private void AddMoreTasks()
+    {
+        var task = instructions[nextTask];
+        currentTasks.Add(task);
+        // Wraps past the last instruction back to 0, so the script loops.
+        nextTask = (nextTask + 1).ExceedsTo(0, instructions.Count - 1);
+
+        // Keeps pulling instructions until a blocking one is added; with no blocking instruction
+        // in the list this recursion never ends.
+        if (!task.Blocking)
+        {
+            AddMoreTasks();
+        }
+    }
+
+}

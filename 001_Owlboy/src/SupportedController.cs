@@ -1,0 +1,13 @@
+namespace Owlboy
+{
+  /// <summary>
+  /// The values are implicit, so inserting a member renumbers every member after it.
+  /// </summary>
+  public enum SupportedController
+  {
+    Xbox,
+    PS4,
+    Steam,
+    Switch,
+  }
+}
