@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using GamedevUtility;
-using FileAccessHelpers;
 using System.Linq;
 
 namespace Owlboy.Localization
