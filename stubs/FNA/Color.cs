@@ -19,8 +19,6 @@ namespace Microsoft.Xna.Framework
             R = ToByte(r); G = ToByte(g); B = ToByte(b); A = ToByte(a);
         }
 
-
-
         static byte ToByte(int value) { return (byte)(value < 0 ? 0 : (value > 255 ? 255 : value)); }
 
         /// <summary>Scales the colour channels by alpha / 255.</summary>
@@ -28,8 +26,6 @@ namespace Microsoft.Xna.Framework
         {
             return new Color(r * a / 255, g * a / 255, b * a / 255, a);
         }
-
-
 
         public static bool operator ==(Color a, Color b) { return a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A; }
         public static bool operator !=(Color a, Color b) { return !(a == b); }

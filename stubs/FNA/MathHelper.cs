@@ -17,7 +17,6 @@ namespace Microsoft.Xna.Framework
 
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
 
-
         /// <summary>Brings an angle into -Pi..Pi.</summary>
         public static float WrapAngle(float angle)
         {

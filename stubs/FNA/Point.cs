@@ -12,7 +12,6 @@ namespace Microsoft.Xna.Framework
 
         public Point(int x, int y) { X = x; Y = y; }
 
-
         public static bool operator ==(Point a, Point b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point a, Point b) { return !(a == b); }
 

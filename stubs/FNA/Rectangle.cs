@@ -26,10 +26,7 @@ namespace Microsoft.Xna.Framework
 
         public bool Intersects(Rectangle r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
 
-
         public void Inflate(int horizontal, int vertical) { X -= horizontal; Y -= vertical; Width += horizontal * 2; Height += vertical * 2; }
-
-
 
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
