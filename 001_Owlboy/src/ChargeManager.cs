@@ -7,8 +7,8 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement;
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement;
+        using Owlboy.ScreenManagement.Animators;
         using Movements;
 
 

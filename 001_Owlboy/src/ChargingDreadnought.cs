@@ -6,9 +6,9 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement;
-        using ScreenManagement.Animators;
-        using ScreenManagement.Renderers;
+        using Owlboy.ScreenManagement;
+        using Owlboy.ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Renderers;
 
         /// <summary>
         /// Draws the ship as a generated texture that combines the stored back sprite with this

@@ -5,7 +5,7 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Animators;
         /// <summary>
         /// Sets off a random EarthLightning every 20 to 140 ticks and fades a shared full-screen
         /// flash.

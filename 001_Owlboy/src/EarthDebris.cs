@@ -4,7 +4,7 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Animators;
         /// <summary>
         /// Debris that rises forever at a speed taken from the first argument. It wraps back below
         /// the view after leaving the top.

@@ -4,7 +4,7 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Animators;
         /// <summary>
         /// One lightning bolt that stays visible for a few ticks after each call to Flash.
         /// </summary>

@@ -95,7 +95,7 @@ namespace Owlboy
             /// bulletCollision is set before base.bulletDamage runs, so the base call sees whether
             /// the bullet is destroyed, reflected or passes through.
             /// </summary>
-            public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
             {
                 if (health > 0)
                 {

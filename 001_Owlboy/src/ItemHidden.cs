@@ -16,7 +16,7 @@ namespace Owlboy
             /// Hidden treasure that stays invisible until Appear, fades in while shaking, pops in a
             /// gold flash, then bobs and pulses a white glow overlay until picked up.
             /// </summary>
-            public class ItemHidden : ScreenManagement.Animators.SpriteAnimator
+            public class ItemHidden : Owlboy.ScreenManagement.Animators.SpriteAnimator
             {
                 bool isAppear = false;
                 bool isPickedUp = false;

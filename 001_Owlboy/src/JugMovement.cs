@@ -551,7 +551,7 @@ namespace Owlboy
                 /// <summary>
                 /// Every bullet except the lighter jolts the jug; no bullet breaks it.
                 /// </summary>
-                public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+                public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
                 {
                     if (bullet.bulletType != BulletMovements.BulletType.AlphonseLighter)
                     {

@@ -7,9 +7,9 @@ namespace Owlboy
     namespace GameMovements.EnemyMovements
     {
         using GameMovements.Movements;
-        using ScreenManagement;
-        using ScreenManagement.Animators;
-        using ScreenManagement.Renderers;
+        using Owlboy.ScreenManagement;
+        using Owlboy.ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Renderers;
 
         /// <summary>
         /// Adds nothing to MolstromBase yet; Update only forwards to the base class.

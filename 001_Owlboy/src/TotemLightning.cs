@@ -5,7 +5,7 @@ namespace Owlboy
     namespace GameMovements.EnemyMovements
     {
         using Movements;
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Animators;
         public class TotemLightning : SpriteAnimator
         {
             public readonly int id;

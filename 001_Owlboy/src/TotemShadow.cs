@@ -5,7 +5,7 @@ namespace Owlboy
 {
     namespace GameMovements.EnemyMovements
     {
-        using ScreenManagement.Animators;
+        using Owlboy.ScreenManagement.Animators;
         /// <summary>
         /// Keeps a shadow under the background totem, following its sway and tilt.
         /// </summary>

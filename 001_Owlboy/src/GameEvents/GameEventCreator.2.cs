@@ -3,18 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Owlboy.GameEvents.EventClasses;
-using Owlboy.GamePersistence;
 using GamedevUtility;
-using GamedevUtility.Serialization;
 using Microsoft.Xna.Framework;
-using Owlboy.Core.Utility;
 using Owlboy.GameEvents;
-using Owlboy.GameEvents.SpeechEvents;
-using Owlboy.GameEvents.Utility;
-using Owlboy.Graphics;
-using Owlboy.Mob.Helpers.ExpressionEvalutation;
-using Owlboy.Mob.Helpers.Persistence;
-using Owlboy.Sprite;
 
 namespace Owlboy.GameEvents
 {

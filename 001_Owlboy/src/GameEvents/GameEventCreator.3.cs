@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using GamedevUtility;
 
 using Owlboy.GameEvents.EventClasses;
-using Owlboy.GameEvents.Entities;
 
 using Microsoft.Xna.Framework.Graphics;
 

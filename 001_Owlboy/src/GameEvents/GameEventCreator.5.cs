@@ -1,8 +1,6 @@
 using System;
-using Owlboy.Sprites;
 using Owlboy.GameEvents.EventClasses;
 using Owlboy.ScreenManagement;
-using Owlboy.GameEvents.ConditionClasses;
 
 namespace Owlboy.GameEvents
 {

@@ -1,4 +1,3 @@
-using Steamworks;
 using System;
 using System.Linq;
 using System.Collections.Generic;

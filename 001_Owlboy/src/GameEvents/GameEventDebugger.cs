@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GamedevUtility;
-using FontImpl = Font;
+using FontImpl = Owlboy.Font;
 
 namespace Owlboy.GameEvents
 {

@@ -1,12 +1,13 @@
 using GamedevUtility;
 using Owlboy.ScreenManagement;
+using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements {
     /// <summary>
     /// Tiles lava back wall sprites on the para2 parallax layer. Any tile that rises above the
     /// camera is moved down to the bottom.
     /// </summary>
-    public class BackWallManager : ScreenManagement.Animators.SpriteAnimator {
+    public class BackWallManager : Owlboy.ScreenManagement.Animators.SpriteAnimator {
         public readonly float   Cx;
         public readonly float   Cy;
 

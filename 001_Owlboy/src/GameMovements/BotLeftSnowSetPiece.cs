@@ -1,5 +1,6 @@
 using GamedevUtility;
 using Owlboy.ScreenManagement;
+using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements {
     /// <summary>

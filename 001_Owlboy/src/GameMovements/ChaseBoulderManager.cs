@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.DataStructures;
+using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

@@ -1,14 +1,10 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.BossMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EnemyMovements.BlimpMovements;
-using Owlboy.GameMovements.EnemyMovements.SpinachBossMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.Systems;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;

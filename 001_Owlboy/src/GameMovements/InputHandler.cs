@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.Movements;
-using Owlboy.ScreenManagement.Menus;
 using Owlboy.Screens;
 
 namespace Owlboy.GameMovements

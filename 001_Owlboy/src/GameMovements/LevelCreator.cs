@@ -16,6 +16,7 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.GameMovements.PostRelease;
 using Owlboy.GameMovements.ScreenManagement;
+using DrawInfo = Owlboy.GameMovements.ScreenManagement.DrawInfo;
 using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

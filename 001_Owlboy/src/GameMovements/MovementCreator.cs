@@ -9,6 +9,7 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.LightMovements;

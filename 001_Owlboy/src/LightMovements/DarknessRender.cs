@@ -1,4 +1,3 @@
-using Owlboy.CollisionSystem;
 using Owlboy.GameMovements.Movements;
 using Owlboy.LightMovements;
 using Owlboy.LightSystem.LightSources;

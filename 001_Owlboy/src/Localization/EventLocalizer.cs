@@ -3,7 +3,6 @@ using System.Linq;
 using GamedevUtility;
 using Owlboy.GameEvents;
 using System.Reflection;
-using FileAccessHelpers;
 using System;
 
 namespace Owlboy.Localization

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GamedevUtility;
-using FileAccessHelpers;
 using System.IO;
 
 namespace Owlboy.Localization

@@ -1,8 +1,7 @@
 using GamedevUtility;
-using Owlboy.GameInfo;
+using static Owlboy.GameInfo;
 using Owlboy.ScreenManagement.Renderers;
 using System.IO;
-using FileAccessHelpers;
 
 namespace Owlboy.Localization
 {

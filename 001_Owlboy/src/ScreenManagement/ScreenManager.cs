@@ -15,22 +15,13 @@ using Microsoft.Xna.Framework.Content;
 using System.Runtime.InteropServices;
 
 using GamedevUtility;
-using BehaviorBuilder;
 using Owlboy;
-using Owlboy.Movements;
-using Owlboy.Backend;
 using Owlboy.Screens;
-using Owlboy.Resource;
 using Owlboy.GameMovements;
-using Owlboy.GameObjectTypes.PlayerComponents;
 using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
 using Microsoft.Xna.Framework.Media;
 using SDL2;
-using Owlboy.MapScreen;
-using Owlboy.GameObjectTypes;
-using Owlboy.Screens.NewGameMenus;
-using Owlboy.Audio;
 
 namespace Owlboy.ScreenManagement
 {

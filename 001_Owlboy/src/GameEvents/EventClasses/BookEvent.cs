@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.GameMovements.Input;
+using static Owlboy.GameMovements.Input;
 using Owlboy.ScreenManagement.Renderers;
 
 namespace Owlboy.GameEvents.EventClasses

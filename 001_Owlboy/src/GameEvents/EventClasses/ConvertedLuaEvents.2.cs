@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
-using Owlboy.Core.Tools;
-using Owlboy.GameEntities;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.ScreenManagement.Screens;
 
 namespace Owlboy.GameEvents.EventClasses
 {

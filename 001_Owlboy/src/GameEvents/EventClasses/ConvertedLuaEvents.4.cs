@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.GameEvents.EventDebugger;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using System;

@@ -5,7 +5,6 @@ using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.HUD;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;
@@ -1112,7 +1111,7 @@ namespace Owlboy.GameEvents.EventClasses
             deactivateRoom(4);
             deactivateRoom(5);
             deactivateRoom(6);
-            CollisionTileAdder col = spranim<CollisionTileAdder>("CollisionAdder");
+            GameMovements.Movements.CollisionTileAdder col = spranim<GameMovements.Movements.CollisionTileAdder>("CollisionAdder");
             col.AddCollisions();
         }
         /// <summary>
@@ -1206,7 +1205,7 @@ namespace Owlboy.GameEvents.EventClasses
             {
                 spranim<OBLibCollapseRight>("RightWallCollapse").Explode();
             }
-            spranim<CollisionTileAdder>("CollisionAdder").RemoveCollisions();
+            spranim<GameMovements.Movements.CollisionTileAdder>("CollisionAdder").RemoveCollisions();
             level.SetBackdropVisible("parallaxWalls", "brokenrightwall", true);
             level.SetBackdropVisible("parallaxWalls", "rightwall-notcrashed", false);
             level.SetBackdropVisible("parallaxBackground", "crash-5", false);

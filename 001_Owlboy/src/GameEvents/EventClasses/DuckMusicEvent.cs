@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Owlboy.ScreenManagement.New;
 
 namespace Owlboy.GameEvents.EventClasses
 {

@@ -2,10 +2,8 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Scenes.EventEditor;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Tiles;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Managers;
 
 namespace Owlboy.GameEvents.EventClasses
 {

@@ -1,8 +1,5 @@
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Input;
-using Owlboy.Levels;
-using Owlboy.ScreenManagement.Colliders;
 using GamedevUtility;
 
 namespace Owlboy.GameEvents.EventClasses

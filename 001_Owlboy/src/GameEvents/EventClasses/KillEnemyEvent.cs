@@ -15,7 +15,7 @@ namespace Owlboy.GameEvents.EventClasses {
 
         public override void createEvent() {
             base.createEvent();
-            Owlboy.ScreenManagement.SpriteClasses.Sprite target = thisQueue.GetSprite(spriteName);
+            Owlboy.Sprite target = thisQueue.GetSprite(spriteName);
 
             if (target != null) {
                 foreach (Owlboy.ScreenManagement.Animators.SpriteAnimator animator in target.SpriteAnimators) {

@@ -38,9 +38,9 @@ namespace Owlboy.GameEvents.EventClasses
             this.instant = instant;
         }
 
-        public override void createEvent(StringReader re)
+        public override void createEvent()
         {
-            base.createEvent(re);
+            base.createEvent();
             spriteHandler = thisQueue.GetSpriteHandler();
             layer = thisQueue.GetSpriteLayer(layerIndex);
             skylayer = thisQueue.GetSpriteLayer(skyLayerIndex);

@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.New;
 
 namespace Owlboy.GameEvents.EventClasses
 {

@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Levels;
 
 namespace Owlboy.GameEvents.EventClasses
 {

@@ -1,5 +1,4 @@
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.New;
 
 namespace Owlboy.GameEvents.EventClasses
 {

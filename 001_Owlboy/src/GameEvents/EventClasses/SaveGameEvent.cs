@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Levels;
 using Owlboy.ScreenManagement.Renderers;
 
 namespace Owlboy.GameEvents.EventClasses

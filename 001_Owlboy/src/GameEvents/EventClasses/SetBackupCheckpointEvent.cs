@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Owlboy.SavedGames;
-using Owlboy.ScreenManagement.New;
 using Owlboy.GameMovements.Movements;
 
 namespace Owlboy.GameEvents.EventClasses

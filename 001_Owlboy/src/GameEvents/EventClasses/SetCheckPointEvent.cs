@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.SavedGames;
 using Owlboy.Screens;
-using Owlboy.ScreenManagement.New;
 
 namespace Owlboy.GameEvents.EventClasses
 {

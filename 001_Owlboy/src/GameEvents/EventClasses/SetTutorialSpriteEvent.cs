@@ -1,7 +1,6 @@
 using System.IO;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
-using TiledLib;
 
 namespace Owlboy.GameEvents.EventClasses
 {
@@ -29,9 +28,9 @@ namespace Owlboy.GameEvents.EventClasses
             this.animFrames = animFrames;
         }
 
-        public override void createEvent(StringReader re)
+        public override void createEvent()
         {
-            base.createEvent(re);
+            base.createEvent();
 
             // The name "hide" is reserved to hide the image instead of loading a sprite.
             if (spriteName == "hide")

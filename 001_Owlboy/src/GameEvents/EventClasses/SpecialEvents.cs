@@ -42,7 +42,7 @@ namespace Owlboy.GameEvents.EventClasses {
             base.createEvent();
 
             var sprite = thisQueue.GetSprite(spriteName);
-            effect = new GameMovements.EnemyMovements.StretchTweenEffect(thisQueue.level, (ScreenManagement.SpriteClasses.TextureSprite)sprite);
+            effect = new GameMovements.EnemyMovements.StretchTweenEffect(thisQueue.level, (TextureSprite)sprite);
             effect.active = true;
             sprite.AddAnimator(effect);
 

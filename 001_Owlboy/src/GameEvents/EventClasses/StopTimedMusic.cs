@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using Owlboy.ScreenManagement.New;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 

@@ -5,7 +5,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.SpecialEffects.SuperEffects;
 
 namespace Owlboy.GameMovements.BulletMovements
 {

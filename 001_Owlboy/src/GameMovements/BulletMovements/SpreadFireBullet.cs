@@ -9,7 +9,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Shaders;
-using Owlboy.SpecialEffects.SuperEffects;
 
 namespace Owlboy.GameMovements.BulletMovements
 {

@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Sprites;
 using Owlboy.ScreenManagement;
 using Owlboy.Shaders;
 

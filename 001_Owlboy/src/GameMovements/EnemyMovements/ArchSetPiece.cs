@@ -5,7 +5,7 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// </summary>
     public class ArchSetPiece : SetPiece
     {
-        public ArchSetPiece(Level level, TextureSprite self, SetPiece.Arguments args)
+        public ArchSetPiece(Level level, TextureSprite self, Arguments args)
             : base(level, self, args)
         {
         }

@@ -4,7 +4,6 @@ using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy;
-using Owlboy.Resources;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -3,7 +3,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using static GamedevUtility.GeometryExtensions;
 using static GamedevUtility.Geometry;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.ObjectHandling;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -5,15 +5,13 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.PlayerMovements.Hero;
-using Owlboy.GameMovements.PlayerMovements.Gunner;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
     using System.Diagnostics.CodeAnalysis;
-    using DialogueBoxes;
     using Owlboy.GameMovements.NPCMovements;
     using Owlboy.ScreenManagement.SpriteClasses;
 

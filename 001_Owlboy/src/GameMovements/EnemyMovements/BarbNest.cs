@@ -71,7 +71,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             IgnoreCollision = true;
         }
 
-        public override void bulletDamage(Sprite bullet, Sprite parent, int damage, bool isProjectille)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectille, BulletMovements.LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectille);
             health -= damage;

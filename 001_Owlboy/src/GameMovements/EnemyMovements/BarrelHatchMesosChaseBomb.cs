@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
-using XnaMonoCommon;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -7,9 +7,9 @@ using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.Rendering;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

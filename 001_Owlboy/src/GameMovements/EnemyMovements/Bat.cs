@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.ScreenManagement.PlayerFeatures;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Shaders;
 using System.Collections.Generic;
@@ -12,6 +11,7 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

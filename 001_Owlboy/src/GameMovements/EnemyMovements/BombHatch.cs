@@ -3,7 +3,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using XnaMonoCommon;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

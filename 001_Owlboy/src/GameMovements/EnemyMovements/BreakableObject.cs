@@ -1,6 +1,4 @@
 using GamedevUtility;
-using NLua;
-using Owlboy.Lua;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.ScreenManagement;
@@ -8,6 +6,7 @@ using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using Microsoft.Xna.Framework;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -7,14 +7,6 @@ using Owlboy;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Frames;
-using Owlboy.ScreenManagement.Frames.HUD;
-using Owlboy.ScreenManagement.Frames.HUD.HUDFrames;
-using Owlboy.ScreenManagement.Frames.Other;
-using Owlboy.ScreenManagement.MenuCore;
-using Owlboy.ScreenManagement.MenuCore.Menus;
-using Owlboy.ScreenManagement.MenuCore.Menus.MainMenu;
-using Owlboy.ScreenManagement.PauseMenus;
 using Steamworks;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -7,7 +7,6 @@ namespace Owlboy.GameMovements.EnemyMovements
     using Owlboy.ScreenManagement.Animators;
 
     using GamedevUtility;
-    using GamedevUtility.Animations;
 
     using Microsoft.Xna.Framework;
 

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements;
 using Owlboy.ScreenManagement.Animators;
-using XnaMonoCommon;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

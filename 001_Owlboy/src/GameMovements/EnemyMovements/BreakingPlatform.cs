@@ -5,7 +5,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements;
-using XnaMonoCommon;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -6,6 +6,7 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement.Animators;
 using System;
 using System.Collections.Generic;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -1,17 +1,16 @@
 using Microsoft.Xna.Framework;
 using GamedevUtility;
 using static GamedevUtility.Parse;
-using static GamedevUtility.GeometryExtensions;
 using static GamedevUtility.Geometry;
 using static GamedevUtility.Option;
 using static GamedevUtility.Utility;
-using GamedevUtility.Extensions;
 using Owlboy;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using GamedevUtility.Storage;
 using Owlboy.ScreenManagement;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -6,6 +6,7 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using Util = GamedevUtility.Utility;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements {
     /// <summary>

@@ -7,11 +7,11 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.Menus.UIObjects.Trophy.Mods;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

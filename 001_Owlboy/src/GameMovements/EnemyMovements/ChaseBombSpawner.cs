@@ -1,6 +1,5 @@
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.MoverMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;

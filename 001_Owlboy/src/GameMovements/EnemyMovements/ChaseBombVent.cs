@@ -8,6 +8,7 @@ using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

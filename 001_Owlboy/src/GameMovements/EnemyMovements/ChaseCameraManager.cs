@@ -1,12 +1,8 @@
 using GamedevUtility;
-using GamedevUtility.BrightSideRandom;
-using GamedevUtility.Coroutiner;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Events;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

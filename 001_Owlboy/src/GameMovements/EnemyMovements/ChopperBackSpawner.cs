@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Storage;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using GamedevUtility.Storage;
 using Owlboy.ScreenManagement;
 using Owlboy.Shaders;
 

@@ -8,6 +8,7 @@ using Owlboy.Shaders;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

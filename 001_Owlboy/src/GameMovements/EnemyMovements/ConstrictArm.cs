@@ -5,7 +5,6 @@ using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TileMaps;
 using Owlboy.Shaders;
 using Microsoft.Xna.Framework;
 using GamedevUtility;

@@ -1,10 +1,8 @@
 using Owlboy.ScreenManagement;
-using GamedevUtility.BrightSideRandom;
 using GamedevUtility;
 using Owlboy.ScreenManagement.Animators;
 
 using _Color = Microsoft.Xna.Framework.Color;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

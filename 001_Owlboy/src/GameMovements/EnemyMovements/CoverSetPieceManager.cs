@@ -1,10 +1,8 @@
 using Owlboy.ScreenManagement;
-using GamedevUtility.BrightSideRandom;
 using GamedevUtility;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -4,8 +4,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
 	using GamedevUtility;
 	using Microsoft.Xna.Framework;
 	using Movements;
-	using ScreenManagement;
-	using Utility;
+	using Owlboy.ScreenManagement;
+	using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 	/// <summary>
 	/// Base for enemies riding up the elevator: float upward, bounce off walls and vanish above the

@@ -1,13 +1,11 @@
 namespace Owlboy.GameMovements.EnemyMovements {
 	using System.Collections.Generic;
 	using System.Linq;
-	using Animators;
 	using GamedevUtility;
 	using Microsoft.Xna.Framework;
-	using ScreenManagement;
+	using Owlboy.ScreenManagement;
 	using Shaders;
-	using Utility;
-	using ScreenManagement.Animators;
+	using Owlboy.ScreenManagement.Animators;
 	using Movements;
 	using BulletMovements;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Collisions;
 using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;

@@ -1,6 +1,4 @@
 using GamedevUtility;
-using NLua;
-using Owlboy.Lua;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.ScreenManagement;

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
-using XnaMonoCommon;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

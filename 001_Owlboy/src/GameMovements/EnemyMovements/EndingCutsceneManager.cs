@@ -11,15 +11,11 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Shared;
 using Owlboy.Shaders;
-using static GamedevUtility.ObjectExtensions;
-using static GamedevUtility.PositionStructExtensions;
 using static GamedevUtility.Utility;
 using static GamedevUtility.Geometry;
 using static Owlboy.ScreenManagement.AudioManager;
 using static Owlboy.ScreenManagement.Pool;
-using static Owlboy.ScreenManagement.Variables;
 using static Owlboy.GameMovements.Movements.Tween;
 
 

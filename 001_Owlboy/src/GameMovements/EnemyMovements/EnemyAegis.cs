@@ -3,12 +3,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using GamedevUtility;
-using Owlboy.Logging;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using System.Collections.Generic;
 using System.Linq;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -9,11 +9,10 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements.ArmMonsterParts;
 using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameObjects;
-using Owlboy.Scenes.Controllers.Areas;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 
 

@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Utilities.Hack;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

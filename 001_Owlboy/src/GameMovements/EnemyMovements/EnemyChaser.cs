@@ -8,6 +8,7 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using System.Linq;
 using GamedevUtility;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -9,7 +9,6 @@ using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.LightMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
-using Owlboy.GameMovements.Utility;
 using Owlboy.LightMovements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.Screens;
@@ -19,6 +18,7 @@ using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Shaders;
 using Steamworks;
 using Microsoft.Xna.Framework.Input;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 #endregion
 
 namespace Owlboy.GameMovements.EnemyMovements {

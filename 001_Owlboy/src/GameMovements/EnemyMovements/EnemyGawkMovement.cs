@@ -11,6 +11,7 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Screens;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -9,7 +9,7 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// Burning overlay added to an enemy sprite. While attached it flickers the sprite's colour,
     /// tints the screen red, keeps a light on the enemy and spawns flames and smoke.
     /// </summary>
-    public class EnemyIgniteEffect : ScreenManagement.Animators.SpriteAnimator
+    public class EnemyIgniteEffect : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         private float currentLightLevel;
 
@@ -98,7 +98,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             int y = collisionRect.Y + Utility.Randomize(collisionRect.Height);
             // The 39×53 size and the 8-frame count below must match the strip8 sheet.
             TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprFireBreath_39x53_strip8", 39, 53, x, y, self.Layer);
-            ScreenManagement.Animators.LightweightAnimator lightweightAnimator = new ScreenManagement.Animators.LightweightAnimator(level, textureSprite, 8, 0.06f + Utility.Randomize(0.04f), false);
+            Owlboy.ScreenManagement.Animators.LightweightAnimator lightweightAnimator = new Owlboy.ScreenManagement.Animators.LightweightAnimator(level, textureSprite, 8, 0.06f + Utility.Randomize(0.04f), false);
             textureSprite.AddAnimator(lightweightAnimator);
             textureSprite.setOriginMiddle();
             Movements.FadeOutAndDestroy fadeOutAndDestroy = new Movements.FadeOutAndDestroy(level, textureSprite);
@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             int y = collisionRect.Y + Utility.Randomize(collisionRect.Height);
             // The 13-frame count below must match the strip13 sheet.
             TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\flair_35x37_strip13", 35, 37, x, y, self.Layer);
-            ScreenManagement.Animators.LightweightAnimator lightweightAnimator = new ScreenManagement.Animators.LightweightAnimator(level, textureSprite, 13, 0.06f + Utility.Randomize(0.04f), false);
+            Owlboy.ScreenManagement.Animators.LightweightAnimator lightweightAnimator = new Owlboy.ScreenManagement.Animators.LightweightAnimator(level, textureSprite, 13, 0.06f + Utility.Randomize(0.04f), false);
             textureSprite.AddAnimator(lightweightAnimator);
             textureSprite.setOriginMiddle();
             textureSprite.Tint = Color.OrangeRed;
@@ -141,7 +141,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void ExtinguishFlames()
         {
             level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.5f, 0.05f);
-            ScreenManagement.AudioManager.PlaySound("EnemyWilkExtinguishFlames", "impact");
+            Owlboy.ScreenManagement.AudioManager.PlaySound("EnemyWilkExtinguishFlames", "impact");
             self.Tint = Color.White;
             shader.SetColor(Color.White);
             self.TexRenderer.SetUseEffect(false);

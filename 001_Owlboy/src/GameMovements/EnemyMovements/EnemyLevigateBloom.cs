@@ -7,6 +7,7 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using Microsoft.Xna.Framework;
 using GMath = Microsoft.Xna.Framework.MathHelper;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -2,6 +2,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
     using Owlboy.GameMovements.BulletMovements;
     using Owlboy.GameMovements.Movements;
     using Owlboy.ScreenManagement.Animators;
+    using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
     /// <summary>
     /// An enemy that bobs in place and starts its scripted path the first time it is shot.

@@ -9,6 +9,7 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 namespace Owlboy.GameMovements.EnemyMovements
 {
 	/// <summary>

@@ -6,6 +6,7 @@ using Owlboy.Shaders;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using GamedevUtility;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
@@ -19,7 +20,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         private Vector2 pos;
         private Vector2 targetPos;
         private Vector2 velocity;
-        private ScreenManagement.Animators.TextureSpriteAnimator anims;
+        private Owlboy.ScreenManagement.Animators.TextureSpriteAnimator anims;
         public float maxVelocity;
         private int flashDelay;
         private int deathTimer;
@@ -48,7 +49,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // re-rolled every 30 frames so the flier keeps drifting.
             this.targetOffsetA = Geometry.Rad(Utility.Randomize(360));
             this.targetOffsetL = 16f + Utility.Randomize(16f);
-            this.anims = new ScreenManagement.Animators.TextureSpriteAnimator(_spriteHandler, 4);
+            this.anims = new Owlboy.ScreenManagement.Animators.TextureSpriteAnimator(_spriteHandler, 4);
             this.anims.setAnimationDetails(0, 2, -1, 0, 0.1f, -1, "", 0, null);
             // Animation 1, the drop, chains into animation 2, the flight. Only flight moves the
             // sprite.
@@ -83,7 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             this.velocity = velocity;
         }
-        public override bool HurtEnemy(int damage, string action, ScreenManagement.Animators.SpriteAnimator otherMovement)
+        public override bool HurtEnemy(int damage, string action, Owlboy.ScreenManagement.Animators.SpriteAnimator otherMovement)
         {
             // Water and twig webs kill it and report that the hit was handled. An explosion kills
             // it too but still returns false.

@@ -3,7 +3,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.ValueChangingMovements;
 using Owlboy.ScreenManagement.SpriteClasses;
 
 namespace Owlboy.GameMovements.EnemyMovements

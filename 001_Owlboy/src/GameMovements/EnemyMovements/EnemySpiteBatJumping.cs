@@ -1,9 +1,7 @@
 using GamedevUtility;
-using GamedevUtility.Graphics;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.AreaEntities;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -14,6 +14,7 @@ using Owlboy.Shaders;
 using GamedevUtility;
 using Color = Microsoft.Xna.Framework.Color;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements {
     public class EnemyStatue : BaseEnemyMovement, IAnimationController {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Sprite = Owlboy.ScreenManagement.AreaEntities.Sprite;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

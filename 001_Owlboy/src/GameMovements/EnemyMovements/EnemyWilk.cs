@@ -4,7 +4,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.GameMovements.LevelMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;

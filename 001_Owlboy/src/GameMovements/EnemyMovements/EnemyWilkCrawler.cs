@@ -43,7 +43,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.SpriteRenderer.shader.LoadEffect();
         }
 
-        public override void bulletDamage(Movements.BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, Movements.BulletMovements.LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, BulletMovements.LightweightBullet newBullet = null)
         {
             if (damage > 0 && health > 0)
             {
@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 flashDelay = 7;
                 if (health <= 0)
                 {
-                    ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerDeath", "sndEnemyDeath");
+                    Owlboy.ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerDeath", "sndEnemyDeath");
                     SetShakeAmount(6f, 0f, true);
                     CreateWhiteCircleEffect(self.CenterX, self.CenterY, 1f);
                     CreateHitSteamEffect(self.CenterX, self.CenterY, bullet.Angle, 360f, 5);
@@ -67,7 +67,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 else
                 {
-                    ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerHit", "sndHit");
+                    Owlboy.ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerHit", "sndHit");
                     SetShakeAmount(3f, 0f, true);
                     CreateHitSteamEffect(self.CenterX, self.CenterY, bullet.Angle, 180f, 2);
                     // Movement pauses for 30 ticks after a non-lethal hit.
@@ -95,7 +95,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 deathTimer--;
                 if (deathTimer <= 0)
                 {
-                    ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerSmallExplosion", "sndExplosionSmall2");
+                    Owlboy.ScreenManagement.AudioManager.PlaySound("EnemyWilkCrawlerSmallExplosion", "sndExplosionSmall2");
                     level.effects.CreateExplosionEffect(self.X, self.Y, level.spriteLayer);
                     self.destroy();
                 }

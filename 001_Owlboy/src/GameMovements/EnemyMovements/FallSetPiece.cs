@@ -1,8 +1,6 @@
 using Owlboy.ScreenManagement;
-using GamedevUtility.BrightSideRandom;
 using GamedevUtility;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TriggerRequirements;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
-using Owlboy.HitTest;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;

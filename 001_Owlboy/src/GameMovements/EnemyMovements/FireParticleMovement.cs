@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.AreaEntities;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

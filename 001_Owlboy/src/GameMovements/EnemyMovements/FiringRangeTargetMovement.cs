@@ -7,10 +7,10 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.NpcMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Logging;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -3,8 +3,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using Owlboy.ScreenManagement.Cutscenes;
-using Owlboy.ScreenManagement.Cutscenes.Instructions;
 using Microsoft.Xna.Framework;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -12,6 +12,7 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Screens;
 using Owlboy.LightSystem.LightSources;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.ExtensionMethods;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;

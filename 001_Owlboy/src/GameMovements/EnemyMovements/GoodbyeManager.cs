@@ -1,6 +1,5 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Animations;
 using Owlboy.GameMovements.MenuMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;

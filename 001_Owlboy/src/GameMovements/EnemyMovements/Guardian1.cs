@@ -9,7 +9,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using GamedevUtility;
 using Owlboy.Shaders;
-using FancyWallpapers;
 using Geometry = GamedevUtility.Geometry;
 using Utility = GamedevUtility.Utility;
 using Owlboy.GameMovements.NPCMovements;

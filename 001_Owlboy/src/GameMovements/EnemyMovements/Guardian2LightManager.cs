@@ -8,7 +8,6 @@ using Owlboy.LightSystem.LightSources;
 using Owlboy.LightMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Handlers;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -9,9 +9,10 @@ namespace Owlboy.GameMovements.EnemyMovements
    using GameMovements.Movements;
    using Microsoft.Xna.Framework;
    using Microsoft.Xna.Framework.Graphics;
-   using ScreenManagement;
-   using ScreenManagement.Animators;
+   using Owlboy.ScreenManagement;
+   using Owlboy.ScreenManagement.Animators;
    using Shaders;
+   using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
    /// <summary>
    /// Second Guardian fight.

@@ -5,14 +5,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using ScreenManagerTest;
-using Owlboy.GameMovements.Damage;
 using Owlboy.GameMovements.EffectCreators;
-using Owlboy.GameMovements.MovableMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Screens;
 using System;
 using System.Collections.Generic;
 

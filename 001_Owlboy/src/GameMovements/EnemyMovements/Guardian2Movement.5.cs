@@ -11,7 +11,6 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.RenderLayering;
 
 #pragma warning disable
 
@@ -31,29 +30,6 @@ namespace Owlboy.GameMovements.EnemyMovements
             Charge,
             Breathe,
             Retract
-        }
-
-        public enum Action
-        {
-            None,
-            Idle,
-            ReadyForEmerge,
-            Emerge,
-            Roar,
-            Burrow,
-            Roam,
-            Slam,
-            BreatheFire,
-            ShootProjectiles
-        }
-
-        private enum RoamingAction
-        {
-            WaveFromAbove,
-            WaveFromBelow,
-            HorizontalCut,
-            VerticalCut,
-            None
         }
 
         /// <summary>

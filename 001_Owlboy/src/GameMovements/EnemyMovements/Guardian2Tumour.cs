@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
@@ -13,6 +12,7 @@ using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Screens;
 using System;
 using System.Collections.Generic;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -4,7 +4,6 @@ namespace Owlboy.GameMovements.EnemyMovements
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Owlboy.GameMovements.Movements;
-    using Owlboy.GameMovements.ObjectEvents;
     using Owlboy.ScreenManagement;
     using Owlboy.ScreenManagement.Animators;
     using Owlboy.ScreenManagement.Renderers;

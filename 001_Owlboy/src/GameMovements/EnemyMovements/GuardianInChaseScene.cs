@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System;
 using GamedevUtility;
 using Enumerable = System.Linq.Enumerable;
-using static GamedevUtility.DebugUtility;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.GameMovements.EnemyMovements.Boss;
 using Owlboy.GameMovements.ItemMovements;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -18,9 +18,9 @@ namespace Owlboy.GameMovements.EnemyMovements
         private Movements.Gravity gravity;
 
         //Controls the transformation animation
-        public ScreenManagement.Animators.TextureSpriteAnimator transformAnims;
+        public Owlboy.ScreenManagement.Animators.TextureSpriteAnimator transformAnims;
         //controls the action animations
-        public ScreenManagement.Animators.TextureSpriteAnimator battleAnims;
+        public Owlboy.ScreenManagement.Animators.TextureSpriteAnimator battleAnims;
 
         //Transformation sprite sheet
         public TextureSprite sprTransform;
@@ -175,7 +175,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             sprBattle.setOriginBottom();
             MainGameFrame.spriteLayer.AddSprite(sprBattle);
 
-            transformAnims = new ScreenManagement.Animators.TextureSpriteAnimator(spriteHandler, 7);
+            transformAnims = new Owlboy.ScreenManagement.Animators.TextureSpriteAnimator(spriteHandler, 7);
             // The first transform animation has only 2 frames but repeats from frame 18 with a
             // slow 0.05 speed; the -1 for animation 1 is a different repeat setting from the 0
             // used by the others.
@@ -192,7 +192,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             //0- Idle, 1- Idle, 2- Walk, 3- Walk, 4- Ready to roar, 5- Roar, 6- Ready to jump, 7- Jump Up,
             //8- Land, 9- Turn, 10- Jump Down
-            battleAnims = new ScreenManagement.Animators.TextureSpriteAnimator(spriteHandler, 11);
+            battleAnims = new Owlboy.ScreenManagement.Animators.TextureSpriteAnimator(spriteHandler, 11);
             battleAnims.setAnimationDetails(0, 4, 0, 0, 0.12f);
             battleAnims.setAnimationDetails(1, 4, 0, 0, 0.12f);
             battleAnims.setAnimationDetails(2, 4, 0, 0, 0.1f);
@@ -765,7 +765,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 TextureSprite Rubble = new TextureSprite("Levels\\Level2\\sprRockRubble_36x33_strip3", 36, 33);
                                 Rubble.SpriteRenderer.loadTexture();
                                 Rubble.setOriginMiddle();
-                                ((ScreenManagement.Renderers.TextureSpriteRenderer)Rubble.SpriteRenderer).SourceRect.X = MainGameFrame.random.Next(3) * 36; //frames in the sprite
+                                ((Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer)Rubble.SpriteRenderer).SourceRect.X = MainGameFrame.random.Next(3) * 36; //frames in the sprite
                                 Rubble.collisionDefinition = new Rectangle(-10, -10, 20, 20);
                                 Rubble.ObstacleCollisionList = new Rectangle[1];
                                 Rubble.ObstacleCollisionList[0] = Rubble.collisionDefinition;
@@ -830,7 +830,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         //Everytime the player shoots one of their bullets I used this flags to count the times the guardian has been shot,
         //more than 2 shots trigger the end dialogue
-        public override void bulletDamage(Sprite bullet, Sprite parent, int damage,Boolean isProjectille)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage,Boolean isProjectille, BulletMovements.LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage,isProjectille);
             // Shots count only after the battle flag exists, and the count is capped at 4. The
@@ -1051,7 +1051,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 part.DestinationRect.Width = (int)tempX;
                 part.DestinationRect.Height = (int)tempY;
 
-                ScreenManagement.Animators.TextureSpriteAnimator animator = new ScreenManagement.Animators.TextureSpriteAnimator(_spriteHandler, 1);
+                Owlboy.ScreenManagement.Animators.TextureSpriteAnimator animator = new Owlboy.ScreenManagement.Animators.TextureSpriteAnimator(_spriteHandler, 1);
                 // Seven smoke frames, each particle starting on a random one so the cloud does not
                 // animate in step.
                 animator.setAnimationDetails(0, 7, -1, 0, 0.12f);

@@ -169,7 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
     }
 
-    public class RisingBall : ScreenManagement.Animators.SpriteAnimator
+    public class RisingBall : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         private float sinStep;
         private float offsetX;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using GamedevUtility.JsonParsing;
-using Owlboy.GameMovements.Actions;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;

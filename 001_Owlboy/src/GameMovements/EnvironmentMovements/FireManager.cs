@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
-using GamedevUtility.JsonParsing;
 using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.LightMovements;

@@ -1,6 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.JsonParsing;
-using Owlboy.GameMovements.Actions;
 using Owlboy.ScreenManagement.Animators;
 
 namespace Owlboy.GameMovements.EnvironmentMovements

@@ -1,6 +1,7 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;

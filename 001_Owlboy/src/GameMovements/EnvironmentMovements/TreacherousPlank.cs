@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.JsonParsing;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.EffectCreators;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;

@@ -2,6 +2,7 @@ namespace Owlboy.GameMovements.ItemMovements
 {
     using GamedevUtility;
     using Owlboy.GameMovements.BulletMovements;
+    using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
     using Owlboy.GameMovements.EnemyMovements;
     using Owlboy.GameMovements.Movements;
     using Owlboy.ScreenManagement;

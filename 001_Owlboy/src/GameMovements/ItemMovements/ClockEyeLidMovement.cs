@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
+using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements.ItemMovements
 {

@@ -7,6 +7,7 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.GameMovements.EnemyMovements;

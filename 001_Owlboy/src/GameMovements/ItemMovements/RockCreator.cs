@@ -6,7 +6,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.ScreenManagement.FileManagement;
 
 namespace Owlboy.GameMovements.ItemMovements
 {

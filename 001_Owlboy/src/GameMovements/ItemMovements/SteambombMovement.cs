@@ -2,6 +2,7 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

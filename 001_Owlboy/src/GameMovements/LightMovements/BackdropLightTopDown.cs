@@ -4,7 +4,6 @@ using GamedevUtility;
 
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Menus;
 using Owlboy.LightSystem;
 using Owlboy.GameMovements.EffectCreators;
 using Owlboy.GameMovements.Movements;

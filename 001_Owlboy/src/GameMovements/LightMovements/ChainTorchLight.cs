@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.FloraMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;

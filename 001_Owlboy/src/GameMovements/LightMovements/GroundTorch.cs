@@ -3,14 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EventMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.Inventories;
-using GamedevUtility.Shaders;
 using Owlboy.Dialogs;
 using GamedevUtility;
 

@@ -1,15 +1,13 @@
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EventMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.Libraries;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using ArgsParser;
 
 namespace Owlboy.GameMovements.LightMovements
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EventMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.LightMovements;
 using Owlboy.LightSystem.LightSources;

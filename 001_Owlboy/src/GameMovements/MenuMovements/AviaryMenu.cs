@@ -3,14 +3,11 @@ using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.DrawableObjects;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Novelite;
 using Owlboy.ScreenManagement.Animators;
-using GameControllers;
 
 namespace Owlboy.GameMovements.MenuMovements
 {

@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.NativeBinds;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.SpriteClasses;

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.Localization;
-using Owlboy.NativeBinds;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.SpriteClasses;

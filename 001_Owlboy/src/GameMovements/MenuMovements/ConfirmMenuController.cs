@@ -3,7 +3,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Stages._01GrandTree.Areas.Bomboy_Airstrip;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;

@@ -6,8 +6,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.MenuMovements.Achievements;
-using Owlboy.GameMovements.MenuMovements.CampaignSelect;
 using Owlboy.Localization;
 using Owlboy.SavedGames;
 using Owlboy.Screens;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenManagement.Tween;
 using Owlboy.Screens;
 using Steamworks;
 

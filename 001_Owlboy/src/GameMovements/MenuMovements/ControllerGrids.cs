@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.GameMovements.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using Owlboy;
 using Owlboy.GameMovements.MenuMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Localization;
-using Owlboy.MenuLayout;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Screens;
 using GamedevUtility;

@@ -8,14 +8,10 @@ using Owlboy;
 using Owlboy.Screens;
 using GamedevUtility;
 using Owlboy.ScreenManagement;
-using Owlboy.Save;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Controllers;
 using Owlboy.GameMovements.MenuMovements;
 using Microsoft.Xna.Framework.Input;
-using Owlboy.Map;
-using Runtime;
 
 namespace Owlboy.GameMovements.MenuMovements
 {

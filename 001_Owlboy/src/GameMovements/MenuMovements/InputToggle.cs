@@ -9,9 +9,7 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenManagement.Tween;
 using Owlboy.Screens;
-using Owlboy.Screens.OptionScreen;
 using Steamworks;
 
 namespace Owlboy.GameMovements.MenuMovements

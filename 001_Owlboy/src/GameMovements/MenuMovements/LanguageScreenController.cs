@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
-using Owlboy.NativeBinds;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using System;

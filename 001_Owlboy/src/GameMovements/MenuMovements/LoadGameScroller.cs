@@ -1,11 +1,8 @@
 using GamedevUtility;
 using Owlboy.GameMovements.Movements;
-using Owlboy.POIs;
 using Owlboy.SavedGames;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenManagement.Screens;
-using Owlboy.StateMachines;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using System.Linq;

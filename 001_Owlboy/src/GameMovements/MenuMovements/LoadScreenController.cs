@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using System;
 using System.Text;
-using Owlboy.GameMovements.Extensions;
 using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.Movements;

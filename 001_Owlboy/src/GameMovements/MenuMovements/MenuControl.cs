@@ -1,4 +1,3 @@
-using GameControllers;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ namespace Owlboy.GameMovements.MenuMovements
     using Owlboy.GameMovements.Movements;
     using Owlboy.ScreenManagement;
     using Owlboy.ScreenManagement.Animators;
-    using Owlboy.ScreenManagement.Languages;
     using Owlboy.ScreenManagement.Renderers;
     using System;
     using System.Linq;

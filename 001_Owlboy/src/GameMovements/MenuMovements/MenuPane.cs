@@ -5,11 +5,9 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Movements.Levels;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenManagement.Tween;
 using Owlboy.Screens;
 using Steamworks;
 

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamepadInput;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

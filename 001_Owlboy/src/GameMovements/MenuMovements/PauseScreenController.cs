@@ -9,14 +9,10 @@ using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Localization;
 
 using Owlboy.Screens;
-using Owlboy.GameMovements.Renderers;
 using Owlboy.GameMovements.Movements;
 using Owlboy.SavedGames;
 using System.Globalization;
 using GamedevUtility;
-using Owlboy.GameMovements.MenuMovements.Levels;
-using Owlboy.GameMovements.MenuMovements.OptionMovements;
-using Owlboy.GameMovements.MenuMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements.MenuMovements
 {

@@ -8,10 +8,6 @@ using GamedevUtility;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.Map;
-using Owlboy.GameMovements.Controllers;
-using Owlboy.GameMovements.Particles;
-using Owlboy.GameMovements.Effects;
 using Owlboy.GameMovements.Movements;
 
 namespace Owlboy.GameMovements.MenuMovements

@@ -1,5 +1,4 @@
 using Owlboy;
-using static Owlboy.MovableText;
 
 namespace Owlboy.GameMovements.MenuMovements
 {

@@ -14,7 +14,6 @@ using Owlboy.SavedGames;
 using Owlboy.ScreenManagement.SpriteClasses;
 using static GamedevUtility.Utility;
 using static GamedevUtility.Geometry;
-using static Input;
 
 
 namespace Owlboy.GameMovements.MenuMovements
@@ -299,7 +298,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		}
 
 		private void Generate(ScaledSpriteBatch spriteBatch, Sprite parent,
-		                      ScreenManagement.Renderers.TextureSpriteRenderer renderer)
+		                      Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer renderer)
 		{
 			drawnText = displayText;
 			Vector2 textMeasure = MeasureString(displayText);
@@ -328,7 +327,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			}
 		}
 		protected virtual void Draw(ScaledSpriteBatch spriteBatch, Sprite parent,
-		                            ScreenManagement.Renderers.TextureSpriteRenderer renderer)
+		                            Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer renderer)
 		{
 			if(parent.Visible)
 			{

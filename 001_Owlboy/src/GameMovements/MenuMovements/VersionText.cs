@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			self.Visible = true;
 		}
 
-		private void Draw(ScaledSpriteBatch sb, Sprite parent, ScreenManagement.Renderers.TextureSpriteRenderer renderer)
+		private void Draw(ScaledSpriteBatch sb, Sprite parent, Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer renderer)
 		{
 			if (Disabled) { return; }
 

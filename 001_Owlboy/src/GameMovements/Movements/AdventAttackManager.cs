@@ -5,7 +5,6 @@ using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.CollisionResolveMovements;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

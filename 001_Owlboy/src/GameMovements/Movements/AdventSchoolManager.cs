@@ -9,7 +9,7 @@ using System.Linq;
 using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
 using static GamedevUtility.Utility;
-using static Owlboy.ScreenManagement.LevelCreator;
+using static Owlboy.GameMovements.LevelCreator;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,7 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Animating;
-using GamedevUtility.Parsing;
-using GamedevUtility.Rects;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;

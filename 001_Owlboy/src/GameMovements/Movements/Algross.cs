@@ -417,7 +417,7 @@ namespace Owlboy.GameMovements.Movements
         }
 
         public override void bulletDamage(
-            BulletMovement bullet,
+            BulletMovements.BulletMovement bullet,
             Sprite parent,
             int damage,
             bool isProjectile,
@@ -1414,7 +1414,7 @@ namespace Owlboy.GameMovements.Movements
                 }
 
                 public override void bulletDamage(
-                    BulletMovement bullet,
+                    BulletMovements.BulletMovement bullet,
                     Sprite parent,
                     int damage,
                     bool isProjectile,

@@ -1,7 +1,7 @@
 namespace Owlboy.GameMovements.Movements {
 	using GamedevUtility;
-	using ScreenManagement;
-	using ScreenManagement.Animators;
+	using Owlboy.ScreenManagement;
+	using Owlboy.ScreenManagement.Animators;
 
 	/// <summary>
 	/// Asio carrying the Professor; a two-flap take-off then flies him off the top of the level.

@@ -8,7 +8,7 @@ namespace Owlboy.GameMovements.Movements
     /// Loops a sound while the hero is inside any of the rectangles, fading it in at 0.1 per frame
     /// and out at 0.035.
     /// </summary>
-    public class AudioArea : ScreenManagement.Animators.SpriteAnimator
+    public class AudioArea : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         const float MinVolume = -96;
         readonly string soundName;

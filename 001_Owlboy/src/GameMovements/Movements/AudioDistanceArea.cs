@@ -9,7 +9,7 @@ namespace Owlboy.GameMovements.Movements
     /// Moves a probe to the point of the boundary rectangle nearest the hero and sets the volume
     /// from the hero's distance to it.
     /// </summary>
-    public class AudioDistanceArea : ScreenManagement.Animators.SpriteAnimator
+    public class AudioDistanceArea : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         public const float MinVolume = -96;
 

@@ -8,7 +8,7 @@ namespace Owlboy.GameMovements.Movements
     /// Whenever the hero overlaps a rectangle, music is ducked or unducked according to the first
     /// argument.
     /// </summary>
-    public class AudioDuckArea : ScreenManagement.Animators.SpriteAnimator
+    public class AudioDuckArea : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         bool isDuck;
 

@@ -1,5 +1,3 @@
-using Gamek;
-using Gamek.Options;
 using Owlboy.ScreenManagement;
 
 namespace Owlboy.GameMovements.Movements {

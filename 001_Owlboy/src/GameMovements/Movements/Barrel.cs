@@ -1,7 +1,5 @@
 using System;
 using GamedevUtility;
-using GamedevUtility.Graphics;
-using GamedevUtility.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
@@ -58,7 +56,7 @@ namespace Owlboy.GameMovements.Movements
 
         #region Override Methods
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (base.health <= 0)
                 return;

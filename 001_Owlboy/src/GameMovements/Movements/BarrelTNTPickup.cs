@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.GameMovements.LevelMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
@@ -239,7 +238,7 @@ namespace Owlboy.GameMovements.Movements
         }
 
         public BulletCollisionType bulletCollision { get; private set; }
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (bullet != null)
             {

@@ -5,12 +5,10 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.GameMovements.LevelMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Shaders;
-using Owlboy.SpriteManagement;
 
 /// <summary>
 /// Background-only barrel opens and spawns a barrel

@@ -1,9 +1,7 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.Movements2;
 using Owlboy.ScreenManagement.Animators;
-using SpriteMover;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -177,7 +177,7 @@ namespace Owlboy.GameMovements.Movements
 
         public BulletCollisionType bulletCollision { get; private set; }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
             LightweightBullet newBullet = null) {
             var type = bullet.bulletType;
 

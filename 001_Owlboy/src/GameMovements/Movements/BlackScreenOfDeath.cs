@@ -2,7 +2,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Scenes;
 using Microsoft.Xna.Framework;
 
 namespace Owlboy.GameMovements.Movements

@@ -9,7 +9,7 @@ namespace Owlboy.GameMovements.Movements
     /// </summary>
     public class BombGate : SpriteAnimator
     {
-        public BombGate(ScreenManagement.LevelClasses.Level level, TextureSprite self)
+        public BombGate(Level level, TextureSprite self)
             : base(level, self)
         {
             self.CreateAnimations(level, 4, true);
@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.Movements
     /// </summary>
     public class HeroBombGate : BombGate
     {
-        public HeroBombGate(ScreenManagement.LevelClasses.Level level, TextureSprite self) : base(level, self)
+        public HeroBombGate(Level level, TextureSprite self) : base(level, self)
         {
         }
 

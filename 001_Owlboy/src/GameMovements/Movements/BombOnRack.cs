@@ -1,8 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.LevelMovements;
-using Owlboy.GameMovements.Particle_Effects;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;

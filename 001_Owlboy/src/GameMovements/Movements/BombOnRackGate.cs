@@ -10,7 +10,7 @@ namespace Owlboy.GameMovements.Movements
     {
         private BombOnRack currentBomb;
 
-        public BombOnRackGate(ScreenManagement.LevelClasses.Level level, TextureSprite self)
+        public BombOnRackGate(Level level, TextureSprite self)
             : base(level, self)
         {
             self.CreateAnimations(level, 4, true);

@@ -60,7 +60,7 @@ namespace Owlboy.GameMovements.Movements
             self.AddAnimator(shakeMove);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (damage > 0)
                 Explode();

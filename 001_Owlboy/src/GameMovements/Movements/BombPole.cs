@@ -3,7 +3,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
 using Owlboy.ScreenManagement;
-using Gamek.Options;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.ParticleMovements;
 

@@ -1,7 +1,5 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Gamek;
-using Gamek.Options;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -2,8 +2,6 @@ using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
-using Gamek;
-using Gamek.Options;
 using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements.Movements {

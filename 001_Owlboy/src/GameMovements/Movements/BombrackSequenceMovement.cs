@@ -1,8 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Gamek;
-using Gamek.Options;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -1,5 +1,5 @@
 namespace Owlboy.GameMovements.Movements {
-	using ScreenManagement.Animators;
+	using Owlboy.ScreenManagement.Animators;
 
 	/// <summary>
 	/// Crate carrier using Bonacci's animations.

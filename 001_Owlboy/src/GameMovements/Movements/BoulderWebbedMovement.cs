@@ -232,7 +232,7 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 		}
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		BulletType bulletType = bullet.GetBulletType;
 		// flashDelay throttles hits. Each accepted bullet damages the first remaining web, so

@@ -4,7 +4,6 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
-using GameInput;
 
 namespace Owlboy.GameMovements.Movements
 {

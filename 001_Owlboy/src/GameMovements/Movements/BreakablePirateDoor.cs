@@ -120,7 +120,7 @@ public class BreakablePirateDoor : BaseEnemyMovement
 		}
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 		bool flag = !open;

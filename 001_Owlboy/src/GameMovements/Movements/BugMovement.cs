@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GamedevUtility;
-using GamedevUtility.FilterSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;

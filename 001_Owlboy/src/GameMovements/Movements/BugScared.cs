@@ -58,7 +58,7 @@ namespace Owlboy.GameMovements.Movements {
 			base.LoadAdditionalContent();
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
 			level.effects.CreateGreenFlairParticles(self.CenterPos, 3, 8, self.Layer);
 			CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 360f, 3, 8, self.Layer);
 			self.destroy();

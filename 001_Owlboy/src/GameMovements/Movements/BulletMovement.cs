@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using XNAnimation;
 using Owlboy.GameMovements.EnemyMovements;
-using XNAnimation.Effects;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Structures;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 namespace Owlboy.GameMovements.Movements

@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.Movements
 			base.LoadAdditionalContent();
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			// Only the idle animation reacts, so a burning vine ignores further hits.
 			if (self.Animator.CurrentAnimation == 0)

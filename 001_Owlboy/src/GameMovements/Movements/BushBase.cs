@@ -58,7 +58,7 @@ namespace Owlboy.GameMovements.Movements
             private set;
         }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // A new hit restarts the shake only after the current shake has dropped below 1.5.
             if (bullet != null && shakeMove.ShakeX() < 1.5f)
@@ -122,7 +122,7 @@ namespace Owlboy.GameMovements.Movements
             private set;
         }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Hits are ignored while the bush is already shaking, so leaves drop at most once per
             // shake.

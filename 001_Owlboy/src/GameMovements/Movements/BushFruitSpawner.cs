@@ -244,7 +244,7 @@ namespace Owlboy.GameMovements.Movements
 
         public BulletCollisionType bulletCollision { get; private set; }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if(bullet != null){
                 // Any bullet knocks the fruit up and away from the shooter at speed 0.5. The 270

@@ -4,7 +4,6 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.BufferedRendering;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Shaders;
 using System;
@@ -116,9 +115,9 @@ namespace Owlboy.GameMovements.Movements
                     {
                         foreach (SpriteAnimator anim in s.SpriteAnimators)
                         {
-                            if (anim is BulletMovement)
+                            if (anim is BulletMovements.BulletMovement)
                             {
-                                aimedAngle = ((BulletMovement)anim).Angle;
+                                aimedAngle = ((BulletMovements.BulletMovement)anim).Angle;
                             }
                         }
 					    bulletCollided = true;

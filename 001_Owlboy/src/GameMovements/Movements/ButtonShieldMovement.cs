@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.Movements
             fadeDelay = 0;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
 			// Only a hero spin attack breaks the shield; any other bullet is reflected with a
 			// shake.

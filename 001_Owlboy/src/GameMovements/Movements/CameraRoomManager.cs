@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.ScreenSystem;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -3,7 +3,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenSystem;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,10 +1,7 @@
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.RenderParameters;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Effects;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.SpawnObjects;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
-using SpriteMover;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -4,7 +4,6 @@ using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.SavedGames;
-using Owlboy.ScreenSystem;
 
 namespace Owlboy.GameMovements.Movements
 {

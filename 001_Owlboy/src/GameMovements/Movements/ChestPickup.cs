@@ -282,7 +282,7 @@ namespace Owlboy.GameMovements.Movements
             return sprite;
         }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) //override from IShootable
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) //override from IShootable
         {
             //does nothing, dont even bother
         }

@@ -1,7 +1,7 @@
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.CutsceneMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements.Movements

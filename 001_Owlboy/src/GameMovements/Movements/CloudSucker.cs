@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using GamedevUtility;
-using GamedevUtility.Parsing;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -36,7 +36,7 @@ namespace Owlboy.GameMovements.Movements
 			level.AddToEnemyList(self);
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			//inherited code
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);

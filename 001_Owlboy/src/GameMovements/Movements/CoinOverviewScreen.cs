@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.Rooms;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;

@@ -8,9 +8,7 @@ using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Screens;
 using Owlboy.GameEvents;
 using Owlboy.SavedGames;
-using Owlboy.GameCollisions;
-using Owlboy.GameCollisions.CollisionDetectors;
-using Owlboy.GameMovements.GunnerInteractions;
+using Owlboy.ScreenManagement;
 
 namespace Owlboy.GameMovements.Movements
 {

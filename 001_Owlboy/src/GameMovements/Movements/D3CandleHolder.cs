@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.Movements
 
         public bool IgnoreAim => true;
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             
         }

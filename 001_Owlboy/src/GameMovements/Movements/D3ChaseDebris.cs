@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
+using Owlboy.GameMovements.NPCMovements;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EnvironAnimations;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -137,7 +137,7 @@ namespace Owlboy.GameMovements.Movements
 
 			return base.HurtEnemy(damage, action, otherMovement);
 		}
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			bool bullet_is_not_a_shotgun_blast = !(bullet.bulletType == BulletType.AlphonseShotgunBlast);
 			// Thrown projectiles other than the shotgun blast only hurt objects flagged as

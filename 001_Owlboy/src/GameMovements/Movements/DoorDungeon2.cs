@@ -64,7 +64,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			// Bullets reflect only at closePart2 frame 3, when the bars are fully down; otherwise
 			// they pass through.

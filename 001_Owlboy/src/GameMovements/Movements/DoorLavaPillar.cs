@@ -1,4 +1,3 @@
-using Owlboy.GameMovements.Movements.TextureSpriteMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

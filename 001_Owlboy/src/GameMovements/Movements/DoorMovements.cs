@@ -14,9 +14,9 @@ namespace Owlboy.GameMovements.Movements
 		public string targetMapName;
 		public int targetX;
 		public int targetY;
-		public ScreenManagement.Transitions transition;
+		public Owlboy.ScreenManagement.Transitions transition;
 
-		public DoorTarget(string targetMapName, int targetX, int targetY, ScreenManagement.Transitions transition)
+		public DoorTarget(string targetMapName, int targetX, int targetY, Owlboy.ScreenManagement.Transitions transition)
 		{
 			this.targetMapName = targetMapName;
 			this.targetX = targetX;
@@ -29,9 +29,9 @@ namespace Owlboy.GameMovements.Movements
 	/// Shared exit logic for doors. Every door registers in level.allDoors under its sprite ID, so
 	/// IDs must be unique.
 	/// </summary>
-	internal abstract class BaseDoor : ScreenManagement.Animators.SpriteAnimator
+	internal abstract class BaseDoor : Owlboy.ScreenManagement.Animators.SpriteAnimator
 	{
-		readonly ScreenManagement.GameScreen currentScreen;
+		readonly Owlboy.ScreenManagement.GameScreen currentScreen;
 		/// <summary>
 		/// This stays null until a gunner is blocked. Blocked gunners are left behind instead of
 		/// following the hero through the door.
@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.Movements
 		readonly int targetX;
 		readonly int targetY;
 		readonly string targetMapName;
-		readonly ScreenManagement.Transitions transition;
+		readonly Owlboy.ScreenManagement.Transitions transition;
 		protected bool stopAllSounds;
 		private readonly string openDoorEvent = "enterStandardCheckDoor";
 		private bool openedDoor;

@@ -3,7 +3,6 @@ using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Movements.TextureSpriteMovements;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -5,13 +5,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.GameMovements.NpcMovements;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
-using GameInput;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -5,7 +5,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
-using GameInput;
 
 namespace Owlboy.GameMovements.Movements
 {

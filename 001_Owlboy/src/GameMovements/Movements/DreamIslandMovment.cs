@@ -5,7 +5,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using GamedevUtility;
-using GameInput;
 
 namespace Owlboy.GameMovements.Movements
 {

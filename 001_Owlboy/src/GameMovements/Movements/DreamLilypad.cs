@@ -62,7 +62,7 @@ namespace Owlboy.GameMovements.Movements
         Vector2 pos;
         Vector2 velocity;
 
-        ScreenManagement.Pool<ReuseSprite> pool;
+        Owlboy.ScreenManagement.Pool<ReuseSprite> pool;
 
         public DreamRockFrontPiece(Level level, TextureSprite self) : base(level, self)
         {

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GameInput;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ParticleMovements;

@@ -122,7 +122,7 @@ namespace Owlboy.GameMovements.Movements
 			base.Update(parent);
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			if (!isBurning)
 			{

@@ -1,4 +1,3 @@
-using Owlboy.I18N;
 using System;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
@@ -100,7 +99,7 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
         }
         
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Seven hits are needed, and the lighter bullet type never counts as one.
             if (this.hp > 0 && bullet.bulletType != BulletType.AlphonseLighter)

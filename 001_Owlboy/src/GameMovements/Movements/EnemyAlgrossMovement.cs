@@ -213,7 +213,7 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Only explosives with explosiveDamage of 10 or more crack the shell. Weaker
             // explosives are absorbed, and every other bullet bounces off. The health > 0 check

@@ -3,12 +3,9 @@ using System.Linq;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.GameMovements.ObstacleMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
-using Owlboy.GameMovements.EnemyMovements.EnemyTortoise;
-using Owlboy.GameMovements.Data;
 using Owlboy;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -192,7 +189,7 @@ namespace Owlboy.GameMovements.Movements
 			isBattleStarted = b;
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			if (this.health > 0)
 			{
@@ -691,7 +688,7 @@ namespace Owlboy.GameMovements.Movements
 			health = 1;
 			HPBar.SetHealth(health);
 			isFlying = true;
-			bulletDamage(new BulletMovement(level, self, 100, 1, 0, 0), self, 20, false);
+			bulletDamage(new BulletMovements.BulletMovement(level, self, 100, 1, 0, 0), self, 20, false);
 		}
 
 		public void Shake()

@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.Movements
 
             public bool Burned { get; private set; }
             public Point BulletPos { get; private set; }
-            public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
             {
                 base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
                 // Only these two bullet types set it alight; the first matching hit position is
@@ -424,7 +424,7 @@ namespace Owlboy.GameMovements.Movements
             args.GetMaybe<int>("hidepointsBefore");
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
             LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);

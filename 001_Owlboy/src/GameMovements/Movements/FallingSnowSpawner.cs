@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.HudMovements.FirstPhaseCompleteMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.UtilityWarehouse;
 
 namespace Owlboy.GameMovements.Movements
 {

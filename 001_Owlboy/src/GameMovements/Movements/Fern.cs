@@ -49,7 +49,7 @@ namespace Owlboy.GameMovements.Movements
             base.Update(parent);
         }
         public BulletCollisionType bulletCollision { get; private set; }
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // A hit with no bullet is ignored, and only GeddyBullet does damage.
             if (bullet == null)

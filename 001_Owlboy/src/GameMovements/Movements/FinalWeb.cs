@@ -4,7 +4,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Story;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace Owlboy.GameMovements.Movements {

@@ -4,7 +4,6 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.LightMovements;
-using Gamek;
 using Owlboy.LightSystem.LightSources;
 
 namespace Owlboy.GameMovements.Movements {

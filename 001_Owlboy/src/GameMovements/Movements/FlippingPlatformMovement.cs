@@ -148,10 +148,10 @@ namespace Owlboy.GameMovements.Movements
 
         private void HitByBulletEffect(Sprite bullet)
         {
-            Option<BulletMovement> regularBullet = bullet.TryGetAnimator<BulletMovement>();
+            Option<BulletMovements.BulletMovement> regularBullet = bullet.TryGetAnimator<BulletMovements.BulletMovement>();
             Option<LightweightBullet> lightweightBullet = bullet.TryGetAnimator<LightweightBullet>();
             // The lightweight bullet is tried first; the regular animator is used otherwise.
-            BulletMovement bulletMovement = lightweightBullet.HasValue ? lightweightBullet.Value.AsBulletMovement : regularBullet.Value;
+            BulletMovements.BulletMovement bulletMovement = lightweightBullet.HasValue ? lightweightBullet.Value.AsBulletMovement : regularBullet.Value;
 
             float angle = bulletMovement.Angle;
             int damage = bulletMovement.fireDamage;

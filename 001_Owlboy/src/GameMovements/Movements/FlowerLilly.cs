@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements.Movements {
         }
 
         public BulletCollisionType bulletCollision { get; private set; }
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             bulletCollision = BulletCollisionType.Nothing;
             // Only an idle flower can be cut, and only by a non-projectile Geddy bullet; bullets

@@ -304,7 +304,7 @@ namespace Owlboy.GameMovements.Movements {
         }
 
         public BulletCollisionType bulletCollision { get; private set; }
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             if (bullet != null && CanBeShot) {
                 // Lighter bullets pass through and keep the previous collision result.
                 if (bullet.GetBulletType == BulletType.AlphonseLighter) return;

@@ -272,7 +272,7 @@ namespace Owlboy.GameMovements.Movements
         /// Only real bullets that are not projectiles do damage. The lighter bullet passes through,
         /// and everything else does nothing.
         /// </summary>
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (bullet != null && !isProjectile) {
                 if(bullet.GetBulletType != BulletType.AlphonseLighter) {

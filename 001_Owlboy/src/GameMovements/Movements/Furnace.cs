@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.Map;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;

@@ -1,6 +1,6 @@
 namespace Owlboy.GameMovements.NPCMovements
 {
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Hides the sprite, then shows it once after the given number of updates.

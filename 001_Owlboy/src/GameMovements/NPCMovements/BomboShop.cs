@@ -6,7 +6,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.PlayerMovements;
   using Microsoft.Xna.Framework;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Shop menu that shows three chosen item icons plus a leave button in the GUI layer.

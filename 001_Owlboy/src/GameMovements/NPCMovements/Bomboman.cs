@@ -5,7 +5,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.EnemyMovements;
   using Microsoft.Xna.Framework;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Drumming character that can play a fixed timed sequence of drum hits after StartSong.

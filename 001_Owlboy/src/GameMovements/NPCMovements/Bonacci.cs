@@ -5,7 +5,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GamedevUtility;
   using Microsoft.Xna.Framework;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Companion that can jump in an arc, fly up to a target height and land.

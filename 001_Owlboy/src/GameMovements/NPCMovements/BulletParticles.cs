@@ -28,7 +28,7 @@ namespace Owlboy.GameMovements.NPCMovements
 
         private readonly TextureSpriteAnimator[] anims;
 
-        private readonly BulletMovement[] bulletMov;
+        private readonly BulletMovements.BulletMovement[] bulletMov;
 
         /// <summary>
         /// Stays null when fadeOutSpeed is not positive; every use checks for null first.
@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.NPCMovements
         /// maxParticles fixes the capacity for the pool's lifetime. When every particle is in use,
         /// further CreateNewParticle calls do nothing.
         /// </summary>
-        public BulletParticles(SpriteHandler sprites, SpriteList currentLayer, int maxParticles, string texName, int width, int height, int animNum, int numFrames, int loops, int repeatFrame, float animSpeed, float alpha, int lifeSpan, int damage, SortedList<string, Sprite> enemList, ScreenManagement.Tile[,] collisionMap, SortedList<string, Sprite> bulletList, Rectangle colRect, float fadeOutSpeed, bool sendToFont, bool destroyAfterAnimation, bool isEnemy, bool isBullet, int heroDamage, bool alwaysCollide, bool invulnerableToPunch, string damageSoundEffect, float deceleration, float acceleration) : base(sprites)
+        public BulletParticles(SpriteHandler sprites, SpriteList currentLayer, int maxParticles, string texName, int width, int height, int animNum, int numFrames, int loops, int repeatFrame, float animSpeed, float alpha, int lifeSpan, int damage, SortedList<string, Sprite> enemList, Tile[,] collisionMap, SortedList<string, Sprite> bulletList, Rectangle colRect, float fadeOutSpeed, bool sendToFont, bool destroyAfterAnimation, bool isEnemy, bool isBullet, int heroDamage, bool alwaysCollide, bool invulnerableToPunch, string damageSoundEffect, float deceleration, float acceleration) : base(sprites)
         {
             this.currentLayer = currentLayer;
             this.lifeSpan = lifeSpan;
@@ -65,7 +65,7 @@ namespace Owlboy.GameMovements.NPCMovements
             this.allParticles = new TextureSprite[maxParticles];
             this.freeParticles = new Queue<TextureSprite>(maxParticles);
             this.anims = new TextureSpriteAnimator[maxParticles];
-            this.bulletMov = new BulletMovement[maxParticles];
+            this.bulletMov = new BulletMovements.BulletMovement[maxParticles];
             if (fadeOutSpeed > 0)
             {
                 this.fadeOut = new FadeOutAndDestroy[maxParticles];
@@ -91,7 +91,7 @@ namespace Owlboy.GameMovements.NPCMovements
                 this.allParticles[counter].AddAnimator(this.anims[counter]);
                 // Speed and angle start at zero; CreateNewParticle sets the real values each time
                 // the particle is reused.
-                this.bulletMov[counter] = new BulletMovement(sprites, enemList, lifeSpan, damage, 0f, 0f, this.allParticles[counter], collisionMap);
+                this.bulletMov[counter] = new BulletMovements.BulletMovement(sprites, enemList, lifeSpan, damage, 0f, 0f, this.allParticles[counter], collisionMap);
                 this.bulletMov[counter].Acceleration = acceleration;
                 this.allParticles[counter].AddAnimator(this.bulletMov[counter]);
                 if (fadeOutSpeed > 0)
@@ -240,7 +240,7 @@ namespace Owlboy.GameMovements.NPCMovements
                         }
                     }
 
-                    BulletMovement movement = a as BulletMovement;
+                    BulletMovements.BulletMovement movement = a as BulletMovements.BulletMovement;
                     if (movement != null)
                     {
                         movement.LifeSpan = customLifeTime;
@@ -296,7 +296,7 @@ namespace Owlboy.GameMovements.NPCMovements
                         }
                     }
 
-                    BulletMovement movement = a as BulletMovement;
+                    BulletMovements.BulletMovement movement = a as BulletMovements.BulletMovement;
                     if (movement != null)
                     {
                         movement.LifeSpan = customLifeTime;

@@ -175,7 +175,7 @@ public abstract class ChestBase : PulleyObject, ICoinSpawner
     }
 
     public BulletCollisionType bulletCollision { get; private set; }
-    public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+    public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
         LightweightBullet newBullet = null)
     {
         // Only companion bullets and the hero's spin attack make the chest react; nothing here

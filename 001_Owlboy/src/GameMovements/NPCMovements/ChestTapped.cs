@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Obstacles;
 using Owlboy.Shaders;
 
 namespace Owlboy.GameMovements.NPCMovements

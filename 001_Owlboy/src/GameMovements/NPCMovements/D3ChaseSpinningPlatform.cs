@@ -9,7 +9,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenManagement.SpriteAnims;
 
 namespace Owlboy.GameMovements.NPCMovements
 {

@@ -2,7 +2,7 @@ namespace Owlboy.GameMovements.NPCMovements
 {
   using Microsoft.Xna.Framework;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Drawn as a single still frame instead of the animated drummer.

@@ -1,5 +1,4 @@
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.SpawnObjects;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

@@ -9,7 +9,7 @@ using Owlboy.GameMovements;
 
 namespace Owlboy.GameMovements.NPCMovements
 {
-	public class FloatyPlatformBack : SpriteAnimator, ScreenManagement.SpriteClasses.ISpriteWatcher
+	public class FloatyPlatformBack : SpriteAnimator, Owlboy.ScreenManagement.SpriteClasses.ISpriteWatcher
 	{
 		string platformId;
 		string platfromVisibleId;

@@ -1315,7 +1315,7 @@ namespace Owlboy.GameMovements.NPCMovements
 			{
 				bulletSpeed += 1f;
 			}
-			BulletMovement animator = new BulletMovement(level, level.enemyList, 300, 1, bulletSpeed, shotAngle + Utility.ToRadians(5 - Utility.Randomize(10)), textureSprite, level.collisions);
+			BulletMovements.BulletMovement animator = new BulletMovements.BulletMovement(level, level.enemyList, 300, 1, bulletSpeed, shotAngle + Utility.ToRadians(5 - Utility.Randomize(10)), textureSprite, level.collisions);
 			textureSprite.AddAnimator(animator);
 			animator.DoActualDestroy = true;
 			animator.willCreateEffect = false;
@@ -1353,7 +1353,7 @@ namespace Owlboy.GameMovements.NPCMovements
 			}
 			// The napalm variant does 5 fire damage instead of 1, has no angle scatter, and is
 			// added to the sprite layer explicitly.
-			BulletMovement bulletMovement = new BulletMovement(level, level.enemyList, 300, 5, bulletSpeed, shotAngle, textureSprite, level.collisions);
+			BulletMovements.BulletMovement bulletMovement = new BulletMovements.BulletMovement(level, level.enemyList, 300, 5, bulletSpeed, shotAngle, textureSprite, level.collisions);
 			textureSprite.AddAnimator(bulletMovement);
 			bulletMovement.DoActualDestroy = true;
 			bulletMovement.willCreateEffect = false;

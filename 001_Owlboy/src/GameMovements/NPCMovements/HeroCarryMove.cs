@@ -1,6 +1,5 @@
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.Projectiles;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;

@@ -1,11 +1,9 @@
 using GamedevUtility;
 using Steamworks;
-using Owlboy.GameMovements.Attacks;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.Projectiles;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement;

@@ -1,9 +1,7 @@
 using GamedevUtility;
-using Owlboy.GameMovements.Attacks;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.Projectiles;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement;

@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.PlayerMovements;
   using Movements;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Carry move that keeps the hero attached to a pulley object and lifts it one pull at a time

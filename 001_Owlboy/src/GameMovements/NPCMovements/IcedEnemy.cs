@@ -5,8 +5,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Color = Microsoft.Xna.Framework.Color;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.EventManagers;
-using Owlboy.ScreenManagement.Particulars;
 
 namespace Owlboy.GameMovements.NPCMovements {
 	/// <summary>

@@ -8,7 +8,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.Settings;
 using Owlboy.Shaders;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.DialogueUtils;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;

@@ -1,17 +1,14 @@
 using System;
 using System.Linq;
 using GamedevUtility;
-using GamedevUtility.LevelTriggers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using OwlEditor.Data.Scenes.Sprites;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Source.Videogame;
 
 namespace Owlboy.GameMovements.NPCMovements
 {

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Animators.SoundAnimations;
 using Microsoft.Xna.Framework;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.Movements;

@@ -11,7 +11,7 @@ namespace Owlboy.GameMovements.NPCMovements
     /// Starts an event once the hero rises above height y, optionally only while standing, and
     /// turns itself off once the flag for that event is 1.
     /// </summary>
-    public class PlayerAboveYChecker : ScreenManagement.Animators.SpriteAnimator
+    public class PlayerAboveYChecker : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         Sprite hero;
         GameEventHandler gameEvents;

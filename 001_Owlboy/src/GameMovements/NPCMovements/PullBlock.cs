@@ -4,7 +4,6 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Obstacles;
 
 
 namespace Owlboy.GameMovements.NPCMovements
@@ -78,7 +77,7 @@ namespace Owlboy.GameMovements.NPCMovements
         #region IShootable
         public BulletCollisionType bulletCollision { get; private set; }
         public void bulletDamage(
-            BulletMovement bullet, 
+            BulletMovements.BulletMovement bullet, 
             Sprite parent, 
             int damage, 
             bool isProjectile, 

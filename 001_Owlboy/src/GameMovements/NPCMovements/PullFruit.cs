@@ -1,6 +1,5 @@
 using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.MapMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 

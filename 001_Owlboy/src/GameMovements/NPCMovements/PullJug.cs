@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.GameMovements.MapMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 
@@ -80,7 +79,7 @@ namespace Owlboy.GameMovements.NPCMovements
 
         #region IShootable
         public BulletCollisionType bulletCollision { get; private set; }
-        public void bulletDamage(BulletMovement bullet, 
+        public void bulletDamage(BulletMovements.BulletMovement bullet, 
             Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (bullet != null && bullet.bulletType == BulletType.AlphonseLighter) return;

@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.ItemMovements;
   using GameMovements.Movements;
   using ScreenManagement;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
   using Shaders;
   using Microsoft.Xna.Framework;
 

@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameEvents;
   using Microsoft.Xna.Framework;
   using Movements;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Grapple point with no grapple position and no intersect action; subclasses override these.

@@ -5,7 +5,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GamedevUtility;
   using GameEvents;
   using Movements;
-  using ScreenManagement.Animators;
+  using Owlboy.ScreenManagement.Animators;
 
   /// <summary>
   /// Marks the sprite's defined rectangles as areas to be excluded from webbing.

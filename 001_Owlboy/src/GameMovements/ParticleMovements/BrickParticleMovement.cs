@@ -6,7 +6,7 @@ namespace Owlboy.GameMovements.ParticleMovements
     /// <summary>
     /// A brick that moves sideways and spins until gravity reports ground contact, then fades.
     /// </summary>
-    public class BrickParticleMovement : ScreenManagement.Animators.SpriteAnimator
+    public class BrickParticleMovement : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         Gravity gravity;
         float horizontalSpeed;

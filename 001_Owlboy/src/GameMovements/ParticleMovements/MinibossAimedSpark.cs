@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 
 using Owlboy.GameMovements.EnemyMovements;
 
-using Owlboy.GameMovements.Gutils;
 using Owlboy.GameMovements.Movements;
 
 using Owlboy.ScreenManagement;

@@ -3,11 +3,11 @@ using System.Linq;
 using GamedevUtility;
 
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
-using rat;
 
 using static Owlboy.GameMovements.BulletMovements.BulletMovement;
 

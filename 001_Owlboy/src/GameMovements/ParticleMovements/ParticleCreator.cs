@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.GameMovements.Gutils;
 
 namespace Owlboy.GameMovements.ParticleMovements
 {

@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Solids;
 
 namespace Owlboy.GameMovements.ParticleMovements
 {

@@ -10,7 +10,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Animators.Events;
 using Owlboy.Screens;
 
 namespace Owlboy.GameMovements.PlayerMovements

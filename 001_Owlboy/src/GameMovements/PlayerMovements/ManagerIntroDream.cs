@@ -6,8 +6,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.Misc;
-using Owlboy.ScreenManagement.GameEvents;
 using Owlboy.Screens;
 
 namespace Owlboy.GameMovements.PlayerMovements

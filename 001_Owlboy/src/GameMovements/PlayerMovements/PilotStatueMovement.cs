@@ -12,7 +12,7 @@ namespace Owlboy.GameMovements.PlayerMovements
     using Owlboy.ScreenManagement.Animators;
 
     using Animators = Owlboy.ScreenManagement.Animators;
-    using SpriteClasses = ScreenManagement.SpriteClasses;
+    using SpriteClasses = Owlboy.ScreenManagement.SpriteClasses;
     using Owlboy.Shaders;
     using Owlboy.GameMovements.BulletMovements;
 

@@ -16,6 +16,7 @@ using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.LightMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.NPCMovements;
 
 namespace Owlboy.GameMovements.PlayerMovements {

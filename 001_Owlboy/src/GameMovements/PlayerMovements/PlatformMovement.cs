@@ -9,6 +9,7 @@ using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Screens;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.NPCMovements;

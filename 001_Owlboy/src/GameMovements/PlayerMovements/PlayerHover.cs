@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.PlayerMovements
     using Owlboy.GameMovements.Movements;
     using Owlboy.ScreenManagement;
     using Owlboy.ScreenManagement.Animators;
-    using ScreenManagement.SpriteClasses;
+    using Owlboy.ScreenManagement.SpriteClasses;
 
     /// <summary>
     /// Holds the player in the air while active: gravity pull is disabled and any vertical force is

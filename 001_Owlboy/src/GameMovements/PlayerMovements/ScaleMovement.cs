@@ -1,7 +1,7 @@
 using Owlboy.ScreenManagement;
 
 namespace Owlboy.GameMovements.PlayerMovements {
-    public class ScaleMovement : ScreenManagement.Animators.SpriteAnimator {
+    public class ScaleMovement : Owlboy.ScreenManagement.Animators.SpriteAnimator {
         private float scale;
         private float scalePerStep;
 

@@ -1,6 +1,5 @@
 using Owlboy.GameMovements;
 using Owlboy.LightMovements;
-using Owlboy.ParticleSystem.Movement;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
