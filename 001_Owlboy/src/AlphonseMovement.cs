@@ -61,7 +61,7 @@ namespace Owlboy
 
         private Status status;
 
-        private CrashedPirateShipMovement pirateShipCrash;
+        private GameMovements.CrashedPirateShipMovement pirateShipCrash;
 
         private PirateLid pirateLid;
 
@@ -119,7 +119,7 @@ namespace Owlboy
 
             if (level.npcList.ContainsKey("CrashedPirateShip"))
             {
-                pirateShipCrash = level.npcList["CrashedPirateShip"].MustGetAnimator<CrashedPirateShipMovement>();
+                pirateShipCrash = level.npcList["CrashedPirateShip"].MustGetAnimator<GameMovements.CrashedPirateShipMovement>();
                 pirateLid = level.npcList["PirateLid"].MustGetAnimator<PirateLid>();
             }
 

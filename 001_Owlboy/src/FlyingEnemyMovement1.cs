@@ -9,7 +9,7 @@ using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.Shaders;
-using Owlboy.GameMovements.NpcMovements;
+using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;

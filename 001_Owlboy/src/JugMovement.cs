@@ -510,6 +510,8 @@ namespace Owlboy
                     }
                 }
 
+                public bool IsSubmerged { get; set; }
+
                 /// <summary>
                 /// Submerging fills an empty jug and returns true only when it actually filled. A
                 /// jug already marked for deletion is ignored.

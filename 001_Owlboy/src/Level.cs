@@ -22,7 +22,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Emotes;
 using Owlboy.SavedGames;
 
 namespace Owlboy {

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Levels.LevelElements;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
 
@@ -67,7 +66,7 @@ namespace Owlboy
         /// <summary>
         /// Left empty so bullets never reduce this enemy's health.
         /// </summary>
-        public override void bulletDamage(Sprite bullet, Sprite parent, int damage, bool isProjectille)
+        public override void bulletDamage(GameMovements.BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectille, GameMovements.BulletMovements.LightweightBullet newBullet = null)
         {
         }
 

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using SDL2;
-using GCNetworking;
 using Owlboy.ScreenManagement;
-using Owlboy.FNAExtensions;
 
 namespace Owlboy
 {

@@ -5,13 +5,11 @@ using System.Collections.Generic;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.ScreenManagement.Controller;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.SpriteClasses;
 using System.Linq;
 using GamedevUtility;
-using Owlboy.ScreenManagement.Layers;
 
 
 #endregion

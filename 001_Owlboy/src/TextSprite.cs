@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Owlboy.Helpers;
 using Owlboy.ScreenManagement.Renderers;
 
 namespace Owlboy

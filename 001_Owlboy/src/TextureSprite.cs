@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using GamedevUtility;
-using GamedevUtility.Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements;

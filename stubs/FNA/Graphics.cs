@@ -106,6 +106,11 @@ namespace Microsoft.Xna.Framework.Graphics
         public DisplayMode CurrentDisplayMode { get { return new DisplayMode(1920, 1080); } }
     }
 
+    public interface IGraphicsDeviceService
+    {
+        GraphicsDevice GraphicsDevice { get; }
+    }
+
     public class GraphicsDevice
     {
         private RenderTargetBinding[] renderTargets = new RenderTargetBinding[0];

@@ -20,7 +20,7 @@ namespace Microsoft.Xna.Framework
         }
     }
 
-    public class GraphicsDeviceManager
+    public class GraphicsDeviceManager : IGraphicsDeviceService
     {
         private readonly Game game;
 
@@ -36,6 +36,7 @@ namespace Microsoft.Xna.Framework
         {
             this.game = game;
             game.graphicsDeviceManager = this;
+            game.Services.AddService(typeof(IGraphicsDeviceService), this);
             PreferredBackBufferWidth = 800;
             PreferredBackBufferHeight = 480;
         }

@@ -1645,7 +1645,7 @@ namespace Owlboy.GameMovements {
 			if(GameInfo.levelName != "dungeon2_lava") {
 				t.Visible = false;
 			}
-			PirateMovement pirMove = new PirateMovement(buildingLevel, t);
+			EnemyMovements.PirateMovement pirMove = new EnemyMovements.PirateMovement(buildingLevel, t);
 			t.AddAnimator(pirMove);
 		}
 		#region Turrets

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.Audio;
 using GamedevUtility;
-using Owlboy.Settings;
 using Microsoft.Xna.Framework;
 
 namespace Owlboy.ScreenManagement

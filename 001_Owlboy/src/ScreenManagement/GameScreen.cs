@@ -86,6 +86,9 @@ namespace Owlboy.ScreenManagement
 
         public bool IsExiting { get; protected set; }
 
+        // Set by FakeExitScreen: the screen fades out but stays in the manager.
+        private bool fakeExiting;
+
         /// <summary>
         /// The manager skips disabled screens in its update.
         /// </summary>
@@ -145,10 +148,10 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public virtual void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            if (IsExiting)
+            if (IsExiting || fakeExiting)
             {
                 ScreenState = ScreenState.TransitionOff;
-                if (!UpdateTransition(gameTime, TransitionOffTime, 1))
+                if (!UpdateTransition(gameTime, TransitionOffTime, 1) && IsExiting)
                 {
                     Close();
                 }
@@ -202,6 +205,14 @@ namespace Owlboy.ScreenManagement
         public void ExitScreen()
         {
             IsExiting = true;
+        }
+
+        /// <summary>
+        /// Plays the exit transition but keeps the screen in the manager.
+        /// </summary>
+        public void FakeExitScreen()
+        {
+            fakeExiting = true;
         }
     }
 }

@@ -1,5 +1,4 @@
 using Owlboy.GameMovements.Movements;
-using Owlboy.Settings;
 using Microsoft.Xna.Framework;
 
 namespace Owlboy.ScreenManagement

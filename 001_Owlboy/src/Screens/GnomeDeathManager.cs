@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.EnemyMovements.Enemies;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;

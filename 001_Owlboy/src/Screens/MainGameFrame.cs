@@ -11,8 +11,6 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement;
-using Owlboy.GameMovements.Level;
-using Owlboy.GameMovements.Level.InterLevelCommunication;
 using GamedevUtility;
 
 namespace Owlboy.Screens

@@ -10,7 +10,6 @@ using Owlboy.GameMovements.MenuMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.InventoryMovements;
 
 namespace Owlboy.Screens
 {

@@ -98,7 +98,7 @@ namespace Owlboy.Screens
 
             SpeechBubbleSprite t1 = new SpeechBubbleSprite("speechBubble", "SpriteFont3");
 
-            if (!MainGameFrame.NorwegianLanguage)
+            if (!GameInfo.NorwegianLanguage)
                 t1.displayText = "Quit";
             else
                 t1.displayText = "Avslutt";
@@ -125,7 +125,7 @@ namespace Owlboy.Screens
             t1.SpriteAnimators.Add(t1m);
 
             SpeechBubbleSprite t2 = new SpeechBubbleSprite("speechBubble", "SpriteFont3");
-            if (!MainGameFrame.NorwegianLanguage)
+            if (!GameInfo.NorwegianLanguage)
                 t2.displayText = "Continue";
             else
                 t2.displayText = "Fortsett";

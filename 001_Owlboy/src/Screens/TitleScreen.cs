@@ -5,7 +5,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements;
-using Owlboy.GameMovements.Collisions;
 using Owlboy.SavedGames;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.MenuMovements;
@@ -17,8 +16,6 @@ using Microsoft.Xna.Framework.Content;
 using Owlboy.GameMovements.PlayerMovements;
 using GamedevUtility;
 using System.Threading;
-using Owlboy.GameMovements.Collisions.CollisionObjects;
-using Owlboy.GameMovements.Levels;
 
 
 namespace Owlboy.Screens

@@ -100,7 +100,7 @@ namespace Owlboy.Screens
                 return;
 
             // only left clicks
-            if(me.Button == MouseButton.LeftButton)
+            if(me.Button == MouseButton.Left)
             {
                 var mousePos = me.Position;
                 int mouseX = mousePos.X, mouseY = mousePos.Y;

@@ -8,7 +8,6 @@ using GamedevUtility;
 
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Screens;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.Movements;
 

@@ -12,6 +12,7 @@ using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
+using static GamedevUtility.PositionStructExtensions;
 using static GamedevUtility.Utility;
 using static GamedevUtility.Geometry;
 using static Owlboy.ScreenManagement.AudioManager;

@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements.ArmMonsterParts;
 using Owlboy.GameMovements.EnvironmentMovements;
+using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -123,7 +123,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
 				if (Owlboy.ScreenManagement.Input.mouseControl)
 				{
-					Rectangle mouser = new Rectangle((int)Owlboy.ScreenManagement.Input.adjustedMousePos.X, (int)ScreenManagement.Input.adjustedMousePos.Y, 1, 1);
+					Rectangle mouser = new Rectangle((int)Input.adjustedMousePos.X, (int)Input.adjustedMousePos.Y, 1, 1);
 
 					for (int i = 0; i < numIcons; i++)
 					{

@@ -150,7 +150,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			self.SetDestinationRectBounds(self.Width, self.Height);
 			self.SetOrigin(0, 0);
 
-			var gensr = new ScreenManagement.Renderers.GeneratedSpriteRenderer(_spriteHandler, self, (int)size.X + 2, (int)size.Y + 2);
+			var gensr = new Owlboy.ScreenManagement.Renderers.GeneratedSpriteRenderer(_spriteHandler, self, (int)size.X + 2, (int)size.Y + 2);
 			gensr.GenerateFunction = Generate;
 			gensr.DrawFunction = Draw;
 

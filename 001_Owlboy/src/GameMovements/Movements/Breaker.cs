@@ -76,7 +76,7 @@ namespace Owlboy.GameMovements.Movements
 		/// A custom destroyer replaces the default removal of the target, for example to play a
 		/// death animation first; fragments are placed either way.
 		/// </summary>
-		public void DestroyTarget(Action destroyer = null)
+		public void DestroyTarget(System.Action destroyer = null)
 		{
 			if (destroyer == null) toBreak.destroy();
 			else destroyer();

@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.Movements
         bool boundaries;
         int volumeModifier;
         Sprite hero;
-        Cue sound;
+        Microsoft.Xna.Framework.Audio.Cue sound;
         string soundName;
 
         public DistantSoundMovement(String sound, int volumeModifier, TextureSprite parent)

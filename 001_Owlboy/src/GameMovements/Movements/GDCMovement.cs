@@ -32,7 +32,7 @@ public class GDCMovement : BaseEnemyMovement
 		level.AddToEnemyList(self);
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		// Any hit takes exactly one health regardless of damage, and hits at zero health are
 		// ignored here.

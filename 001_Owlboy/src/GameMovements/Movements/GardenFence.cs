@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.Movements
         }
         public BulletCollisionType bulletCollision { get; private set; }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) //override from IShootable
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) //override from IShootable
         {
             if (bullet != null)
             {

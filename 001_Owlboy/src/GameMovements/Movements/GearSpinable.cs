@@ -33,7 +33,7 @@ public class GearSpinable : BaseEnemyMovement
 		self.Shader.LoadEffect();
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		// A new spin is accepted only once the previous one has slowed to 0.3 or less; a spin sets
 		// 0.5 and decays 0.01 per step, so about 20 steps.

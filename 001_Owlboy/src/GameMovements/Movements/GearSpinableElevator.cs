@@ -32,7 +32,7 @@ public class GearSpinableElevator : BaseEnemyMovement
 		base.LoadAdditionalContent();
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		// Spins are accepted only once the previous hit's flash has run out, so at most one rise
 		// per 7 steps.

@@ -47,7 +47,7 @@ public class GearSpinableSecurityDoor : BaseEnemyMovement
 		base.LoadAdditionalContent();
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		if (bullet.bulletType == BulletType.HeroSpinAttack && animSpeed <= 0.3f)
 		{

@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.Movements
             level.AddToEnemyList(self);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             if (bullet.bulletType == BulletType.HeroSpinAttack)
@@ -138,7 +138,7 @@ namespace Owlboy.GameMovements.Movements
                         // Horizontal position is kept as a float in x so small moves are not lost
                         // when self.X is rounded to an int.
                         Vector2 pos = new Vector2(x, self.Y);
-                        bool bonked = ScreenManagement.MoveHelper.MoveHorizontal(self, ref pos, grav, move);
+                        bool bonked = Owlboy.ScreenManagement.MoveHelper.MoveHorizontal(self, ref pos, grav, move);
                         if (bonked)
                         {
                             move = 0;

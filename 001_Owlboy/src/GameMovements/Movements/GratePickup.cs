@@ -457,7 +457,7 @@ namespace Owlboy.GameMovements.Movements {
 		/// <param name="parent"></param>
 		/// <param name="damage"></param>
 		/// <param name="isProjectile"></param>
-		public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+		public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
 			// Bullets only shake the grate; they never break it.
 			AudioManager.PlaySoundPitched("GratePickupHit", "stepMetalsurface");
 			AudioManager.PlaySound("GratePickupHit2", "sndHit");

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
         /// Shared by every Gravity instance as scratch space for obstacle queries, so it must not
         /// be held across calls.
         /// </summary>
-        private static readonly FastClearList<Sprite> obstacleReuse = new ScreenManagement.SpriteClasses.FastClearList<Sprite>(100);
+        private static readonly FastClearList<Sprite> obstacleReuse = new Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite>(100);
         private float maxFallSpeed = 7f;
         public float gravity;
         public float Bounciness = 0.5f;

@@ -4,7 +4,6 @@ namespace Owlboy.GameMovements.Movements
     using System.Linq;
     using Microsoft.Xna.Framework;
     using Owlboy.GameMovements.PlayerMovements;
-    using Owlboy.Tools;
     using GamedevUtility;
     using GameMovements.ItemMovements;
     using float_ = System.Single;

@@ -3,7 +3,6 @@ namespace Owlboy.GameMovements.Movements
     using GamedevUtility;
     using Microsoft.Xna.Framework;
     using Owlboy.GameMovements.EnemyMovements;
-    using Owlboy.GameMovements.Levels;
     using Owlboy.ScreenManagement.Animators;
     using Owlboy.ScreenManagement.Renderers;
     using System;

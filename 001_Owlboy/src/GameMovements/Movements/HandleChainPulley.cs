@@ -7,8 +7,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.Network;
-using Owlboy.Network.Messages;
 
 namespace Owlboy.GameMovements.Movements
 {
@@ -281,7 +279,7 @@ namespace Owlboy.GameMovements.Movements
         public BulletCollisionType bulletCollision => BulletCollisionType.Nothing;
         public bool IgnoreAim => false;
         public void IntersectAction() => Interact();
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
         }
         public bool HurtEnemy(int damage, string action, SpriteAnimator otherMovement)

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.FilterSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.EnemyMovements;

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.FilterSystem;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;

@@ -1,5 +1,5 @@
 using GamedevUtility;
-using GamedevUtility.FilterSystem;
+using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;

@@ -1,6 +1,5 @@
 using System;
 using GamedevUtility;
-using GamedevUtility.Color;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.SavedGames;

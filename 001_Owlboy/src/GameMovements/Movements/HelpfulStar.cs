@@ -50,7 +50,7 @@ namespace Owlboy.GameMovements.Movements {
             rays = new Ray[rayCount];
             for (int i = 0; i < rays.Length; i++) rays[i] = new Ray();
             self.Visible = true;
-            self.SpriteRenderer = new ScreenManagement.Renderers.GenericRenderer(self, Draw);
+            self.SpriteRenderer = new GenericRenderer(self, Draw);
         }
         /// <summary>
         /// Builds a 32 by 1 white strip whose alpha fades along an eased curve from opaque at the
@@ -81,7 +81,7 @@ namespace Owlboy.GameMovements.Movements {
             }
         }
 
-        private void Draw(ScaledSpriteBatch sb, Sprite parent, ScreenManagement.Renderers.TextureSpriteRenderer render) {
+        private void Draw(ScaledSpriteBatch sb, Sprite parent, Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer render) {
             foreach (var ray in rays) {
                 // Each ray is a strip from the star's position, as long as the ray and one pixel
                 // thick, turned around its start point.

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
-using Owlboy.Tools;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,4 +1,3 @@
-using Owlboy.I18N;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.Shaders;

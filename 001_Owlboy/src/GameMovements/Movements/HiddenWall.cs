@@ -1,6 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Graphics;
-using GamedevUtility.Particles;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
@@ -51,7 +49,7 @@ namespace Owlboy.GameMovements.Movements
 
         #endregion
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Once hp reaches zero, further hits only reach the base call.
             if (this.hp > 0 && damage > 0 && bullet.fireDamage <= 0)

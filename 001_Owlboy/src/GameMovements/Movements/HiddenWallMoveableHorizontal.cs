@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.Tools;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using SpriteHandler = Owlboy.ScreenManagement.SpriteHandler;
+using SpriteHandler = Owlboy.SpriteHandler;
 
 namespace Owlboy.GameMovements.Movements
 {

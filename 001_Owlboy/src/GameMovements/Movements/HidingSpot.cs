@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
-using static GamedevUtility.PatternExtensions;
 
 namespace Owlboy.GameMovements.Movements
 {

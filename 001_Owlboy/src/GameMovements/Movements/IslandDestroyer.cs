@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
-using static Owlboy.ScreenManagement.MapService;
 
 namespace Owlboy.GameMovements.Movements {
 	/// <summary>

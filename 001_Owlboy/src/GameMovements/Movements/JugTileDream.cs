@@ -14,7 +14,7 @@ namespace Owlboy.GameMovements.Movements
     public class JugTileDream : SpriteAnimator
     {
         int nextDelay;
-        ScreenManagement.Pool<ReuseSprite> pool;
+        Owlboy.ScreenManagement.Pool<ReuseSprite> pool;
 
         public JugTileDream(Level level, TextureSprite self) : base(level, self)
         {
@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
 
             // The dust pool is shared under the key "floatDust" with DreamRockFrontPiece, so both
             // draw from the same 50 particles.
-            pool = ScreenManagement.Pool.SharedSprites<FloatingDustParticle>("floatDust", level, 50, "Effects\\sprParticle1_2x2_strip13");
+            pool = Owlboy.ScreenManagement.Pool.SharedSprites<FloatingDustParticle>("floatDust", level, 50, "Effects\\sprParticle1_2x2_strip13");
         }
 
         public void Show()

@@ -3,7 +3,6 @@ using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
-using static Owlboy.ScreenManagement.MapService;
 using Owlboy.GameMovements.EnemyMovements;
 
 namespace Owlboy.GameMovements.Movements {

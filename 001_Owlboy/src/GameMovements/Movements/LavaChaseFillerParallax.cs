@@ -1,7 +1,6 @@
 namespace Owlboy.GameMovements.Movements
 {
     using GamedevUtility;
-    using GamedevUtility.Primitives;
     using Microsoft.Xna.Framework;
     using Owlboy.ScreenManagement;
     using Owlboy.ScreenManagement.Renderers;

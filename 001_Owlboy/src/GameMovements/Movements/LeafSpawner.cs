@@ -59,7 +59,7 @@ namespace Owlboy.GameMovements.Movements
                     continue;
                 }
 
-                ScreenManagement.ColorSwap color = level.ColorSwaps[self.ColorSwap];
+                Owlboy.ScreenManagement.ColorSwap color = level.ColorSwaps[self.ColorSwap];
                 c.self.Recolor(color);
             }
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;

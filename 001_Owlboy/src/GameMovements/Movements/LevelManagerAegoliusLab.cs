@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.GameMovements.WorldMapMovements;
-using Owlboy.GameMovements.ShopMovements;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

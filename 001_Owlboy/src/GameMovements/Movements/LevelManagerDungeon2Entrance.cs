@@ -1,4 +1,3 @@
-using Owlboy.GameMovements.EventDispatchers;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement.Animators;
 

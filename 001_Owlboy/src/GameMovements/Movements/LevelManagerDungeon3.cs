@@ -3,8 +3,8 @@ namespace Owlboy.GameMovements.Movements
     using System;
     using System.Collections.Generic;
     using GameMovements.NPCMovements;
-    using ScreenManagement;
-    using ScreenManagement.Animators;
+    using Owlboy.ScreenManagement;
+    using Owlboy.ScreenManagement.Animators;
 
     /// <summary>
     /// Level script for the third dungeon that places the three companions according to the

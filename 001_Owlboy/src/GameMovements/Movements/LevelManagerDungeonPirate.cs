@@ -6,7 +6,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.LightMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.PropMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.LightSystem.LightSources;

@@ -1,17 +1,11 @@
 using System;
 using System.Security.AccessControl;
 using GamedevUtility;
-using Intermission;
 using Microsoft.Xna.Framework;
 using Owlboy;
-using Owlboy.Components;
-using Owlboy.Components.LuaFunctions;
 using Owlboy.GameMovements;
-using Owlboy.GameMovements.BhGMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.GolemMovements;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.GameMovements.ProjectileMovements;
 using Owlboy.LightMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -1,14 +1,9 @@
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.DialogueManagement;
 using Owlboy.GameMovements.MenuMovements;
-using Owlboy.GameMovements.TextMessages;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.FeatureEvents;
 using Owlboy.ScreenManagement;
-using Owlboy.GameMovements.Particles;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.EventDispatchers;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.EventFramework;
 using Owlboy.GameMovements.NPCMovements;
 
 namespace Owlboy.GameMovements.Movements

@@ -1,15 +1,8 @@
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Interfaces;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.DialogueManagement;
 using Owlboy.GameMovements.MenuMovements;
-using Owlboy.GameMovements.TextMessages;
-using Owlboy.GameMovements.ParticleTypes;
-using Owlboy.GameMovements.GameObjects;
-using Owlboy.GameMovements.Particles;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.GameMovements.ConditionalInterfaces;
 
 namespace Owlboy.GameMovements.Movements
 {

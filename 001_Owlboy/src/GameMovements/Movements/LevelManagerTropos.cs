@@ -1,11 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Achievements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.HeroMovements;
-using Owlboy.GameMovements.WorldMapMovements;
 using Owlboy.SavedGames;
 using GamedevUtility;
 using Owlboy.ScreenManagement;

@@ -1,4 +1,3 @@
-using Owlboy.GameMovements.EventFramework;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement.Animators;
 

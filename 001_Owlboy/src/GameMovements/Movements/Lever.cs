@@ -4,8 +4,8 @@ namespace Owlboy.GameMovements.Movements
     using EnemyMovements;
     using GamedevUtility;
     using Microsoft.Xna.Framework;
-    using ScreenManagement;
-    using ScreenManagement.Animators;
+    using Owlboy.ScreenManagement;
+    using Owlboy.ScreenManagement.Animators;
     using BulletMovements;
 
     /// <summary>

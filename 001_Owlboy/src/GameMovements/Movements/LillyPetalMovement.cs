@@ -4,7 +4,6 @@ using Owlboy;
 using Owlboy.Shaders;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;

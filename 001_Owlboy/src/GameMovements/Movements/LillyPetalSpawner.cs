@@ -15,7 +15,7 @@ namespace Owlboy.GameMovements.Movements
 
         LeafWindManager windManager;
 
-        ScreenManagement.Pool<ReuseSprite> lillyPool;
+        Owlboy.ScreenManagement.Pool<ReuseSprite> lillyPool;
 
         public LillyPetalSpawner(Level level, TextureSprite self) : base(level, self)
         {
@@ -30,7 +30,7 @@ namespace Owlboy.GameMovements.Movements
             windManager = level.storedSprites["LeafWindManager"].MustGetAnimator<LeafWindManager>();
             // This pool is shared by name with WhiteTree, which asks for 25; the size this level
             // ends up with depends on how the pool helper handles a second request.
-            lillyPool = ScreenManagement.Pool.SharedSprites<LillyPetalMovement>("lillyPetals", level, 200, "whitePixel", 1, 1);
+            lillyPool = Owlboy.ScreenManagement.Pool.SharedSprites<LillyPetalMovement>("lillyPetals", level, 200, "whitePixel", 1, 1);
             
             base.LoadAdditionalContent();
         }

@@ -1,15 +1,11 @@
 using System;
 using Microsoft.Xna.Framework;
-using XNAnimation;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.EnemyMovements;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement;
-using XNAnimation.Effects;
 using Owlboy.Shaders;
-using Owlboy.WorldMap;
-using Owlboy.GameMovements.ProjectMovements;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -1,13 +1,12 @@
 using System;
 using System.Text;
 using GamedevUtility;
-using GamedevUtility.Color;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.BitmapFonts;
+using static Owlboy.ScreenManagement.BitmapFonts;
 using Owlboy.ScreenManagement.Renderers;
 
 namespace Owlboy.GameMovements.Movements {

@@ -1,6 +1,4 @@
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.ScreenComponent.Logic;
-using Owlboy.ScreenManagement.ScreenComponent.Physics;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -5,7 +5,7 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using System.Collections.Generic;
-using static Owlboy.ScreenManagement.SpriteClasses.TextureSprite;
+using static Owlboy.TextureSprite;
 
 
 namespace Owlboy.GameMovements.Movements {

@@ -4,6 +4,7 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
 using GamedevUtility;
+using XnaRectangle = Microsoft.Xna.Framework.Rectangle;
 
 namespace Owlboy.GameMovements.Movements
 {

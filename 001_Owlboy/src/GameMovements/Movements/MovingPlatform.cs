@@ -158,7 +158,7 @@ namespace Owlboy.GameMovements.Movements
 
             public bool Activated { get; private set; }
 
-            public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
             {
                 base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
                 // The 30-tick cooldown stops one spin attack from registering on several

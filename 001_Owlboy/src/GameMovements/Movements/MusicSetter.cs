@@ -7,7 +7,7 @@ namespace Owlboy.GameMovements.Movements
     /// Starts the stored ground track, plus a "none" flying track, once at level tick 3 unless
     /// music is already running.
     /// </summary>
-    public class MusicSetter : ScreenManagement.Animators.SpriteAnimator
+    public class MusicSetter : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         public Option<string> Track;
 

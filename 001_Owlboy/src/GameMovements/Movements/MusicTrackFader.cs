@@ -7,7 +7,7 @@ namespace Owlboy.GameMovements.Movements
     /// Raises one music track to full volume while the hero is inside its rectangles and fades it
     /// to -96 when the hero leaves.
     /// </summary>
-    public class MusicTrackFader : ScreenManagement.Animators.SpriteAnimator
+    public class MusicTrackFader : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         bool isInside;
         string musicTrack;

@@ -2,7 +2,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
-using static Owlboy.ScreenManagement.LevelCreator;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -4,7 +4,6 @@ using GamedevUtility;
 using Owlboy;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.ParticleMovements;

@@ -1,7 +1,6 @@
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Controls;
 
 namespace Owlboy.GameMovements.Movements
 {

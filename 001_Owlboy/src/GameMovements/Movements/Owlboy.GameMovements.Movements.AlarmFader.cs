@@ -1,5 +1,4 @@
 using GamedevUtility;
-using Owlboy.GameMovements.PickupObjectMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.Powerups;
-using Owlboy.Graphics;
 using Owlboy.LightMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -1,10 +1,7 @@
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.HeroMovements;
+using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.GameMovements.Powerups;
-using Owlboy.GameMovements.ProjectileMovements;
-using Owlboy.GameMovements.Weather;
 using Owlboy.ScreenManagement;
 using System.Collections.Generic;
 

@@ -1,8 +1,7 @@
 using Microsoft.Xna.Framework;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HeroMovements;
-using Owlboy.GameMovements.PickupObjectMovements;
+using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;

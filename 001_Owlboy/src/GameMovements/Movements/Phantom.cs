@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
+using XnaRectangle = Microsoft.Xna.Framework.Rectangle;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
@@ -389,7 +390,7 @@ namespace Owlboy.GameMovements.Movements
             self.Alpha = 0;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             if (bullet.bulletType == BulletType.HeroSpinAttack)

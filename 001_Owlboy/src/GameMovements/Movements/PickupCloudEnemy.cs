@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.Movements
             this.pickup = pickup;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             if(bullet != null) {
                 switch (bullet.GetBulletType) {
                     // Pushed away from the hero, not from the bullet.

@@ -7,7 +7,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.SpriteManagement;
 
 namespace Owlboy.GameMovements.Movements
 {

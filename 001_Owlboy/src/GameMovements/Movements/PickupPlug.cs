@@ -116,7 +116,7 @@ namespace Owlboy.GameMovements.Movements
 
         public BulletCollisionType bulletCollision { get; private set; }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Shots are ignored while the plug is carried.
             if (!IsPickedUp)

@@ -1,7 +1,5 @@
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement.Animators;
-using Gamek;
-using Gamek.Options;
 
 namespace Owlboy.GameMovements.Movements {
     /// <summary>

@@ -6,8 +6,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement;
-using Owlboy.GameCollisions.CollisionDetectors;
-using Owlboy.GameCollisions;
 
 namespace Owlboy.GameMovements.Movements
 {

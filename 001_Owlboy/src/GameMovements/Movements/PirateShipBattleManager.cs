@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GuiElements;
 using Owlboy.ScreenManagement.Animators;
 using System.Linq;
 using GamedevUtility;
-using Owlboy.GameMovements.NPCMovements.CultistMovement;
 
 namespace Owlboy.GameMovements.Movements
 {

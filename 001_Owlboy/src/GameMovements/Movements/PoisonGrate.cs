@@ -1,5 +1,4 @@
 using Owlboy.ScreenManagement.Animators;
-using Gamek;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
 using Owlboy.ScreenManagement;

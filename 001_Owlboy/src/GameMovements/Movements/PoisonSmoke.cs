@@ -1,6 +1,5 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Gamek;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

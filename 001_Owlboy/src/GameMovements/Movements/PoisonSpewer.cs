@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Gamek;
-using Gamek.Options;
+using Owlboy.GameMovements.EnemyMovements;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

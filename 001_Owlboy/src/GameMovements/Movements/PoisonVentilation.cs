@@ -2,8 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Gamek;
-using Gamek.Options;
 
 namespace Owlboy.GameMovements.Movements {
     /// <summary>

@@ -1,8 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.Controls;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.Rooms;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;

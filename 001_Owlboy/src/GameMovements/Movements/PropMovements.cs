@@ -40,7 +40,7 @@ namespace Owlboy.GameMovements.Movements
 		{
 			self.Animator.active = true;
 			self.Animator.setAnimation(0, true, 0);
-			ScreenManagement.AudioManager.PlaySound("TwigTrapdoorOpen", "secretPassageRumble");
+			Owlboy.ScreenManagement.AudioManager.PlaySound("TwigTrapdoorOpen", "secretPassageRumble");
 		}
 
 		public override void LoadAdditionalContent()

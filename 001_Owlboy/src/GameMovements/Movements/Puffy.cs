@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Animators.Lighting;
 using GamedevUtility;
 
 namespace Owlboy.GameMovements.Movements {

@@ -110,7 +110,7 @@ namespace Owlboy.GameMovements.Movements
         }
 
         #region bulletDamage
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // A spin attack counts once, on frame 1 of the hero's animation; flashDelay of 7
             // frames blocks repeated hits.

@@ -66,7 +66,7 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             if(bullet.bulletType == BulletType.HeroSpinAttack) {
                 // A spin hits only on the hero animation's change to frame 1, so one spin turns
                 // the screw at most once.

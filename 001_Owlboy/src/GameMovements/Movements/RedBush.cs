@@ -5,10 +5,8 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.RebindableInput;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Controls;
 using Owlboy.ScreenManagement.SpriteClasses;
 
 namespace Owlboy.GameMovements.Movements
@@ -112,7 +110,7 @@ namespace Owlboy.GameMovements.Movements
         }
 
         public override bool HurtEnemy(int damage, string action,
-                        Animators.SpriteAnimator otherMovement)
+                        SpriteAnimator otherMovement)
         {
             // Once lit, health is 0, so further fire hits are ignored and the bush cannot ignite
             // twice.
@@ -127,7 +125,7 @@ namespace Owlboy.GameMovements.Movements
             return false;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage,
                                 bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, null);

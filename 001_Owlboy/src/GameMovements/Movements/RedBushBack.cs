@@ -5,8 +5,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using GamedevUtility;
-using Owlboy.ScreenManagement.Controls;
-using Owlboy.GameMovements.RebindableInput;
 
 
 namespace Owlboy.GameMovements.Movements
@@ -57,7 +55,7 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage,
                                 bool isProjectile, LightweightBullet newBullet = null)
         {
 

@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Shader;
 
 
 namespace Owlboy.GameMovements.Movements

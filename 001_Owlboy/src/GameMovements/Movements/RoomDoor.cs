@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
-using Owlboy.ScreenSystem;
 
 namespace Owlboy.GameMovements.Movements
 {

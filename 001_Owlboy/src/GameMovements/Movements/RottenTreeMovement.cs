@@ -36,7 +36,7 @@ namespace Owlboy.GameMovements.Movements
             health = 1;
         }
             
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Once frame 3 is reached, further bullets pass through with no effect.
             if (anims.CurrentFrame < 3)

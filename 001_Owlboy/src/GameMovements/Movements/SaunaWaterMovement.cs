@@ -11,7 +11,6 @@ using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Loaders;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.SavedGames;
 

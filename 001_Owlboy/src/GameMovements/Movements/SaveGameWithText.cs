@@ -1,6 +1,5 @@
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Loaders;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.Movements
             this.knockBackAmount = 0f;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Shots owned by qh never cost hit points; they only trigger the spin and knockback
             // below.

@@ -7,7 +7,6 @@ namespace Owlboy.GameMovements.Movements
   using Microsoft.Xna.Framework;
   using GamedevUtility;
   using System.Linq;
-  using GamedevUtility.Another_Generic_Engine;
   using System.Globalization;
   using Owlboy.ScreenManagement.SpriteClasses;
 

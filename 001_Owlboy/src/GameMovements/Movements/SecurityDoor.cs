@@ -1,4 +1,4 @@
-using Owlboy.I18N;
+using GamedevUtility;
 using System;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;

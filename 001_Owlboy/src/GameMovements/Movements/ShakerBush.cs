@@ -1,7 +1,7 @@
 namespace Owlboy.GameMovements.Movements {
 	using GamedevUtility;
 	using Microsoft.Xna.Framework;
-	using ScreenManagement;
+	using Owlboy.ScreenManagement;
 
 	/// <summary>
 	/// Bush that can be shaken on demand, with a sound every time.

@@ -1,6 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Graphics;
-using GamedevUtility.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.BulletMovements;

@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.Movements
         private TextureSprite sprLightOverlay;
         private PulseLight light;
         private bool createLight;
-        private LightMovements.DarknessControlMovement darknessControl;
+        private Owlboy.LightMovements.DarknessControlMovement darknessControl;
         private bool fireFly;
 
         public ShrubberyFlyMovement(Level level, TextureSprite self, TextureSprite sprTarget, bool createLight = false) : base(level, self)

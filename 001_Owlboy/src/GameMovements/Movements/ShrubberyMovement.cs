@@ -177,7 +177,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 		}
 
-		public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			if (bullet != null)
 			{

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
-using XNAInput;
 
 namespace Owlboy.GameMovements.Movements
 {

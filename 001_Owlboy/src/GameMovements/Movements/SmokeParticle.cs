@@ -1,6 +1,5 @@
 using System; 
 using GamedevUtility;
-using GamedevUtility.Shapes;
 using System.Collections.Generic;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.EffectCreators;

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Framerate;
 using Microsoft.Xna.Framework;
 using System;
 using Owlboy.GameMovements.EnemyMovements;

@@ -4,12 +4,9 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HudMovements.FirstPhaseCompleteMovements;
 using Owlboy.GameMovements.PlayerMovements;
-using Owlboy.GameMovements.SpecialPickupMovements.CrystalMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.UtilityWarehouse;
 using static GamedevUtility.PositionStructExtensions;
 
 namespace Owlboy.GameMovements.Movements

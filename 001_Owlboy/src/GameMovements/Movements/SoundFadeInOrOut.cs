@@ -11,7 +11,7 @@ namespace Owlboy.GameMovements.Movements
     /// Each rectangle is marked to fade the sound in or out, and touching it moves the sound toward
     /// that volume.
     /// </summary>
-    public class SoundFadeInOrOut : ScreenManagement.Animators.SpriteAnimator
+    public class SoundFadeInOrOut : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         const float MinVolume = -96;
         /// <summary>

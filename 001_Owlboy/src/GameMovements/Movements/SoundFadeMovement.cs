@@ -7,7 +7,7 @@ namespace Owlboy.GameMovements.Movements
     /// <summary>
     /// Fades a named sound up or down at 0.2 per frame, with the audible range starting at -32.
     /// </summary>
-    public class SoundFadeMovement : ScreenManagement.Animators.SpriteAnimator
+    public class SoundFadeMovement : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         string soundName;
         float targetVolume = -96;

@@ -8,7 +8,7 @@ namespace Owlboy.GameMovements.Movements
     /// After a short delay, fades a sound up from startVolume to targetVolume if the hero is in the
     /// area, and then destroys itself.
     /// </summary>
-    public class SoundFadeOnStart : ScreenManagement.Animators.SpriteAnimator
+    public class SoundFadeOnStart : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         string soundName;
         float startVolume = -96f;

@@ -6,7 +6,7 @@ namespace Owlboy.GameMovements.Movements
     /// <summary>
     /// Fades out a playing sound when the hero reaches its rectangle
     /// </summary>
-    public class SoundFadeOut : ScreenManagement.Animators.SpriteAnimator
+    public class SoundFadeOut : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
         Sound cue;
         bool isFading;

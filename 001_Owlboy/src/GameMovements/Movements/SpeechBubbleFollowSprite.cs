@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.HelperClasses;
 using Microsoft.Xna.Framework;
 using Owlboy.GameEvents.EventClasses;
 using Owlboy.ScreenManagement.Animators;

@@ -5,7 +5,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;
-using Owlboy.ScreenManagement.FileManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Screens;
 

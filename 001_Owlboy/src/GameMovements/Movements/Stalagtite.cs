@@ -40,7 +40,7 @@ namespace Owlboy.GameMovements.Movements
 			get => currentState != State.HangingTite;
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
 			LightweightBullet newBullet = null)
 		{
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);

@@ -1,4 +1,3 @@
-using Owlboy.I18N;
 using System;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;

@@ -1,13 +1,11 @@
 using System;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using GamedevUtility.Events;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -2,7 +2,6 @@ using Owlboy;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ParticleMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;

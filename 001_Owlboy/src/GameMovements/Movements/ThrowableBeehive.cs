@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Shoot_Em_Up.Scripts.ScreenManagement;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -6,7 +6,6 @@ using GamedevUtility;
 
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
-using Owlboy.GameMovements.EnvironmentMovements.Decorations;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;

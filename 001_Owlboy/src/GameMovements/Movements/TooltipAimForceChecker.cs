@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Managers;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement.Animators;
 

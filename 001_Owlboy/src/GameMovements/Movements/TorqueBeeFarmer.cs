@@ -5,7 +5,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using Shoot_Em_Up.Scripts.ScreenManagement;
 using System.Collections.Generic;
 using GamedevUtility;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
@@ -129,7 +128,7 @@ namespace Owlboy.GameMovements.Movements
             animThrow = 3;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Bullets of this type are ignored entirely, including the base handling.
             bool is_from_amogus = bullet != null && bullet.GetBulletType == BulletType.AlphonseLighter;

@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.Movements {
 			knockBackAmount = 1;
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
 			// flashDelay blocks a second hit during the 12-step flash after the first one. A
 			// broken statue lets bullets pass.
 			if (health > 0 && flashDelay <= 0) {

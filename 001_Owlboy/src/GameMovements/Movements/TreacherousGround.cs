@@ -1,6 +1,6 @@
 namespace Owlboy.GameMovements.Movements {
 	using Microsoft.Xna.Framework;
-	using ScreenManagement.Animators;
+	using Owlboy.ScreenManagement.Animators;
 
 	/// <summary>
 	/// Trap hatch that cycles close, shake, open, close on frame delays; while closed it is a

@@ -1,8 +1,8 @@
 namespace Owlboy.GameMovements.Movements
 {
     using GamedevUtility;
-    using ScreenManagement;
-    using ScreenManagement.Animators;
+    using Owlboy.ScreenManagement;
+    using Owlboy.ScreenManagement.Animators;
 	
     /// <summary>
     /// Cross-fades the Tropos day and night themes, with each volume linearly mapped from a 0 to 1

@@ -149,7 +149,7 @@ public class TwigJumper : SpriteAnimator, IShootable
 		level.effects.CreateLandingDust(self.X, self.Y + 16, self.Layer);
 	}
 
-	public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		if (bullet != null && bullet.GetBulletType == BulletType.GeddyBullet)
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Break.Objects;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;

@@ -93,7 +93,7 @@ namespace Owlboy.GameMovements.Movements
 				attachedTwigBulletList.RemoveAt(0);
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			if (bullet.fireDamage > 0)
 			{

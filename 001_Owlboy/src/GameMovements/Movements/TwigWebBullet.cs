@@ -3,7 +3,7 @@ namespace Owlboy.GameMovements.Movements {
 	using GamedevUtility;
 	using Microsoft.Xna.Framework;
 
-	public class TwigWebBullet : ScreenManagement.Animators.SpriteAnimator {
+	public class TwigWebBullet : Owlboy.ScreenManagement.Animators.SpriteAnimator {
 		private Vector2 pos;
 		private Vector2 moveVector;
 		private Vector2 checkVector;
@@ -64,7 +64,7 @@ namespace Owlboy.GameMovements.Movements {
 
 			// Hurts the first shootable enemy that takes the hit; an enemy that refuses the hit
 			// lets the bullet fly on.
-			ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
+			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
 			foreach (Sprite obj in spriteList) {
 				if (!obj.CollidesWith(this.self)) {
 					continue;
@@ -81,7 +81,7 @@ namespace Owlboy.GameMovements.Movements {
 			}
 
 			// Sprite obstacles are checked apart from tiles and also end the bullet.
-			ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList2 = this.level.col.GetObstacles(this.self);
+			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList2 = this.level.col.GetObstacles(this.self);
 			foreach (Sprite obj in spriteList2) {
 				if (obj.CollidesWith(this.self)) {
 					this.DestroyWithEffect();
@@ -113,7 +113,7 @@ namespace Owlboy.GameMovements.Movements {
 		private void CreateSplatEffect() {
 			const string soundbase = "twigShotImpact";
 			string soundName = soundbase + (Utility.Randomize(5) + 1);
-			ScreenManagement.AudioManager.PlaySound("TwigWebBulletCreateSplatEffect", soundName);
+			Owlboy.ScreenManagement.AudioManager.PlaySound("TwigWebBulletCreateSplatEffect", soundName);
 
 			var flair = TextureSprite.CreateSprite(this.level, "Effects\\flair_35x37_strip13", 35, 37, this.self.Pos, this.self.Layer);
 			flair.setOriginMiddle();

@@ -8,7 +8,7 @@ namespace Owlboy.GameMovements.Movements {
 	/// Base for a row of spinning blades; the sprite itself is the first blade and numBlades minus
 	/// one copies follow it.
 	/// </summary>
-	public abstract class UnscriptedCongaBlade : ScreenManagement.Animators.SpriteAnimator {
+	public abstract class UnscriptedCongaBlade : Owlboy.ScreenManagement.Animators.SpriteAnimator {
 		protected float currentOffset;
 		protected List<TextureSprite> blades;
 

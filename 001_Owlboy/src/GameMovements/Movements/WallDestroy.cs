@@ -1,5 +1,4 @@
 using System.Linq;
-using Break.Objects;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;

@@ -97,7 +97,7 @@ namespace Owlboy.GameMovements.Movements
             return tempBullet;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (health <= 0)
                 return;

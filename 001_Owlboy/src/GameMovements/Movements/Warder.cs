@@ -48,7 +48,7 @@ public class Warder : BaseWard
 	private float launchVelocity;
 	private float velocityY;
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
 		LightweightBullet newBullet = null)
 		{
 		// Once dead, further hits are ignored so the death sequence is not restarted.

@@ -54,7 +54,7 @@ public class WarderHorizontal : BaseWard
 		sprRopeMiddle.SetDestinationRectHeight(sprRopeMiddle.TexRenderer.SourceRect.Height);
 		}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
 		LightweightBullet newBullet = null)
 		{
 		// Unlike Warder, there is no dead check or web handling here, so every non-spin bullet is

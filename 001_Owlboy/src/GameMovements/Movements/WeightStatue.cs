@@ -1,13 +1,11 @@
 using System;
 using GamedevUtility;
-using GamedevUtility.Graphics;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using static GamedevUtility.Graphics.TextureCasting;
 using ItemMovements = Owlboy.GameMovements.ItemMovements;
 
 namespace Owlboy.GameMovements.Movements
@@ -100,7 +98,7 @@ namespace Owlboy.GameMovements.Movements
             base.Update(parent);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile,
             LightweightBullet newBullet = null)
         {
             if (self.Animator.CurrentAnimation == 0)

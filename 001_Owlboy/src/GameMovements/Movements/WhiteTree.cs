@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Shoot_Em_Up.Scripts.ScreenManagement;
 
 namespace Owlboy.GameMovements.Movements
 {
@@ -15,7 +14,7 @@ namespace Owlboy.GameMovements.Movements
 
         LeafWindManager windManager;
 
-        ScreenManagement.Pool<ReuseSprite> lillyPool;
+        Owlboy.ScreenManagement.Pool<ReuseSprite> lillyPool;
 
         public WhiteTree(Level level, TextureSprite self) : base(level, self)
         {
@@ -27,7 +26,7 @@ namespace Owlboy.GameMovements.Movements
         public override void LoadAdditionalContent()
         {
             windManager = level.storedSprites["LeafWindManager"].MustGetAnimator<LeafWindManager>();
-            lillyPool = ScreenManagement.Pool.SharedSprites<LillyPetalMovement>("lillyPetals", level, 25, "whitePixel", 1, 1);
+            lillyPool = Owlboy.ScreenManagement.Pool.SharedSprites<LillyPetalMovement>("lillyPetals", level, 25, "whitePixel", 1, 1);
 
             base.LoadAdditionalContent();
         }

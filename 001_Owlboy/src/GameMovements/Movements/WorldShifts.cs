@@ -2,7 +2,6 @@ using System;
 
 using Owlboy;
 using Owlboy.GameMovements;
-using Owlboy.GameMovements.HeroMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.GameMovements.NPCMovements;
@@ -10,7 +9,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
 using GamedevUtility;
-using GamedevUtility.Diagnostic;
 
 namespace Owlboy.GameMovements.Movements
 {

@@ -148,7 +148,7 @@ namespace Owlboy.GameMovements.NPCMovements
                 {
                     // Depends on loop order: texs is filled at i == 0 before any other index reads
                     // it. An empty pool never enters the loop.
-                    sprite.TexRenderer._texture = new ScreenManagement.Renderers.TextureSpriteRenderer.TextureCollection(sprite.TexRenderer, texs);
+                    sprite.TexRenderer._texture = new Owlboy.ScreenManagement.Renderers.TextureSpriteRenderer.TextureCollection(sprite.TexRenderer, texs);
                     sprite.TexRenderer.textureName = texNames;
                 }
             }

@@ -104,7 +104,7 @@ namespace Owlboy.GameMovements.NPCMovements
                     if (level.hero.Intersects(self.definedRectangles[0]))
                     {
                         self.Animator.active = true;
-                        ScreenManagement.AudioManager.PlaySound("CheckPointOwlMovementCheck", "owlCheck", 6);
+                        Owlboy.ScreenManagement.AudioManager.PlaySound("CheckPointOwlMovementCheck", "owlCheck", 6);
                         sprWingL.Visible = true;
                         sprWingR.Visible = true;
 

@@ -7,7 +7,6 @@ using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.Screens;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameScreens;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.MenuMovements;
@@ -17,7 +16,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Owlboy.GameMovements.PlayerMovements
 {
-    public class PlatformMovement :
+    public partial class PlatformMovement :
         AnimationController,
         ISubmergable,
         IInteractive,
@@ -25,55 +24,6 @@ namespace Owlboy.GameMovements.PlayerMovements
         IGravityCrushable,
         ISpriteWatcher
     {
-        public string previousHat;
-        public bool DeactivateHurtScreen { get; set; }
-        public bool Walking { get; set; }
-        public bool IsFlying { get; set; }
-        public Sprite CarryingSprite { get; set; }
-
-        public bool LockedToCarryingSprite { get; set; }
-
-        DeathEffect deathEffect = null;
-        bool dead = false;
-
-        Microsoft.Xna.Framework.Rectangle[] originalCollision;
-
-        public ScreenManager screenManager;
-
-        Sprite carryingSprite;
-
-        public bool useCustomAnimation = false;
-
-        Input input;
-
-        public HeroStunned StunMove;
-
-        readonly ShakerMovement ShakeMove;
-        public readonly HeroCannonDive DiveMove;
-
-        public Gravity gravity;
-
-        public TextureSpriteAnimator animator;
-
-        public float horizontalSpeed;
-
-        public int hurtDelay;
-
-        public int flyDelay;
-        public int attackCooldown;
-
-        public bool isCarrying;
-
-        public bool invincible;
-        public int flashingDelay;
-
-        public HatMovement hat;
-
-        int pauseMenuCooldown;
-
-        public FocusPointHero focusPoint;
-
-        
 
         public void UpdateHat(Sprite parent)
         {

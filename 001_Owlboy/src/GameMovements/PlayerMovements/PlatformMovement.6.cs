@@ -5,8 +5,6 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.Levels.LevelElements;
-using Owlboy.Loading;
 using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

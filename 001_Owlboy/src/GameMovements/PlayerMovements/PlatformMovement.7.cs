@@ -12,7 +12,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.SavedGames;
-using Owlboy.InputManagement;
 using static Owlboy.ScreenManagement.AudioManager;
 
 namespace Owlboy.GameMovements.PlayerMovements
@@ -919,7 +918,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
             // Touch doors are ignored while the screen is still in its Created state, so a hero
             // placed on a door when the screen loads does not leave at once.
-            if (currentScreen.ScreenState != GameScreen.States.Created)
+            if (currentScreen.ScreenState != ScreenState.Created)
             {
                 foreach (var v in doorListTouch.Values)
                 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 
 using GamedevUtility;
 
-using Owlboy.Internal.Steamworks;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;

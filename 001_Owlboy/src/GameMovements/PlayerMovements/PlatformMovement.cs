@@ -16,10 +16,8 @@ using Owlboy.GameMovements.NPCMovements;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.Shaders;
 using Owlboy.GameEvents;
-using Owlboy.Utility.GamepadSystem;
 using Owlboy.Localization;
 using GamedevUtility;
-using GamedevUtility.Loggy;
 using Steamworks;
 
 namespace Owlboy.GameMovements.PlayerMovements

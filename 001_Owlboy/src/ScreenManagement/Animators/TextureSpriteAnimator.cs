@@ -932,7 +932,7 @@ namespace Owlboy.ScreenManagement.Animators
 		/// Normal clips take the column from the frame and the row from the clip index; for
 		/// example, frame 3 of clip 2 with 16x24 sprites starts at (48, 48).
 		/// </summary>
-		private void UpdateSourceRect(TextureSprite parent)
+		protected virtual void UpdateSourceRect(TextureSprite parent)
 		{
 			Renderers.TextureSpriteRenderer textureSpriteRenderer = parent.SpriteRenderer as Renderers.TextureSpriteRenderer;
 			if (CurrentAdvancedAnim == null)

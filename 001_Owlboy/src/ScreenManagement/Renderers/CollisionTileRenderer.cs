@@ -11,15 +11,15 @@ namespace Owlboy.ScreenManagement.Renderers
     public class CollisionTileRenderer : SpriteRenderer
     {
         readonly Texture2D tex;
-        readonly Owlboy.ScreenManagement.Level level;
+        readonly Level level;
 
-        public CollisionTileRenderer(Owlboy.ScreenManagement.Level level)
+        public CollisionTileRenderer(Level level)
         {
             this.level = level;
-            tex = ScreenManagement.TextureHandler.GetTexture("ColLevel1", level.sprites.GameScreen.LoadHandle);
+            tex = TextureHandler.GetTexture("ColLevel1", level.sprites.GameScreen.LoadHandle);
         }
 
-        public override void Draw(ScreenManagement.ScaledSpriteBatch spriteBatch, ScreenManagement.Sprite parent)
+        public override void Draw(ScaledSpriteBatch spriteBatch, Sprite parent)
         {
             var cam = level.cam;
             // The overlay is skipped at 0.8 layer scale and below, so zoomed-out views draw
@@ -56,7 +56,7 @@ namespace Owlboy.ScreenManagement.Renderers
         /// <summary>
         /// The tint is ignored; the overlay always uses its own translucent white.
         /// </summary>
-        public override void DrawTinted(ScreenManagement.ScaledSpriteBatch spriteBatch, ScreenManagement.Sprite parent, Color tint)
+        public override void DrawTinted(ScaledSpriteBatch spriteBatch, Sprite parent, Color tint)
         {
             Draw(spriteBatch, parent);
         }

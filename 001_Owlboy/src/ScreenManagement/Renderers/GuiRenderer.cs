@@ -10,7 +10,6 @@ using Owlboy.Shaders;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.EnemyMovements;
-using Owlboy.GameMovements.TextMovements;
 using Owlboy.Localization;
 using System.Text;
 

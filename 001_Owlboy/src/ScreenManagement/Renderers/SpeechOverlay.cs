@@ -55,7 +55,7 @@ namespace Owlboy.ScreenManagement.Renderers
             self.Width = rect.Width;
             self.Height = rect.Height;
             self.SetDestinationRectBounds(rect.Width, self.Height);
-            Speaker = Speaker.None;
+            Speaker = Gunner.None;
             charDelay = CharDelay;
             // Starts completed so nothing types before the first Say.
             completed = true;
@@ -113,14 +113,14 @@ namespace Owlboy.ScreenManagement.Renderers
             Input.lockOnSystem.ForceLock = value;
         }
 
-        public Speaker Speaker { get; private set; }
+        public Gunner Speaker { get; private set; }
         public string[] DialogueLines { get; private set; }
 
         /// <summary>
         /// Ignored while a dialogue is showing, so a second call cannot replace text mid-line. Only
         /// the first two lines have display buffers.
         /// </summary>
-        public void Say(Speaker speaker, string[] dialogueLines)
+        public void Say(Gunner speaker, string[] dialogueLines)
         {
             if (!self.Active)
             {
@@ -269,7 +269,7 @@ namespace Owlboy.ScreenManagement.Renderers
             spriteBatch.DrawIgnoreScaleAndCamera(texture, destRect, srcRect, Color.White, 0, new Vector2(), flip, 1);
         }
         
-        private void DrawPortrait(ScaledSpriteBatch spriteBatch, Speaker speaker)
+        private void DrawPortrait(ScaledSpriteBatch spriteBatch, Gunner speaker)
         {
             // Portraits sit side by side in 48-pixel cells, indexed by the Speaker value. For
             // example, a value of 2 reads from x = 96.

@@ -3,7 +3,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements;
-using Owlboy.GameMovements.GU;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Localization;
 using Owlboy.ScreenManagement.Animators;

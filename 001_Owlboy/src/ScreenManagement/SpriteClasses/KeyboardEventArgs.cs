@@ -3,6 +3,8 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Owlboy.ScreenManagement.SpriteClasses
 {
+	public delegate void KeyboardEventHandler(object sender, KeyboardEventArgs e);
+
 	/// <summary>
 	/// Snapshot of the keys held at construction time.
 	/// </summary>

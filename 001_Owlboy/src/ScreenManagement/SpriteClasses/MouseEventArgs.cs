@@ -6,6 +6,20 @@ using Owlboy.Screens;
 
 namespace Owlboy.ScreenManagement.SpriteClasses
 {
+	public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+
+	/// <summary>
+	/// The buttons held in a MouseEventArgs; several can be set at once.
+	/// </summary>
+	[Flags]
+	public enum MouseButton
+	{
+		None = 0,
+		Left = 1,
+		Right = 2,
+		Middle = 4,
+	}
+
 	/// <summary>
 	/// Snapshot of one mouse state for widget input; Position is in the un-scaled 1280x720 viewport
 	/// when the debug camera is active in fullscreen.

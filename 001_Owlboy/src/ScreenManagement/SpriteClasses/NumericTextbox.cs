@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Input;
-using Owlboy.ScreenManagement.Menus;
 
 namespace Owlboy.ScreenManagement.SpriteClasses {
     public class NumericTextbox : Textbox {

@@ -196,6 +196,14 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 			}
 		}
 
+		/// <summary>
+		/// Widgets are never removed by the sprite lists that hold them.
+		/// </summary>
+		public bool ShouldDelete()
+		{
+			return false;
+		}
+
 		public void Deselect()
 		{
 			foreach (Widget widget in this.Widgets)

@@ -1,0 +1,10 @@
+namespace Owlboy.GameMovements.MenuMovements
+{
+	/// <summary>
+	/// A pause screen icon that PauseScreenController unlocks by id.
+	/// </summary>
+	public interface IUnlockable
+	{
+		void Unlock();
+	}
+}

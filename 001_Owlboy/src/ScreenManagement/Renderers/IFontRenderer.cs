@@ -1,0 +1,26 @@
+using Microsoft.Xna.Framework;
+
+namespace Owlboy.ScreenManagement.Renderers
+{
+	/// <summary>
+	/// A font that measures and draws text on its own, without a sprite to carry it.
+	/// </summary>
+	public interface IFontRenderer
+	{
+		Vector2 MeasureString(string text);
+
+		void DrawString(ScaledSpriteBatch spriteBatch, string text, Vector2 pos, Color tint);
+
+		void DrawStringIgnoreScale(ScaledSpriteBatch spriteBatch, string text, Vector2 pos, Color tint);
+	}
+
+	/// <summary>
+	/// A bitmap font that FontManager loads again from its file when the language changes.
+	/// </summary>
+	public interface IReloadFont
+	{
+		bool IsDisposed { get; }
+
+		void LoadFromFile(string fileName);
+	}
+}
