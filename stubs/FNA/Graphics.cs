@@ -317,11 +317,15 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Apply() { }
     }
 
+    public class EffectPassCollection : List<EffectPass>
+    {
+    }
+
     public class EffectTechnique
     {
-        public List<EffectPass> Passes { get; private set; }
+        public EffectPassCollection Passes { get; private set; }
 
-        public EffectTechnique() { Passes = new List<EffectPass> { new EffectPass() }; }
+        public EffectTechnique() { Passes = new EffectPassCollection { new EffectPass() }; }
     }
 
     public class Effect : IDisposable

@@ -1,6 +1,5 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Cameras;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;

@@ -105,7 +105,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public int OffsetY { get; set; }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // newBullet is not passed on here, so the base call always gets its default.
             base.bulletDamage(bullet, parent, damage, isProjectile);

@@ -158,11 +158,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                         delay--;
                         if (delay <= 0 && !level.CutsceneIsPlaying)
                         {
-                            Controls.Input input = Controls.Input.State;
+                            Input input = Input.State;
                             // Both branches read the same input, so mouse control does not change
                             // the direction keys.
-                            bool keyUp = (Controls.Input.mouseControl ? input.Right : input.Right);
-                            bool keyDown = (Controls.Input.mouseControl ? input.Left : input.Left);
+                            bool keyUp = (Input.mouseControl ? input.Right : input.Right);
+                            bool keyDown = (Input.mouseControl ? input.Left : input.Left);
 
                             if (keyUp)
                             {

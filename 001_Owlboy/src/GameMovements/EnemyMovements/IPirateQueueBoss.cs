@@ -1,5 +1,5 @@
 using GamedevUtility;
-using InspectingPirate;
+using static Owlboy.GameMovements.EnemyMovements.InspectingPirate;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 

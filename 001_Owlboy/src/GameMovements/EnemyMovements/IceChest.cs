@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			base.LoadAdditionalContent();
 		}
 		
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 		}

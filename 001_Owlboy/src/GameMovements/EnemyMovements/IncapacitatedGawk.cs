@@ -52,7 +52,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             bool attackIsSpinKick = bullet.bulletType == BulletType.HeroSpinAttack;
             // A spin kick on a bird that cannot fly knocks it away up to the left or right, away

@@ -1,13 +1,11 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using NGenerics.DataStructures.Mathematical;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.ScreenManagement.SpriteClasses;
-using XNATweener;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

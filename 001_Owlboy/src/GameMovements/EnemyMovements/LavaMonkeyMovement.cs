@@ -6,9 +6,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 	using GamedevUtility;
 	using Microsoft.Xna.Framework;
 
-	using ScreenManagement;
-	using ScreenManagement.SpriteClasses;
-	using ScreenManagement.Animators;
+	using Owlboy.ScreenManagement;
+	using Owlboy.ScreenManagement.SpriteClasses;
+	using Owlboy.ScreenManagement.Animators;
 
 	using Shaders;
 
@@ -312,7 +312,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			e.AddAnimator(fadeOut);
 		}
 
-		public override void bulletDamage (BulletMovement bullet, Sprite parent, 
+		public override void bulletDamage (BulletMovements.BulletMovement bullet, Sprite parent, 
 				int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			if (parent.Visible)

@@ -169,7 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             dust.AddAnimator(fade);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             // The spin attack does no damage; it triggers a grab instead.
             if (parent.Visible && bullet.bulletType != BulletType.AlphonseLighter)
             {

@@ -50,7 +50,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.TexRenderer.shader = new Shaders.FullColorShader(_spriteHandler, "solidColor", Color.Gold);            
             health = 1;
         }
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet=null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet=null)
         {
             if (health > 0)
             {

@@ -79,7 +79,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// A twig web or swish knocks the link off the chain once; it flies off in a random
         /// direction and stops doing contact damage.
         /// </summary>
-        public override bool HurtEnemy(int damage, string action, ScreenManagement.Animators.SpriteAnimator otherMovement)
+        public override bool HurtEnemy(int damage, string action, Owlboy.ScreenManagement.Animators.SpriteAnimator otherMovement)
         {
             if (action == "twigWeb" || action == "twigSwish")
             {

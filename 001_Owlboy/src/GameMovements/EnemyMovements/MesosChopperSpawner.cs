@@ -94,7 +94,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 self.setOriginMiddle();
                 self.angle = 0.2f;
                 self.IsFlipped = true;
-                var la = new ScreenManagement.Animators.LightweightAnimator(level, self, 8);
+                var la = new Owlboy.ScreenManagement.Animators.LightweightAnimator(level, self, 8);
                 self.AddAnimator(la);
             }
 

@@ -10,7 +10,6 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
-using Owlboy.Interface;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
@@ -338,7 +337,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     {
                         if (!SecondStage)
                         {
-                            var b = new BulletMovement(level, self, BulletType.GeddyBullet);
+                            var b = new BulletMovements.BulletMovement(level, self, BulletType.GeddyBullet);
                             for (var i = 0; i < 100; i++)
                             {
                                 hatMovement.flashingDelay = 0;
@@ -347,7 +346,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         else
                         {
-                            var b = new BulletMovement(level, self, BulletType.GeddyBullet);
+                            var b = new BulletMovements.BulletMovement(level, self, BulletType.GeddyBullet);
                             for (var i = 0; i < 100; i++)
                             {
                                 hatMovement.flashingDelay = 0;

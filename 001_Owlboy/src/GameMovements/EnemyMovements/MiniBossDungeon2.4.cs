@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Os2.UserInterface.TitleScreen;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
@@ -10,8 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GamedevUtility;
 using Owlboy.GameMovements.Movements;
-using Owlboy.ScreenManagement.Keyframe;
-using Owlboy.ScreenManagement.Particles;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
@@ -431,7 +428,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             {
                                 for (int j = 0; j < 3; j++)
                                 {
-                                    TextureSprite t = Owlboy.ScreenManagement.SpriteClasses.TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, Boss.X, Boss.Y - 155);
+                                    TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, Boss.X, Boss.Y - 155);
                                     t.setOriginMiddle();
 
                                     AudioManager.PlaySound("MinibossDungeon2FireAimedSpark", "sndLaser01");
@@ -591,7 +588,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                                     for (int j = 0; SecondStage == false && ActiveShocks < 9 && j <= 1; j++)
                                     {
-                                        TextureSprite t = Owlboy.ScreenManagement.SpriteClasses.TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
+                                        TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
                                         t.AddAnimator(new LightweightAnimator(level, t, 9, 0.06f));
                                         // Sparks are spread evenly around the first-stage path,
                                         // with a 0.05 offset. Example: the 4th spark (ActiveShocks
@@ -615,7 +612,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     for (int j = 0; SecondStage && chaseSparks.Count <= 9 && j <= 1; j++) //2 per spin
                                     {
 
-                                        TextureSprite t = Owlboy.ScreenManagement.SpriteClasses.TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
+                                        TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
                                         t.AddAnimator(new LightweightAnimator(level, t, 9, 0.06f));
 
                                         float initialValue = chaseSparks.Count / 9f;
@@ -740,7 +737,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             string[] spriteRoute = { "Levels\\Dungeon2\\Miniboss\\sprMinibossShield_188x157" };
             // The shield is drawn on the foreground layer, 50 pixels above the boss origin.
-            lightningShield = Owlboy.ScreenManagement.SpriteClasses.TextureSprite.CreateSprite(level, spriteRoute, 188, 157, Boss.X, Boss.Y - 50, level.layerDictionary["foreground"]);
+            lightningShield = TextureSprite.CreateSprite(level, spriteRoute, 188, 157, Boss.X, Boss.Y - 50, level.layerDictionary["foreground"]);
             lightningShield.AddAnimator(new LightningShield(level, lightningShield, this, goToNextAnimation, ticksBeforeFade));
 
             // Checking first keeps the looping charge sound from stacking when shields are

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GamedevUtility;
-using GamedevUtility.NonGeneric;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
@@ -10,10 +9,8 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EffectCreators;
-using Owlboy.GameMovements.EnemyMovements.Phases;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.ParticleMovements;
-using Random = GamedevUtility.Random;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

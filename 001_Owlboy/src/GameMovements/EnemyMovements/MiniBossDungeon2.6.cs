@@ -2,14 +2,12 @@ using System.Xml.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.GameLevels;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using Owlboy.SmokeSystem;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
@@ -67,7 +65,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
             }
 
-            public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
             {
                 // The base call is made first; only the bullet types listed below then count as
                 // damage.

@@ -1,16 +1,12 @@
-using Cutscenes;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Consts;
-using Owlboy.GameMovements.Collectibles;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Utilities;
 using System.Collections.Generic;
 
 namespace Owlboy.GameMovements.EnemyMovements

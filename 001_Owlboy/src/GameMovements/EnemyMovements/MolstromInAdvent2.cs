@@ -4,12 +4,10 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.StaticScreenShader;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Screens;
 using Owlboy.Shaders;
-using static GamedevUtility.GlobalFunctions;
 using GamedevUtility;
 using static GamedevUtility.Option;
 

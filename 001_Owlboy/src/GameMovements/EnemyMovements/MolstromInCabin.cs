@@ -79,7 +79,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// Only the shotgun blast and spin attack restart the reflect flash and the laugh; other
         /// bullets get just the base handling.
         /// </summary>
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             switch (bullet.bulletType)

@@ -365,7 +365,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             return base.HurtEnemy(damage, action, otherMovement);
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
 			// Hits from this bullet type are ignored completely, and the base handler is not
 			// called either.
 			if (bullet.GetBulletType == BulletType.AlphonseLighter) return;
@@ -641,7 +641,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 							pickup.AdjustAngleOnGrab = true;
 							pickup.SpeedMax = 6;
 							pickup.IsThrowable = true;
-							BulletMovement animator = new BulletMovement(level, self);
+							BulletMovements.BulletMovement animator = new BulletMovements.BulletMovement(level, self);
 							animator.DoActualDestroy = true;
 							animator.active = false;
 							animator.ignoreEnemy = false;

@@ -5,7 +5,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.Movements;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using XNAnimation;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
@@ -58,7 +57,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // A negative life span switches off distance-based expiry. The null collision map
                 // and enemy list keep the bullet from checking walls or enemies;
                 // MoltParticleMovement controls it.
-                BulletMovement bulletMovement = new BulletMovement(_spriteHandler,null, -1, 0, 1.0f, 0, allParticles[index], null);
+                BulletMovements.BulletMovement bulletMovement = new BulletMovements.BulletMovement(_spriteHandler,null, -1, 0, 1.0f, 0, allParticles[index], null);
                 bulletMovement.active = false;
                 allParticles[index].SpriteAnimators.Add(bulletMovement);
                 // The hazard part: it pushes and deals 20 damage on hero contact, cannot be

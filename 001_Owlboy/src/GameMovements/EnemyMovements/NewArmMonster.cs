@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             get {return 120 + Utility.Randomize(240);}
         }
-        private void InternalBulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        private void InternalBulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             // Projectiles still get the base reaction, but only parts in the arm lose health or

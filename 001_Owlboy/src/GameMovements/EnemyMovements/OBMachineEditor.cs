@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.GUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
 using GamedevUtility;
-using GamedevUtility.WarpableMap;
 using Microsoft.Xna.Framework;
-using Owlboy.DataStructures;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using Owlboy.SoundSystem;
-using Owlboy.SpecialScreens;
-using Owlboy.Spoilers;
 
 namespace Owlboy.GameMovements.EnemyMovements {
     /// <summary>
@@ -215,7 +210,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             fading = true;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 
             // A spin attack only reacts while the relic is at rest, with pos equal to target. A
@@ -230,7 +225,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         public bool IsSpinning => CurrentState == State.Spinning;
 
-        public void Reflect(BulletMovement bullet, Sprite bulletSpr) {
+        public void Reflect(BulletMovements.BulletMovement bullet, Sprite bulletSpr) {
             if (bullet != null) {
                 bullet.Reflect(self);
                 reflectAngle = Parse.AsRad(bullet.Angle);

@@ -2243,7 +2243,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public override void bulletDamage(BulletMovement bullet, 
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, 
             Sprite parent, int damage, bool isProjectile, 
             LightweightBullet newBullet = null)
         {
@@ -2884,7 +2884,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
             }
 
-            public override void bulletDamage(BulletMovement bullet, 
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, 
                 Sprite parent, int damage, bool isProjectile, 
                 LightweightBullet newBullet = null)
             {
@@ -3051,7 +3051,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 owlboy.self.AddWatcher(this);
             }
 
-            public override void bulletDamage(BulletMovement bullet, 
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, 
                 Sprite parent, int damage, bool isProjectile, 
                 LightweightBullet newBullet = null)
             {

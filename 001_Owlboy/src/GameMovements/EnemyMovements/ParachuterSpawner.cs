@@ -1,7 +1,7 @@
 using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.Scenes;
+using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;

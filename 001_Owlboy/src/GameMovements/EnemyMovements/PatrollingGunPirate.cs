@@ -93,7 +93,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// pirate is on screen.
 				if (self.Animator.ChangedFrameTo(1, 5))
 				{
-					ScreenManagement.AudioManager.PlayRandomSound("PatrollingGunPirateStep", 1,
+					Owlboy.ScreenManagement.AudioManager.PlayRandomSound("PatrollingGunPirateStep", 1,
 						pitchVariation: 0,
 						"pirateStep2", "pirateStep3", "pirateStep4");
 				}

@@ -89,7 +89,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, 
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, 
 			int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);

@@ -1,4 +1,3 @@
-using Owlboy.GameMovements.Cutscenes;
 using System;
 using System.Linq;
 using GamedevUtility;
@@ -9,10 +8,8 @@ using Owlboy.Shaders;
 using Owlboy.GameMovements.Movements;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.ItemMovements;
-using Owlboy.Quests;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using OwlDebugFun;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 namespace Owlboy.GameMovements.EnemyMovements
@@ -252,7 +249,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (bullet != null)
             {

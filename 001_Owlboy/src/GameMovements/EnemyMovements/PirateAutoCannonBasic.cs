@@ -1,11 +1,9 @@
 using Microsoft.Xna.Framework;
 using GamedevUtility;
 using static GamedevUtility.Parse;
-using static GamedevUtility.GeometryExtensions;
 using static GamedevUtility.Geometry;
 using static GamedevUtility.Option;
 using static GamedevUtility.Utility;
-using GamedevUtility.Extensions;
 using Owlboy;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;

@@ -1,7 +1,6 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using NGenerics.DataStructures.Mathematical;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Shaders;
@@ -184,7 +183,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             textureSprite.AddAnimator(animator2);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Bullets always bounce off; damage comes only through DamageBlock.
             base.bulletCollision = BaseEnemyMovement.BulletCollisionType.Reflect;

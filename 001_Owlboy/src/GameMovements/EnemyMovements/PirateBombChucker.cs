@@ -69,7 +69,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, Boolean isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, Boolean isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 

@@ -3,7 +3,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.Movements;
 using Owlboy.ScreenManagement.SpriteClasses;
 
 namespace Owlboy.GameMovements.EnemyMovements

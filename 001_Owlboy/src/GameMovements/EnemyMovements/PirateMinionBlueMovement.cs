@@ -146,7 +146,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             deathTimer = 60;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Hits after death only switch bullets to pass through, so a dead enemy absorbs no
             // more shots.

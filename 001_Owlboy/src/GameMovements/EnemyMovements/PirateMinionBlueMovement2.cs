@@ -116,7 +116,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             pos = new Vector2(self.X, self.Y);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             // Hits landing while flashingDelay is positive are ignored entirely, giving 12 ticks
             // of invulnerability after each hit.
             if (flashingDelay <= 0) {

@@ -335,7 +335,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.destroy();
         }
 
-        public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Every bullet is reported as destroyed on hit, even types that do no damage here.
             bulletCollision = BulletCollisionType.Destroy;

@@ -525,7 +525,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             surprise.zOrder = this.self.zOrder + 1;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (isProjectile)
             {

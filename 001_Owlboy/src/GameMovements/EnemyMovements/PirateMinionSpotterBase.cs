@@ -453,7 +453,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		/// <param name="damage">Amount of damage inflicted</param>
 		/// <param name="isProjectile">If set to <c>true</c>, bullet is projectile</param>
 		/// <param name="newBullet">New bullet to spawn, if any</param>
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 		}

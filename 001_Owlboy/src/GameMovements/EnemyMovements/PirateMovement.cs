@@ -68,7 +68,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// <summary>
         /// Left empty so bullets never damage the pirate.
         /// </summary>
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile 
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile 
             ,LightweightBullet newBullet = null)
         {
         }

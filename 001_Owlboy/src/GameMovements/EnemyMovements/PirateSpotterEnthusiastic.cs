@@ -19,7 +19,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			"Harr harr!"
 		};
 
-		private Owlboy.GameMovements.NPCMovements.Speech speech;
+		private Owlboy.GameMovements.Movements.Speech speech;
 		private bool interrupted;
 
 		private int currentLine;
@@ -53,7 +53,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (txt.HasValue)
 					{
 						string includedSymbols = Localizer.Lang.GetString(txt.Value);
-						speech = new Owlboy.GameMovements.NPCMovements.Speech(level, self, includedSymbols, 100
+						speech = new Owlboy.GameMovements.Movements.Speech(level, self, includedSymbols, 100
 						);
 						speech.SetOffset(0, -self.Height);
 					}

@@ -447,7 +447,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			return this.isHeroWithinSight;
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			// Dazed pirates ignore bullets, and the shotgun blast never alerts them.
 			if (this.status == PirateMinionSpotterBase.SpotterStatus.Daze)

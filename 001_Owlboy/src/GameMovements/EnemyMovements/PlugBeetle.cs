@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
-using GamedevUtility.Extensions;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement.Animators;
@@ -64,7 +63,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // StartOrStopWalking.
             CurrentState = State.Chilling;
         }
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             if (bullet.bulletType == BulletType.HeroSpinAttack)

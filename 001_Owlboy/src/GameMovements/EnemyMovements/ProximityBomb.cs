@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
-using Owlboy.GameMovements.Enums;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.Shaders;

@@ -4,7 +4,6 @@ using System.Linq;
 using GamedevUtility;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Saving;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 
@@ -47,7 +46,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             holes = level.interactiveObjectList.OfType<EscapingAirHole>().ToList();
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             // Only a spin attack pushes the block, 5 pixels per step away from the attacker, and
             // never once it is stuck.

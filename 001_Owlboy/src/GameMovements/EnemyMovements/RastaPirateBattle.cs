@@ -216,7 +216,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// recoverDelay still counting). Other bullets do base damage and flash only. Dead bosses
         /// (health 0) ignore all bullets.
         /// </summary>
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (health <= 0)
             {

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
+using Owlboy.ScreenManagement.Animators;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

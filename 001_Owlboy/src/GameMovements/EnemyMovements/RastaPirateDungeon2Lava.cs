@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
-using Owlboy.GameMovements.Royalty;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 

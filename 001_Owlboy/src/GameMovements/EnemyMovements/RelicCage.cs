@@ -1,3 +1,4 @@
+using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Microsoft.Xna.Framework;
@@ -221,7 +222,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             return base.HurtEnemy(damage, action, otherMovement);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage,
         bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);

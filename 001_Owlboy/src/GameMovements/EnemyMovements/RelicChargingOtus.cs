@@ -1,4 +1,3 @@
-using Owlboy.FullScreenEffects;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;

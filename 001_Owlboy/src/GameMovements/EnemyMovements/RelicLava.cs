@@ -1,4 +1,3 @@
-using GamedevUtility.Collision;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;

@@ -1,5 +1,4 @@
 using GamedevUtility;
-using Owlboy.FullScreenEffects;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;

@@ -90,7 +90,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             // Only sprites whose ID ends in "Blade" knock the statue back and cost health; other

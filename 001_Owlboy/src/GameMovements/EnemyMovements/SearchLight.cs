@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.Sound;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 

@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.EnemyMovements
       }
     }
 
-    public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+    public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
     {
       base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
       // Only the hero's spin attack lowers health; every other bullet is left to the base

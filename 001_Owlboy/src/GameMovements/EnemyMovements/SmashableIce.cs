@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			bulletCollision = BulletCollisionType.DestroyWithEffect;
 		}
 		
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 		}

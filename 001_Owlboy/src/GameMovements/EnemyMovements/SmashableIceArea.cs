@@ -111,7 +111,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		}
 
 		public BulletCollisionType bulletCollision { get; private set; }
-		public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{ }
 
 		public bool HurtEnemy(int damage, string action = null, SpriteAnimator otherMovement = null)

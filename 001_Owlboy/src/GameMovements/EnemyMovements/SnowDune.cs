@@ -12,7 +12,7 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// Spawns a cluster of snowflake enemies around itself and, once content is loaded, hands each
     /// of them the first SnowflakeSpawner found as its wind source.
     /// </summary>
-    public class SnowDune : ScreenManagement.Animators.SpriteAnimator
+    public class SnowDune : Owlboy.ScreenManagement.Animators.SpriteAnimator
     {
 
 
@@ -81,13 +81,13 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// </summary>
     public class SnowParticle : BaseEnemyMovement
     {
-        ScreenManagement.Animators.LightweightAnimator anim;
+        Owlboy.ScreenManagement.Animators.LightweightAnimator anim;
 
         public SnowParticle(Level level, TextureSprite self) : base(level,self)
         {
             // Position is kept as a float vector so sub-pixel motion builds up between frames.
             this.pos = Utility.AsVector2(self.Position);
-            anim = new ScreenManagement.Animators.LightweightAnimator(level, self, 5, 0.16f + Utility.Randomize(0.04f), false, true)
+            anim = new Owlboy.ScreenManagement.Animators.LightweightAnimator(level, self, 5, 0.16f + Utility.Randomize(0.04f), false, true)
             {
                 CurrentFrame = Utility.Randomize(5)
             };
@@ -100,7 +100,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private Vector2 pos;
         private Vector2 accel,velocity, extraVelocity;
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 

@@ -6,7 +6,6 @@ using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Shaders;
-using Owlboy.TileEngine;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {
@@ -82,7 +81,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             KnockOutGeddy = true;
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
 
             if (health > 0)

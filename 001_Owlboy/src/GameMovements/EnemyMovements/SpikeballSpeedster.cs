@@ -90,7 +90,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.Shader.LoadEffect();
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             if (isProjectile)
             {

@@ -42,7 +42,7 @@ public class SpitFrog : BaseEnemyMovement
 		flashEffect.LoadEffect();
 	}
 
-	public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		if (health > 0 && bullet.GetDamage(DamageResistance.None) > 0)
 		{

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
-using Owlboy.Saving;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
@@ -257,7 +256,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
         private Vector2 pos;
         private bool thrown = false;
         private bool punched = false;
-        private Gravity grav;
+        private Movements.Gravity grav;
         private float throwSpeed;
         private float throwAngle;
         float deaccelX;

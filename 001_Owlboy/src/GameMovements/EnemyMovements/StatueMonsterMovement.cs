@@ -3,10 +3,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GamedevUtility;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.Designer;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.Explosions;
 using Owlboy.GameMovements;
 using Owlboy.GameMovements.Movements;
 

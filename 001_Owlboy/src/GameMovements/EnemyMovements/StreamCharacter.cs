@@ -8,7 +8,6 @@ using Owlboy.GameMovements.ParticleMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
-using Owlboy.Sprite_Management;
 
 namespace Owlboy.GameMovements.EnemyMovements {
     /// <summary>

@@ -104,7 +104,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             if (!b)
             {
-              var bm = new BulletMovement(level, self, BulletType.None);
+              var bm = new BulletMovements.BulletMovement(level, self, BulletType.None);
 
               bm.powerValue = 20;
 

@@ -3,7 +3,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Renderers;
 using Owlboy.Shaders;
-using Owlboy.TileEngine;
 using static GamedevUtility.Parse;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -1,6 +1,5 @@
 using GamedevUtility;
 using Owlboy.ScreenManagement;
-using Owlboy.TileEngine;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

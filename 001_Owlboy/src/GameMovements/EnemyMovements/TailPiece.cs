@@ -2,7 +2,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Handlers;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

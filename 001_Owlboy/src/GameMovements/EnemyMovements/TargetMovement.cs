@@ -48,7 +48,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             targetCount++;
         }
 
-        public override void bulletDamage(BulletMovement bullet,
+        public override void bulletDamage(BulletMovements.BulletMovement bullet,
             Sprite parent, int damage, bool isProjectile 
             ,LightweightBullet newBullet = null)
         {
@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     TextureSpriteAnimator anims = AnimationCreator.CreateTargetAnims(_spriteHandler, spr);
                     anims.setAnimation(i + 1);
-                    BulletMovement moveAnim = new BulletMovement(_spriteHandler, null, -1, 0, 1f, angle, spr, null);
+                    BulletMovements.BulletMovement moveAnim = new BulletMovements.BulletMovement(_spriteHandler, null, -1, 0, 1f, angle, spr, null);
                     spr.AddAnimator(moveAnim);
                     FadeOutAndDestroy fade = new FadeOutAndDestroy(_spriteHandler, 0.08f, spr);
                     spr.SendToFront = true;

@@ -1,11 +1,8 @@
 using System;
 using GamedevUtility;
-using GamedevUtility.Collision;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Main;
-using Owlboy.Main.Memory;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
@@ -124,7 +121,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, BulletMovements.LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile);
             // A null bullet or explosive damage kills outright; normal bullets remove 1 of the 10

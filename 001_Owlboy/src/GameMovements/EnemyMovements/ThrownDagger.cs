@@ -5,17 +5,8 @@ using Owlboy;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.GameMovements.BulletMovements;
-using Owlboy.GameMovements.Triggers;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Frames;
-using Owlboy.ScreenManagement.Frames.HUD;
-using Owlboy.ScreenManagement.Frames.HUD.HUDFrames;
-using Owlboy.ScreenManagement.Frames.Other;
-using Owlboy.ScreenManagement.MenuCore;
-using Owlboy.ScreenManagement.MenuCore.Menus;
-using Owlboy.ScreenManagement.MenuCore.Menus.MainMenu;
-using Owlboy.ScreenManagement.PauseMenus;
 using Steamworks;
 
 namespace Owlboy.GameMovements.EnemyMovements
@@ -89,7 +80,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		/// <summary>
 		/// Left empty so bullets never damage or deflect the dagger.
 		/// </summary>
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 		}
 

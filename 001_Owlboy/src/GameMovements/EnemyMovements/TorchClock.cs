@@ -8,7 +8,6 @@ using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.NPCMovements;
-using Owlboy.ScreenManagement.PlayerFeatures;
 using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
@@ -85,7 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             CreateSmokeEffect(self.X, self.Y, 15, 8);
             base.OnDestroy(parent);
         }
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Only fire lights the torch; any other hit only rattles it.
             if (bullet.fireDamage > 0)

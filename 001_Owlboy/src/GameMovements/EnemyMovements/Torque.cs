@@ -597,7 +597,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 		}
 
-		public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 		{
 			// Frozen enemies and the lighter bullet do no damage; spin-attack damage still lowers
 			// health but skips the defeat and reaction below.

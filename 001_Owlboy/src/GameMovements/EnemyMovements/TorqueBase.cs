@@ -1,5 +1,4 @@
 using GamedevUtility;
-using GamedevUtility.Lottery;
 using Microsoft.Xna.Framework;
 using Owlboy;
 using Owlboy.GameMovements.BulletMovements;
@@ -7,7 +6,6 @@ using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.ScreenManagement.UI;
 using Owlboy.Shaders;
 using System;
 using System.Collections.Generic;
@@ -537,7 +535,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		}
 	}
 
-	public class WindSporePlant : SporePlantBase 
+	public class WindSporePlant : Movements.SporePlantBase 
 	{
 		private int spawnTimer;
 		private int startWindRect;

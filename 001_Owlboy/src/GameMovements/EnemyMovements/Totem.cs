@@ -2,7 +2,6 @@ using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.UI;
 using System.Collections.Generic;
 using Vec2f = Microsoft.Xna.Framework.Vector2;
 

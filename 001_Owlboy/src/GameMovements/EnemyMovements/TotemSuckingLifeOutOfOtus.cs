@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using GamedevUtility;
-using GamedevUtility.FluentMath;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;

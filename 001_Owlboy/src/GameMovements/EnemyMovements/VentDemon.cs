@@ -114,7 +114,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
 
@@ -172,7 +172,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        private void TakeDamage(BulletMovement bullet)
+        private void TakeDamage(BulletMovements.BulletMovement bullet)
         {
             health -= bullet.GetDamage(this);
             flashDelay = 7;
@@ -266,7 +266,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (bullet != null)
                         {
                             var inPath = false;
-                            var bulletMove = bullet.TryGetAnimator<BulletMovement>();
+                            var bulletMove = bullet.TryGetAnimator<BulletMovements.BulletMovement>();
                             var lightweight = bullet.TryGetAnimator<LightweightBullet>();
 
                             if (lightweight.HasValue)

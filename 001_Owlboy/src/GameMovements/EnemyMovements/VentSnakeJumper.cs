@@ -183,7 +183,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             base.Update(parent);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Defaults to letting the shot pass; it is destroyed only if it hits the head or a
             // tail piece.

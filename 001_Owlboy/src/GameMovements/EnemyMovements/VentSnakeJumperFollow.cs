@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Handlers;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

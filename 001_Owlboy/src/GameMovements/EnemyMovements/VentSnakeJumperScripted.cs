@@ -2,7 +2,6 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
-using Owlboy.ScreenManagement.Handlers;
 using System;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Handlers;
 using System.Collections.Generic;
 
 namespace Owlboy.GameMovements.EnemyMovements

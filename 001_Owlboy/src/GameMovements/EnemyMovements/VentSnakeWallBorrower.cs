@@ -6,7 +6,6 @@ using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.LightMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.Handlers;
 using System;
 using ParticleMovement = Owlboy.GameMovements.Movements.ParticleMovement;
 

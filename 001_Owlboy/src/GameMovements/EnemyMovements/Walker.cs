@@ -154,7 +154,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             level.AddToObstacleList(self);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null) {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             if (bullet.bulletType == BulletType.HeroSpinAttack) {
                 TakeDamage();

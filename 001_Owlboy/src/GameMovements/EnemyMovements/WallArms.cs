@@ -5,7 +5,6 @@ using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Owlboy.Entrances;
 
 namespace Owlboy.GameMovements.EnemyMovements
 {

@@ -2,7 +2,6 @@ using System.Globalization;
 using Owlboy.GameMovements.Movements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
-using Owlboy.ScreenManagement.TileMaps;
 using Microsoft.Xna.Framework;
 using GamedevUtility;
 

@@ -1,8 +1,6 @@
-using Owlboy.FullScreenEffects;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.GameMovements.Movements;
-using Owlboy.Screens.Inventory;
 using Owlboy.Shaders;
 using GamedevUtility;
 

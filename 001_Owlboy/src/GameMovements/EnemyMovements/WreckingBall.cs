@@ -119,7 +119,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.toDestroy = toDestroyID.Map(str => level.npcList[str]);
         }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             if (bullet.bulletType == BulletType.HeroSpinAttack) {
@@ -338,7 +338,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             Arguments args)
             : base(level, self, args) { }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // The Friction > 0 checks make the lock happen only once.
             if (pendulum.Friction > 0 && pendulum.Velocity.Abs() < activatedSpeed)
@@ -363,7 +363,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             Arguments args)
             : base(level, self, args) { }
 
-        public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             // Once it swings faster than 0.023 rad per frame, a hit fixes its speed at 0.023 in

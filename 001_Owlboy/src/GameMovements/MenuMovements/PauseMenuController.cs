@@ -643,7 +643,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                         {
                                             AudioManager.playSound("sndItemFull");
                                             tooltipTimer = 0;
-                                            if (MainGameFrame.NorwegianLanguage == false)
+                                            if (GameInfo.NorwegianLanguage == false)
                                             {
                                                 textTooltip.setText("Options locked in demo");
                                             }
@@ -896,7 +896,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                             }
                                             else
                                             {
-                                                if (MainGameFrame.NorwegianLanguage == false)
+                                                if (GameInfo.NorwegianLanguage == false)
                                                 {
                                                     textTooltip.setText("Equip/Refill at Buccanary's shop");
                                                 }

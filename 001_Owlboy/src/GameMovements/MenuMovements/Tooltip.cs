@@ -6,6 +6,7 @@ using GamedevUtility;
 using Microsoft.Xna.Framework.Graphics;
 
 using Owlboy.ScreenManagement;
+using Owlboy.GameMovements.Movements;
 
 namespace Owlboy.GameMovements.MenuMovements
 {

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements {
 				// One flap sound per loop, played when frame 1 is reached.
 				if (this.self.Animator.ChangedFrameTo(1)) {
 					float pitch = Utility.Randomize(0.25f);
-					ScreenManagement.AudioManager.PlaySoundPitched("AsioSmallFlap", "flapCave3", pitch);
+					Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioSmallFlap", "flapCave3", pitch);
 				}
 				switch (this.self.Animator.CurrentFrame) {
 					case 0:
@@ -85,9 +85,9 @@ namespace Owlboy.GameMovements.Movements {
 					this.level.cam.SetWildShake(16, 0.25f, 3);
 					this.self.Animator.setAnimation("flap2");
 					this.isFlying = true;
-					ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper1", "flapCave3", 0.75f);
-					ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper2", "impact", 0.5f);
-					ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper3", "sndExplosionSmall", 0.5f);
+					Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper1", "flapCave3", 0.75f);
+					Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper2", "impact", 0.5f);
+					Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioFlapper3", "sndExplosionSmall", 0.5f);
 					for (int i = 0; i < 20; ++i) {
 						// Dust spreads over a 64-pixel square around the sprite center.
 						int x = this.self.RealDestRect.Center.X - 32 + Utility.Randomize(64);
@@ -125,8 +125,8 @@ namespace Owlboy.GameMovements.Movements {
 		}
 
 		public void StartFlap() {
-			ScreenManagement.AudioManager.PlaySoundPitched("AsioReadyFlap1", "jumpHard", 0.5f);
-			ScreenManagement.AudioManager.PlaySoundPitched("AsioReadyFlap2", "sndWingFlapBig01", 0.5f);
+			Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioReadyFlap1", "jumpHard", 0.5f);
+			Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("AsioReadyFlap2", "sndWingFlapBig01", 0.5f);
 			this.self.Animator.setAnimation("flap1");
 			this.flyDelay = 1;
 		}

@@ -100,7 +100,7 @@ namespace Owlboy.GameMovements.Movements
                     var spinBomb = new BombOnRack(level, tex, fallSpeed, bombGate);
                     currentBomb = spinBomb;
                     tex.AddAnimator(spinBomb);
-                    tex.spriteID = "bombOnRack" + ScreenManagement.GameInfo.UniqueSpriteId;
+                    tex.spriteID = "bombOnRack" + GameInfo.UniqueSpriteId;
                     level.AddToEnemyList(tex);
                     level.AddToNpcList(tex);
                     level.interactiveObjectList.Add(spinBomb);

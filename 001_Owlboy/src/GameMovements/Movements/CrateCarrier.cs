@@ -156,7 +156,7 @@ namespace Owlboy.GameMovements.Movements {
 						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, 0, 2, 2, layer, force2: 1);
 						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, Geometry.Rad(180), 2, 2, layer, force2: 1);
 						this.self.Layer = this.level.spriteLayer;
-						ScreenManagement.AudioManager.PlaySound("CarriedCrateLand", "crush2");
+						Owlboy.ScreenManagement.AudioManager.PlaySound("CarriedCrateLand", "crush2");
 					}
 				} else {
 					// While carried, every gravity value is cleared each frame so none builds up

@@ -91,7 +91,7 @@ namespace Owlboy.GameMovements.Movements
 
 		private void LoadNextMap()
 		{
-			ScreenManagement.LoadingScreen.Load(GameInfo.ScreenManager,
+			Owlboy.ScreenManagement.LoadingScreen.Load(GameInfo.ScreenManager,
 				LoadGameplayScreen,
 				true,
 				false,
@@ -141,7 +141,7 @@ namespace Owlboy.GameMovements.Movements
 			this.targetMapName = self.AlterableStrings["mapFileName"];
 			this.targetX = self.AlterableValues["newX"];
 			this.targetY = self.AlterableValues["newY"];
-			this.transition = ScreenManagement.Transitions.CircleFade;
+			this.transition = Owlboy.ScreenManagement.Transitions.CircleFade;
 			// Starts inactive. Entry comes through Open and the door event, not through Update.
 			active = false;
 			this.AddEvent(openDoorEvent);
@@ -159,10 +159,10 @@ namespace Owlboy.GameMovements.Movements
 			Option<string> transitionOption = args.GetMaybe<string>("transition");
 			if (transitionOption.HasValue) {
 				// Enum.Parse throws if the transition name isn't an exact member name.
-				this.transition = (ScreenManagement.Transitions)Enum.Parse(typeof(ScreenManagement.Transitions), transitionOption.Value);
+				this.transition = (Owlboy.ScreenManagement.Transitions)Enum.Parse(typeof(Owlboy.ScreenManagement.Transitions), transitionOption.Value);
 			}
 			else {
-				this.transition = ScreenManagement.Transitions.CircleFade;
+				this.transition = Owlboy.ScreenManagement.Transitions.CircleFade;
 			}
 			active = false;
 
@@ -182,8 +182,8 @@ namespace Owlboy.GameMovements.Movements
 			// This base sound only plays when stopAllSounds is set, and it silences everything
 			// else first.
 			if (stopAllSounds) {
-				ScreenManagement.AudioManager.StopAllSounds();
-				ScreenManagement.AudioManager.PlaySound("StandardCheckDoorOpen", "open1");
+				Owlboy.ScreenManagement.AudioManager.StopAllSounds();
+				Owlboy.ScreenManagement.AudioManager.PlaySound("StandardCheckDoorOpen", "open1");
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace Owlboy.GameMovements.Movements
 			// can be changed while the game runs.
 			GoToMap(new DoorTarget(self.AlterableStrings.GetMaybe("mapFileName").OrElse(targetMapName), targetX, targetY, transition));
 
-			ScreenManagement.AudioManager.PlaySound("MapZoom", "mapZoom");
+			Owlboy.ScreenManagement.AudioManager.PlaySound("MapZoom", "mapZoom");
 		}
 	}
 
@@ -313,7 +313,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 
 			level.cam.setTarget(new CameraPoint((int)level.cam.x, (int)level.cam.y));
-			GoToMap(new DoorTarget(self.AlterableStrings.GetMaybe("mapFileName").OrElse(targetMapName), doorTargetX, doorTargetY, ScreenManagement.Transitions.CircleFade));
+			GoToMap(new DoorTarget(self.AlterableStrings.GetMaybe("mapFileName").OrElse(targetMapName), doorTargetX, doorTargetY, Owlboy.ScreenManagement.Transitions.CircleFade));
 		}
 	}
 
@@ -389,7 +389,7 @@ namespace Owlboy.GameMovements.Movements
 		public override void PlayOpenSound()
 		{
 			level.heroMove.ContinueMusicOnDeath = true;
-			ScreenManagement.AudioManager.PlaySound("StandardCheckDoorOpen", "open1");
+			Owlboy.ScreenManagement.AudioManager.PlaySound("StandardCheckDoorOpen", "open1");
 		}
 	}
 
@@ -405,8 +405,8 @@ namespace Owlboy.GameMovements.Movements
 
 		public override void PlayOpenSound()
 		{
-			ScreenManagement.AudioManager.stopSound("wind1");
-			ScreenManagement.AudioManager.PlaySound("DoorVellieOpen", "open1");
+			Owlboy.ScreenManagement.AudioManager.stopSound("wind1");
+			Owlboy.ScreenManagement.AudioManager.PlaySound("DoorVellieOpen", "open1");
 		}
 
 		public override void Open()

@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.Movements
                 rotateSpeed = -rotateSpeed;
             }
 
-            pool = ScreenManagement.Pool.SharedSprites<FloatingDustParticle>("floatDust", level, 50, "Effects\\sprParticle1_2x2_strip13");
+            pool = Owlboy.ScreenManagement.Pool.SharedSprites<FloatingDustParticle>("floatDust", level, 50, "Effects\\sprParticle1_2x2_strip13");
 
             self.Shader = new Shaders.FullColorShader(_spriteHandler, Color.White);
             self.Shader.LoadEffect();

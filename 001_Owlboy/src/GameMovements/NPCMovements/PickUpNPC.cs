@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
+using Owlboy.SavedGames;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;

@@ -7,7 +7,6 @@ using GamedevUtility;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
-using Owlboy.Explosions;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnvironmentMovements;

@@ -1804,7 +1804,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                 this.arm = arm;
             }
 
-            public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, 
+            public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, 
                 LightweightBullet newBullet = null)
             {
                 base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
