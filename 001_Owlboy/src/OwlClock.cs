@@ -63,12 +63,12 @@ namespace Owlboy
 					
 					eyeLidL = TextureSprite.CreateSprite(level, "Misc\\OwlClock\\Eye\\eyeLidOverlay_74x74_strip13", 74, 74, self.X - 85, self.Y - 154, self.Layer, true);
 					eyeLidL.zOrder = self.zOrder + 2;
-					eyeLidL.AddAnimator(new ClockEyeLidMovement(level, eyeLidL));
+					eyeLidL.AddAnimator(new ItemMovements.ClockEyeLidMovement(level, eyeLidL));
 
 					eyeLidR = TextureSprite.CreateSprite(level, "Misc\\OwlClock\\Eye\\eyeLidOverlay_74x74_strip13", 74, 74, self.X + 85, self.Y - 154, self.Layer, true);
 					eyeLidR.IsFlipped = true;
 					eyeLidR.zOrder = self.zOrder + 2; 
-					eyeLidR.AddAnimator(new ClockEyeLidMovement(level, eyeLidR));
+					eyeLidR.AddAnimator(new ItemMovements.ClockEyeLidMovement(level, eyeLidR));
 
 					handle = TextureSprite.CreateSprite(level, "Misc\\OwlClock\\Handle\\handle_47x191", 47, 191, self.X, self.Y - 117, level.spriteLayer, true);
 					handle.AddTextures(level, "Misc\\OwlClock\\Handle\\", new string[] { "glow_strip8", "hit_strip3" });

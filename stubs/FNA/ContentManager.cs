@@ -16,6 +16,8 @@ namespace Microsoft.Xna.Framework.Content
 
     public class ContentReader : BinaryReader
     {
+        public new int Read7BitEncodedInt() { return base.Read7BitEncodedInt(); }
+
         public ContentManager ContentManager { get; private set; }
         public string AssetName { get; private set; }
 
@@ -54,11 +56,58 @@ namespace Microsoft.Xna.Framework.Content
             throw new ContentLoadException("No reader for " + typeof(T).Name + " asset " + assetName);
         }
 
+        // Reads an XNB file: its header, the names of its type readers, then the asset through the
+        // reader its first index names. Compressed files are not read.
+        protected T ReadAsset<T>(string assetName, Action<IDisposable> recordDisposableObject)
+        {
+            using (Stream stream = OpenStream(assetName))
+            using (ContentReader reader = new ContentReader(this, stream, assetName))
+            {
+                if (new string(reader.ReadChars(3)) != "XNB")
+                    throw new ContentLoadException(assetName + " is not an XNB file");
+                reader.ReadByte();
+                reader.ReadByte();
+                if ((reader.ReadByte() & 0x80) != 0)
+                    throw new ContentLoadException(assetName + " is compressed");
+                reader.ReadInt32();
+                string[] readerNames = new string[reader.Read7BitEncodedInt()];
+                for (int i = 0; i < readerNames.Length; i++)
+                {
+                    readerNames[i] = reader.ReadString();
+                    reader.ReadInt32();
+                }
+                reader.Read7BitEncodedInt();
+                int index = reader.Read7BitEncodedInt();
+                if (index == 0)
+                    return default(T);
+                ContentTypeReader<T> typeReader = (ContentTypeReader<T>)Activator.CreateInstance(FindType(readerNames[index - 1]));
+                T asset = typeReader.Read(reader, default(T));
+                IDisposable disposable = asset as IDisposable;
+                if (disposable != null && recordDisposableObject != null)
+                    recordDisposableObject(disposable);
+                return asset;
+            }
+        }
+
+        private static Type FindType(string readerName)
+        {
+            string typeName = readerName.Split(',')[0].Trim();
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type type = assembly.GetType(typeName);
+                if (type != null)
+                    return type;
+            }
+            throw new ContentLoadException("No type reader " + readerName);
+        }
+
+        // The name is taken as given, else with XNB's extension.
         protected virtual Stream OpenStream(string assetName)
         {
             try
             {
-                return File.OpenRead(Path.Combine(RootDirectory, assetName));
+                string path = Path.Combine(RootDirectory, assetName);
+                return File.OpenRead(File.Exists(path) ? path : path + ".xnb");
             }
             catch (IOException e)
             {

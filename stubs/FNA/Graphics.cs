@@ -106,6 +106,11 @@ namespace Microsoft.Xna.Framework.Graphics
         public DisplayMode CurrentDisplayMode { get { return new DisplayMode(1920, 1080); } }
     }
 
+    // Raised by a device that lost its display; this stand-in's device never does.
+    public class DeviceLostException : Exception
+    {
+    }
+
     public interface IGraphicsDeviceService
     {
         GraphicsDevice GraphicsDevice { get; }

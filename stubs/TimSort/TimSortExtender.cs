@@ -12,9 +12,9 @@ namespace System.Linq
             Sort(array, comparison);
         }
 
-        public static void TimSort<T>(this List<T> list) where T : IComparable<T>
+        public static void TimSort<T>(this List<T> list)
         {
-            Sort(list, (a, b) => a.CompareTo(b));
+            Sort(list, Comparer<T>.Default.Compare);
         }
 
         public static void TimSort<T>(this List<T> list, Comparison<T> comparison)

@@ -179,7 +179,7 @@ namespace Owlboy.GameMovements
 				// once.
 				if(self.Animator.CurrentFrame == 0)
 				{
-					if(grav.collision[(int)Direction.DOWN])
+					if(grav.collision[Gravity.DOWN])
 					{
 						self.Animator.CurrentFrame = 1;
 						// After the first ground contact the book collides with platforms again.

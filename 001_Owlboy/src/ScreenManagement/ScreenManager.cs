@@ -912,7 +912,7 @@ namespace Owlboy.ScreenManagement
             {
                 var handle = TextureHandler.CreateAssetCache("confirmScreen");
                 var dialog = new PopupMenuScreen("Menus/loadFailureDialog", handle);
-                var controller = (MenuMovements.LoadFailureController)dialog.Controller;
+                var controller = (GameMovements.MenuMovements.LoadFailureController)dialog.Controller;
                 controller.SetHeadline(headline);
                 controller.SetDescription(description);
                 controller.SetSlot(slot);
@@ -929,7 +929,7 @@ namespace Owlboy.ScreenManagement
             {
                 var handle = TextureHandler.CreateAssetCache("confirmScreen");
                 var dialog = new PopupMenuScreen("Menus/confirmMenu", handle);
-                var controller = (MenuMovements.ConfirmMenuController)dialog.Controller;
+                var controller = (GameMovements.MenuMovements.ConfirmMenuController)dialog.Controller;
                 controller.SetHeadline(headline);
                 controller.SetDescription(description);
                 this.AddScreen(dialog);

@@ -105,7 +105,7 @@ namespace Owlboy.GameMovements.BulletMovements
                                     level.effects.CreateDustEffect(self.X, self.Y, 32, level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
                                 }
 
-                                ScreenManagement.AudioManager.PlaySound("KernelleRocketExplode", "explode");
+                                Owlboy.ScreenManagement.AudioManager.PlaySound("KernelleRocketExplode", "explode");
                                 level.cam.SetShakeAmount(4, 0.25f);
                             }
                         }

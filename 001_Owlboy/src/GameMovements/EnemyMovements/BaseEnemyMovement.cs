@@ -7,6 +7,7 @@ using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.NPCMovements;
 using Owlboy.GameMovements.PlayerMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
 using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;

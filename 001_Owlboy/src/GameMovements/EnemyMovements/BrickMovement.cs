@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.ParticleMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;
 using System.Collections.Generic;

@@ -408,7 +408,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     case Status.FollowTarget:
                         offsetVelocity.X = 0;
                         offsetPos.X = 0;
-                        Hero heroPlayer = level.hero;
+                        TextureSprite heroPlayer = level.hero;
                         // flightOffset orbits 32 pixels around the hero. direction turns by 1
                         // degree per tick while following, and the offset is refreshed every tick
                         // once the initial random 60 to 119 tick delay runs out.

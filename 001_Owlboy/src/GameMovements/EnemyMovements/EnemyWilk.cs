@@ -9,6 +9,7 @@ using Owlboy.LightSystem.LightSources;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.Shaders;
+using BulletMovement = Owlboy.GameMovements.BulletMovements.BulletMovement;
 namespace Owlboy.GameMovements.EnemyMovements
 {
     /// <summary>

@@ -88,7 +88,7 @@ namespace Owlboy.GameMovements.ItemMovements
                     {
                         if (GeometryExtensions.DistanceTo(self, spr) < ExplosionRadius)
                         {
-                            if (spr.TryGetAnimator<IShootable>() is Some<IShootable> shootable)
+                            if (spr.TryGetAnimator<IShootable>() is Option<IShootable> shootable && shootable.HasValue)
                                 shootable.Value.HurtEnemy(20, "explode", this);
                         }
                     }

@@ -300,7 +300,7 @@ namespace Owlboy.GameMovements.ItemMovements
                         enemy != pickup.sprThrower &&
                         enemy.Visible && parent.collisionRect.Intersects(enemy.collisionRect))
                     {
-                        if (enemy.TryGetAnimator<BaseEnemyMovement>() is Some<BaseEnemyMovement> found)
+                        if (enemy.TryGetAnimator<BaseEnemyMovement>() is Option<BaseEnemyMovement> found && found.HasValue)
                         {
                             // Defeated enemies are skipped so the bomb flies past them.
                             if (found.Value.health <= 0) continue;
@@ -309,7 +309,7 @@ namespace Owlboy.GameMovements.ItemMovements
 
                             break;
                         }
-                        if (enemy.TryGetAnimator<IShootable>() is Some<IShootable>)
+                        if (enemy.TryGetAnimator<IShootable>().HasValue)
                         {
                             explode = true;
 
@@ -575,7 +575,7 @@ namespace Owlboy.GameMovements.ItemMovements
             if (explosionLayer != null)
             {
                 var explosionSprite = explosions.PlaceParticle(self.Pos, explosionLayer.AsNoneable());
-                if (explosionSprite is Some<ReuseSprite> exploding)
+                if (explosionSprite is Option<ReuseSprite> exploding && exploding.HasValue)
                 {
                     exploding.Value.MustGetAnimator<SteambombExplosionMovement>().Explode();
                 }
@@ -584,7 +584,7 @@ namespace Owlboy.GameMovements.ItemMovements
             {
                 var explosionSprite = explosions.PlaceParticle(self.Pos, level.spriteLayer.AsNoneable());
 
-                if (explosionSprite is Some<ReuseSprite> exploding)
+                if (explosionSprite is Option<ReuseSprite> exploding && exploding.HasValue)
                 {
                     exploding.Value.MustGetAnimator<SteambombExplosionMovement>().Explode();
                 }

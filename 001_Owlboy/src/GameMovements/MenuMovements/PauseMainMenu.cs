@@ -115,13 +115,13 @@ namespace Owlboy.GameMovements.MenuMovements
 
 			if (active)
 			{
-				var keyboard = Owlboy.ScreenManagement.Input.State;
+				var keyboard = Input.State;
 
 				// Selection is rebuilt every frame and only mouse hover sets it; without the mouse
 				// nothing is ever selected.
 				selected = -1;
 
-				if (Owlboy.ScreenManagement.Input.mouseControl)
+				if (Input.mouseControl)
 				{
 					Rectangle mouser = new Rectangle((int)Input.adjustedMousePos.X, (int)Input.adjustedMousePos.Y, 1, 1);
 

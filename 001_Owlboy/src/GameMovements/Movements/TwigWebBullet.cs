@@ -117,7 +117,7 @@ namespace Owlboy.GameMovements.Movements {
 
 			var flair = TextureSprite.CreateSprite(this.level, "Effects\\flair_35x37_strip13", 35, 37, this.self.Pos, this.self.Layer);
 			flair.setOriginMiddle();
-			var animator = new LightweightAnimator(this.level, flair, 13, 0.06f);
+			var animator = new Owlboy.ScreenManagement.Animators.LightweightAnimator(this.level, flair, 13, 0.06f);
 			flair.AddAnimator(animator);
 			flair.zOrder = 10000000;
 

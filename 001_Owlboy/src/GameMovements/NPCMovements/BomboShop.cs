@@ -5,7 +5,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.Movements;
   using GameMovements.PlayerMovements;
   using Microsoft.Xna.Framework;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
 
   /// <summary>

@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GamedevUtility;
   using GameMovements.EnemyMovements;
   using Microsoft.Xna.Framework;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
 
   /// <summary>

@@ -4,7 +4,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.Movements;
   using GamedevUtility;
   using Microsoft.Xna.Framework;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
 
   /// <summary>

@@ -1,7 +1,7 @@
 namespace Owlboy.GameMovements.NPCMovements
 {
   using Microsoft.Xna.Framework;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
 
   /// <summary>

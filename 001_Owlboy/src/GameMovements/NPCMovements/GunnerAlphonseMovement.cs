@@ -1424,7 +1424,7 @@ namespace Owlboy.GameMovements.NPCMovements
 		{
 			get
 			{
-				return justFiredBullet.ToEnumerable<Sprite>();
+				return justFiredBullet.ToEnumerable();
 			}
 		}
 

@@ -3,7 +3,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GamedevUtility;
   using GameMovements.PlayerMovements;
   using Movements;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
 
   /// <summary>

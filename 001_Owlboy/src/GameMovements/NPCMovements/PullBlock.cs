@@ -4,6 +4,7 @@ using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.ItemMovements;
 using Owlboy.GameMovements.Movements;
+using Owlboy.ScreenManagement;
 
 
 namespace Owlboy.GameMovements.NPCMovements

@@ -3,7 +3,7 @@ namespace Owlboy.GameMovements.NPCMovements
   using GameMovements.EnemyMovements;
   using GameMovements.ItemMovements;
   using GameMovements.Movements;
-  using ScreenManagement;
+  using Owlboy.ScreenManagement;
   using Owlboy.ScreenManagement.Animators;
   using Shaders;
   using Microsoft.Xna.Framework;

@@ -1,5 +1,6 @@
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.Movements;
+using Owlboy.ScreenManagement.Animators;
 
 namespace Owlboy.GameMovements.NPCMovements
 {

@@ -139,7 +139,7 @@ namespace Owlboy.GameMovements.ParticleMovements
 			{
 				case BulletType.GeddyBullet:
 					level.effects.CreateFlairEffect(self.CenterX, self.CenterY, self.Layer);
-					AudioManager.PlaySound("FireballHit", "sndHit");
+					Owlboy.ScreenManagement.AudioManager.PlaySound("FireballHit", "sndHit");
 					level.effects.CreateHitSteamEffect(self.CenterX, self.CenterY, 0, 360, 3, 8, self.Layer);
 					self.destroy();
 					break;

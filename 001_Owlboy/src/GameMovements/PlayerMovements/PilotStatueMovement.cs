@@ -655,7 +655,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
                     level.col.CheckTop(self, gravity);
 
-                    if(gravity.collision[(int)Direction4.Up])
+                    if(gravity.collision[Gravity.UP])
                     {
                         self.Y++;
                     }
@@ -989,7 +989,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             // A clash can only start while the statue stands on the ground.
             level.col.CheckBottom(self, gravity);
 
-            if(!gravity.collision[(int)Direction4.Down])
+            if(!gravity.collision[Gravity.DOWN])
             {
                 return;
             }
@@ -1089,7 +1089,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         {
             level.col.CheckBottom(self, gravity);
 
-            if(!gravity.collision[(int)Direction4.Down])
+            if(!gravity.collision[Gravity.DOWN])
             {
                 if(jumpDirection > 0f)
                 {

@@ -72,7 +72,7 @@ namespace Owlboy.ScreenManagement.Animators
 
         protected TextureSprite[] parts = new TextureSprite[0];
 
-        protected Vector2 origin = Vector2.Zero;
+        protected Vector2 origin;
 
         public KeyframeAnimator(SpriteHandler spriteHandler, int animationCount, TextureSprite[] parts)
             : base(spriteHandler, animationCount)
@@ -188,7 +188,7 @@ namespace Owlboy.ScreenManagement.Animators
             var keyframes = Animations[CurrentAnimation].Keyframes;
             if (keyframes.Count == 0 || parts.Length == 0) return;
 
-            int frame = MathHelper.Clamp(CurrentFrame, 0, keyframes.Count - 1);
+            int frame = Math.Max(0, Math.Min(CurrentFrame, keyframes.Count - 1));
             Keyframe from = keyframes[frame];
             Keyframe to = from;
             float ratio = 0;

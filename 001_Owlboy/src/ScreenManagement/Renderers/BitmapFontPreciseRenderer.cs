@@ -345,7 +345,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			// measured width.
 			int x = (int)(bitmapFontSprite.X - parent.origin.X);
 			int y0 = (int)(bitmapFontSprite.Y - parent.origin.Y);
-			if (bitmapFontSprite.align == MenuMovements.Align.Center)
+			if (bitmapFontSprite.align == GameMovements.MenuMovements.Align.Center)
 			{
 				x -= getTextWidth(bitmapFontSprite.displayText) / 2;
 			}

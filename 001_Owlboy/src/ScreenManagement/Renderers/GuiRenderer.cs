@@ -429,7 +429,7 @@ namespace Owlboy.ScreenManagement.Renderers
         public void SetNewMapTitle(String mapTitleTextureName, int w, int h, int stepsTillFade, int fadeInDelay)
         {
             string lang = Localizer.Lang.Language;
-            var localizedTextureName = Path.Combine("Data", "Localizations", lang, "Titles", mapTitleTextureName + ".png");
+            var localizedTextureName = System.IO.Path.Combine("Data", "Localizations", lang, "Titles", mapTitleTextureName + ".png");
             if (lang == "en" || !ResExt.Exists(localizedTextureName))
             {
                 sprMapTitle = new TextureSprite(spriteHandler, mapTitleTextureName, w, h);
