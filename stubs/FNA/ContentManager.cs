@@ -51,9 +51,9 @@ namespace Microsoft.Xna.Framework.Content
         public virtual T Load<T>(string assetName)
         {
             object asset;
-            if (loadedAssets.TryGetValue(assetName, out asset))
-                return (T)asset;
-            throw new ContentLoadException("No reader for " + typeof(T).Name + " asset " + assetName);
+            if (!loadedAssets.TryGetValue(assetName, out asset))
+                loadedAssets[assetName] = asset = ReadAsset<T>(assetName, null);
+            return (T)asset;
         }
 
         // Reads an XNB file: its header, the names of its type readers, then the asset through the
