@@ -3,6 +3,12 @@
 // parameters, effect parameters and the pixel data given to SetData are kept for the code to read.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Runtime.InteropServices;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using SixLabors.ImageSharp.Processing;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
@@ -98,12 +104,22 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
+    public class DisplayModeCollection : ReadOnlyCollection<DisplayMode>
+    {
+        public DisplayModeCollection(IList<DisplayMode> modes) : base(modes) { }
+    }
+
     public class GraphicsAdapter
     {
         public static readonly GraphicsAdapter DefaultAdapter = new GraphicsAdapter();
 
         // Without a display the desktop is taken to be the common 1920x1080.
         public DisplayMode CurrentDisplayMode { get { return new DisplayMode(1920, 1080); } }
+
+        public DisplayModeCollection SupportedDisplayModes
+        {
+            get { return new DisplayModeCollection(new List<DisplayMode> { CurrentDisplayMode }); }
+        }
     }
 
     // Raised by a device that lost its display; this stand-in's device never does.
@@ -123,6 +139,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public PresentationParameters PresentationParameters { get; private set; }
         public Viewport Viewport { get; set; }
         public Rectangle ScissorRectangle { get; set; }
+        public BlendState BlendState { get; set; }
         public TextureCollection Textures { get; private set; }
 
         public DisplayMode DisplayMode
@@ -205,11 +222,47 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             Buffer.BlockCopy(pixels, 0, data, 0, Math.Min(Buffer.ByteLength(data), pixels.Length * 4));
         }
+
+        /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
+        public void SetDataPointerEXT(int level, Rectangle? rect, IntPtr data, int dataLength)
+        {
+            byte[] bytes = new byte[Math.Min(dataLength, pixels.Length * 4)];
+            Marshal.Copy(data, bytes, 0, bytes.Length);
+            SetData(bytes);
+        }
+
+        /// <summary>Reads an image (PNG) for its size and pixels.</summary>
+        public static Texture2D FromStream(GraphicsDevice graphicsDevice, Stream stream)
+        {
+            using (Image<Rgba32> image = Image.Load<Rgba32>(stream))
+            {
+                Texture2D texture = new Texture2D(graphicsDevice, image.Width, image.Height);
+                byte[] bytes = new byte[image.Width * image.Height * 4];
+                image.CopyPixelDataTo(bytes);
+                texture.SetData(bytes);
+                return texture;
+            }
+        }
+
+        /// <summary>Writes the pixels as a PNG of the given size.</summary>
+        public void SaveAsPng(Stream stream, int width, int height)
+        {
+            byte[] bytes = new byte[Width * Height * 4];
+            GetData(bytes);
+            using (Image<Rgba32> image = Image.LoadPixelData<Rgba32>(bytes, Width, Height))
+            {
+                image.Mutate(context => context.Resize(width, height));
+                image.SaveAsPng(stream);
+            }
+        }
     }
 
     public class RenderTarget2D : Texture2D
     {
         public RenderTargetUsage RenderTargetUsage { get; private set; }
+
+        // Its contents live in memory here, so a lost device never takes them.
+        public bool IsContentLost { get { return false; } }
 
         public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height)
             : base(graphicsDevice, width, height) { }
@@ -225,8 +278,43 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SpriteFont
     {
+        // Per character: left side bearing, glyph width, right side bearing.
+        private readonly Dictionary<char, Vector3> kerning = new Dictionary<char, Vector3>();
+
         public int LineSpacing { get; set; }
         public float Spacing { get; set; }
+        public ReadOnlyCollection<char> Characters { get; private set; }
+
+        public SpriteFont(IList<char> characters, IList<Vector3> characterKerning, int lineSpacing, float spacing)
+        {
+            Characters = new ReadOnlyCollection<char>(characters);
+            for (int i = 0; i < characters.Count; i++)
+                kerning[characters[i]] = characterKerning[i];
+            LineSpacing = lineSpacing;
+            Spacing = spacing;
+        }
+
+        /// <summary>The width of the widest line and the height of all lines.</summary>
+        public Vector2 MeasureString(string text)
+        {
+            float width = 0f, lineWidth = 0f;
+            int lines = 1;
+            foreach (char c in text)
+            {
+                if (c == '\n')
+                {
+                    lines++;
+                    lineWidth = 0f;
+                    continue;
+                }
+                Vector3 k;
+                if (c == '\r' || !kerning.TryGetValue(c, out k))
+                    continue;
+                lineWidth += k.X + k.Y + k.Z + Spacing;
+                width = Math.Max(width, lineWidth);
+            }
+            return new Vector2(width, lines * LineSpacing);
+        }
     }
 
     public class SpriteBatch : IDisposable
@@ -346,6 +434,8 @@ namespace Microsoft.Xna.Framework.Graphics
             CurrentTechnique = new EffectTechnique();
         }
 
-        public void Dispose() { }
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose() { IsDisposed = true; }
     }
 }

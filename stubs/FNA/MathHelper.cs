@@ -15,6 +15,8 @@ namespace Microsoft.Xna.Framework
 
         public static float ToDegrees(float radians) { return (float)(radians * 180.0 / Math.PI); }
 
+        public static float Lerp(float value1, float value2, float amount) { return value1 + (value2 - value1) * amount; }
+
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
 
         /// <summary>Brings an angle into -Pi..Pi.</summary>

@@ -24,6 +24,60 @@ namespace Microsoft.Xna.Framework
             return m;
         }
 
+        public static Matrix CreateScale(float scale)
+        {
+            return new Matrix { M11 = scale, M22 = scale, M33 = scale, M44 = 1 };
+        }
+
+        /// <summary>Maps the box left..right, bottom..top, near..far to clip space (-1..1, -1..1, 0..1).</summary>
+        public static Matrix CreateOrthographicOffCenter(float left, float right, float bottom, float top, float zNearPlane, float zFarPlane)
+        {
+            Matrix m = Identity;
+            m.M11 = 2f / (right - left);
+            m.M22 = 2f / (top - bottom);
+            m.M33 = 1f / (zNearPlane - zFarPlane);
+            m.M41 = (left + right) / (left - right);
+            m.M42 = (top + bottom) / (bottom - top);
+            m.M43 = zNearPlane / (zNearPlane - zFarPlane);
+            return m;
+        }
+
+        /// <summary>The inverse by Gauss-Jordan elimination with partial pivoting.</summary>
+        public static Matrix Invert(Matrix matrix)
+        {
+            Matrix result = Identity;
+            for (int column = 0; column < 4; column++)
+            {
+                int pivot = column;
+                for (int row = column + 1; row < 4; row++)
+                    if (Math.Abs(matrix[row, column]) > Math.Abs(matrix[pivot, column]))
+                        pivot = row;
+                for (int k = 0; k < 4; k++)
+                {
+                    float t = matrix[column, k]; matrix[column, k] = matrix[pivot, k]; matrix[pivot, k] = t;
+                    t = result[column, k]; result[column, k] = result[pivot, k]; result[pivot, k] = t;
+                }
+                float scale = 1f / matrix[column, column];
+                for (int k = 0; k < 4; k++)
+                {
+                    matrix[column, k] *= scale;
+                    result[column, k] *= scale;
+                }
+                for (int row = 0; row < 4; row++)
+                {
+                    if (row == column)
+                        continue;
+                    float factor = matrix[row, column];
+                    for (int k = 0; k < 4; k++)
+                    {
+                        matrix[row, k] -= factor * matrix[column, k];
+                        result[row, k] -= factor * result[column, k];
+                    }
+                }
+            }
+            return result;
+        }
+
         public static Matrix CreateRotationZ(float radians)
         {
             Matrix m = Identity;

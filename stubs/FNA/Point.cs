@@ -12,6 +12,8 @@ namespace Microsoft.Xna.Framework
 
         public Point(int x, int y) { X = x; Y = y; }
 
+        public static Point Zero { get { return new Point(); } }
+
         public static bool operator ==(Point a, Point b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point a, Point b) { return !(a == b); }
 

@@ -20,6 +20,10 @@ namespace Microsoft.Xna.Framework
         public int Right { get { return X + Width; } }
         public int Top { get { return Y; } }
         public int Bottom { get { return Y + Height; } }
+        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
+        public bool IsEmpty { get { return Width == 0 && Height == 0 && X == 0 && Y == 0; } }
+
+        public void Offset(int offsetX, int offsetY) { X += offsetX; Y += offsetY; }
 
         public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
         public bool Contains(Point p) { return Contains(p.X, p.Y); }
