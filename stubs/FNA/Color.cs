@@ -19,6 +19,13 @@ namespace Microsoft.Xna.Framework
             R = ToByte(r); G = ToByte(g); B = ToByte(b); A = ToByte(a);
         }
 
+        /// <summary>Channels from 0 to 1, alpha 1.</summary>
+        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+        /// <summary>Channels from 0 to 1.</summary>
+        public Color(float r, float g, float b, float a)
+            : this((int)Math.Round(r * 255f), (int)Math.Round(g * 255f), (int)Math.Round(b * 255f), (int)Math.Round(a * 255f)) { }
+
         static byte ToByte(int value) { return (byte)(value < 0 ? 0 : (value > 255 ? 255 : value)); }
 
         /// <summary>Scales the colour channels by alpha / 255.</summary>

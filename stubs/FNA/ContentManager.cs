@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Content
 {
@@ -20,6 +21,19 @@ namespace Microsoft.Xna.Framework.Content
 
         public ContentManager ContentManager { get; private set; }
         public string AssetName { get; private set; }
+        // The type readers that the file's header names, in its order.
+        internal Type[] TypeReaders { get; set; }
+
+        public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
+
+        /// <summary>Reads a T without the reader index before it, through the header's reader for T.</summary>
+        public T ReadRawObject<T>()
+        {
+            foreach (Type type in TypeReaders)
+                if (typeof(ContentTypeReader<T>).IsAssignableFrom(type))
+                    return ((ContentTypeReader<T>)Activator.CreateInstance(type)).Read(this, default(T));
+            throw new ContentLoadException(AssetName + " has no type reader for " + typeof(T).Name);
+        }
 
         public ContentReader(ContentManager manager, Stream input, string assetName) : base(input)
         {
@@ -31,6 +45,27 @@ namespace Microsoft.Xna.Framework.Content
     public abstract class ContentTypeReader<T>
     {
         protected internal abstract T Read(ContentReader input, T existingInstance);
+    }
+
+    // Reads a texture as XNB stores it: surface format (Color only), width, height, level count, then
+    // each level's size and RGBA bytes; the first level is kept.
+    public class Texture2DReader : ContentTypeReader<Texture2D>
+    {
+        protected internal override Texture2D Read(ContentReader input, Texture2D existingInstance)
+        {
+            if (input.ReadInt32() != (int)SurfaceFormat.Color)
+                throw new ContentLoadException(input.AssetName + ": only Color textures are read");
+            int width = input.ReadInt32(), height = input.ReadInt32(), levels = input.ReadInt32();
+            IGraphicsDeviceService service = (IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
+            Texture2D texture = new Texture2D(service.GraphicsDevice, width, height);
+            for (int level = 0; level < levels; level++)
+            {
+                byte[] data = input.ReadBytes(input.ReadInt32());
+                if (level == 0)
+                    texture.SetData(data);
+            }
+            return texture;
+        }
     }
 
     public class ContentManager : IDisposable
@@ -70,17 +105,17 @@ namespace Microsoft.Xna.Framework.Content
                 if ((reader.ReadByte() & 0x80) != 0)
                     throw new ContentLoadException(assetName + " is compressed");
                 reader.ReadInt32();
-                string[] readerNames = new string[reader.Read7BitEncodedInt()];
-                for (int i = 0; i < readerNames.Length; i++)
+                reader.TypeReaders = new Type[reader.Read7BitEncodedInt()];
+                for (int i = 0; i < reader.TypeReaders.Length; i++)
                 {
-                    readerNames[i] = reader.ReadString();
+                    reader.TypeReaders[i] = FindType(reader.ReadString());
                     reader.ReadInt32();
                 }
                 reader.Read7BitEncodedInt();
                 int index = reader.Read7BitEncodedInt();
                 if (index == 0)
                     return default(T);
-                ContentTypeReader<T> typeReader = (ContentTypeReader<T>)Activator.CreateInstance(FindType(readerNames[index - 1]));
+                ContentTypeReader<T> typeReader = (ContentTypeReader<T>)Activator.CreateInstance(reader.TypeReaders[index - 1]);
                 T asset = typeReader.Read(reader, default(T));
                 IDisposable disposable = asset as IDisposable;
                 if (disposable != null && recordDisposableObject != null)

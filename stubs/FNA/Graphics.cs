@@ -223,6 +223,18 @@ namespace Microsoft.Xna.Framework.Graphics
             Buffer.BlockCopy(pixels, 0, data, 0, Math.Min(Buffer.ByteLength(data), pixels.Length * 4));
         }
 
+        /// <summary>Reads elementCount pixels of rect (the whole texture when null) into data from startIndex.</summary>
+        public void GetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
+        {
+            Rectangle r = rect ?? Bounds;
+            int size = Buffer.ByteLength(data) / data.Length;
+            for (int i = 0; i < elementCount; i++)
+            {
+                int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
+                Buffer.BlockCopy(pixels, pixel * 4, data, (startIndex + i) * size, size);
+            }
+        }
+
         /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
         public void SetDataPointerEXT(int level, Rectangle? rect, IntPtr data, int dataLength)
         {

@@ -15,6 +15,10 @@ namespace Microsoft.Xna.Framework
 
         public static float ToDegrees(float radians) { return (float)(radians * 180.0 / Math.PI); }
 
+        public static float Max(float value1, float value2) { return Math.Max(value1, value2); }
+
+        public static float Min(float value1, float value2) { return Math.Min(value1, value2); }
+
         public static float Lerp(float value1, float value2, float amount) { return value1 + (value2 - value1) * amount; }
 
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }

@@ -27,6 +27,7 @@ namespace Microsoft.Xna.Framework
 
         public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
         public bool Contains(Point p) { return Contains(p.X, p.Y); }
+        public bool Contains(Rectangle r) { return r.X >= X && r.Right <= Right && r.Y >= Y && r.Bottom <= Bottom; }
 
         public bool Intersects(Rectangle r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
 
