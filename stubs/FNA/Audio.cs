@@ -53,6 +53,8 @@ namespace Microsoft.Xna.Framework.Audio
     public class WaveBank : IDisposable
     {
         public string FileName { get; private set; }
+        // Nothing is read or streamed, so a bank is ready as soon as it is made.
+        public bool IsPrepared { get { return true; } }
 
         public WaveBank(AudioEngine audioEngine, string nonStreamingWaveBankFilename) { FileName = nonStreamingWaveBankFilename; }
 

@@ -236,6 +236,18 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
+        /// <summary>Writes elementCount pixels from data (from startIndex) into rect (the whole texture when null).</summary>
+        public void SetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
+        {
+            Rectangle r = rect ?? Bounds;
+            int size = Buffer.ByteLength(data) / data.Length;
+            for (int i = 0; i < elementCount; i++)
+            {
+                int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
+                Buffer.BlockCopy(data, (startIndex + i) * size, pixels, pixel * 4, size);
+            }
+        }
+
         public void SetDataPointerEXT(int level, Rectangle? rect, IntPtr data, int dataLength)
         {
             byte[] bytes = new byte[Math.Min(dataLength, pixels.Length * 4)];
@@ -395,6 +407,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Texture value) { Value = value; }
         public void SetValue(float[] value) { Value = value; }
         public void SetValue(Vector2[] value) { Value = value; }
+        public void SetValue(Vector3[] value) { Value = value; }
 
         public float GetValueSingle() { return (float)Value; }
     }

@@ -78,6 +78,8 @@ namespace Microsoft.Xna.Framework
             return result;
         }
 
+        public static Matrix CreateTranslation(float x, float y, float z) { return CreateTranslation(new Vector3(x, y, z)); }
+
         public static Matrix CreateRotationZ(float radians)
         {
             Matrix m = Identity;
