@@ -82,12 +82,12 @@ namespace Owlboy
             AlwaysPush = false;
             InvulnerableToPunch = true;
             KnockOutHero = true;
-            animations.setAnimation(4, loop: false);
+            animations.setAnimation(4, force: false);
             // Starting point for the horizontal drift while carried. Flying moves toward targetX
             // and bobs around targetY.
             targetX = 8670;
             targetY = 1550;
-            sprArms = TextureSprite.CreateSprite(level, "levels//level2//spralphonsegun90x51", 90, 51, 1450, 8670, currentLayer, forceCollects: true);
+            sprArms = TextureSprite.CreateSprite(level, "levels//level2//spralphonsegun90x51", 90, 51, 1450, 8670, currentLayer, addToLayer: true);
             sprArms.origin = new Vector2(13f, 32f);
             sprArms.Visible = false;
             flashEffect = new FullColorShader(_spriteHandler, Color.White);
@@ -99,7 +99,7 @@ namespace Owlboy
             armAnims.setAnimationDetails(2, 1, -1, 0, 0.1f);
             armAnims.active = true;
             sprArms.AddAnimator(armAnims);
-            armAnims.setAnimation(2, loop: false);
+            armAnims.setAnimation(2, force: false);
             movementType = "AlphonseMovement";
             status = Status.Idle;
         }
@@ -167,7 +167,7 @@ namespace Owlboy
         public void DropFromGawk(bool skippedBattle = false)
         {
             status = Status.Falling;
-            animations.setAnimation(10, loop: false);
+            animations.setAnimation(10, force: false);
             sprArms.Visible = false;
             gawkMove.FlyAway();
             if (skippedBattle)
@@ -187,7 +187,7 @@ namespace Owlboy
             {
                 x = self.X + 16;
             }
-            gawkMove.GetAlphonse(x, 1200, isSecondTime: false);
+            gawkMove.GetAlphonse(x, 1200, hurry: false);
         }
 
         public override void Update(Sprite parent)
@@ -210,14 +210,14 @@ namespace Owlboy
                     {
                         if (gawkAnims.CurrentAnimation == 0 && gawkAnims.CurrentFrame == 5)
                         {
-                            gawkAnims.setAnimation(1, loop: false);
+                            gawkAnims.setAnimation(1, force: false);
                         }
                     }
                     else
                     {
                         if (gawkAnims.CurrentAnimation == 1)
                         {
-                            gawkAnims.setAnimation(0, loop: false);
+                            gawkAnims.setAnimation(0, force: false);
                         }
 
                         if (gawkAnims.CurrentAnimation == 0 && gawkAnims.CurrentFrame == 0 && gravity.force > -2f)
@@ -278,12 +278,12 @@ namespace Owlboy
                         // if already running so it isn't restarted every frame.
                         if (shootTimer <= 0 && armAnims.CurrentAnimation != 0)
                         {
-                            armAnims.setAnimation(0, loop: false);
+                            armAnims.setAnimation(0, force: false);
                         }
 
                         if (animations.CurrentAnimation == 7 && animations.AnimationFinished)
                         {
-                            animations.setAnimation(9, loop: true);
+                            animations.setAnimation(9, force: true);
                         }
 
                         // Fires once on arm frame 2. hasShot is cleared on any other frame, so the
@@ -295,7 +295,7 @@ namespace Owlboy
                                 if (!hasShot)
                                 {
                                     Shoot();
-                                    animations.setAnimation(7, loop: true);
+                                    animations.setAnimation(7, force: true);
                                     hasShot = true;
                                 }
                             }
@@ -310,7 +310,7 @@ namespace Owlboy
                             if (armAnims.AnimationFinished)
                             {
                                 hasShot = false;
-                                armAnims.setAnimation(2, loop: false);
+                                armAnims.setAnimation(2, force: false);
                                 shootTimer = 180;
                                 if (target.X < 8600)
                                 {
@@ -329,7 +329,7 @@ namespace Owlboy
                     // per fall.
                     if (gravity.collision[3] && animations.CurrentAnimation == 10)
                     {
-                        animations.setAnimation(4, loop: false);
+                        animations.setAnimation(4, force: false);
                         // The first fall plays the beaten cutscene once. Once the skip flag is
                         // set, it goes straight to cover with the default turret.
                         if (cutsceneId == 0)
@@ -364,7 +364,7 @@ namespace Owlboy
                     }
                     break;
                 case Status.RunningForCover:
-                    animations.PlayAnimation("run", loop: false, 0);
+                    animations.PlayAnimation("run", force: false, 0);
                     if (animations.CurrentAnimation == 5)
                     {
                         int num2 = 2;
@@ -406,7 +406,7 @@ namespace Owlboy
                         self.Visible = false;
                         status = Status.Hiding;
                         gravity.active = false;
-                        pirateLid.self.Animator.setAnimation("enter", loop: false);
+                        pirateLid.self.Animator.setAnimation("enter", force: false);
                     }
                     break;
                 case Status.Hiding:
@@ -415,7 +415,7 @@ namespace Owlboy
                     {
                         level.CurrentPlayerInfo.gameFlags.Remove("gawk_get_alphonse");
                         status = Status.ExitLid;
-                        pirateLid.self.Animator.setAnimation("exit", loop: true);
+                        pirateLid.self.Animator.setAnimation("exit", force: true);
                     }
                     break;
                 case Status.ExitLid:
@@ -431,24 +431,24 @@ namespace Owlboy
                             gravity.active = true;
                             gravity.force = 0f;
                             self.SetPosition(pirateLid.self.Pos);
-                            animations.setAnimation(10, loop: true);
+                            animations.setAnimation(10, force: true);
                             // After the turret is beaten, he stays on the ground and Gawk does not
                             // pick him up again.
                             if (!beaten)
                             {
-                                gawkAnims.setAnimation("spin", loop: false);
+                                gawkAnims.setAnimation("spin", force: false);
                                 gawkMove.self.IsFlipped = true;
                                 int xCarry = self.X - 16;
                                 if (self.IsFlipped)
                                 {
                                     xCarry = self.X + 16;
                                 }
-                                gawkMove.GetAlphonse(xCarry, 1200, isSecondTime: false);
+                                gawkMove.GetAlphonse(xCarry, 1200, hurry: false);
                             }
                         }
                         if (gravity.active && gravity.CheckBottom(self) && animations.CurrentAnimation == 10)
                         {
-                            animations.setAnimation(4, loop: false);
+                            animations.setAnimation(4, force: false);
                             status = Status.Idle;
                         }
 
@@ -509,7 +509,7 @@ namespace Owlboy
                                 num = 12;
                                 self.offsetY = 0;
                                 AudioManager.PlaySound("alphonseBattleStep", "stepGrass1");
-                                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, forceCollects: true);
+                                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
                                 textureSprite2.IsFlipped = self.IsFlipped;
                                 textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 5, 0.06f, loops: true, oneTimeOnly: true));
                                 break;
@@ -525,7 +525,7 @@ namespace Owlboy
                                 num = 12;
                                 self.offsetY = 0;
                                 AudioManager.PlaySound("alphonseBattleStep", "stepGrass1");
-                                TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, forceCollects: true);
+                                TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
                                 textureSprite3.IsFlipped = self.IsFlipped;
                                 textureSprite3.AddAnimator(new LightweightAnimator(level, textureSprite3, 5, 0.06f, loops: true, oneTimeOnly: true));
                                 break;
@@ -579,7 +579,7 @@ namespace Owlboy
         {
             self.SetPosition(x, y);
             status = Status.Idle;
-            animations.setAnimation("idle", loop: false);
+            animations.setAnimation("idle", force: false);
             self.offsetY = 0;
             self.zOrder = -100;
         }
@@ -588,7 +588,7 @@ namespace Owlboy
         {
             animations.setAnimationSpeed("run", 0.07f);
             status = Status.Running;
-            animations.setAnimation("run", loop: false);
+            animations.setAnimation("run", force: false);
         }
 
         public void Jump(float hs, float vs)
@@ -635,14 +635,14 @@ namespace Owlboy
 
         public void StartRunningForCover()
         {
-            animations.setAnimation(5, loop: false);
+            animations.setAnimation(5, force: false);
             status = Status.RunningForCover;
         }
 
         public void ExitTurretDefeated()
         {
             status = Status.ExitLid;
-            pirateLid.self.Animator.setAnimation("exit", loop: true);
+            pirateLid.self.Animator.setAnimation("exit", force: true);
             beaten = true;
         }
 
@@ -689,10 +689,10 @@ namespace Owlboy
                 // differs.
                 int x = sprArms.X + (int)(80.0 * Math.Cos(aimAngle));
                 int num5 = sprArms.Y + (int)(80.0 * Math.Sin(aimAngle));
-                TextureSprite textureSprite = TextureSprite.CreateSprite(level, "alphonseBullet_strip4", 32, 20, x, num5, currentLayer, forceCollects: true);
+                TextureSprite textureSprite = TextureSprite.CreateSprite(level, "alphonseBullet_strip4", 32, 20, x, num5, currentLayer, addToLayer: true);
                 textureSprite.SetCollisionDefinition(-4, -4, 8, 8);
                 textureSprite.setOriginMiddle();
-                textureSprite.CreateAnimations(level, 1, loops: true);
+                textureSprite.CreateAnimations(level, 1, active: true);
                 textureSprite.DefineAnimation(4, -1, 0, 0.1f);
                 textureSprite.angle = aimAngle + Geometry.Rad(num3);
                 num3 += num4;
@@ -705,7 +705,7 @@ namespace Owlboy
             // The muzzle flash is 92 px out along the drawn arm angle. It is added as a bullet and
             // destroyed when its 8 frames finish.
             Vector2 vector = new Vector2((float)(sprArms.X + (int)((float)num * 92f * Math.Cos(sprArms.angle))), (float)(sprArms.Y + (int)((float)num * 92f * Math.Sin(sprArms.angle))));
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, (int)vector.X, (int)vector.Y, currentLayer, forceCollects: true);
+            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, (int)vector.X, (int)vector.Y, currentLayer, addToLayer: true);
             textureSprite2.angle = sprArms.angle + Geometry.Rad(180);
             textureSprite2.setOriginMiddle();
             textureSprite2.IsFlipped = !self.IsFlipped;
@@ -728,7 +728,7 @@ namespace Owlboy
             {
                 sprArms.SetPosition(self.X + 2, self.Y - 58);
             }
-            animations.setAnimation(9, loop: false);
+            animations.setAnimation(9, force: false);
             status = Status.Flying;
             gravity.active = true;
             // Each pickup restores full health, so every flight round takes three capped hits.
@@ -757,17 +757,17 @@ namespace Owlboy
 
         private void SetShootUpAnimation()
         {
-            animations.setAnimation(6, loop: true);
+            animations.setAnimation(6, force: true);
         }
 
         private void SetShootStraightAnimation()
         {
-            animations.setAnimation(7, loop: true);
+            animations.setAnimation(7, force: true);
         }
 
         private void SetShootDownAnimation()
         {
-            animations.setAnimation(8, loop: true);
+            animations.setAnimation(8, force: true);
         }
 
         private void CreateFloorRubble()
@@ -788,7 +788,7 @@ namespace Owlboy
                 }
 
                 Vector2 vector = Geometry.ToVector(2f + Utility.Randomize(5f), num2);
-                ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, isX: true, vector.X, vector.Y, Utility.Randomize(0.5f), 0.12f);
+                ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, createGravityMovement: true, vector.X, vector.Y, Utility.Randomize(0.5f), 0.12f);
                 particleMovement.bounceFromGround = true;
                 particleMovement.grav.active = true;
                 particleMovement.grav.PullDelay = (particleMovement.grav.MaxPull = 0.3f);
@@ -813,7 +813,7 @@ namespace Owlboy
                 // along the 90° direction.
                 int xValue = (int)(self.Pos.X + 32f - Utility.Randomize(64));
                 int yValue = (int)(self.Pos.Y + Utility.Randomize(32));
-                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, xValue, yValue, self.Layer, forceCollects: true);
+                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, xValue, yValue, self.Layer, addToLayer: true);
                 textureSprite2.setOriginMiddle();
                 textureSprite2.SetCollisionDefinition(-6, -6, 12, 12);
                 if (Utility.Randomize(1f) >= 0.5f)
@@ -822,7 +822,7 @@ namespace Owlboy
                 }
 
                 Vector2 vector2 = Geometry.ToVector(Utility.Randomize(1f), Utility.ToRadians(90));
-                ParticleMovement particleMovement2 = new ParticleMovement(level, textureSprite2, isX: true, vector2.X, vector2.Y, Utility.Randomize(0.5f), 0.12f);
+                ParticleMovement particleMovement2 = new ParticleMovement(level, textureSprite2, createGravityMovement: true, vector2.X, vector2.Y, Utility.Randomize(0.5f), 0.12f);
                 particleMovement2.bounceFromGround = true;
                 particleMovement2.grav.active = true;
                 particleMovement2.grav.PullDelay = (particleMovement2.grav.MaxPull = 0.3f);

@@ -99,8 +99,8 @@ namespace Owlboy
 
                     // The spawn point is one view width from the center at -20°, then moved by
                     // -200 to 200 along 225°.
-                    Vector2 verticalOffset = (1.0f * viewRect.Width).ToVector(-20.Rads());
-                    Vector2 horizontalOffset = (-200 + 400.Randomize()).ToVector((225).Rads());
+                    Vector2 verticalOffset = (1.0f * viewRect.Width).ToVector(-20.Rad());
+                    Vector2 horizontalOffset = (-200f + 400.Randomize()).ToVector((225).Rad());
 
                     Vector2 origin = viewCenter + verticalOffset + horizontalOffset;
                     // About 30% of lines go on the front layer, at 0.6 to 0.8 alpha. The others
@@ -111,7 +111,7 @@ namespace Owlboy
                     float alpha = showAbove ? 0.6f + 0.2f.Randomize() : 1.0f;
 
                     // No line is placed if the pool has nothing free.
-                    speedlines.PlaceParticle(origin, aboveOrBelow).IfPresent(speedline =>
+                    speedlines.PlaceParticle(origin, aboveOrBelow).Try(speedline =>
                     {
                         speedline.Alpha = alpha;
                     });
@@ -138,7 +138,7 @@ namespace Owlboy
                     {
                         var spr = rightWall[i];
                         var orig2 = orig[i];
-                        var pos = orig2 + rightWallOffset.ToVector(160.Rads());
+                        var pos = orig2 + rightWallOffset.ToVector(160.Rad());
                         spr.SetPosition(pos);
                     }
 
@@ -146,7 +146,7 @@ namespace Owlboy
                     {
                         var spr = rightWallBack[i];
                         var orig2 = origBack[i];
-                        var pos = orig2 + (rightWallOffset * 0.6f).ToVector(160.Rads());
+                        var pos = orig2 + (rightWallOffset * 0.6f).ToVector(160.Rad());
                         spr.SetPosition(pos);
                     }
                 }
@@ -180,7 +180,7 @@ namespace Owlboy
                     self.UpdateOffscreen = true;
                     // The angle matches the 60-per-tick velocity set in Reset, so each line points
                     // along its path.
-                    self.angle = (Rad.Pi - Rad.FromDeg(20)).singleVal;
+                    self.angle = (Rad.Pi - Rad.FromDeg(20)).Angle;
                 }
                 public override void Update(Sprite parent)
                 {

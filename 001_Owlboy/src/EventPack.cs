@@ -213,5 +213,41 @@ namespace Owlboy
         {
             BuildEventPack(null, false);
         }
+
+        /// <summary>
+        /// Writes the files Load reads: every event's text LZ4-pickled into the body in name order,
+        /// the header of names (without "Data\Events\" and ".lvl"), lengths and starts, and the
+        /// md5 lines VerifyChecksums compares.
+        /// </summary>
+        public static void BuildEventPack(string owlboyPath = null, bool demo = false)
+        {
+            var basePath = owlboyPath ?? "";
+            var chunks = GetEventsToBePacked(owlboyPath, demo)
+                .Select(p => (name: p.Replace(@"Data\Events\", "").Replace(".lvl", ""), bytes: LZ4Pickler.Pickle(FileExt.ReadAllBytes(Path.Combine(basePath, p)))))
+                .OrderBy(c => c.name, StringComparer.Ordinal).ToArray();
+            var header = new MemoryStream();
+            using (var writer = new BinaryWriter(header))
+            {
+                writer.Write(12 + chunks.Sum(c => Encoding.UTF8.GetByteCount(c.name) + 12));
+                writer.Write(chunks.Sum(c => c.bytes.Length));
+                writer.Write(chunks.Length);
+                int start = 0;
+                foreach (var chunk in chunks)
+                {
+                    var nameBytes = Encoding.UTF8.GetBytes(chunk.name);
+                    writer.Write(nameBytes.Length);
+                    writer.Write(nameBytes);
+                    writer.Write(chunk.bytes.Length);
+                    writer.Write(start);
+                    start += chunk.bytes.Length;
+                }
+            }
+            byte[] headerBytes = header.ToArray(), bodyBytes = chunks.SelectMany(c => c.bytes).ToArray();
+            var dir = Path.Combine(basePath, "Data", "Events");
+            File.WriteAllBytes(Path.Combine(dir, "Pack-header.pak"), headerBytes);
+            File.WriteAllBytes(Path.Combine(dir, "Pack-body.pak"), bodyBytes);
+            using (var md5 = MD5.Create())
+                File.WriteAllLines(Path.Combine(dir, "md5-checksums.txt"), new[] { headerBytes, bodyBytes }.Select(b => string.Concat(md5.ComputeHash(b).Select(x => x.ToString("x2")))));
+        }
     }
 }

@@ -48,7 +48,7 @@ namespace Owlboy
                 }
                 else
                 {
-                    level.heroMove.HurtPlayer(25, shakeCamera: true, ignoreStun: false, useKnockback: true, 30, self, 30, 1, 0, 0, causeIgnite: false, "sndHit");
+                    level.heroMove.HurtPlayer(25, setHurtAnimation: true, ignoreHurtDelay: false, activateHurtScreen: true, 30, self, 30, 1, 0, 0, dontKill: false, "sndHit");
                     Option<HeroIgniteMovement> option = level.hero.TryGetAnimator<HeroIgniteMovement>();
                     if (option.HasValue)
                     {

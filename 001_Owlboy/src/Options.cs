@@ -389,7 +389,7 @@ namespace Owlboy
 				{
 					var defaultValue = field.GetCustomAttributes(false)
 						.Select(a => a as DefaultValue)
-						.FirstOrDefault(a => a != null);
+						.Where(a => a != null).FirstOrDefault();
 
 					if (defaultValue != null)
 					{

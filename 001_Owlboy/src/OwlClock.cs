@@ -418,7 +418,7 @@ namespace Owlboy
 					// Clears the hero's shake offset each frame while grabbing.
 					level.hero.Offset = Microsoft.Xna.Framework.Vector2.Zero;
 
-					self.zOrder = qh.zOrder + 1;
+					self.zOrder = level.hero.zOrder + 1;
 
 					TextureSprite sprHandle = clock.handle;
 					LightWithTargetedRadius handleLight = clock.handleLight;

@@ -35,7 +35,7 @@ namespace Owlboy
             // When shot animation 5 finishes, the turret returns to idle animation 0.
             if (textureSprite != null && active && animations.CurrentAnimation == 5 && animations.AnimationFinished)
             {
-                animations.setAnimation(0, loop: false);
+                animations.setAnimation(0, force: false);
             }
         }
     }

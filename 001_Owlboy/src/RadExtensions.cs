@@ -8,7 +8,7 @@ namespace Owlboy
         /// <summary>
         /// Angle from one sprite's center to the other's.
         /// </summary>
-        public static Rad Direction(Sprite from, Sprite to)
+        public static Rad Direction(this Sprite from, Sprite to)
         {
             Point center = from.Center;
             Point center2 = to.Center;

@@ -764,7 +764,7 @@ namespace Owlboy
 			base.Draw(texture, pos, sourceRectangle, color, 0f, Vector2.Zero, Vector2.One * scale, SpriteEffects.None, 0f);
 		}
 
-		public void DrawIgnoreScaleAndCamera(Texture2D texture, Vector2 pos, Vector2 scale, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth)
+		public void DrawIgnoreScaleAndCamera(Texture2D texture, Vector2 pos, Vector2 scale, Rectangle? sourceRectangle, Color color, float rotation = 0f, Vector2 origin = default, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0f)
 		{
 			if (texture.IsDisposed)
 			{
@@ -773,7 +773,7 @@ namespace Owlboy
 			base.Draw(texture, pos, sourceRectangle, color, rotation, origin, scale, effects, layerDepth);
 		}
 
-		public void DrawIgnoreScaleAndCamera(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth)
+		public void DrawIgnoreScaleAndCamera(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation = 0f, Vector2 origin = default, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0f)
 		{
 			if (texture.IsDisposed)
 			{

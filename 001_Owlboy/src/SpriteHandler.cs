@@ -490,7 +490,7 @@ public class SpriteHandler
         // Draw accelerated list
         if (AcceleratedList != null)
         {
-            spriteBatch.Camera.GetLayerAdjustedViewRect(1);
+            spriteBatch.Camera.GetLayerAdjustedViewRect(1, 1);
             spriteBatch.CalculateCameraPosition(Vector2.One);
             for (int i = 0; i < AcceleratedList.Count; i++)
             {

@@ -28,7 +28,7 @@ namespace Owlboy
             texSprite.SetSourceRect(0, 0, info.width, info.height);
             // Animation slots are created from the stored count before any are defined, so the
             // count and the array length agree.
-            texSprite.CreateAnimations(TextureHandler._level, info.numberOfAnims, repeats: true, shift: null);
+            texSprite.CreateAnimations(TextureHandler._level, info.numberOfAnims, active: true, spriteHandler: null);
             foreach(var anim in info.anims)
             {
                 int frames = anim.frames;

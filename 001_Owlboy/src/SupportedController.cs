@@ -9,5 +9,6 @@ namespace Owlboy
     PS4,
     Steam,
     Switch,
+    Unknown,
   }
 }

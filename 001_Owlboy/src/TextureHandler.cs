@@ -592,7 +592,7 @@ namespace Owlboy
                 // without freeing.
                 if (handle.isGlobal || handle.isNeeded.Count > 0) return; // If its global events, don't free these resources yet
 
-                var perScreenCache = perScreenCaches.FirstOrDefault(c => c == handle.cache);
+                var perScreenCache = perScreenCaches.Where(c => c == handle.cache).FirstOrDefault();
                 activeLoadHandles.Remove(handle);
                 // The cache is removed from the list before FreeCache, so its own entries don't
                 // count as used elsewhere.

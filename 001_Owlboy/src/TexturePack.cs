@@ -224,9 +224,7 @@ namespace Owlboy
 
             GCHandle pin = GCHandle.Alloc(source, GCHandleType.Pinned);
             IntPtr pointer = pin.AddrOfPinnedObject();
-            // meta.length is the compressed size, and it is passed here as the byte count of the
-            // decompressed buffer.
-            tex.SetDataPointerEXT(0, null, pointer, meta.length);
+            tex.SetDataPointerEXT(0, null, pointer, source.Length);
             pin.Free();
             return tex;
         }

@@ -420,7 +420,7 @@ namespace Owlboy
 			return Animator;
 		}
 
-		public TextureSpriteAnimator CreateAnimations(Level level, int numberOfAnims, bool active = true, SpriteHandler spriteHandler = null)
+		public TextureSpriteAnimator CreateAnimations(Level level, int numberOfAnims = 0, bool active = true, SpriteHandler spriteHandler = null)
 		{
 			if (spriteHandler == null)
 				Animator = new TextureSpriteAnimator(level, this, numberOfAnims) { active = active };
@@ -434,11 +434,16 @@ namespace Owlboy
 		public void DefineAnimation(int numFrames, int numLoops = -1, int repeatFrame = 0, float frameDelay = 0.12f, int goToAnimAtEnd = -1, string animName = "", GameMovements.EnemyMovements.Action actionOnEnd = null)
 		{
 			// Each call defines the next animation slot, so animations are numbered in the order
-			// they are defined. frameDelay is in seconds per frame by the default of 0.12.
+			// they are defined. frameDelay is in seconds per frame by the default of 0.12. A full
+			// animator grows by one slot, so CreateAnimations(level) may be followed by any number.
+			if (Animator.LastAddedAnimation + 1 >= Animator.NumberOfAnimations)
+				Animator.IncreaseAnimationCapacity(1);
 			Animator.setAnimationDetails(Animator.LastAddedAnimation + 1, numFrames, numLoops, repeatFrame, frameDelay, goToAnimAtEnd, animName, 0, actionOnEnd);
 		}
 		public void DefineAnimation(int numFrames, string animName, int numLoops = -1, int repeatFrame = 0, float frameDelay = 0.12f, int goToAnimAtEnd = -1, GameMovements.EnemyMovements.Action actionOnEnd = null)
 		{
+			if (Animator.LastAddedAnimation + 1 >= Animator.NumberOfAnimations)
+				Animator.IncreaseAnimationCapacity(1);
 			Animator.setAnimationDetails(Animator.LastAddedAnimation + 1, numFrames, numLoops, repeatFrame, frameDelay, goToAnimAtEnd, animName, 0, actionOnEnd);
 		}
 

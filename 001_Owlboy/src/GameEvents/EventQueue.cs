@@ -33,7 +33,7 @@ namespace Owlboy.GameEvents
         //Kallaren till eventsen
         private Sprite caller;
 
-        private Option<bool> hasSkip = Option.None<bool>();
+        private Option<bool> hasSkip = Option<bool>.None;
         
         public bool SkippingNow;
 
@@ -64,12 +64,12 @@ namespace Owlboy.GameEvents
                 var label = e as EventLabel;
                 if (label != null && label.Label.ToLowerInvariant() == defaultLabel)
                 {
-                    hasSkip = Option.Some(true);
+                    hasSkip = new Option<bool>(true);
                     return true;
                 }
             }
 
-            hasSkip = Option.Some(false);
+            hasSkip = new Option<bool>(false);
             return false;
         }
 

@@ -230,21 +230,21 @@ namespace Owlboy.GameEvents
         private void CreateNpcFly(EventCreationCache create, EventStringReader re)
         {
             string id = re.ReadLine();
-            PositionExpression endPos = this.ParsePosition(re);
+            PositionExpression endPos = ParsePosition(re);
             int interval = int.Parse(re.ReadLine());
 
             // Only the exact integer 1 means true; any other integer means false. A non-integer
             // line throws.
             bool land = int.Parse(re.ReadLine()) == 1;
 
-            GameEvent e = new SpriteFlyEvent(create.CurrentEventQueue, id, endPos, interval, land);
+            GameEvent e = new SpriteFlyEvent(create.CurrentEventQueue, id, endPos, interval, land, true);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
 
         private void CreateNpcFlyDontLand(EventCreationCache create, EventStringReader re)
         {
             string id = re.ReadLine();
-            PositionExpression endPos = this.ParsePosition(re);
+            PositionExpression endPos = ParsePosition(re);
             int interval = int.Parse(re.ReadLine());
 
             bool land = int.Parse(re.ReadLine()) == 1;
@@ -257,18 +257,18 @@ namespace Owlboy.GameEvents
 
         private void CreateHeroFly(EventCreationCache create, EventStringReader re)
         {
-            PositionExpression endPos = this.ParsePosition(re);
+            PositionExpression endPos = ParsePosition(re);
             int interval = int.Parse(re.ReadLine());
             bool land = int.Parse(re.ReadLine()) == 1;
 
             // The hero is addressed by the fixed sprite id "hero".
-            GameEvent e = new SpriteFlyEvent(create.CurrentEventQueue, "hero", endPos, interval, land);
+            GameEvent e = new SpriteFlyEvent(create.CurrentEventQueue, "hero", endPos, interval, land, true);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
 
         private void CreateHeroFlyNoLand(EventCreationCache create, EventStringReader re)
         {
-            PositionExpression endPos = this.ParsePosition(re);
+            PositionExpression endPos = ParsePosition(re);
             int interval = int.Parse(re.ReadLine());
             bool land = int.Parse(re.ReadLine()) == 1;
 
@@ -282,7 +282,7 @@ namespace Owlboy.GameEvents
 
         private void CreateMoveHeroVertically(EventCreationCache create, EventStringReader re)
         {
-            PositionExpression yPos = this.ParsePosition(re);
+            PositionExpression yPos = ParsePosition(re);
             // The step is given in tenths, so 25 gives 2.5.
             float step = int.Parse(re.ReadLine()) / 10f;
             bool updatePositionAtEnd = int.Parse(re.ReadLine()) == 1;
@@ -645,10 +645,10 @@ namespace Owlboy.GameEvents
             string npcId = re.ReadLine();
             // The script must list the four positions in this order: x start, y start, x end, y
             // end.
-            PositionExpression xs = this.ParsePosition(re);
-            PositionExpression ys = this.ParsePosition(re);
-            PositionExpression xe = this.ParsePosition(re);
-            PositionExpression ye = this.ParsePosition(re);
+            PositionExpression xs = ParsePosition(re);
+            PositionExpression ys = ParsePosition(re);
+            PositionExpression xe = ParsePosition(re);
+            PositionExpression ye = ParsePosition(re);
 
             string flag = re.ReadLine();
 
@@ -660,10 +660,10 @@ namespace Owlboy.GameEvents
         private void CreateCheckWithin(EventCreationCache create, EventStringReader re)
         {
             string npcId = re.ReadLine();
-            PositionExpression xs = this.ParsePosition(re);
-            PositionExpression ys = this.ParsePosition(re);
-            PositionExpression xe = this.ParsePosition(re);
-            PositionExpression ye = this.ParsePosition(re);
+            PositionExpression xs = ParsePosition(re);
+            PositionExpression ys = ParsePosition(re);
+            PositionExpression xe = ParsePosition(re);
+            PositionExpression ye = ParsePosition(re);
 
             string flag = re.ReadLine();
 
@@ -674,10 +674,10 @@ namespace Owlboy.GameEvents
         private void CreateWithinCoords(EventCreationCache create, EventStringReader re)
         {
             string npcId = re.ReadLine();
-            PositionExpression xs = this.ParsePosition(re);
-            PositionExpression ys = this.ParsePosition(re);
-            PositionExpression xe = this.ParsePosition(re);
-            PositionExpression ye = this.ParsePosition(re);
+            PositionExpression xs = ParsePosition(re);
+            PositionExpression ys = ParsePosition(re);
+            PositionExpression xe = ParsePosition(re);
+            PositionExpression ye = ParsePosition(re);
 
             // The bounds are kept in reading order: x start, y start, x end, y end.
             PositionExpression[] bounds = new PositionExpression[] { xs, ys, xe, ye };
@@ -709,8 +709,8 @@ namespace Owlboy.GameEvents
         {
             // Unlike the other checks, the flag comes first here, before the two positions.
             string flag = re.ReadLine();
-            PositionExpression x = this.ParsePosition(re);
-            PositionExpression y = this.ParsePosition(re);
+            PositionExpression x = ParsePosition(re);
+            PositionExpression y = ParsePosition(re);
             GameEvent e = new CheckPosEvent(create.CurrentEventQueue, flag, x, y);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
@@ -718,8 +718,8 @@ namespace Owlboy.GameEvents
         private void CreateCheckSpritePositionMustStand(EventCreationCache create, EventStringReader re)
         {
             string spriteID = re.ReadLine();
-            PositionExpression x = this.ParsePosition(re);
-            PositionExpression y = this.ParsePosition(re);
+            PositionExpression x = ParsePosition(re);
+            PositionExpression y = ParsePosition(re);
             int range = int.Parse(re.ReadLine());
             int heightRange = int.Parse(re.ReadLine());
             // The trigger flag is the last line of this command.
@@ -741,12 +741,12 @@ namespace Owlboy.GameEvents
             string[] posses = re.ReadLine().Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             string[] toPoss = re.ReadLine().Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             
-            PositionExpression minX = this.ParsePosition(posses[0]);
-            PositionExpression minY = this.ParsePosition(posses[1]);
-            PositionExpression maxX = this.ParsePosition(posses[2]);
-            PositionExpression maxY = this.ParsePosition(posses[3]);
-            PositionExpression newX= this.ParsePosition(toPoss[0]);
-            PositionExpression newY = this.ParsePosition(toPoss[1]);
+            PositionExpression minX = ParsePosition(posses[0]);
+            PositionExpression minY = ParsePosition(posses[1]);
+            PositionExpression maxX = ParsePosition(posses[2]);
+            PositionExpression maxY = ParsePosition(posses[3]);
+            PositionExpression newX= ParsePosition(toPoss[0]);
+            PositionExpression newY = ParsePosition(toPoss[1]);
             
             GameEvent e = new TeleportToArea(create.CurrentEventQueue, id, minX, minY, maxX, maxY, newX, newY);
             e.onFinish += create.CurrentEventQueue.AddNextEvent;
@@ -758,8 +758,8 @@ namespace Owlboy.GameEvents
             string id = re.ReadLine();
             // The target is read as two separate position lines, x then y, unlike the one-line
             // pair in CreateTeleportGunnerToArea.
-            PositionExpression newX = this.ParsePosition(re);
-            PositionExpression newY = this.ParsePosition(re);
+            PositionExpression newX = ParsePosition(re);
+            PositionExpression newY = ParsePosition(re);
             
             // The final argument is fixed to false for this command.
             GameEvent e = new TeleportGunnerEvent(create.CurrentEventQueue, id, newX, newY, false);

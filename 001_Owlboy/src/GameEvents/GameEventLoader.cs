@@ -98,7 +98,7 @@ namespace Owlboy.GameEvents
 
                 var result = _eventHandler.EventCreator.ParseEvent(_eventHandler, input, eventName);
                 _events.Add(eventName, result);
-                matched = Option.Some(result);
+                matched = new Option<EventQueue>(result);
             }
 
             var queue = matched.Value;

@@ -753,7 +753,7 @@ namespace Owlboy.GameMovements
 			SpriteList[] layers,
 			SillyOldParticleSystems oldParticleSystems)
 		{
-			var maybeColDef = ToNullable(sd.ColDef);
+			var maybeColDef = sd.ColDef.ToNullable();
 
 			var spriteClass = sd.SpriteClass;
 
@@ -784,9 +784,9 @@ namespace Owlboy.GameMovements
 				sd.W,
 				sd.H,
 				sd.Texture,
-				ToNullable(sd.Angle),
-				ToNullable(sd.Alpha),
-				ToNullable(sd.Origin),
+				sd.Angle.ToNullable(),
+				sd.Alpha.ToNullable(),
+				sd.Origin.ToNullable(),
 				sd.FlipHor,
 				sd.FlipVer);
 
@@ -1205,7 +1205,8 @@ namespace Owlboy.GameMovements
 								null,
 								new Rectangle(-6, -6, 12, 0),
 								0.015f,
-								true
+								true,
+								false, false, false, 0, false, false, "", 0f, 1f
 							);
 							level.addToCapactiy += 40;
 							level.particleSpriteContainer.AddAnimator(old.BarbRocks);
@@ -1564,7 +1565,8 @@ namespace Owlboy.GameMovements
 								null,
 								Rectangle.Empty,
 								0.06f,
-								true
+								true,
+								false, false, false, 0, false, false, "", 0f, 1f
 							);
 
 							level.particleSpriteContainer.AddAnimator(old.JugBreakParticles);
@@ -1626,7 +1628,8 @@ namespace Owlboy.GameMovements
 								null,
 								Rectangle.Empty,
 								0.05f,
-								true
+								true,
+								false, false, false, 0, false, false, "", 0f, 1f
 							);
 
 							level.particleSpriteContainer.AddAnimator(old.WallParticles);
@@ -1670,7 +1673,8 @@ namespace Owlboy.GameMovements
 								null,
 								new Rectangle(-6, -6, 12, 0),
 								0.015f,
-								true
+								true,
+								false, false, false, 0, false, false, "", 0f, 1f
 							);
 							level.addToCapactiy += 40;
 							level.particleSpriteContainer.AddAnimator(old.BarbRocks);
@@ -3092,7 +3096,7 @@ namespace Owlboy.GameMovements
 			// The event starts only when no other event is running. Otherwise the request is
 			// dropped rather than queued.
 			if (level.gameEvents.isEmpty())
-				level.availableEvents[eventName].AddNextEvent();
+				level.availableEvents[eventName].AddNextEvent(null, null);
 		}
 
 		public static void StartEvent(Level level, string eventName, Sprite caller)
@@ -3101,7 +3105,7 @@ namespace Owlboy.GameMovements
 			{
 				var ev = level.availableEvents[eventName];
 				ev.CallerSprite = caller;
-				ev.AddNextEvent();
+				ev.AddNextEvent(null, null);
 			}
 		}
 

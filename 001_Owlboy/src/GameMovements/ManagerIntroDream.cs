@@ -388,7 +388,7 @@ namespace Owlboy.GameMovements
                             currentInsult = 1;
                         else
                             currentInsult = 0;
-                        level.availableEvents["intro_insults"].AddNextEvent(null);
+                        level.availableEvents["intro_insults"].AddNextEvent(null, null);
                         timer = 90;
                         if (currentInsult == 0)
                             insultBubbles[currentInsult].X = 0;
@@ -547,7 +547,7 @@ namespace Owlboy.GameMovements
                     if (level.gameEvents.isEmpty())
                     {
                         checkOnRocks = false;
-                        level.availableEvents["intro_got_rid_of_rocks"].AddNextEvent(null);
+                        level.availableEvents["intro_got_rid_of_rocks"].AddNextEvent(null, null);
                     }
                 }
             }

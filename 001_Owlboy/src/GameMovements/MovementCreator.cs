@@ -420,7 +420,7 @@ namespace Owlboy.GameMovements {
 			PickUpGeddy mechPickup = new PickUpGeddy(level, t, mechanicGrav, anims, "teleport_mechanic", 18, -16, 0);
 			t.AddAnimator(mechPickup);
 
-			BulletParticles mechBP = new BulletParticles(sprites, level.spriteLayer, 20, "mechanicBullet2", 38, 31, 0, 5, -1, 0, 0, 1, 500, 1, level.enemyList, level.collisions, level.bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false);
+			BulletParticles mechBP = new BulletParticles(sprites, level.spriteLayer, 20, "mechanicBullet2", 38, 31, 0, 5, -1, 0, 0, 1, 500, 1, level.enemyList, level.collisions, level.bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false, false, "", 0f, 1f);
 			t.AddAnimator(mechBP);
 			
 			var mech = new MechanicMovement(sprites, mechanicGrav, anims, mechPickup, t, level.dustParticles, 0);
@@ -448,7 +448,7 @@ namespace Owlboy.GameMovements {
 			gunnerGravity.ShadowRender = level.shadowRender;
 			t.AddAnimator(gunnerGravity);
 			
-			BulletParticles alphonseBP = new BulletParticles(level.sprites, level.spriteLayer, 20, "alphonseBullet_strip4", 32, 20, 0, 4, -1, 0, 0, 1, 500, 1, level.enemyList, level.collisions, level.bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false);
+			BulletParticles alphonseBP = new BulletParticles(level.sprites, level.spriteLayer, 20, "alphonseBullet_strip4", 32, 20, 0, 4, -1, 0, 0, 1, 500, 1, level.enemyList, level.collisions, level.bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false, false, "", 0f, 1f);
 			t.AddAnimator(alphonseBP);
 			
 			var alphonse = new GunnerAlphonseMovement(level, gunnerGravity, anims, t);
@@ -470,7 +470,7 @@ namespace Owlboy.GameMovements {
 			gunnerGravity.ShadowRender = shadowRender;
 			t.AddAnimator(gunnerGravity);
 			t.flipped = SpriteEffects.FlipHorizontally;
-			BulletParticles alphonseBP = new BulletParticles(sprites, currentLayer, 20, "alphonseBullet_strip4", 32, 20, 0, 4, -1, 0, 0, 1, 500, 1, enemyList, tiles, bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false);
+			BulletParticles alphonseBP = new BulletParticles(sprites, currentLayer, 20, "alphonseBullet_strip4", 32, 20, 0, 4, -1, 0, 0, 1, 500, 1, enemyList, tiles, bulletList, new Rectangle(-3, -3, 6, 7), 0f, true, false, false, true, 0, false, false, "", 0f, 1f);
             alphonseBP.SetFireDamage(1);
 			t.AddAnimator(alphonseBP);
 			var alphonse = new AlphonseMovement(sprites, t, gunnerGravity, anims, hero, currentLayer);
@@ -526,7 +526,7 @@ namespace Owlboy.GameMovements {
 			BulletParticles kernelleBP = new BulletParticles(
 				sprites, currentLayer, 20, "Bullets\\sprBulletKernelle_31x16_strip6", 31, 16, 0, 6, -1, 0, 0, 1,
 				500, 1, enemList, collisionMap, bulletList, new Rectangle(-3, -3, 6, 7),
-				0f, true, false, false, true, 0, false
+				0f, true, false, false, true, 0, false, false, "", 0f, 1f
 			);
 			t.AddAnimator(kernelleBP);
 
@@ -844,7 +844,7 @@ namespace Owlboy.GameMovements {
 			ThrowableRockMovement thrownRockMovement = new ThrowableRockMovement(level, throwableMovement, rockGravity, t);
 			t.AddAnimator(thrownRockMovement);
 			
-			BulletMovement bulletMovement = new BulletMovement(level, t, -1, 15);
+			BulletMovement bulletMovement = new BulletMovement(level, t, -1, 15, 0f, 0f);
 			bulletMovement.spriteToIgnore = spriteToIgnore;
 			bulletMovement.IgnoreEnemyReflection = true;
 			bulletMovement.DoActualDestroy = true;

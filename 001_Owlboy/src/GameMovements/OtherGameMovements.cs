@@ -67,7 +67,7 @@ namespace Owlboy.GameMovements
 
             // Sorts ascending by recorded index. Sprites with equal indices, which can come from
             // different layers, tie.
-            withIndex.TimSort(CompareFunction, true);
+            withIndex.TimSort((a, b) => CompareFunction(a).CompareTo(CompareFunction(b)), true);
 
             foreach(var i in withIndex)
                 AddSprite(i.sprite);

@@ -54,6 +54,11 @@ namespace GamedevUtility
 			return new Rectangle(x, rect.Y, rect.Width, rect.Height);
 		}
 
+		public static Rectangle WithY(this Rectangle rect, int y)
+		{
+			return new Rectangle(rect.X, y, rect.Width, rect.Height);
+		}
+
 		public static Rectangle WithWidth(this Rectangle rect, int width)
 		{
 			return new Rectangle(rect.X, rect.Y, width, rect.Height);
@@ -62,6 +67,14 @@ namespace GamedevUtility
 		public static Rectangle WithHeight(this Rectangle rect, int height)
 		{
 			return new Rectangle(rect.X, rect.Y, rect.Width, height);
+		}
+
+		/// <summary>
+		/// Grows the rectangle leftwards: the right edge stays where it is.
+		/// </summary>
+		public static Rectangle ExtendedLeft(this Rectangle rect, int amount)
+		{
+			return new Rectangle(rect.X - amount, rect.Y, rect.Width + amount, rect.Height);
 		}
 	}
 }

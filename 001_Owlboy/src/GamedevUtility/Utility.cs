@@ -416,7 +416,7 @@ namespace GamedevUtility
         /// <summary>
         /// Step is assumed to be positive; the result stops exactly at the target.
         /// </summary>
-        public static float StepTowards(this float value, float step, float target)
+        public static float StepTowards(this float value, float step = 1f, float target = 0f)
         {
             if (target < value)
             {
@@ -450,7 +450,7 @@ namespace GamedevUtility
         /// <summary>
         /// Does the same thing as float.StepTowards, only this returns an integer.
         /// </summary>
-        public static int StepTowards(this int value, int step, int target)
+        public static int StepTowards(this int value, int step = 1, int target = 0)
         {
             if (target < value)
             {

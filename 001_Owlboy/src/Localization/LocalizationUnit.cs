@@ -64,7 +64,7 @@ namespace Owlboy.Localization
                     p.SetValue(this, data);
                 }
 
-                Entry[] entries = ini.GetEntries("locale");
+                var entries = ini.GetEntries("locale");
                 foreach (Entry e in entries)
                 {
                     string key = e.name;

@@ -29,7 +29,7 @@ namespace Owlboy.Localization
             string locPath = Path.Combine("Data", "Localizations", locale);
             string configPath = Path.Combine(locPath, "speechBubbleConfig.ini");
 
-            if (Options.HighResFonts)
+            if (GameInfo.Options.HighResFonts)
             {
                 string newConfigPath = Path.Combine(locPath, "speechBubbleConfig-highres.ini");
                 if (ResExt.RealExists(newConfigPath))

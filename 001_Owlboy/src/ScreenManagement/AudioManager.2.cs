@@ -819,7 +819,7 @@ public class AudioManager
         return InternalPlaySound(soundName, volume, Option<float>.None, true);
 	}
 
-    public static void PlaySoundPitched(string caller, string soundName, float pitch, float volume = 0, bool stopExistingSound = true)
+    public static void PlaySoundPitched(string caller, string soundName, float pitch = -1, float volume = 0, bool stopExistingSound = true)
     {
         if(!String.IsNullOrEmpty(soundName))
         {           
@@ -1024,6 +1024,11 @@ public class AudioManager
 
 		return "none";
     }
+
+	public static void PlayMusicGround(string musicName)
+	{
+		PlayMusicGround(musicName, MaxVolume, MaxVolume);
+	}
 
 	public static void PlayMusicGround(string musicName, float startVol, float targetVolume, float inPerStep = 0.5f, float outPerStep = 0.5f, bool forceXact = false, bool loop = true)
 	{
@@ -1510,6 +1515,11 @@ public class AudioManager
                 StopSong();
             }
         }
+    }
+
+    public static void SetSongVolumeWithGradient(float volume)
+    {
+        SetSongVolumeWithGradient(volume, Tween.LinearTween, -10.0f + trackVolumeOffset, 3.0f + trackVolumeOffset);
     }
 
     public static void SetSongVolumeWithGradient(float volume, TweenFunction tween, float min, float max)

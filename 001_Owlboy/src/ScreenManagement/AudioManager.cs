@@ -19,11 +19,11 @@ namespace Owlboy.ScreenManagement
 	/// </summary>
 	public class Sound
 	{
-		private Cue cue;
+		private Microsoft.Xna.Framework.Audio.Cue cue;
 		private float volume;
 		private float fadeFactor;
 
-		public Sound(Cue cue)
+		public Sound(Microsoft.Xna.Framework.Audio.Cue cue)
 		{
 			this.cue = cue;
             fadeFactor = 1.0f;

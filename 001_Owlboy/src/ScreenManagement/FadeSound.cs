@@ -8,7 +8,7 @@ namespace Owlboy.ScreenManagement
     /// </summary>
     public class FadeSound
     {
-        public Cue cue;
+        public Sound cue;
         public float currentVolume, fadePerStep;
 
         public FadeSound(string soundName, float fadePerStep)

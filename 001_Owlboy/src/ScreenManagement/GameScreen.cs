@@ -84,7 +84,7 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public bool InterruptsTimedMusic { get; set; } = true;
 
-        public bool IsExiting { get; protected set; }
+        public bool IsExiting { get; set; }
 
         // Set by FakeExitScreen: the screen fades out but stays in the manager.
         private bool fakeExiting;

@@ -13,18 +13,18 @@ namespace Owlboy.ScreenManagement
         /// <summary>
         /// Measures between the sprite centers.
         /// </summary>
-        public static float PointDistance(Sprite from, Sprite to) 
+        public static float PointDistance(this Sprite from, Sprite to) 
 		{
 	        return GamedevUtility.Geometry.PointDistance(from.Center, to.Center);
 		}
 
-		public static float DistanceSquared(Sprite p1, Sprite p2) 
+		public static float DistanceSquared(this Sprite p1, Sprite p2) 
 		{
 	        // Measures between Pos, not Center, unlike PointDistance.
 	        return (float)Vector2.DistanceSquared(p1.Pos, p2.Pos);
 		}
 
-		public static float PointDirection(Sprite s1, Sprite s2) 
+		public static float PointDirection(this Sprite s1, Sprite s2) 
 		{
 	        return GamedevUtility.Geometry.PointDirection((Point)s1.Center, (Point)s2.Center);
 		}

@@ -17,7 +17,7 @@ namespace Owlboy.ScreenManagement
             SafeChangeOrigin(sprite, sprite.Width / 2, sprite.Height / 2);
         }
 
-        public static void SafeSetOriginBottom(TextureSprite sprite)
+        public static void SafeSetOriginBottom(this TextureSprite sprite)
         {
             SafeChangeOrigin(sprite, sprite.Width / 2, sprite.Height);
         }
@@ -27,7 +27,7 @@ namespace Owlboy.ScreenManagement
         /// offset, rotated by angle, and adds the new one. For example, at angle 0 and unflipped,
         /// going from origin (0,0) to (8,16) moves the position by (8,16).
         /// </summary>
-        public static void SafeChangeOrigin(Sprite sprite, int toX, int toY)
+        public static void SafeChangeOrigin(this Sprite sprite, int toX, int toY)
         {
             var startPos = sprite.Pos;
 

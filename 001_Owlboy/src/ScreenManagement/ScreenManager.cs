@@ -315,8 +315,8 @@ namespace Owlboy.ScreenManagement
 
             spriteBatch = new ScaledSpriteBatch(GraphicsDevice);
 
-            font = TextureHandler.GetFont("SpriteFont1");
-            warningFont = TextureHandler.GetFont("WarningFont");
+            font = TextureHandler.GetFont("SpriteFont1", handle);
+            warningFont = TextureHandler.GetFont("WarningFont", handle);
             blankTexture = TextureHandler.LoadSharedTexture("black");
             whiteTexture = TextureHandler.LoadSharedTexture("white");
             circleFadeTexture = TextureHandler.LoadSharedTexture("circleFade");
@@ -710,7 +710,7 @@ namespace Owlboy.ScreenManagement
                             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
                             spriteBatch.GraphicsDevice.SetRenderTarget(ShaderRenderTarget);
                             spriteBatch.GraphicsDevice.Clear(Color.Black);
-                            screen.ScreenEffect.BeginEffect(spriteBatch);
+                            screen.ScreenEffect.BeginEffect(spriteBatch, gameTime);
                             spriteBatch.DrawIgnoreScaleAndCamera(texture, bounds, Color.White);
                             screen.ScreenEffect.EndEffect(spriteBatch);
                             spriteBatch.End();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
 using GamedevUtility;
@@ -142,7 +143,7 @@ namespace Owlboy.ScreenManagement
                 // The list is sorted in place on every draw, so sprites with equal z keep the
                 // order they were added in.
                 if (toDraw.Count > 0)
-                    toDraw.TimSort(sorter);
+                    toDraw.TimSort(sorter, true);
 
                 for (int i = 0; i < toDraw.Count; i++)
                 {
@@ -155,7 +156,7 @@ namespace Owlboy.ScreenManagement
             {
                 base.DrawTinted(spriteBatch, parent, tint);
                 if (toDraw.Count > 0)
-                    toDraw.TimSort(sorter);
+                    toDraw.TimSort(sorter, true);
 
                 for (int i = 0; i < toDraw.Count; i++)
                 {

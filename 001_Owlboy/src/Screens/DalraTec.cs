@@ -158,7 +158,7 @@ namespace Owlboy.Screens
         public override void Draw(GameTime gameTime)
         {
             ScreenManager.SpriteBatch.Camera = camera;
-            ScreenManager.SpriteBatch.fixRoomSize();
+            ScreenManager.SpriteBatch.fixRoomSize(false);
             ScreenManager.SpriteBatch.resize(ScreenManager);
             ScreenManager.GraphicsDevice.Clear(backdropColor);
 

@@ -255,11 +255,11 @@ namespace Owlboy.Screens
                 headline = localType.Name;
                 // Sprites are titled by their spriteID when they have one. Other objects keep
                 // their type name.
-                var tryCast = TryCast<TextureSprite>(obj);
+                var tryCast = obj.TryCast<TextureSprite>();
                 if (tryCast.HasValue)
                 {
                     var ts = tryCast.Value;
-                    if (IsNotNull(ts.spriteID))
+                    if (ts.spriteID.IsNotNull())
                     {
                         headline = ts.spriteID;
                     }
@@ -336,7 +336,7 @@ namespace Owlboy.Screens
                 // Each list comes from CreateCoinsWindow and holds at least one spawner. All
                 // spawners in a list share a runtime type, so the first one stands for the whole
                 // group.
-                var spawner = First(list);
+                var spawner = list.First();
                 // This cast throws if a spawner is not a SpriteAnimator.
                 var spawnerSprite = (SpriteAnimator)spawner;
                 var spawnerName = spawnerSprite.GetType().Name;
@@ -499,7 +499,7 @@ namespace Owlboy.Screens
             var spriteButton = new Button(spriteHandler.LoadHandle, parent, buttonText);
             // The button is stretched to 40 px short of the parent's right edge. This leaves room
             // for the 15 px wide X button placed 35 px from that edge.
-            spriteButton.Resize(Max(spriteButton.BoundingRect.Right, parent.BoundingRect.Right - 40), spriteButton.BoundingRect.Height);
+            spriteButton.Resize(spriteButton.BoundingRect.Right.Max(parent.BoundingRect.Right - 40), spriteButton.BoundingRect.Height);
             var killSprite = new Button(spriteHandler.LoadHandle, parent, "X");
             killSprite.Move(parent.BoundingRect.Right - 35, spriteButton.Position.Y);
             killSprite.Resize(15, killSprite.BoundingRect.Height);
@@ -680,7 +680,7 @@ namespace Owlboy.Screens
             {
                 var keyToCheck = pressedKey.ToString();
                 var match =
-                    labels.FirstOrDefault(
+                    Enumerable.FirstOrDefault(labels,
                         lbl => lbl.Text.ToUpperInvariant().StartsWith(keyToCheck.ToUpperInvariant()));
                 if (match != null)
                 {
@@ -759,7 +759,7 @@ namespace Owlboy.Screens
 
                     // There is no break, so when several sprites share the id, the last one found
                     // in layer order is shown.
-                    if (spriteBase != null && IsNotNull(spriteBase.spriteID) && spriteBase.spriteID == id)
+                    if (spriteBase != null && spriteBase.spriteID.IsNotNull() && spriteBase.spriteID == id)
                     {
                         spr = spriteBase;
                     }

@@ -214,7 +214,7 @@ namespace Owlboy.Screens
 
 				int heroX = parent.hero.X;
 				int heroY = parent.hero.Y;
-				LevelCreator.MoveToMap(GameInfo.levelName, parent.CurrentPlayerInfo, heroX: heroX, heroY: heroY);
+				LevelCreator.MoveToMap(GameInfo.levelName, parent.CurrentPlayerInfo, x: heroX, y: heroY);
 			}
 		}
 

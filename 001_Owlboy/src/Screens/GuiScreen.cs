@@ -67,7 +67,7 @@ namespace Owlboy.Screens
             if (!currentlyInactive)
             {
                 ScreenManager.SpriteBatch.Camera = camera;
-                ScreenManager.SpriteBatch.fixRoomSize();
+                ScreenManager.SpriteBatch.fixRoomSize(false);
                 ScreenManager.SpriteBatch.Begin(ScaledSpriteBatch.SpriteSortMode, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
                 sprites.Draw(ScreenManager.SpriteBatch);
                 ScreenManager.SpriteBatch.addSides();

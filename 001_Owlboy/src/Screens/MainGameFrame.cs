@@ -34,7 +34,7 @@ namespace Owlboy.Screens
 
         private ContentManager content;
         private Level level;
-        private readonly FPSCounter counter = new FPSCounter();
+        private readonly FPSCounter counter;
         private CameraMovement camera;
         private TextureSprite hero;
 

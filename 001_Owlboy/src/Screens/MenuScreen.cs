@@ -198,7 +198,7 @@ namespace Owlboy.Screens {
             sprite.spriteID = bd.TextureId;
             sprite.definedRectangles = bd.MaybeDefinedRects.OrElse(null);
 
-            sprite.AlterableValues["spawnZOrder"] = (float)spriteList.Count;
+            sprite.AlterableValues["spawnZOrder"] = spriteList.Count;
 
 
             sprite.Layer = spriteList;
@@ -342,15 +342,15 @@ namespace Owlboy.Screens {
             }
             var tex_renderer = (TextureSpriteRenderer)sprite.TexRenderer;
             float angle = 0;
-            if(sd.Angle is float) {
-                angle = (float)sd.Angle;
+            if(sd.Angle.HasValue) {
+                angle = sd.Angle.Value;
             }
             if(sd.Alpha.HasValue) {
                 sprite.Alpha = sd.Alpha.Value;
             }
             Vector2 origin;
-            if(sd.Origin is Vector2) {
-                origin = (Vector2)sd.Origin;
+            if(sd.Origin.HasValue) {
+                origin = sd.Origin.Value;
             }
             else {
                 // With no origin given, the origin is the bottom centre, so a 32×16 sprite gets

@@ -162,7 +162,7 @@ namespace Owlboy.Screens
         {
             ScreenManager.GraphicsDevice.Clear(backdropColor);
             ScreenManager.SpriteBatch.Camera = camera;
-            ScreenManager.SpriteBatch.fixRoomSize();
+            ScreenManager.SpriteBatch.fixRoomSize(false);
             ScreenManager.SpriteBatch.resize(ScreenManager);
 
             ScreenManager.SpriteBatch.Begin(ScaledSpriteBatch.SpriteSortMode, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);

@@ -185,7 +185,7 @@ namespace Owlboy.Shaders
                 spriteBatch.Begin(ScaledSpriteBatch.SpriteSortMode, BlendState.NonPremultiplied,
                 SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
                 if (spriteList?.LayerShader != null)
-                    spriteList.LayerShader.BeginEffect(spriteBatch);
+                    spriteList.LayerShader.BeginEffect(spriteBatch, null);
             }
         }
     }

@@ -9,9 +9,9 @@ namespace Owlboy.Shaders {
 		/// <summary>
 		/// Ticks is the number of updates per full cycle: speed 0.05 gives 20.
 		/// </summary>
-		public ReflectShader(SpriteHandler spriteHandler, TextureSprite target, float speed, float? offset = null) : base(spriteHandler, "reflectEffect") {
+		public ReflectShader(SpriteHandler spriteHandler, TextureSprite target, float? speed = null, float? offset = null) : base(spriteHandler, "reflectEffect") {
 			Target       = target;
-			Speed        = speed;
+			Speed        = speed.ToOption();
 			StartOffset  = offset.ToOption();
 
 			if (Speed.HasValue) {

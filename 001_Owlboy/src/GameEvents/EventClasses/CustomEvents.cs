@@ -324,11 +324,11 @@ namespace Owlboy.GameEvents.EventClasses
 			{
 				if (GameMovements.Input.mouseControl)
 				{
-					base.level.guiRender.SetTutorial("space", "key", "", isHero: true);
+					base.level.guiRender.SetTutorial("space", "key", "", showHeroTooltip: true);
 				}
 				else
 				{
-					base.level.guiRender.SetTutorial("roll", "B", "", isHero: true);
+					base.level.guiRender.SetTutorial("roll", "B", "", showHeroTooltip: true);
 				}
 			}
 		}
@@ -461,7 +461,7 @@ namespace Owlboy.GameEvents.EventClasses
 			this.animNums = animNums;
 		}
 
-		public ShowSpeechBubble(EventQueue thisQueue, string spriteName, string text, Dictionary<int, int> pauseValues, Dictionary<int, int> longPauses, int[] colorSwitches, int time, bool gunnerDialogue)
+		public ShowSpeechBubble(EventQueue thisQueue, string spriteName, string text, Dictionary<int, int> pauseValues, Dictionary<int, int> longPauses, int[] colorSwitches, int time, bool gunnerDialogue = false)
 			: base(thisQueue)
 		{
 			this.spriteName = spriteName;

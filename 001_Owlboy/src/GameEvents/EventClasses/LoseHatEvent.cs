@@ -14,7 +14,7 @@ namespace Owlboy.GameEvents.EventClasses
         {
             base.createEvent();
             // Looks up the hat flag directly, so the level must have a "CurrentHat" flag set.
-            if(level.Flags["CurrentHat"] != (int)GameplayMenu.HatType.None)
+            if(level.Flags["CurrentHat"] != (int)GameMovements.MenuMovements.CharacterHat.None)
             {
 
                 // The hit lines appear 64 pixels above the hero's position.

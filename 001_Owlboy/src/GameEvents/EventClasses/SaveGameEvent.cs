@@ -66,7 +66,7 @@ namespace Owlboy.GameEvents.EventClasses
 
             speechBubble.AddToLayer(level.guiLayer);
 
-            SpeechBubbleFollowSprite follow = new SpeechBubbleFollowSprite(sprites, target, camera);
+            SpeechBubbleFollowSprite follow = new SpeechBubbleFollowSprite(sprites, target, camera, default(SpeechBubbleConfig));
             speechBubble.AddAnimator(follow);
 
             SpeechBubblePrinter printer = new SpeechBubblePrinter(sprites, speechBubble);

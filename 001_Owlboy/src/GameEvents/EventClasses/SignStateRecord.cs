@@ -85,7 +85,7 @@ namespace Owlboy.GameEvents.EventClasses
 			bubble.SetDestinationRectHeight ((int)bubble.measureText (displayText).Y - 15);
 			bubble.AddToLayer (level.guiLayer);
 			level.guiLayer.SpritesOnScreen.Add (bubble);
-			SpeechBubbleFollowSprite follower = new SpeechBubbleFollowSprite (sprites, target, camera);
+			SpeechBubbleFollowSprite follower = new SpeechBubbleFollowSprite (sprites, target, camera, default(SpeechBubbleConfig));
 			bubble.AddAnimator (follower);
 			// The target is cast to TextureSprite, so a sprite of another type throws here.
 			SpeechBubblePrinter textPrinter = new SpeechBubblePrinter (sprites, bubble, (TextureSprite)target, pauseValues, longPauseValues);

@@ -296,7 +296,7 @@ namespace Owlboy.GameMovements.BulletMovements
 							this.destroyNextUpdate = true;
 						}
 					}
-					if (this.level.collisions != null && !this.ignoreCollisionWithWalls && this.level.col.IsObstacleTile((float)textureSprite.X, (float)textureSprite.Y, this.level.collisions))
+					if (this.level.collisions != null && !this.ignoreCollisionWithWalls && this.level.col.IsObstacleTile((int)textureSprite.X, (int)textureSprite.Y, this.level.collisions))
 					{
 						foreach (SpriteAnimator spriteAnimator4 in textureSprite.SpriteAnimators)
 						{

@@ -17,7 +17,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
         public Guardian2FireBreath(Level level, int lifeSpan, int damage, float speed, float angle, Sprite bullet) : base(level, null, lifeSpan, damage, speed, angle, bullet, level.collisions)
         {
-            gravity = MovementCreator.CreateGravityMovement(level.sprites, self, level.collisions);
+            gravity = MovementCreator.CreateGravityMovement(level.sprites, self, level.collisions, null);
             gravity.MaxPull = 0.02f;
             // The gravity movement is created but left inactive; here it serves as the collision
             // descriptor for the side checks.

@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			{
 				// StepTowards caps factor at exactly 1, so the sprite stops right on endPos.
 				this.factor = Utility.StepTowards(this.factor, this.factorPerStep, 1f);
-				this.pos = Movements.Tween.ByFunction(this.origPos, this.endPos, this.factor, new TweenFunction(Movements.Tween.EaseOutSine));
+				this.pos = Movements.Tween.ByFunction(this.origPos, this.endPos, this.factor, Movements.Tween.EaseOutSine);
 				this.self.SetPosition(this.pos);
 			}
 			base.Update(parent);

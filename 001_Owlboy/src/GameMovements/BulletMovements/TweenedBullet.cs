@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			{
 				this.factor += this.factorPerStep;
 				// factor can go slightly past 1 when the step does not divide 1 evenly.
-				this.pos = Movements.Tween.ByFunction(this.origPos, this.endPos, this.factor, new Movements.TweenFunction(Movements.Tween.EaseOutSine));
+				this.pos = Movements.Tween.ByFunction(this.origPos, this.endPos, this.factor, Movements.Tween.EaseOutSine);
 				this.self.SetPosition(this.pos);
 				if (this.factor >= 1f)
 				{

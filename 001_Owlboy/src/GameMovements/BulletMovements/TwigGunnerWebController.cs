@@ -57,7 +57,7 @@ namespace Owlboy.GameMovements.BulletMovements
             base.Update(parent);
 
             // Counts down to 0; the target uses its effect shader only while the value is above 0.
-            flashDelay = Utility.StepTowards(flashDelay, 0);
+            flashDelay = Utility.StepTowards(flashDelay, 1, 0);
 
             if (sprTarget != null)
             {

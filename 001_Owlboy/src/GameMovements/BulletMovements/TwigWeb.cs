@@ -339,7 +339,7 @@ namespace Owlboy.GameMovements.BulletMovements
             if (this.status == Status.PullItem && (Sprite)this.level.heroMove.CarryingSprite == this.pickupItem.self)
             {
                 var dir = Geometry.PointDirection(this.target.Pos, this.self.Pos);
-                this.pickupItem.Drop(dir);
+                this.pickupItem.Drop(dir, false);
             }
         }
 

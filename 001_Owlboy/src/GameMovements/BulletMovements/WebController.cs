@@ -189,7 +189,7 @@ namespace Owlboy.GameMovements.BulletMovements
             const float accelDecay = 0.2f;
             // The damping points opposite to the current velocity and is 20% of the acceleration's
             // length, so it does not depend on how fast the knot is moving.
-            float angle = velocity.ToAngle() + Geometry.Rad(180);
+            float angle = Geometry.ToAngle(velocity) + Geometry.Rad(180);
             dAccel = Geometry.ToVector(accel.Length() * accelDecay, angle);
 
             accel += dAccel;
@@ -375,7 +375,7 @@ namespace Owlboy.GameMovements.BulletMovements
                 Geometry.MoveInDirection(ref w1Pos, 16, w1Dir);
 
                 level.effects.CreateDustEffect(w1Pos.X.Floor(), w1Pos.Y.Floor(), 0, level.spriteLayer, 0.005f,
-                    speed: -1, offsetX: -3, offsetY: -2, size: 2, w: 1f, h: 1f);
+                    -1, -3, -2, 2, 1f, 1f);
             }
 
             while (Geometry.PointDistance(w2Pos, targetPos) > 32)
@@ -383,7 +383,7 @@ namespace Owlboy.GameMovements.BulletMovements
                 Geometry.MoveInDirection(ref w2Pos, 16, w2Dir);
 
                 level.effects.CreateDustEffect(w2Pos.X.Floor(), w2Pos.Y.Floor(), 0, level.spriteLayer, 0.005f,
-                    speed: -1, offsetX: -3, offsetY: -2, size: 2, w: 1f, h: 1f);
+                    -1, -3, -2, 2, 1f, 1f);
             }
         }
 

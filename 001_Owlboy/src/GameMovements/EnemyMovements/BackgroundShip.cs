@@ -47,8 +47,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 approachingBullet = TextureSprite.CreateSprite(level, "Levels\\Advent\\sprAdventBulletSmallest_6x12", 6, 12, x, y, self.Layer, true);
                 bulletPos = approachingBullet.Value.Pos;
                 float angle = approachingBullet.Value.PointDirection(self);
-                bulletMove = ToVector(7, angle);
-                approachingBullet.Value.angle = Rad(120) + angle;
+                bulletMove = Geometry.ToVector(7, angle);
+                approachingBullet.Value.angle = Geometry.Rad(120) + angle;
             }
         }
 
@@ -76,7 +76,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             else
             {
-                float destAngle = velocity.GetAngle() - Rad(180);
+                float destAngle = velocity.GetAngle() - Geometry.Rad(180);
                 // Velocity eases toward a slow fall to the left of (-0.1, 0.2).
                 velocity = velocity.StepTowards(0.005f, 0.005f, new Vector2(-0.1f, 0.2f));
                 pos += velocity;
@@ -90,7 +90,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 var bullet = approachingBullet.Value;
                 bulletPos += bulletMove;
                 bullet.SetPosition(bulletPos);
-                float dist = bulletPos.DistanceSquared(pos);
+                float dist = Vector2.DistanceSquared(bulletPos, pos);
                 // This compares squared distance, so it means within 10 units of pos. Since pos
                 // does not follow the bob, the hit is measured from the resting point.
                 if (dist < 100)

@@ -171,7 +171,7 @@ namespace Owlboy.GameMovements.EnemyMovements
       {
         // Picks a direction between 150 and 210 degrees, which points left, at a distance of 20 to
         // 70 pixels.
-        Rad mainDir = Geometry.Rad(150) + Utility.Rand(Geometry.Rad(60));
+        Rad mainDir = new Rad(Geometry.Rad(150) + Utility.Rand(Geometry.Rad(60)));
         int r = 20 + Utility.Randomize(50);
         var vector = pos + Geometry.ToVector(r, mainDir);
         // This Max pushes the target down to at least maxY, while the spawn code keeps ships above

@@ -601,7 +601,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             newSprSand.zOrder = int.MaxValue - 1;
             newSprSand.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
             var newSprAnim = new TextureSpriteAnimator(_spriteHandler, 1);
-            newSprAnim.setAnimationDetails(0, 4, 0, 0);
+            newSprAnim.setAnimationDetails(0, 4, 0, 0, 0.12f);
             newSprAnim.active = false;
             newSprAnim.CurrentFrame = GameInfo.random.Next(4);
             newSprSand.AddAnimator(newSprAnim);

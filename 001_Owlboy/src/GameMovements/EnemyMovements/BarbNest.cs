@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // The front of the nest is a separate sprite so it can be drawn above the eggs and the
             // hero.
-            aboveSprite = new TextureSprite("Levels\\Level2\\nest-above", 89, 65);
+            aboveSprite = new TextureSprite(sprites, "Levels\\Level2\\nest-above", 89, 65);
             aboveSprite.setOriginBottom();
             aboveAnims = new TextureSpriteAnimator(sprites, 2);
             aboveAnims.active = true;
@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             aboveSprite.SpriteAnimators.Add(aboveAnims);
             currentLayer.AddSprite(aboveSprite);
 
-            eggSprite = new TextureSprite("Levels\\Level2\\nest-eggs", 89, 65);
+            eggSprite = new TextureSprite(sprites, "Levels\\Level2\\nest-eggs", 89, 65);
             eggSprite.setOriginBottom();
             eggAnims = new TextureSpriteAnimator(sprites, 2);
             eggAnims.active = true;
@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         (health <= 0 && eggAnims.CurrentAnimation == 0)
                         )
                     {
-                        AudioManager.playSound("eggbreak");
+                        AudioManager.PlaySound("BarbNest", "eggbreak");
                         eggAnims.setAnimation(1, false);
 
                         // Barbs whose boxes touch this 800 by 400 area around the nest, from 400

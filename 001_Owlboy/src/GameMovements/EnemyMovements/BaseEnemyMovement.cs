@@ -21,6 +21,13 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// </summary>
     public class BaseEnemyMovement : SpriteAnimator, IShootable
     {
+        // Animation slots and the frame delay shared by enemies that number their animations.
+        protected const int ANIM_IDLE = 0;
+        protected const int ANIM_RANGED = 2;
+        protected const int ANIM_ATTACK = 3;
+        protected const int ANIM_DIE = 4;
+        protected const float ANIM_TIME_GENERAL = 0.12f;
+
         protected int enemyDamage;
         public string heroCollisionSoundEffect = "";
 
@@ -130,7 +137,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// random so the first shake frame can go either way; an axis passed as zero keeps its
         /// current offset in that mode.
         /// </summary>
-        public void SetShakeAmount(float shakeX, float shakeY, bool randomOffset = true)
+        public void SetShakeAmount(float shakeX, float shakeY = 0, bool randomOffset = true)
         {
             this.shakeX = Utility.Abs(shakeX);
             this.shakeY = Utility.Abs(shakeY);
@@ -342,7 +349,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// pierces, does not set off another reflection, which stops the same shot from bouncing
         /// back and forth.
         /// </summary>
-        public virtual void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
+        public virtual void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile = false, LightweightBullet newBullet = null)
         {
             if (bullet != null)
             {
@@ -512,7 +519,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        public void CreateHurtEffect(int x, int y, int amount, int radius, float angle, float angleOffset, int offsetX)
+        public void CreateHurtEffect(int x, int y, int amount, int radius, float angle, float angleOffset = 0, int offsetX = 0)
         {
             CreateHitSteamEffect(x, y, angle, angleOffset, amount, offsetX);
         }
@@ -537,7 +544,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             TextureSprite smoke = TextureSprite.CreateSprite(level, "sprSmoke_37x25", 37, 25, posX, posY, level.spriteLayer, true);
             smoke.setOriginMiddle();
-            smoke.CreateAnimations(level);
+            smoke.CreateAnimations(level, 1);
             smoke.DefineAnimation(7, -1, 0, 0.12f);
             smoke.Animator.CurrentFrame = Utility.Randomize(7);
 
@@ -571,7 +578,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             circle.zOrder = 200000; //2000 * 100
         }
 
-        public void CreateHitSteamEffect(int x, int y, float angle, float angleOffset, int amount, int posOffset, SpriteList layer = null, int zOrder = 99999, float animSpeed = -1)
+        public void CreateHitSteamEffect(int x, int y, float angle = 0, float angleOffset = 0, int amount = 1, int posOffset = 0, SpriteList layer = null, int zOrder = 99999, float animSpeed = -1)
         {
             this.level.effects.CreateHitSteamEffect(x, y, angle, angleOffset, amount, posOffset, layer, zOrder, animSpeed);
         }

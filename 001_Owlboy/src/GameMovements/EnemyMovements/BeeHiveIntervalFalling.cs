@@ -20,7 +20,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.origin = new Vector2(34, 40);
             self.AddTextures(level, "Enemies\\Beehive\\Debris\\", "fallen");
             self.SetCollisionDefinition(new Rectangle(-25, -25, 50, 50));
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             self.AddAnimator(grav);
             self.CreateAnimations(level, 2, true, null);
             self.DefineAnimation(2, -1, 0, 0.12f);

@@ -100,7 +100,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             self.Height = maxY - minY;
             self.SetDestinationRectBounds(self.Width, self.Height);
             // Sorting by zOrder draws lower backdrop numbers first, so they end up underneath.
-            tiles.TimSort();
+            tiles.TimSort((a, b) => a.CompareTo(b));
         }
 
         public override TextureSprite GetSprite() {

@@ -154,7 +154,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // The cloud sits 40 below the bomb's position.
                 var pos = self.Pos.WithOffset(0, 40);
                 var newExplosion = explosions.PlaceParticle(pos, self.Layer);
-                newExplosion.Map(p =>
+                newExplosion.Try(p =>
                 {
                     var expMovement = p.MustGetAnimator<SteambombExplosionMovement>();
                     expMovement.Explode(true, true);

@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (SpawnsPickups && lastDeleted)
             {
                 var k = bombCreator.PutSpriteOnLayer(self.X, self.Y - 32, level.spriteLayer);
-                k.Map(some: p => lastBomb = p);
+                k.Try(p => lastBomb = p);
             }
         }
     }

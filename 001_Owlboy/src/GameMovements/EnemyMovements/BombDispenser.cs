@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var sprite = TextureSprite.CreateSprite(level, "Levels\\Hazards\\sprPirateSmallBomb_43x55", 43, 55, self.Layer,
                 false);
             sprite.setOriginMiddle();
-            var particle = EffectCreator.CreatePhysicalParticle(level, sprite, 0, 0.Rad(), 0.Rad());
+            var particle = EffectCreator.CreatePhysicalParticle(level, sprite, 0, Rad.FromDeg(0), Rad.FromDeg(0));
             particle.bounceFromGround = true;
             var bomb = new PoolProximityBomb(level, sprite, pool, particle);
             var deleteWhenOffscreen = new DeleteWhen(level, sprite, spr => spr.Y > self.definedRectangles[3].Bottom);

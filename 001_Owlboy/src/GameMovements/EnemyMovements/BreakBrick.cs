@@ -157,7 +157,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         particle.Y = self.collisionRect.Y + self.collisionRect.Height / 2;
                         particle.zOrder = int.MaxValue;
 
-                        var grav = MovementCreator.CreateGravityMovement(level, particle);
+                        var grav = MovementCreator.CreateGravityMovement(particle, level);
                         particle.AddAnimator(grav);
                         grav.force = -3 + System.Math.Abs(j);
 

@@ -60,8 +60,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                     _flashDelay = 7;
                     health -= damage;
                     base.SetShakeAmount(3, 3, true);
-                    CreateHitSteamEffect(x: self.CenterX, y: self.CenterY, angleOffset: 0f, steamAngle: 180f,
-                                         steamcount: 3, minAngle: 8, layer: self.Layer, leftAngle: 99999, steamDepth: -1f);
+                    CreateHitSteamEffect(x: self.CenterX, y: self.CenterY, angle: 0f, angleOffset: 180f,
+                                         amount: 3, posOffset: 8, layer: self.Layer, zOrder: 99999, animSpeed: -1f);
                     AudioManager.PlaySound("BreakableHit", "sndHit");
                     if (health <= 0)
                     {
@@ -94,8 +94,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 _flashDelay = 7;
                 health -= damage;
                 base.SetShakeAmount(3, 3, true);
-                CreateHitSteamEffect(x: self.CenterX, y: self.CenterY, angleOffset: 0f, steamAngle: 180f,
-                                         steamcount: 3, minAngle: 8, layer: self.Layer, leftAngle: 99999, steamDepth: -1f);
+                CreateHitSteamEffect(x: self.CenterX, y: self.CenterY, angle: 0f, angleOffset: 180f,
+                                         amount: 3, posOffset: 8, layer: self.Layer, zOrder: 99999, animSpeed: -1f);
                 AudioManager.PlaySound("BreakableHit", "sndHit");
                 if (health <= 0)
                 {

@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                               this.self.X, this.self.Y, this.self.Layer);
             back.Alpha = 0;
 
-            var followMove = new FollowTarget(level, back, takeOff, 0);
+            var followMove = new FollowTarget(level, back, takeOff, 0, 0);
             followMove.FollowAngle = true;
             back.AddAnimator(followMove);
 
@@ -288,7 +288,7 @@ namespace Owlboy.GameMovements.EnemyMovements
     public class MountainSheenParticle : VelocityMovement
     {
         int fadeDelay;
-        public MountainSheenParticle(Level level, TextureSprite self) : base(level, self)
+        public MountainSheenParticle(Level level, TextureSprite self) : base(level, self, 0, 0)
         {
             // Drifts upward at 0.25 to 0.5, starts faint at 0.1 to 0.2 alpha, and begins fading
             // after 60 to 120 ticks at 0.005 per tick.

@@ -73,27 +73,27 @@ namespace Owlboy.GameMovements.EnemyMovements
             var textureAnimator =
                 new TextureSpriteAnimator(level, self, SurpriseTime) {active = true};
 
-            textureAnimator.setAnimationDetails(0, 16, -1, path: "idle");
-            textureAnimator.setAnimationDetails(1, 8, -1, path: "walk");
-            textureAnimator.setAnimationDetails(2, 5, -1, path: "stop");
-            textureAnimator.setAnimationDetails(3, 8, -1, path: "run");
-            textureAnimator.setAnimationDetails(4, 8, -1, frameTime: 0.04f, path: "climb");
-            textureAnimator.setAnimationDetails(5, 2, 0, path: "jumpup");
-            textureAnimator.setAnimationDetails(6, 3, 0, path: "jumpdown");
-            textureAnimator.setAnimationDetails(7, 1, -1, path: "aimup");
-            textureAnimator.setAnimationDetails(8, 4, -1, path: "brake");
-            textureAnimator.setAnimationDetails(9, 1, -1, path: "idlenoarm");
-            textureAnimator.setAnimationDetails(10, 9, 0, frameSpeed: 0, frameTime: .12f, nextClipIndex: 11, path: "trip");
-            textureAnimator.setAnimationDetails(11, 4, 9, path: "dazed", nextClipIndex: 12);
-            textureAnimator.setAnimationDetails(12, 3, 0, path: "startRecover", nextClipIndex: 13);
+            textureAnimator.setAnimationDetails(0, 16, -1, 0, ANIM_TIME_GENERAL, "idle");
+            textureAnimator.setAnimationDetails(1, 8, -1, 0, ANIM_TIME_GENERAL, "walk");
+            textureAnimator.setAnimationDetails(2, 5, -1, 0, ANIM_TIME_GENERAL, "stop");
+            textureAnimator.setAnimationDetails(3, 8, -1, 0, ANIM_TIME_GENERAL, "run");
+            textureAnimator.setAnimationDetails(4, 8, -1, 0, 0.04f, "climb");
+            textureAnimator.setAnimationDetails(5, 2, 0, 0, ANIM_TIME_GENERAL, "jumpup");
+            textureAnimator.setAnimationDetails(6, 3, 0, 0, ANIM_TIME_GENERAL, "jumpdown");
+            textureAnimator.setAnimationDetails(7, 1, -1, 0, ANIM_TIME_GENERAL, "aimup");
+            textureAnimator.setAnimationDetails(8, 4, -1, 0, ANIM_TIME_GENERAL, "brake");
+            textureAnimator.setAnimationDetails(9, 1, -1, 0, ANIM_TIME_GENERAL, "idlenoarm");
+            textureAnimator.setAnimationDetails(10, 9, 0, 0, .12f, jumpToAnimation: 11, animId: "trip");
+            textureAnimator.setAnimationDetails(11, 4, 9, 0, ANIM_TIME_GENERAL, jumpToAnimation: 12, animId: "dazed");
+            textureAnimator.setAnimationDetails(12, 3, 0, 0, ANIM_TIME_GENERAL, jumpToAnimation: 13, animId: "startRecover");
             // Health goes back to 5 only when the whole trip, daze and recover chain finishes.
-            textureAnimator.setAnimationDetails(13, 4, 0, path: "recover", nextClipIndex: -1, onAnimaEnd: () => health = 5);
-            textureAnimator.setAnimationDetails(14, 3, 2, path: "webTrapped");
-            textureAnimator.setAnimationDetails(15, 7, 3, 5, frameTime: 0.1f, path: "webCharge");
-            textureAnimator.setAnimationDetails(16, 5, 0, path: "webBreak", nextClipIndex: -1);
-            textureAnimator.setAnimationDetails(17, 12, 0, frameTime: 0.1f, path: "slash", nextClipIndex: -1);
-            textureAnimator.setAnimationDetails(18, 13, 0, frameTime: 0.1f, path: "confused", nextClipIndex: -1);
-            textureAnimator.setAnimationDetails(19, 11, 0, path: "bow", nextClipIndex: -1);
+            textureAnimator.setAnimationDetails(13, 4, 0, 0, ANIM_TIME_GENERAL, jumpToAnimation: -1, animId: "recover", actionOnEnd: () => health = 5);
+            textureAnimator.setAnimationDetails(14, 3, 2, 0, ANIM_TIME_GENERAL, "webTrapped");
+            textureAnimator.setAnimationDetails(15, 7, 3, 5, 0.1f, "webCharge");
+            textureAnimator.setAnimationDetails(16, 5, 0, 0, ANIM_TIME_GENERAL, jumpToAnimation: -1, animId: "webBreak");
+            textureAnimator.setAnimationDetails(17, 12, 0, 0, 0.1f, jumpToAnimation: -1, animId: "slash");
+            textureAnimator.setAnimationDetails(18, 13, 0, 0, 0.1f, jumpToAnimation: -1, animId: "confused");
+            textureAnimator.setAnimationDetails(19, 11, 0, 0, ANIM_TIME_GENERAL, jumpToAnimation: -1, animId: "bow");
             
 
             self.AddAnimator(textureAnimator);
@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             var reflectShader = new ReflectShader(_spriteHandler, self, 0.04f);
             self.Shader = reflectShader;
-            qj = reflectShader;
+            this.reflectShader = reflectShader;
 
             var flashShader = new FullColorShader(_spriteHandler, Color.White);
             flashEffect = flashShader;
@@ -146,7 +146,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         break;
                     case State.Attacking:
                         self.Animator.PlayAnimation("idlenoarm");
-                        PositionAndAimGun(gun, qh.Center);
+                        PositionAndAimGun(gun, hero.Center);
                         StartAttacking();
                         actionTimer = 60;
                         changeTimer = 60;
@@ -234,7 +234,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 case State.SpottedHero:
                     // SpottedHero lasts SpotTime ticks, and the squash uses actionTimer counting
                     // down from SurpriseTime.
-                    self.IsFlipped = self.X < qh.X;
+                    self.IsFlipped = self.X < hero.X;
 
                     int width, height;
                     CheckSurprise(out width, out height, actionTimer);
@@ -250,7 +250,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             // Without a pending retaliation, losing sight in these 40 ticks leads
                             // to Confused instead of Attacking.
-                            CurrentState = !InSightRange(qh) ? State.Confused : State.Attacking;
+                            CurrentState = !InSightRange(hero) ? State.Confused : State.Attacking;
                         }
                         else
                         {
@@ -259,9 +259,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     break;
                 case State.Attacking:
-                    PositionAndAimGun(gun, qh.Center);
-                    self.IsFlipped = self.X < qh.X;
-                    var tSighted = InSightRange(qh);
+                    PositionAndAimGun(gun, hero.Center);
+                    self.IsFlipped = self.X < hero.X;
+                    var tSighted = InSightRange(hero);
 
                     if (tSighted || needsToRetaliate)
                     {
@@ -347,7 +347,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     {
                         CurrentState = State.BackToWork;
                     }
-                    else if (InSightRange(qh))
+                    else if (InSightRange(hero))
                     {
                         CurrentState = State.Attacking;
                     }

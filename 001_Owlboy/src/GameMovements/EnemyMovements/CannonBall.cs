@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public void SetVelocity(float angle, float speed)
         {
-            velocity = ToVector(speed, angle);
+            velocity = Geometry.ToVector(speed, angle);
         }
 
         public void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)

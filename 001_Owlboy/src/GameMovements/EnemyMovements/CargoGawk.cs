@@ -111,7 +111,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
         public override void Update(Sprite parent) {
             // With no target, the hero's position stands in so the vertical checks below still
             // have a value.
-            var targetPos = Target.OrElse(qh.Position);
+            var targetPos = Target.OrElse(hero.Position);
             switch (CurrentState) {
                 case State.GoingToCargo:
                     base.Update(parent);
@@ -153,7 +153,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
                     // NextPoint returns nothing once the path is used up, which sends the gawk
                     // back for more cargo.
-                    if (!Target) {
+                    if (!Target.HasValue) {
                         CurrentState = State.GoingToCargo;
                     }
                     break;

@@ -150,7 +150,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         returnToCeilingX = self.X;
                         velocity = Vector2.Zero;
                         // Rolls toward the hero at 5 pixels per frame for 50 frames.
-                        velocity.X = self.X < qh.X ? 5 : -5;
+                        velocity.X = self.X < hero.X ? 5 : -5;
                         self.IsFlipped = FlippedAtVelocity;
                         pounceTimer = 50;
                         break;
@@ -184,7 +184,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             if (CurrentState == State.Dizzy) {
                 // Only a dizzy ape can be knocked away, at speed 4: -45° when the hero is to its
                 // left, -135° otherwise.
-                var direction = qh.X < self.X ? Rad.FromDeg(-45f) : Rad.FromDeg(-135f);
+                var direction = hero.X < self.X ? Rad.FromDeg(-45f) : Rad.FromDeg(-135f);
                 var bulletVelocity = Geometry.ToVector(4f, direction);
                 velocity = bulletVelocity;
                 CurrentState = State.Punched;
@@ -197,7 +197,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             switch (CurrentState) {
                 case State.Hidden:
                     // Appears when the hero enters rectangle 1.
-                    if (qh.CollidesWith(insideRect)) {
+                    if (hero.CollidesWith(insideRect)) {
                         CurrentState = State.Hanging;
                     }
 
@@ -233,7 +233,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     break;
 
                 case State.PrepareToPounce:
-                    var heroXDifference = pos.X - qh.X;
+                    var heroXDifference = pos.X - hero.X;
                     var absoluteDifference = Util.Abs(heroXDifference);
                     const float maxSpeed = 3f;
                     // Closes in at 3 pixels per frame. Within 3 pixels it snaps onto the hero's x
@@ -242,7 +242,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         velocity.X = heroXDifference > 0f ? -maxSpeed : maxSpeed;
                         self.IsFlipped = FlippedAtVelocity;
                     } else {
-                        pos.X = qh.X;
+                        pos.X = hero.X;
                         CurrentState = State.Pouncing;
                     }
 
@@ -359,7 +359,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         private bool HeroOutOfRange() {
             // Only the x coordinate counts toward the range.
-            var deadZone = qh.X < moveRect.Left || qh.X > moveRect.Right;
+            var deadZone = hero.X < moveRect.Left || hero.X > moveRect.Right;
             return deadZone;
         }
 

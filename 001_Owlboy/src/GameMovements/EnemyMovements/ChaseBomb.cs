@@ -168,7 +168,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 pos = self.Pos;
             }
 
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             gravity.active = false;
             gravity.MaxFallSpeed = 12;
             // Both MaxPull and PullDelay get 0.25 through the chained assignment.
@@ -324,7 +324,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         break;
                     case State.Carried:
                         self.Animator.active = false;
-                        qk?.UntangleEnemy();
+                        webController?.UntangleEnemy();
 
                         canBeTangled = false;
                         stunned = false;
@@ -549,7 +549,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 flashDelay = 7;
                 CreateHitSteamEffect(self.CenterX, self.CenterY, 0, 180, 3, 8, self.Layer);
                 AudioManager.PlaySound("chaseBombTangle", "hitWall1");
-                level.effects.CreateHitLines(self.CenterX, self.CenterY);
+                level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
                 if (activateGravity)
                 {
                     gravity.active = true;
@@ -910,7 +910,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
             }
 
-            level.enemySearcher.RegisterThreat(self, 50);
+            level.enemySearcher.RegisterThreat(self, 50, false);
         }
 
         /// <summary>
@@ -1618,7 +1618,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 AudioManager.PlaySound("chaseBombDie", "sndExplosionSmall");
                 // Threat 0 stops other code treating the bomb as a threat once it is destroyed.
-                level.enemySearcher.RegisterThreat(self, 0);
+                level.enemySearcher.RegisterThreat(self, 0, false);
                 if (sprWeb != null)
                 {
                     sprWeb.destroy();

@@ -567,7 +567,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     level.effects.CreateSmallExplosion(randomPoint, self.Layer);
                 }
             }
-            level.enemySearcher.RegisterThreat(self, 0);
+            level.enemySearcher.RegisterThreat(self, 0, false);
             if (sprWeb != null)
                 sprWeb.destroy();
             // The bomb is hidden rather than deleted, so a spawner can show it again through

@@ -134,9 +134,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                         break;
                     case State.Carried:
                         self.Animator.active = false;
-                        if (pq != null)
+                        if (webController != null)
                         {
-                            pq.UntangleEnemy();
+                            webController.UntangleEnemy();
                         }
                         canBeTangled = false;
                         stunned = false;
@@ -295,9 +295,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                     {
                         // lifetime is fixed at 200, so the wiggle always occurs every 240 ticks
                         // while tangled.
-                        if (pq != null && lifetime > 0)
+                        if (webController != null && lifetime > 0)
                         {
-                            pq.Wiggle(2, (float)Rad.Random);
+                            webController.Wiggle(2, (float)Rad.Random);
                         }
                         timer = 240;
                     }
@@ -326,7 +326,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
 
             UpdateFlashEffect();
-            level.enemySearcher.RegisterThreat(self, 50);
+            level.enemySearcher.RegisterThreat(self, 50, false);
         }
 
         private void UpdatePos()
@@ -416,7 +416,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             AudioManager.PlaySound("chaseBombSurrounderExplode", "sndExplosionSmall");
             // A threat level of 0 removes this bomb from the threat register.
-            level.enemySearcher.RegisterThreat(self, 0);
+            level.enemySearcher.RegisterThreat(self, 0, false);
             Requeue();
         }
 

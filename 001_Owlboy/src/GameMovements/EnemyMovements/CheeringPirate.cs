@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
 
             // Sorted by Y axis to replicate a pseudo z-order within the same ActiveSpriteList
-            offsets.TimSort(CompareFunction);
+            offsets.TimSort((a, b) => CompareFunction(a).CompareTo(CompareFunction(b)));
             self.Tint = Color.Gray; // So they don't stand out too much from the original sprite
             self.SpriteRenderer = new GenericRenderer(self, Draw);
         }

@@ -31,7 +31,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             oo = new GameCue("sndCopterBlades1");
             oo.owner = self.spriteID;
 
-            qj = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
             flashEffect = new FullColorShader(_spriteHandler, Color.White);
             // Prepares explosion and debris effects ahead of time for when choppers are destroyed.
             level.effects.PrepareSmallExplosions(100);

@@ -96,8 +96,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 
 			if (args.Count > 5) {
-				ql = args [5];
-				AddEvent (ql);
+				deathEventName = args [5];
+				AddEvent (deathEventName);
 			}
 				
 		}
@@ -483,8 +483,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				velocity = Vector2.Zero;
 				cannonMove.self.Visible = false;
 
-				if (ql != null)
-					StartEvent(ql);
+				if (deathEventName != null)
+					StartEvent(deathEventName);
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // turn takes about 50 frames.
             cogRatio = 0;
             previous = light.angle;
-            target = light.angle + Rad(90);
+            target = light.angle + Geometry.Rad(90);
         }
 
         protected override void UpdateSearching()
@@ -87,7 +87,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var newRad = new Rad(Tween.ByFunction(previousAngle, target, cogRatio, Tween.EaseInSine));
             angle = newRad;
 
-            shakeLightCaster.self.Offset = ToVector(1, Utility.Randomize(Rad(360)));
+            shakeLightCaster.self.Offset = Geometry.ToVector(1, Utility.Randomize(Geometry.Rad(360)));
             bool inside = self.IsInsideView(level);
             if (inside && level.ticks % 7 == 0) AudioManager.PlaySoundPitched("CircleSearchLightMove", "crushSmall", cogRatio, 3, true);
 

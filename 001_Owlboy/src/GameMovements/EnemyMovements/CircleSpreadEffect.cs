@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.self.destroy();
 				}
 			}
-			float scaleFactor = Tween.ByFunction(0f, 2.5f, this.radiusFactor, new TweenFunction(Tween.EaseOutSine));
+			float scaleFactor = Tween.ByFunction(0f, 2.5f, this.radiusFactor, Tween.EaseOutSine);
 			this.self.SetScale(scaleFactor);
 		}
 	}

@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public ComputerHatMovement(Level level, TextureSprite self, MiniBossDungeon2 bossMovement) : base( level.sprites, self )
         {
             this.bossMovement = bossMovement;
-            this.qh = level.hero;
+            this.hero = level.hero;
 
             // Health counts successful stomps: each stomp takes one, so the second stomp destroys
             // the hat and starts the second stage.
@@ -97,7 +97,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // Invisible helper sprite that acts as a solid obstacle on top of the landed hat so
             // the hero can stand on it; it is enabled only after the hat lands.
-            sprCollider = TextureSprite.CreateSprite( level, "white", 10, 10, self.X, self.Y, level.spriteLayer, jumpLayersOnLoss: true );
+            sprCollider = TextureSprite.CreateSprite( level, "white", 10, 10, self.X, self.Y, level.spriteLayer, true );
             this.sprCollider.origin = self.origin;
             this.sprCollider.collisionDefinition = new Rectangle( -12, -12, 24, 11 );
             this.sprCollider.spriteID = "hatScrew";
@@ -220,13 +220,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                         CreateHitSteamEffect(
                             x: self.X, 
                             y: self.CenterY, 
-                            angleOffset: (float)angle, 
-                            steamAngle: 180f,
-                            steamcount: 5, 
-                            minAngle: 8, 
+                            angle: (float)angle, 
+                            angleOffset: 180f,
+                            amount: 5, 
+                            posOffset: 8, 
                             layer: null, 
-                            leftAngle: 99999, 
-                            steamDepth: -1f);
+                            zOrder: 99999, 
+                            animSpeed: -1f);
                     }
                     else
                     {
@@ -234,13 +234,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                         CreateHitSteamEffect(
                             x: self.X, 
                             y: self.CenterY, 
-                            angleOffset: (float)angle, 
-                            steamAngle: 180f,
-                            steamcount: 2, 
-                            minAngle: 8, 
+                            angle: (float)angle, 
+                            angleOffset: 180f,
+                            amount: 2, 
+                            posOffset: 8, 
                             layer: null, 
-                            leftAngle: 99999, 
-                            steamDepth: -1f);
+                            zOrder: 99999, 
+                            animSpeed: -1f);
                     }
                 }
             }

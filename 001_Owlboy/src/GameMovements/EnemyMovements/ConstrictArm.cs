@@ -245,7 +245,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							}
 						}
 					}
-					else if (self.X < pn.X)
+					else if (self.X < hero.X)
 					{
 						self.X += 1;
 					}
@@ -382,8 +382,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				level.CutsceneManager.RequestCutsceneBars("constrictarm");
 				level.cam.setTarget(self);
-				po.InputDisabled.AddRequest("constrictarm");
-				po.Stop();
+				heroMovement.InputDisabled.AddRequest("constrictarm");
+				heroMovement.Stop();
 			}
 
 			Delay(60, delegate
@@ -397,7 +397,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					level.CutsceneManager.CancelCutsceneBarRequest("constrictarm");
 					level.cam.setTarget(level.focusPointHero);
-					po.InputDisabled.CancelRequest("constrictarm");
+					heroMovement.InputDisabled.CancelRequest("constrictarm");
 				}
 				fightStarted = true;
 			});

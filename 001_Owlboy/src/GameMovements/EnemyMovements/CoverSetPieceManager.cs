@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 int rndY = RandomnessY > 0 ? Utility.Randomize(RandomnessY) : -Utility.Randomize(Utility.Abs(RandomnessY));
 
                 var spr = sprites.GetRandomItem().Dequeue();
-                spr.Tint = Tint ?? Color.White;
+                spr.Tint = Tint.OrElse(Color.White);
                 spr.X = level.cam.Left(layer.scrollingCoeff.X) - spr.DestinationRect.Width;
                 spr.Y = level.cam.Top(layer.scrollingCoeff.Y) - 10 + OffsetY + rndY;
                 spr.Layer = layer;

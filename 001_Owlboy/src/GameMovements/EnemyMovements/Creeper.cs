@@ -42,15 +42,15 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     case Action.Biting:
                         {
-                            qi.horizontalSpeed = 0;
-                            qi.GiveMomentum(0);
+                            heroMovement.horizontalSpeed = 0;
+                            heroMovement.GiveMomentum(0);
                             // The request key must match the one cancelled in ReactivateInput, or
                             // the hero's input stays disabled.
-                            qi.InputDisabled.AddRequest("grabber");
+                            heroMovement.InputDisabled.AddRequest("grabber");
                             sinStep = 0;
                             // Pauses everything except this creeper and the hero for 60 updates;
                             // ReactivateInput runs when that screen closes.
-                            SelectiveUpdateScreen screen = new SelectiveUpdateScreen(level, 60, self, qh);
+                            SelectiveUpdateScreen screen = new SelectiveUpdateScreen(level, 60, self, hero);
                             screen.OnClose += ReactivateInput;
                             GameInfo.ScreenManager.AddScreen(screen);
                             break;
@@ -99,11 +99,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                 case Action.Moving:
                     {
                         biteCooldown--;
-                        if (self.CollidesWith(qh))
+                        if (self.CollidesWith(hero))
                         {
                             // A bite only starts while the hero's current animation is none of the
                             // listed ones.
-                            bool heroAnimation = !qi.animator.CurrentAnimation.Is(0, 8, 9, 10, 11, 12, 13);
+                            bool heroAnimation = !heroMovement.animator.CurrentAnimation.Is(0, 8, 9, 10, 11, 12, 13);
                             if (biteCooldown <= 0 && heroAnimation)
                             {
                                 CurrentState = Action.Biting;
@@ -113,11 +113,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                             float moveSpeed = speed * 0.6f;
                             // The hero counts as being on the right when their left edge is at or
                             // past the creeper's X; that picks which edges are measured.
-                            bool colFromRight = qh.collisionRect.Left >= pos.X;
+                            bool colFromRight = hero.collisionRect.Left >= pos.X;
                             float horizontalDist = GamedevUtility.Geometry.Distance(pos.X,
-                                                        colFromRight ? qh.collisionRect.Left : qh.collisionRect.Right);
+                                                        colFromRight ? hero.collisionRect.Left : hero.collisionRect.Right);
                             float verticalDist = GamedevUtility.Geometry.Distance(pos.Y,
-                                                        colFromRight ? qh.collisionRect.Top : qh.collisionRect.Bottom);
+                                                        colFromRight ? hero.collisionRect.Top : hero.collisionRect.Bottom);
 
                             // Example: speed 2 gives a step of 1.2; whatever is left over after
                             // the horizontal part goes into vertical movement, capped by the
@@ -138,7 +138,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             if (xMovement == 0 && yMovement == 0)
                             {
                                 speed = 0;
-                                qh.Tint = GamedevUtility.Utility.StepTowards(qh.Tint, 1, Color.Black);
+                                hero.Tint = GamedevUtility.Utility.StepTowards(hero.Tint, 1, Color.Black);
                                 scale -= 0.005f;
                                 self.SetScale(scale);
                                 if (scale <= 0)
@@ -193,8 +193,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Runs when the bite screen closes: damages and knocks back the hero, gives input
             // back, and blocks a new bite for 120 updates.
-            qi.HurtPlayer(20, true, true, false, 30, knockSource: self, 30);
-            qi.InputDisabled.CancelRequest("grabber");
+            heroMovement.HurtPlayer(20, true, true, false, 30, other: self, 30);
+            heroMovement.InputDisabled.CancelRequest("grabber");
             biteCooldown = 120;
             CurrentState = Action.Moving;
         }

@@ -83,13 +83,13 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				// spinning the other way.
 				rotateSpeed = Utility.Min(rotateSpeed, -0.05f);
 				// Nudge away from the wall by one pixel so the next tick does not hit it again.
-				ne.X++;
+				ob.X++;
 			}
 
 			if (rightCol) {
 				rotateSpeed += 0.05f;
 				rotateSpeed = Utility.Max(rotateSpeed, 0.05f);
-				ne.X--;
+				ob.X--;
 			}
 		}
 

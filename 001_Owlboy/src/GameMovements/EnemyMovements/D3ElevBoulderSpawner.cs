@@ -71,7 +71,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
 				// Clamp keeps the ratio in 0..1 so the delay stays inside the delay range; equal
 				// min and max distances would divide by zero.
-				var distPos = Utility.Clamp((dist - minDist) / (maxDist - minDist));
+				var distPos = Utility.Clamp((dist - minDist) / (maxDist - minDist), 0f, 1f);
 				var delay = minDelay + (maxDelay - minDelay) * distPos;
 
 				return (int)delay;
@@ -515,7 +515,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
 					var camPos = level.cam.ViewRect.Center.Y;
 					// Distance is taken on Y only, between the statue and the camera centre.
-					var dist = Geometry.Distance(ne.Y, camPos);
+					var dist = Geometry.Distance(ob.Y, camPos);
 
 					//ensuring that dist is in between low and high dist.
 					var clampedDist = Utility.Clamp(dist, lowDist, highDist);
@@ -545,7 +545,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 					colChecker.RecalculateTransform();
 					// Any overlap with the hero deals 20 damage, once per tick while touching.
 					if (colChecker.CollidesWith(level.hero.collisionRect)) {
-						level.heroMove.HurtPlayer(20);
+						level.heroMove.HurtPlayer(20, true);
 					}
 					foreach (var bullet in level.bulletList.Values) {
 						var rect = bullet.collisionRect;
@@ -635,10 +635,10 @@ namespace Owlboy.GameMovements.EnemyMovements {
 						//rect with size one is very small
 						var hitbox = playerRect
 							.WithInflate(-playerRect.Width / 2, -playerRect.Height / 2)
-							.WithBounds(1, 1);
+							.WithWidth(1).WithHeight(1);
 
 						if (colChecker.CollidesWith(hitbox)) {
-							level.heroMove.HurtPlayer(20);
+							level.heroMove.HurtPlayer(20, true);
 						}
 
 						foreach (var bullet in level.bulletList.Values) {

@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public D3ElevatorMolt(Level level, TextureSprite self) : base(level, self)
         {
             self.SetCollisionDefinition(-20, -20, 40, 40);
-            this.pp = new Shaders.ReflectShader(this._spriteHandler, self, 0.02f);
+            this.reflectShader = new Shaders.ReflectShader(this._spriteHandler, self, 0.02f);
             self.AddOriginY(10);
             this.fireParticles = Pool.Populate<Fire>(level, 10, "levels\\level2\\molt-fire", 55, 55);
             self.CreateAnimations(level, 10, true, null);
@@ -88,7 +88,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     {
                         const int dist = 10;
                         var dir = Geometry.ToVector(dist, backwards);
-                        var placed = this.fireParticles.PlaceParticle(this.ne + dir, this.self.Layer);
+                        var placed = this.fireParticles.PlaceParticle(this.ob + dir, this.self.Layer);
                         if (placed.HasValue)
                         {
                             var place = placed.Value;
@@ -260,7 +260,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             if (this.CheckCollision(this.level.hero))
             {
-                this.level.heroMove.HurtPlayer(20);
+                this.level.heroMove.HurtPlayer(20, true);
             }
 
             this.self.UnsafeSetAngle(this.self.angle + 0.2f);
@@ -288,7 +288,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             if (this.CheckCollision(this.level.hero))
             {
-                this.level.heroMove.HurtPlayer(20);
+                this.level.heroMove.HurtPlayer(20, true);
             }
 
             // Bounces are counted only while on screen; every side hit in one frame together costs
@@ -296,12 +296,12 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (this.numBounces > 0 && this.self.IsInsideView(this.level))
             {
                 var rect = this.self.RealDestRect;
-                var left = this.velocity.X < 0 && this.TileCollision(rect.Left, this.ne.Y);
-                var right = this.velocity.X > 0 && this.TileCollision(rect.Right, this.ne.Y);
+                var left = this.velocity.X < 0 && this.TileCollision(rect.Left, this.ob.Y);
+                var right = this.velocity.X > 0 && this.TileCollision(rect.Right, this.ob.Y);
                 // Top and bottom bounce off the camera view edge, while left and right bounce off
                 // obstacle tiles.
-                var top = this.velocity.Y < 0 && this.IsOutsideView(this.ne.X, rect.Top);
-                var bottom = this.velocity.Y > 0 && this.IsOutsideView(this.ne.X, rect.Bottom);
+                var top = this.velocity.Y < 0 && this.IsOutsideView(this.ob.X, rect.Top);
+                var bottom = this.velocity.Y > 0 && this.IsOutsideView(this.ob.X, rect.Bottom);
 
                 if (left)
                 {
@@ -356,7 +356,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private bool CheckCollision(Sprite other)
         {
-            return Geometry.CircleCollision(this.ne.X, this.ne.Y, 40, other.collisionRect);
+            return Geometry.CircleCollision(this.ob.X, this.ob.Y, 40, other.collisionRect);
         }
     }
 
@@ -772,14 +772,14 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     this.rotateSpeed -= 0.05f;
                     this.rotateSpeed = Utility.Min(this.rotateSpeed, -0.05f);
-                    this.ne.X++;
+                    this.ob.X++;
                 }
 
                 if (right)
                 {
                     this.rotateSpeed += 0.05f;
                     this.rotateSpeed = Utility.Max(this.rotateSpeed, 0.05f);
-                    this.ne.X--;
+                    this.ob.X--;
                 }
 
                 AudioManager.PlaySound("D3ElevatorBaseBoulderCollide", this.collideSound, this.GetSmashVolume());
@@ -858,13 +858,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (left)
                 {
                     this.rotateSpeed -= 0.05f;
-                    this.ne.X++;
+                    this.ob.X++;
                 }
 
                 if (right)
                 {
                     this.rotateSpeed += 0.05f;
-                    this.ne.X--;
+                    this.ob.X--;
                 }
             }
         }

@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			active = false;
 			// Removal from the animator list is deferred a frame rather than done from inside this
 			// Update, and the origin is restored again then.
-			Delay(1, new Action(RemoveFromAnimatorList));
+			Delay(1, new System.Action(RemoveFromAnimatorList));
 			self.angle = 0f;
 		}
 

@@ -209,7 +209,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 				UpdatePos();
 				
-				if (ne.Y + self.Height < level.cam.Top(self.Layer.scrollingCoeff.Y))
+				if (ob.Y + self.Height < level.cam.Top(self.Layer.scrollingCoeff.Y))
 				{
 					self.destroy();
 				}
@@ -286,7 +286,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// This pre-shifts the start X against the drift the spiral will add, scaled down
 				// for slower parallax layers. It divides by scrollingCoeff.X, so a layer with a
 				// zero X coefficient would give an infinite offset.
-				ne.X += additionalAccel;
+				ob.X += additionalAccel;
 			}
 		}
 
@@ -561,7 +561,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				
 				UpdatePos();
 				
-				if (ne.Y < level.cam.Top() - 4)
+				if (ob.Y < level.cam.Top() - 4)
 				{
 					self.destroy();
 				}

@@ -24,25 +24,25 @@ namespace Owlboy.GameMovements.EnemyMovements
             // hiding.
             self.CreateAnimations(level, 3);
             self.DefineAnimation(
-                animationType: 3,
-                startframe: 0,
-                endframe: 0,
+                numFrames: 3,
+                numLoops: 0,
+                repeatFrame: 0,
                 frameDelay: 0.12f,
-                loops: 1);
+                goToAnimAtEnd: 1);
 
             self.DefineAnimation(
-                animationType: 4,
-                startframe: -1,
-                endframe: 0,
+                numFrames: 4,
+                numLoops: -1,
+                repeatFrame: 0,
                 frameDelay: 0.12f,
-                loops: -1);
+                goToAnimAtEnd: -1);
 
             self.DefineAnimation(
-                animationType: 3,
-                startframe: 0,
-                endframe: 0,
+                numFrames: 3,
+                numLoops: 0,
+                repeatFrame: 0,
                 frameDelay: 0.12f,
-                loops: -1);
+                goToAnimAtEnd: -1);
 
             this.target = target;
             this.offsetX = offsetX;

@@ -70,8 +70,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             holeFront.CreateAnimations(level, 1, false);
             holeFront.DefineAnimation(5, -1, 0, 0.12f);
 
-            holeBack.AddAnimator(new FollowTarget(level, holeBack, self));
-            holeFront.AddAnimator(new FollowTarget(level, holeFront, self));
+            holeBack.AddAnimator(new FollowTarget(level, holeBack, self, 0, 0));
+            holeFront.AddAnimator(new FollowTarget(level, holeFront, self, 0, 0));
             holeFront.AddAnimator(new DestructibleDreadnoughtPart(level, holeFront, 2));
 
             // All parts reuse the ship's shader so any tint or flash applied to the ship also
@@ -303,7 +303,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // played here; their frames are set directly.
             railing.DefineAnimation(2, -1, 0, 0.12f);
             railing.AddAnimator(new DestructibleDreadnoughtPart(level, railing, 1));
-            railing.AddAnimator(new FollowTarget(level, railing, self));
+            railing.AddAnimator(new FollowTarget(level, railing, self, 0, 0));
             return railing;
         }
     }

@@ -100,9 +100,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             sndReflect = "jumpHard";
 
             ++count;
-            // qj is the reflect shader; its tick count sets how long a fire hit makes the brick
+            // The reflect shader's tick count sets how long a fire hit makes the brick
             // flash.
-            qj = new ReflectShader(_spriteHandler, self, 0.1f, 0.1f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.1f, 0.1f);
             pickupMove = new DungeonBrickPickup(level, self, this, 0, -10);
             self.AddAnimator(pickupMove);
             (pickupMove as DungeonBrickPickup).grav.active = true;
@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             bulletCollision = BulletCollisionType.Reflect;
                             SetShakeAmount(2, 2);
-                            reflectDelay = qj.Ticks.Value;
+                            reflectDelay = reflectShader.Ticks.Value;
                             hit = true;
                         }
                     }
@@ -164,7 +164,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     particle.Y = self.collisionRect.Y + self.collisionRect.Height / 2;
                     particle.zOrder = int.MaxValue;
 
-                    Gravity grav = MovementCreator.CreateGravityMovement(_spriteHandler, particle, collisionMap);
+                    Gravity grav = MovementCreator.CreateGravityMovement(_spriteHandler, particle, collisionMap, level.obstacleList);
                     particle.AddAnimator(grav);
                     grav.force = -3 + System.Math.Abs(j);
 

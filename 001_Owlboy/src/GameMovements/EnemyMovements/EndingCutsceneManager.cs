@@ -246,7 +246,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 var angle = angles[i];
                 var spr = TextureSprite.CreateSprite(level, texture, 45, 45, self.Layer, true);
                 var anim = new RelicChargingOtus(level, spr);
-                anim.AppearAbove(level.hero, Rad(angle));
+                anim.AppearAbove(level.hero, Geometry.Rad(angle));
                 spr.AddAnimator(anim);
                 Delay(chargeDelay, anim.Charge);
                 // This is scheduled once per relic, but all three set the same flag, so healing
@@ -280,7 +280,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
             var blownAway = spr.MustGetAnimator<BlownAway>();
             blownAway.active = true;
-            blownAway.Rise(center, Rad(angleDeg));
+            blownAway.Rise(center, Geometry.Rad(angleDeg));
         }
 
         private void SetFallAnim(TextureSprite spr) {
@@ -303,7 +303,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     animInstance.setAnimation("fall");
                     // The hero is turned upside down. The offsets move the sprite back over its
                     // rotated pivot.
-                    spr.angle = Rad(180);
+                    spr.angle = Geometry.Rad(180);
                     spr.offsetX = -30;
                     spr.offsetY = -70;
                     break;
@@ -433,7 +433,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             foreach (var relic in relics) {
                 relic.self.Layer = layer;
                 relic.self.SetPosition(positions[i]);
-                relic.self.angle = (float) Rad.Between(-Rad(20), Rad(20));
+                relic.self.angle = (float) Rad.Between(-Geometry.Rad(20), Geometry.Rad(20));
                 var grav = relic.self.MustGetAnimator<Gravity>();
                 // The relic is walked down one pixel at a time until Gravity reports ground.
                 // Without ground below, this loop never ends.
@@ -464,7 +464,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 healFactor = healFactor.StepTowards(0.0075f, 1f);
                 var start = 1;
                 var end = level.CurrentPlayerInfo.MaxHealth;
-                level.CurrentPlayerInfo.heroHealth = Round(Owlboy.GameMovements.Movements.Tween.ByFunction(start, end, healFactor,
+                level.CurrentPlayerInfo.heroHealth = Utility.Round(Owlboy.GameMovements.Movements.Tween.ByFunction(start, end, healFactor,
                     Owlboy.GameMovements.Movements.Tween.LinearTween));
                 if (healFactor >= 1) {
                     healing = false;
@@ -698,7 +698,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 var q1 = new Vector2(origin.X + xDiff * 0.33f, self.Y - height);
                 var q4 = new Vector2(origin.X + xDiff * 0.66f, self.Y - height);
                 mPath = new BezierPath(origin, q1, q4, dest);
-                ratioIncrement = 1f / Abs(xDiff) * 5;
+                ratioIncrement = 1f / Utility.Abs(xDiff) * 5;
                 ratio = 0;
             }
 
@@ -787,7 +787,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 var a = angle ?? Rad.Direction(center, self.Pos);
                 var distance = 200;
                 var p0 = self.Pos;
-                var d = center + ToVector(distance, a);
+                var d = center + Geometry.ToVector(distance, a);
                 var diff = d - p0;
                 var dist = diff.Length();
                 var dx = dist / 3;
@@ -812,7 +812,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             public void Launch(float force, float angleAsDeg) {
                 var angle = Rad.Direction(epicenter, self.CenterPos);
                 pos = self.Pos;
-                velocity = ToVector(1, angle);
+                velocity = Geometry.ToVector(1, angle);
                 active = true;
                 ratio = 0;
                 state = State.BlownAway;
@@ -840,14 +840,14 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
                         ratio += 0.005f;
                         // Max is used here as in Tint below, with ratio capped for the tween.
-                        var t = ByFunction(0, 1, Max(ratio, 1), tween);
+                        var t = ByFunction(0, 1, Utility.Max(ratio, 1), tween);
                         pos = path.PositionAt(t);
                         var angleToMolstrom = Rad.Direction(self.Pos, epicenter);
                         // Adds a wobble toward and away from epicenter of up to 20 pixels, on the
                         // offset only, so the path itself is not disturbed.
                         var f = ratio * 4;
-                        var r = (int) (Sin(f) * 20);
-                        var v = ToVector(r, angleToMolstrom);
+                        var r = (int) (Geometry.Sin(f) * 20);
+                        var v = Geometry.ToVector(r, angleToMolstrom);
                         self.offsetX = origOffsetX + (int) v.X;
                         self.offsetY = origOffsetY + (int) v.Y;
                         self.SetPosition(pos);
@@ -866,16 +866,16 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         }
 
                         ratio += 0.08f;
-                        self.Tint = ByFunction(Color.White, Color.Black, Max(ratio, 1), Tween.LinearTween);
-                        var angle = GetAngle(velocity);
+                        self.Tint = ByFunction(Color.White, Color.Black, Utility.Max(ratio, 1), Tween.LinearTween);
+                        var angle = Geometry.GetAngle(velocity);
                         // Speeds up by 0.2 per tick along the current heading.
-                        velocity += ToVector(0.2f, angle);
+                        velocity += Geometry.ToVector(0.2f, angle);
                         pos += velocity;
                         self.SetPosition(pos);
                         break;
                     case State.BlowingUp:
                         ratio += 0.08f;
-                        self.Tint = ByFunction(Color.White, Color.Black, Max(ratio, 1), Tween.LinearTween);
+                        self.Tint = ByFunction(Color.White, Color.Black, Utility.Max(ratio, 1), Tween.LinearTween);
                         // At 0.08 per tick, ratio reaches 3 after about 38 ticks. The sprite is
                         // then destroyed and the whole dust pool bursts outward from epicenter.
                         if (ratio >= 3) {
@@ -909,7 +909,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     Pool<DeadMolstromParticle> pool) : base(level, self) {
                     this.pool = pool;
                     self.Tint = Color.Black;
-                    var size = 2 + Randomize(2);
+                    var size = 2 + Utility.Randomize(2);
                     self.SetDestinationRectBounds(size, size);
                 }
 

@@ -123,7 +123,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // The event fires at the start of the defeat, not when the sprite is
                         // destroyed about four seconds later.
                         if (!GamedevUtility.Utility.IsNull(eventOnDefeat)) {
-                            level.availableEvents[eventOnDefeat].AddNextEvent();
+                            level.availableEvents[eventOnDefeat].AddNextEvent(this, null);
                         }
 
                         deathTimer = 60;
@@ -242,7 +242,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // At this point State is always None, so this always sets Reflect. Coward is only
             // applied later by the Arguments constructor.
-            bulletCollision = State == Action.Coward ? BulletCollisionType.None : BulletCollisionType.Reflect;
+            bulletCollision = State == Action.Coward ? BulletCollisionType.Nothing : BulletCollisionType.Reflect;
 
             effectColorList = new List<Color>() {
                 new Color(103, 140, 150),		// Moon
@@ -894,7 +894,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             sprLightningBall.AddAnimator(bMove);
 
             sprLightningBall.AddAnimator(new AcceleratedMovement(level, sprLightningBall, 0, angle, 0.1f, 6));
-            sprLightningBall.AddAnimator(new RumbleMovement(level, sprLightningBall));
+            sprLightningBall.AddAnimator(new RumbleMovement(level, sprLightningBall, 640f));
 
             // The ball is bounded by the same room rectangle used as the aggro trigger, so
             // definedRectangles must be set before any attack.

@@ -56,7 +56,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         break;
                     
                     case ShuffleState.Attacking:
-                        self.Animator.PlayAnimation("chargeSpike", Fresh: false);
+                        self.Animator.PlayAnimation("chargeSpike", force: false);
                         timer = 10;
                         break;
                 }
@@ -107,7 +107,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     if (anim.AnimationPlaying == "chargeSpike")
                     {
                         if (anim.AnimationFinished)
-                            anim.PlayAnimation("shootSpike", Fresh: false);
+                            anim.PlayAnimation("shootSpike", force: false);
                     }
                     else
                     {

@@ -343,7 +343,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.ArmSpawnOrder = new Stack<string>();
             // Pushed in reverse so that Pop returns the first listed entry first. For "a, b" it
             // yields a, then b.
-            foreach(var arm in order.Reverse())
+            foreach(var arm in Enumerable.Reverse(order))
             {
                 this.ArmSpawnOrder.Push(arm.Trim());
             }

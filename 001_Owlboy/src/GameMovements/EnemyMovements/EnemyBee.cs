@@ -115,7 +115,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						AudioManager.PlaySound("EnemyBeeDeath", "sndEnemyDeath");
 						SetShakeAmount(6f, 0f, true);
 						CreateWhiteCircleEffect(self.X, self.Y, 1f);
-						CreateHitSteamEffect((float)self.X, (float)self.Y, bullet.Angle, 180f, 5, 4, null, 99999, -1f);
+						CreateHitSteamEffect(self.X, self.Y, bullet.Angle, 180f, 5, 4, null, 99999, -1f);
 						FullColorShader fullColorShader = self.SpriteRenderer.shader as FullColorShader;
 						fullColorShader.SetColor(Color.Red);
 						deathTimer = 60;
@@ -139,7 +139,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					velocity /= 2f;
 					AudioManager.PlaySound("EnemyBeeHit", "sndHit");
 					SetShakeAmount(3f, 0f, true);
-					CreateHitSteamEffect((float)self.X, (float)self.Y, bullet.Angle, 180f, 2, 4, null, 99999, -1f);
+					CreateHitSteamEffect(self.X, self.Y, bullet.Angle, 180f, 2, 4, null, 99999, -1f);
 				}
 			}
 		}

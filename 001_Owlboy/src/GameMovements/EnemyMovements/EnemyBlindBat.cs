@@ -29,7 +29,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             seen.X -= 50;
             sonarCooldown = 120;
             enemyDamage = 20;
-            self.CreateAnimations(level);
+            self.CreateAnimations(level, 1);
             self.DefineAnimation(6,-1,0, 0.12f);
 
             self.SetCollisionDefinition(-self.Width / 2,-self.Height, self.Width, self.Height);

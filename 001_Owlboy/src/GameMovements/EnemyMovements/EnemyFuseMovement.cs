@@ -98,7 +98,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             level.AddToInteractors(this);
             this.enemyDamage = 0;
             flightOffsetTimer = 60 + GamedevUtility.Utility.Randomize(60);
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             gravity.gravity = 0;
             gravity.active = false;
             gravity.MaxPull = gravity.PullDelay = 0.35f;
@@ -152,9 +152,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
             self.SpriteRenderer.shader.LoadEffect();
             this.flashEffect = new FullColorShader(this._spriteHandler);
             this.flashEffect.LoadEffect();
-            this.qj = new ReflectShader(this._spriteHandler, self, 0.02f, 0.1f);
+            this.reflectShader = new ReflectShader(this._spriteHandler, self, 0.02f, 0.1f);
             // Offsets this reflect shader's tick counter by 5 from its starting value.
-            this.qj.Ticks = this.qj.Ticks.Value - 5;
+            this.reflectShader.Ticks = this.reflectShader.Ticks.Value - 5;
             status = Status.Idle;
             // The pickup shares the gravity animator, so a carried or thrown fuse falls under the
             // same gravity settings.
@@ -279,7 +279,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         d = Geometry.Rad(215);
                     }
                     pickUp.Launch(d, 0.75f);
-                    level.effects.CreateHitSteamEffect((float) self.X, (float) self.CenterY, 0.0f, 180f, 3, 8, self.Layer);
+                    level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0.0f, 180f, 3, 8, self.Layer);
                     this.SetShakeAmount(3, 0, true);
                     AudioManager.PlaySound("EnemyFuseSpun", "hitWall1");
                     AudioManager.PlaySoundPitched("EnemyFuseSpun", "spot2",0.7f + Utility.Randomize(0.2f),4);
@@ -321,7 +321,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 var shader = (FullColorShader) self.SpriteRenderer.shader;
                 shader.SetColor(Color.Red);
                 this.SetShakeAmount(3, 0, true);
-                this.level.effects.CreateSteamSpreadingEffect((float) self.X, (float) self.Y, level.spriteLayer, 0.75f, 1f, 10);
+                this.level.effects.CreateSteamSpreadingEffect(self.X, self.Y, level.spriteLayer, 0.75f, 1f, 10);
                 var colours = new List<Color>() {
                     new Color(79, 114, 153),
                     new Color(121, 175, 219),
@@ -480,7 +480,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                             if (this.steamTimer <= 0) {
                                 this.steamCount--;
                                 this.steamTimer = 10;
-                                this.level.effects.CreateDustEffect((float) self.X, (float) self.Y, 32,
+                                this.level.effects.CreateDustEffect(self.X, self.Y, 32,
                                     level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
                                 if (this.steamCount <= 0) {
                                     level.heroMove.EnableMovement("fuse", false);
@@ -549,7 +549,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                                     break;
                                 }
                             }
-                            CreateHitSteamEffect((float) self.X, (float) self.Y, 0.0f, Utility.Randomize(360), 2, 4);
+                            CreateHitSteamEffect(self.X, self.Y, 0.0f, Utility.Randomize(360), 2, 4);
                             // The fuse bounces straight back. Three wall hits, starting from
                             // health 3, send it falling stunned.
                             direction += Utility.ToRadians(180);
@@ -737,7 +737,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     if (this.blastTimer % 15 == 0) {
                         AudioManager.PlaySoundPitched("EnemyMoltSqueak", "moltSquack", explodeFactor / 2, -3);
                         shakeAngleMove.SetShakeAmount(6 * explodeFactor);
-                        CreateHitSteamEffect((float)self.X, (float)self.Y, 0.0f, Utility.Randomize(180f), 3, 12);
+                        CreateHitSteamEffect(self.X, self.Y, 0.0f, Utility.Randomize(180f), 3, 12);
                     }
                     // Integer division, so blinkRate only drops below 2 once blastTimer is under
                     // 20. From then on the tint stays as it was last set.

@@ -239,13 +239,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// knocks off the mask and dazes it through the stunHp path.
 				if (bullet.bulletType == BulletType.HeroSpinAttack)
 				{
-					// A gawk caught in a web is only jiggled. This casts qk to
+					// A gawk caught in a web is only jiggled. This casts webController to
 					// BendyTwigWebController with no null check, so it assumes a web controller is
 					// present.
 					if (stunned)
 					{
 						stunHp = 4;
-						var bendyTwigWebController = qk as BendyTwigWebController;
+						var bendyTwigWebController = webController as BendyTwigWebController;
 						bendyTwigWebController.Wiggle(16f, bullet.Angle);
 						SetShakeAmount(3f);
 						AudioManager.PlaySound("EnemyGawkHit", "sndHit");
@@ -329,7 +329,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						velocity.X *= 0.25f;
 						bulletCollision = BulletCollisionType.Reflect;
-						reflectDelay = qj.Ticks.Value;
+						reflectDelay = reflectShader.Ticks.Value;
 						SetShakeAmount(0f, 2f);
 						if (!heroSpotted)
 						{
@@ -377,7 +377,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							Kill();
 							if (stunned)
 							{
-								var bendyTwigWebController2 = qk as BendyTwigWebController;
+								var bendyTwigWebController2 = webController as BendyTwigWebController;
 								bendyTwigWebController2.Wiggle(16f, bullet.Angle);
 							}
 						}
@@ -385,7 +385,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						{
 							if (stunned)
 							{
-								var bendyTwigWebController3 = qk as BendyTwigWebController;
+								var bendyTwigWebController3 = webController as BendyTwigWebController;
 								bendyTwigWebController3.Wiggle(9f, bullet.Angle);
 							}
 							SetShakeAmount(3f);
@@ -478,10 +478,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 			velocity = Vector2.Zero;
 			pickup.CanBePickedUp = false;
 			AudioManager.PlayRandomSound("squawk1", "squawk2");
-			// Runs the event in ql, if one is set, when the gawk dies.
-			if (!Utility.IsNull(ql))
+			// Runs the event in deathEventName, if one is set, when the gawk dies.
+			if (!Utility.IsNull(deathEventName))
 			{
-				StartEvent(ql);
+				StartEvent(deathEventName);
 			}
 		}
 
@@ -777,7 +777,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					pickup.SetVelocity(magnitude, angle);
 					pickup.thrown = true;
 					Trap(otherMovement);
-					level.effects.CreateHitLines(self.CenterX, self.CenterY);
+					level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
 					return true;
 				}
 			}

@@ -76,7 +76,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			pos = new Vector2(self.X, self.Y);
 			// The sprite is placed 64 units behind its editor position, so a full lunge of 64
 			// brings it back to where it was placed.
-			Geometry.MoveInDirection(ref pos, 64f, self.angle + Utility.ToRadians(180.0));
+			Geometry.MoveInDirection(ref pos, 64f, self.angle + Utility.ToRadians(180f));
 			origPos = pos;
 			self.SetPosition(pos);
 			self.AddTextures(level, "Enemies\\HoleGnasher\\", "eat_strip13");
@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			light.SetPulseSpeed(0f, 0f);
 			light.SetRadius(4f);
 			sprLight.AddAnimator(light);
-			sprLight.angle = self.angle + Utility.ToRadians(180.0);
+			sprLight.angle = self.angle + Utility.ToRadians(180f);
 			deadSprite = TextureSprite.CreateSprite(level, "Enemies\\HoleGnasher\\defeat_64x54_strip2", 64, 54, self.X, self.Y, self.Layer, true);
 			deadSprite.AddTextures(level, "Enemies\\HoleGnasher", "defeatWeb_64x54_strip2");
 			deadSprite.CreateAnimations(level, 2);
@@ -335,7 +335,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							if (num2 && currentOffset >= 48f)
 							{
 								TextureSprite textureSprite = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01BrightFade_52x36_strip9", self.X, self.Y, 0.1f, level.spriteLayer);
-								textureSprite.angle = self.angle + Utility.ToRadians(90.0);
+								textureSprite.angle = self.angle + Utility.ToRadians(90f);
 								textureSprite.setOriginMiddle();
 								level.cam.SetShakeAmount(3f, 0.5f);
 								AudioManager.PlaySound("EnemyHoleGnasherDash", "sndDashAttack");
@@ -398,11 +398,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 			sprLight.SetPosition(self.Pos + Geometry.ToVector(24f, self.angle));
 			if (self.flipped == SpriteEffects.FlipHorizontally)
 			{
-				sprLight.SetPosition(sprLight.Pos + Geometry.ToVector(2f, self.angle - Utility.ToRadians(90.0)));
+				sprLight.SetPosition(sprLight.Pos + Geometry.ToVector(2f, self.angle - Utility.ToRadians(90f)));
 			}
 			else
 			{
-				sprLight.SetPosition(sprLight.Pos + Geometry.ToVector(2f, self.angle + Utility.ToRadians(90.0)));
+				sprLight.SetPosition(sprLight.Pos + Geometry.ToVector(2f, self.angle + Utility.ToRadians(90f)));
 			}
 			sprLight.SetPosition(sprLight.Pos + self.Offset);
 			CheckGunnerCollision();

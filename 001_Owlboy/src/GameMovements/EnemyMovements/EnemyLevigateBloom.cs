@@ -49,7 +49,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // from the start.
             self.Animator.setAnimation("takeCover", false);
             self.Animator.CurrentFrame = 2;
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             // The gravity animator is only used for its wall checks; the flight is moved by hand
             // through pos and velocity.
             grav.active = false;

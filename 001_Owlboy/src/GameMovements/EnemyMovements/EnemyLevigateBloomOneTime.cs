@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             self.spriteID = "levigateBloom" + GameInfo.UniqueSpriteId;
             level.AddToNpcList(self);
 
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             grav.active = false;
             self.AddAnimator(grav);
             // Gives the sprite time to clear the cover it spawns from before surface checks can

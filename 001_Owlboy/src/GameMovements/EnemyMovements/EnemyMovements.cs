@@ -61,7 +61,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.grav.IgnorePlatforms = true;
 			// PlaceAtStart reads this.direction, so it must run after the parse above.
 			this.PlaceAtStart();
-			this.qj = new ReflectShader(base._spriteHandler, self, 0.05f, null);
+			this.reflectShader = new ReflectShader(base._spriteHandler, self, 0.05f, null);
 			// Without a second rectangle patrolRect stays Rectangle.Empty, and CheckStatus then
 			// never lets the enemy emerge.
 			if (self.definedRectangles.Count > 1)
@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// The enemy is paused while ShakeObjectScreen plays. ReflectEffect runs when
 					// that screen ends.
 					this.active = false;
-					GameInfo.ScreenManager.AddScreen(new ShakeObjectScreen(this.level, this.self, 3f, 0f, 0.5f, this, new Action(this.ReflectEffect)), -1);
+					GameInfo.ScreenManager.AddScreen(new ShakeObjectScreen(this.level, this.self, 3f, 0f, 0.5f, this, new System.Action(this.ReflectEffect)), -1);
 					if (this.health <= 0)
 					{
 						this.health = 0;
@@ -223,7 +223,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				Owlboy.ScreenManagement.AudioManager.PlaySoundPitched("barbSpun", "squawk2", 0.75f, 0f, true);
 				Owlboy.ScreenManagement.AudioManager.PlaySound("barbHit", "sndHit");
 				this.active = false;
-				GameInfo.ScreenManager.AddScreen(new ShakeObjectScreen(this.level, this.self, 3f, 0f, 0.5f, this, new Action(this.ReflectEffect)), -1);
+				GameInfo.ScreenManager.AddScreen(new ShakeObjectScreen(this.level, this.self, 3f, 0f, 0.5f, this, new System.Action(this.ReflectEffect)), -1);
 				// Only an already-dead enemy is tinted red. The shader null check guards that
 				// path.
 				if (this.health <= 0 && this.shader != null)

@@ -57,7 +57,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             level.col.CheckBottom(parent, gravity);
             level.col.CheckRight(parent, gravity, null);
             // Any side touching terrain destroys it at once.
-            if (gravity.collision[(int)Side.bottom] || gravity.collision[(int)Side.left] || gravity.collision[(int)Side.top] || gravity.collision[(int)Side.right])
+            if (gravity.collision[Gravity.DOWN] || gravity.collision[Gravity.LEFT] || gravity.collision[Gravity.UP] || gravity.collision[Gravity.RIGHT])
             {
                 self.destroy();
             }

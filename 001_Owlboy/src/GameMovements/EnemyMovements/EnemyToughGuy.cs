@@ -168,7 +168,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var angle = Geometry.GetAngle(input);
             // Mirrors the angle about the vertical axis: 30 degrees becomes 150, so X reverses and
             // Y stays.
-            var newAngle = Geometry.Pi - angle;
+            var newAngle = MathHelper.Pi - angle;
             input = Geometry.ToVector(input.Length(), newAngle);
             return input;
         }
@@ -176,7 +176,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             var angle = Geometry.GetAngle(input);
             // Mirrors about the horizontal axis: 30 degrees becomes 330, so Y reverses.
-            var newAngle = Geometry.Pi + Geometry.Pi - angle;
+            var newAngle = MathHelper.Pi + MathHelper.Pi - angle;
             input = Geometry.ToVector(input.Length(), newAngle);
             return input;
         }
@@ -226,7 +226,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 TextureSprite spr = TextureSprite.CreateSprite(level, $@"Destructables\Debris\Metal\{rand}", 13,17,self.X,self.Y, self.Layer);
                 spr.SetCollisionDefinition(-4,-4, 8,8);
                 spr.AddAnimator(new FadeOutAndDestroy(level, spr, 0.02f,60));
-                var accel = Geometry.ToVector(3 + Utility.Randomize(2.0f), Utility.Randomize(Geometry.Pi * 2.0f));
+                var accel = Geometry.ToVector(3 + Utility.Randomize(2.0f), Utility.Randomize(MathHelper.Pi * 2.0f));
                 var particle = new ParticleMovement(level, spr, true, accel.X,accel.Y,Utility.Randomize(0.5f), 0.12f);
                 particle.bounceFromGround = true;
                 particle.grav.active = true;

@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.SetCollisionDefinition(-16, -16, 32, 32);
             self.setOriginMiddle();
             // The solid-colour shader drives both the hit flash and the red death colour.
-            self.SpriteRenderer.shader = new FullColorShader(_spriteHandler, "solidColor");
+            self.SpriteRenderer.shader = new FullColorShader(_spriteHandler);
             self.SpriteRenderer.shader.LoadEffect();
         }
 

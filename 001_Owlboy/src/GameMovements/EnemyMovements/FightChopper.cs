@@ -123,11 +123,11 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				velocity.X = Utility.Clamp(velocity.X, -12f, 12f);
 				pos.X += velocity.X;
 				self.SetPosition(pos);
-				propellerSound.SetPitch(Utility.Abs(velocity.X)/4f);
+				oo.SetPitch(Utility.Abs(velocity.X)/4f);
 				// Bank follows speed: 12 pixels per tick gives a 72 degree tilt.
 				self.angle = Geometry.Rad(velocity.X*6f);
 				if (defeatDelay < -120) {
-					propellerSound.DecreaseVolume(0.15f, -48f);
+					oo.DecreaseVolume(0.15f, -48f);
 				}
 			}
 			if (self.IsInsideView(level)) {
@@ -157,7 +157,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			UpdateShake(self);
 			UpdateFlashEffect();
 			if (defeatDelay <= -600) {
-				propellerSound.Stop();
+				oo.Stop();
 				self.destroy();
 				active = false;
 			}
@@ -167,20 +167,20 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			if (!self.IsInsideView(level)) {
 				return;
 			}
-			if (propellerSound.IsPlaying()) {
-				propellerSound.IncreaseVolume(1f, 4f);
+			if (oo.IsPlaying()) {
+				oo.IncreaseVolume(1f, 4f);
 			} else {
-				propellerSound.Play();
+				oo.Play();
 				// Starts silent at -96 and climbs by steps of 1 toward 4, so the rotor fades in
 				// rather than popping on.
-				propellerSound.SetVolume(-96f);
+				oo.SetVolume(-96f);
 			}
 		}
 
 		private void UpdateMovement() {
 			moveDelay--;
 			if (moveDelay <= 0) {
-				pos = Tween.ByFunction(previousPos, targetPos, moveRatio, new TweenFunction(Tween.EaseOutSine));
+				pos = Tween.ByFunction(previousPos, targetPos, moveRatio, Tween.EaseOutSine);
 				// At 0.012 per tick a leg between corners takes about 84 ticks.
 				moveRatio = Utility.StepTowards(moveRatio, 0.012f, 1f);
 				float num = 0f;
@@ -195,7 +195,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				// eased leg adds up to 0.5 more at the midpoint of a move.
 				float num2 = (1f - health/10f)*0.5f;
 				float num3 = num2 + num/2f;
-				propellerSound.SetPitch(num3);
+				oo.SetPitch(num3);
 				// Only legs that start from these two corners tilt; the other legs fly level.
 				if (currentCornerId == CornerId.BottomLeft || currentCornerId == CornerId.TopRight) {
 					if (targetPos.X > previousPos.X) {
@@ -256,15 +256,15 @@ namespace Owlboy.GameMovements.EnemyMovements {
 					StartEvent(eventOnDefeat);
 					pos = self.Pos;
 					cannonMove.self.Visible = false;
-					propellerSound.SetPitch(0f);
+					oo.SetPitch(0f);
 					defeatDelay = 240;
 				}
 			}
 		}
 
 		public override void OnDestroy(Sprite parent) {
-			if (propellerSound.IsPlaying()) {
-				propellerSound.Stop();
+			if (oo.IsPlaying()) {
+				oo.Stop();
 			}
 		}
 
@@ -294,16 +294,16 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			Point point = Point.Zero;
 			switch (currentCornerId) {
 			case CornerId.TopLeft:
-				point = fightRoomRect.TopLeft();
+				point = new Point(fightRoomRect.Left, fightRoomRect.Top);
 				break;
 			case CornerId.TopRight:
-				point = fightRoomRect.TopRight();
+				point = new Point(fightRoomRect.Right, fightRoomRect.Top);
 				break;
 			case CornerId.BottomRight:
-				point = fightRoomRect.BottomRight();
+				point = new Point(fightRoomRect.Right, fightRoomRect.Bottom);
 				break;
 			case CornerId.BottomLeft:
-				point = fightRoomRect.BottomLeft();
+				point = new Point(fightRoomRect.Left, fightRoomRect.Bottom);
 				break;
 			}
 			targetPos = Utility.AsVector2(point);
@@ -317,16 +317,16 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			Point point = Point.Zero;
 			switch (cornerId) {
 			case CornerId.TopLeft:
-				point = fightRoomRect.TopLeft();
+				point = new Point(fightRoomRect.Left, fightRoomRect.Top);
 				break;
 			case CornerId.TopRight:
-				point = fightRoomRect.TopRight();
+				point = new Point(fightRoomRect.Right, fightRoomRect.Top);
 				break;
 			case CornerId.BottomRight:
-				point = fightRoomRect.BottomRight();
+				point = new Point(fightRoomRect.Right, fightRoomRect.Bottom);
 				break;
 			case CornerId.BottomLeft:
-				point = fightRoomRect.BottomLeft();
+				point = new Point(fightRoomRect.Left, fightRoomRect.Bottom);
 				break;
 			}
 			targetPos = Utility.AsVector2(point);
@@ -512,7 +512,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
 		public GetChopperIntoPosition(Level level, TextureSprite self) : base(level, self) {
 			// The first defined rectangle is skipped; the rest are the waypoints, in order.
-			points = self.definedRectangles.Skip(1).ToArray().ToVectorArray();
+			points = Parse.ToVectorArray(self.definedRectangles.Skip(1).ToArray());
 			pos = self.Pos;
 		}
 

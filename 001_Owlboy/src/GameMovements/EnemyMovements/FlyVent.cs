@@ -296,7 +296,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     // If all 20 particles are in flight the queue is empty and this spawn is
                     // skipped.
-                    particles.GetMaybe().IfHasValue(particle => {
+                    particles.GetMaybe().Try(particle => {
                         int x = insideRect.Center.X;
                         int y = insideRect.Bottom;
 

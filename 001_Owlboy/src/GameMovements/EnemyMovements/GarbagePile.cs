@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     Deg angle;
                     // Debris flies away from the player: launched at 135 degrees when the player
                     // is right of the pile, 45 when left, with up to 0.4 radians of jitter.
-                    if (qh.X >= self.X)
+                    if (hero.X >= self.X)
                     {
                         angle = 135f.AsDeg();
                     }

@@ -14,7 +14,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.ReplaceTexture(3, "Enemies\\Gawk\\Mask\\fall_strip6");
             self.Animator.setAnimationDetails(2, 4, 0, -1, 0.12f, -1, "");
             isMasked = true;
-            maskShader = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
             var peeks = args.GetMaybe<int>("peeks").OrElse(0);
             for (int i = 0; i < peeks; i++)
                 AddPeek();

@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     CreateLandingDust(self.CenterX, self.collisionRect.Bottom, 0);
                     break;
             };
-            AudioManager.PlaySound("GawkPickupCollisionEffect", this.collisionSound, vol: -3f);
+            AudioManager.PlaySound("GawkPickupCollisionEffect", this.collisionSound, volume: -3f);
             gawkMove.HitWall();
             // A bird that breaks from the hit stops instead of bouncing, so the base bounce is
             // skipped.
@@ -57,7 +57,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 gawkMove.SetVelocity(Vector2.Zero);
                 //Breaking so shake the screen
                 level.cam.SetWildShake(12, 0.5f, 3);
-                AudioManager.PlaySound("GawkPickupCollisionEffect2", this.collisionSound, vol: 0f);
+                AudioManager.PlaySound("GawkPickupCollisionEffect2", this.collisionSound, volume: 0f);
             }
             else
                 base.CollisionEffect(direction);

@@ -133,15 +133,15 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Squawks come more often as the swarm grows: the gap is about 90 to 140 ticks
                 // when empty and about 20 to 35 when full.
-                squawkDelay = (int)Tween.ByFunction(90 + Randomize(50), 20 + Randomize(15),
+                squawkDelay = (int)Tween.ByFunction(90 + Utility.Randomize(50), 20 + Utility.Randomize(15),
                     progress, Tween.EaseOutSine);
 
-                float pitchModifier = Randomize(12f);
+                float pitchModifier = Utility.Randomize(12f);
                 // Randomize between two squacks minimal
-                if (Randomize(1f) < 0.5f)
-                    AudioManager.PlaySoundPitched("BackgroundGawkSquawk", "squawk1", Randomize(0.2f), pitchModifier);
+                if (Utility.Randomize(1f) < 0.5f)
+                    AudioManager.PlaySoundPitched("BackgroundGawkSquawk", "squawk1", Utility.Randomize(0.2f), pitchModifier);
                 else
-                    AudioManager.PlaySoundPitched("BackgroundGawkSquawk", "squawk2", Randomize(0.2f), pitchModifier);
+                    AudioManager.PlaySoundPitched("BackgroundGawkSquawk", "squawk2", Utility.Randomize(0.2f), pitchModifier);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Start with a random position
             Vector2 newPos = Utility.RandomPos(camRect);
             // Based on random start, move the point to one of the edges of the camera rect
-            switch(Randomize(4))
+            switch(Utility.Randomize(4))
             {
                 case 0:
                     // Left egde
@@ -185,10 +185,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             public BackgroundGawk(Level level, TextureSprite self, Pool<BackgroundGawk> pool) : base(level, self)
             {
                 this.pool = pool;
-                self.CreateAnimations(level);
+                self.CreateAnimations(level, 1);
                 self.DefineAnimation(6, 0, 0, 0.09f, -1, "fly");
-                velocity.X = 1 + Randomize(2f);
-                if (Randomize(1f) > 0.5f)
+                velocity.X = 1 + Utility.Randomize(2f);
+                if (Utility.Randomize(1f) > 0.5f)
                     velocity.X = -velocity.X;
                 // Must keep updating off screen, or gawks outside the view would never wrap back.
                 self.UpdateOffscreen = true;
@@ -219,10 +219,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                             velocity.Y = 7;
                         if (self.Animator.ChangedFrameTo(1))
                         {
-                            velocity.Y = -2 - Randomize(2f);
+                            velocity.Y = -2 - Utility.Randomize(2f);
                             // Random pause of up to 30 ticks before the next flap, so the birds
                             // fall out of step.
-                            flapDelay = Randomize(30);
+                            flapDelay = Utility.Randomize(30);
                         }
                         if (self.Animator.AnimationFinished)
                         {

@@ -46,7 +46,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         velocity = Vector2.Zero;
                         SetShakeAmount(4, 4);
                         self.Animator.PlayAnimation("dead");
-                        level.effects.CreateHitLines(self.Center.X, self.Center.Y);
+                        level.effects.CreateHitLines(self.Center.X, self.Center.Y, 4);
                         AudioManager.PlaySound("GeddyChopperHitsMolstrom", "hitWall2");
                         // Time stop is delayed one frame, presumably so the hit animation and
                         // effects show first.

@@ -142,7 +142,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// Linear fade, e.g. fullBrightnessDist 40 and maxDist 120 at distance 80 gives
 				// amount 0.5 and alpha about 0.28 before multiplying by the sprite's own alpha.
 				float amount = (float)(num2 - fullBrightnessDist) / (float)(maxDist - fullBrightnessDist);
-				num3 = Tween.ByFunction(num, 0f, amount, new TweenFunction(Tween.LinearTween));
+				num3 = Tween.ByFunction(num, 0f, amount, Tween.LinearTween);
 			}
 			num3 *= sprite.Alpha;
 			return num3;

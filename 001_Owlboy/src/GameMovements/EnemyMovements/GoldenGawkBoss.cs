@@ -160,7 +160,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // and then drops once flapping stops.
                     if (flapDelay <= 0 && self.Y > spawnTarget.Y)
                     {
-                        self.Animator.PlayAnimation("flap", Fresh: true, 0);
+                        self.Animator.PlayAnimation("flap", true, 0);
                         flapDelay = 30;
                     }
 

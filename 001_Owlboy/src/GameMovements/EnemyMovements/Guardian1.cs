@@ -497,7 +497,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						foreach (Sprite c in collidersee)
 						{
 							var enmovement = c.TryGetAnimator<BaseEnemyMovement>();
-							if (bounds.Intersects(c.collisionRect) && c.Active && enmovement)
+							if (bounds.Intersects(c.collisionRect) && c.Active && enmovement.HasValue)
 							{
 								enmovement.Value.HurtEnemy(100, "Guardian1", this);
 							}
@@ -978,18 +978,18 @@ namespace Owlboy.GameMovements.EnemyMovements
 							TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\sprParticle1_2x2_strip13", 2, 2, geddyMove.self.X + 12 - Utility.Randomize(24), geddyMove.self.Y - 48 - Utility.Randomize(24), level.spriteLayer);
 							sprite.AddAnimator(new LightweightAnimator(level, sprite, 13, 0.18f, false, true));
 							sprite.SetScale(1 + Utility.Randomize(1));
-							ParticleMovement move = new ParticleMovement(level, sprite)
+							ParticleMovement particleMove = new ParticleMovement(level, sprite)
 							{
 								vspeed = -Utility.Randomize(1),
 								frictionX = 0.1f,
 								hspeed = 2 + Utility.Randomize(3),
 								gravity = -0.025f
 							};
-							if (move.self.X < geddyMove.self.X)
+							if (particleMove.self.X < geddyMove.self.X)
 							{
-								move.hspeed = -move.hspeed;
+								particleMove.hspeed = -particleMove.hspeed;
 							}
-							sprite.AddAnimator(move);
+							sprite.AddAnimator(particleMove);
 							sprite.AddAnimator(new FadeOutAndDestroy(_spriteHandler, 0.01f, sprite));
 						}
 					}
@@ -1031,7 +1031,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			foreach (var c in collidersee)
 			{
 				var enmovement = c.TryGetAnimator<BaseEnemyMovement>();
-				if (this.self.CollidesWith(c) && c.Active && enmovement)
+				if (this.self.CollidesWith(c) && c.Active && enmovement.HasValue)
 				{
 					// Returns on the first enemy that HurtEnemy reports hurt, so any later
 					// overlapping enemies are not hurt this frame.

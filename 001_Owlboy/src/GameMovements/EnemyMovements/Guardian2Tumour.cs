@@ -169,7 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             
                 headShaker.Hit();
 
-                CreateHitSteamEffect((int)headShaker.self.X, (int)headShaker.self.Y, 0, 360, 6, 32, Layer: self.Layer);
+                CreateHitSteamEffect((int)headShaker.self.X, (int)headShaker.self.Y, 0, 360, 6, 32, layer: self.Layer);
 
                 // Animation 2 is a hurt reaction and only interrupts the idle extended animation.
                 if (self.Animator.CurrentAnimation == 0)
@@ -204,7 +204,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Spawn offset is 20 pixels along the boss angle plus 90 degrees; velocity angles from
             // -45 to -135 degrees spray upward.
-            Rad headAngle = boss.angle + Geometry.Rad(90);
+            Rad headAngle = new Rad(boss.angle + Geometry.Rad(90));
             Vector2 fromCenter = Geometry.ToVector(20, headAngle);
 
             for (int i = 0; i < num; i++)
@@ -213,7 +213,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 Option<LavaDroplet> dropMaybe = droplets.PlaceParticle(origin, aboveLayer);
 
-                dropMaybe.IfHasValue(drop => {
+                dropMaybe.Try(drop => {
                     drop.SetVelocity(3 + Utility.Randomize(4), Rad.FromDeg(-45 - Utility.Randomize(90)));
                 });
             }
@@ -350,10 +350,10 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Hitbox is offset 30 pixels from the centre opposite the droplet direction, turned
             // 180 degrees when the sprite is flipped either way.
-            Rad headAngle = boss.angle - Geometry.Rad(90);
+            Rad headAngle = new Rad(boss.angle - Geometry.Rad(90));
 
             bool flippedX = (self.flipped.HasFlag(SpriteEffects.FlipHorizontally) || self.flipped.HasFlag(SpriteEffects.FlipVertically));
-            Rad additionalAngle = flippedX ? Geometry.Rad(180) : 0;
+            Rad additionalAngle = new Rad(flippedX ? Geometry.Rad(180) : 0);
             headAngle += additionalAngle;
 
             Vector2 fromCenter = Geometry.ToVector(30, headAngle);

@@ -171,8 +171,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				Guardian.Roar();
 				// music
-				AudioManager.PlayMusicGround();
-				AudioManager.PlayMusicFlying();
+				AudioManager.PlayMusicGround("none");
+				AudioManager.PlayMusicFlying("none", 0, 0, 0.5f, 0.5f);
 				
 				// Half a second after the start, on tick 1 only.
 				Delay(Second / 2, () => // add backup rock smash sound so that it doesn't go away if the firsts end up getting cut off

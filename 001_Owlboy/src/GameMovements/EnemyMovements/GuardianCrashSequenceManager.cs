@@ -108,7 +108,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 var angleDistance = GamedevUtility.Geometry.AngleDistance((float)this.guardian.Angle, (float)GamedevUtility.Rad.FromDeg(180));
 
-                this.guardian.TurnSpeed = (angleDistance / angleDist).AsRad();
+                this.guardian.TurnSpeed = GamedevUtility.Parse.AsRad(angleDistance / angleDist);
 
                 this.guardian.TargetAmplitude = 0f;
 

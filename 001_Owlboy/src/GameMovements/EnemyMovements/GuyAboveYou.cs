@@ -40,7 +40,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 return;
             // Aims 200 pixels up and left of the player; acceleration is 0.1 per tick with speed
             // capped at 3.5, so it overshoots and swings around the target.
-            var target = qh.Pos - new Vector2(200, 200);
+            var target = hero.Pos - new Vector2(200, 200);
             var angle = Rad.Direction(pos, target);
             var vel = Geometry.ToVector(0.1f, angle);
             velocity += vel;

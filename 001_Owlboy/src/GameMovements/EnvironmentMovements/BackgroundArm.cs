@@ -62,7 +62,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 						}
 						break;
 				}
-				var armPart = TextureSprite.CreateSprite(level, filename, width, height, currentPart.X, currentPart.Y, currentPart.Layer, render:true);
+				var armPart = TextureSprite.CreateSprite(level, filename, width, height, currentPart.X, currentPart.Y, currentPart.Layer, true);
 				armPart.SetOrigin(armPart.Width / 2, yOrigin);
 				armParts.Add(armPart);
 			}
@@ -81,7 +81,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			for (var n = 0; n < 20; n++)
 			{
 				var spritelayer = layer ?? currentPart.Layer;
-				var armPart = TextureSprite.CreateSprite(level, "white", 32, 32, currentPart.X, currentPart.Y, spritelayer, render: true);
+				var armPart = TextureSprite.CreateSprite(level, "white", 32, 32, currentPart.X, currentPart.Y, spritelayer, true);
 				armPart.setOriginMiddle();
 				armPart.SetDestinationRectWidth(60);
 				armPart.Tint = tint;

@@ -258,7 +258,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             var s = TextureSprite.CreateSprite(level, asset, width, height, x, y, self.Layer);
             s.angle = Utility.Randomize(6.2831855f);
             s.IsFlipped = GamedevUtility.Utility.Randomize(1f) < 0.5f;
-            var g = MovementCreator.CreateGravityMovement(level.sprites, s);
+            var g = MovementCreator.CreateGravityMovement(s, level);
             // Debris ignores collisions and falls through the floor, while the fade removes it.
             g.IgnoreCollisions = true;
             var fade = new FadeOutAndDestroy(level, s, 0.02f, FadeDelay);

@@ -246,7 +246,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 
             // Heavier particles start slower: speed is divided by mass, which ranges over [1,2).
             float divMass = length / mass;
-            move = Geometry.ToVector(divMass, v.ToAngle());
+            move = Geometry.ToVector(divMass, Geometry.ToAngle(v));
         }
         /// <summary>
         /// Resets the state for a reused particle. It must run before SetVelocity, because it sets

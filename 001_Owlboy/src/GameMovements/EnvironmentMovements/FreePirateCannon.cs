@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 		public FreePirateCannon(Level level, TextureSprite self, Arguments args) : base(level, self)
 		{
 			blast = new Pool<ReuseSprite>(1, PremakeBlast);
-			self.CreateAnimations(level, 3, loop: true);
+			self.CreateAnimations(level, 3, true);
 			self.DefineAnimation(1, -1, 0, 0.12f);
 			self.DefineAnimation(12, 0, 0, 0.06f, 2, "shoot");
 			self.DefineAnimation(6, 0, 0, 0.09f, 0, "reload");
@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 				{
 					// After the first shot the cannon fires every 300 ticks.
 					shootDelay = 300;
-					self.Animator.PlayAnimation("shoot", backThere: false, 0);
+					self.Animator.PlayAnimation("shoot", false, 0);
 					AudioManager.PlaySound("FreePirateCannonShoot", "sndCannon", 4f);
 					level.cam.SetWildShake(12, 0.5f, 3);
 					blast.PlaceParticle(self.Pos.WithOffset(10f, 40f), self.Layer);
@@ -71,7 +71,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			ReuseSprite self = new ReuseSprite(level, pool, "Levels\\AdventAttack\\cannonSmoke_80x77_strip11", 80, 77);
 			self.setOriginBottom();
 			self.zOrder = base.self.zOrder + 1;
-			LightweightAnimator a = new LightweightAnimator(level, self, 11, 0.06f, loop: true);
+			LightweightAnimator a = new LightweightAnimator(level, self, 11, 0.06f, loops: true);
 			self.AddAnimator(a);
 			return self;
 		}

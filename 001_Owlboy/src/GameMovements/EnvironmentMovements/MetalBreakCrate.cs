@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			self.SetCollisionDefinition(rect);
 			self.SetObstacleRect(rect);
 			self.ObstacleEnabled = true;
-			Gravity grav = MovementCreator.CreateGravityMovement(level, self);
+			Gravity grav = MovementCreator.CreateGravityMovement(self, level);
 			self.AddAnimator(grav);
 			self.Shader = new FullColorShader(_spriteHandler, Color.White);
 			self.UseEffect = false;

@@ -52,7 +52,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                         {
 
                             // Knocks the puff away from the hero at speed 5.
-                            float point = hero.Center.PointDirection(particle.Center);
+                            float point = Geometry.PointDirection(hero.Center, particle.Center);
                             Vector2 speed = GamedevUtility.Geometry.ToVector(5, point);
                             
                             ParticleMovement particleMove = particle.GetAnimator<ParticleMovement>();

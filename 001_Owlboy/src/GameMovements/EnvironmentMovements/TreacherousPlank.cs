@@ -21,7 +21,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
         {
             // The Breaker is created up front so a later switch to Collapsible can destroy the
             // plank at once.
-            breaker = new Breaker(level, self, self.DestinationRect, 10);
+            breaker = new Breaker(level, self, self.DestinationRect, 10, null);
         }
 
         public bool Collapsible { get; set; }

@@ -103,7 +103,7 @@ namespace Owlboy.GameMovements.ItemMovements
             if (grav.active && grav.CheckBottom(null))
             {
                 MustLandBeforePickup = false;
-                particleMovement.SetSpeed(Utility.Abs(grav.force) * 0.6f, Geometry.Rad(270f), 0.005f);
+                particleMovement.SetSpeed(Utility.Abs(grav.force) * 0.6f, Geometry.Rad(270f), 0.005f, 0f);
             }
             CheckPickup();
         }

@@ -56,7 +56,7 @@ namespace Owlboy.GameMovements.ItemMovements
                     currentRotation += rotationStep;
 
                     var pos = new Vector2(hitline.X, hitline.Y);
-                    pos.MoveInDirection(12, currentRotation);
+                    Geometry.MoveInDirection(ref pos, 12, currentRotation);
                     hitline.SetPosition(pos);
 
                     list.Add(hitlineResult.Value);

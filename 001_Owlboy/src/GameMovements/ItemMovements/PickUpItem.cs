@@ -1225,7 +1225,7 @@ namespace Owlboy.GameMovements.ItemMovements
 
             TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(this._spriteHandler, 1);
             
-            textureSpriteAnimator.setAnimationDetails(0, 8);
+            textureSpriteAnimator.setAnimationDetails(0, 8, 0, 0, 0.12f);
             textureSpriteAnimator.active = true;
             textureSpriteAnimator.setAnimation(0);
 

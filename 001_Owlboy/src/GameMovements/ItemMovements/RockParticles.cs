@@ -46,7 +46,8 @@ namespace Owlboy.GameMovements.ItemMovements
                 AnimationCreator.CreateRockAnims(_spriteHandler, rock);
 
 				// movement[i] must belong to allParticles[i]; Update pairs them by index.
-				movement[i] = MovementCreator.CreateRockMovement(rock, null, true, true, shadowRenderer);
+				MovementCreator.CreateRockMovement(rock, null, true, true, shadowRenderer);
+				movement[i] = rock.GetAnimator<DisposableItem>();
 
 				currentLayer.AddSprite(rock);
 

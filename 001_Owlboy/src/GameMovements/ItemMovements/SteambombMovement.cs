@@ -145,7 +145,7 @@ namespace Owlboy.GameMovements.ItemMovements
 
                         // Launch away from the player: 215 degrees if the player is to the right,
                         // 325 otherwise.
-                        if (qh.X > self.X)
+                        if (level.hero.X > self.X)
                         {
                             launchAngle = Geometry.Rad(215);
                         }
@@ -574,7 +574,7 @@ namespace Owlboy.GameMovements.ItemMovements
 
             if (explosionLayer != null)
             {
-                var explosionSprite = explosions.PlaceParticle(self.Pos, explosionLayer.AsNoneable());
+                var explosionSprite = explosions.PlaceParticle(self.Pos, (NonNull<SpriteList>)explosionLayer);
                 if (explosionSprite is Option<ReuseSprite> exploding && exploding.HasValue)
                 {
                     exploding.Value.MustGetAnimator<SteambombExplosionMovement>().Explode();
@@ -582,7 +582,7 @@ namespace Owlboy.GameMovements.ItemMovements
             }
             else
             {
-                var explosionSprite = explosions.PlaceParticle(self.Pos, level.spriteLayer.AsNoneable());
+                var explosionSprite = explosions.PlaceParticle(self.Pos, (NonNull<SpriteList>)level.spriteLayer);
 
                 if (explosionSprite is Option<ReuseSprite> exploding && exploding.HasValue)
                 {
@@ -596,7 +596,7 @@ namespace Owlboy.GameMovements.ItemMovements
                                                                  + Utility.Randomize(16f),
                                     Geometry.Rad(Utility.Randomize(360f)));
 
-                level.effects.CreateSmallExplosion(spawnPos, self.Layer.AsNoneable());
+                level.effects.CreateSmallExplosion(spawnPos, (NonNull<SpriteList>)self.Layer);
             }
 
             // Particle-owned bombs are reset and disabled for reuse instead of destroyed.

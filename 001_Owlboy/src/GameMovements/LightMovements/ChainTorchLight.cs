@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.LightMovements
                 var position = chain.self.Position.AsVector2();
                 // The torch sits 70 pixels from the chain origin; adding 90 degrees makes angle 0
                 // point straight down.
-                position.MoveInDirection(70f, angle + 90.ToRadians());
+                Geometry.MoveInDirection(ref position, 70f, angle + 90.ToRadians());
                 self.SetPosition(position);
                 light.self.SetPosition(self.Position);
             }

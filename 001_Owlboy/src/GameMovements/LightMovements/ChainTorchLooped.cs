@@ -78,7 +78,7 @@ namespace Owlboy.GameMovements.LightMovements
             self.spriteID = "chainedTorch" + GameInfo.UniqueSpriteId;
             level.AddToEnemyList(self);
 
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             grav.active = false;
             self.AddAnimator(grav);
         }
@@ -198,7 +198,7 @@ namespace Owlboy.GameMovements.LightMovements
                     }
                     else
                     {
-                        if (self.PointDistance(bullet.self) < 16)
+                        if (Owlboy.ScreenManagement.GeometryExtensions.PointDistance(self, bullet.self) < 16)
                         {
                             MoveTorch(2);
                         }
@@ -367,7 +367,7 @@ namespace Owlboy.GameMovements.LightMovements
                 var position = sprChain.Position.AsVector2();
                 // angle 0 points straight down; the flame is drawn offset by the sprite origin
                 // (14, 34).
-                position.MoveInDirection(chainLength, angle + 90.ToRadians());
+                Geometry.MoveInDirection(ref position, chainLength, angle + 90.ToRadians());
                 self.SetPosition(position);
                 sprFlame.SetPosition((int)position.X - 14, (int)position.Y - 34);
 

@@ -262,7 +262,7 @@ namespace Owlboy.GameMovements.MenuMovements
     public bool activated;
 
     public AudioSlider(MenuScreen screen, TextureSprite self, int width, int selectIndex, List<string> group, SoundConfig config)
-      : base(screen, self, width, selectIndex, group)
+      : base(screen, self, width, selectIndex, group, Option<string>.None)
     {
       this.specificConfig = config;
       // allConfig is the shared "All" entry for this sound. It backs the green nub and the

@@ -107,6 +107,21 @@ namespace Owlboy.GameMovements.MenuMovements
         }
 
 
+        /// <summary>
+        /// Every bird item gets the default properties. The bird appears one body height above
+        /// the top edge over Center and flies in; its X slides with this page.
+        /// </summary>
+        private AviaryBird CreateBirdFromItemName(string itemName)
+        {
+            var sprite = TextureSprite.CreateSprite(_spriteHandler, DefaultProperties.texture, 23, 19, (int)Center.X, -19, currentLayer);
+            sprite.spriteID = itemName;
+            var bird = new AviaryBird(_spriteHandler, sprite, DefaultProperties);
+            sprite.AddAnimator(bird);
+            bird.SubMenuMove = new PauseMenuMoveWithOffset(_spriteHandler, sprite, this);
+            sprite.AddAnimator(bird.SubMenuMove);
+            return bird;
+        }
+
         private void CreateDefaultProperties()
         {
             DefaultProperties = new BirdProperties()

@@ -52,7 +52,7 @@ namespace Owlboy.GameMovements.MenuMovements
 				int arg = destinationRect.Width;
 				// Only the top 80% of the bubble is selectable; a 26-high bubble gives 20.
 				int arg2 = (int)((float)destinationRect.Height * 0.8f);
-				return destinationRect.WithBounds(arg, arg2);
+				return destinationRect.WithWidth(arg).WithHeight(arg2);
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			get
 			{
 				// The getter has no catch, so a missing member or a wrong T throws to the caller.
-				return (T)(isProp ? prop.GetValue (screen.Controller, null) : field.GetValue (screen.Controller));
+				return (T)(isProp ? prop.GetValue (screen.Controller, null) : this.field.GetValue (screen.Controller));
 			}
 			set
 			{
@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.MenuMovements
 					}
 					else
 					{
-						field.SetValue (screen.Controller, value);
+						this.field.SetValue (screen.Controller, value);
 					}
 				}
 				catch (Exception e)

@@ -205,8 +205,8 @@ namespace Owlboy.GameMovements.MenuMovements
                 var pos = self.Pos;
                 // For high-res fonts, halving and then doubling the width drops an odd pixel. The
                 // width is halved again below to centre the text.
-                var width = font.GetTextWidth(error) / 2 * (font.highres ? 2 : 1);
-                pos.X -= width / 2;
+                var textWidth = font.GetTextWidth(error) / 2 * (font.highres ? 2 : 1);
+                pos.X -= textWidth / 2;
 
                 var promptPos = self.Pos.WithOffset(0, font.Height);
                 var promptWidth = font.GetTextWidth(prompt) / 2 * (font.highres ? 2 : 1);
@@ -215,12 +215,12 @@ namespace Owlboy.GameMovements.MenuMovements
 
                 var minX = (int)Math.Min(pos.X, promptPos.X);
                 var minY = (int)Math.Min(pos.Y, promptPos.Y);
-                var maxX = (int)Math.Max(pos.X + width, promptPos.X + promptWidth);
+                var maxX = (int)Math.Max(pos.X + textWidth, promptPos.X + promptWidth);
                 var maxY = (int)Math.Max(pos.Y + textHeight, promptPos.Y + textHeight);
 
-                var targetRect = new Rectangle(minX + 6, minY, maxX - minX, maxY - minY);
+                var textRect = new Rectangle(minX + 6, minY, maxX - minX, maxY - minY);
 
-                DrawBackground(sb, targetRect.WithInflate(10, 10));
+                DrawBackground(sb, textRect.WithInflate(10, 10));
 
                 sb.DrawString(font, error, pos, Color.White);
                 sb.DrawString(font, prompt, promptPos, Color.White);
@@ -243,8 +243,8 @@ namespace Owlboy.GameMovements.MenuMovements
 
             var targetRect = new Rectangle(x + 10, y + 10, width - 26, height - 20);
             Vector2 scale = Vector2.Zero, trans = Vector2.Zero;
-            sb.NewScaleVector(ref trans, ref scale, targetRect);
-            Rectangle drawArea = trans.WithBounds(targetRect.Width * scale.X, targetRect.Height * scale.Y);
+            sb.NewScaleVector(ref trans, ref scale, targetRect, null);
+            Rectangle drawArea = trans.WithBounds((int)(targetRect.Width * scale.X), (int)(targetRect.Height * scale.Y));
 
             // The list is clipped to the inner box in screen space. The old scissor is restored
             // and the default batch reopened afterwards, so callers keep their batch state.

@@ -1,3 +1,4 @@
+using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.GameMovements.Movements;
@@ -63,7 +64,7 @@ namespace Owlboy.GameMovements.MenuMovements
         {
             // Hidden headlines are skipped here, so toggling Visible is enough to hide the text.
             if (parent.Visible)
-                renderer.DrawSprite(spriteBatch, parent);
+                renderer.DrawSprite(spriteBatch, parent, 0, 0);
         }
 
     }

@@ -26,7 +26,7 @@ namespace Owlboy.GameMovements.MenuMovements
             foreach (var item in screen.GameLevel.Unlocks.GetUnlockedItems())
             {
                 // Each slot sprite starts at the manager's own position and layer.
-                var slot = TextureSprite.CreateSprite(level, "white", 32, 32, x, y, self.Layer, UseSpriteRenderer: true);
+                var slot = TextureSprite.CreateSprite(level, "white", 32, 32, x, y, self.Layer, addToLayer: true);
                 slot.X = x;
                 slot.Y = y;
 

@@ -244,7 +244,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			{
 				float scale = 1f;
 				Color color = ((Tint == Color.Black) ? Color.White : Tint) * num2;
-				font.DrawOnMap(spriteBatch, Text, position, color, scale, int.MaxValue, -1, resolutionIndependent: false, padded: true);
+				font.DrawOnMap(spriteBatch, Text, position, color, scale, int.MaxValue, -1, false, true);
 			}
 			else
 			{

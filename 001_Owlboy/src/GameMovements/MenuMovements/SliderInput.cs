@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.MenuMovements
             base.LoadAdditionalContent();
             // The variable is bound here rather than in the constructor, and its stored value
             // seeds the slider before the first frame.
-            variable.Then(s =>
+            variable.Try(s =>
             {
                 parameter = new ControllerVariable<float>(screen, s);
                 sliderValue = parameter.Value;
@@ -112,7 +112,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
         private void UpdateFontOrigin()
         {
-            fontSprite.Then(uiFontSprite =>
+            fontSprite.Try(uiFontSprite =>
             {
                 var text = GetString();
                 var textSize = uiFontSprite.MeasureString(text);
@@ -194,7 +194,7 @@ namespace Owlboy.GameMovements.MenuMovements
             {
                 sliderValue = parameter.Value;
             }
-            fontSprite.Then(value =>
+            fontSprite.Try(value =>
             {
                 var offset = self.Pos.WithOffset(origBounds.Width / 2, origBounds.Height / 2);
                 value.SetPosition(offset);
@@ -225,7 +225,7 @@ namespace Owlboy.GameMovements.MenuMovements
             UpdateFontOrigin();
             if (parameter != null)
                 parameter.Value = ratio;
-            soundOnChange.Then(arr =>
+            soundOnChange.Try(arr =>
             {
                 if (!self.Visible || !self.IsInsideView(screen.Camera))
                     return;

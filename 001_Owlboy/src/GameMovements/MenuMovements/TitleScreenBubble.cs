@@ -317,9 +317,9 @@ namespace Owlboy.GameMovements.MenuMovements
 			spriteBatch.End();
 
 			spriteBatch.GraphicsDevice.Clear(Color.Transparent);
-			spriteBatch.Begin(blendState: BlendState.NonPremultiplied);
+			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
-			ffont.DrawOnScreen(spriteBatch, displayText, textPos, textColor, 1, force: true);
+			ffont.DrawOnScreen(spriteBatch, displayText, textPos, textColor, 1, pad: true);
 
 			if(OnGenerate != null)
 			{
@@ -509,7 +509,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			// that spot as the on-screen position. Off-screen it eases faster toward the target.
 			if(this.MaxScroll != 0)
 			{
-				if(this.self.X.Distance(300) < 100)
+				if(Geometry.Distance(this.self.X, 300) < 100)
 				{
 					Input input = Input.State;
 					if(Input.mouseControl)
@@ -544,19 +544,19 @@ namespace Owlboy.GameMovements.MenuMovements
 						}
 					}
 
-					targetOffset = Clamp(targetOffset, 0, MaxScroll);
+					targetOffset = Utility.Clamp(targetOffset, 0, MaxScroll);
 				}
 				else
-					currentOffset = EaseTowards(currentOffset, .4f, targetOffset);
+					currentOffset = Utility.EaseTowards(currentOffset, .4f, targetOffset);
 
-				currentOffset = EaseTowards(currentOffset, .1f, targetOffset);
+				currentOffset = Utility.EaseTowards(currentOffset, .1f, targetOffset);
 				foreach(var bubble in bubbles)
 					bubble.OffsetY = (int)(-currentOffset);
 			}
 
 			// Once a move has finished and the row is over 200px from x=300, the scroll resets, so
 			// the list starts at the top when it comes back.
-			if(ratio >= 1 && this.targetX.Distance(300) > 200)
+			if(ratio >= 1 && Geometry.Distance(this.targetX, 300) > 200)
 				currentOffset = targetOffset = 0;
 		}
 	}
@@ -697,7 +697,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
 				string flag = Path.Combine( "Data", "Localizations", "Flags", lang + ".png");
 				// Languages with no flag image fall back to unknown.png.
-				if(!flag.Exists())
+				if(!ResExt.Exists(flag))
 				{
 					flag = Path.Combine("Data", "Localizations", "Flags", "unknown.png");
 				}
@@ -896,12 +896,12 @@ namespace Owlboy.GameMovements.MenuMovements
 
 			if(isHd)
 			{
-				arrow.angle = -Rad(90);
+				arrow.angle = -Geometry.Rad(90);
 				arrow.SetPosition(this.self.Pos + new Vector2(0, -22));
 			}
 			else
 			{
-				arrow.angle = Rad(90);
+				arrow.angle = Geometry.Rad(90);
 				arrow.SetPosition(this.self.Pos + new Vector2(0, 22));
 			}
 

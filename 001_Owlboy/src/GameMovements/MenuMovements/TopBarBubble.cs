@@ -59,7 +59,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
 			if (highlighted) {
 				Vector2 size = new Vector2(parent.DestinationRect.Width, parent.DestinationRect.Height);
-				Rectangle rect = self.Pos.WithOffset(-size / 2).WithBounds(size.X, size.Y).WithInflate(8, 4);
+				Rectangle rect = (self.Pos - size / 2).WithBounds((int)size.X, (int)size.Y).WithInflate(8, 4);
 				int width = rect.Width;
 				int height = rect.Height;
 				// Sin times 1.5 rounds to -2..2, so corners sit 0 to 4 pixels out; for example sin

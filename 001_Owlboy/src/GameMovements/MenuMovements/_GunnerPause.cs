@@ -97,14 +97,14 @@ namespace Owlboy.GameMovements.MenuMovements
 		private TextureSpriteAnimator CreateRisingIconAnims(TextureSprite ts)
 		{
 			ts.CreateAnimations(screen.Sprites, 7);
-			ts.DefineAnimation(10, 0, 0, 0.09f, name: "rise");
-			ts.DefineAnimation(8, -1, 0, 0.09f, name: "spin");
-			ts.DefineAnimation(1, 0, 0, 0.09f, name: "smackDown");
-			ts.DefineAnimation(8, -1, 0, 0.09f, name: "shadow");
+			ts.DefineAnimation(10, 0, 0, 0.09f, animName: "rise");
+			ts.DefineAnimation(8, -1, 0, 0.09f, animName: "spin");
+			ts.DefineAnimation(1, 0, 0, 0.09f, animName: "smackDown");
+			ts.DefineAnimation(8, -1, 0, 0.09f, animName: "shadow");
 			
-			ts.DefineAnimation(6, 0, 0, 0.09f, name: "unlockGeddy");
-			ts.DefineAnimation(6, 0, 0, 0.09f, name: "unlockAlphonse");
-			ts.DefineAnimation(6, 0, 0, 0.09f, name: "unlockTwig");
+			ts.DefineAnimation(6, 0, 0, 0.09f, animName: "unlockGeddy");
+			ts.DefineAnimation(6, 0, 0, 0.09f, animName: "unlockAlphonse");
+			ts.DefineAnimation(6, 0, 0, 0.09f, animName: "unlockTwig");
 			return ts.Animator;
 		}
 
@@ -306,7 +306,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			// rad. The higher the icon, the farther the shadow slides.
 			var shadowPos = risingIcon.Pos;
 			shadowPos.Y = origRisingIconY;
-			float diff = Abs(risingIconY - origRisingIconY);
+			float diff = Math.Abs(risingIconY - origRisingIconY);
 
 			shadow.SetPosition(shadowPos + (diff * 0.5f).ToVector(-0.45f));
 			// During "rise" the sheet frames carry the motion, so the sprite's Y is written only

@@ -135,7 +135,7 @@ namespace Owlboy.GameMovements.Movements
             p.angle = Geometry.Rad(Utility.Randomize(360));
 
             // Spin is chosen between -10 and 9 degrees per frame.
-            var angleVel = ToRadians(-10 + Utility.Randomize(20));
+            var angleVel = Utility.ToRadians(-10 + Utility.Randomize(20));
 
             p.AddAnimator(new ParticleMovement(level, p, false,
                 0f,
@@ -143,7 +143,7 @@ namespace Owlboy.GameMovements.Movements
                 angleVel,
                 0.1f));
 
-            p.AddAnimator(new FadeOutAndDestroy(level, p, fadeSpeed: 0.02f));
+            p.AddAnimator(new FadeOutAndDestroy(level, p, alphaPerStep: 0.02f));
 
             return p;
         }
@@ -200,27 +200,27 @@ namespace Owlboy.GameMovements.Movements
                     switch (randomVariation)
                     {
                         case 0:
-                            level.cam.SetWildShake(numberOfShakes: 3, shakeSpeed: 0.1f, shakeStrength: 3);
+                            level.cam.SetWildShake(3, 0.1f);
                             break;
 
                         case 1:
                             explosionVariation = "distantExplosion2";
-                            level.cam.SetWildShake(numberOfShakes: 3, shakeSpeed: 0.1f, shakeStrength: 3);
+                            level.cam.SetWildShake(3, 0.1f);
                             break;
 
                         case 2:
                             explosionVariation = "distantExplosion3";
-                            level.cam.SetWildShake(numberOfShakes: 3, shakeSpeed: 0.1f, shakeStrength: 3);
+                            level.cam.SetWildShake(3, 0.1f);
                             break;
 
                         case 3:
                             explosionVariation = "distantExplosion4";
-                            level.cam.SetWildShake(numberOfShakes: 3, shakeSpeed: 0.1f, shakeStrength: 3);
+                            level.cam.SetWildShake(3, 0.1f);
                             break;
 
                         case 4:
                             explosionVariation = "distantExplosion5";
-                            level.cam.SetWildShake(numberOfShakes: 3, shakeSpeed: 0.05f, shakeStrength: 3);
+                            level.cam.SetWildShake(3, 0.05f);
                             break;
                     }
 
@@ -249,7 +249,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 // Big shakes repeat every 720 to 839 frames.
                 shakeTimer = 720 + Utility.Randomize(120);
-                level.cam.SetWildShake(numberOfShakes: 5, shakeSpeed: 0.1f, shakeStrength: 3);
+                level.cam.SetWildShake(3, 0.1f);
 
                 whiteFlash.Alpha = 0.75f;
 
@@ -298,7 +298,7 @@ namespace Owlboy.GameMovements.Movements
                 // debris.
                 if (shakeAmt > 3.1f && level.ticks % 3 == 0)
                 {
-                    var index = Randomize(visibleRects.Count);
+                    var index = Utility.Randomize(visibleRects.Count);
                     var rect = visibleRects[index];
 
                     // The spawn x is limited to the part of the rectangle on screen.

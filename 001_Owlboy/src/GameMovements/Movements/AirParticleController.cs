@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 // The parallax layer name varies between levels, so several spellings are tried.
                 // If none matches, reading Value is expected to fail.
-                var paraLayer = GetMaybe(level.layerDictionary, new[] { "parallax1Layer", "parallaxLayer1", "para1Layer" });
+                var paraLayer = Option.GetMaybe(level.layerDictionary, new[] { "parallax1Layer", "parallaxLayer1", "para1Layer" });
                 var layer = paraLayer.Value;
                 TextureSprite tex = TextureSprite.CreateSprite(level, "spr_whitePixel_2x2", 2, 2, 0, 0, layer, true);
                 tex.UpdateOffscreen = true;
@@ -119,7 +119,7 @@ namespace Owlboy.GameMovements.Movements
                 {
                     level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.6f, 0.02f);
                 }
-                ratio = StepTowards(ratio, 0.02f, 1f);
+                ratio = Utility.StepTowards(ratio, 0.02f, 1f);
                 // Particles are scattered only on the first entry; later entries reuse the
                 // positions they already hold.
                 if (!particlesPositioned)
@@ -149,8 +149,8 @@ namespace Owlboy.GameMovements.Movements
         {
             // A 10 pixel margin keeps new positions inside the view. Example: with CamWidth 800, X
             // falls in left + 10 to left + 789.
-            particle.self.X = (int) (CamLeft(particle.Layer) + 10 + Floor(Randomize(CamWidth - 20)));
-            particle.self.Y = (int) (CamTop(particle.Layer) + 10 + Floor(Randomize(CamHeight - 20)));
+            particle.self.X = (int) (CamLeft(particle.Layer) + 10 + Utility.Floor(Utility.Randomize(CamWidth - 20)));
+            particle.self.Y = (int) (CamTop(particle.Layer) + 10 + Utility.Floor(Utility.Randomize(CamHeight - 20)));
             particle.BasePos = new Vector2(particle.self.X, particle.self.Y);
         }
 
@@ -175,8 +175,8 @@ namespace Owlboy.GameMovements.Movements
             {
                 Layer = layer;
                 lastCamPos = new Point(level.hero.X, level.hero.Y);
-                stepOffset = Randomize(0.02f);
-                fadeOffset = Randomize(0.03f);
+                stepOffset = Utility.Randomize(0.02f);
+                fadeOffset = Utility.Randomize(0.03f);
                 amplitude = 3;
                 self.Alpha = 0.6f;
                 self.SetScale(1.5f);
@@ -212,14 +212,14 @@ namespace Owlboy.GameMovements.Movements
                 {
                     int origOffset = self.offsetY;
                     // While visible, the vertical offset eases toward zero.
-                    offset = StepTowards(offset, origOffset / 20f, 0f);
+                    offset = Utility.StepTowards(offset, origOffset / 20f, 0f);
                     self.offsetY = (int) offset;
 
                     float scaleMax = 3.5f;
                     float scaleMin = 1.5f;
                     // Scale peaks at 3.5 when offsetY is 50 and falls back to 1.5 at offsets of 0
                     // or 100. For example, offset 25 gives ratio 0.5 and scale 2.5.
-                    var minDist = Abs(self.offsetY - 50);
+                    var minDist = Utility.Abs(self.offsetY - 50);
                     var scaleRatio = (50 - minDist) / 50f;
                     var targetScale = scaleMin + (scaleMax - scaleMin) * scaleRatio;
                     self.SetScale(targetScale);
@@ -238,7 +238,7 @@ namespace Owlboy.GameMovements.Movements
                 {
                     // While hidden, the offset eases toward 100 and alpha drops by 0.01 per frame;
                     // it can end slightly below zero.
-                    offset = StepTowards(offset, 1, 100);
+                    offset = Utility.StepTowards(offset, 1, 100);
                     self.offsetY = (int) offset;
                     fadedIn = false;
                     if (self.Alpha > 0)
@@ -260,34 +260,34 @@ namespace Owlboy.GameMovements.Movements
                 if (self.X < left - 10)
                 {
                     float diff = xyf.X - lastCamPos.X;
-                    diff = Max(Abs(diff), width);
-                    BasePos.X = self.X = (int) (left + width  - Randomize(diff));
-                    BasePos.Y = self.Y = (int) (top + Floor(Randomize(height)));
+                    diff = Utility.Max(Utility.Abs(diff), width);
+                    BasePos.X = self.X = (int) (left + width  - Utility.Randomize(diff));
+                    BasePos.Y = self.Y = (int) (top + Utility.Floor(Utility.Randomize(height)));
                 }
                 if (self.X > left + 10 + width)
                 {
                     float diff = xyf.X - lastCamPos.X;
-                    diff = Max(Abs(diff), width);
-                    BasePos.X = self.X = (int) (left + Randomize(diff));
-                    BasePos.Y = self.Y = (int) (top + Floor(Randomize(height)));
+                    diff = Utility.Max(Utility.Abs(diff), width);
+                    BasePos.X = self.X = (int) (left + Utility.Randomize(diff));
+                    BasePos.Y = self.Y = (int) (top + Utility.Floor(Utility.Randomize(height)));
                 }
                 if (self.Y < top - 10)
                 {
                     float diff = xyf.Y - lastCamPos.Y;
-                    diff = Max(Abs(diff), height);
-                    BasePos.X = self.X = (int) (left + Floor(Randomize(width)));
-                    BasePos.Y = self.Y = (int) (top + height - Randomize(diff));
+                    diff = Utility.Max(Utility.Abs(diff), height);
+                    BasePos.X = self.X = (int) (left + Utility.Floor(Utility.Randomize(width)));
+                    BasePos.Y = self.Y = (int) (top + height - Utility.Randomize(diff));
                 }
                 if (self.Y > top + 10 + height)
                 {
                     float diff = xyf.Y - lastCamPos.Y;
-                    diff = Max(Abs(diff), height);
-                    BasePos.X = self.X = (int) (left + Floor(Randomize(width)));
-                    BasePos.Y = self.Y = (int) (top + Randomize(diff));
+                    diff = Utility.Max(Utility.Abs(diff), height);
+                    BasePos.X = self.X = (int) (left + Utility.Floor(Utility.Randomize(width)));
+                    BasePos.Y = self.Y = (int) (top + Utility.Randomize(diff));
                 }
                 
                 // Replaced again at the end of the method; the later assignment is the value kept.
-                lastCamPos = new Point(Floor(xyf.X), Floor(xyf.Y));
+                lastCamPos = new Point(Utility.Floor(xyf.X), Utility.Floor(xyf.Y));
 
                 sinStep += 0.01f + stepOffset;
                 fadeStep += 0.01f + fadeOffset;

@@ -103,7 +103,7 @@ namespace Owlboy.GameMovements.Movements
 
             health = 200;
             flashEffect = new FullColorShader(_spriteHandler, Color.White);
-            qj = new ReflectShader(_spriteHandler, self);
+            reflectShader = new ReflectShader(_spriteHandler, self);
 
             spawnedRocks = new List<GlowingRock>();
             spitRainPool = Pool.CreateAnims<SpitRain>(level, 200, "Bullets\\sprSpitBullet_64x59_strip4", 64, 59);
@@ -277,7 +277,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             // The dust is pushed 40 pixels opposite the charge direction and
                             // rotated to match it, so it trails behind.
-                            var dustPos = dust.Pos + (-40).ToVector(dir);
+                            var dustPos = dust.Pos + (-40f).ToVector(dir);
                             dust.SetPosition(dustPos);
                             dust.angle = dir + 90.Rad();
                         }
@@ -405,7 +405,7 @@ namespace Owlboy.GameMovements.Movements
                 8,
                 0,
                 self.Layer,
-                layerIndex: -1);
+                zOrder: -1);
             for (var i = 0; i < numExplosions; ++i)
             {
                 // Explosions are scattered in a random direction at a random distance up to the
@@ -991,8 +991,8 @@ namespace Owlboy.GameMovements.Movements
                 base(level,
                     self)
             {
-                this.top = rects.GetRange(topRange).Select(RectToShieldPart).ToList();
-                this.bot = rects.GetRange(botRange).Select(RectToShieldPart).ToList();
+                this.top = rects.GetRange(topRange.min, topRange.max - topRange.min + 1).Select(RectToShieldPart).ToList();
+                this.bot = rects.GetRange(botRange.min, botRange.max - botRange.min + 1).Select(RectToShieldPart).ToList();
                 this.origYTop = top.Select(r => r.Y).ToList();
                 this.origYBot = bot.Select(r => r.Y).ToList();
                 origColDef = colDef = self.collisionDefinition;
@@ -1139,7 +1139,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 if (self.UseEffect)
                 {
-                    self.Shader.BeginEffect(sb);
+                    self.Shader.BeginEffect(sb, null);
                 }
 
                 // A fully hot rock draws only the bright texture. A partly cooled rock overlays

@@ -26,11 +26,11 @@ namespace Owlboy.GameMovements.Movements
             // With no name argument splashIds stays null, and LoadAdditionalContent will then
             // throw on Select.
             if (nameMaybe.HasValue)
-                splashIds = nameMaybe.Value.GetNameRange(min,max);
+                splashIds = Parse.GetNameRange(nameMaybe.Value, min, max);
             camTarget = TextureSprite.CreateSprite(
-                level: level, group: "white",
+                level: level, texture: "white",
                 width: 32, height: 32, x: self.X, y: self.Y,
-                layer: self.Layer, shouldAdd: true);
+                spriteList: self.Layer, addToLayer: true);
             camTarget.setOriginMiddle();
 
 
@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.Movements
             splashes = splashIds.Select(s => (TextureSprite)level.storedSprites[s]).ToArray();
             // Start heights are recorded once, so each splash keeps its offset relative to the
             // lava's start level.
-            origYs = splashes.Select(s => s.Y).ToArray();
+            origYs = splashes.Select(s => (float)s.Y).ToArray();
         }
 
         public void RevertToOriginalSize()

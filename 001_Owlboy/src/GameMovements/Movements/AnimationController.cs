@@ -15,7 +15,7 @@ namespace Owlboy.GameMovements.Movements
         {
         }
 
-        public AnimationController(SpriteHandler spriteHandler) : base(spriteHandler)
+        public AnimationController(SpriteHandler spriteHandler) : base(spriteHandler, null)
         {
         }
 

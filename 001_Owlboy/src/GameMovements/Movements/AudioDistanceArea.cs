@@ -162,8 +162,8 @@ namespace Owlboy.GameMovements.Movements
                         boundryRect = r;
                 }
 
-                self.X = Clamp(self.X, boundryRect.Left, boundryRect.Right);
-                self.Y = Clamp(self.Y, boundryRect.Top, boundryRect.Bottom);
+                self.X = Utility.Clamp(self.X, boundryRect.Left, boundryRect.Right);
+                self.Y = Utility.Clamp(self.Y, boundryRect.Top, boundryRect.Bottom);
 
                 var v = Vector2.Distance(new Vector2(self.X, self.Y), heroVec);
 
@@ -177,14 +177,14 @@ namespace Owlboy.GameMovements.Movements
                     // The 102 range maps distance 0 to +6 and the edge of the radius to -96,
                     // before the cap is applied.
                     targetVolume = MinVolume + normalized * 102f;
-                    targetVolume = Clamp(targetVolume, MinVolume, maxVolume);
+                    targetVolume = Utility.Clamp(targetVolume, MinVolume, maxVolume);
                 }
                 else
                 {
                     // Outside the radius or while fading out, the target drops by 1 per frame, so
                     // full to silent takes about 100 frames.
                     targetVolume--;
-                    targetVolume = Clamp(targetVolume, MinVolume, maxVolume);
+                    targetVolume = Utility.Clamp(targetVolume, MinVolume, maxVolume);
 
                     if (targetVolume <= MinVolume)
                     {
@@ -194,7 +194,7 @@ namespace Owlboy.GameMovements.Movements
 
                 // volume trails the target by at most 1 per frame, so a jump in the target is
                 // smoothed.
-                volume = StepTowards(volume, 1, targetVolume);
+                volume = Utility.StepTowards(volume, 1, targetVolume);
             }
 
             base.Update(parent);

@@ -93,7 +93,7 @@ namespace Owlboy.GameMovements.Movements
 
                 // Changes under 0.05 are skipped, so the cue is not updated every frame for tiny
                 // drifts.
-                if (Abs(vol - lastVolume) > 0.05f)
+                if (Utility.Abs(vol - lastVolume) > 0.05f)
                 {
                     lastVolume = vol;
                     sndCue.SetVolume(vol);

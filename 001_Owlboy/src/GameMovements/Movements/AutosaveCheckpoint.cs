@@ -42,7 +42,7 @@ namespace Owlboy.GameMovements.Movements
             // respawn point.
             if (!saved)
             {
-                level.TryCreateBackupSave(order, autosaveName, SaveGameManager.CurrentSlot, isCheckpoint: true);
+                level.TryCreateBackupSave(order, autosaveName, SaveGameManager.CurrentSlot, true);
                 saved = true;
             }
         }
@@ -53,7 +53,7 @@ namespace Owlboy.GameMovements.Movements
         public static void SetBackupCheckpoint(string order, string name, Level level, int heroX, int heroY)
         {
             CheckpointBase.SetCheckpoint(level, heroX, heroY);
-            level.TryCreateBackupSave(order, name, SaveGameManager.CurrentSlot, isCheckpoint: true);
+            level.TryCreateBackupSave(order, name, SaveGameManager.CurrentSlot, true);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Owlboy.GameMovements.Movements
                 if (spawnDelay <= 0)
                 {
                     // Places the bomb 66 pixels above the hatch.
-                    var bombSprite = chaseBombPool.PlaceParticle(self.X, self.Y - 66, level.spriteLayer.MustOverwrite());
+                    var bombSprite = chaseBombPool.PlaceParticle(self.X, self.Y - 66, level.spriteLayer);
                     if (bombSprite.HasValue)
                     {
                         chaseBomb = bombSprite.Value.MustGetAnimator<ChaseBombBorderPatrol>();

@@ -16,7 +16,7 @@ namespace Owlboy.GameMovements.Movements
 		{
 			MoveHelper.SafeSetOriginBottom(self);
 			self.CreateAnimations(level, 1);
-			self.DefineAnimation(frames, 0, 0, 0.06f, "show");
+			self.DefineAnimation(frames, 0, 0, 0.06f, animName: "show");
 			self.Alpha = 0;
 			level.AddToNpcList(self);
 			self.SetCollisionDefinition(-10, -50, 20, 50);

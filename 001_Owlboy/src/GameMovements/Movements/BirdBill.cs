@@ -116,7 +116,7 @@ namespace Owlboy.GameMovements.Movements
                     }
                 }
 
-                var dist = self.Pos.PointDistance(level.hero.Pos);
+                var dist = Geometry.PointDistance(self.Pos, level.hero.Pos);
                 var intersect = self.definedRectangles != null && level.hero.collisionRect.Intersects(self.definedRectangles[0]);
 
                 if (dist <= 128 || intersect) {

@@ -161,7 +161,7 @@ namespace Owlboy.GameMovements.Movements
                     }
                 }
 
-                var dist = self.Pos.PointDistance(level.hero.Pos);
+                var dist = Geometry.PointDistance(self.Pos, level.hero.Pos);
                 var intersect = self.definedRectangles != null &&
                                 level.hero.collisionRect.Intersects(self.definedRectangles[0]);
                 // The bird is also scared when the sprite it sits on is about to be deleted.

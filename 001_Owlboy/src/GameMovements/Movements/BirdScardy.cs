@@ -85,7 +85,7 @@ namespace Owlboy.GameMovements.Movements
             AudioManager.PlaySound("birdScaredyHit1", "sndHit");
             AudioManager.PlaySound("birdScaredyHit2", "sndCurtain");
 
-            level.effects.CreateHitSteamEffect(self.CenterX, self.CenterY);
+            level.effects.CreateHitSteamEffect(self.CenterX, self.CenterY, 0);
 
             // Flags.Add throws on a duplicate key, so this must only run once per bird id.
             level.Flags.Add(self.spriteID, 1);

@@ -28,7 +28,7 @@ namespace Owlboy.GameMovements.Movements
 
         public override void Update(Sprite parent)
         {
-            self.Alpha = StepTowards(self.Alpha, 0.01f, 1.0f);
+            self.Alpha = GamedevUtility.Utility.StepTowards(self.Alpha, 0.01f, 1.0f);
             base.Update(parent);
         }
     }

@@ -56,7 +56,7 @@ namespace Owlboy.GameMovements.Movements
             self.ObstacleCollisionList = new Rectangle[1];
             self.ObstacleCollisionList[0] = self.collisionDefinition;
             bulletCollision = BulletCollisionType.Nothing;
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             gravity.ActiveOffScreen = true;
             gravity.active = true;
             self.AddAnimator(gravity);

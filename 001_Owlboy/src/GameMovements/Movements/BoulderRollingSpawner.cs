@@ -133,7 +133,7 @@ public class BoulderRollingSpawner : SpriteAnimator
 			}
 			if (!flag)
 			{
-				FocusPointMovement focusPointMovement2 = ((!(self.spriteID == "SpawnerBoulderPuzzle")) ? new FocusPointMovement(_spriteHandler, currentBoulder, 350, useWornFocus: true, 25, -1f, true) : new FocusPointMovement(_spriteHandler, currentBoulder, 600, useWornFocus: true, 75, -1f, true));
+				FocusPointMovement focusPointMovement2 = ((!(self.spriteID == "SpawnerBoulderPuzzle")) ? new FocusPointMovement(_spriteHandler, currentBoulder, 350, activeFromStart: true, 25, -1f, true) : new FocusPointMovement(_spriteHandler, currentBoulder, 600, activeFromStart: true, 75, -1f, true));
 				currentBoulder.AddAnimator(focusPointMovement2);
 				focusPointMovement2.ActivateAndFocus();
 			}
@@ -239,7 +239,7 @@ public class BoulderRollingSpawner : SpriteAnimator
 		{
 			_firstBoulderSpawned = true;
 			// Only the first boulder gets a focus point automatically.
-			sprite.AddAnimator(new FocusPointMovement(_spriteHandler, sprite, 800, useWornFocus: false, 35, -1f, true));
+			sprite.AddAnimator(new FocusPointMovement(_spriteHandler, sprite, 800, activeFromStart: false, 35, -1f, true));
 			sprite.spriteID = self.spriteID + "BoulderFirst";
 			// The first boulder is added to the NPC list here and again below.
 			level.AddToNpcList(sprite);
@@ -261,7 +261,7 @@ public class BoulderRollingSpawner : SpriteAnimator
 		textureSprite.zOrder = 2147483646;
 		textureSprite.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
 		TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(_spriteHandler, 1);
-		textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0);
+		textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0, 0.12f);
 		// Stops the frame animation so each particle keeps the random frame picked below.
 		textureSpriteAnimator.active = false;
 		textureSpriteAnimator.CurrentFrame = GameInfo.random.Next(4);
@@ -291,7 +291,7 @@ public class BoulderRollingSpawner : SpriteAnimator
 			textureSprite.zOrder = 2147483646;
 			textureSprite.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
 			TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(_spriteHandler, 1);
-			textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0);
+			textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0, 0.12f);
 			textureSpriteAnimator.active = false;
 			textureSpriteAnimator.CurrentFrame = GameInfo.random.Next(4);
 			textureSprite.AddAnimator(textureSpriteAnimator);

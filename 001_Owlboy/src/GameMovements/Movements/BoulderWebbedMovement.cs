@@ -186,7 +186,7 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 		textureSprite.zOrder = 2147483646;
 		textureSprite.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
 		TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(_spriteHandler, 1);
-		textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0);
+		textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0, 0.12f);
 		textureSpriteAnimator.active = false;
 		textureSpriteAnimator.CurrentFrame = GameInfo.random.Next(4);
 		textureSprite.AddAnimator(textureSpriteAnimator);
@@ -213,7 +213,7 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 			textureSprite.zOrder = 2147483646;
 			textureSprite.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
 			TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(_spriteHandler, 1);
-			textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0);
+			textureSpriteAnimator.setAnimationDetails(0, 4, 0, 0, 0.12f);
 			textureSpriteAnimator.active = false;
 			textureSpriteAnimator.CurrentFrame = GameInfo.random.Next(4);
 			textureSprite.AddAnimator(textureSpriteAnimator);

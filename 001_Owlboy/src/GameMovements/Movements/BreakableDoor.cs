@@ -159,7 +159,7 @@ namespace Owlboy.GameMovements.Movements
 		{
 			// If the queue is empty the fragment is skipped, so fewer than NumParticles may appear
 			// if parts have not been requeued yet.
-			var maybePart = GetMaybe(parts);
+			var maybePart = Option.GetMaybe(parts);
 			maybePart.Try(part =>
 			{
 				// Fragments appear inside the door's second defined rectangle, so the sprite needs

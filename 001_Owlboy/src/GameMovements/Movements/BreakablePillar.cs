@@ -90,7 +90,7 @@ namespace Owlboy.GameMovements.Movements
                 // Any hit knocks the pillar out of the hero's hands.
                 if (pickupMove.IsHeroPickedUp)
                 {
-                    pickupMove.Drop();
+                    pickupMove.Drop(0, false);
                 }
 
                 base.bulletDamage(bullet, parent, damage, isProjectile);

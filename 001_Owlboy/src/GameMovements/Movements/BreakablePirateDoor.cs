@@ -180,9 +180,9 @@ public class BreakablePirateDoor : BaseEnemyMovement
 		RemoveCollisions();
 		stirCounter = 8;
 		AudioManager.PlaySound("breakablePirateDoorDestroy", "break");
-		if (GamedevUtility.Utility.IsNotNull(ql))
+		if (GamedevUtility.Utility.IsNotNull(deathEventName))
 		{
-			StartEvent(ql);
+			StartEvent(deathEventName);
 		}
 	}
 
@@ -200,10 +200,10 @@ public class BreakablePirateDoor : BaseEnemyMovement
 			textureSprite.setOriginMiddle();
 			textureSprite.SetCollisionDefinition(-5, -5, 10, 10);
 			textureSprite.zOrder = self.zOrder + 1;
-			textureSprite.AddAnimator(new FadeOutAndDestroy(level, textureSprite, 0.02f, 60, onlyFadeOnce: false));
+			textureSprite.AddAnimator(new FadeOutAndDestroy(level, textureSprite, 0.02f, 60, false));
 			float angle2 = (self.IsFlipped ? ((0f - Geometry.Rad(20)) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))) : (Geometry.Rad(160) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))));
 			Vector2 vector = Geometry.ToVector(1f + GamedevUtility.Utility.Randomize(1f), angle2);
-			ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, stopOnWindChange: true, vector.X, vector.Y, GamedevUtility.Utility.Randomize(0.5f), 0.12f);
+			ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, createGravityMovement: true, vector.X, vector.Y, GamedevUtility.Utility.Randomize(0.5f), 0.12f);
 			particleMovement.bounceFromGround = true;
 			particleMovement.grav.active = true;
 			particleMovement.grav.ObstacleList = null;

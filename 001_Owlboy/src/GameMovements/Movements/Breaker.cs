@@ -89,7 +89,7 @@ namespace Owlboy.GameMovements.Movements
 		private void PlacePart()
 		{
 			// An empty queue yields no part, so calls while fragments are still out do nothing.
-			var maybePart = GetMaybe(parts);
+			var maybePart = Option.GetMaybe(parts);
 			maybePart.Try(part =>
 			{
 				part.self.SetRandomPosition(spawnRect);

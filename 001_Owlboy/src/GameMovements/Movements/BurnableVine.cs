@@ -177,7 +177,7 @@ namespace Owlboy.GameMovements.Movements
 					{
 						for (int i = 0; i < 15; i++)
 						{
-							Rad angle = Geometry.Rad(Utility.Randomize(360f));
+							Rad angle = new Rad(Geometry.Rad(Utility.Randomize(360f)));
 							float randomSpeed = 8 + Utility.Randomize(16f);
 							float randomScale = .25f + Utility.Randomize(1.25f);
 							level.effects.CreateDustEffectInDirection(self.X, self.Y, angle, randomSpeed, randomScale, level.spriteLayer, -.05f, .75f, 1f, .05f);

@@ -82,7 +82,7 @@ namespace Owlboy.GameMovements.Movements
                     // is dropped and not retried while the button stays down.
                     if (level.gameEvents.isEmpty())
                     {
-                        level.availableEvents[_pushEvent].AddNextEvent();
+                        level.availableEvents[_pushEvent].AddNextEvent(null, null);
                         _hasBeenPressed = true;
                     }
                 }
@@ -99,7 +99,7 @@ namespace Owlboy.GameMovements.Movements
                 {
                     if(level.gameEvents.isEmpty())
                     {
-                        level.availableEvents[_releaseEvent].AddNextEvent();
+                        level.availableEvents[_releaseEvent].AddNextEvent(null, null);
                         _hasBeenReleased = true;
                     }
                 }

@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.Movements
             health = 1;
             knockBackAmount = .5f;
 
-            qj = new ReflectShader(_spriteHandler, self, 0.07f, 0.1f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.07f, 0.1f);
 
             fadeDelay = 0;
         }
@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.Movements
 			{
 	            bulletCollision = BulletCollisionType.Reflect;
 	            SetShakeAmount(0f, 2f, true);
-                reflectDelay = qj.Ticks.Value;
+                reflectDelay = reflectShader.Ticks.Value;
 			}
 
             base.bulletDamage(bullet, parent, damage, isProjectile);

@@ -231,7 +231,7 @@ namespace Owlboy.GameMovements.Movements {
         /// A new wild shake only replaces a running one when it is stronger. The stored offset
         /// includes one extra decay, which is removed on the first step. interval is not used.
         /// </summary>
-        public void SetWildShake(int offset, float decay, int interval = 3, float? angle = null) {
+        public void SetWildShake(int offset, float decay = 0.5f, int interval = 3, float? angle = null) {
             if ((offset + decay) > wildshakeOffset) {
                 randomizeWildShake = true;
                 wildshakeOffset = offset + decay;

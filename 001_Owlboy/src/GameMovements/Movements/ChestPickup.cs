@@ -274,7 +274,7 @@ namespace Owlboy.GameMovements.Movements
             animator.frictionX = 0.02f;
             sprite.AddAnimator(animator);
 
-            var fade = new FadeOutAndDestroy(level, sprite, animateSpeed: 0.01F);
+            var fade = new FadeOutAndDestroy(level, sprite, alphaPerStep: 0.01F);
             // Debris lingers for 90 to 120 steps before fading out.
             fade.delaySteps = 90 + Utility.Randomize(30);
             sprite.AddAnimator(fade);

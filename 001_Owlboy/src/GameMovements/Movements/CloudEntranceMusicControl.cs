@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.Movements
                     // Past x 1240, the volume ramps over the next 200 px; for example x 1340 gives
                     // progress 0.5.
                     float progress = (hero.X - 1240f) / (1440f - 1240f);
-                    progress = Clamp(progress, 0.0f, 1.0f);
+                    progress = GamedevUtility.Utility.Clamp(progress, 0.0f, 1.0f);
                     
                     // The tween maps progress onto a range starting at 0.34 and ending at 0, so
                     // moving right lowers the volume; progress 0 gives -16 + 24 * 0.34 = -7.84.
@@ -53,14 +53,14 @@ namespace Owlboy.GameMovements.Movements
                     // Elsewhere the volume depends on height: y 0 gives +8, and y 2500 or below
                     // gives -16.
                     float progress = 1f - (hero.Y / 2500f);
-                    progress = Clamp(progress, 0.0f, 1.0f);
+                    progress = GamedevUtility.Utility.Clamp(progress, 0.0f, 1.0f);
                     targetVol = -16f + 24f * progress;
                 }
             }
 
             // Moves the volume 0.25 per frame toward the target, so changes fade in rather than
             // jump.
-            currentVol = StepTowards(currentVol, 0.25f, targetVol);
+            currentVol = GamedevUtility.Utility.StepTowards(currentVol, 0.25f, targetVol);
 
             music.SetVolume(currentVol);
         }

@@ -88,7 +88,7 @@ namespace Owlboy.GameMovements.Movements
 					var cloudParticle = reuseSprite.MustGetAnimator<CloudParticle>();
 					// Speed lies between 2 and 3, pointed from the particle toward the sucker.
 					var cloudAngle = 2 + Utility.Randomize(1f);
-					var dir = reuseSprite.self.PointDirection(self);
+					var dir = Owlboy.ScreenManagement.GeometryExtensions.PointDirection(reuseSprite.self, self);
 					var cloudVelocity = Geometry.ToVector(cloudAngle, dir);
 					cloudParticle.StartFadeIn(0.05f);
 					cloudParticle.SetFriction(0, 0);
@@ -166,7 +166,7 @@ namespace Owlboy.GameMovements.Movements
 					var reuseSprite = option.Value;
 					var cloudParticle = reuseSprite.MustGetAnimator<CloudParticle>();
 					var cloudAngle = 2 + Utility.Randomize(1f);
-					var dir = reuseSprite.self.PointDirection(self);
+					var dir = Owlboy.ScreenManagement.GeometryExtensions.PointDirection(reuseSprite.self, self);
 					var cloudVelocity = Geometry.ToVector(cloudAngle, dir);
 					cloudParticle.SetFriction(0, 0);
 					cloudParticle.SetVelocity(cloudVelocity, 0);

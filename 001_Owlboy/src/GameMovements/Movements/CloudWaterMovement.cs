@@ -216,7 +216,7 @@ namespace Owlboy.GameMovements.Movements
                     // flag it sets is still unset.
                     if (eventName != "" && height == maxHeight && gameEvents.isEmpty() && !level.CurrentPlayerInfo.gameFlags.ContainsKey(eventName))
                     {
-                        level.availableEvents[eventName].AddNextEvent();
+                        level.availableEvents[eventName].AddNextEvent(null, null);
                     }
                     // Advances twice per frame when visible, because it also advances below.
                     frameTimer = (frameTimer + 0.1f) % 4f;
@@ -441,7 +441,7 @@ namespace Owlboy.GameMovements.Movements
             puddlesInWater.Add(name, puddle);
             spritesInWater.Add(sprite);
 
-            puddle.CreateAnimations(level, 1, linkedWithParent: true);
+            puddle.CreateAnimations(level, 1, true);
             puddle.DefineAnimation(4, -1, 3, 0.12f, -1, "");
             puddle.Animator.Reversed = true;
 

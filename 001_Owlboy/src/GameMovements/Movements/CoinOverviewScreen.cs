@@ -116,10 +116,10 @@ namespace Owlboy.GameMovements.Movements
             camera.CrossHairSprite = crossHair;
             crossHair.spriteID = "arrow";
             var ch = new TextureSpriteAnimator(sprites, 4);
-            ch.setAnimationDetails(0, 1, -1, 0);
-            ch.setAnimationDetails(1, 1, -1, 0);
-            ch.setAnimationDetails(2, 1, -1, 0);
-            ch.setAnimationDetails(3, 1, -1, 0);
+            ch.setAnimationDetails(0, 1, -1, 0, 0.12f);
+            ch.setAnimationDetails(1, 1, -1, 0, 0.12f);
+            ch.setAnimationDetails(2, 1, -1, 0, 0.12f);
+            ch.setAnimationDetails(3, 1, -1, 0, 0.12f);
             crossHair.AddAnimator(ch);
             guiLayer.AddSprite(crossHair);
             #endregion
@@ -322,7 +322,7 @@ namespace Owlboy.GameMovements.Movements
                         // between green and dark green.
                         if (coins == coinsMax)
                         {
-                            loc = Tween.ByFunction(Color.Green, Color.DarkGreen, Sin(sinStep), Tween.LinearTween);
+                            loc = Tween.ByFunction(Color.Green, Color.DarkGreen, Geometry.Sin(sinStep), Tween.LinearTween);
                         }
 
                         sb.DrawString(font, location, pos + new Vector2(30, 0), loc);

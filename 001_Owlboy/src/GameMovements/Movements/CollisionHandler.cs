@@ -215,7 +215,7 @@ namespace Owlboy.GameMovements.Movements
                                 // A platform only carries the character when the recorded floor
                                 // height is at or above the platform's top before the double
                                 // correction, so it can be jumped through from below.
-                                if (!ob.IsPlatform || g.getMaxHeight <= rectCol.Y + YDir * 2)
+                                if (!ob.IsPlatform || g.MaxHeight <= rectCol.Y + YDir * 2)
                                 {
                                     if (!g.collision[3])
                                     {
@@ -368,7 +368,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             // A platform counts only when the recorded floor is at or above the
                             // tile's top edge; this makes platforms one-way.
-                            if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.getMaxHeight <= y * Tile.tileHeight)
+                            if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.MaxHeight <= y * Tile.tileHeight)
                             {
                                 keepGoing = true;
                             }
@@ -382,10 +382,10 @@ namespace Owlboy.GameMovements.Movements
                         {
                             int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), Tile.tileWidth - 1);
                             int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                            if (t.collisionMap[py, px] == 1)
+                            if (t.collisionMap[py, px])
                             {
                                 if (t.colType == CollisionType.Obstacle ||
-                                    t.colType == CollisionType.Platform && g.getMaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py))
+                                    t.colType == CollisionType.Platform && g.MaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py))
                                 {
                                     keepGoing = true;
                                 }
@@ -421,7 +421,7 @@ namespace Owlboy.GameMovements.Movements
                                 rectCol.Y += 1;
                                 if (detRec.Intersects(rectCol))
                                 {
-                                    if (!ob.IsPlatform || (!g.IgnorePlatforms && g.getMaxHeight <= rectCol.Y))
+                                    if (!ob.IsPlatform || (!g.IgnorePlatforms && g.MaxHeight <= rectCol.Y))
                                     {
                                         keepGoing = true;
                                         break;
@@ -465,7 +465,7 @@ namespace Owlboy.GameMovements.Movements
                     {
                         if (!t.fineDetection)
                         {
-                            if (t.colType == CollisionType.Obstacle || (t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.getMaxHeight <= y * Tile.tileHeight))
+                            if (t.colType == CollisionType.Obstacle || (t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.MaxHeight <= y * Tile.tileHeight))
                             {
                                 g.collision[3] = true;
                             }
@@ -481,10 +481,10 @@ namespace Owlboy.GameMovements.Movements
                             // 0 - 15 , localX for pixels in the tile
                             int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), 15);
                             int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), 15);
-                            if (t.collisionMap[py, px] == 1)
+                            if (t.collisionMap[py, px])
                             {
                                 if (t.colType == CollisionType.Obstacle ||
-                                    (t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.getMaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py)))
+                                    (t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.MaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py)))
                                 {
                                     // The result of this call is not used, so it has no effect on
                                     // the collision flag.
@@ -529,7 +529,7 @@ namespace Owlboy.GameMovements.Movements
                                 {
                                     // A platform obstacle counts only when the floor height is at
                                     // or above its top edge and platforms are not ignored.
-                                    if (!ob.IsPlatform || (!g.IgnorePlatforms && g.getMaxHeight <= rectCol.Y))
+                                    if (!ob.IsPlatform || (!g.IgnorePlatforms && g.MaxHeight <= rectCol.Y))
                                     {
                                         g.collision[3] = true;
                                         break;
@@ -575,7 +575,7 @@ namespace Owlboy.GameMovements.Movements
                         } else {
                             int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), Tile.tileWidth - 1);
                             int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                            if (t.collisionMap[py, px] == 1) {
+                            if (t.collisionMap[py, px]) {
                                 if (t.colType == CollisionType.Obstacle ||
                                     (t.colType == CollisionType.Platform && (maxHeight <= ((y * Tile.tileHeight) + py)))) {
                                     keepGoing = true;
@@ -646,7 +646,7 @@ namespace Owlboy.GameMovements.Movements
                         // localX is 0 - 15 , for pixels in the tile
                         int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), 15);
                         int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), 15);
-                        if (t.collisionMap[py, px] == 1) {
+                        if (t.collisionMap[py, px]) {
                             if (t.colType == CollisionType.Obstacle ||
                                 (t.colType == CollisionType.Platform && (maxHeight + colRect.Y <= ((y * Tile.tileHeight) + py)))) {
                                 findMinYAtXforTile(t, px);
@@ -692,7 +692,7 @@ namespace Owlboy.GameMovements.Movements
         private static int findMinYAtXforTile(Tile t, int x)
         {
             int miny = 15;
-            while(miny > 0 && t.collisionMap[miny, x] == 1)
+            while(miny > 0 && t.collisionMap[miny, x])
             {
                 miny--;
             }
@@ -742,7 +742,7 @@ namespace Owlboy.GameMovements.Movements
                         // 0 - 15 , localX for pixels in the tile
                         int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), 15);
                         int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), 15);
-                        if (t.collisionMap[py, px] == 1) {
+                        if (t.collisionMap[py, px]) {
                             collision = true;
                             collisionBefore = true;
                         }
@@ -855,7 +855,7 @@ namespace Owlboy.GameMovements.Movements
                             // the tile size.
                             int px = Math.Max(currentX - (x * Tile.tileWidth), 0);
                             int py = Math.Max(currentY - (y * Tile.tileHeight), 0);
-                            if (t.collisionMap[py, px] == 1)
+                            if (t.collisionMap[py, px])
                             {
                                 g.collision[1] = true;
                                 if (g.force < 0)
@@ -920,7 +920,7 @@ namespace Owlboy.GameMovements.Movements
             int currentX = (s.X + g.detectorRight.X);
             int currentY = startY;
             g.collision[0] = false;
-            if (g.currentRoom.boundedRight && currentX > g.currentRoom.maxX)
+            if (g.CurrentRoom.boundedRight && currentX > g.CurrentRoom.maxX)
             {
                 g.collision[0] = true;
             }
@@ -949,7 +949,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), Tile.tileWidth - 1);
                             int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                            if (t.collisionMap[py, px] == 1)
+                            if (t.collisionMap[py, px])
                             {
                                 g.collision[0] = true;
                             }
@@ -1066,7 +1066,7 @@ namespace Owlboy.GameMovements.Movements
             int currentX = (s.X + g.detectorLeft.X);
             int currentY = startY;
             g.collision[2] = false;
-            if (g.currentRoom.boundedLeft && currentX < g.currentRoom.minX)
+            if (g.CurrentRoom.boundedLeft && currentX < g.CurrentRoom.minX)
             {
                 g.collision[2] = true;
             }
@@ -1095,7 +1095,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             int px = Math.Min(Math.Max(currentX - (x * Tile.tileWidth), 0), Tile.tileWidth - 1);
                             int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                            if (t.collisionMap[py, px] == 1)
+                            if (t.collisionMap[py, px])
                             {
                                 g.collision[2] = true;
                             }
@@ -1157,7 +1157,7 @@ namespace Owlboy.GameMovements.Movements
                 } else {
                     int px = Math.Min(Math.Max(x - (tileX * Tile.tileWidth), 0), Tile.tileWidth - 1);
                     int py = Math.Min(Math.Max(y - (tileY * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                    if (t.collisionMap[py, px] == 1 && t.colType == CollisionType.Obstacle) {
+                    if (t.collisionMap[py, px] && t.colType == CollisionType.Obstacle) {
                         retval = true;
                     }
                 }
@@ -1179,7 +1179,7 @@ namespace Owlboy.GameMovements.Movements
                 else {
                     int px = Math.Min(Math.Max(x - (tileX * Tile.tileWidth), 0), Tile.tileWidth - 1);
                     int py = Math.Min(Math.Max(y - (tileY * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                    if (t.collisionMap[py, px] == 1 && t.colType == CollisionType.Obstacle) {
+                    if (t.collisionMap[py, px] && t.colType == CollisionType.Obstacle) {
                         retval = true;
                     }
                 }
@@ -1198,14 +1198,14 @@ namespace Owlboy.GameMovements.Movements
             Tile t = g.collisionMap[tileY, tileX];
             if (t != null) {
                 if (!t.fineDetection) {
-                    if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && g.getMaxHeight + maxHeightOffset + g.detectorBottom.Y <= tileY * Tile.tileHeight) {
+                    if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && g.MaxHeight + maxHeightOffset + g.detectorBottom.Y <= tileY * Tile.tileHeight) {
                         retval = true;
                     }
                 } else {
                     int px = Math.Min(Math.Max(x - (tileX * Tile.tileWidth), 0), Tile.tileWidth - 1);
                     int py = Math.Min(Math.Max(y - (tileY * Tile.tileHeight), 0), Tile.tileHeight - 1);
-                    if (t.collisionMap[py, px] == 1) {
-                        if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && g.getMaxHeight + maxHeightOffset + g.detectorBottom.Y <= ((tileY * Tile.tileHeight) + py)) {
+                    if (t.collisionMap[py, px]) {
+                        if (t.colType == CollisionType.Obstacle || t.colType == CollisionType.Platform && g.MaxHeight + maxHeightOffset + g.detectorBottom.Y <= ((tileY * Tile.tileHeight) + py)) {
                             retval = true;
                         }
                     }
@@ -1334,7 +1334,7 @@ namespace Owlboy.GameMovements.Movements
                         primaryY = s.Y;
                         // getMaxHeight is what the platform tests compare against, so the floor
                         // found here decides which one-way platforms count as ground later.
-                        g.getMaxHeight = primaryY;
+                        g.MaxHeight = primaryY;
                     }
                     s.Y = primaryY;
                 }

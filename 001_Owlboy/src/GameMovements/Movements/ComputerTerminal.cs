@@ -37,9 +37,9 @@ namespace Owlboy.GameMovements.Movements
 			self.DefineAnimation(2, "idle");
 			self.DefineAnimation(14, 0, 0, 0.08f, 3, "textCrawl");
 			self.DefineAnimation(2, "textIdle");
-			self.DefineAnimation(25, 0, 0, 0.06f, "emblem");
-			self.DefineAnimation(25, 0, 0, 0.06f, "emblemBreak");
-			self.DefineAnimation(3, 0, 0, 0.06f, "break");
+			self.DefineAnimation(25, 0, 0, 0.06f, animName: "emblem");
+			self.DefineAnimation(25, 0, 0, 0.06f, animName: "emblemBreak");
+			self.DefineAnimation(3, 0, 0, 0.06f, animName: "break");
 			self.Animator.AddNamedFreezeFrame("inactive", 0, 0);
 			// Gives frames 5 to 12 of the text-crawl animation a longer 0.3 second delay.
 			anim.SetFrameDelay(5, 12, 0.3f);

@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             if (playedCanTeleportSound == false)
                             {
-                                AudioManager.playSound("sndCanTeleport");
+                                AudioManager.PlaySound("CooldownGunnerCanTeleport", "sndCanTeleport");
                                 playedCanTeleportSound = true;
                             }
                             anims.setAnimation(2, false);

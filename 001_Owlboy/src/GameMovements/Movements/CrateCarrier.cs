@@ -153,8 +153,8 @@ namespace Owlboy.GameMovements.Movements {
 						this.grav.force = 0;
 						this.grav.active = false;
 						this.SetShakeAmount(2, 2, true);
-						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, 0, 2, 2, layer, force2: 1);
-						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, Geometry.Rad(180), 2, 2, layer, force2: 1);
+						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, 0, 2, 2, layer, minScale: 1);
+						this.level.effects.CreateDustEffectInDirection(this.self.X, this.self.Y, Geometry.Rad(180), 2, 2, layer, minScale: 1);
 						this.self.Layer = this.level.spriteLayer;
 						Owlboy.ScreenManagement.AudioManager.PlaySound("CarriedCrateLand", "crush2");
 					}

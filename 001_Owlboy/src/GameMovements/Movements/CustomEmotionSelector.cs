@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.Movements {
 						highlight.SpriteRenderer.loadTexture();
 						highlight.X = icons[ Selected ].X - 8;
 						highlight.Y = icons[ Selected ].Y - 4;
-						TextureSpriteAnimator anims = new TextureSpriteAnimator( level.sprites );
+						TextureSpriteAnimator anims = new TextureSpriteAnimator( level.sprites, 1 );
 						anims.setAnimationDetails( 0, 17, 0, 0, 0.06f, -1, "" );
 						anims.active = true;
 						highlight.AddAnimator( anims );

@@ -2,6 +2,7 @@ using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.EnemyMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
 

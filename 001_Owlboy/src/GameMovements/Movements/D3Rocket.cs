@@ -35,12 +35,12 @@ namespace Owlboy.GameMovements.Movements
 			// a position.
 			nozzleOverlay.origin = new Microsoft.Xna.Framework.Vector2(74.0f, -234.0f);
 			nozzleOverlay.CreateAnimations(level, 1);
-			nozzleOverlay.DefineAnimation(4, 0, 0, 2.0f, "");
+			nozzleOverlay.DefineAnimation(4, 0, 0, 2.0f, animName: "");
 			// 600 fire sprites, because four are spawned every tick during liftoff.
 			fires = Pool.CreateAnims<RocketFire>(level, 600, "Effects\\Explosions\\flameExplode_39x77_strip15", 39, 77);
 			self.CreateAnimations(level, 2);
-			self.DefineAnimation(2, 0, 0, 0.12f, "");
-			self.DefineAnimation(2, -1, 0, 0.05f, "liftoff");
+			self.DefineAnimation(2, 0, 0, 0.12f, animName: "");
+			self.DefineAnimation(2, -1, 0, 0.05f, animName: "liftoff");
 			self.SetCollisionDefinition(85, 570, 110, 10);
 			self.UpdateOffscreen = true;
 			self.origin = Microsoft.Xna.Framework.Vector2.Zero;

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
 				whiteOverlay.SetDestinationRectBounds(1280, 720);
 			}
 			
-			hue = new HueShader(_spriteHandler) {Hue = 1f};
+			hue = new HueShader(_spriteHandler, hue: 1f);
 			self.Shader = hue;
 			self.UseEffect = true;
 			self.Visible = true;

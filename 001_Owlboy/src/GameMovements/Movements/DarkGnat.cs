@@ -167,7 +167,7 @@ namespace Owlboy.GameMovements.Movements {
 					if( insideLight == null ) {
 						// Hurts the player only on a frame where no light was entered.
 						if ( sprTarget.collisionRect.Contains( self.Position ) ) {
-							level.heroMove.HurtPlayer( 10 );
+							level.heroMove.HurtPlayer( 10, true );
 						}
 					}
 				}

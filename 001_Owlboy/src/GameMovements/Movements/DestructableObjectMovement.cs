@@ -48,7 +48,7 @@ namespace Owlboy.GameMovements.Movements
 			grav.active = false;
 			grav.ShadowRender = null;
 			self.AddAnimator(grav);
-			qj = new ReflectShader(_spriteHandler, self, 0.1f, 0.1f);
+			reflectShader = new ReflectShader(_spriteHandler, self, 0.1f, 0.1f);
 			sndReflect = "jumpHard";
 			knockBackAmount = 0;
 		}
@@ -157,7 +157,7 @@ namespace Owlboy.GameMovements.Movements
 					bulletCollision = BulletCollisionType.Reflect;
 					SetShakeAmount(0, 2, true);
 					// Spin attacks bounce off rather than doing damage.
-					reflectDelay = qj.Ticks.Value;
+					reflectDelay = reflectShader.Ticks.Value;
 				}
 				else if (bullet.GetBulletType != BulletType.AlphonseLighter)
 				{
@@ -267,7 +267,7 @@ namespace Owlboy.GameMovements.Movements
 				particle.frictionX = 0.01f;
 
 				debris.AddAnimator(particle);
-				debris.AddAnimator(new FadeOutAndDestroy(level, debris, scaleAmount: 0.02f, framesBeforeFadeOut: 60));
+				debris.AddAnimator(new FadeOutAndDestroy(level, debris, alphaPerStep: 0.02f, delaySteps: 60));
 			}
 		}
 

@@ -48,7 +48,7 @@ namespace Owlboy.GameMovements.Movements
             level.heroMove.flightEnabled = false;
             level.heroMove.Throw(false);
             level.heroMove.IsFlying = false;
-            level.heroMove.animator.setAnimation((int)HeroMovement.Animations.FALL, false, 0);
+            level.heroMove.animator.setAnimation("fall", false, 0);
             if (!TileRect.HasValue)
             {
                 self.ObstacleEnabled = false;

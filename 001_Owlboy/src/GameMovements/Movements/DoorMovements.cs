@@ -116,8 +116,8 @@ namespace Owlboy.GameMovements.Movements
 
 
 			// doorName tells the new map which door the hero came through.
-			LevelCreator.MoveToMap(mapName, level.CurrentPlayerInfo, x: x, y: y, doorName: self.spriteID,
-					heroIsFlying: level.heroMove.IsFlying, gunnerName: newCarryingSpriteName, willContinueMusic: willContinueMusic);
+			LevelCreator.MoveToMap(mapName, level.CurrentPlayerInfo, x: x, y: y, doorToSpawnAt: self.spriteID,
+					flying: level.heroMove.IsFlying, carryingSprite: newCarryingSpriteName, continueMusic: willContinueMusic);
 		}
 	}
 

@@ -1,3 +1,4 @@
+using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
 

@@ -72,7 +72,7 @@ namespace Owlboy.GameMovements.Movements
                 });
                 var colorList = new List<Color>();
                 colorList.Add(new Color(200, 200, 200));
-                level.effects.CreatePixelZoomoutEffect(self.X, self.CenterY, 10, Utility.Randomize(Geometry.Rad(360)), 360, 0, colorList);
+                level.effects.CreatePixelZoomoutEffect(self.X, self.CenterY, 10, Utility.Randomize(Geometry.Rad(360)), 360, 0, colorList, 2, 3, 0.02f);
 
                 AudioManager.PlayRandomSound("DreamRockBreakOff", 0, Utility.Randomize(0.5f), "dreamRock1", "dreamRock2", "dreamRock3");
             }

@@ -155,7 +155,7 @@ namespace Owlboy.GameMovements.Movements
         public void CenterOffsets()
         {
             xTimer = 0;
-            yTimer = Rad(90);
+            yTimer = Geometry.Rad(90);
         }
 
         /// <summary>
@@ -188,8 +188,8 @@ namespace Owlboy.GameMovements.Movements
                 y += velocityY;
                 // Velocity is capped at 4 pixels per frame on each axis, giving a lagging,
                 // overshooting chase.
-                BaseX = Floor(x);
-                BaseY = Floor(y);
+                BaseX = Utility.Floor(x);
+                BaseY = Utility.Floor(y);
             }
 
             self.X = (int)(BaseX + xOffset);

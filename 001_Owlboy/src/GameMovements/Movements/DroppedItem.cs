@@ -68,8 +68,8 @@ namespace Owlboy.GameMovements.Movements
             #region Know where to run to
             // Green and blue climb 5 per frame back to 255, so the red tint from a failed pickup
             // fades out over about 51 frames.
-            self.SetTintG(Utility.StepTowards(self.Tint.G, 5, 255));
-            self.SetTintB(Utility.StepTowards(self.Tint.B, 5, 255));
+            self.SetTintG(Utility.StepTowards(self.Tint.G, (byte)5, (byte)255));
+            self.SetTintB(Utility.StepTowards(self.Tint.B, (byte)5, (byte)255));
             sprTop.Tint = self.Tint;
             #endregion
 

@@ -61,8 +61,8 @@ namespace Owlboy.GameMovements.Movements
             #endregion
 
             #region Know where to run to
-            self.SetTintG(Utility.StepTowards(self.Tint.G, 5, 255));
-            self.SetTintB(Utility.StepTowards(self.Tint.B, 5, 255));
+            self.SetTintG(Utility.StepTowards(self.Tint.G, (byte)5, (byte)255));
+            self.SetTintB(Utility.StepTowards(self.Tint.B, (byte)5, (byte)255));
             sprTop.Tint = self.Tint;
             #endregion
 

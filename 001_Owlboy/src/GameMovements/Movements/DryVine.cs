@@ -108,7 +108,7 @@ namespace Owlboy.GameMovements.Movements
 						Point effectPos = centerPos.AsPoint();
 						for (int i = 0; i < 10; i++)
 						{
-							Rad angle = Geometry.Rad(Utility.Randomize(360f));
+							Rad angle = new Rad(Geometry.Rad(Utility.Randomize(360f)));
 							float randomSpeed = 8 + Utility.Randomize(16f);
 							float randomScale = .25f + Utility.Randomize(1.25f);
 							level.effects.CreateDustEffectInDirection(effectPos.X, effectPos.Y, angle, randomSpeed, randomScale, level.spriteLayer, -.05f, .75f, 1f, .05f);
@@ -187,7 +187,7 @@ namespace Owlboy.GameMovements.Movements
 				Point effectPos = centerPos.AsPoint();
 				for (int i = 0; i < 10; i++)
 				{
-					Rad angle = Geometry.Rad(Utility.Randomize(360f));
+					Rad angle = new Rad(Geometry.Rad(Utility.Randomize(360f)));
 					float randomSpeed = 8 + Utility.Randomize(16f);
 					float randomScale = .25f + Utility.Randomize(1.25f);
 

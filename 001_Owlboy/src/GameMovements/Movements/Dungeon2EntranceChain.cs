@@ -1,4 +1,5 @@
 using System;
+using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.Shaders;

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
             // Records each star's starting Y, by index, so the offset is added to the original
             // value and not summed frame after frame.
-            origYs = starLayer.Select(s => s.Y).ToArray();
+            origYs = starLayer.Select(s => (float)s.Y).ToArray();
         }
 
         public void SetAccel( float accel )

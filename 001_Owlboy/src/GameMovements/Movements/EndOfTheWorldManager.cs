@@ -103,7 +103,7 @@ namespace Owlboy.GameMovements.Movements {
 
         public void Show() {
             self.Alpha = 1;
-            self.Animator.PlayAnimation( index: 0, loop: true );
+            self.Animator.PlayAnimation( 0, true );
         }
     }
 

@@ -10,8 +10,8 @@ namespace Owlboy.GameMovements.Movements {
 	public class EnemyBlade : BaseEnemyMovement {
 		public EnemyBlade(Level level, TextureSprite self) : base(level, self) {
 			this.enemyDamage = 0;
-			this.qj = new ReflectShader(this._spriteHandler, self, maxReflectFactor: 0);
-			this.qj.LoadEffect();
+			this.reflectShader = new ReflectShader(this._spriteHandler, self);
+			this.reflectShader.LoadEffect();
 		}
 
 		public override void Update(Sprite parent) {

@@ -156,9 +156,9 @@ namespace Owlboy.GameMovements.Movements
 			this.self.AddAnimator(anims);
 
 			flashEffect = new FullColorShader(_spriteHandler, "solidColor", Color.White);
-			qj = new ReflectShader(_spriteHandler, self, .04f, 0.02f);
+			reflectShader = new ReflectShader(_spriteHandler, self, .04f, 0.02f);
 
-			grav = MovementCreator.CreateGravityMovement(level, this.self);
+			grav = MovementCreator.CreateGravityMovement(this.self, level);
 			self.AddAnimator(grav);
 
 			// definedRectangles[0] bounds the walking patrol and the preferred flying area.
@@ -311,7 +311,7 @@ namespace Owlboy.GameMovements.Movements
 					// Contact damage is disabled while the tortoise is stunned. It is restored to
 					// 20 when recovery ends or when the mask is re-equipped.
 					enemyDamage = 0;
-					HPBar.SetShake();
+					HPBar.SetShake(5, 5);
 
 					// The mask is thrown to whichever landing x is farther from the hero, and the
 					// tortoise is knocked toward the other side. Horizontal speed is the gap
@@ -355,7 +355,7 @@ namespace Owlboy.GameMovements.Movements
 					flashEffect.SetColor(Color.White);
 					self.Shader = flashEffect;
 					enemyDamage = 0;
-					HPBar.SetShake();
+					HPBar.SetShake(5, 5);
 					if (!isFlying)
 					{
 						this.pos.X = this.self.X;
@@ -406,7 +406,7 @@ namespace Owlboy.GameMovements.Movements
 			// Same 56 divisor as the tortoise knockback. For example, a landing point 300 pixels
 			// to the left gives (int)(-300 / 56.0) = -5. The cast truncates toward zero.
 			int moveSpeed = (int)((double)distance / 56);
-			Gravity g = MovementCreator.CreateGravityMovement(level, mask);
+			Gravity g = MovementCreator.CreateGravityMovement(mask, level);
 			g.force = -4;
 			g.ShadowRender = level.shadowRender;
 			mask.AddAnimator(g);

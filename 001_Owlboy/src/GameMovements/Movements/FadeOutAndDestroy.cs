@@ -50,7 +50,7 @@ namespace Owlboy.GameMovements.Movements
             self = sprTarget;
         }
 
-        public FadeOutAndDestroy(Level level, TextureSprite self, float alphaPerStep, int delaySteps = 0,
+        public FadeOutAndDestroy(Level level, TextureSprite self, float alphaPerStep = 0.02f, int delaySteps = 0,
             bool dontActuallyDestroy = false) : base(level, self)
         {
             active = true;

@@ -73,18 +73,18 @@ namespace Owlboy.GameMovements.Movements
                 if (!hmove.gravity.BottomCollision)
                 {
                     if (Input.mouseControl)
-                        level.guiRender.SetTutorial("fly", "key", "w", holding: true);
+                        level.guiRender.SetTutorial("fly", "key", "w", true);
                     else if (level.heroMove.IsFlying)
-                        level.guiRender.SetTutorial("move", "thumbstick", "", holding: true);
+                        level.guiRender.SetTutorial("move", "thumbstick", "", true);
                     else
-                        level.guiRender.SetTutorial("fly", "Up", "", holding: true);
+                        level.guiRender.SetTutorial("fly", "Up", "", true);
                 }
                 else
                 {
                     if (Input.mouseControl)
-                        level.guiRender.SetTutorial("jump", "key", "w", holding: true);
+                        level.guiRender.SetTutorial("jump", "key", "w", true);
                     else
-                        level.guiRender.SetTutorial("jump", "A", "", holding: true);
+                        level.guiRender.SetTutorial("jump", "A", "", true);
                 }
             }
 
@@ -165,7 +165,7 @@ namespace Owlboy.GameMovements.Movements
             }
 
             // Landing while still showing the fly animation switches back to the ground animation.
-            if (hmove.animator.CurrentAnimation == (int)Otus.Animations.Fly && hmove.gravity.CheckBottom(level.hero))
+            if (hmove.animator.AnimationPlaying == "fly" && hmove.gravity.CheckBottom(level.hero))
                 hmove.RestoreAnimation();
 
         }

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 		}
 
-		public FocusPointMovement(SpriteHandler spriteHandler, TextureSprite self, int insideRadius, bool activeFromStart, int factor, float zoom = -1f, bool limitToDefinedRect = true) : base(spriteHandler, self)
+		public FocusPointMovement(SpriteHandler spriteHandler, TextureSprite self, int insideRadius, bool activeFromStart, int factor = 50, float zoom = -1f, bool limitToDefinedRect = true) : base(spriteHandler, self)
 		{
 			base.active = false;
 			this.focusPoint = this.level.heroMove.focusPoint.AddFocusPoint(self, insideRadius, (float)factor, 0, activeFromStart, zoom);

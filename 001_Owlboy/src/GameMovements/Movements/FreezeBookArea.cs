@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.Movements
                     bookDelay = 15 + Utility.Randomize(15);
                     // Needs at least one defined rectangle on this sprite.
                     var rect = self.definedRectangles.GetRandomItem();
-                    bookPool.PlaceParticle(rect, self.Layer.MustOverwrite());
+                    bookPool.PlaceParticle(rect, self.Layer);
                 }
                 base.Update(parent);
             }

@@ -114,7 +114,7 @@ namespace Owlboy.GameMovements.Movements
             self.Animator.setAnimationSpeed(0, 0.06f);
             for (int i = 0; i < 50; i++)
             {
-                level.effects.CreateSmallExplosion(Utility.RandomPos(level.cam.ViewRect), self.Layer.MustOverwrite());
+                level.effects.CreateSmallExplosion(Utility.RandomPos(level.cam.ViewRect), self.Layer);
             }
             flash = true;
 

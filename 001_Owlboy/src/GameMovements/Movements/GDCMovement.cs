@@ -94,7 +94,7 @@ public class GDCMovement : BaseEnemyMovement
 		// Chunks start 16 to 23 pixels from the centre and fly outward along the same angle at
 		// speed 3 to 4.
 		Vector2 spawnPos = self.Pos + Geometry.ToVector((float)(16 + Utility.Randomize(8)), angle);
-		TextureSprite particle = TextureSprite.CreateSprite(level, "Levels\\Misc\\GDCParticles_8x7_strip4", 8, 7, spawnPos, self.Layer, true);
+		TextureSprite particle = TextureSprite.CreateSprite(level, "Levels\\Misc\\GDCParticles_8x7_strip4", 8, 7, spawnPos, self.Layer);
 		particle.setOriginMiddle();
 		particle.SetCollisionDefinition(-4, -4, 4, 4);
 		int frame = Utility.Randomize(4);
@@ -115,7 +115,7 @@ public class GDCMovement : BaseEnemyMovement
 		particleMove.frictionX = 0.02f;
 		particleMove.PlaySound = false;
 		particle.AddAnimator(particleMove);
-		FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(level, particle, 0.05f, 0, false, 0f, null)
+		FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(level, particle, 0.05f, 0, false)
 		{
 			delaySteps = delay
 		};

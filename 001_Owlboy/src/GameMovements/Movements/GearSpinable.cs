@@ -41,7 +41,7 @@ public class GearSpinable : BaseEnemyMovement
 		{
 			SetShakeAmount(0f, 2f, true);
 			flashDelay = 7;
-			CreateHitSteamEffect((float)self.CenterX, (float)self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
+			CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
 			AudioManager.PlaySound("GearSpinnableHit", "sndHit", 0f);
 			// Direction only matters for an unrotated gear; a rotated gear always fires event1.
 			if (Geometry.ToDegrees(self.angle) == 0f)

@@ -40,7 +40,7 @@ public class GearSpinableElevator : BaseEnemyMovement
 		{
 			SetShakeAmount(0f, 2f, true);
 			flashDelay = 7;
-			CreateHitSteamEffect((float)self.CenterX, (float)self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
+			CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
 			AudioManager.PlaySound("GearSpinnableElevatorSpun", "sndHit", 0f);
 			elevatorMove.Rise();
 		}

@@ -53,7 +53,7 @@ public class GearSpinableSecurityDoor : BaseEnemyMovement
 		{
 			SetShakeAmount(0f, 2f, true);
 			flashDelay = 7;
-			CreateHitSteamEffect((float)self.CenterX, (float)self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
+			CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 360f, 3, 8, null, 99999, -1f);
 			AudioManager.PlaySound("GearSpinnableSecurityDoorSpun", "sndHit", 0f);
 			doorShake.SetShakeAmount(0f, 2f, true);
 			animSpeed = 0.5f;

@@ -38,7 +38,7 @@ public class GlowAndPulseMovement : SpriteAnimator
 					fade = true;
 				}
 			}
-			float size = Tween.ByFunction(1f, 1.2f, factor, new TweenFunction(Tween.EaseInOutSine));
+			float size = Tween.ByFunction(1f, 1.2f, factor, Tween.EaseInOutSine);
 			self.SetScale(size);
 		}
 		base.Update(parent);

@@ -156,7 +156,7 @@ namespace Owlboy.GameMovements.Movements
         void Draw( ScaledSpriteBatch sb, Sprite parent, TextureSpriteRenderer render )
         {
             self.Shader.Active = true;
-            self.Shader.BeginEffect( sb );
+            self.Shader.BeginEffect( sb, null );
 
             render.DrawSpriteAtPosition( sb, parent, self.X, self.Y );
 

@@ -259,13 +259,13 @@ namespace Owlboy.GameMovements.Movements {
 			AudioManager.PlaySound("GratePickupDestroy2", "sndExplosionSmall2");
 
 			for (int i = 0; i < 3;i++) {
-				level.effects.CreateDustEffect(self.X, self.Y, 32, self.Layer.NonNull(), 1, 1.5f);
+				level.effects.CreateDustEffect(self.X, self.Y, 32, self.Layer, 1, 1.5f);
 			}
 
 			// Create some debris.
 			for (int i = 0; i < 7; i++) {
 				// The pool can be exhausted; missing particles are skipped rather than created.
-				Option<ReuseSprite> debris = metalDebris.PlaceParticle(self.Pos, self.Layer.NonNull());
+				Option<ReuseSprite> debris = metalDebris.PlaceParticle(self.Pos, self.Layer);
 				if (debris.HasValue) {
 					var parMove = debris.Value.MustGetAnimator<ParticleMovement>();
 					var rotSpd = Utility.Randomize(0.5f);

@@ -185,7 +185,7 @@ namespace Owlboy.GameMovements.Movements
             detectorLeft = new Rectangle(x - 1, y + 1, 2, (height + customHeightOffset) - 3);
         }
 
-        public void RecalculateDetectors(TextureSprite t,int heightOffset)
+        public void RecalculateDetectors(TextureSprite t,int heightOffset = 0)
         {
             int x = t.collisionDefinition.X;
             int y = t.collisionDefinition.Y;

@@ -247,7 +247,7 @@ namespace Owlboy.GameMovements.Movements
 
             var dir = moveX > 0 ? Rad.FromDeg(-20) : Rad.FromDeg(-160);
             var amount = Utility.Abs(moveX);
-            level.effects.CreatePixelParticleEffect(self.X, self.collisionRect.Bottom, 4, dir, amount: 20, rotation: 0, Color.White, min: amount - 1, max: amount + 2, 0.1f, 0.025f, 0.05f, 0);
+            level.effects.CreatePixelParticleEffect(self.X, self.collisionRect.Bottom, 4, dir, 20, 0, Color.White, amount - 1, amount + 2, 0.1f, 0.025f, 0.05f, 0);
         }
 
         void UpdateSize()

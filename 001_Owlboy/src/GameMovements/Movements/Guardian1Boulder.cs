@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.Movements
                 for(int i = 0;i < 20;i++)
                 {
                     // Twenty debris pieces fly out at random angles before the boulder is removed.
-                    CreateDebris(Rad(Utility.Randomize(360)));
+                    CreateDebris(MathHelper.ToRadians(Utility.Randomize(360)));
                 }
                 self.destroy();
             }
@@ -82,7 +82,7 @@ namespace Owlboy.GameMovements.Movements
             debris.SpriteRenderer.loadTexture();
             debris.setOriginMiddle();
             debris.zOrder = self.zOrder - 1;
-            debris.angle = ToRadians(GameInfo.random.Next(360));
+            debris.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
             level.spriteLayer.AddSprite(debris);
             debris.AddAnimator(new DeleteOffScreen(level, debris));
             FadeOutAndDestroy fade = new FadeOutAndDestroy(_spriteHandler, .05f, debris) { delaySteps = 80 };

@@ -114,8 +114,8 @@ namespace Owlboy.GameMovements.Movements
                         // The step is reduced by up to 0.005 per frame, most near the ends of the
                         // tween, so the hop eases at its ends.
                         ratio += 0.015f;
-                        var trueRatio = Abs(ratio - 0.5f);
-                        var mod = Clamp(trueRatio * 0.2f,0f,0.005f);
+                        var trueRatio = Math.Abs(ratio - 0.5f);
+                        var mod = MathHelper.Clamp(trueRatio * 0.2f,0f,0.005f);
                         ratio -= mod;
                         offset = (int)Tween.ByFunction(0f, 200f, ratio, Tween.Hop);
                         // For the first 70 percent of the hop the game runs at 30 fps, then climbs
@@ -139,8 +139,8 @@ namespace Owlboy.GameMovements.Movements
                         }
 
                         ratio += 0.01f;
-                        var trueRatio = Abs(ratio % 1 - 0.5f);
-                        var mod = Clamp(trueRatio * 0.2f, 0f,0.005f);
+                        var trueRatio = Math.Abs(ratio % 1 - 0.5f);
+                        var mod = MathHelper.Clamp(trueRatio * 0.2f, 0f,0.005f);
                         ratio -= mod;
                         offset = (int)Tween.ByFunction(0f, 40f, ratio % 1, Tween.Hop);
                     }

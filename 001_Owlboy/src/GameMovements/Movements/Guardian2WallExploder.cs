@@ -181,7 +181,7 @@ namespace Owlboy.GameMovements.Movements
             };
             particle.AddAnimator(pMovement);
             particle.AddAnimator(
-                new LightweightAnimator(this.level, particle, 4, 0.09f, animationloop: false)
+                new LightweightAnimator(this.level, particle, 4, 0.09f, loops: false)
                 {
                     CurrentFrame = Utility.Randomize(4)
                 });
@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.Movements
             };
             particle.AddAnimator(pMovement);
             particle.AddAnimator(
-                new LightweightAnimator(this.level, particle, 6, 0.09f, animationloop: false)
+                new LightweightAnimator(this.level, particle, 6, 0.09f, loops: false)
                 {
                     CurrentFrame = Utility.Randomize(6)
                 });

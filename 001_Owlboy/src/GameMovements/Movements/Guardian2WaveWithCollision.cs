@@ -25,7 +25,7 @@ namespace Owlboy.GameMovements.Movements
             foreach (var sprite in sprites)
             {
                 sprite.SetCollisionDefinition(-16, -50, 32, 100);
-                var gravity = MovementCreator.CreateGravityMovement(level, sprite);
+                var gravity = MovementCreator.CreateGravityMovement(sprite, level);
                 gravity.active = false;
                 sprite.AddAnimator(gravity);
             }

@@ -3,6 +3,7 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement;
+using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement.Animators;
 
@@ -113,7 +114,7 @@ namespace Owlboy.GameMovements.Movements
                 level.effects.CreateSmallExplosion(point, level.spriteLayer);
             }
             level.col.RemoveCollisionArea(this.collisionArea);
-            level.effects.CreateMetalDebris(self.CenterX, self.CenterY, level.spriteLayer, Rad.Random, 25, 20, thrust: 4, minThrust: 4, scaleFactor: true);
+            level.effects.CreateMetalDebris(self.CenterX, self.CenterY, level.spriteLayer, Rad.Random, 25, 20, baseSpeed: 4, speedOffset: 4);
             level.cam.SetWildShake(12, .25f, 3);
             AudioManager.PlaySound("HiddenDoorBaseDestroy", "sndExplosionSmall2");
             self.destroy();

@@ -2,6 +2,7 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.Shaders;
 using Owlboy.ScreenManagement;
+using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Owlboy.ScreenManagement.Animators;

@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.Movements
                     else if (level.Flags[this.eventName] != 1) {
                         level.Flags[this.eventName] = 1;
                     }
-                    level.availableEvents[this.eventName].AddNextEvent();
+                    level.availableEvents[this.eventName].AddNextEvent(null, null);
                     this.active = false;
                 }
             }

@@ -37,7 +37,7 @@ namespace Owlboy.GameMovements.Movements
                             // after deactivating, so several matching enemies in the same update
                             // each queue the event.
                             level.CutsceneEnabledEnemies.Add(sprite);
-                            level.availableEvents[eventName].AddNextEvent();
+                            level.availableEvents[eventName].AddNextEvent(null, null);
                             this.active = false;
                         }
                     }

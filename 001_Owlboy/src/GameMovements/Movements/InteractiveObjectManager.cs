@@ -20,10 +20,10 @@ namespace Owlboy.GameMovements.Movements {
 			// Interfaces match any key type that implements them; classes match the type itself or
 			// a subclass. Only the first matching key's first entry is returned.
 			if (type.IsInterface) {
-				key = Keys.FirstOrDefault(candidate => candidate == type || type.IsAssignableFrom(candidate));
+				key = Enumerable.FirstOrDefault(Keys, candidate => candidate == type || type.IsAssignableFrom(candidate));
 			}
 			else {
-				key = Keys.FirstOrDefault(candidate => candidate == type || candidate.IsSubclassOf(type));
+				key = Enumerable.FirstOrDefault(Keys, candidate => candidate == type || candidate.IsSubclassOf(type));
 			}
 			if (key == null) {
 				// Lookups run at runtime, so an interactor missing from the map fails here rather
@@ -31,7 +31,7 @@ namespace Owlboy.GameMovements.Movements {
 				throw new Exception("Couldn't find the requested movement in the level. Has it been added to the map and the level's interactors?");
 			}
 			var animator = this[key].First().TryCast<T>();
-			if (!animator) {
+			if (!animator.HasValue) {
 				throw new ArgumentException("Couldn't find the type " + type + " in the interactors list.");
 			}
 
@@ -42,10 +42,10 @@ namespace Owlboy.GameMovements.Movements {
 			Type type = typeof(T);
 			Type key;
 			if (type.IsInterface) {
-				key = Keys.FirstOrDefault(candidate => candidate == type || type.IsAssignableFrom(candidate));
+				key = Enumerable.FirstOrDefault(Keys, candidate => candidate == type || type.IsAssignableFrom(candidate));
 			}
 			else {
-				key = Keys.FirstOrDefault(candidate => candidate == type || candidate.IsSubclassOf(type));
+				key = Enumerable.FirstOrDefault(Keys, candidate => candidate == type || candidate.IsSubclassOf(type));
 			}
 			// Unlike Is, a missing key or an entry of the wrong type yields an empty result
 			// instead of throwing.

@@ -48,7 +48,7 @@ namespace Owlboy.GameMovements.Movements {
 			for (int i = 1; i < args.Count; i++) {
 				arg = args[i];
 				removeCount = Parse.MaybeInt(arg);
-				if (!removeCount) {        //Not a number, but instead a string.
+				if (!removeCount.HasValue) {        //Not a number, but instead a string.
 					// An ID without a following count is never added to the list.
 					island.ID = arg;    //This is different to how the islands became, as this is an rock structure that can be deleted.
 				}

@@ -98,7 +98,7 @@ namespace Owlboy.GameMovements.Movements
                 spr.zOrder = 30000;
                 spr.CreateAnimations(level, 1, true);
                 spr.DefineAnimation(18, -1, 0, 0.12f, -1, "");
-                spr.Animator.CurrentFrame = Randomize(18);
+                spr.Animator.CurrentFrame = Utility.Randomize(18);
 
                 // A segment that would pass the right edge is shortened. For a pool whose Right is
                 // 300 and a segment at xAcc 250, the width is 300 - 250 - 18 = 32.
@@ -251,7 +251,7 @@ namespace Owlboy.GameMovements.Movements
                 int diffY = self.Y;
                 // StepTowards moves at most one pixel. dist is the actual change, so the pieces
                 // and rectangle move by exactly the amount self moved.
-                self.Y = StepTowards(self.Y, d: 1, max: targetY);
+                self.Y = Utility.StepTowards(self.Y, 1, targetY);
                 int dist = self.Y - diffY;
                 foreach (var spr in lavaList) spr.Y += dist;
                 Rectangle rect = self.definedRectangles[0];
@@ -268,14 +268,14 @@ namespace Owlboy.GameMovements.Movements
             // Particles start at a random point in an 8-pixel band 12 pixels above the collision
             // box.
             Rectangle rect = new Rectangle(hitRect.X, hitRect.Y - 12, hitRect.Width, 8);
-            int x = rect.X + Randomize(rect.Width);
-            int y = rect.Y + Randomize(rect.Height);
+            int x = rect.X + Utility.Randomize(rect.Width);
+            int y = rect.Y + Utility.Randomize(rect.Height);
             var spr = TextureSprite.CreateSprite(level, "Effects\\sprParticle1_2x2_strip13", 2, 2, x, y, self.Layer);
             var anm = new LightweightAnimator(level, spr, 13, 0.12f, false, true);
-            anm.CurrentFrame = Randomize(13);
+            anm.CurrentFrame = Utility.Randomize(13);
             spr.AddAnimator(anm);
             spr.setOriginMiddle();
-            var randomColorIndex = Randomize(lavaColors.Count);
+            var randomColorIndex = Utility.Randomize(lavaColors.Count);
             spr.Tint = lavaColors[randomColorIndex];
             // Each spark rises, slows, fades out, and is also removed if it leaves the screen.
             var delAnm = new FadeOutAndDestroy(level.sprites, 0.05f, spr, false);
@@ -346,7 +346,7 @@ namespace Owlboy.GameMovements.Movements
             base.Update(parent);
             if (growing)
             {
-                y = StepTowards(y, growSpeed, targetY);
+                y = Utility.StepTowards(y, growSpeed, targetY);
                 float offset = y - origy;
                 for (int i = 0; i < topLavaList.Count; i++)
                 {
@@ -359,7 +359,7 @@ namespace Owlboy.GameMovements.Movements
                 int newRectY = (int) (origRectY + offset);
                 // The height grows by the size of the offset. When rising, the offset is negative
                 // and the Y moves up by the same amount.
-                int newRectHeight = (int) (origHeight + Abs(offset));
+                int newRectHeight = (int) (origHeight + Utility.Abs(offset));
                 rect = new Rectangle(rect.X, newRectY, rect.Width, newRectHeight);
                 self.definedRectangles[0] = rect;
                 self.Y = (int) (origy + offset);

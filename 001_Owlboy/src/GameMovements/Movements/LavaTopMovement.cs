@@ -30,7 +30,7 @@ namespace Owlboy.GameMovements.Movements
 
             // The start offset is a random whole number around zero, so neighbouring tiles start
             // out of phase.
-            offsetY = 2 - Round(Randomize(4));
+            offsetY = 2 - 4.Randomize().Round();
 
             self.Y = self.Y + (int) offsetY;
 

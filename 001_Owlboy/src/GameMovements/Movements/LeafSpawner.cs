@@ -75,13 +75,13 @@ namespace Owlboy.GameMovements.Movements
                 // update.
                 if (spawnTimer <= 0)
                 {
-                    spawnTimer = 120 + Randomize(120);
-                    int spawnX = self.X + Randomize(self.Width);
-                    int spawnY = self.Y + Randomize(self.Height);
+                    spawnTimer = 120 + Utility.Randomize(120);
+                    int spawnX = self.X + Utility.Randomize(self.Width);
+                    int spawnY = self.Y + Utility.Randomize(self.Height);
                     if (self.IsFlipped)
                     {
                         // When flipped, the spawn area is mirrored to the left of X.
-                        spawnX = self.X - Randomize(self.Width);
+                        spawnX = self.X - Utility.Randomize(self.Width);
                     }
 
                     var option = leafPool.PlaceParticle(spawnX, spawnY, layer);

@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.Movements
 			{
 				cycleManager.SetLoadGlobalTime(false);
 				cycleManager.SetTime(600, true);
-				cycleManager.SetActive(active: false);
+				cycleManager.SetActive(false);
 			}
 			// At progress 9 or 10 a reddish fixed evening replaces the normal cycle, unless
 			// EnterTroposAfterAdvent equals 2. The night rule only covers progress up to 7, so the

@@ -206,8 +206,8 @@ namespace Owlboy.GameMovements.Movements
             float fadeSneak = Tween.ByFunction(-96.0f, 0f, this.sneakFactor, Tween.LinearTween);
             // Volume is applied only while a cue plays, so after PauseMusic the factors keep
             // changing but are not heard.
-            if (this.musicMain.IsPlaying()) this.musicMain.SetVolumeRaw(fadeMain);
-            if (this.musicSneak.IsPlaying()) this.musicSneak.SetVolumeRaw(fadeSneak);
+            if (this.musicMain.IsPlaying()) this.musicMain.SetVolume(fadeMain);
+            if (this.musicSneak.IsPlaying()) this.musicSneak.SetVolume(fadeSneak);
             base.Update(parent);
         }
 

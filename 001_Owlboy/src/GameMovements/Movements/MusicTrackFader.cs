@@ -37,11 +37,11 @@ namespace Owlboy.GameMovements.Movements
 
             if (isInside)
             {
-                m.SetCurrentTrackVolume(AudioManager.MaxVolume);
+                m.SetCurrentTrackVolume(AudioManager.MaxVolume, true);
             }
             else
             {
-                m.SetCurrentTrackVolume(-96f);
+                m.SetCurrentTrackVolume(-96f, true);
             }
 
             base.LoadAdditionalContent();

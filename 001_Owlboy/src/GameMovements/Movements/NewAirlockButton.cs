@@ -2,6 +2,7 @@ using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Owlboy.GameMovements.Movements
 {
@@ -77,7 +78,7 @@ namespace Owlboy.GameMovements.Movements
 
         IEnumerable<Sprite> Activators()
         {
-            return level.gunnerList.With(level.hero);
+            return level.gunnerList.Append(level.hero);
         }
     }
 }

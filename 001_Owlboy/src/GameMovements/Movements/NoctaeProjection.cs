@@ -16,8 +16,8 @@ namespace Owlboy.GameMovements.Movements
 			MoveHelper.SafeSetOriginBottom(self);
 			self.AddTextures(level, "Levels\\Misc\\_Logs\\", "noctaeFlicker_57x91_strip20");
 			self.CreateCustomTimingAnimations(level, 2);
-			self.DefineAnimation(10, 0, 0, 0.06f, "show");
-			self.DefineAnimation(20, 0, 0, 0.06f, "glitch");
+			self.DefineAnimation(10, 0, 0, 0.06f, animName: "show");
+			self.DefineAnimation(20, 0, 0, 0.06f, animName: "glitch");
 			baseAlpha = 0;
 			// Frames 1 and 4 of the glitch are held for 0.3 seconds.
 			self.SetCustomFrameDelay(1, 1, 0.3f);

@@ -161,8 +161,8 @@ namespace Owlboy.GameMovements.Movements
                 this.windCue.Play();
             }
 
-            this.windCue.SetVolume(Tween.Lerp(-96, AudioManager.MaxVolume, this.windAmountRatio));
-            int wind = (int)Tween.Lerp(0, 5, this.windAmountRatio);
+            this.windCue.SetVolume(Geometry.Lerp(-96, AudioManager.MaxVolume, this.windAmountRatio));
+            int wind = (int)Geometry.Lerp(0, 5, this.windAmountRatio);
             if (wind > 0 && this.level.ticks % 3 == 0)
             {
                 this.level.cam.SetWildShake(wind, 0.2f, 3);

@@ -1,3 +1,4 @@
+using GamedevUtility;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.EnvironmentMovements;
 using Owlboy.ScreenManagement.Animators;
@@ -129,7 +130,7 @@ namespace Owlboy.GameMovements.Movements
                             sndPoison.Play();
                             // Volume is set after Play, so it applies to the cue that has just
                             // started.
-                            sndPoison.SetVolumeRaw(-32);
+                            sndPoison.SetVolume(-32);
                         }
                     }
                 }

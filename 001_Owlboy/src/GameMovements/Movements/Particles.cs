@@ -991,7 +991,7 @@ namespace Owlboy.GameMovements.Movements
                 {
                     if (arriveEvent != null && level.gameEvents.isEmpty())
                     {
-                        level.availableEvents[arriveEvent].AddNextEvent();
+                        level.availableEvents[arriveEvent].AddNextEvent(null, null);
                         visitedShop = true;
                     }
                 }
@@ -999,7 +999,7 @@ namespace Owlboy.GameMovements.Movements
                 {
                     if (visitedShop && leaveEvent != null && level.gameEvents.isEmpty())
                     {
-                        level.availableEvents[leaveEvent].AddNextEvent();
+                        level.availableEvents[leaveEvent].AddNextEvent(null, null);
                     }
                 }
                 //Move to shop
@@ -1039,11 +1039,11 @@ namespace Owlboy.GameMovements.Movements
             }
             if (wasRefilled)
             {
-                level.availableEvents[GotoBuccanaryRefilledEvent].AddNextEvent();
+                level.availableEvents[GotoBuccanaryRefilledEvent].AddNextEvent(null, null);
             }
             else
             {
-                level.availableEvents[GotoBuccanaryEvent].AddNextEvent();
+                level.availableEvents[GotoBuccanaryEvent].AddNextEvent(null, null);
             }
         }
     }

@@ -17,10 +17,10 @@ namespace Owlboy.GameMovements.Movements
 			eventName = args[0];
 
 			self.CreateAnimations(level, 4);
-			self.DefineAnimation(6, 0, 0, 0.12f, "open");
-			self.DefineAnimation(3, 0, 0, 0.12f, "close");
-			self.DefineAnimation(1, 0, 0, 0.12f, "noBook");
-			self.DefineAnimation(2, 0, 0, 0.12f, "bookLanded");
+			self.DefineAnimation(6, 0, 0, 0.12f, animName: "open");
+			self.DefineAnimation(3, 0, 0, 0.12f, animName: "close");
+			self.DefineAnimation(1, 0, 0, 0.12f, animName: "noBook");
+			self.DefineAnimation(2, 0, 0, 0.12f, animName: "bookLanded");
 			
 			Tooltip = "read";
 			IsInteractable = true;

@@ -186,7 +186,7 @@ namespace Owlboy.GameMovements.Movements
                     if (!waterfall.self.ShouldDelete() && waterfall.Overlaps(self.collisionRect))
                     {   
                         AudioManager.PlaySound("PlugSplash", "splashShort");
-                        level.effects.CreateSmallExplosion(self.Pos, self.Layer.NonNull());
+                        level.effects.CreateSmallExplosion(self.Pos, self.Layer);
                         // Clears gravity force and velocity so the plug does not keep falling from
                         // its start position.
                         grav.force = 0;

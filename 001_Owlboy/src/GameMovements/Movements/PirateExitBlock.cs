@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.Movements
             this.spriteLayer = layer;
 
             /* Init blackDarkness sprite */
-            blackDarkness = new TextureSprite("levels//level1//dungeon_cloud_center", 64, 64);
+            blackDarkness = new TextureSprite(spriteHandler, "levels//level1//dungeon_cloud_center", 64, 64);
             blackDarkness.X = 8486;
             blackDarkness.Y = 1731;
             blackDarkness.SetScale(3);
@@ -46,11 +46,11 @@ namespace Owlboy.GameMovements.Movements
                 {
                     // Checked every update while active; the flag alone triggers it, whatever its
                     // value.
-                    if (MainGameFrame.CurrentPlayerInfo.gameFlags.ContainsKey("pirate_open_exit"))
+                    if (level.CurrentPlayerInfo.gameFlags.ContainsKey("pirate_open_exit"))
                     {
 
                         //spawn explosion
-                        TextureSprite sprExplode = new TextureSprite("steambomb-explode", 130, 114);
+                        TextureSprite sprExplode = new TextureSprite(_spriteHandler, "steambomb-explode", 130, 114);
                         sprExplode.setOriginBottom();
                         sprExplode.SpriteRenderer.loadTexture();
 

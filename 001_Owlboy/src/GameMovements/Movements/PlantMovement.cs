@@ -1,7 +1,9 @@
+using GamedevUtility;
 using Microsoft.Xna.Framework.Input;
 using Owlboy.GameEvents;
 using Owlboy.GameMovements.EnemyMovements;
 using Owlboy.GameMovements.NPCMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using System;
 using System.Collections.Generic;

@@ -88,7 +88,7 @@ namespace Owlboy.GameMovements.Movements
             for(int i = 0; i < 5; i++)
             {
                 var pos = new Vector2(selfMidX + 8 - Utility.Randomize(16), selfMidY + 8 - Utility.Randomize(16));
-                level.effects.CreateSmallExplosion(pos, self.Layer.MustOverwrite());
+                level.effects.CreateSmallExplosion(pos, self.Layer);
             }
             self.Visible = false;
             // broken stops both checks, so Break runs once until Restart.

@@ -15,7 +15,7 @@ namespace Owlboy.GameMovements.Movements
 			this.eventName = args.UnnamedArgs.GetMaybe(0);
 
 			self.CreateAnimations(level, 1);
-			self.DefineAnimation(3, -1, 1, 0.07f, "on");
+			self.DefineAnimation(3, -1, 1, 0.07f, animName: "on");
 			self.Animator.AddNamedFreezeFrame("off", 0, 0);
 
 			// The collision box matches the drawn rectangle, moved so it is relative to the sprite

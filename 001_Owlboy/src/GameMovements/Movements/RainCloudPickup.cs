@@ -579,9 +579,9 @@ namespace Owlboy.GameMovements.Movements
                 maxRainHeight += PIXEL_INCREASE;
                 int pixelRainX = self.X;
                 int pixelRainY = self.CenterY + maxRainHeight;
-                if (level.col.IsObstacleOrPlatformTile(pixelRainX, pixelRainY, grav)) {
+                if (level.col.IsObstacleOrPlatformTile(pixelRainX, pixelRainY, grav, 0)) {
                     if (!IsPixelIgnored(pixelRainX, pixelRainY)) {
-                        while (level.col.IsObstacleOrPlatformTile(pixelRainX, self.CenterY + maxRainHeight, grav)) {
+                        while (level.col.IsObstacleOrPlatformTile(pixelRainX, self.CenterY + maxRainHeight, grav, 0)) {
                             maxRainHeight--;
                         }
                         break;

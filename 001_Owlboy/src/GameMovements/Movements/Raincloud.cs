@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.Movements {
 
             fillWatertimer = 0;
 
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             grav.ConvergeToZero = true;
             grav.ActiveOffScreen = false;
             self.AddAnimator(grav);
@@ -332,8 +332,8 @@ namespace Owlboy.GameMovements.Movements {
             // the rain length stays 320.
             while (maxRainHeight < (40 * 8)) {
                 maxRainHeight += 8;
-                if (level.col.IsObstacleOrPlatformTile(self.X, self.CenterY + maxRainHeight, grav) && !IsPixelIgnored(self.X, self.CenterY + maxRainHeight)) {
-                    while (level.col.IsObstacleOrPlatformTile(self.X, self.CenterY + maxRainHeight, grav)) {
+                if (level.col.IsObstacleOrPlatformTile(self.X, self.CenterY + maxRainHeight, grav, 0) && !IsPixelIgnored(self.X, self.CenterY + maxRainHeight)) {
+                    while (level.col.IsObstacleOrPlatformTile(self.X, self.CenterY + maxRainHeight, grav, 0)) {
                         maxRainHeight--;
                     }
                     break;

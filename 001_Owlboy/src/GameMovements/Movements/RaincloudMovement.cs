@@ -341,7 +341,7 @@ namespace Owlboy.GameMovements.Movements
                         // touching from below does not count.
                         if (hero.collisionRect.Intersects(parent.collisionRect) && hero.collisionRect.Bottom < parent.collisionRect.Bottom)
                         {
-                            if (hero.SpriteAnimators.Select(sa => sa as Gravity).AsParallel().Any(g => g != null && g.active && g.collision[(int)Utility.Direction.Bottom]))
+                            if (hero.SpriteAnimators.Select(sa => sa as Gravity).AsParallel().Any(g => g != null && g.active && g.collision[Gravity.DOWN]))
                             {
                                 heroOnCloud = true;
                             }
@@ -363,7 +363,7 @@ namespace Owlboy.GameMovements.Movements
                                                 // flag before it is read. Only the NPC's first
                                                 // active Gravity is ever consulted.
                                                 level.col.CheckBottom(npc, g);
-                                                if (g.collision[(int)Utility.Direction.Bottom])
+                                                if (g.collision[Gravity.DOWN])
                                                 {
                                                     heroOnCloud = true;
                                                     break;

@@ -237,7 +237,7 @@ namespace Owlboy.GameMovements.Movements
                             // next frame re-centres.
                             while ((int)current.X > parent.X)
                             {
-                                if (cloudGravity.collision[(int)Utility.Direction.Left])
+                                if (cloudGravity.collision[Gravity.LEFT])
                                 {
                                     current.X = parent.X;
                                     break;
@@ -256,7 +256,7 @@ namespace Owlboy.GameMovements.Movements
                             }
                             while ((int)current.X < parent.X)
                             {
-                                if (cloudGravity.collision[(int)Utility.Direction.Right])
+                                if (cloudGravity.collision[Gravity.RIGHT])
                                 {
                                     current.X = parent.X;
                                     break;
@@ -288,7 +288,7 @@ namespace Owlboy.GameMovements.Movements
                             // touching from below does not count.
                             if (hero.collisionRect.Intersects(parent.collisionRect) && hero.collisionRect.Bottom < parent.collisionRect.Bottom)
                             {
-                                if (hero.SpriteAnimators.Select(sa => sa as Gravity).AsParallel().Any(g => g != null && g.active && g.collision[(int)Utility.Direction.Bottom]))
+                                if (hero.SpriteAnimators.Select(sa => sa as Gravity).AsParallel().Any(g => g != null && g.active && g.collision[Gravity.DOWN]))
                                 {
                                     heroOnCloud = true;
                                 }
@@ -310,7 +310,7 @@ namespace Owlboy.GameMovements.Movements
                                                     // flag before it is read. Only the NPC's first
                                                     // active Gravity is consulted.
                                                     level.col.CheckBottom(npc, g);
-                                                    if (g.collision[(int)Utility.Direction.Bottom])
+                                                    if (g.collision[Gravity.DOWN])
                                                     {
                                                         heroOnCloud = true;
                                                         break;

@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.Movements
                         lightImg.angle = self.angle;
                         Owlboy.LightSystem.LightSources.FadeLight light
                             = new Owlboy.LightSystem.LightSources.FadeLight(level, lightImg, true,
-                                                                    sAlpha: 75, fadeAmount: 8);
+                                                                    75, 8);
                         light.SetFadeTimer(30);
                         lightImg.AddAnimator(light);
                         lightImg.UpdateOffscreen = true;

@@ -14,6 +14,15 @@ namespace Owlboy.GameMovements.Movements
     /// </summary>
     public class RelicMovement : SpriteAnimator
     {
+        enum RelicAnims
+        {
+            Idle,
+            Strike1,
+            Strike2,
+            Strike3,
+            Explode
+        }
+
         TextureSpriteAnimator anims;
         MechanicMovement geddyMovement;
         bool hammered;

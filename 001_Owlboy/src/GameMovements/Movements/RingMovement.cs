@@ -23,6 +23,14 @@ namespace Owlboy.GameMovements.Movements
     public class RingMovement  : SpriteAnimator, ICoinSpawner, ISpriteWatcher
     {
         /// <summary>
+        /// Coin values as CoinMaker counts them: copper is worth 1.
+        /// </summary>
+        static class CoinType
+        {
+            public const int Copper = 1;
+        }
+
+        /// <summary>
         /// Shared across all rings: the set and index of the ring most recently passed, so the same
         /// ring cannot fire twice in a row while it stays selected.
         /// </summary>

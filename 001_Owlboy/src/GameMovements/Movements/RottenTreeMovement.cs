@@ -89,7 +89,7 @@ namespace Owlboy.GameMovements.Movements
                     }
                     else
                     {
-                        SetShakeAmount(3);
+                        SetShakeAmount(3, 0);
                         AudioManager.PlaySound("RottenTreeHit", "sndHit");
                         CreateHitSteamEffect(self.CenterX, self.CenterY, 0, 180, 2, 8);
                     }

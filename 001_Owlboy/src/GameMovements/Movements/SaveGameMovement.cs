@@ -89,14 +89,14 @@ namespace Owlboy.GameMovements.Movements
             XmlSerializer xmlSerialier = new XmlSerializer(typeof(SavedGames.SaveGameStructure));
 
             // Save Main Player's Info
-            xmlSerialier.Serialize(stream, MainGameFrame.CurrentPlayerInfo);
+            xmlSerialier.Serialize(stream, level.CurrentPlayerInfo);
             // The last checkpoint is set to a clone of what was written, so later changes to the
             // live player info do not alter it.
-            MainGameFrame.LastCheckPointSave = SavedGames.SaveGameStructure.CloneStructure(MainGameFrame.CurrentPlayerInfo);
+            GameInfo.LastCheckPointSave = SavedGames.SaveGameStructure.CloneStructure(level.CurrentPlayerInfo);
 
-            if (MainGameFrame.checkmov != null)
+            if (GameInfo.checkmov != null)
             {
-                MainGameFrame.checkmov.Deactivate();
+                GameInfo.checkmov.Deactivate();
             }
         }
 

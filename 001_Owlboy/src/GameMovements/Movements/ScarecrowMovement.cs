@@ -13,7 +13,7 @@ namespace Owlboy.GameMovements.Movements
 {
     /// <summary>
     /// Straw dummy enemy: ordinary hits cost hit points and finally burst it into eight parts,
-    /// while a hit from the bullet whose self is qh spins it and knocks the hero back instead.
+    /// while a hit from the bullet whose self is hero spins it and knocks the hero back instead.
     /// </summary>
     public class ScarecrowMovement : BaseEnemyMovement
     {
@@ -41,9 +41,9 @@ namespace Owlboy.GameMovements.Movements
 
         public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
-            // Shots owned by qh never cost hit points; they only trigger the spin and knockback
+            // Shots owned by hero never cost hit points; they only trigger the spin and knockback
             // below.
-            if (bullet.self != this.qh)
+            if (bullet.self != this.hero)
             {
                 this.hp -= damage;
                 this.anims.setAnimation(2, true, 0);
@@ -92,11 +92,11 @@ namespace Owlboy.GameMovements.Movements
                     Vector2 vel = new Vector2(6f, -3f);
                     // The knockback always pushes away from the dummy: six pixels per tick
                     // sideways and three upward.
-                    if (this.qh.X < this.self.X)
+                    if (this.hero.X < this.self.X)
                     {
                         vel.X = -vel.X;
                     }
-                    this.qi.StunHeroWithVelocity(vel);
+                    this.heroMovement.StunHeroWithVelocity(vel);
                 }
             }
             // The base handler runs for both kinds of hit, including the fatal one.

@@ -126,7 +126,7 @@ namespace Owlboy.GameMovements.Movements
 			self.setOriginBottom();
 			self.SetOriginX(42);
 
-			gravity = MovementCreator.CreateGravityMovement(level, self);
+			gravity = MovementCreator.CreateGravityMovement(self, level);
 			self.AddAnimator(gravity);
 			self.canTalk = false;
 
@@ -373,7 +373,7 @@ namespace Owlboy.GameMovements.Movements
 						// The hop follows the hero's aim angle out to 40 pixels and back. The X is
 						// mirrored when the hero faces left.
 						float dest = Tween.ByFunction(start, end, ratio, Tween.Hop);
-						Point rot = dest.ToPoint(throwAngle);
+						Point rot = Geometry.ToPoint(dest, throwAngle);
 
 						int result = (level.hero.IsFlipped ? -rot.X : rot.X);
 						CarryOffsetX = baseOffset.X + result;

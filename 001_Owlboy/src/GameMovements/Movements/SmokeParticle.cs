@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.Movements
 			animator = new LightweightAnimator(level, self, 10, 0.09f, false, true);
             self.AddAnimator(animator);
             self.SetCollisionDefinition(-11, -11, 22, 22);
-            spray = new SpriteSprayEffect(level, "wispySmoke_52x58_strip10", 52, 58) { MaxFrames = 10, Amount = 3f, AngleOffset = 90f, Friction = 0.02f, MinSpeed = 1f, Scale = 0.5f, Alpha = 1 };
+            spray = new SpriteSprayEffect(level, "wispySmoke_52x58_strip10", 52, 58) { MaxFrames = 10, Amount = 3, AngleOffset = 90f, Friction = 0.02f, MinSpeed = 1f, Scale = 0.5f, Alpha = 1 };
             particleMove = new ParticleMovement(level, self) { active = true, gravity = 0 };
             self.AddAnimator(particleMove);
             self.AddAnimator(new DeleteOffScreen(level, self));
@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.Movements
             // A new creator is built on every call; nothing is cached here, whatever the name
             // says.
             SmokeParticleCreator creator = new SmokeParticleCreator(level);
-            creator = (SmokeParticleCreator)Init(creator, "wispySmoke_52x58_strip10", 52, 58);
+            creator = (SmokeParticleCreator)Init(creator, "wispySmoke_52x58_strip10", 52, 58, 20);
             return creator;
         }
         protected override SmokeParticle PremakeParticle()

@@ -231,7 +231,7 @@ namespace Owlboy.GameMovements.Movements
                 spr.setOriginMiddle();
                 spr.SetCollisionDefinition(-5, -5, 10, 10);
                 spr.AddAnimator(new FadeOutAndDestroy(level, spr, 0.02f, 60));
-                Vector2 force = Geometry.ToVector(4 + Utility.Randomize(5f), Utility.Randomize(Geometry.PI * 2));
+                Vector2 force = Geometry.ToVector(4 + Utility.Randomize(5f), Utility.Randomize(MathHelper.Pi * 2));
                 var movement = new ParticleMovement(level, spr, true, force.X, force.Y, Utility.Randomize(0.5f));
                 movement.bounceFromGround = true;
                 movement.grav.active = true;

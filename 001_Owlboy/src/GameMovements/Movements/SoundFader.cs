@@ -152,7 +152,7 @@ namespace Owlboy.GameMovements.Movements
                         if ((volume - lastVolume).Abs() > 0.05f)
                         {
                             lastVolume = volume;
-                            sound.SetVolumeRaw(volume);
+                            sound.SetVolume(volume);
                         }
 
                         if (fadeArea.fadePitch)

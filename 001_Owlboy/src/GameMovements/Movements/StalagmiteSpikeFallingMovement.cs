@@ -72,7 +72,7 @@ namespace Owlboy.GameMovements.Movements
                     {
                         // 10000 damage is meant to kill the hero outright whatever their health.
                         if (level.hero.collisionRect.Intersects(parent.collisionRect))
-                            level.heroMove.HurtPlayer(10000);
+                            level.heroMove.HurtPlayer(10000, true);
                         level.col.CheckBottom(parent, gravity);
                         // collision[3] is read as the ground contact flag filled in by CheckBottom
                         // just above.

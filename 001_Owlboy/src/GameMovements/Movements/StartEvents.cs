@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.Movements
                     // A null entry ends the run as an empty queue would: the sprite is destroyed
                     // and later events never run.
                     if (events.Count > 0 && (currentEvent = events.Dequeue()) != null)
-                        currentEvent.AddNextEvent();
+                        currentEvent.AddNextEvent(null, null);
                     else
                         parent.destroy();
                 }

@@ -258,7 +258,7 @@ namespace Owlboy.GameMovements.Movements
                         }
                     }
                     // The hero is pinned 23 pixels below the lever's collision center every tick.
-                    level.hero.SetPosition(manager.self.collisionRect.Center.WithOffset(0, 23));
+                    level.hero.SetPosition(manager.self.collisionRect.Center.AsVector2().WithOffset(0, 23));
 
                     
                     var a = manager.self.Animator;

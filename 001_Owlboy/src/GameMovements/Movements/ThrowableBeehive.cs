@@ -26,7 +26,7 @@ namespace Owlboy.GameMovements.Movements
 
         public ThrowableBeehive(Level level, TextureSprite self, TorqueBeeFarmer throwerMove) : base(level, self)
         {
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             // The Gravity animator is attached but kept inactive, so that Update alone moves the
             // hive and the two do not stack.
             grav.active = false;
@@ -93,7 +93,7 @@ namespace Owlboy.GameMovements.Movements
                     var beeMompott = new EnemyBeeFollower(level, beeTexture);
                     beeMompott.SetTarget(level.hero);
 
-                    beeMompott.SetVelocity(speed: 8, direction: angle);
+                    beeMompott.SetVelocity(8, angle);
 
                     beeTexture.SpriteAnimators.Add(beeMompott);
                     beeTexture.spriteID = "BeeThrown" + GameInfo.UniqueSpriteId;

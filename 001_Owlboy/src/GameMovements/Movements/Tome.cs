@@ -12,8 +12,8 @@ namespace Owlboy.GameMovements.Movements
 		public Tome(Level level, TextureSprite self) : base(level, self)
 		{
 			self.CreateCustomTimingAnimations(level, 2);
-			self.DefineAnimation(5, 0, 0, 0.06f, "close");
-			self.DefineAnimation(8, -1, 0, 0.06f, "float");
+			self.DefineAnimation(5, 0, 0, 0.06f, animName: "close");
+			self.DefineAnimation(8, -1, 0, 0.06f, animName: "float");
 			// Frames 0 and 4 of the float loop are held for twice as long.
 			self.SetCustomFrameDelay(1, 0, 0.12f);
 			self.SetCustomFrameDelay(1, 4, 0.12f);

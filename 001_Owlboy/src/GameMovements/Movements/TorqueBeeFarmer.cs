@@ -70,7 +70,7 @@ namespace Owlboy.GameMovements.Movements
             actionDelay = 180;
 
             self.SetCollisionDefinition(new Rectangle(-25, -50, 50, 43));
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             self.AddAnimator(gravity);
             self.TexRenderer.shader = new FullColorShader(_spriteHandler, "solidColor", Color.White);
             self.TexRenderer.shader.LoadEffect();
@@ -149,11 +149,11 @@ namespace Owlboy.GameMovements.Movements
                         self.Animator.setAnimation("hurt");
                         AudioManager.PlaySound("TorqueBeeFarmerDeath", "sndEnemyDeath");
 
-                        SetShakeAmount(6f);
+                        SetShakeAmount(6f, 0);
                         CreateWhiteCircleEffect(self.X, self.CenterY);
                         // bullet is dereferenced here and in the armour branch, so a null bullet
                         // must not reach these paths.
-                        CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 5);
+                        CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 5, 0);
 
                         var shader = self.SpriteRenderer.shader as FullColorShader;
                         shader.SetColor(Color.Red);
@@ -173,8 +173,8 @@ namespace Owlboy.GameMovements.Movements
                     else
                     {
                         AudioManager.PlaySound("TorqueBeeFarmerHit", "sndHit");
-                        SetShakeAmount(3f);
-                        CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 2);
+                        SetShakeAmount(3f, 0);
+                        CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 2, 0);
                     }
                 }
             }
@@ -184,8 +184,8 @@ namespace Owlboy.GameMovements.Movements
                 LoseArmor();
                 bulletCollision = BulletCollisionType.Destroy;
                 flashingDelay = 7;
-                SetShakeAmount(6f);
-                CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 2);
+                SetShakeAmount(6f, 0);
+                CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180, 2, 0);
 
                 self.Animator.setAnimation("hurt");
                 status = Status.Hurt;
@@ -240,9 +240,9 @@ namespace Owlboy.GameMovements.Movements
                         self.Animator.setAnimation("hurt");
                         AudioManager.PlaySound("TorqueBeeFarmerDeath", "sndEnemyDeath");
 
-                        SetShakeAmount(6f);
+                        SetShakeAmount(6f, 0);
                         CreateWhiteCircleEffect(self.X, self.CenterY);
-                        CreateHitSteamEffect(self.X, self.CenterY, Geometry.Rad(Utility.Randomize(360)), 0, 5);
+                        CreateHitSteamEffect(self.X, self.CenterY, Geometry.Rad(Utility.Randomize(360)), 0, 5, 0);
 
                         var shader = self.SpriteRenderer.shader as FullColorShader;
                         shader.SetColor(Color.Red);
@@ -260,8 +260,8 @@ namespace Owlboy.GameMovements.Movements
                     else
                     {
                         AudioManager.PlaySound("TorqueBeeFarmerHit", "sndHit");
-                        SetShakeAmount(3f);
-                        CreateHitSteamEffect(self.X, self.CenterY, Geometry.Rad(Utility.Randomize(360)), 0, 5);
+                        SetShakeAmount(3f, 0);
+                        CreateHitSteamEffect(self.X, self.CenterY, Geometry.Rad(Utility.Randomize(360)), 0, 5, 0);
                     }
                     return true;
 
@@ -275,8 +275,8 @@ namespace Owlboy.GameMovements.Movements
                         LoseArmor();
                         bulletCollision = BulletCollisionType.Destroy;
                         flashingDelay = 7;
-                        SetShakeAmount(6f);
-                        CreateHitSteamEffect(self.X, self.CenterY, 0, 180, 2);
+                        SetShakeAmount(6f, 0);
+                        CreateHitSteamEffect(self.X, self.CenterY, 0, 180, 2, 0);
 
                         self.Animator.setAnimation("hurt");
                         status = Status.Hurt;
@@ -318,8 +318,8 @@ namespace Owlboy.GameMovements.Movements
                         LoseArmor();
                         bulletCollision = BulletCollisionType.Destroy;
                         flashingDelay = 7;
-                        SetShakeAmount(6f);
-                        CreateHitSteamEffect(self.X, self.CenterY, 0, 180, 2);
+                        SetShakeAmount(6f, 0);
+                        CreateHitSteamEffect(self.X, self.CenterY, 0, 180, 2, 0);
 
                         self.Animator.setAnimation("hurt");
                         status = Status.Hurt;
@@ -564,8 +564,8 @@ namespace Owlboy.GameMovements.Movements
                                 actionDelay = 90 + Utility.Randomize(30);
                                 AudioManager.PlaySound("TorqueBeeFarmerGnatAttack", "sndHit");
 
-                                SetShakeAmount(3f);
-                                CreateHitSteamEffect(self.CenterX, self.CenterY, 0, 360, 3);
+                                SetShakeAmount(3f, 0);
+                                CreateHitSteamEffect(self.CenterX, self.CenterY, 0, 360, 3, 0);
                             }
                         }
                     }

@@ -125,7 +125,7 @@ namespace Owlboy.GameMovements.Movements {
 					Launch(angle, 0.5f);
 					anims.setAnimation(0, true);
 					level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0, 180, 3, 8, self.Layer, 99999);
-					shakeMove.SetShakeAmount(3);
+					shakeMove.SetShakeAmount(3, 0);
 					AudioManager.PlaySound("ShieldSpun", "sndHit");
 				}
 			} else if (IsPickedUp) {

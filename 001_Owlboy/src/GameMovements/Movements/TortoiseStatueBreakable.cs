@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.Movements {
 				if (bullet.bulletType == BulletType.HeroSpinAttack || isProjectile) {
 					DamageStatue();
 				} else {
-					SetShakeAmount(1 + Utility.Randomize(1));
+					SetShakeAmount(1 + Utility.Randomize(1), 0);
 					AudioManager.PlaySound("TortoiseStatueBreakableRicochet", "ricochet");
 					bulletCollision = BulletCollisionType.Reflect;
 				}
@@ -125,7 +125,7 @@ namespace Owlboy.GameMovements.Movements {
 					self.destroy();
 
 				} else {
-					SetShakeAmount(3);
+					SetShakeAmount(3, 0);
 					AudioManager.PlaySound("TortoiseStatueBreakableHit", "sndHit");
 					CreateHitSteamEffect(self.CenterX, self.CenterY, 0, Utility.Randomize(360f), 3, 8 + Utility.Randomize(8));
 					flashDelay = 12;

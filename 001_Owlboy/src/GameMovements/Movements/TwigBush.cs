@@ -15,7 +15,7 @@ public class TwigBush : BushBase
 	public TwigBush(Level level, TextureSprite self)
 		: base(level, self)
 	{
-		self.CreateAnimations(level, 1, initAnim: true);
+		self.CreateAnimations(level, 1, active: true);
 		self.DefineAnimation(16, -1, 0, 0.12f, -1, "");
 		self.zOrder = 100000;
 	}
@@ -44,7 +44,7 @@ public class TwigBush : BushBase
 		self.Animator.setAnimationSpeed(0, 0.06f);
 		self.Animator.setAnimLoops(0, 0);
 		self.Animator.setAnimation(0);
-		shakeMove.SetShakeAmount(shakeAmount, 0f, override_: true);
+		shakeMove.SetShakeAmount(shakeAmount, 0f, true);
 		// Shakes of 2 or less only wobble; larger ones also spawn leaf particles.
 		if (shakeAmount <= 2)
 		{

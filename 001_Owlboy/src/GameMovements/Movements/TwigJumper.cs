@@ -49,7 +49,7 @@ public class TwigJumper : SpriteAnimator, IShootable
 		grav.MaxPull = (grav.PullDelay = 0.5f);
 		grav.AddTo(self);
 		self.AddTextures(level, "Characters\\TwigShadow\\", "jumpStart_strip2", "jumpUp_strip2", "jumpDown_strip3", "land_strip4");
-		self.CreateAnimations(level, 5, initAnim: true);
+		self.CreateAnimations(level, 5, active: true);
 		self.DefineAnimation(1, -1, 0, 0.12f, -1, "idle");
 		self.DefineAnimation(2, 0, 0, 0.08f, -1, "jumpStart");
 		self.DefineAnimation(2, -1, 0, 0.12f, -1, "jumpUp");
@@ -162,7 +162,7 @@ public class TwigJumper : SpriteAnimator, IShootable
 				currentJumpIndex++;
 			}
 			AudioManager.PlaySound("TwigJumperHit", "sndHit");
-			shakeMove.SetShakeAmount(3f, 0f, override_: true);
+			shakeMove.SetShakeAmount(3f, 0f, true);
 			flashDelay = 7;
 		}
 	}

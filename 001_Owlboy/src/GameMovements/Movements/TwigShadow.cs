@@ -62,7 +62,7 @@ public class TwigShadow : SpriteAnimator
 		// skipped.
 		alreadyJumped = (level.Flags.ContainsKey("Vellie/webScene") && level.Flags["Vellie/webScene"] == 1);
 		self.AddTextures(level, "Characters\\TwigShadow\\", "jumpStart_strip2", "jumpUp_strip2", "jumpDown_strip3", "land_strip2");
-		self.CreateAnimations(level, 5, initAnim: true);
+		self.CreateAnimations(level, 5, active: true);
 		self.DefineAnimation(1, -1, 0, 0.12f, -1, "idle");
 		self.DefineAnimation(2, 0, 0, 0.08f, -1, "jumpStart");
 		self.DefineAnimation(2, -1, 0, 0.12f, -1, "jumpUp");
@@ -238,7 +238,7 @@ public class TwigShadow : SpriteAnimator
 			Vector2 startPos = jumpNodes[num];
 			Vector2 nextNode = jumpNodes[num + 1];
 			float progress = currentNode - (float)num;
-			pos = Tween.ByFunction(startPos, nextNode, progress);
+			pos = Tween.ByFunction(startPos, nextNode, progress, Tween.LinearTween);
 			self.SetPosition(pos);
 			return;
 		}
@@ -394,13 +394,13 @@ public class TwigShadow : SpriteAnimator
 			if (jumpFactor <= 0.5f)
 			{
 				jumpFactor += upFactor;
-				pos.X = Tween.ByFunction(origJumpPos.X, func_peak.X, jumpFactor * 2f);
+				pos.X = Tween.ByFunction(origJumpPos.X, func_peak.X, jumpFactor * 2f, Tween.LinearTween);
 				pos.Y = Tween.ByFunction(origJumpPos.Y, func_peak.Y, jumpFactor * 2f, Tween.EaseOutSine);
 			}
 			else
 			{
 				jumpFactor += downFactor;
-				pos.X = Tween.ByFunction(func_peak.X, targetJumpPos.X, jumpFactor * 2f - 1f);
+				pos.X = Tween.ByFunction(func_peak.X, targetJumpPos.X, jumpFactor * 2f - 1f, Tween.LinearTween);
 				pos.Y = Tween.ByFunction(func_peak.Y, targetJumpPos.Y, jumpFactor * 2f - 1f, Tween.EaseInSine);
 				if (self.Animator.AnimationPlaying == "jumpUp")
 				{

@@ -182,7 +182,7 @@ namespace Owlboy.GameMovements.Movements {
 
             // During cutscenes or a non-following camera the bar shrinks away ten times faster
             // than it grows back.
-            if(level.CutsceneIsPlaying || DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowHero){
+            if(level.CutsceneIsPlaying || DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus){
                 retractFactor = Utility.StepTowards(retractFactor, 0.1f, 0f);
                 if(retractFactor > 0f){
                     foreach (TextureSprite bar in barDividers) {

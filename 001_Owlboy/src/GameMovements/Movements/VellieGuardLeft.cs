@@ -11,7 +11,7 @@ public class VellieGuardLeft : SpriteAnimator
 		: base(level, self)
 	{
 		self.AddTextures(level, "Characters\\VellieGuards\\", "leftTalk_strip10");
-		self.CreateAnimations(level, 2, initAnim: true);
+		self.CreateAnimations(level, 2, active: true);
 		self.DefineAnimation(1, -1, 0, 0.12f, -1, "idle");
 		self.DefineAnimation(10, -1, 0, 0.12f, -1, "talk");
 		self.Animator.active = true;

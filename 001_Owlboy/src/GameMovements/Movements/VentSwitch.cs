@@ -29,7 +29,7 @@ public class VentSwitch : SpriteAnimator
 		: base(level, self)
 	{
 		self.SetCollisionDefinition(-20, -20, 40, 20);
-		self.CreateAnimations(level, 2, initAnim: true);
+		self.CreateAnimations(level, 2, active: true);
 		self.DefineAnimation(1, -1, 0, 0.15f, -1, "");
 		self.DefineAnimation(2, -1, 1, 0.15f, -1, "");
 		if (args != null && args.Length != 0)

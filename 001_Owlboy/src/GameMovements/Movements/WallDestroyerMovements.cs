@@ -902,7 +902,7 @@ namespace Owlboy.GameMovements.Movements
 			blendShader = new Shaders.BlendColorShader(_spriteHandler, Color.White, 0f);
 			self.Shader = blendShader;
 			self.TexRenderer.SetUseEffect(true);
-			grav = MovementCreator.CreateGravityMovement(level, self);
+			grav = MovementCreator.CreateGravityMovement(self, level);
 		}
 
 		public void SetVelocity(float speed, float angle)

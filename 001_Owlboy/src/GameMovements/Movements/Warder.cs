@@ -195,7 +195,7 @@ public class Warder : BaseWard
 				AudioManager.PlaySound("WarderTwigWebBullet2", "hitWall1");
 				SetShakeAmount(3f, 3f, true);
 				CreateHitSteamEffect(self.CenterX, self.CenterY, 0.0f, 180f, 3, 8);
-				level.effects.CreateHitLines(self.CenterX, self.CenterY);
+				level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
 				}
 
 			if (action == "heroRoll")

@@ -85,7 +85,7 @@ namespace Owlboy.GameMovements.Movements
         {
             // Each splash is one 100x94 frame of the sheet. loadTexture is called at once so the
             // sprite can be drawn as soon as it is added.
-            TextureSprite sprite = new TextureSprite("levels//level2//smallplatformwatersplash",
+            TextureSprite sprite = new TextureSprite(spriteHandler, "levels//level2//smallplatformwatersplash",
                     100, 94);
             sprite.SpriteRenderer.loadTexture();
             sprite.X = x;
@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.Movements
             anim.Loop = true;
             // Keeps each splash one step behind the hero's zOrder at the time it is made, so the
             // hero draws in front.
-            sprite.SpriteAnimators.Add(new DepthMovement(spriteHandler, MainGameFrame.heroSprite.zOrder - 1));
+            sprite.SpriteAnimators.Add(new DepthMovement(spriteHandler, level.hero.zOrder - 1));
             sprite.SpriteAnimators.Add(anim);
         }
     }

@@ -21,7 +21,7 @@ namespace Owlboy.GameMovements.Movements
         {
             self.SetNewTexture("Levels\\DungeonPirate\\WebHandle\\", 31, 25, "spr_WebHandle_31x25", "sprShine_strip6", "sprWebbed");
             self.LoadTexture();
-            self.CreateAnimations(level);
+            self.CreateAnimations(level, 3);
             // Animation 0 is idle, 1 is the six-frame shine, 2 is the webbed look.
             self.DefineAnimation(1, -1, 0, 0.12f, -1);
             self.DefineAnimation(6, 0, 0, 0.12f, 0);

@@ -115,10 +115,10 @@ namespace Owlboy.GameMovements.Movements
                 {
                     var self = webbedObjectMovement.self;
                     webbedObjectMovement.health = 0;
-                    webbedObjectMovement.SetShakeAmount(2 + Utility.Randomize(3));
+                    webbedObjectMovement.SetShakeAmount(2 + Utility.Randomize(3), 0);
                     webbedObjectMovement.flashDelay = 7;
                     AudioManager.PlaySound("WebbedObjectManagerDestroy", "sndEnemyDeath");
-                    webbedObjectMovement.CreateHitSteamEffect(self.X, self.Y - 16, Utility.ToRadians(Utility.Randomize(360)), 0f);
+                    webbedObjectMovement.CreateHitSteamEffect(self.X, self.Y - 16, Utility.ToRadians(Utility.Randomize(360)), 0f, 1, 0);
                     // Destroy events fire only if their flag has not been recorded yet.
                     if (webbedObjectMovement.EventOnDestroy != null &&
                         !level.CurrentPlayerInfo.gameFlags.ContainsKey(webbedObjectMovement.EventOnDestroy))
@@ -138,7 +138,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 foreach (var webbedObjectMovement in connectedWebbedObjects)
                 {
-                    webbedObjectMovement.SetShakeAmount(1 + Utility.Randomize(1));
+                    webbedObjectMovement.SetShakeAmount(1 + Utility.Randomize(1), 0);
                     webbedObjectMovement.tintTimer = 7;
                     webbedObjectMovement.self.Tint = new Color(173, 230, 255);
                 }

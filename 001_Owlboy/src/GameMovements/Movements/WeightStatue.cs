@@ -53,9 +53,9 @@ namespace Owlboy.GameMovements.Movements
             this.flashEffect = new FullColorShader(this._spriteHandler);
             this.flashEffect.LoadEffect();
 
-            this.qj = new ReflectShader(this._spriteHandler, self, 0.05f, 0.05f);
+            this.reflectShader = new ReflectShader(this._spriteHandler, self, 0.05f, 0.05f);
             // Assumes Ticks has a value; Value throws if it is null.
-            qj.Ticks = qj.Ticks.Value - 4;
+            reflectShader.Ticks = reflectShader.Ticks.Value - 4;
 
             ScareGeddy = false;
             copperCoins = NumCopper;
@@ -144,8 +144,8 @@ namespace Owlboy.GameMovements.Movements
                     // Geddy bullets bounce off and only shake the statue.
                     if (bulletType == BulletType.GeddyBullet)
                     {
-                        qj.Offset = 0.05f;
-                        this.reflectDelay = qj.Ticks.Value;
+                        reflectShader.Offset = 0.05f;
+                        this.reflectDelay = reflectShader.Ticks.Value;
 
                         bulletCollision = BulletCollisionType.Reflect;
                         SetShakeAmount(3f, 0f, true);

@@ -28,7 +28,7 @@ namespace Owlboy.GameMovements.Movements
             // relative to the sprite's position. The trigger box is grown 10 pixels on each side
             // so shocks land slightly outside the solid part.
             Rectangle origCollision = new Rectangle(0, 0, 160, 20);
-            origCollision = origCollision.RotateRectangle(self.origin, self.angle);
+            origCollision = Geometry.RotateRectangle(origCollision, self.origin, self.angle);
             origCollision.Offset(self.X - (int)self.origin.X, self.Y - (int)self.origin.Y);
             Rectangle newCollision = new Rectangle(origCollision.X - self.X, origCollision.Y - self.Y, origCollision.Width, origCollision.Height);
             self.SetCollisionDefinition(newCollision);

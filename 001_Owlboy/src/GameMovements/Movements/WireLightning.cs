@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.Movements
             self.AddAnimator(anims);
 
             shockRect = new Rectangle(0, 0, 160, 20);
-            shockRect = shockRect.RotateRectangle(self.origin, self.angle);
+            shockRect = Geometry.RotateRectangle(shockRect, self.origin, self.angle);
             shockRect.Offset(self.X - (int)self.origin.X, self.Y - (int)self.origin.Y);
             Rectangle newRect = new Rectangle(shockRect.X - self.X, shockRect.Y - self.Y, shockRect.Width, shockRect.Height);
             self.SetCollisionDefinition(newRect);

@@ -112,8 +112,8 @@ namespace Owlboy.GameMovements.NPCMovements
 
             public void AppearInShop()
             {
-                AudioManager.PlaySound("shopItemAppear", "click", volumeMultiplier: 4f);
-                AudioManager.PlaySound("shopItemAppear", "seedDrop", volumeMultiplier: 6f);
+                AudioManager.PlaySound("shopItemAppear", "click", 4f);
+                AudioManager.PlaySound("shopItemAppear", "seedDrop", 6f);
                 self.Alpha = 0f;
                 isAppearing = true;
                 shakeMove.SetShake(3f, 3f);
@@ -383,8 +383,8 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             if (level.npcList.ContainsKey("Spectre Cloak"))
             {
-                AudioManager.PlaySound("shopItemAppear", "click", volumeMultiplier: 4f);
-                AudioManager.PlaySound("shopItemAppear", "seedDrop", volumeMultiplier: 6f);
+                AudioManager.PlaySound("shopItemAppear", "click", 4f);
+                AudioManager.PlaySound("shopItemAppear", "seedDrop", 6f);
                 var sprCloak = level.npcList["Spectre Cloak"];
                 var shopItem = sprCloak.MustGetAnimator<ShopItem>();
                 shopItem.Shake();

@@ -260,7 +260,7 @@ namespace Owlboy.GameMovements.NPCMovements
             level.AddToObstacleList(self);
 
             Rectangle[] rs = self.ObstacleCollisionList.Select(r => r.WithOffset(self.Pos)).ToArray();
-            Rectangle boundBox = rs.BoundingBox();
+            Rectangle boundBox = Geometry.BoundingBox(rs);
 
             int colBottom = boundBox.Bottom;
 

@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.NPCMovements
                         // once.
                         if (spinning == false && hero.X > parent.X - 16 && hero.X < parent.X + 16 && hero.Y > (parent.Y) - 42
                             && hero.Y < parent.Y + 64 && heroAnims.CurrentAnimation == 25 &&
-                            level.heroMove.gravity.collision[(int)Direction.Bottom])
+                            level.heroMove.gravity.collision[Movements.Gravity.DOWN])
                         {
                             hero.X = parent.X;
                             level.heroMove.horizontalSpeed = 0;
@@ -131,7 +131,7 @@ namespace Owlboy.GameMovements.NPCMovements
                             else
                             {
                                 h.flipped = SpriteEffects.FlipHorizontally;
-                                if (level.heroMove.gravity.collision[(int)Direction.Bottom])
+                                if (level.heroMove.gravity.collision[Movements.Gravity.DOWN])
                                 {
                                     level.heroMove.RestoreAnimation();
                                 }

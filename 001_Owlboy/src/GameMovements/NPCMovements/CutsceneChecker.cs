@@ -92,7 +92,7 @@ namespace Owlboy.GameMovements.NPCMovements
                     if (this.hero.collisionRect.Intersects(this.self.definedRectangles[0]))
                     {
                         // Both branches start the event, so mustStand does not change the outcome.
-                        if (this.mustStand && heroGravity.collision[(int)Direction.Bottom])
+                        if (this.mustStand && heroGravity.collision[Gravity.DOWN])
                         {
                             StartEvent();
                         }

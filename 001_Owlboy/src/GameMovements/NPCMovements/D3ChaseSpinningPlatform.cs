@@ -174,7 +174,7 @@ namespace Owlboy.GameMovements.NPCMovements
                 sprite = setPieces[createCounter].GetSprite();
             }
             else {
-                sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon3\\spr_bridgerock_54x50", 54, 50);
+                sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon3\\spr_bridgerock_54x50", 54, 50, 0, 0);
             }
             var platform = new D3ChaseSpinningPlatform(level, sprite, pool);
             platform.AddTo(sprite);

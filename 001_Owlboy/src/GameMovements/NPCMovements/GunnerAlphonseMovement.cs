@@ -1030,8 +1030,8 @@ namespace Owlboy.GameMovements.NPCMovements
 			}
 			// The arm tint's green and blue channels move back toward 255 by 5 per frame, which
 			// fades out any tint applied to the arm.
-			sprArms.SetTintG(Utility.StepTowards(sprArms.Tint.G, 5, 255));
-			sprArms.SetTintB(Utility.StepTowards(sprArms.Tint.B, 5, 255));
+			sprArms.SetTintG(Utility.StepTowards(sprArms.Tint.G, (byte)5, (byte)255));
+			sprArms.SetTintB(Utility.StepTowards(sprArms.Tint.B, (byte)5, (byte)255));
 		}
 
 		private void Shoot()
@@ -1634,7 +1634,7 @@ namespace Owlboy.GameMovements.NPCMovements
 					// The pulse runs from t = 0 to 1 over 40 frames, and the Hop tween raises the
 					// tint and brings it back down.
 					float t = 1f - (float)glompTime / 40f;
-					blend.Alpha = Tween.ByFunction(0f, 1f, t, new TweenFunction(Tween.Hop));
+					blend.Alpha = Tween.ByFunction(0f, 1f, t, Tween.Hop);
 					self.Shader = blend;
 					self.UseEffect = true;
 					return;

@@ -169,14 +169,14 @@ namespace Owlboy.GameMovements.NPCMovements
                                     sprArm.angle = pickUpNPC.AimAngle;
                             }
                         }
-                        else if (anims.CurrentAnimation != anims.GetIDFromName("aimRight") &&
-                                 anims.CurrentAnimation != anims.GetIDFromName("aimLeft") &&
-                                 anims.CurrentAnimation != anims.GetIDFromName("aimForward"))
+                        else if (anims.CurrentAnimation != anims.GetAnimNum("aimRight") &&
+                                 anims.CurrentAnimation != anims.GetAnimNum("aimLeft") &&
+                                 anims.CurrentAnimation != anims.GetAnimNum("aimForward"))
                         {
                             this.SetAimAnimation(sinAngle);
                         }
 
-                        armAnimations.setAnimation(armAnimations.GetIDFromName("gunRotation"), true, 0);
+                        armAnimations.setAnimation(armAnimations.GetAnimNum("gunRotation"), true, 0);
                         // Arm frame follows the body frame so the gun stays in step with the
                         // body's aim pose and shot animation.
                         armAnimations.CurrentFrame = anims.CurrentFrame;
@@ -263,9 +263,9 @@ namespace Owlboy.GameMovements.NPCMovements
 
                             // The bullet leaves on frame 2 of an aim animation, once per shot
                             // because of shotBullet.
-                            if (!shotBullet && anims.CurrentFrame == 2 && (anims.CurrentAnimation == anims.GetIDFromName("aimForward") ||
-                                                                           anims.CurrentAnimation == anims.GetIDFromName("aimRight") ||
-                                                                           anims.CurrentAnimation == anims.GetIDFromName("aimLeft")))
+                            if (!shotBullet && anims.CurrentFrame == 2 && (anims.CurrentAnimation == anims.GetAnimNum("aimForward") ||
+                                                                           anims.CurrentAnimation == anims.GetAnimNum("aimRight") ||
+                                                                           anims.CurrentAnimation == anims.GetAnimNum("aimLeft")))
                             {
                                 this.shotBullet = true;
                                 this.ShootBullet();
@@ -277,7 +277,7 @@ namespace Owlboy.GameMovements.NPCMovements
                     {
                         sprArm.Visible = false;
                         anims.active = true;
-                        if (!gravity.collision[gravity.FLOOR])
+                        if (!gravity.collision[Gravity.DOWN])
                             anims.setAnimation("idle", false, 0);
                         else
                             anims.setAnimation("idle", true, 0);

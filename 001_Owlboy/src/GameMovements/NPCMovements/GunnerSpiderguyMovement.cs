@@ -1495,10 +1495,10 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             var pos = startPos;
             var distance = 0;
-            var directionForCollider = Geometry.ToVector(MaxGrappleDistance, angle);
+            var directionForCollider = Geometry.ToVector((float)MaxGrappleDistance, angle);
             
-            var shift = Geometry.ToVector(16, angle);
-            var fine = Geometry.ToVector(1, angle);
+            var shift = Geometry.ToVector(16f, angle);
+            var fine = Geometry.ToVector(1f, angle);
             // The collider's rectangle is stretched along the whole 640 px ray, and every
             // candidate list is fetched once for that area. The per-step checks then only scan
             // these short lists instead of querying the level at every step.

@@ -1203,7 +1203,7 @@ namespace Owlboy.GameMovements.NPCMovements {
               DeactivateHammer();
               anims.active = true;
               anims.setAnimation(5);
-              dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom);
+              dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom, 0f);
               AudioManager.PlaySound("MechanicLand", "sndOtusLand");
               pickUpNPC.velocityX = 0f;
             }
@@ -1262,7 +1262,7 @@ namespace Owlboy.GameMovements.NPCMovements {
               // Second-player jump. A force of -5.7 sets the upward launch speed.
               gravity.force = -5.7f;
               AudioManager.PlaySound("MechanicJump", "sndOtusJump");
-              dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom);
+              dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom, 0f);
             }
           }
         } else {
@@ -1353,7 +1353,7 @@ namespace Owlboy.GameMovements.NPCMovements {
           // load plays idle instead.
           if (level.ticks > 10) {
             anims.setAnimation(5);
-            dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom - 8);
+            dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom - 8, 0f);
             AudioManager.PlaySound("MechanicFallWithHammer", "sndOtusLand");
           } else {
             anims.setAnimation(0);

@@ -59,8 +59,8 @@ namespace Owlboy.GameMovements.NPCMovements
 
             // Once the "intro" flag is 1, the scene turns itself off on every frame, so it cannot
             // be started again on a later visit.
-            if (MainGameFrame.CurrentPlayerInfo.gameFlags.ContainsKey("intro") &&
-                MainGameFrame.CurrentPlayerInfo.gameFlags["intro"] == 1) active = false;
+            if (level.CurrentPlayerInfo.gameFlags.ContainsKey("intro") &&
+                level.CurrentPlayerInfo.gameFlags["intro"] == 1) active = false;
 
             if (mentor != null)
             {

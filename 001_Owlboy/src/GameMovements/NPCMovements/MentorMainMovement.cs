@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             status = Status.Idle;
             active = true;
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             grav.ShadowRender = level.shadowRender;
             self.AddAnimator(grav);
             lookMove = new LookAtHero(level, self, level.hero);

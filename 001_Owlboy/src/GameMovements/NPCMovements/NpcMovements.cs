@@ -515,7 +515,7 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             if (!active) return;
             // In Follow camera mode these events never fire.
-            if (DebugInfo.CamSetting == CameraModus.Follow) return;
+            if (DebugInfo.CamSetting == DebugInfo.CameraSetting.FollowOtus) return;
             // The event fires once, when the sprite first comes into view.
             if (self.IsInsideView(level))
             {
@@ -540,7 +540,7 @@ namespace Owlboy.GameMovements.NPCMovements
         public override void Update(Sprite parent)
         {
             if (!active) return;
-            if(DebugInfo.CamSetting == CameraModus.Follow) return;
+            if(DebugInfo.CamSetting == DebugInfo.CameraSetting.FollowOtus) return;
             // This checker never turns itself off, so the event starts again on every frame in
             // which the attack animation is active.
             if (level.heroMove.attackAnimationActive)
@@ -936,11 +936,11 @@ namespace Owlboy.GameMovements.NPCMovements
             // home.
             kidReturnArea = self.definedRectangles.GetMaybe(0).OrElse(Rectangle.Empty);
             
-            self.CreateAnimations(level, sleepiness: 4, flipped: true);
-            self.DefineAnimation(anim: 11, name: "idle");
+            self.CreateAnimations(level, 4, true);
+            self.DefineAnimation(11, "idle");
             self.DefineAnimation(2, 0, 0, 0.12f, -1, "wake");
             self.DefineAnimation(4, 0, 0, 0.12f, -1, "sleepAgain");
-            self.DefineAnimation(anim: 11, name: "talk");
+            self.DefineAnimation(11, "talk");
             self.SetCollisionDefinition(-20, -40, 20, 40);
 
             AddEvent(ThanksEvent);
@@ -965,9 +965,9 @@ namespace Owlboy.GameMovements.NPCMovements
     {
         public BirdGuy(Level level, TextureSprite self) : base(level, self)
         {
-            self.CreateAnimations(level, sleepiness: 2, flipped: true);
-            self.DefineAnimation(anim: 8, name: "idle");
-            self.DefineAnimation(anim: 7, name: "talk");
+            self.CreateAnimations(level, 2, true);
+            self.DefineAnimation(8, "idle");
+            self.DefineAnimation(7, "talk");
             self.SetCollisionDefinition(-20, -40, 20, 40);
         }
     }
@@ -1002,8 +1002,8 @@ namespace Owlboy.GameMovements.NPCMovements
     {
         public FarmerGuy(Level level, TextureSprite self) : base(level, self)
         {
-            self.CreateAnimations(level, sleepiness: 3, flipped: true);
-            self.DefineAnimation(anim: 12, name: "talk");
+            self.CreateAnimations(level, 3, true);
+            self.DefineAnimation(12, "talk");
             self.DefineAnimation(9, 0, 0, 0.12f, -1, "stance");
             self.Animator.AddNamedFreezeFrame("idle", 0, 0);
             self.Animator.setAnimation("idle", false, 0);
@@ -1017,8 +1017,8 @@ namespace Owlboy.GameMovements.NPCMovements
         public Kid(Level level, TextureSprite self) : base(level, self)
         {
             self.SetCollisionDefinition(-10, -30, 20, 30);
-            self.CreateAnimations(level, sleepiness: 4, flipped: true);
-            self.DefineAnimation(anim: 11, name: "talk");
+            self.CreateAnimations(level, 4, true);
+            self.DefineAnimation(11, "talk");
             self.DefineAnimation(5, -1, 3, 0.12f, -1, "lowerHead");
             self.DefineAnimation(2, 0, 0, 0.12f, -1, "raiseHead");
             self.DefineAnimation(3, "nod", -1, 0, 0.07f);

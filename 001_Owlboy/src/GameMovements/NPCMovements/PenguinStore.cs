@@ -248,7 +248,7 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             status = PenguinStatus.Idle;
             JumpWithActualSpeed(4, 2);
-            SetLandingAnimation("fallen");
+            SetLandingAnimation("fallen", 0);
             grav.active = true;
         }
 

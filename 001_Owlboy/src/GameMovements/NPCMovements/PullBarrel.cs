@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.NPCMovements
             {
                 var pos = self.collisionRect.Center;
                 level.effects.CreateHitSteamEffect(pos.X, pos.Y, Geometry.Rad(90), 90, 2, 4, self.Layer);
-                ShakeMove.SetShake(3);
+                ShakeMove.SetShake(3, 0);
                 ms = 7;
                 bulletCollision = BulletCollisionType.Destroy;
                 AudioManager.PlaySound("PullBarrelHit", "sndHit");

@@ -248,7 +248,7 @@ namespace Owlboy.GameMovements.NPCMovements
       self.spriteID = "Twig's Companion Box";
       self.zOrder = int.MinValue + 10;
       this.drumMove = new ThrownDrum(this.level, self, this.drumTarget);
-      this.drumMove.AddTo((Sprite) self);
+      this.drumMove.AddTo(self);
       this.self.zOrder = int.MinValue;
     }
 
@@ -305,7 +305,7 @@ namespace Owlboy.GameMovements.NPCMovements
         this.self.angle = this.throwFactor * Geometry.Rad(360f);
         // X eases toward the target, while Y follows the gravity arc on its own. The drum can land
         // before or after X arrives.
-        this.pos.X = Tween.ByFunction(this.origPos.X, this.drumTarget.self.X, this.throwFactor, new TweenFunction(Tween.EaseOutSine));
+        this.pos.X = Tween.ByFunction(this.origPos.X, this.drumTarget.self.X, this.throwFactor, Tween.EaseOutSine);
         if ((double) this.grav < 12.0)
           this.grav += 0.2f;
         this.pos.Y += this.grav;

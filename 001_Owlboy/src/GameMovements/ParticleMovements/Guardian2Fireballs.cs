@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.ParticleMovements
 					level.effects.CreatePixelParticleEffect(self.X, self.Y, 1, 0, 0, 0, new List<Color>
 						{
 							new Color(255, 255, 128)
-						});
+						}, 0f, 0f, 0f);
 				
 				// Damage
 				if (!level.CutsceneIsPlaying 
@@ -71,10 +71,10 @@ namespace Owlboy.GameMovements.ParticleMovements
 				{
 					level.heroMove.HurtPlayer(
 						15,
-						hurtUpward: true, pointUsage: false, useBounce: true, bounceAmount: 30,
-						hitSprite: self,
-						flashDelay: 30, enemyVspeed: 0, enemyHspeed: 0, playerHspeed: 0,
-						knockDown: false, sampleCue: "sndHit", hurtSoundHighPriority: false);
+						true, false, true, 30,
+						self,
+						30, 0, 0, 0,
+						false, "sndHit", false);
 				}
 
 				// Level coordinates: the fireball only lands once below Y 837 and touching a wall

@@ -96,9 +96,9 @@ namespace Owlboy.GameMovements.ParticleMovements
 						this.SetShakeAmount(6, 6, true);
 						flashDelay = 20;
 						AudioManager.PlaySound(
-							sampleCue: "MinibossFirstStageSparkCircleEffect",
-							soundChannel: "throw",
-							delay: 4);
+							"MinibossFirstStageSparkCircleEffect",
+							"throw",
+							4);
 						this.level.effects.CreateWhiteCircleEffect(this.self.X, this.self.Y, 0.75f);
 					}
 				}
@@ -153,8 +153,8 @@ namespace Owlboy.GameMovements.ParticleMovements
 			}
 			level.cam.SetWildShake(6, 0.5f);
 			AudioManager.PlaySound(
-				sampleCue: "MinibossFirstStageSparkExplode",
-				soundChannel: "impact");
+				"MinibossFirstStageSparkExplode",
+				"impact");
 			self.destroy();
 		}
 	}

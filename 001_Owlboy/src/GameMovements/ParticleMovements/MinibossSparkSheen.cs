@@ -22,7 +22,7 @@ namespace Owlboy.GameMovements.ParticleMovements
         public MinibossSparkSheen(Level level, TextureSprite self, Rectangle bossRoom) : base(level, self)
         {
             this.bossRoom = bossRoom;
-            sheen = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\Miniboss\\sprLightningSheen_36x55", 36, 55);
+            sheen = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\Miniboss\\sprLightningSheen_36x55", 36, 55, 0, 0);
             sheen.origin = new Vector2((int)(sheen.Width / 2), 0);
             sheen.CreateAnimations(level, 3, true);
             sheen.DefineAnimation(9, -1, 0, .09f, -1, "", null);

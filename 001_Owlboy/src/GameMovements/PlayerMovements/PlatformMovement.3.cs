@@ -136,7 +136,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
 									if(!enemy.HurtEnemy(0, "heroSpin", this))
 									{
-										enemy.bulletDamage(heroBullet, (Sprite)enemySprite, 0);
+										enemy.bulletDamage(heroBullet, (Sprite)enemySprite, 0, false);
 									}
 									level.heroMove.spunEnemies.Add((Sprite)enemySprite);
 								}
@@ -176,7 +176,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 										// The angle points from the enemy toward the hero. At
 										// length 4, an angle straight up gives speeds of roughly
 										// (0, -4), split into horizontal speed and gravity force.
-										float angle = sprite.CenterPos.PointDirection(self.CenterPos);
+										float angle = GamedevUtility.Geometry.PointDirection(sprite.CenterPos, self.CenterPos);
 										float length = 4.0f;
 										Vector2 speeds = GamedevUtility.Geometry.ToVector(length, angle);
 										PerformSpinAttack();
@@ -234,7 +234,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
 		private void CheckStartRunEffect()
 		{
-			if(stepSounds[0] == AudioList.SndStepSnow01 && gravity.collision[3])
+			if(stepSounds[0] == "sndStepSnow01" && gravity.collision[3])
 			{
 				CreateSnowTrace();
 			}
@@ -242,7 +242,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
 		private void CheckLandEffect()
 		{
-			if(stepSounds[0] == AudioList.SndStepSnow01)
+			if(stepSounds[0] == "sndStepSnow01")
 			{
 				CreateSnowTrace();
 			}
@@ -291,7 +291,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 				{
 					var pickUpControl = pickOption.Value;
 					sprArcRender.SetPosition(self.Pos);
-					throwArc.SetVisible();
+					throwArc.SetVisible(true);
 					
 					if(pickUpControl.AimingType == AimType.Normal)
 					{
@@ -339,7 +339,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 					{
 						var gunner = gunnerOption.Value;
 						sprArcRender.SetPosition(self.Pos);
-						throwArc.SetVisible();
+						throwArc.SetVisible(true);
 						throwArc.UpdateGunnerThrowArc(gunner);
 						if(!hasInput && GameInfo.Options.HideAimArcWhileNotThrowing)
 						{

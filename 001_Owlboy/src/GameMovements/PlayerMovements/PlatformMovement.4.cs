@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             if (animator.CurrentAnimation == 28 && level.Flags["CurrentHat"] != 0)
             {
                 AudioManager.PlaySound("HeroDropHat", "hitWall1");
-                level.effects.CreateHitLines((double)self.X, self.Y - 64, 4);
+                level.effects.CreateHitLines((float)self.X, self.Y - 64, 4);
                 hat.DropHat(false);
             }
             // The hat mirrors the body's alpha and visibility, and draws 10000 layers in front of
@@ -1102,7 +1102,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
         public bool HurtPlayer(
             int dmg, 
-            bool setHurtAnimation, 
+            bool setHurtAnimation = true, 
             bool ignoreHurtDelay = false, 
             bool activateHurtScreen = true, 
             int defaultFlashingDelay = 30, 
@@ -1185,7 +1185,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                     TextureSprite textureSprite = new TextureSprite(_spriteHandler, "sprMaskGawk_32x32", true, 0, 0, -1, SpriteEffects.None);
                     textureSprite.SpriteRenderer.loadTexture();
                     textureSprite.setOriginBottom();
-                    textureSprite.X = (double)self.X;
+                    textureSprite.X = self.X;
                     textureSprite.Y = self.Y - 32;
                     level.spriteLayer.AddSprite(textureSprite);
                     ParticleMovement particleMovement = new ParticleMovement(_spriteHandler, textureSprite);

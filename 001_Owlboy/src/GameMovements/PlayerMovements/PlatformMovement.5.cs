@@ -1275,7 +1275,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         force =
                         -2f;
                     level.availableEvents["intro_otus_started_flying"].
-                        AddNextEvent();
+                        AddNextEvent(null, null);
                 }
             }
         }
@@ -1576,7 +1576,8 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                 baseEnemyMovement.
                                                     bulletDamage(
                                                         heroBullet,
-                                                        sprite);
+                                                        sprite,
+                                                        0);
                                             }
                                             spunEnemies.
                                                 Add(
@@ -1665,7 +1666,8 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                         heroBullet,
                                                         sprite,
                                                         100 +
-                                                        currentAttack);
+                                                        currentAttack,
+                                                        false);
                                             }
                                             else if (isDashing)
                                             {
@@ -1673,7 +1675,8 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                     bulletDamage(
                                                         heroBullet,
                                                         sprite,
-                                                        100);
+                                                        100,
+                                                        false);
                                             }
                                             else if (!spunEnemies.
                                                      Contains(
@@ -1691,7 +1694,9 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                     shootable.
                                                         bulletDamage(
                                                             heroBullet,
-                                                            sprite);
+                                                            sprite,
+                                                            0,
+                                                            false);
                                                 }
                                                 spunEnemies.
                                                     Add(

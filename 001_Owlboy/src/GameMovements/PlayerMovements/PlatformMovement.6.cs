@@ -65,7 +65,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       textureSprite.setOriginBottom();
       // rotation is given in degrees.
       textureSprite.angle = MathHelper.ToRadians(rotation);
-      textureSprite.CreateAnimations((GameScreen) this.level, 1, true, (SpriteHandler) this._spriteHandler);
+      textureSprite.CreateAnimations(this.level, 1, true, (SpriteHandler) this._spriteHandler);
       textureSprite.DefineAnimation(8, 0, 0, 0.12f, -1, string.Empty);
       textureSprite.AddAnimator((SpriteAnimator) new FadeOutAndDestroy(this._spriteHandler, 0.015f, (Sprite) textureSprite));
     }
@@ -151,7 +151,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       if (!this.cheats && !GameInfo.CheatsEnabled)
         return;
       if (input.KeyPressed(Keys.Delete))
-        this.level.heroMove.HurtPlayer(1000, true, false, true, 30, (Sprite) null, 30, 0, 0, 0, false, "sndHit");
+        this.level.heroMove.HurtPlayer(1000, true, false, true, 30, (TextureSprite) null, 30, 0, 0, 0, false, "sndHit");
       if (!GameInfo.Options.EnableDebugging)
         return;
       if (input.KeyHeld(Keys.LeftControl))
@@ -216,7 +216,7 @@ namespace Owlboy.GameMovements.PlayerMovements
               if (this.self.IsFlipped)
                 num = -8;
               TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\waterSplash_34x20_strip4", 34, 20, this.self.X + num, this.self.Y - 38, (NonNull<SpriteList>) this.level.spriteLayer);
-              textureSprite.AddAnimator((SpriteAnimator) new LightweightAnimator((GameScreen) this.level, (Sprite) textureSprite, 4, 0.12f, true));
+              textureSprite.AddAnimator((SpriteAnimator) new LightweightAnimator(this.level, textureSprite, 4, 0.12f, true));
               textureSprite.zOrder = 100000;
               textureSprite.IsFlipped = !this.self.IsFlipped;
               AudioManager.PlaySound("HeroWaterSplash", "splashShort");
@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         this._stepSoundPlayed = false;
       // Flap sounds play only while the hero is on screen. ChangedFrameTo fires once, on the
       // update the frame is entered.
-      if (!this.self.IsInsideView((GameScreen) this.level))
+      if (!this.self.IsInsideView(this.level))
         return;
       if ((this.animator.CurrentAnimation == 2 || this.animator.CurrentAnimation == 6) && this.animator.ChangedFrameTo(1))
       {
@@ -262,7 +262,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         --textureSprite.Y;
         animator.CurrentFrame = 1;
       }
-      textureSprite.AddAnimator((SpriteAnimator) new SnowTraceMovement((GameScreen) this.level, textureSprite));
+      textureSprite.AddAnimator((SpriteAnimator) new SnowTraceMovement(this.level, textureSprite));
       this.level.spriteLayer.AddSprite((Sprite) textureSprite);
       // The pool is shared by name and holds 50 flakes. When it is exhausted PlaceParticle yields
       // nothing and that flake is skipped.
@@ -330,14 +330,14 @@ namespace Owlboy.GameMovements.PlayerMovements
       // The door must carry "mapFileName", "newX" and "newY", or the dictionary lookups throw. The
       // carried sprite's ID goes along as the pet, so whatever is held follows the hero into the
       // new map.
-      LevelCreator.MoveToMap(alterableString, this.level.CurrentPlayerInfo, new int?(), new int?(alterableValues["newX"]), new int?(alterableValues["newY"]), this.currentDoor.spriteID, this.IsFlying, transitionType: Transitions.ColorFade, bringPet: doorName);
+      LevelCreator.MoveToMap(alterableString, this.level.CurrentPlayerInfo, new int?(), new int?(alterableValues["newX"]), new int?(alterableValues["newY"]), this.currentDoor.spriteID, this.IsFlying, transitionType: Transitions.ColorFade, carryingSprite: doorName);
     }
 
     public void MoveToMap(string mapName, int x, int y, bool hideOtus = false, float transitionSeconds = 1f)
     {
       System.Action showDelayedLoadingScreen = (System.Action) (() =>
       {
-        EventHandler<EventArgs> loaderTask = (EventHandler<EventArgs>) ((o, e) => LevelCreator.MoveToMap(mapName, this.level.CurrentPlayerInfo, new int?(), new int?(x), new int?(y), transitionType: Transitions.ColorFade, transitionTimeInSeconds: transitionSeconds));
+        EventHandler<EventArgs> loaderTask = (EventHandler<EventArgs>) ((o, e) => LevelCreator.MoveToMap(mapName, this.level.CurrentPlayerInfo, new int?(), new int?(x), new int?(y), transitionType: Transitions.ColorFade, transitionSeconds: transitionSeconds));
         LoadingScreen.Load(GameInfo.ScreenManager, loaderTask, true, hideMusic: hideOtus, suppressSound: (!this.ContinueMusicOnDeath));
       });
       // The loader is hooked to OnClose, so the loading screen appears only after the current
@@ -562,7 +562,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         ++GameInfo.LastCheckPointSave.numberOfDeaths;
         SaveGameStructure lastCheckPointSave = GameInfo.LastCheckPointSave;
         bool suppressSound = this.ContinueMusicOnDeath;
-        LevelCreator.MoveToMap(lastCheckPointSave, transitionType: Transitions.CircleFade, suppressSound: suppressSound);
+        LevelCreator.MoveToMap(lastCheckPointSave, transitionType: Transitions.CircleFade, continueMusic: suppressSound);
       }
     }
 

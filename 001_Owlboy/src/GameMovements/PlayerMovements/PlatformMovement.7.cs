@@ -308,6 +308,23 @@ namespace Owlboy.GameMovements.PlayerMovements
 
         #region Animation
 
+        /// <summary>
+        /// The hero's animation slots that are picked by number, as AnimationCreator.CreateHeroAnims
+        /// defines them: fly 2, descend 3, flyCarry 6, descendCarry 7, hurtFly 18, hurtCarry 19,
+        /// fall 28 and the one-frame flying pose 43.
+        /// </summary>
+        static class Anim
+        {
+            public const int fly = 2;
+            public const int descend = 3;
+            public const int fly_carry = 6;
+            public const int descend_carry = 7;
+            public const int fall_straight = 18;
+            public const int fall_carry = 19;
+            public const int fall = 28;
+            public const int flyIdle = 43;
+        }
+
         public void SetAnim(string name, bool force = false, int frame = 0)
         {
             animator.PlayAnimation(name, force, frame);
@@ -706,7 +723,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                 sprite.X = (int)(x + offsetCoord * Math.Cos(totalAngle));
                 sprite.Y = (int)(y + offsetCoord * Math.Sin(totalAngle));
                 // Each particle fades out and removes itself, so bursts leave nothing behind.
-                var fade = new FadeOutAndDestroy(level.sprites, spd: 0.025f, self: (Sprite)sprite);
+                var fade = new FadeOutAndDestroy(level.sprites, 0.025f, (Sprite)sprite);
                 sprite.AddAnimator(fade);
                 level.spriteLayer.AddSprite(sprite);
                 sprite.zOrder = 200001;
@@ -751,7 +768,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         var crusher = crusherOption.Value;
                         if (crusher.PushesAway)
                         {
-                            var enemyCollisionRect = source.self.ObstacleCollisionList.BoundingBox().WithOffset(source.self.Pos);
+                            var enemyCollisionRect = Geometry.BoundingBox(source.self.ObstacleCollisionList).WithOffset(source.self.Pos);
                             var centerX = enemyCollisionRect.Center.X;
                             var pushRect = enemyCollisionRect;
                             var floorY = pushRect.Bottom;
@@ -780,28 +797,28 @@ namespace Owlboy.GameMovements.PlayerMovements
                             if (hurtAmount > 0)
                             {
                                 HurtPlayer(
-                                    addHealth: hurtAmount,
-                                    showHurtEffects: true,
-                                    changeColor: true,
-                                    addCounter: true,
-                                    counterAmount: 30,
-                                    attacker: source.self,
-                                    pushTime: 30,
-                                    pushForceX: 0,
-                                    pushForceY: 0,
-                                    iframes: 0,
-                                    stun: false,
-                                    soundEffect: "sndHit",
-                                    forcedHit: false
+                                    hurtAmount,
+                                    true,
+                                    true,
+                                    true,
+                                    30,
+                                    source.self,
+                                    30,
+                                    0,
+                                    0,
+                                    0,
+                                    false,
+                                    "sndHit",
+                                    false
                                 );
                             }
                         }
                     }
                     else
                     {
-                        // forcedHit with 10000 damage is meant to kill regardless of defence or
+                        // mustKill with 10000 damage is meant to kill regardless of defence or
                         // invincibility when the crusher gives no damage rule of its own.
-                        HurtPlayer(10000, true, false, true, 30, null, 30, 0, 0, 0, stun: false, forcedHit: true);
+                        HurtPlayer(10000, true, false, true, 30, null, 30, 0, 0, 0, dontKill: false, mustKill: true);
                     }
                 }
             }

@@ -492,7 +492,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
                 if (IsFlying)
                 {
-                    momentum = momentum.EaseTowards(0.1f);
+                    momentum = momentum.EaseTowards(0.1f, 0f);
 
                     CheckDashAttack();
 

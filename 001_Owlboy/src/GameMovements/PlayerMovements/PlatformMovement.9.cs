@@ -536,7 +536,7 @@ namespace Owlboy.GameMovements.PlayerMovements {
                             // skipped.
                             bool ignoreBullet = iShootable.HurtEnemy(0, "heroSpin", this);
                             if (!ignoreBullet)
-                                iShootable.bulletDamage(this, sprite, 0);
+                                iShootable.bulletDamage(this, sprite, 0, false);
                             level.heroMove.spunEnemies.Add(sprite);
                         }
                     }

@@ -701,9 +701,9 @@ namespace Owlboy.GameMovements.PlayerMovements
 
 			level.gravityCrushableSprites.Add(this);
 
-			// The cloak is equipped here with permanent set to false, tied to this level's flag.
+			// The cloak is equipped here without its equip effect, tied to this level's flag.
 			if (level.Flags["spectreCloakEquip"] == 1) {
-				EquipSpectreCloak(permanent: false);
+				EquipSpectreCloak(false);
 			}
 		}
 

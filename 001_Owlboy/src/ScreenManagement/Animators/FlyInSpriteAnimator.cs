@@ -75,10 +75,7 @@ namespace Owlboy.ScreenManagement.Animators
             int heights = (int)((EndRect.Height - StartRect.Height) * normalProgress);
             float alphas = (float)((EndAlpha - StartAlpha) * normalProgress);
 
-            thisParent.DestinationRect.X = StartRect.X + xs;
-            thisParent.DestinationRect.Y = StartRect.Y + ys;
-            thisParent.DestinationRect.Width = StartRect.Width + widths;
-            thisParent.DestinationRect.Height = StartRect.Height + heights;
+            thisParent.DestinationRect = new Rectangle(StartRect.X + xs, StartRect.Y + ys, StartRect.Width + widths, StartRect.Height + heights);
             thisParent.Alpha = StartAlpha + alphas;
         }
     }

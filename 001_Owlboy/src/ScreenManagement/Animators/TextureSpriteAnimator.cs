@@ -278,7 +278,7 @@ namespace Owlboy.ScreenManagement.Animators
 			}
 		}
 
-		public TextureSpriteAnimator(SpriteHandler spriteHandler, int maxAnims)
+		public TextureSpriteAnimator(SpriteHandler spriteHandler, int maxAnims = 1)
 			: base(spriteHandler)
 		{
 			Initialize(maxAnims);

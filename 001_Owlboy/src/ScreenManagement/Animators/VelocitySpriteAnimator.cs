@@ -82,8 +82,8 @@ namespace Owlboy.ScreenManagement.Animators
                 if (curY < BoundingBox.Y) curY += BoundingBox.Height;
             }
 
-            parent.DestinationRect.X = (int)curX;
-            parent.DestinationRect.Y = (int)curY;
+            parent.X = (int)curX;
+            parent.Y = (int)curY;
 
             bool visible = true;
 

@@ -25,7 +25,7 @@ namespace Owlboy.ScreenManagement.Renderers
             this.lights = lights;
         }
 
-        public DarkRoomRenderer(string texture, string texture2)
+        public DarkRoomRenderer(SpriteHandler spriteHandler, string texture, string texture2) : base(spriteHandler)
         {
             textureName = new string[2];
             textureName[0] = texture;
@@ -43,7 +43,7 @@ namespace Owlboy.ScreenManagement.Renderers
                 LitTorchMovement ltm = lights[i];
                 #region Draw black and set squares
                 spriteBatch.Draw(_texture[1], ltm.Overlap, new Rectangle( 0, 0, TEXTURE_WIDTH, TEXTURE_HEIGHT), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                bool test = ltm.fadeIn;
+                float test = ltm.fadeIn;
 
                 ltm.top = new Rectangle(OuterBoundary.Left, OuterBoundary.Top, OuterBoundary.Width, ltm.Overlap.Top - OuterBoundary.Top);
                 ltm.bottom = new Rectangle(OuterBoundary.Left, ltm.Overlap.Bottom, OuterBoundary.Width, OuterBoundary.Bottom - ltm.Overlap.Bottom);

@@ -553,7 +553,7 @@ namespace Owlboy.ScreenManagement.Renderers
             // channel. Both recover together, 5 per step, from pure red back to white in 51 steps.
             if (sprQuickBarItem1.Tint != Color.White)
             {
-                sprQuickBarItem1.SetTintG(Utility.StepTowards(sprQuickBarItem1.Tint.G, 5, 255));
+                sprQuickBarItem1.SetTintG(Utility.StepTowards(sprQuickBarItem1.Tint.G, (byte)5, (byte)255));
                 sprQuickBarItem1.SetTintB(sprQuickBarItem1.Tint.G);
                 sprQuickBarItem2.SetTintG(sprQuickBarItem1.Tint.G);
                 sprQuickBarItem2.SetTintB(sprQuickBarItem1.Tint.G);

@@ -13,14 +13,4 @@ namespace Owlboy.ScreenManagement.Renderers
 
 		void DrawStringIgnoreScale(ScaledSpriteBatch spriteBatch, string text, Vector2 pos, Color tint);
 	}
-
-	/// <summary>
-	/// A bitmap font that FontManager loads again from its file when the language changes.
-	/// </summary>
-	public interface IReloadFont
-	{
-		bool IsDisposed { get; }
-
-		void LoadFromFile(string fileName);
-	}
 }

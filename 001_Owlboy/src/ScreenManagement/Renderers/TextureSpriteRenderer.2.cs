@@ -622,7 +622,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			}
 			else
 			{
-				Vector2 rect = WithOffset(parent.PrecisePos, parent.offsetX, parent.offsetY);
+				Vector2 rect = parent.PrecisePos.WithOffset(parent.offsetX, parent.offsetY);
 				int width = parent.DestinationRect.Width;
 				int height = parent.DestinationRect.Height;
 				spriteBatch.PreciseDraw(texture, rect, width, height, realSourceRect, parent.DrawingColor, parent.angle, parent.origin, parent.flipped);
@@ -652,7 +652,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			}
 			else
 			{
-				Vector2 rect = WithOffset(parent.PrecisePos, parent.offsetX, parent.offsetY);
+				Vector2 rect = parent.PrecisePos.WithOffset(parent.offsetX, parent.offsetY);
 				int width = parent.DestinationRect.Width;
 				int height = parent.DestinationRect.Height;
 				spriteBatch.PreciseDraw(texture, rect, width, height, realSourceRect, color, parent.angle, parent.origin, parent.flipped);

@@ -39,11 +39,11 @@ namespace Owlboy.ScreenManagement.Renderers
         /// </summary>
         public string Texture
         {
-            set { _texture = TextureHandler.GetTexture(value); }
+            set { _texture = TextureHandler.LoadSharedTexture(value); }
         }
         public string Font
         {
-            set { _font = TextureHandler.GetFont(value); }
+            set { _font = TextureHandler.LoadSharedFont(value); }
         }
 
         /// <summary>
