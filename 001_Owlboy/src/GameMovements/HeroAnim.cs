@@ -1,7 +1,7 @@
 namespace Owlboy.GameMovements
 {
     /// <summary>
-    /// Names for the hero's animation slots that the dream intro checks, numbered as
+    /// Names for the hero's animation slots that the dream intro and the cannon dive use, numbered as
     /// AnimationCreator.CreateHeroAnims defines them.
     /// </summary>
     public static class HeroAnim
@@ -11,7 +11,8 @@ namespace Owlboy.GameMovements
             JumpTransition = 2,
             FlyingStartSoar = 28,
             FlyingBack = 33,
-            FlyingLeft = 36
+            FlyingLeft = 36,
+            Roll = 80
         }
     }
 }

@@ -991,13 +991,13 @@ namespace Owlboy.GameMovements
 				Input.mousePos = new Vector2(((float)Input.mouseState.X / (float)ScaledSpriteBatch.Scale * screenStretch.X - (float)Input._xOffset) / Input._scale, ((float)Input.mouseState.Y / (float)ScaledSpriteBatch.Scale * screenStretch.Y - (float)Input._yOffset) / Input._scale);
 				if (camera != null)
 				{
-					Vector2 vector = new Vector2((float)camera.Left(1f, true), (float)camera.Top(1f, true));
+					Vector2 vector = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
 					float num = 1f * (1f / batch.layerScale);
 					Input.adjustedMousePos = new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
 					if (flag2 && FocusedEnemy != null)
 					{
-						int leftScreenX = Input.camera.getLeftScreenX(1f, true);
-						int topScreenY = Input.camera.getTopScreenY(1f, true);
+						int leftScreenX = Input.camera.getLeftScreenX();
+						int topScreenY = Input.camera.getTopScreenY();
 						Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX) * Input.cam.LayerScale;
 						Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY) * Input.cam.LayerScale;
 						int num2 = Utility.Abs(Input.mouseState.X - Input.lastMouseState.X);
@@ -1035,8 +1035,8 @@ namespace Owlboy.GameMovements
 						if (FocusedEnemy != null)
 						{
 							currentMouseAngle = Geometry.PointDirection(sprite.Center, FocusedEnemy.Center);
-							int leftScreenX2 = Input.camera.getLeftScreenX(1f, true);
-							int topScreenY2 = Input.cam.getTopScreenY(1f, true);
+							int leftScreenX2 = Input.camera.getLeftScreenX();
+							int topScreenY2 = Input.cam.getTopScreenY();
 							Option<ILockOn> option = FocusedEnemy.TryGetAnimator<ILockOn>();
 							if (option.HasValue)
 							{
@@ -1074,10 +1074,10 @@ namespace Owlboy.GameMovements
 									Input.currentMouseAngle += Utility.ToRadians(15);
 								}
 							}
-							float num5 = ((float)sprite.X - (float)camera.getLeftScreenX(1f, true)) * camera.LayerScale;
+							float num5 = ((float)sprite.X - (float)camera.getLeftScreenX()) * camera.LayerScale;
 							// The crosshair orbits 128 units from a point 32 units above the
 							// sprite's X/Y, scaled into screen space by LayerScale.
-							float num6 = ((float)sprite.Y - 32f - (float)camera.getTopScreenY(1f, true)) * camera.LayerScale;
+							float num6 = ((float)sprite.Y - 32f - (float)camera.getTopScreenY()) * camera.LayerScale;
 							Input.mousePos.X = num5 + (float)(global::System.Math.Cos((double)Input.currentMouseAngle) * 128.0);
 							Input.mousePos.Y = num6 + (float)(global::System.Math.Sin((double)Input.currentMouseAngle) * 128.0);
 						}
@@ -1089,7 +1089,7 @@ namespace Owlboy.GameMovements
 					float num7 = 1f * (1f / batch.layerScale);
 					// The adjusted position is recomputed from the updated mousePos so that
 					// world-space aiming follows the stick or lock-on cursor.
-					Input.adjustedMousePos = new Vector2(Input.mousePos.X * num7 + (float)Input.camera.getLeftScreenX(1f, true), Input.mousePos.Y * num7 + (float)Input.camera.getTopScreenY(1f, true));
+					Input.adjustedMousePos = new Vector2(Input.mousePos.X * num7 + (float)Input.camera.getLeftScreenX(), Input.mousePos.Y * num7 + (float)Input.camera.getTopScreenY());
 				}
 			}
 		}
@@ -1117,15 +1117,15 @@ namespace Owlboy.GameMovements
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam)
 		{
-			Vector2 vector = new Vector2((float)currentCam.Left(1f, true), (float)currentCam.Top(1f, true));
+			Vector2 vector = new Vector2((float)currentCam.Left(1f), (float)currentCam.Top(1f));
 			float num = 1f / currentCam.LayerScale;
 			return new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
 		}
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam, SpriteList layer)
 		{
-			int x = currentCam.Left(layer.scrollingCoeff.X, true);
-			int y = currentCam.Top(layer.scrollingCoeff.Y, true);
+			int x = currentCam.Left(layer.scrollingCoeff.X);
+			int y = currentCam.Top(layer.scrollingCoeff.Y);
 			Vector2 vector = new Vector2((float)x, (float)y);
 			float num = 1f / currentCam.LayerScale;
 			return new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
@@ -1135,8 +1135,8 @@ namespace Owlboy.GameMovements
 		{
 			// This is the inverse of the mapping in UpdateCurrentInputs. World coordinates become
 			// camera-relative and are then scaled up to window pixels for the OS cursor.
-			float num = (float)(x - level.cam.Left(1f, true));
-			float num2 = (float)(y - level.cam.Top(1f, true));
+			float num = (float)(x - level.cam.Left(1f));
+			float num2 = (float)(y - level.cam.Top(1f));
 			float num3 = num * (float)ScaledSpriteBatch.Scale * level.cam.LayerScale;
 			float num4 = num2 * (float)ScaledSpriteBatch.Scale * level.cam.LayerScale;
 			Microsoft.Xna.Framework.Input.Mouse.SetPosition((int)num3, (int)num4);
@@ -1170,7 +1170,7 @@ namespace Owlboy.GameMovements
 			{
 				MouseState state = Microsoft.Xna.Framework.Input.Mouse.GetState();
 				Vector2 vector = new Vector2(((float)state.X / (float)ScaledSpriteBatch.Scale - (float)Input._xOffset) / Input._scale, ((float)state.Y / (float)ScaledSpriteBatch.Scale - (float)Input._yOffset) / Input._scale);
-				Vector2 vector2 = new Vector2((float)camera.Left(1f, true), (float)camera.Top(1f, true));
+				Vector2 vector2 = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
 				float num = 1f * (1f / Input.currentBatch.layerScale);
 				result = new Vector2(vector.X * num + vector2.X, vector.Y * num + vector2.Y);
 			}

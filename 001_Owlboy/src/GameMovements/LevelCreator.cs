@@ -165,6 +165,17 @@ namespace Owlboy.GameMovements
 			#endregion
 		}
 
+		static System.Threading.Thread preloadThread;
+
+		/// <summary>
+		/// Keeps the title screen's background preload of a level, so that the next level load
+		/// waits for it instead of reading the content at the same time.
+		/// </summary>
+		public static void RegisterPreloadThread(System.Threading.Thread thread)
+		{
+			preloadThread = thread;
+		}
+
 		public static Option<LevelData> TryPreloadLevelData(string fileName)
 		{
 			fileName = GetRelativePath(fileName);
@@ -2318,6 +2329,13 @@ namespace Owlboy.GameMovements
 			ref TextureSprite hero,
 			Option<LevelData> levelData)
 		{
+			// A preload still running on the title screen's thread is waited for first.
+			if (preloadThread != null)
+			{
+				preloadThread.Join();
+				preloadThread = null;
+			}
+
 			var thisLevel = level.CurrentPlayerInfo.mapfileName;
 			GameInfo.levelName = thisLevel;
 

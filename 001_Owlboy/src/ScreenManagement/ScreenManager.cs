@@ -34,6 +34,7 @@ namespace Owlboy.ScreenManagement
         {
             Always,
             Never,
+            Toggle,
         }
 
         public static Stretch StretchMode = Stretch.Always;

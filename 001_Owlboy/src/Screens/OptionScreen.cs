@@ -61,7 +61,7 @@ namespace Owlboy.Screens
 
         public override void Initialize()
         {
-            sprites = new SpriteHandler();
+            sprites = new SpriteHandler(this);
             currentRoom = new Room();
             currentRoom.maxX = 533;
             currentRoom.maxY = 300;
@@ -78,13 +78,13 @@ namespace Owlboy.Screens
 
             // background
             // room rendering/movement
-            SpriteList back1 = new SpriteList(1f, 1f);
+            SpriteList back1 = new SpriteList(sprites, 1f, 1f);
             sprites.SetSpriteList("5", back1);
 
             layer1 = back1;
 
             // overlay stuff
-            SpriteList middle = new SpriteList(0f, 0f);
+            SpriteList middle = new SpriteList(sprites, 0f, 0f);
             sprites.SetSpriteList("z", middle);
 
 
@@ -112,15 +112,15 @@ namespace Owlboy.Screens
             layer1.AddSprite(pauseControl);
 
             // The cross hair
-            TextureSprite crossHairSprite = new TextureSprite("arrow");
+            TextureSprite crossHairSprite = new TextureSprite(sprites, "arrow");
             crossHairSprite.Height = 14;
             TextureSpriteRenderer tr = crossHairSprite.SpriteRenderer as TextureSpriteRenderer;
-            tr.SourceRect.X = 0;
-            tr.SourceRect.Y = 0;
+            tr.SetSourceRectX(0);
+            tr.SetSourceRectY(0);
             tr.Width = 14;
             tr.Height = 14;
-            crossHairSprite.DestinationRect.Width = 14;
-            crossHairSprite.DestinationRect.Height = 14;
+            crossHairSprite.SetDestinationRectWidth(14);
+            crossHairSprite.SetDestinationRectHeight(14);
             camera.CrossHairSprite = crossHairSprite;
 
             TextureSpriteAnimator crossHairAnimator = new TextureSpriteAnimator(sprites, 4);

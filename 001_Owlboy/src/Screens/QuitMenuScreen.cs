@@ -56,7 +56,7 @@ namespace Owlboy.Screens
 
         public override void Initialize()
         {
-            sprites = new SpriteHandler();
+            sprites = new SpriteHandler(this);
             
             this.currentRoom = new Room();
             // The room spans -500 to 600 horizontally and -300 to 300 vertically, and the camera
@@ -73,11 +73,11 @@ namespace Owlboy.Screens
             InputHandler.camera = camera;
             camera.currentRoom = currentRoom;
 
-            SpriteList layer1 = new SpriteList(1, 1);
+            SpriteList layer1 = new SpriteList(sprites, 1, 1);
             sprites.SetSpriteList("5", layer1);
             this.layer1 = layer1;
 
-            SpriteList layer2 = new SpriteList(0, 0);
+            SpriteList layer2 = new SpriteList(sprites, 0, 0);
             sprites.SetSpriteList("z", layer2);
             Sprite menu = new Sprite();
             menu.X = 266;
@@ -96,7 +96,7 @@ namespace Owlboy.Screens
             camera.fixTarget();
             camera.ySpeed = 0.1f;
 
-            SpeechBubbleSprite t1 = new SpeechBubbleSprite("speechBubble", "SpriteFont3");
+            SpeechBubbleSprite t1 = new SpeechBubbleSprite(sprites, "speechBubble", "SpriteFont3");
 
             if (!GameInfo.NorwegianLanguage)
                 t1.displayText = "Quit";
@@ -117,14 +117,14 @@ namespace Owlboy.Screens
 
             // The ids 1 and 2 tell the two choices apart for the menu control, with 1 for Quit and
             // 2 for Continue.
-            MenuItem t1m = new MenuItem(sprites, spr, 1, currentRoom, menuControl, t1.X);
+            MenuItem t1m = new MenuItem(sprites, spr, 1, currentRoom, menuControl, t1.X, t1);
 
             t1m.targetY = 150;
             t1m.yPos = t1.Y;
             this.menuItemList.Add(t1m);
             t1.SpriteAnimators.Add(t1m);
 
-            SpeechBubbleSprite t2 = new SpeechBubbleSprite("speechBubble", "SpriteFont3");
+            SpeechBubbleSprite t2 = new SpeechBubbleSprite(sprites, "speechBubble", "SpriteFont3");
             if (!GameInfo.NorwegianLanguage)
                 t2.displayText = "Continue";
             else
@@ -140,7 +140,7 @@ namespace Owlboy.Screens
             t2.Y = 150;
             layer1.AddSprite(t2);
 
-            MenuItem t2m = new MenuItem(sprites, spr1, 2, currentRoom, menuControl, t2.X);
+            MenuItem t2m = new MenuItem(sprites, spr1, 2, currentRoom, menuControl, t2.X, t2);
             t2m.targetY = 150;
             // Seeds the starting height from t1.Y rather than t2.Y; the two are equal (150), so
             // both bubbles start on the same line.
@@ -150,8 +150,8 @@ namespace Owlboy.Screens
 
             // MenuItems is filled in the order Quit, then Continue, so that is the order the
             // choices appear in.
-            this.menuControl.MenuItems.Add(t1);
-            this.menuControl.MenuItems.Add(t2);
+            this.menuControl.MenuItems.Add(t1m);
+            this.menuControl.MenuItems.Add(t2m);
 
             // A sprite carries the camera as its animator, so the camera moves only when the
             // sprites update.
@@ -161,15 +161,15 @@ namespace Owlboy.Screens
             cameraSprite.SpriteAnimators.Add(camera);
             layer1.AddSprite(cameraSprite);
 
-            TextureSprite ts = new TextureSprite("arrow");
+            TextureSprite ts = new TextureSprite(sprites, "arrow");
             ts.Height = 14;
             TextureSpriteRenderer tsr = (TextureSpriteRenderer)ts.SpriteRenderer;
-            tsr.SourceRect.X = 0;
-            tsr.SourceRect.Y = 0;
+            tsr.SetSourceRectX(0);
+            tsr.SetSourceRectY(0);
             tsr.Width = 14;
             tsr.Height = 14;
-            ts.DestinationRect.Width = 14;
-            ts.DestinationRect.Height = 14;
+            ts.SetDestinationRectWidth(14);
+            ts.SetDestinationRectHeight(14);
             // The arrow texture becomes the on-screen cursor. It sits on its own layer "z", apart
             // from the menu sprites on layer "5".
             camera.CrossHairSprite = ts;

@@ -159,23 +159,23 @@ namespace Owlboy.Screens
             int circleCloudsY = -64;
             int circleCloudsX = -70;
             circleClouds = new TextureSprite[7];
-            TextureSprite squareCloud = TextureSprite.CreateSprite("TitleScreen\\cloudSquare", 236, 236, circleCloudsX, circleCloudsY, layer0);
+            TextureSprite squareCloud = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudSquare", 236, 236, circleCloudsX, circleCloudsY, layer0);
             squareCloud.origin = new Vector2(118, 118);
-            TextureSprite centerCircleCloud = TextureSprite.CreateSprite("TitleScreen\\cloudCenter", 21, 21, circleCloudsX, circleCloudsY, layer0);
+            TextureSprite centerCircleCloud = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCenter", 21, 21, circleCloudsX, circleCloudsY, layer0);
             centerCircleCloud.origin = new Vector2(10, 10);
-            circleClouds[6] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle7", 306, 306, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[6] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle7", 306, 306, circleCloudsX, circleCloudsY, layer0);
             circleClouds[6].origin = new Vector2(152, 153);
-            circleClouds[5] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle6", 351, 351, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[5] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle6", 351, 351, circleCloudsX, circleCloudsY, layer0);
             circleClouds[5].origin = new Vector2(175, 175);
-            circleClouds[4] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle5", 350, 350, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[4] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle5", 350, 350, circleCloudsX, circleCloudsY, layer0);
             circleClouds[4].origin = new Vector2(175, 175);
-            circleClouds[3] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle4", 440, 446, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[3] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle4", 440, 446, circleCloudsX, circleCloudsY, layer0);
             circleClouds[3].origin = new Vector2(216, 223);
-            circleClouds[2] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle2", 520, 520, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[2] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle2", 520, 520, circleCloudsX, circleCloudsY, layer0);
             circleClouds[2].origin = new Vector2(260, 260);
-            circleClouds[1] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle3", 558, 558, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[1] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle3", 558, 558, circleCloudsX, circleCloudsY, layer0);
             circleClouds[1].origin = new Vector2(279, 279);
-            circleClouds[0] = TextureSprite.CreateSprite("TitleScreen\\cloudCircle1", 576, 576, circleCloudsX, circleCloudsY, layer0);
+            circleClouds[0] = TextureSprite.CreateSprite(sprites, "TitleScreen\\cloudCircle1", 576, 576, circleCloudsX, circleCloudsY, layer0);
             circleClouds[0].origin = new Vector2(288, 288);
 
             addBackdrop("TitleScreen\\sprIslandBack_49x33", 49, 33, 1043, 360, parallax1);
@@ -211,7 +211,7 @@ namespace Owlboy.Screens
 			addBackdrop("TitleScreen\\sprLowerBranchRight_136x140", 136, 140, 1075, 1650, layerz01);
             
 
-            owlboyLogo = new TextureSprite( "TitleScreen\\owlboyLogoDemo_201x103_strip5", 201, 103 );
+            owlboyLogo = new TextureSprite( sprites, "TitleScreen\\owlboyLogoDemo_201x103_strip5", 201, 103 );
             owlboyLogo.SpriteRenderer.loadTexture();
             owlboyLogo.setOriginMiddle();
             owlboyLogo.X = (int)(GameInfo.GameResolution.X / 4f);
@@ -225,7 +225,7 @@ namespace Owlboy.Screens
             owlboyLogo.AddAnimator( owlboyLogoAnims );
             layerzCloud.AddSprite( owlboyLogo );
 
-            sprFlag = new TextureSprite( "sprFlagLanguage18x13", 18, 13 );
+            sprFlag = new TextureSprite( sprites, "sprFlagLanguage18x13", 18, 13 );
             sprFlag.SpriteRenderer.loadTexture();
             sprFlag.X = 0;
             sprFlag.Y = 0;
@@ -238,7 +238,7 @@ namespace Owlboy.Screens
             sprFlag.AddAnimator( animFlag );
             layerzCloud.AddSprite( sprFlag );
 
-            sprDPapPresents = new TextureSprite("TitleScreen\\sprDPadPresents_290x12", 290, 12);
+            sprDPapPresents = new TextureSprite(sprites, "TitleScreen\\sprDPadPresents_290x12", 290, 12);
             sprDPapPresents.SpriteRenderer.loadTexture();
             sprDPapPresents.setOriginMiddle();
             sprDPapPresents.X = (int)(GameInfo.GameResolution.X / 4f);
@@ -267,7 +267,7 @@ namespace Owlboy.Screens
 
             sprites.Camera = camera;
             Input.camera = camera;
-            arrow = new TextureSprite( "arrow", 14, 14 );
+            arrow = new TextureSprite( sprites, "arrow", 14, 14 );
             arrow.Alpha = 0;
             (arrow as Sprite).spriteID = "arrow";
             camera.CrossHairSprite = arrow;
@@ -282,7 +282,7 @@ namespace Owlboy.Screens
             currentInputKeyboard = Keyboard.GetState();
             lastInputKeyboard = Keyboard.GetState();
 
-            font = TextureHandler.GetFont("SpriteFont1");
+            font = TextureHandler.LoadSharedFont("SpriteFont1");
 
         }
 
@@ -302,91 +302,91 @@ namespace Owlboy.Screens
             AudioManager.PreloadSounds("strike2", "sndEnemyDeath", "sndHit", "shootLaser", 
                                        "sndOtusLand", "sndOtusJump", "kickoff", "sndSpinAttack", "sndWingFlapBig02", "sndHeavyFlap01", "sndGunCharge02");
             
-            TextureHandler.GetTexture("speechBubble");
-            TextureHandler.GetTexture("explosion_big");
-            TextureHandler.GetTexture("Emotes");
-            TextureHandler.GetFont("SpriteFont1");
-            TextureHandler.GetFont("buttonFont");
-            TextureHandler.GetShader("solidColor");
+            TextureHandler.LoadSharedTexture("speechBubble");
+            TextureHandler.LoadSharedTexture("explosion_big");
+            TextureHandler.LoadSharedTexture("Emotes");
+            TextureHandler.LoadSharedFont("SpriteFont1");
+            TextureHandler.LoadSharedFont("buttonFont");
+            TextureHandler.LoadSharedShader("solidColor");
 
-            TextureHandler.GetTexture("Pickups");
+            TextureHandler.LoadSharedTexture("Pickups");
 
-            TextureHandler.GetTexture("explosion_big");
-            TextureHandler.GetTexture("sprite");
-            TextureHandler.GetTexture("white");
-            TextureHandler.GetTexture("Numbers");
+            TextureHandler.LoadSharedTexture("explosion_big");
+            TextureHandler.LoadSharedTexture("sprite");
+            TextureHandler.LoadSharedTexture("white");
+            TextureHandler.LoadSharedTexture("Numbers");
 
-            TextureHandler.GetTexture("buttons\\oldbuttons\\btnrt_strip3");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\btnrb_strip3");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\btnlt_strip3");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\btnlb_strip3");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\joyright_35x28_strip4");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\joyup_35x28_strip4");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\joyleft_35x28_strip4");
-            TextureHandler.GetTexture("buttons\\oldbuttons\\joydown_35x28_strip4");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\btnrt_strip3");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\btnrb_strip3");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\btnlt_strip3");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\btnlb_strip3");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\joyright_35x28_strip4");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\joyup_35x28_strip4");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\joyleft_35x28_strip4");
+            TextureHandler.LoadSharedTexture("buttons\\oldbuttons\\joydown_35x28_strip4");
 
-            TextureHandler.GetTexture("GUI");
-            TextureHandler.GetTexture("sprcooldownicon_28x28_strip47");
-            TextureHandler.GetTexture("imgstatusicons");
-            TextureHandler.GetTexture("sprkeyfly_20x36_strip2");
-            TextureHandler.GetTexture("HUD\\sprgunnerhudcooldown_34x28_strip49");
-            TextureHandler.GetTexture("HUD\\sprgunnerhudflash_34x28_strip6");
-            TextureHandler.GetTexture("HUD\\sprgunnerhudready_34x28");
+            TextureHandler.LoadSharedTexture("GUI");
+            TextureHandler.LoadSharedTexture("sprcooldownicon_28x28_strip47");
+            TextureHandler.LoadSharedTexture("imgstatusicons");
+            TextureHandler.LoadSharedTexture("sprkeyfly_20x36_strip2");
+            TextureHandler.LoadSharedTexture("HUD\\sprgunnerhudcooldown_34x28_strip49");
+            TextureHandler.LoadSharedTexture("HUD\\sprgunnerhudflash_34x28_strip6");
+            TextureHandler.LoadSharedTexture("HUD\\sprgunnerhudready_34x28");
 
-            TextureHandler.GetTexture("sprGeddyLegsIdle_64x70");
-            TextureHandler.GetTexture("sprgeddylegsrun_64x70_strip6");
-            TextureHandler.GetTexture("sprgeddylegsbackwards_64x70_strip6");
-            TextureHandler.GetTexture("sprgeddyupperbodyshoot_64x70");
-            TextureHandler.GetTexture("sprgeddyshootair_64x70");
-            TextureHandler.GetTexture("bullets//sprchargeloopgreen_74x74_strip9");
-            TextureHandler.GetTexture("bullets//sprchargefinishedgreen_74x74_strip13");
-            TextureHandler.GetTexture("bullets//sprchargefinishedloopgreen_74x74_strip5");
+            TextureHandler.LoadSharedTexture("sprGeddyLegsIdle_64x70");
+            TextureHandler.LoadSharedTexture("sprgeddylegsrun_64x70_strip6");
+            TextureHandler.LoadSharedTexture("sprgeddylegsbackwards_64x70_strip6");
+            TextureHandler.LoadSharedTexture("sprgeddyupperbodyshoot_64x70");
+            TextureHandler.LoadSharedTexture("sprgeddyshootair_64x70");
+            TextureHandler.LoadSharedTexture("bullets//sprchargeloopgreen_74x74_strip9");
+            TextureHandler.LoadSharedTexture("bullets//sprchargefinishedgreen_74x74_strip13");
+            TextureHandler.LoadSharedTexture("bullets//sprchargefinishedloopgreen_74x74_strip5");
 
-            TextureHandler.GetTexture("arrow");
+            TextureHandler.LoadSharedTexture("arrow");
 
-            TextureHandler.GetTexture("levels\\level2\\alphonsesheet115x110");
-            TextureHandler.GetTexture("levels//level2//spralphuppershootup_115x110_strip7");
-            TextureHandler.GetTexture("levels//level2//spralphuppershootstraight_115x110_strip7");
-            TextureHandler.GetTexture("levels//level2//spralphuppershootdown_115x110_strip7");
-            TextureHandler.GetTexture("levels//level2//spralphjump_115x110");
-            TextureHandler.GetTexture("levels//level2//spralphonsegun90x51");
-            TextureHandler.GetTexture("spiderman");
-            TextureHandler.GetTexture("sprkernelle100x100");
-            TextureHandler.GetTexture("dust");
-            TextureHandler.GetTexture("mechanicBullet");
-            TextureHandler.GetTexture("alphonseBullet_strip4");
-            TextureHandler.GetTexture("levels\\rings\\particle");
-            TextureHandler.GetTexture("heroshadow");
-            TextureHandler.GetTexture("characters\\geddy\\spr_mechanic_96x96");
-            TextureHandler.GetTexture("characters\\geddy\\sprwebbed");
-            TextureHandler.GetTexture("characters\\geddy\\sprwebbedtalk_strip9");
-            TextureHandler.GetTexture("characters\\geddy\\sprthrown");
-            TextureHandler.GetTexture("characters\\geddy\\sprflailstart_strip3");
-            TextureHandler.GetTexture("characters\\geddy\\sprflailloop_strip8");
-            TextureHandler.GetTexture("characters\\geddy\\sprflailend_strip2");
-            TextureHandler.GetTexture("mechanicbullet2");
-            TextureHandler.GetTexture("mechanic_arm");
-            TextureHandler.GetTexture("spr_whitepixel_2x2");
+            TextureHandler.LoadSharedTexture("levels\\level2\\alphonsesheet115x110");
+            TextureHandler.LoadSharedTexture("levels//level2//spralphuppershootup_115x110_strip7");
+            TextureHandler.LoadSharedTexture("levels//level2//spralphuppershootstraight_115x110_strip7");
+            TextureHandler.LoadSharedTexture("levels//level2//spralphuppershootdown_115x110_strip7");
+            TextureHandler.LoadSharedTexture("levels//level2//spralphjump_115x110");
+            TextureHandler.LoadSharedTexture("levels//level2//spralphonsegun90x51");
+            TextureHandler.LoadSharedTexture("spiderman");
+            TextureHandler.LoadSharedTexture("sprkernelle100x100");
+            TextureHandler.LoadSharedTexture("dust");
+            TextureHandler.LoadSharedTexture("mechanicBullet");
+            TextureHandler.LoadSharedTexture("alphonseBullet_strip4");
+            TextureHandler.LoadSharedTexture("levels\\rings\\particle");
+            TextureHandler.LoadSharedTexture("heroshadow");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\spr_mechanic_96x96");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprwebbed");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprwebbedtalk_strip9");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprthrown");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprflailstart_strip3");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprflailloop_strip8");
+            TextureHandler.LoadSharedTexture("characters\\geddy\\sprflailend_strip2");
+            TextureHandler.LoadSharedTexture("mechanicbullet2");
+            TextureHandler.LoadSharedTexture("mechanic_arm");
+            TextureHandler.LoadSharedTexture("spr_whitepixel_2x2");
 
-            TextureHandler.GetTexture("effects\\feetdust_21x12_strip9");
-            TextureHandler.GetTexture("effects\\sprpickupeffect_67x26_strip7");
-            TextureHandler.GetTexture("effects\\sprparticle4_2x2_strip10");
-            TextureHandler.GetTexture("effects\\sprparticle1_2x2_strip13");
-            TextureHandler.GetTexture("effects\\sprparticle2_2x2_strip33");
-            TextureHandler.GetTexture("sprsmoke_37x25");
-            TextureHandler.GetTexture("teleporteffect");
-            TextureHandler.GetTexture("effects\\buckshot_16x14_strip10");
-            TextureHandler.GetTexture("effects\\muzzle2_27x101");
-            TextureHandler.GetTexture("sprhitsteam_37x12_strip8");
-            TextureHandler.GetTexture("sprhitsteam_20x26_strip14");
-            TextureHandler.GetTexture("sprhitsteam_39x12_strip12");
-            TextureHandler.GetTexture("sprwhitecircle_64x64");
-            TextureHandler.GetTexture("sprlandingdust_79x50_strip8");
-            TextureHandler.GetTexture("bullets\\sprroundbullet_8x8_strip8");
-            TextureHandler.GetTexture("effects\\flairgreen_35x37_strip12");
-            TextureHandler.GetTexture("effects\\explosionpart1_110x125_strip10");
-            TextureHandler.GetTexture("effects\\explosionpart2_110x125_strip11");
-            TextureHandler.GetTexture("effects\\spreadcloud_143x78_strip14");
+            TextureHandler.LoadSharedTexture("effects\\feetdust_21x12_strip9");
+            TextureHandler.LoadSharedTexture("effects\\sprpickupeffect_67x26_strip7");
+            TextureHandler.LoadSharedTexture("effects\\sprparticle4_2x2_strip10");
+            TextureHandler.LoadSharedTexture("effects\\sprparticle1_2x2_strip13");
+            TextureHandler.LoadSharedTexture("effects\\sprparticle2_2x2_strip33");
+            TextureHandler.LoadSharedTexture("sprsmoke_37x25");
+            TextureHandler.LoadSharedTexture("teleporteffect");
+            TextureHandler.LoadSharedTexture("effects\\buckshot_16x14_strip10");
+            TextureHandler.LoadSharedTexture("effects\\muzzle2_27x101");
+            TextureHandler.LoadSharedTexture("sprhitsteam_37x12_strip8");
+            TextureHandler.LoadSharedTexture("sprhitsteam_20x26_strip14");
+            TextureHandler.LoadSharedTexture("sprhitsteam_39x12_strip12");
+            TextureHandler.LoadSharedTexture("sprwhitecircle_64x64");
+            TextureHandler.LoadSharedTexture("sprlandingdust_79x50_strip8");
+            TextureHandler.LoadSharedTexture("bullets\\sprroundbullet_8x8_strip8");
+            TextureHandler.LoadSharedTexture("effects\\flairgreen_35x37_strip12");
+            TextureHandler.LoadSharedTexture("effects\\explosionpart1_110x125_strip10");
+            TextureHandler.LoadSharedTexture("effects\\explosionpart2_110x125_strip11");
+            TextureHandler.LoadSharedTexture("effects\\spreadcloud_143x78_strip14");
 
             string[] otusAssets = {"hero", "hero2", "otusDream_112x96", "sprOtusSpreadWings_112x96_strip9", "sprOtusDive_strip5", "sprOtusFallingEyesOpen_112x96_strip4",
                                    "sprOtusShock_112x96_strip5", "sprOtusShockPart2_112x96", "sprOtusStumble_112x96_strip9", "sprOtusDeathSpin_strip9", 
@@ -402,13 +402,13 @@ namespace Owlboy.Screens
                                    "rollGround_strip6", "turnBack_strip9"};
             foreach (string textureName in otusAssets)
             {
-                TextureHandler.GetTexture("Characters\\Otus\\" + textureName);
+                TextureHandler.LoadSharedTexture("Characters\\Otus\\" + textureName);
             }
-            TextureSprite mechanicSprite = new TextureSprite(64, 70, new string[] { "mechanic" });
+            TextureSprite mechanicSprite = new TextureSprite(sprites, 64, 70, new string[] { "mechanic" });
             mechanicSprite.SpriteRenderer.loadTexture();
-            TextureSprite alphonseSprite = new TextureSprite(115, 110, new string[] { "Levels\\Level2\\alphonsesheet115x110" });
+            TextureSprite alphonseSprite = new TextureSprite(sprites, 115, 110, new string[] { "Levels\\Level2\\alphonsesheet115x110" });
             alphonseSprite.SpriteRenderer.loadTexture();
-            TextureSprite spidermanSprite = new TextureSprite(128, 128, new string[] { "spiderman" });
+            TextureSprite spidermanSprite = new TextureSprite(sprites, 128, 128, new string[] { "spiderman" });
             spidermanSprite.SpriteRenderer.loadTexture();
             // Loads a fixed set of tiles in advance so their first use in a level does not stall.
             LevelCreator.AddNewTile(0, 0, 0, 0, null);
@@ -434,7 +434,7 @@ namespace Owlboy.Screens
 
 		private TextureSprite addBackdrop( string sprName, int width, int height, int x, int y, SpriteList layer )
         {
-            TextureSprite backdrop = new TextureSprite( sprName, width, height );
+            TextureSprite backdrop = new TextureSprite( sprites, sprName, width, height );
             backdrop.X = x;
             backdrop.Y = y;
             layer.AddSprite( backdrop );
@@ -447,7 +447,7 @@ namespace Owlboy.Screens
             
             SaveGameManager tmpsgm = new SaveGameManager(null);
 
-            string saveFolder = SaveGameManager.GetSaveFolder(false);
+            string saveFolder = SaveGameManager.GetSaveFolder();
             DirectoryInfo directory = new DirectoryInfo(saveFolder);
             FileInfo[] saveFiles = directory.GetFiles("*.sav");
 
@@ -481,11 +481,11 @@ namespace Owlboy.Screens
 
             if (withMiniFont)
             {
-                tmpsprite = new SpeechBubbleSprite("speechBubble", "SpriteFont3", "miniFont");
+                tmpsprite = new SpeechBubbleSprite(sprites, "speechBubble", "SpriteFont3", "miniFont");
             }
             else
             {
-                tmpsprite = new SpeechBubbleSprite("speechbubble", "SpriteFont3");
+                tmpsprite = new SpeechBubbleSprite(sprites, "speechbubble", "SpriteFont3");
             }
             
             // GDC mode moves every item down 50 px and never adds Continue.
@@ -971,7 +971,7 @@ namespace Owlboy.Screens
             {
                 if (ScreenManager.Graphics.IsFullScreen)
                 {
-                    if (ScreenManager.StretchMode == ScreenManagement.ScreenManager.StretchModes.Toggle)
+                    if (ScreenManager.StretchMode == ScreenManagement.ScreenManager.Stretch.Toggle)
                     {
                         buttonStep = 2;
                     }

@@ -103,7 +103,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             AudioManager.PlaySound("AlphonseSmackedLand", "crushSmall");
                             self.angle = 0;
-                            self.Animator.PlayAnimation("idle", loop: false);
+                            self.Animator.PlayAnimation("idle", force: false);
                             // Restores the original origin and detector, and shifts pos by the
                             // same delta so the sprite lands where it touched down.
                             float originDelta = origOrigin.Y - self.origin.Y;
@@ -129,7 +129,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     if (grav.CheckBottom())
                     {
-                        self.Animator.PlayAnimation("idle", loop: false);
+                        self.Animator.PlayAnimation("idle", force: false);
                         level.effects.CreateLandingDust(self.X, self.Y, self.Layer);
                         state = State.None;
                     }
@@ -142,7 +142,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             pos = self.Pos;
             velocity = GamedevUtility.Geometry.ToVector(speed, (Rad) angle);
-            self.Animator.PlayAnimation("fall", loop: false);
+            self.Animator.PlayAnimation("fall", force: false);
             level.effects.CreateHitLines(self.X, self.Y, 3);
             level.cam.SetWildShake(10, 0.2f, 3);
             AudioManager.PlaySound("AlphonseSmackedSmack", "hitWall1");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

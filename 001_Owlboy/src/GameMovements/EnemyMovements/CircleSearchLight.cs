@@ -99,7 +99,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 if (inside)
                 {
-                    shakeLightCaster.SetShakeAmount(2, 2, fadeout: true);
+                    shakeLightCaster.SetShakeAmount(2, 2, true);
                     AudioManager.PlaySound("CircleSearchLightReachedTarget", "crush", 3);
                 }
                 angle = target;

@@ -71,7 +71,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
         self.DefineAnimation(1, -1, 0, 0.12f, -1, "death");
         self.DefineAnimation(2, 0, 0, 0.06f, -1, "emerge");
         self.DefineAnimation(1, "webbed", -1, 0, 0.12f, -1);
-        self.Animator.setAnimation("emerge", loop: false);
+        self.Animator.setAnimation("emerge", force: false);
         grav = MovementCreator.CreateGravityMovement(level, self, 0);
         grav.active = false;
         self.AddAnimator(grav);
@@ -111,7 +111,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                     deathTimer = 60;
                     enemyDamage = 0;
                     status = Status.Death;
-                    self.Animator.setAnimation("death", loop: false);
+                    self.Animator.setAnimation("death", force: false);
                     velocity = Vector2.Zero;
                     bulletCollision = BulletCollisionType.Nothing;
                 }
@@ -156,7 +156,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                 case Status.Emerge:
                     if (self.Animator.AnimationPlaying == "emerge" && self.Animator.AnimationFinished)
                     {
-                        self.Animator.setAnimation("idle", loop: false);
+                        self.Animator.setAnimation("idle", force: false);
                         status = Status.Idle;
                     }
                     break;
@@ -166,7 +166,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                     {
                         attackCooldown = 60;
                         status = Status.ChargeAttack;
-                        self.Animator.setAnimation("attack", loop: false);
+                        self.Animator.setAnimation("attack", force: false);
                         speed = 0f;
                         // The direction is fixed once here. The charge then keeps this heading,
                         // even though the target point set at frame 4 is recalculated.
@@ -225,7 +225,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                         if (distance < 32f)
                         {
                             status = Status.Idle;
-                            self.Animator.setAnimation("idle", loop: false);
+                            self.Animator.setAnimation("idle", force: false);
                             attackCooldown = 30;
                         }
                         // On a wall hit the bee bounces toward the hive centre, within 30 degrees
@@ -247,7 +247,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                             // per frame from 15, so the stun lasts 60 frames.
                             rumbleAngle = 15f;
                             flashDelay = 7;
-                            self.Animator.setAnimation("death", loop: false);
+                            self.Animator.setAnimation("death", force: false);
                             self.angle = 0f;
                         }
                         break;
@@ -262,7 +262,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                     {
                         attackCooldown = 30;
                         status = Status.Idle;
-                        self.Animator.setAnimation("idle", loop: false);
+                        self.Animator.setAnimation("idle", force: false);
                         velocity = Geometry.ToVector(1.5f, Utility.ToRadians(Utility.Randomize(360)));
                     }
                     self.angle = Utility.ToRadians(Utility.Randomize(rumbleAngle));

@@ -174,7 +174,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.flashDelay = 7;
 					((FullColorShader)this.self.SpriteRenderer.shader).SetColor (Color.Red);
 					this.SetShakeAmount (3f, 0f, true);
-					this.level.effects.CreateSteamSpreadingEffect (this.self.X, this.self.Y, (NonNull<SpriteList>)this.level.spriteLayer, 0.75f, 1f);
+					this.level.effects.CreateSteamSpreadingEffect (this.self.X, this.self.Y, (NonNull<SpriteList>)this.level.spriteLayer, 0.75f, 1f, 10);
 					List<Color> colorChoice = new List<Color> {
 						new Color(79, 114, 153, 255),
 						new Color(121, 175, 219, 255),
@@ -229,7 +229,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (this.steamTimer <= 0) {
 					this.steamCount--;
 					this.steamTimer = 10;
-					this.level.effects.CreateDustEffect (this.self.X, this.self.Y, 32, (NonNull<SpriteList>)this.level.spriteLayer, SpawnRate:0.005f);
+					this.level.effects.CreateDustEffect (this.self.X, this.self.Y, 32, (NonNull<SpriteList>)this.level.spriteLayer, 0.005f);
 					if (this.steamCount <= 0) {
 						this.level.heroMove.EnableMovement ("fuse", false);
 						this.level.CutsceneManager.CancelCutsceneBarRequest ("fuse2");
@@ -552,7 +552,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (particle.HasValue)
 			{
 				ReuseSprite model = particle.Value;
-				model.MustGetAnimator<SteambombExplosionMovement>().Explode(quicker:true, isDamaging:true);
+				model.MustGetAnimator<SteambombExplosionMovement>().Explode(true, true);
 			}
 			// Kept updating off screen so the explosion and its cleanup still run.
 			this.self.UpdateOffscreen = true;

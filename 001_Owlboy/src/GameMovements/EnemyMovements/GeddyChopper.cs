@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.Animator.PlayAnimation(0);
 
             CurrentState = State.Hidden;
-            level.effects.PrepareMetalDebris();
+            level.effects.PrepareMetalDebris(50);
         }
 
         public override void LoadAdditionalContent()

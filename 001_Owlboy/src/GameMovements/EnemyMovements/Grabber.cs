@@ -170,7 +170,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                     case Action.Throwing:
                         {
-                            hero.HurtPlayer(20, true, throwHero: true, invincibility: 30, knockSource: null, knockBack: 30);
+                            hero.HurtPlayer(20, true, ignoreHurtDelay: true, defaultFlashingDelay: 30, other: null, hurtDelay: 30);
                             // The launch waits 2 updates after the hurt call, and throwTimer is
                             // reset to 0 there so the next grab restarts its 30 update count.
                             Delay(2, () =>

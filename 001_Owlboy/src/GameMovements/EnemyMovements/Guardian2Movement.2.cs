@@ -604,7 +604,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                      neckPart.flipped = SpriteEffects.None;
                      if (IsNeckPart(neckPart))
                      {
-                        neckPart.Animator.PlayAnimation(0, loop: true);
+                        neckPart.Animator.PlayAnimation(0, force: true);
                      }
                   }
 
@@ -903,6 +903,24 @@ namespace Owlboy.GameMovements.EnemyMovements
       public bool IsYAbove(int y)
       {
          return this.self.Y > y;
+      }
+
+      /// <summary>
+      /// Gives the ten snake clips their neck poses, one file per clip under
+      /// Data/Keyframes/Guardian2, in the format KeyframeAnimator.CreateFromFiles reads; a clip
+      /// without a file keeps no poses and leaves the neck where it is.
+      /// </summary>
+      private void DefineKeyframes()
+      {
+         var loaded = KeyframeAnimator.CreateFromFiles(neckParts.Length, "Guardian2\\", new[]
+         {
+            "DefaultHead", "Burrow", "Emerge", "Firebreath", "Emerge2",
+            "Ouch", "Idle", "Turn", "FireballAttack", "Lifted"
+         });
+         for (int i = 0; i < loaded.Animations.Length; i++)
+         {
+            snakeAnims.GetAnimation(i).Keyframes.AddRange(loaded.Animations[i].Keyframes);
+         }
       }
 
       private void TurnToSide(bool up)

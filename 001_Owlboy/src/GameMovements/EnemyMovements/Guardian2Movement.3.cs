@@ -376,7 +376,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					break;
 				case 2:
 				case 3:
-					anims.setAnimation(0, loop: true);
+					anims.setAnimation(0, force: true);
 					tumour.Hide = false;
 					anims.active = false;
 					break;

@@ -219,11 +219,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// NumPad0 and NumPad1 call TurnToSide directly here, on top of the steering below.
 				if (Input.State.KeyPressed(Keys.NumPad0))
 				{
-					TurnToSide(left: true);
+					TurnToSide(true);
 				}
 				if (Input.State.KeyPressed(Keys.NumPad1))
 				{
-					TurnToSide(left: false);
+					TurnToSide(false);
 				}
 				currentEffectPos = new Vector2(42969f, 885f);
 				if (roamDelay <= 0 && roamWarningEffectDelay > 0 && roamWarningEffectDelay < 120)
@@ -258,7 +258,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					if (!Utility.IsCloseTo(roam.TargetAngle, 90f))
 					{
-						TurnToSide(left: true);
+						TurnToSide(true);
 					}
 					roam.TurnSpeed = 0.15f;
 					roam.TargetAngle = 90f;
@@ -277,7 +277,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						if (!Utility.IsCloseTo(roam.TargetAngle, 180f))
 						{
-							TurnToSide(left: false);
+							TurnToSide(false);
 						}
 						roam.TargetAngle = 180f;
 					}
@@ -285,7 +285,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						if (!Utility.IsCloseTo(roam.TargetAngle, 0f))
 						{
-							TurnToSide(left: true);
+							TurnToSide(true);
 						}
 						roam.TargetAngle = 0f;
 					}
@@ -592,12 +592,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// plays.
 					if (animRepeatCounter > 0)
 					{
-						anims.setAnimation(1, loop: true);
+						anims.setAnimation(1, force: true);
 						animRepeatCounter--;
 					}
 					else
 					{
-						anims.setAnimation(2, loop: false);
+						anims.setAnimation(2, force: false);
 						fireBreathState = FireBreathState.Retract;
 					}
 				}
@@ -735,7 +735,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				shockwave = TextureSprite.CreateSprite(level, "levels\\dungeon2\\sprShockwave_216x105_strip6", 216, 105, 0, 0, level.layerDictionary["aboveLayer"], true);
 				shockwave.Alpha = 0f;
 				shockwave.setOriginBottom();
-				shockwave.CreateAnimations(level, 1, useRelativeSpeed: false, null);
+				shockwave.CreateAnimations(level, 1, false, null);
 				shockwave.DefineAnimation(6, 0, 0, 0.09f, -1);
 				if (OnLeftSide)
 				{
@@ -745,8 +745,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					p = Utility.AsPoint(vector2);
 					shockwave.Visible = true;
 					shockwave.Animator.PlayAnimation(0);
-					shockwave.X = (float)self.X - (float)p.X;
-					shockwave.Y = (float)self.Y - (float)p.Y;
+					shockwave.X = self.X - p.X;
+					shockwave.Y = self.Y - p.Y;
 				}
 				else
 				{
@@ -757,13 +757,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 					p = Utility.AsPoint(vector2);
 					shockwave.Visible = true;
 					shockwave.Animator.PlayAnimation(0);
-					shockwave.X = (float)self.X + (float)p.X;
-					shockwave.Y = (float)self.Y + (float)p.Y;
+					shockwave.X = self.X + p.X;
+					shockwave.Y = self.Y + p.Y;
 				}
 				shockwave.Alpha = 1f;
 				// By default the wave is angled a quarter turn back from the head.
 				shockwave.angle = (waveAngle.HasValue ? waveAngle.Value : (self.angle + (-1.5707964f)));
-				shockwave.Animator.PlayAnimation(0, loop: true);
+				shockwave.Animator.PlayAnimation(0, force: true);
 				shockwave.AddAnimator(new DestroyAfterAnimation(level.sprites, shockwave.Animator));
 			}
 			return shockwave;

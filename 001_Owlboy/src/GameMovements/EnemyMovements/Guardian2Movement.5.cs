@@ -165,7 +165,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     FireHeadShot(i, projectileSeed[0], projectileSeed[1], projectileSeed[2]);
 
-                    level.effects.CreateSteamSpreadingEffect(OnLeftSide ? self.X - headShotPoint.X : self.X + headShotPoint.X, self.Y + headShotPoint.Y, level.layerDictionary["aboveLayer"]);
+                    level.effects.CreateSteamSpreadingEffect(OnLeftSide ? self.X - headShotPoint.X : self.X + headShotPoint.X, self.Y + headShotPoint.Y, level.layerDictionary["aboveLayer"], 0.75f, 1f, 10);
                 }
             }
 
@@ -215,7 +215,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     level.effects.CreateSmokeEffect(self.X, self.Y + 10, 5, 40, "aboveLayer");
                     MakeTremor(60);
-                    level.cam.SetShakeAmount(proportionAmount: 4f, scaleOffset: .2f);
+                    level.cam.SetShakeAmount(4f, .2f);
                     AudioManager.PlaySound("Guardian2SmashGround", "distantExplosion5");
                     AudioManager.PlaySound("Guardian2SmashGround2", "sndRockSmash3");
                 }
@@ -271,7 +271,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private void LoadNextScreen(object useless, EventArgs alsoUseless)
         {
-            LevelCreator.MoveToMap("dungeon2_chase", level.CurrentPlayerInfo, entryPoint: 73309, areaCode: 996);
+            LevelCreator.MoveToMap("dungeon2_chase", level.CurrentPlayerInfo, x: 73309, y: 996);
         }
 
         /// <summary>
@@ -407,7 +407,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             sprite.Y = self.Y + headShotPoint.Y;
 
             sprite.setOriginMiddle();
-            var spriteAnimator = new TextureSpriteAnimator(level, sprite);
+            var spriteAnimator = new TextureSpriteAnimator(level, sprite, 1);
 
             spriteAnimator.setAnimationDetails(0, 5, -1, 0, (0.06f + 0.03f.Randomize()));
             spriteAnimator.active = true;
@@ -474,7 +474,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 sprite = new TextureSprite(level.sprites, 39, 53, "levels\\Dungeon2\\sprFireBreath_39x53_strip8");
                 sprite.SpriteRenderer.loadTexture();
-                spriteAnimator = new TextureSpriteAnimator(level.sprites);
+                spriteAnimator = new TextureSpriteAnimator(level.sprites, 1);
                 spriteAnimator.setAnimationDetails(0, 8, -1, startFrame, animSpeed);
                 spriteAnimator.active = true;
                 sprite.AddAnimator(spriteAnimator);
@@ -483,7 +483,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 sprite = new TextureSprite(level.sprites, 30, 31, "levels\\Dungeon2\\sprFireBreath_30x31_strip9");
                 sprite.SpriteRenderer.loadTexture();
-                spriteAnimator = new TextureSpriteAnimator(level.sprites);
+                spriteAnimator = new TextureSpriteAnimator(level.sprites, 1);
                 spriteAnimator.setAnimationDetails(0, 9, lastFrame, startFrame, animSpeed);
                 spriteAnimator.active = true;
                 sprite.AddAnimator(spriteAnimator);

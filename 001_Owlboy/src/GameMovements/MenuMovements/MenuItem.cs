@@ -70,6 +70,24 @@ namespace Owlboy.GameMovements.MenuMovements
 
         public Sprite Self { get; set; }
 
+        /// <summary>
+        /// The resting Y that the entry slides up to.
+        /// </summary>
+        public int targetY
+        {
+            get { return (int)this.basePos.Y; }
+            set { this.basePos.Y = value; }
+        }
+
+        /// <summary>
+        /// The entry's Y now; Update moves it again from the resting Y while it is visible.
+        /// </summary>
+        public int yPos
+        {
+            get { return this.Self.Y; }
+            set { this.Self.Y = value; }
+        }
+
         public bool IsStopped()
         {
             return this.appearFactor >= 1.0f;

@@ -96,30 +96,30 @@ namespace Owlboy.GameMovements.MenuMovements
         public PauseMenuController(SpriteHandler sprites, GameScreen currentScreen, SpriteList currentLayer) : base(sprites)
         {
             this.currentLayer = currentLayer;
-            lastInput = _spriteHandler.currentInput;
+            lastInput = InputHandler.getState();
             // Marks start as already held so the press that opened the pause screen is not read as
             // a fresh exit press on the first frame.
             lastInput.Buttons.start = ButtonState.Pressed;
             this.currentScreen = currentScreen;
             state = PauseMenuState.Items;
-            itemMenu                = new TextureSprite("imgItemScreen", 334, 158);
+            itemMenu                = new TextureSprite(_spriteHandler, "imgItemScreen", 334, 158);
             itemMenu                .SpriteRenderer.loadTexture();
             itemMenu                .X = 99;
             itemMenu                .Y = itemMenuOffsetY;
             currentLayer            .AddSprite(itemMenu);
-            sprItemDescPane         = new TextureSprite("imgItemDescPane", 256, 32);
+            sprItemDescPane         = new TextureSprite(_spriteHandler, "imgItemDescPane", 256, 32);
             sprItemDescPane         .SpriteRenderer.loadTexture();
             sprItemDescPane         .X = 138;
             // The description pane follows the grid; Update re-derives it every frame as
             // itemMenuOffsetY - 46, so this first value is only used before the first update.
             sprItemDescPane         .Y = itemMenuOffsetY - 34;
             currentLayer            .AddSprite(sprItemDescPane);
-            sprHintPane             = new TextureSprite("imgHintScreen", 334, 64);
+            sprHintPane             = new TextureSprite(_spriteHandler, "imgHintScreen", 334, 64);
             sprHintPane             .SpriteRenderer.loadTexture();
             sprHintPane             .X = screenCenter - 167;
             sprHintPane             .Y = itemMenuOffsetY - 164;
             currentLayer            .AddSprite(sprHintPane);
-            sprItemTooltip          = new TextureSprite("imgItemTooltip_185x22", 185, 22);
+            sprItemTooltip          = new TextureSprite(_spriteHandler, "imgItemTooltip_185x22", 185, 22);
             sprItemTooltip          .SpriteRenderer.loadTexture();
             sprItemTooltip          .Visible = true;
             sprItemTooltip          .Tint = new Color(0.75f, 0.75f, 1f);
@@ -129,7 +129,7 @@ namespace Owlboy.GameMovements.MenuMovements
             sprItemTooltip          .X = 174;
             sprItemTooltip          .Y = 138;
             currentLayer            .AddSprite(sprItemTooltip);
-            textTooltip             = new TextSprite("Gulim");
+            textTooltip             = new TextSprite(_spriteHandler, "Gulim");
             textTooltip             .SpriteRenderer.loadTexture();
             textTooltip             .textColor = new Color(0, 0, 0.25f);
             textTooltip             .fontAlign = FontAlign.fa_center;
@@ -141,7 +141,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textTooltip             .Y = sprItemTooltip.Y + 4;
             currentLayer            .AddSprite(textTooltip);
             tooltipTimer            = -1;
-            itemMenuArrow           = new TextureSprite("imgMenuArrows", 17, 17);
+            itemMenuArrow           = new TextureSprite(_spriteHandler, "imgMenuArrows", 17, 17);
             itemMenuArrow           .SpriteRenderer.loadTexture();
             itemMenuArrow           .setOriginMiddle();
             itemMenuArrow           .X = screenCenter;
@@ -150,7 +150,7 @@ namespace Owlboy.GameMovements.MenuMovements
             itemMenuArrowAnims      .CurrentFrame = 1;
             itemMenuArrow           .SpriteAnimators.Add(itemMenuArrowAnims);
             currentLayer            .AddSprite(itemMenuArrow);
-            numberRender            = new BitmapFontRenderer("Numbers");
+            numberRender            = new BitmapFontRenderer(CurrentLoadHandle, "Numbers");
             // Glyph order in the number strip; index 10 is '+' and index 11 is 'x', the prefix
             // used for quantities such as "x3".
             numberRender            .CharMap = "0123456789+x";
@@ -183,23 +183,23 @@ namespace Owlboy.GameMovements.MenuMovements
             gunnerDescriptions = new string[4, 4];
             // The fixed slot order 0..3 here must match the order used for the icon strips,
             // portraits and description rows below.
-            if (MainGameFrame.gunnerUnlockList.Contains("Mechanic"))
+            if (Input.ActiveLevel.IsGunnerUnlocked("Mechanic"))
             {
                 gunnerUnlockList[0] = true;
             }
-            if (MainGameFrame.gunnerUnlockList.Contains("Alphonse"))
+            if (Input.ActiveLevel.IsGunnerUnlocked("Alphonse"))
             {
                 gunnerUnlockList[1] = true;
             }
-            if (MainGameFrame.gunnerUnlockList.Contains("Spiderguy"))
+            if (Input.ActiveLevel.IsGunnerUnlocked("Spiderguy"))
             {
                 gunnerUnlockList[2] = true;
             }
-            if (MainGameFrame.gunnerUnlockList.Contains("Kernelle"))
+            if (Input.ActiveLevel.IsGunnerUnlocked("Kernelle"))
             {
                 gunnerUnlockList[3] = true;
             }
-            gunnerMenu              = new TextureSprite("sprGunnerMenuNoIcons_333x181", 333, 181);
+            gunnerMenu              = new TextureSprite(_spriteHandler, "sprGunnerMenuNoIcons_333x181", 333, 181);
             ((TextureSpriteRenderer)gunnerMenu.SpriteRenderer).SourceRect = new Rectangle(0, 0, 333, 181);
             currentLayer            .AddSprite(gunnerMenu);
             gunnerMenu              .Visible = false;
@@ -208,18 +208,18 @@ namespace Owlboy.GameMovements.MenuMovements
 
             for (int i = 0; i < 4; i++)
             {
-                menuIcons[i] = new TextureSprite("imgMenuIcons", 37, 37);
+                menuIcons[i] = new TextureSprite(_spriteHandler, "imgMenuIcons", 37, 37);
                 ((TextureSpriteRenderer)menuIcons[i].SpriteRenderer)
                     .SourceRect = new Rectangle(i * 37, 0, 37, 37);
                 menuIcons[i]            .setOriginMiddle();
                 currentLayer            .AddSprite(menuIcons[i]);
-                gunnerIcons[i]          = new TextureSprite("imgGunnerIcons", 48, 48);
+                gunnerIcons[i]          = new TextureSprite(_spriteHandler, "imgGunnerIcons", 48, 48);
                 TextureSpriteRenderer renderer = ((TextureSpriteRenderer)gunnerIcons[i].SpriteRenderer);
                 // Icon strip layout: column i * 48 picks the companion, row 48 is the highlighted
                 // (current) look, row 0 the normal look, and x = 192 is the shared locked icon.
                 if (gunnerUnlockList[i])
                 {
-                    if (MainGameFrame.currentGunner == i)
+                    if (Input.ActiveLevel.currentGunner == i)
                     {
                         renderer.SourceRect = new Rectangle(i * 48, 48, 48, 48);
                     }
@@ -235,7 +235,7 @@ namespace Owlboy.GameMovements.MenuMovements
                 currentLayer            .AddSprite(gunnerIcons[i]);
                 gunnerIcons             [i].setOriginMiddle();
                 gunnerIcons             [i].Visible = false;
-                gunnerPortraits[i]      = new TextureSprite("sprGunnerPortraits_62x80_strip2", 62, 80);
+                gunnerPortraits[i]      = new TextureSprite(_spriteHandler, "sprGunnerPortraits_62x80_strip2", 62, 80);
                 renderer = ((TextureSpriteRenderer)gunnerPortraits[i].SpriteRenderer);
                 renderer      .SourceRect = new Rectangle(i * 62, 0, 62, 80);
                 currentLayer            .AddSprite(gunnerPortraits[i]);
@@ -267,11 +267,11 @@ namespace Owlboy.GameMovements.MenuMovements
             gunnerDescriptions[2, 3] = "Sticky bullets";
             gunnerDescriptions[3, 3] = "Homing bullets";
             // -1 means no hat is equipped; it stays -1 unless a definition key matches
-            // MainGameFrame.equippedHat.
+            // Input.ActiveLevel.equippedHat.
             equippedItem = -1;
             for (int i = 0; i < NUM_ITEMS * NUM_ITEM_ROWS; i++)
             {
-                itemIcons[i]            = new TextureSprite("items", 28, 28);
+                itemIcons[i]            = new TextureSprite(_spriteHandler, "items", 28, 28);
                 itemIcons[i]            .setOriginMiddle();
                 TextureSpriteRenderer renderer = ((TextureSpriteRenderer)itemIcons[i].SpriteRenderer);
                 // Placeholder source rectangle; ShowItems swaps in each owned item's real
@@ -283,22 +283,22 @@ namespace Owlboy.GameMovements.MenuMovements
             // Slots are filled in the dictionary's enumeration order, so this assumes
             // ItemDefinitions holds no more than 32 entries; a larger count would index past
             // itemIcons.
-            var enumerator = MainGameFrame.ItemDefinitions.GetEnumerator();
-            for (int i = 0; i < MainGameFrame.ItemDefinitions.Count; i++)
+            var enumerator = Input.ActiveLevel.ItemDefinitions.GetEnumerator();
+            for (int i = 0; i < Input.ActiveLevel.ItemDefinitions.Count; i++)
             {
                 enumerator.MoveNext();
                 itemIcons[i].spriteID = enumerator.Current.Key;
-                if (itemIcons[i].spriteID == MainGameFrame.equippedHat)
+                if (itemIcons[i].spriteID == Input.ActiveLevel.equippedHat)
                 {
                     equippedItem = i;
                 }
             }
 
-            itemCursor              = new TextureSprite("imgItemCursor", 28, 28);
+            itemCursor              = new TextureSprite(_spriteHandler, "imgItemCursor", 28, 28);
             itemCursor              .setOriginMiddle();
             itemCursor              .SpriteRenderer.loadTexture();
             currentLayer            .AddSprite(itemCursor);
-            equippedItemCursor      = new TextureSprite("imgCursorSelected_36x28", 36, 28);
+            equippedItemCursor      = new TextureSprite(_spriteHandler, "imgCursorSelected_36x28", 36, 28);
             equippedItemCursor      .setOriginMiddle();
             equippedItemCursor      .SpriteRenderer.loadTexture();
             currentLayer            .AddSprite(equippedItemCursor);
@@ -306,13 +306,13 @@ namespace Owlboy.GameMovements.MenuMovements
             // count is set.
             for (int i = 0; i < NUM_ITEMS * NUM_ITEM_ROWS; i++)
             {
-                BitmapFontSprite quantity = new BitmapFontSprite(numberRender);
+                BitmapFontSprite quantity = new BitmapFontSprite(_spriteHandler) { SpriteRenderer = numberRender };
                 quantity.displayText = "";
                 currentLayer        .AddSprite(quantity);
                 quantities[i] = quantity;
             }
 
-            textItemName            = new TextSprite("GulimBold");
+            textItemName            = new TextSprite(_spriteHandler, "GulimBold");
             textItemName            .SpriteRenderer.loadTexture();
             textItemName            .textColor = new Color(152, 0, 48);
             textItemName            .X = screenCenter;
@@ -321,7 +321,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textItemName            .setText("?");
             textItemName            .Visible = false;
             currentLayer            .AddSprite(textItemName);
-            textItemDesc            = new TextSprite("Gulim");
+            textItemDesc            = new TextSprite(_spriteHandler, "Gulim");
             textItemDesc            .SpriteRenderer.loadTexture();
             textItemDesc            .textColor = new Color(64, 64, 64);
             textItemDesc            .X = screenCenter;
@@ -331,17 +331,17 @@ namespace Owlboy.GameMovements.MenuMovements
             textItemDesc            .Visible = false;
             currentLayer            .AddSprite(textItemDesc);
 
-            textHint                = new TextSprite("Gulim");
+            textHint                = new TextSprite(_spriteHandler, "Gulim");
             textHint                .SpriteRenderer.loadTexture();
             textHint                .textColor = new Color(147, 112, 87);
             textHint                .X = screenCenter;
             textHint                .Y = 80;
             textHint                .fontAlign = FontAlign.fa_center;
-            textHint                .setText(MainGameFrame.CurrentPlayerInfo.txtHint);
+            textHint                .setText(Input.ActiveLevel.CurrentPlayerInfo.txtHint);
             textHint                .Visible = true;
             currentLayer            .AddSprite(textHint);
 
-            textTitle               = new TextSprite("Trebuchet");
+            textTitle               = new TextSprite(_spriteHandler, "Trebuchet");
             textTitle               .SpriteRenderer.loadTexture();
             textTitle               .textColor = new Color(69, 41, 43);
             textTitle               .X = 148;
@@ -352,7 +352,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textTitle               .setText("?");
             textTitle               .Visible = false;
             currentLayer            .AddSprite(textTitle);
-            textDesc                = new TextSprite("Gulim");
+            textDesc                = new TextSprite(_spriteHandler, "Gulim");
             textDesc                .SpriteRenderer.loadTexture();
             textDesc                .textColor = Color.Black;
             textDesc                .X = 200;
@@ -360,7 +360,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textDesc                .setText("");
             textDesc                .Visible = false;
             currentLayer            .AddSprite(textDesc);
-            textRed                 = new TextSprite("GulimBold");
+            textRed                 = new TextSprite(_spriteHandler, "GulimBold");
             textRed                 .SpriteRenderer.loadTexture();
             textRed                 .textColor = new Color(152, 0, 48);
             textRed                 .X = 406;
@@ -369,7 +369,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textRed                 .setText("?");
             textRed                 .Visible = false;
             currentLayer            .AddSprite(textRed);
-            textSpeciality          = new TextSprite("GulimBold");
+            textSpeciality          = new TextSprite(_spriteHandler, "GulimBold");
             textSpeciality          .SpriteRenderer.loadTexture();
             textSpeciality          .textColor = new Color(152, 0, 48);
             textSpeciality          .X = 406;
@@ -378,7 +378,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textSpeciality          .setText("?");
             textSpeciality          .Visible = false;
             currentLayer            .AddSprite(textSpeciality);
-            textBonus               = new TextSprite("GulimBold");
+            textBonus               = new TextSprite(_spriteHandler, "GulimBold");
             textBonus               .SpriteRenderer.loadTexture();
             textBonus               .textColor = new Color(152, 0, 48);
             textBonus               .X = 406;
@@ -387,7 +387,7 @@ namespace Owlboy.GameMovements.MenuMovements
             textBonus               .setText("?");
             textBonus               .Visible = false;
             currentLayer            .AddSprite(textBonus);
-            gunnerMenuArrow         = new TextureSprite("imgMenuArrows", 17, 17);
+            gunnerMenuArrow         = new TextureSprite(_spriteHandler, "imgMenuArrows", 17, 17);
             gunnerMenuArrow         .SpriteRenderer.loadTexture();
             gunnerMenuArrow         .setOriginMiddle();
             gunnerMenuArrow         .X = screenCenter;
@@ -400,9 +400,9 @@ namespace Owlboy.GameMovements.MenuMovements
 
             // textStats only exists in rpgStyle; SetStatText dereferences it, so it must not be
             // called when rpgStyle is false.
-            if (MainGameFrame.rpgStyle)
+            if (GameInfo.rpgStyle)
             {
-                textStats = new TextSprite("GulimBold");
+                textStats = new TextSprite(_spriteHandler, "GulimBold");
                 textStats.SpriteRenderer.loadTexture();
                 textStats.textColor = new Color(150, 150, 50);
                 textStats.X = 200;
@@ -419,7 +419,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
             // A newly joined companion forces the screen straight into the companion page with a
             // reveal animation, and normal exit keys are blocked until the reveal finishes.
-            if (MainGameFrame.unlockedGunnerId != -1)
+            if (GameInfo.unlockedGunnerId != -1)
             {
                 willExitScreenOnButtonPress = true;
                 canPressEnterToExit = false;
@@ -427,13 +427,13 @@ namespace Owlboy.GameMovements.MenuMovements
 
                 // Only ids 0 and 1 have a reveal strip here; for any other id unlockEffect stays
                 // null and the next line throws.
-                switch (MainGameFrame.unlockedGunnerId)
+                switch (GameInfo.unlockedGunnerId)
                 {
                     case 0:
-                        unlockEffect = new TextureSprite("sprGunnerIconPopGeddy_28x48_strip8", 28, 48);
+                        unlockEffect = new TextureSprite(_spriteHandler, "sprGunnerIconPopGeddy_28x48_strip8", 28, 48);
                         break;
                     case 1:
-                        unlockEffect = new TextureSprite("sprGunnerIconPopAlphonse_48x48_strip8", 48, 48);
+                        unlockEffect = new TextureSprite(_spriteHandler, "sprGunnerIconPopAlphonse_48x48_strip8", 48, 48);
                         break;
                 }
 
@@ -451,8 +451,8 @@ namespace Owlboy.GameMovements.MenuMovements
                 currentLayer            .AddSprite(unlockEffect);
                 // Icons have not been laid out yet, so this is a provisional position; Update
                 // re-anchors the effect every frame.
-                unlockEffect            .X = gunnerIcons[MainGameFrame.unlockedGunnerId].X;
-                unlockEffect            .Y = gunnerIcons[MainGameFrame.unlockedGunnerId].Y;
+                unlockEffect            .X = gunnerIcons[GameInfo.unlockedGunnerId].X;
+                unlockEffect            .Y = gunnerIcons[GameInfo.unlockedGunnerId].Y;
                 state = PauseMenuState.Gunners;
                 ShowGunnerIcons();
                 // Page 1 is the companion page; page index must agree with state, which Update
@@ -473,9 +473,9 @@ namespace Owlboy.GameMovements.MenuMovements
             }
             // The tutorial overlay starts transparent and is faded in by Update; while it is
             // non-null, tab switching and item input are suppressed.
-            if (MainGameFrame.menuTutorialToShow == "itemMenu")
+            if (GameInfo.menuTutorialToShow == "itemMenu")
             {
-                sprTutorial                 = new TextureSprite("sprTutorialScreenItem_400x320", 400, 320);
+                sprTutorial                 = new TextureSprite(_spriteHandler, "sprTutorialScreenItem_400x320", 400, 320);
                 sprTutorial                 .SpriteRenderer.loadTexture();
                 sprTutorial                 .setOriginMiddle();
                 sprTutorial                 .X = 266;
@@ -486,9 +486,9 @@ namespace Owlboy.GameMovements.MenuMovements
 
                 currentLayer.AddSprite(sprTutorial);
             }
-            else if (MainGameFrame.menuTutorialToShow == "gunnerMenu")
+            else if (GameInfo.menuTutorialToShow == "gunnerMenu")
             {
-                sprTutorial                 = new TextureSprite("sprTutorialScreenGunner_400x320", 400, 320);
+                sprTutorial                 = new TextureSprite(_spriteHandler, "sprTutorialScreenGunner_400x320", 400, 320);
                 sprTutorial                 .SpriteRenderer.loadTexture();
                 sprTutorial                 .setOriginMiddle();
                 sprTutorial                 .X = 266;
@@ -511,7 +511,7 @@ namespace Owlboy.GameMovements.MenuMovements
         public override void Update(Sprite parent)
         {
             base.Update(parent);
-            InputHandler currentInput = _spriteHandler.currentInput;
+            InputHandler currentInput = InputHandler.getState();
             noButtonsHighlighted = true;
             if (active == true)
             {
@@ -576,7 +576,7 @@ namespace Owlboy.GameMovements.MenuMovements
                 {
                     // Tab switching is locked out during a companion reveal or while a tutorial
                     // overlay is up.
-                    if ((MainGameFrame.unlockedGunnerId == -1) && (sprTutorial == null))
+                    if ((GameInfo.unlockedGunnerId == -1) && (sprTutorial == null))
                     {
                         #region Mouse Controls
                         if (InputHandler.mouseControl)
@@ -586,8 +586,8 @@ namespace Owlboy.GameMovements.MenuMovements
                             for (int i = 0; i < 4; i++)
                             {
                                 // Reset every tab to its base size so only the hovered one pulses.
-                                menuIcons[i].DestinationRect.Width = 37;
-                                menuIcons[i].DestinationRect.Height = 37;
+                                menuIcons[i].SetDestinationRectWidth(37);
+                                menuIcons[i].SetDestinationRectHeight(37);
                                 if (
                                     mouseX > (menuIcons[i].X - 19) &&
                                     mouseX < (menuIcons[i].X + 19) &&
@@ -641,7 +641,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                             (currentInput.Buttons.X == ButtonState.Pressed && lastInput.Buttons.X != ButtonState.Pressed)
                                             )
                                         {
-                                            AudioManager.playSound("sndItemFull");
+                                            AudioManager.PlaySound("PauseMenuController", "sndItemFull");
                                             tooltipTimer = 0;
                                             if (GameInfo.NorwegianLanguage == false)
                                             {
@@ -665,8 +665,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                 tintStep = 0;
                                 // The previous tab is reset to 37x37 before the page changes,
                                 // otherwise it would keep its last pulse size.
-                                menuIcons[menuPage].DestinationRect.Width = 37;
-                                menuIcons[menuPage].DestinationRect.Height = 37;
+                                menuIcons[menuPage].SetDestinationRectWidth(37);
+                                menuIcons[menuPage].SetDestinationRectHeight(37);
                                 menuPage++;
                                 if (menuPage > 3)
                                 {
@@ -679,8 +679,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                 ) // left
                             {
                                 tintStep = 0;
-                                menuIcons[menuPage].DestinationRect.Width = 37;
-                                menuIcons[menuPage].DestinationRect.Height = 37;
+                                menuIcons[menuPage].SetDestinationRectWidth(37);
+                                menuIcons[menuPage].SetDestinationRectHeight(37);
                                 menuPage--;
                                 if (menuPage < 0)
                                 {
@@ -767,7 +767,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                 {
                                     sprTutorial.Visible = false;
                                     sprTutorial =  null;
-                                    MainGameFrame.menuTutorialToShow = "";
+                                    GameInfo.menuTutorialToShow = "";
                                 }
                             }
                             else
@@ -790,8 +790,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                 #region Mouse Controls
                                 for (int i = 0; i < NUM_ITEMS * NUM_ITEM_ROWS; i++)
                                 {
-                                    itemIcons[i].DestinationRect.Width = 28;
-                                    itemIcons[i].DestinationRect.Height = 28;
+                                    itemIcons[i].SetDestinationRectWidth(28);
+                                    itemIcons[i].SetDestinationRectHeight(28);
                                     // Hit box is the 28x28 icon around its middle origin; hidden
                                     // slots are still hit-tested but using them is blocked below
                                     // by the Visible check.
@@ -806,7 +806,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                         // changes.
                                         if (oldSelectedItem != i)
                                         {
-                                            AudioManager.playSound("sndItemSelect");
+                                            AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                             oldSelectedItem = i;
                                         }
                                         selectedItem = i;
@@ -857,20 +857,20 @@ namespace Owlboy.GameMovements.MenuMovements
                                 }
                                 if (itemMenuArrowButtonHighlighted)
                                 {
-                                    itemMenuArrow.DestinationRect.Width = 20;
-                                    itemMenuArrow.DestinationRect.Height = 20;
+                                    itemMenuArrow.SetDestinationRectWidth(20);
+                                    itemMenuArrow.SetDestinationRectHeight(20);
                                 }
                                 else
                                 {
-                                    itemMenuArrow.DestinationRect.Width = 17;
-                                    itemMenuArrow.DestinationRect.Height = 17;
+                                    itemMenuArrow.SetDestinationRectWidth(17);
+                                    itemMenuArrow.SetDestinationRectHeight(17);
                                 }
                                 // Uses the item under the pointer; the match is by sprite id, and
                                 // the loop keeps scanning, so duplicate entries of one name would
                                 // each be used.
                                 if (pressEnter == true && quitWithSelect == false && selectedItem != -1 && itemIcons[selectedItem].Visible == true)
                                 {
-                                    var items = MainGameFrame.CurrentPlayerInfo.CurrentItems;
+                                    var items = Input.ActiveLevel.CurrentPlayerInfo.CurrentItems;
                                     for (int i = 0; i < items.Count; i++)
                                     {
                                         if (itemIcons[selectedItem].spriteID == items[i].itemName)
@@ -884,7 +884,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                                 // where they happen to coincide.
                                                 if (equippedItem == i)
                                                 {
-                                                    AudioManager.playSound("sndEquip");
+                                                    AudioManager.PlaySound("PauseMenuController", "sndEquip");
                                                     equippedItemCursor.Visible = true;
                                                     equippedItemCursor.X = itemCursor.X;
                                                     equippedItemCursor.Y = itemCursor.Y;
@@ -926,7 +926,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                         sprTutorial.Visible = false;
                                         sprTutorial =  null;
                                         quitWithSelect = true;
-                                        MainGameFrame.menuTutorialToShow = "";
+                                        GameInfo.menuTutorialToShow = "";
                                     }
                                 }
                                 else
@@ -934,7 +934,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                     if (inputRight)
                                     {
                                         selectedItem++;
-                                        AudioManager.playSound("sndItemSelect");
+                                        AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                         // Left/right wrap within the same row: 7 + 1 = 8 wraps to
                                         // 0, 15 + 1 = 16 wraps to 8.
                                         if ((selectedItem == 8) || (selectedItem == 16) || (selectedItem == 24) || (selectedItem == 32))
@@ -950,7 +950,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                     if (inputLeft)
                                     {
                                         selectedItem--;
-                                        AudioManager.playSound("sndItemSelect");
+                                        AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                         // Stepping left off a row's first slot wraps to its last:
                                         // 8 - 1 = 7 becomes 15, 0 - 1 = -1 becomes 7.
                                         if ((selectedItem == -1) || (selectedItem == 7) || (selectedItem == 15) || (selectedItem == 23))
@@ -966,7 +966,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                     if (down)
                                     {
                                         selectedItem += 8;
-                                        AudioManager.playSound("sndItemSelect");
+                                        AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                         // Grid raised (target 142) shows all 4 rows, so up/down
                                         // wrap over 32 slots; lowered shows only the first 2 rows,
                                         // so they wrap over 16, e.g. slot 12 + 8 = 20 becomes 4.
@@ -989,7 +989,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                     if (up)
                                     {
                                         selectedItem -= 8;
-                                        AudioManager.playSound("sndItemSelect");
+                                        AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                         if (itemMenuTargetY == 142)
                                         {
                                             if (selectedItem < 0)
@@ -1009,7 +1009,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                 }
                                 if (pressEnter == true && quitWithSelect == false && selectedItem != -1 && itemIcons[selectedItem].Visible == true)
                                 {
-                                    var items = MainGameFrame.CurrentPlayerInfo.CurrentItems;
+                                    var items = Input.ActiveLevel.CurrentPlayerInfo.CurrentItems;
                                     for (int i = 0; i < items.Count; i++)
                                     {
                                         if (itemIcons[selectedItem].spriteID == items[i].itemName)
@@ -1020,7 +1020,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                                 UseItem(itemName, selectedItem);
                                                 if (equippedItem == i)
                                                 {
-                                                    AudioManager.playSound("sndEquip");
+                                                    AudioManager.PlaySound("PauseMenuController", "sndEquip");
                                                     equippedItemCursor.Visible = true;
                                                     equippedItemCursor.X = itemCursor.X;
                                                     equippedItemCursor.Y = itemCursor.Y;
@@ -1078,8 +1078,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                 #region Mouse Controls
                                 for (int i = 0; i < 4; i++)
                                 {
-                                    gunnerIcons[i].DestinationRect.Width = 48;
-                                    gunnerIcons[i].DestinationRect.Height = 48;
+                                    gunnerIcons[i].SetDestinationRectWidth(48);
+                                    gunnerIcons[i].SetDestinationRectHeight(48);
                                 }
                                 for (int i = 0; i < 4; i++)
                                 {
@@ -1095,15 +1095,15 @@ namespace Owlboy.GameMovements.MenuMovements
                                         if (oldGunnerIndex != i)
                                         {
                                             oldGunnerIndex = i;
-                                            AudioManager.playSound("sndItemSelect");
+                                            AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                         }
                                         selectedGunner = i;
-                                        gunnerIcons[i].DestinationRect.Width = 52;
-                                        gunnerIcons[i].DestinationRect.Height = 52;
+                                        gunnerIcons[i].SetDestinationRectWidth(52);
+                                        gunnerIcons[i].SetDestinationRectHeight(52);
                                         UpdateGunnerInfo();
                                         if ((pressEnter == true) && (quitWithSelect == false))
                                         {
-                                            AudioManager.playSound("sndEquip");
+                                            AudioManager.PlaySound("PauseMenuController", "sndEquip");
                                             // Selecting a locked companion only plays the sound;
                                             // for an unlocked one, all icons go to the normal row
                                             // and the chosen one to the highlighted row.
@@ -1112,16 +1112,16 @@ namespace Owlboy.GameMovements.MenuMovements
                                                 for (int k = 0; k < 4; k++)
                                                 {
                                                     TextureSpriteRenderer renderer1 = ((TextureSpriteRenderer)gunnerIcons[k].SpriteRenderer);
-                                                    renderer1.SourceRect.Y = 0;
+                                                    renderer1.SetSourceRectY(0);
                                                 }
                                                 TextureSpriteRenderer renderer = ((TextureSpriteRenderer)gunnerIcons[i].SpriteRenderer);
-                                                renderer.SourceRect.Y = 48;
-                                                MainGameFrame.currentGunner = i;
+                                                renderer.SetSourceRectY(48);
+                                                Input.ActiveLevel.currentGunner = i;
                                                 // Index i is used into
-                                                // MainGameFrame.gunnerUnlockList, which holds names
+                                                // the level's gunner unlock list, which holds names
                                                 // in unlock order, not slot order.
-                                                MainGameFrame.activeGunnerName = MainGameFrame.gunnerUnlockList[i];
-                                                MainGameFrame.guiRender.setGunnerPortrait(i);
+                                                Input.ActiveLevel.activeGunnerName = Input.ActiveLevel.GetGunnerFromUnlockList(i);
+                                                Input.ActiveLevel.guiRender.setGunnerPortrait(i);
                                             }
                                         }
                                         break;
@@ -1143,13 +1143,13 @@ namespace Owlboy.GameMovements.MenuMovements
                                 }
                                 if (gunnerMenuArrowButtonHighlighted)
                                 {
-                                    gunnerMenuArrow.DestinationRect.Width = 20;
-                                    gunnerMenuArrow.DestinationRect.Height = 20;
+                                    gunnerMenuArrow.SetDestinationRectWidth(20);
+                                    gunnerMenuArrow.SetDestinationRectHeight(20);
                                 }
                                 else
                                 {
-                                    gunnerMenuArrow.DestinationRect.Width = 17;
-                                    gunnerMenuArrow.DestinationRect.Height = 17;
+                                    gunnerMenuArrow.SetDestinationRectWidth(17);
+                                    gunnerMenuArrow.SetDestinationRectHeight(17);
                                 }
                                 #endregion
                             }
@@ -1159,7 +1159,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                 if (inputRight)
                                 {
                                     selectedGunner++;
-                                    AudioManager.playSound("sndItemSelect");
+                                    AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                     if (selectedGunner > 3)
                                     {
                                         selectedGunner = 0;
@@ -1169,7 +1169,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                 if (inputLeft)
                                 {
                                     selectedGunner--;
-                                    AudioManager.playSound("sndItemSelect");
+                                    AudioManager.PlaySound("PauseMenuController", "sndItemSelect");
                                     if (selectedGunner < 0)
                                     {
                                         selectedGunner = 3;
@@ -1193,8 +1193,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                 gunnerMenuTargetY = 120;
                                 hideGunnerPortrait = false;
                                 gunnerMenuArrowAnims.CurrentFrame = 3;
-                                gunnerIcons[MainGameFrame.unlockedGunnerId].Visible = false;
-                                gunnerPortraits[MainGameFrame.unlockedGunnerId].Visible = false;
+                                gunnerIcons[GameInfo.unlockedGunnerId].Visible = false;
+                                gunnerPortraits[GameInfo.unlockedGunnerId].Visible = false;
                                 textTitle.Visible = false;
                                 textDesc.Visible = false;
                                 textRed.Visible = false;
@@ -1205,8 +1205,8 @@ namespace Owlboy.GameMovements.MenuMovements
                             {
                                 // Re-anchored each frame since the icon moves with the sliding
                                 // panel.
-                                unlockEffect.X = gunnerIcons[MainGameFrame.unlockedGunnerId].X;
-                                unlockEffect.Y = gunnerIcons[MainGameFrame.unlockedGunnerId].Y - 1;
+                                unlockEffect.X = gunnerIcons[GameInfo.unlockedGunnerId].X;
+                                unlockEffect.Y = gunnerIcons[GameInfo.unlockedGunnerId].Y - 1;
                                 // The reveal sequence only advances once the panel has fully
                                 // arrived.
                                 if (gunnerMenuOffsetY == gunnerMenuTargetY)
@@ -1231,7 +1231,7 @@ namespace Owlboy.GameMovements.MenuMovements
                                             {
                                                 sprTutorial.Visible = false;
                                                 sprTutorial =  null;
-                                                MainGameFrame.menuTutorialToShow = "";
+                                                GameInfo.menuTutorialToShow = "";
                                             }
                                         }
                                         else
@@ -1250,8 +1250,8 @@ namespace Owlboy.GameMovements.MenuMovements
                                     {
                                         if (AudioManager.isSoundPlaying("sndTeleport") == false)
                                         {
-                                            AudioManager.playSound("sndTeleport");
-                                            TextureSprite dust = new TextureSprite("sprLandingDust_79x50_strip8", 79, 50);
+                                            AudioManager.PlaySound("PauseMenuController", "sndTeleport");
+                                            TextureSprite dust = new TextureSprite(_spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
                                             dust.SpriteRenderer.loadTexture();
                                             dust.setOriginBottom();
                                             currentLayer.AddSprite(dust);
@@ -1273,9 +1273,9 @@ namespace Owlboy.GameMovements.MenuMovements
                                     {
                                         if (textTitle.Visible == false)
                                         {
-                                            int i = MainGameFrame.unlockedGunnerId;
-                                            gunnerIcons[MainGameFrame.unlockedGunnerId].Visible = true;
-                                            gunnerPortraits[MainGameFrame.unlockedGunnerId].Visible = true;
+                                            int i = GameInfo.unlockedGunnerId;
+                                            gunnerIcons[GameInfo.unlockedGunnerId].Visible = true;
+                                            gunnerPortraits[GameInfo.unlockedGunnerId].Visible = true;
                                             textTitle.Visible = true;
                                             textDesc.Visible = true;
                                             textRed.Visible = true;
@@ -1289,16 +1289,16 @@ namespace Owlboy.GameMovements.MenuMovements
                                         }
                                         else
                                         {
-                                            if (gunnerPortraits[MainGameFrame.unlockedGunnerId].Alpha < 1)
+                                            if (gunnerPortraits[GameInfo.unlockedGunnerId].Alpha < 1)
                                             {
-                                                gunnerPortraits[MainGameFrame.unlockedGunnerId].Alpha += 0.025f;
+                                                gunnerPortraits[GameInfo.unlockedGunnerId].Alpha += 0.025f;
                                             }
                                         }
                                         // Any press after the reveal clears the pending unlock and
                                         // closes the menu.
                                         if (pressEnter == true || pressExit == true || down == true || up == true || inputLeft == true || inputRight == true)
                                         {
-                                            MainGameFrame.unlockedGunnerId = -1;
+                                            GameInfo.unlockedGunnerId = -1;
                                             state = PauseMenuState.Exiting;
                                             willExitScreenOnButtonPress = false;
                                             itemMenuTargetY = 320;
@@ -1475,7 +1475,7 @@ namespace Owlboy.GameMovements.MenuMovements
                     {
                         sprItemTooltip.Alpha = 1;
                         textTooltip.Visible = true;
-                        AudioManager.playSound("CDEnergy");
+                        AudioManager.PlaySound("PauseMenuController", "CDEnergy");
                     }
                     else if (tooltipTimer > 150)
                     {
@@ -1555,12 +1555,12 @@ namespace Owlboy.GameMovements.MenuMovements
         private void UpdateItemName()
         {
             // Slots the player never owned have a null name and show blank text; the name must
-            // exist as a key in ItemDefinitions.
+            // exist as a key in QuickbarItemDefinitions.
             if (itemNames[selectedItem] != null)
             {
                 string item = itemNames[selectedItem];
-                string desc = MainGameFrame.ItemDefinitions[item].description;
-                string label = MainGameFrame.ItemDefinitions[item].label;
+                string desc = Input.ActiveLevel.QuickbarItemDefinitions[item].info;
+                string label = Input.ActiveLevel.QuickbarItemDefinitions[item].name;
                 textItemName.setText(label);
                 textItemDesc.setText(desc);
             }
@@ -1615,12 +1615,12 @@ namespace Owlboy.GameMovements.MenuMovements
                 itemIcons[i].Visible = false;
                 quantities[i].Visible = false;
             }
-            for (int i = 0; i < MainGameFrame.CurrentPlayerInfo.CurrentItems.Count; i++)
+            for (int i = 0; i < Input.ActiveLevel.CurrentPlayerInfo.CurrentItems.Count; i++)
             {
-                CurrentItemData currentItem = MainGameFrame.CurrentPlayerInfo.CurrentItems[i];
-                int itemIndex = MainGameFrame.ItemDefinitions[currentItem.itemName].itemIndex;
+                CurrentItemData currentItem = Input.ActiveLevel.CurrentPlayerInfo.CurrentItems[i];
+                int itemIndex = Input.ActiveLevel.QuickbarItemDefinitions[currentItem.itemName].itemIndex;
                 TextureSpriteRenderer renderer = ((TextureSpriteRenderer)itemIcons[itemIndex].SpriteRenderer);
-                renderer .SourceRect = MainGameFrame.ItemDefinitions[currentItem.itemName].sourceRect;
+                renderer .SourceRect = Input.ActiveLevel.QuickbarItemDefinitions[currentItem.itemName].sourceRect;
                 if (currentItem.quantity > 0)
                 {
                     itemIcons[itemIndex].Visible = true;
@@ -1715,8 +1715,8 @@ namespace Owlboy.GameMovements.MenuMovements
             {
                 case "GREEN_ISH":
                     {
-                        MainGameFrame.CurrentPlayerInfo.currentHealth += 25;
-                        MainGameFrame.guiRender.setHealth(25);
+                        Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 25;
+                        Input.ActiveLevel.guiRender.setHealth(25);
                         isDepletable = true;
                         break;
                     }
@@ -1724,124 +1724,124 @@ namespace Owlboy.GameMovements.MenuMovements
                     {
                         // In rpgStyle potions give a permanent stat bump instead of a timed
                         // power-up.
-                        if (MainGameFrame.rpgStyle == false)
+                        if (GameInfo.rpgStyle == false)
                         {
-                            MainGameFrame.heroMovement.RemovePowerups();
-                            MainGameFrame.heroMovement.maxRunningSpeed = 4f;
-                            MainGameFrame.heroMovement.flyForce = 0.6f;
-                            MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                            MainGameFrame.heroSprite.Tint = new Color(1, 1, 0.25f, 1);
+                            Input.ActiveLevel.heroMove.RemovePowerups();
+                            Input.ActiveLevel.heroMove.maxRunningSpeed = 4f;
+                            Input.ActiveLevel.heroMove.flyForce = 0.6f;
+                            Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                            Input.ActiveLevel.hero.Tint = new Color(1, 1, 0.25f, 1);
                             CreateCooldownIcon("boot", 1800);
                         }
                         else
                         {
-                            MainGameFrame.heroMovement.maxRunningSpeed += .25f;
+                            Input.ActiveLevel.heroMove.maxRunningSpeed += .25f;
                         }
                         isDepletable = true;
                         break;
                     }
                 case "BLUE_ISH":
                     {
-                        if (MainGameFrame.rpgStyle == false)
+                        if (GameInfo.rpgStyle == false)
                         {
-                            MainGameFrame.heroMovement.RemovePowerups();
-                            MainGameFrame.heroMovement.currentDefence += 3;
-                            MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                            MainGameFrame.heroSprite.Tint = new Color(0.25f, 0.75f, 1, 1);
+                            Input.ActiveLevel.heroMove.RemovePowerups();
+                            Input.ActiveLevel.heroMove.currentDefence += 3;
+                            Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                            Input.ActiveLevel.hero.Tint = new Color(0.25f, 0.75f, 1, 1);
                             CreateCooldownIcon("shield", 1800);
                         }
                         else
                         {
-                            MainGameFrame.heroMovement.currentDefence++;
+                            Input.ActiveLevel.heroMove.currentDefence++;
                         }
                         isDepletable = true;
                         break;
                     }
                 case "RED_ISH":
                     {
-                        if (MainGameFrame.rpgStyle == false)
+                        if (GameInfo.rpgStyle == false)
                         {
-                            MainGameFrame.heroMovement.RemovePowerups();
-                            MainGameFrame.heroMovement.currentAttack += 3;
-                            MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                            MainGameFrame.heroSprite.Tint = new Color(1, 0.75f, 0.5f, 1);
+                            Input.ActiveLevel.heroMove.RemovePowerups();
+                            Input.ActiveLevel.heroMove.currentAttack += 3;
+                            Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                            Input.ActiveLevel.hero.Tint = new Color(1, 0.75f, 0.5f, 1);
                             CreateCooldownIcon("sword", 1800);
                         }
                         else
                         {
-                            MainGameFrame.heroMovement.currentAttack++;
+                            Input.ActiveLevel.heroMove.currentAttack++;
                         }
                         isDepletable = true;
                         break;
                     }
                 case "CHARTREUSE_ISH":
                     {
-                        MainGameFrame.heroMovement.RemovePowerups();
-                        MainGameFrame.heroMovement.recovery = true;
-                        MainGameFrame.heroMovement.recoveryCooldown = 1;
-                        MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                        MainGameFrame.heroSprite.Tint = new Color(0.5f, 1, 0.5f, 1);
+                        Input.ActiveLevel.heroMove.RemovePowerups();
+                        Input.ActiveLevel.heroMove.recovery = true;
+                        Input.ActiveLevel.heroMove.recoveryCooldown = 1;
+                        Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                        Input.ActiveLevel.hero.Tint = new Color(0.5f, 1, 0.5f, 1);
                         CreateCooldownIcon("hp", 1800);
                         isDepletable = true;
                         break;
                     }
                 case "AQUAMARINE_ISH":
                     {
-                        if (MainGameFrame.rpgStyle == false)
+                        if (GameInfo.rpgStyle == false)
                         {
-                            MainGameFrame.CurrentPlayerInfo.currentHealth += 25;
-                            MainGameFrame.guiRender.setHealth(25);
-                            MainGameFrame.heroMovement.RemovePowerups();
+                            Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 25;
+                            Input.ActiveLevel.guiRender.setHealth(25);
+                            Input.ActiveLevel.heroMove.RemovePowerups();
                             // Defence is set to 3 here, not added as in BLUE_ISH.
-                            MainGameFrame.heroMovement.currentDefence = 3;
-                            MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                            MainGameFrame.heroSprite.Tint = new Color(0.25f, 0.5f, 1, 1);
+                            Input.ActiveLevel.heroMove.currentDefence = 3;
+                            Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                            Input.ActiveLevel.hero.Tint = new Color(0.25f, 0.5f, 1, 1);
                             CreateCooldownIcon("shield", 1800);
                         }
                         else
                         {
-                            MainGameFrame.CurrentPlayerInfo.MaxHealth += 5;
-                            MainGameFrame.CurrentPlayerInfo.currentHealth += 5;
-                            MainGameFrame.guiRender.setHealth(5);
-                            MainGameFrame.heroMovement.currentDefence++;
+                            Input.ActiveLevel.CurrentPlayerInfo.MaxHealth += 5;
+                            Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 5;
+                            Input.ActiveLevel.guiRender.setHealth(5);
+                            Input.ActiveLevel.heroMove.currentDefence++;
                         }
                         isDepletable = true;
                         break;
                     }
                 case "OLIVE_ISH":
                     {
-                        MainGameFrame.heroMovement.RemovePowerups();
-                        MainGameFrame.heroMovement.vampirism = true;
-                        MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                        MainGameFrame.heroSprite.Tint = new Color(1, 1, 0.5f, 1);
+                        Input.ActiveLevel.heroMove.RemovePowerups();
+                        Input.ActiveLevel.heroMove.vampirism = true;
+                        Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                        Input.ActiveLevel.hero.Tint = new Color(1, 1, 0.5f, 1);
                         CreateCooldownIcon("hp", 1800);
                         isDepletable = true;
                         break;
                     }
                 case "DEEPGREEN_ISH":
                     {
-                        MainGameFrame.heroMovement.RemovePowerups();
-                        MainGameFrame.heroMovement.reflectProjectiles = true;
-                        MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                        MainGameFrame.heroSprite.Tint = new Color(0.25f, 1, 0.75f, 1);
+                        Input.ActiveLevel.heroMove.RemovePowerups();
+                        Input.ActiveLevel.heroMove.reflectProjectiles = true;
+                        Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                        Input.ActiveLevel.hero.Tint = new Color(0.25f, 1, 0.75f, 1);
                         CreateCooldownIcon("shield", 1800);
                         isDepletable = true;
                         break;
                     }
                 case "ORANGE_ISH":
                     {
-                        if (MainGameFrame.rpgStyle == false)
+                        if (GameInfo.rpgStyle == false)
                         {
-                            MainGameFrame.heroMovement.RemovePowerups();
-                            MainGameFrame.heroMovement.rapidFire = true;
+                            Input.ActiveLevel.heroMove.RemovePowerups();
+                            Input.ActiveLevel.heroMove.rapidFire = true;
                             // Rapid fire lasts 600 frames, a third of the usual 1800.
-                            MainGameFrame.heroMovement.powerUpCooldown = 600;
-                            MainGameFrame.heroSprite.Tint = new Color(1, 0.8f, 0.1f, 1);
+                            Input.ActiveLevel.heroMove.powerUpCooldown = 600;
+                            Input.ActiveLevel.hero.Tint = new Color(1, 0.8f, 0.1f, 1);
                             CreateCooldownIcon("sword", 600);
                         }
                         else
                         {
-                            MainGameFrame.heroMovement.fireRate += 25;
+                            Input.ActiveLevel.heroMove.fireRate += 25;
                         }
                         isDepletable = true;
                         break;
@@ -1853,29 +1853,29 @@ namespace Owlboy.GameMovements.MenuMovements
                     }
                 case "REPLENT_ISH":
                     {
-                        if (MainGameFrame.rpgStyle)
+                        if (GameInfo.rpgStyle)
                         {
-                            MainGameFrame.CurrentPlayerInfo.MaxHealth += 10;
-                            MainGameFrame.CurrentPlayerInfo.currentHealth += 10;
-                            MainGameFrame.guiRender.setHealth(10);
+                            Input.ActiveLevel.CurrentPlayerInfo.MaxHealth += 10;
+                            Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 10;
+                            Input.ActiveLevel.guiRender.setHealth(10);
                         }
-                        MainGameFrame.CurrentPlayerInfo.currentHealth += 20;
-                        MainGameFrame.guiRender.setHealth(20);
-                        MainGameFrame.heroMovement.RemovePowerups();
-                        MainGameFrame.heroMovement.recovery = true;
-                        MainGameFrame.heroMovement.recoveryCooldown = 1;
-                        MainGameFrame.heroMovement.powerUpCooldown = 1800;
-                        MainGameFrame.heroSprite.Tint = new Color(0.5f, 1, 0.5f, 1);
+                        Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 20;
+                        Input.ActiveLevel.guiRender.setHealth(20);
+                        Input.ActiveLevel.heroMove.RemovePowerups();
+                        Input.ActiveLevel.heroMove.recovery = true;
+                        Input.ActiveLevel.heroMove.recoveryCooldown = 1;
+                        Input.ActiveLevel.heroMove.powerUpCooldown = 1800;
+                        Input.ActiveLevel.hero.Tint = new Color(0.5f, 1, 0.5f, 1);
                         CreateCooldownIcon("hp", 1800);
                         isDepletable = true;
                         break;
                     }
                 case "VOID_ISH":
                     {
-                        MainGameFrame.heroMovement.RemovePowerups();
-                        MainGameFrame.heroMovement.powerUpCooldown = 300;
-                        MainGameFrame.heroSprite.Tint = new Color(0.2f, 0.2f, 0.2f, 0.8f);
-                        MainGameFrame.heroMovement.invincible = true;
+                        Input.ActiveLevel.heroMove.RemovePowerups();
+                        Input.ActiveLevel.heroMove.powerUpCooldown = 300;
+                        Input.ActiveLevel.hero.Tint = new Color(0.2f, 0.2f, 0.2f, 0.8f);
+                        Input.ActiveLevel.heroMove.invincible = true;
                         CreateCooldownIcon("shield", 300);
                         isDepletable = true;
                         break;
@@ -1884,8 +1884,8 @@ namespace Owlboy.GameMovements.MenuMovements
                 case "CANTEEN_2":
                 case "CANTEEN_3":
                     {
-                        MainGameFrame.CurrentPlayerInfo.currentHealth += 60;
-                        MainGameFrame.guiRender.setHealth(60);
+                        Input.ActiveLevel.CurrentPlayerInfo.currentHealth += 60;
+                        Input.ActiveLevel.guiRender.setHealth(60);
                         isMedalllion = true;
                         break;
                     }
@@ -1893,18 +1893,18 @@ namespace Owlboy.GameMovements.MenuMovements
                     {
                         if (itemName.StartsWith("HAT_"))
                         {
-                            AudioManager.playSound("sndEquip");
+                            AudioManager.PlaySound("PauseMenuController", "sndEquip");
                             // Selecting the equipped hat again takes it off, so equippedItem
                             // returns to -1.
                             if (equippedItem != selectedItem)
                             {
                                 equippedItem = selectedItem;
-                                MainGameFrame.heroMovement.hat.SetHat(itemName);
+                                Input.ActiveLevel.heroMove.hat.SetHat(itemName);
                             }
                             else
                             {
                                 equippedItem = -1;
-                                MainGameFrame.heroMovement.hat.SetHat("");
+                                Input.ActiveLevel.heroMove.hat.SetHat("");
                             }
                         }
                         break;
@@ -1912,14 +1912,14 @@ namespace Owlboy.GameMovements.MenuMovements
              }
             if (isDepletable)
             {
-                AudioManager.playSound("CDEnergy");
+                AudioManager.PlaySound("PauseMenuController", "CDEnergy");
                 // Updates the on-screen count first; the stored count is changed separately by
                 // SubtractItem below.
-                for (int i = 0; i < MainGameFrame.CurrentPlayerInfo.CurrentItems.Count; i++)
+                for (int i = 0; i < Input.ActiveLevel.CurrentPlayerInfo.CurrentItems.Count; i++)
                 {
-                    if (MainGameFrame.CurrentPlayerInfo.CurrentItems[i].itemName == itemName)
+                    if (Input.ActiveLevel.CurrentPlayerInfo.CurrentItems[i].itemName == itemName)
                     {
-                        CurrentItemData curItem = MainGameFrame.CurrentPlayerInfo.CurrentItems[i];
+                        CurrentItemData curItem = Input.ActiveLevel.CurrentPlayerInfo.CurrentItems[i];
                         curItem.quantity -= 1;
                         if (curItem.quantity > 1)
                         {
@@ -1941,34 +1941,34 @@ namespace Owlboy.GameMovements.MenuMovements
                 if (itemEffectCreated == false)
                 {
                     itemEffectCreated = true;
-                    TextureSprite ishEffect = new TextureSprite("sprItemEffect_80x84", 80, 84);
+                    TextureSprite ishEffect = new TextureSprite(_spriteHandler, "sprItemEffect_80x84", 80, 84);
                     ishEffect.SpriteRenderer.loadTexture();
-                    ishEffect.X = MainGameFrame.heroSprite.X - 40;
-                    ishEffect.Y = MainGameFrame.heroSprite.Y - 84;
+                    ishEffect.X = Input.ActiveLevel.hero.X - 40;
+                    ishEffect.Y = Input.ActiveLevel.hero.Y - 84;
                     TextureSpriteAnimator anim = new TextureSpriteAnimator(_spriteHandler, 1);
                     anim.active = true;
                     anim.setAnimationDetails(0, 13, -1, 0, 0);
                     ishEffect.SpriteAnimators.Add(anim);
-                    FollowTarget follow = new FollowTarget(_spriteHandler, ishEffect, MainGameFrame.heroSprite, -40, -84);
+                    FollowTarget follow = new FollowTarget(_spriteHandler, ishEffect, Input.ActiveLevel.hero, -40, -84);
                     // Keeps the effect drawn above everything else.
                     follow.zOrder = int.MaxValue;
                     ishEffect.SpriteAnimators.Add(follow);
                     ItemEffect effect = new ItemEffect(_spriteHandler, anim);
                     ishEffect.SpriteAnimators.Add(effect);
-                    MainGameFrame.spriteLayer.AddSprite(ishEffect);
+                    Input.ActiveLevel.spriteLayer.AddSprite(ishEffect);
 
                 }
-                if (MainGameFrame.rpgStyle)
+                if (GameInfo.rpgStyle)
                 {
-                    MainGameFrame.heroMovement.SetStats();
+                    Input.ActiveLevel.heroMove.SetStats();
                     SetStatText();
                 }
-                MainGameFrame.CurrentPlayerInfo.SubtractItem(itemName, 1);
+                Input.ActiveLevel.CurrentPlayerInfo.SubtractItem(itemName, 1);
             }
             if (isMedalllion)
             {
-                AudioManager.playSound("CDEnergy");
-                List<CurrentItemData> currentItems = MainGameFrame.CurrentPlayerInfo.CurrentItems;
+                AudioManager.PlaySound("PauseMenuController", "CDEnergy");
+                List<CurrentItemData> currentItems = Input.ActiveLevel.CurrentPlayerInfo.CurrentItems;
                 for (int i = 0; i < currentItems.Count; i++)
                 {
                     if (itemName == currentItems[i].itemName)
@@ -2027,7 +2027,7 @@ namespace Owlboy.GameMovements.MenuMovements
 
         public void CreateCooldownIcon(string powerupTextureName, int cooldown)
         {
-            MainGameFrame.guiRender.SetCooldownIcon(powerupTextureName, cooldown);
+            Input.ActiveLevel.guiRender.SetCooldownIcon(powerupTextureName, cooldown);
         }
 
         /// <summary>
@@ -2035,10 +2035,10 @@ namespace Owlboy.GameMovements.MenuMovements
         /// </summary>
         private void SetStatText()
         {
-            string stats = "MOV: " + MainGameFrame.maxRunSpeed +
-                "\n" + "ATK:" + MainGameFrame.currentAtk +
-                "\n" + "DEF" + MainGameFrame.currentDef +
-                "\n" + "SPD:" + MainGameFrame.currentFireRate;
+            string stats = "MOV: " + GameInfo.maxRunSpeed +
+                "\n" + "ATK:" + GameInfo.currentAtk +
+                "\n" + "DEF" + GameInfo.currentDef +
+                "\n" + "SPD:" + GameInfo.currentFireRate;
             textStats.setText(stats);
         }
     }

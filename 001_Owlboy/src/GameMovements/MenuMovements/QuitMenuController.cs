@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.MenuMovements
         InputHandler lastInput;
         int timer = 0;
 
-        public QuitMenuController(SpriteHandler spriteHandler, QuitMenuScreen quitScreen, MenuControl menuControl) : base(MainGameFrame.sprites)
+        public QuitMenuController(SpriteHandler spriteHandler, QuitMenuScreen quitScreen, MenuControl menuControl) : base(spriteHandler)
         {
             this.menuControl = menuControl;
             this.quitScreen = quitScreen;
@@ -27,20 +27,20 @@ namespace Owlboy.GameMovements.MenuMovements
         public override void Update(Sprite parent)
         {
             base.Update(parent);
-            InputHandler input = spriteHandler.currentInput;
+            InputHandler input = InputHandler.getState();
 
             // Any selection closes the screen, but only item 1 quits to the title.
             if (menuControl.selected)
             {
                 if (menuControl.selectedItem == 1)
                 {
-                    MainGameFrame.quitBackToTitle = true;
-                    MainGameFrame.heroMovement.InputEnabled = false;
+                    GameInfo.exitGame = true;
+                    Input.ActiveLevel.heroMove.InputDisabled.AddRequest("quit");
                     // The guard avoids the exception that Dictionary.Add throws on a duplicate
                     // key.
-                    if (!MainGameFrame.CurrentPlayerInfo.gameFlags.ContainsKey("gameEnd"))
+                    if (!Input.ActiveLevel.CurrentPlayerInfo.gameFlags.ContainsKey("gameEnd"))
                     {
-                        MainGameFrame.CurrentPlayerInfo.gameFlags.Add("gameEnd", 1);
+                        Input.ActiveLevel.CurrentPlayerInfo.gameFlags.Add("gameEnd", 1);
                     }
                 }
                 quitScreen.ExitScreen();

@@ -1251,6 +1251,11 @@ namespace Owlboy.GameMovements.Movements
             return IsTile(x, y, level.collisions, true);
         }
 
+        public bool IsObstacleOrPlatformTile(int x, int y, Gravity g)
+        {
+            return IsTile(x, y, g.collisionMap, true);
+        }
+
         public bool IsObstacleTile(int x, int y, Tile[,] collisionMap)
         {
             return IsTile(x, y, collisionMap, false);

@@ -23,6 +23,16 @@ namespace Owlboy.GameMovements.Movements
             Explode
         }
 
+        /// <summary>
+        /// Slots of the mechanic's animations (AnimationCreator.CreateMechanicAnims): the looping
+        /// 15-frame "hammer" swing and "stopHammer", which returns him to idle.
+        /// </summary>
+        enum MechanicAnimType
+        {
+            HammerDown = 11,
+            HammerRelicEnd = 12
+        }
+
         TextureSpriteAnimator anims;
         MechanicMovement geddyMovement;
         bool hammered;

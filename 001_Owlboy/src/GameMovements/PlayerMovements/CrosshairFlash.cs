@@ -43,7 +43,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             // Delay runs from 5 down to 0, so the ratio goes 1 to 0 and the hop eases the scale
             // bump and tint alpha.
             float ratio = delay / 5.0f;
-            float eased = Tween.ByFunction(0.0f, 1.0f, ratio, x => Tween.Hop(x));
+            float eased = Tween.ByFunction(0.0f, 1.0f, ratio, Tween.Hop);
             self.SetScale(1 + 0.3f * eased);
 
             shader.Color = whitened ? Color.White : Color.OrangeRed;

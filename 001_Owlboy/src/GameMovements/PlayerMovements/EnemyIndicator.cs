@@ -125,7 +125,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                     Sprite target = CurrentTarget.Value;
                     // The arrow sits 20 units back from the target along the hero-to-target line
                     // and is turned 180 degrees so it points at the target.
-                    float angle = hero.PointDirection(target);
+                    float angle = Owlboy.ScreenManagement.GeometryExtensions.PointDirection(hero, target);
                     Vector2 v1 = target.Center.AsVector2();
                     Vector2 v2 = Geometry.ToVector(-20, angle);
                     CameraMovement cam = level.cam;
@@ -171,7 +171,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                 bounceRatio = Utility.Max(bounceRatio, 1);
                 // Scale pops out over the first 60% of the tween span, capped at 1.5 by the tween
                 // range.
-                float scale = Tween.ByFunction(0, 1.5f, bounceRatio * 0.6f, (x) => (Tween.PopOut(x))) * 1;
+                float scale = Tween.ByFunction(0, 1.5f, bounceRatio * 0.6f, Tween.PopOut) * 1;
 
 
                 // When fully faded the arrow leaves its layer and forgets its previous target, so

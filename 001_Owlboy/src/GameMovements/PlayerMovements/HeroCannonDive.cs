@@ -290,7 +290,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                 bool pressed = input.XPressed || input.BPressed || input.APressed || input.YPressed;
                 // Landing freezes the roll on frame 9. Recovery starts when a button is pressed,
                 // or when frame 9 is showing on the ground, and resumes the roll at frame 10.
-                if (pressed || ((self.Animator.CurrentAnimation == (int)Animators.HeroAnimator.Animations.Roll) && self.Animator.CurrentFrame == 9 && grav.CheckBottom(self)))
+                if (pressed || ((self.Animator.CurrentAnimation == (int)HeroAnim.Action.Roll) && self.Animator.CurrentFrame == 9 && grav.CheckBottom(self)))
                 {
                     recoverTimer = 30;
 
@@ -814,7 +814,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             CannonScoresManager manager = level.npcList["CannonScoresManager"].MustGetAnimator<CannonScoresManager>();
             manager.StopTimer();
 
-            self.Animator.setAnimation((int)Animators.HeroAnimator.Animations.Roll);
+            self.Animator.setAnimation((int)HeroAnim.Action.Roll);
             self.Animator.CurrentFrame = 9;
             self.Animator.active = false;
 
@@ -924,7 +924,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             hasCollided = true;
 
             self.IsFlipped = !self.IsFlipped;
-            self.Animator.setAnimation((int)Animators.HeroAnimator.Animations.Roll);
+            self.Animator.setAnimation((int)HeroAnim.Action.Roll);
             self.Animator.CurrentFrame = 9;
             self.Animator.active = false;
             self.angle = angle;

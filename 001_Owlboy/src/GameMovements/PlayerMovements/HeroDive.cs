@@ -195,7 +195,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             heroMove.IsFlying = !onGround;
             RestoreHeroControl();
             // Passes the dive velocity on so the roll keeps its momentum.
-            heroMove.PerformRollMoveAfterFlight(velocity.X, velocity.Y);
+            heroMove.PerformRollMoveAfterFlight(velocity.X, velocity.Y, false);
             self.TexRenderer.SetUseEffect(false);
         }
 
@@ -281,7 +281,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         self.Animator.active = true;
                         self.Animator.CurrentFrame = 10;
                         AudioManager.PlaySound("HeroDiveLand", "sndOtusLand");
-                        dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom);
+                        dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom, 0f);
                     }
                 }
             }
@@ -440,9 +440,9 @@ namespace Owlboy.GameMovements.PlayerMovements
                     steps = 0;
                     Rectangle rectRight = grav.detectorRight;
                     int top = rectRight.Top + self.Y, bot = rectRight.Bottom + self.Y + 2;
-                    int right = rectRight.Right + self.X;
-                    bool slopeTop = Collisions.IsSlope(right, top, grav);
-                    bool slopeBot = Collisions.IsSlope(right, bot, grav);
+                    int rightpoint = rectRight.Right + self.X;
+                    bool slopeTop = Collisions.IsSlope(rightpoint, top, grav);
+                    bool slopeBot = Collisions.IsSlope(rightpoint, bot, grav);
 
 
                     // Hitting a slope counts as landing, not as a wall crash.
@@ -480,9 +480,9 @@ namespace Owlboy.GameMovements.PlayerMovements
                     steps = 0;
                     Rectangle rectLeft = grav.detectorLeft;
                     int top = rectLeft.Top + self.Y, bot = rectLeft.Bottom + self.Y + 2;
-                    int left = rectLeft.Left + self.X;
-                    bool slopeTop = Collisions.IsSlope(left, top, grav);
-                    bool slopeBot = Collisions.IsSlope(left, bot, grav);
+                    int leftpoint = rectLeft.Left + self.X;
+                    bool slopeTop = Collisions.IsSlope(leftpoint, top, grav);
+                    bool slopeBot = Collisions.IsSlope(leftpoint, bot, grav);
 
 
                     if (slopeTop || slopeBot)

@@ -374,7 +374,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
             velocity = Geometry.ToVector(flySpeed, flyAngle);
 
-            Rad currentAngle = new Rad(flyAngle).Wrapped;
+            float currentAngle = new Rad(flyAngle).Wrapped;
             float degree = Geometry.ToDegrees(currentAngle);
             if (degree < 0)
             {
@@ -720,7 +720,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             sndGust.Stop();
             AudioManager.PlaySound("HeroDiveCrashWithWall", "hitWall1");
             AudioManager.PlaySound("HeroDiveCrashWithWall2", "sndHit");
-            level.cam.SetWildShake(12f, 0.5f, 3);
+            level.cam.SetWildShake(12, 0.5f, 3);
             flashDelay = 7;
             velocityX = 0;
             hitWall = true;
@@ -805,7 +805,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         self.Animator.active = true;
                         self.Animator.CurrentFrame = 10;
                         AudioManager.PlaySound("HeroDiveLand", "sndOtusLand");
-                        dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom);
+                        dustParticles.CreateNewParticle(self.collisionRect.Center.X, self.collisionRect.Bottom, 0f);
                     }
                 }
             }

@@ -186,7 +186,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			Rectangle collisionRect = self.collisionRect;
 			int posX = collisionRect.X + Utility.Randomize(collisionRect.Width);
 			int posY = collisionRect.Y + Utility.Randomize(collisionRect.Height);
-			TextureSprite sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprFireBreath_39x53_strip8", 39, 53, posX, posY, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprFireBreath_39x53_strip8", 39, 53, posX, posY, self.Layer, true);
 			LightweightAnimator animator = new LightweightAnimator(level, sprite, 8, 0.06f + Utility.Randomize(0.04f), activeOnStart: false, updateWithHero: false);
 			sprite.AddAnimator(animator);
 			sprite.setOriginMiddle();
@@ -216,7 +216,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			Rectangle collisionRect = self.collisionRect;
 			int posX = collisionRect.X + Utility.Randomize(collisionRect.Width);
 			int posY = collisionRect.Y + Utility.Randomize(collisionRect.Height);
-			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\flair_35x37_strip13", 35, 37, posX, posY, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\flair_35x37_strip13", 35, 37, posX, posY, self.Layer, true);
 			LightweightAnimator animator = new LightweightAnimator(level, sprite, 13, 0.06f + Utility.Randomize(0.04f), activeOnStart: false, updateWithHero: false);
 			sprite.AddAnimator(animator);
 			sprite.setOriginMiddle();

@@ -113,7 +113,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			Rectangle collisionRect = self.collisionRect;
 			int posX = collisionRect.X + Utility.Randomize(collisionRect.Width);
 			int posY = collisionRect.Y + Utility.Randomize(collisionRect.Height);
-			TextureSprite sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprSpark_36x36_strip4", 36, 36, posX, posY, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprSpark_36x36_strip4", 36, 36, posX, posY, self.Layer, true);
 			LightweightAnimator animator = new LightweightAnimator(level, sprite, 4, 0.06f, activeOnStart: false, updateWithHero: false);
 			sprite.AddAnimator(animator);
 			sprite.setOriginMiddle();
@@ -143,7 +143,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			// Picks one of the numbered spark textures by building its file name from a random
 			// index.
 			int sparkY = 1 + Utility.Round(Utility.Randomize(3));
-			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\Sparks\\spark" + sparkY + "_16x16_strip3", 16, 16, posX, posY, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\Sparks\\spark" + sparkY + "_16x16_strip3", 16, 16, posX, posY, self.Layer, true);
 			LightweightAnimator animator = new LightweightAnimator(level, sprite, 3, 0.12f, activeOnStart: false, updateWithHero: false);
 			sprite.AddAnimator(animator);
 			sprite.setOriginMiddle();
@@ -159,7 +159,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			int posX = collisionRect.X + Utility.Randomize(collisionRect.Width);
 			int posY = collisionRect.Y + Utility.Randomize(collisionRect.Height);
 			int sparkX = 1 + Utility.Round(Utility.Randomize(3));
-			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\Sparks\\spark" + sparkX + "_16x16_strip3", 16, 16, posX, posY, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, "Effects\\Sparks\\spark" + sparkX + "_16x16_strip3", 16, 16, posX, posY, self.Layer, true);
 			LightweightAnimator animator = new LightweightAnimator(level, sprite, 3, 0.12f, activeOnStart: false, updateWithHero: false);
 			sprite.AddAnimator(animator);
 			sprite.setOriginMiddle();

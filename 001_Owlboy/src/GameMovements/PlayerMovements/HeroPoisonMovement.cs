@@ -110,7 +110,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 		{
 			int sprSpitIn = 1 + Utility.Randomize(1);
 			string texture = "Effects\\sprSpit" + sprSpitIn + "_103x87_strip6";
-			TextureSprite sprite = TextureSprite.CreateSprite(level, texture, 103, 87, self.X, self.Y, self.Layer, useUpdate: true);
+			TextureSprite sprite = TextureSprite.CreateSprite(level, texture, 103, 87, self.X, self.Y, self.Layer, true);
 			sprite.setOriginMiddle();
 			sprite.AddAnimator(new LightweightAnimator(level, sprite, 6, 0.08f + Utility.Randomize(0.02f), activeOnStart: true, updateWithHero: false));
 			sprite.IsFlipped = (Utility.Randomize(2) == 0);

@@ -64,7 +64,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         private bool m_raiseShield;
 
         public PilotStatueMovement(Level level, TextureSprite self, TextureSprite pilot)
-            : base(level, self)
+            : base(level, self, null)
         {
             // Set through the Step property, not the field, so the FreeToMove entry logic runs;
             // anims is still null here, so only the reset part of that branch takes effect.
