@@ -17,7 +17,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		protected override void UpdateWorking()
 		{
 			// Spotting the hero is the only way out of the working state.
-			if (InSightRange(qh))
+			if (InSightRange(hero))
 			{
 				CurrentState = State.SpottedHero;
 			}

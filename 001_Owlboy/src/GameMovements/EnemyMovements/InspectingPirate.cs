@@ -340,7 +340,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			self.IsFlipped = originalFlip;
 
-			if (InSightRange(qh, self.definedRectangles))
+			if (InSightRange(hero, self.definedRectangles))
 			{
 				CurrentState = State.SpottedHero;
 				return;

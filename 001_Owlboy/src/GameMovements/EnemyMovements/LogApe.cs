@@ -95,7 +95,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             
             switch (CurrentState) {
                 case State.Avoid:
-                    var rotationTo = RadExtensions.Direction(currentCover.self, qh);
+                    var rotationTo = RadExtensions.Direction(currentCover.self, hero);
                     var currentRotation = self.angle.AsRad();
                     // Turns at most 0.2 degrees per frame toward the hero, as seen from the cover.
                     currentRotation = currentRotation.StepTowards(0.2f.AsRad(), rotationTo);
@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         var maybeBullet = bullets.PlaceParticle(self.X, self.Y, self.Layer);
                         if (maybeBullet) {
                             var bullet = maybeBullet.Value;
-                            bullet.Velocity = VelocityTowards(bullet.self, qh);
+                            bullet.Velocity = VelocityTowards(bullet.self, hero);
                             // The delay is only reset when the pool of 10 had a bullet free;
                             // otherwise the ape retries next frame.
                             actionDelay = 120;

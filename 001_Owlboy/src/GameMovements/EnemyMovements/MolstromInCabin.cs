@@ -37,9 +37,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public MolstromInCabin(Level level, TextureSprite self, Arguments args) : base(level, self, args)
         {
-            // The reflect flash reuses qj; bulletDamage resets its Offset and Ticks to replay it
+            // The reflect flash reuses reflectShader; bulletDamage resets its Offset and Ticks to replay it
             // on each hit.
-            qj = new ReflectShader(_spriteHandler, self, 0.02f, null);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, null);
             quake = new GameCue("rumbleLoop");
         }
 
@@ -85,13 +85,13 @@ namespace Owlboy.GameMovements.EnemyMovements
             switch (bullet.bulletType)
             {
                 case BulletType.AlphonseShotgunBlast:
-                    qj.Offset = 0f;
-                    reflectDelay = qj.Ticks.Value;
+                    reflectShader.Offset = 0f;
+                    reflectDelay = reflectShader.Ticks.Value;
                     self.Animator.PlayAnimation("laugh2");
                     break;
                 case BulletType.HeroSpinAttack:
-                    qj.Offset = 0f;
-                    reflectDelay = qj.Ticks.Value;
+                    reflectShader.Offset = 0f;
+                    reflectDelay = reflectShader.Ticks.Value;
                     self.Animator.PlayAnimation("laugh2");
                     break;
             }

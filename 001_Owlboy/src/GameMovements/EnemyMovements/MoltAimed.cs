@@ -116,8 +116,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
             self.DefineAnimation(6, 0, 0, 0.12f, -1, "webbed");
 			flashEffect = new FullColorShader(_spriteHandler, "solidColor", Color.White);
 			flashEffect.LoadEffect();
-            qj = new ReflectShader(_spriteHandler, self, 0.02f, 0.3f);
-            qj.Ticks = 35;
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, 0.3f);
+            reflectShader.Ticks = 35;
 			anims = self.Animator;
 			// Starts in step1 so patrol walking begins at once instead of waiting on a turn.
 			anims.setAnimation("step1", false, 0);

@@ -90,8 +90,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             CurrentState = State.InArm;
             data = new Color[1920];
             for (int i = 0; i < this.data.Length; i++) this.data[i] = Color.Black;
-            pn = level.hero;
-            po = level.heroMove;
+            hero = level.hero;
+            heroMovement = level.heroMove;
             self.UpdateOffscreen = true;
         }
         private State CurrentState 
@@ -159,7 +159,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // If several bullets overlap this frame, only the last one found gets the
                     // pixel test.
                     Option<Sprite> bullet = null;
-                    var hitHero = self.CollidesWith(pn);
+                    var hitHero = self.CollidesWith(hero);
                     foreach (var sprite in level.bulletList.Values) 
                     {
                         if (self.CollidesWith(sprite))
@@ -177,7 +177,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             Matrix.CreateTranslation(new Vector3(self.X, self.Y, 0));
                         if (hitHero)
                         {
-                            var r = pn.collisionRect;
+                            var r = hero.collisionRect;
                             var matrix1 =             Matrix.CreateTranslation(r.X, r.Y, 0);
 
 
@@ -185,7 +185,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // The part's pixels come from data, which is filled with black, not
                             // from the texture. The hero side passes null.
                             if (Collisions.IntersectPixels(matrix1, r.Width, r.Height, null, matrix, rect.Width, rect.Height, data, true))
-                                po.HurtPlayer(20, true, false, true, 30, null, 30, 0, 0, 0, false, "sndHit", false);
+                                heroMovement.HurtPlayer(20, true, false, true, 30, null, 30, 0, 0, 0, false, "sndHit", false);
                         }
 
                         if (bullet.HasValue) 

@@ -82,7 +82,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			// The hero is seen only when outside every hiding area, both the pirate's own
 			// rectangles and any set later.
-			if (NotHiding(qh) && InSightRange(qh))
+			if (NotHiding(hero) && InSightRange(hero))
 			{
 				CurrentState = State.SpottedHero;
 			}

@@ -113,10 +113,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			// The tip is the point just past the last part; within 20 pixels of the hero's centre
 			// it hurts.
-			bool closeEnough = Geometry.PointDistance(posToSet, pn.Center.AsVector2()) < 20;
+			bool closeEnough = Geometry.PointDistance(posToSet, hero.Center.AsVector2()) < 20;
 			if (closeEnough)
 			{
-				po.HurtPlayer(20, true, false, true, 30,
+				heroMovement.HurtPlayer(20, true, false, true, 30,
 					null, 30, 0, 0, 0, false, "sndHit", false);
 			}
 			AdjustAngle();

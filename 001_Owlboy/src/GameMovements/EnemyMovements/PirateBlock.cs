@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.self.ObstacleCollisionList[0] = self.collisionDefinition;
             this.self.zOrder = 2147483647;
             this.flashEffect = new FullColorShader(this._spriteHandler, Color.White);
-            this.qj = new ReflectShader(this._spriteHandler, self, 0.04f, 0.02f);
+            this.reflectShader = new ReflectShader(this._spriteHandler, self, 0.04f, 0.02f);
             this.active = true;
             this.blockId = int.Parse(movementArgs[0]);
             this.targetY = self.Y;

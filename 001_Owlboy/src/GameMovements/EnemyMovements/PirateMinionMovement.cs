@@ -134,7 +134,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             self.AddAnimator(this.anims);
 
-            this.qj = new ReflectShader(_spriteHandler, self, 0.04f);
+            this.reflectShader = new ReflectShader(_spriteHandler, self, 0.04f);
             this.RestoreAnimation();
 
             this.health = 5;
@@ -423,7 +423,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if( this.anims.AnimationPlaying != "webBreak" )
                         {
                             this.anims.PlayAnimation(0);
-                            this.self.IsFlipped = qh.X > this.self.X;
+                            this.self.IsFlipped = hero.X > this.self.X;
                         }
                         break;
 
@@ -586,7 +586,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         this.patrolMover.Update(parent);
                         // The result is ignored here. A sighting acts through the SeenPlayer
                         // switch inside CheckForTarget.
-                        this.CheckForTarget(qh);
+                        this.CheckForTarget(hero);
                         var gunner = level.sprGunner;
                         float distToGunner = gunner.DistanceTo(this.level.hero);
 
@@ -620,8 +620,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                             case 8:
                             case 9:
                             case 10:
-                                if (qh.X > this.self.X
-                                && qh.X - self.X < 200)
+                                if (hero.X > this.self.X
+                                && hero.X - self.X < 200)
                                 {
                                     this.StartChasing();
                                 }
@@ -929,14 +929,14 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             var distance = Geometry.PointDistance(
                 new Vector2(this.self.X, this.self.Y),
-                new Vector2(this.qh.X, this.qh.Y));
+                new Vector2(this.hero.X, this.hero.Y));
 
             var camRect = this.level.cam.GetViewRect();
             int rectHorzInflate = (camRect.Width - 400) / 2;
             int rectVertInflate = (camRect.Height - 300) / 2;
             camRect.Inflate(-rectHorzInflate, -rectVertInflate);
 
-            var angleToHero = this.self.PointDirection(qh);
+            var angleToHero = this.self.PointDirection(hero);
             // The hero counts as in the cone when the direction to the hero is within 120 degrees
             // of straight up, which leaves out only a 120-degree wedge underneath.
             var angleDistanceHero = Geometry.AngleDistance(angleToHero, -Geometry.Rad(90));
@@ -963,7 +963,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // stays reachable.
                     if(shootTimer == 15)
                     {
-                        Rad angleToFireAt = Rad.Direction(this.sprArm.Pos, this.qh.Center.AsVector2());
+                        Rad angleToFireAt = Rad.Direction(this.sprArm.Pos, this.hero.Center.AsVector2());
 
                         SetArmAngle(angleToFireAt);
                         self.IsFlipped = this.sprArm.flipped == SpriteEffects.FlipVertically;
@@ -1001,8 +1001,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             // hero, input is released, and any held web anchor's webs are removed.
             if( this.grabWebCooldown > 0 )
             {
-                this.qi.InputDisabled.AddRequest( "grabbedbypirate" );
-                this.qi.animator.setAnimation( 18 );
+                this.heroMovement.InputDisabled.AddRequest( "grabbedbypirate" );
+                this.heroMovement.animator.setAnimation( 18 );
                 if (this.grabWebCooldown == 2)
                     this.level.heroMove.HurtPlayer(1, true, true, true, 30, null, 30, 0, 0, 30, false, allowStatusEffects: false);
                 this.grabWebCooldown--;
@@ -1012,21 +1012,21 @@ namespace Owlboy.GameMovements.EnemyMovements
                     this.anims.setAnimation(0);
                     this.turnCooldown = 120;
 
-                    this.sprArm.Y = this.qh.Y;
-                    if( this.qh.X < this.self.X )
+                    this.sprArm.Y = this.hero.Y;
+                    if( this.hero.X < this.self.X )
                     {
-                        this.sprArm.X = this.qh.X - 8;
+                        this.sprArm.X = this.hero.X - 8;
                     }
                     else
                     {
-                        this.sprArm.X = this.qh.X + 8;
+                        this.sprArm.X = this.hero.X + 8;
                     }
 
 
-                    this.qi.HurtPlayer(1, true, true, false, 30, this.sprArm, 30, 0, 0, 0, false, allowStatusEffects: false);
-                    this.qi.InputDisabled.CancelRequest("grabbedbypirate");
+                    this.heroMovement.HurtPlayer(1, true, true, false, 30, this.sprArm, 30, 0, 0, 0, false, allowStatusEffects: false);
+                    this.heroMovement.InputDisabled.CancelRequest("grabbedbypirate");
 
-                    this.qi.TeleportGunnerOut();
+                    this.heroMovement.TeleportGunnerOut();
 
                     if (this._grabbedWebAnchor != null)
                     {
@@ -1056,7 +1056,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     if (this.turnCooldown <= 0)
                     {
-                        this.self.IsFlipped = this.qh.X > this.self.X;
+                        this.self.IsFlipped = this.hero.X > this.self.X;
 
                         bool isArmPointingLeft = this.sprArm.flipped != SpriteEffects.FlipVertically;
                         bool isFacingLeft = !this.self.IsFlipped;
@@ -1093,7 +1093,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             this.self.X++;
                         }
 
-                        var horzDistanceToHero = Geometry.Distance( this.self.X, this.qh.X );
+                        var horzDistanceToHero = Geometry.Distance( this.self.X, this.hero.X );
                         // Restarts the run only with a clear path, more than 128 pixels from the
                         // hero and more than 16 pixels horizontally. Otherwise it waits another 30
                         // ticks before rechecking.
@@ -1248,11 +1248,11 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             var distance = Geometry.PointDistance(
                 new Vector2(this.self.X, this.self.Y),
-                new Vector2(this.qh.X, this.qh.Y));
+                new Vector2(this.hero.X, this.hero.Y));
 
             // Same obstacle test as in DoShootingAndFighting, but without the one-pixel probe.
-            var horzDistanceToHero = Geometry.Distance(this.self.X, this.qh.X);
-            var vertDistanceToHero = Geometry.Distance(this.self.Y, this.qh.Y);
+            var horzDistanceToHero = Geometry.Distance(this.self.X, this.hero.X);
+            var vertDistanceToHero = Geometry.Distance(this.self.Y, this.hero.Y);
 
             var isHittingObstacle = false;
             if (this.self.IsFlipped)
@@ -1330,7 +1330,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             bool isEnemyLeft = this.self.IsFlipped;
 
-            Rad angleToHero = Rad.Direction(this.sprArm.Pos, this.qh.Pos);
+            Rad angleToHero = Rad.Direction(this.sprArm.Pos, this.hero.Pos);
             bool isHeroLeft = angleToHero > Rad.FromDeg(90) && angleToHero < Rad.FromDeg(270);
             bool isHeroRight = !isHeroLeft;
 
@@ -1667,10 +1667,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             // The reflect shader scrolls its offset each tick while reflectDelay runs and is
             // switched off when it reaches zero.
             if( this.reflectDelay > 0
-            && this.qj != null )
+            && this.reflectShader != null )
             {
-                this.self.Shader = this.qj;
-                this.qj.Offset += this.qj.Speed.OrElse( 1.0f / 52 );
+                this.self.Shader = this.reflectShader;
+                this.reflectShader.Offset += this.reflectShader.Speed.OrElse( 1.0f / 52 );
                 --this.reflectDelay;
 
                 this.self.TexRenderer.SetUseEffect( this.reflectDelay > 0 );

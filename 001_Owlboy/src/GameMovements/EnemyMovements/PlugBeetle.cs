@@ -70,7 +70,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Launches at 25 degrees above horizontal, mirrored by the hero's facing, at speed
                 // 5; the X part becomes momentum and the Y part the gravity force.
-                Rad bulletAngle = qh.IsFlipped ? -155.Rad() : -25.Rad();
+                Rad bulletAngle = hero.IsFlipped ? -155.Rad() : -25.Rad();
                 Vector2 vector2 = Geometry.ToVector(5, bulletAngle);
                 momentum = vector2.X;
                 gravity.force = vector2.Y;
@@ -111,7 +111,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // moveSpeed.
                         if (m_state == State.Smacked) //Don't run away until we've hit the ground
                         {
-                            currentMoveSpeed = qh.X < self.X ? moveSpeed : -moveSpeed;
+                            currentMoveSpeed = hero.X < self.X ? moveSpeed : -moveSpeed;
                         }
                         break;
                 }
@@ -146,14 +146,14 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// <summary>
         /// Within 100 pixels on both axes and no more than 20 pixels below the beetle.
         /// </summary>
-        private bool HeroNearby => Geometry.Distance(self.X, qh.X) < 100 && Geometry.Distance(self.Y, qh.Y) < 100 && qh.Y <= self.Y + 20;
+        private bool HeroNearby => Geometry.Distance(self.X, hero.X) < 100 && Geometry.Distance(self.Y, hero.Y) < 100 && hero.Y <= self.Y + 20;
 
         protected override string PlugID()
         {
             return self.spriteID;
         }
 
-        private bool HeroOnRightSide => qh.X > self.X;
+        private bool HeroOnRightSide => hero.X > self.X;
         public void Kill()
         {
             self.destroy();
@@ -335,7 +335,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         private bool CheckStoodOn()
         {
             Gravity gravity = level.heroMove.PlayerGravity;
-            bool stoodOn = Collisions.StandingOn(qh, gravity, self);
+            bool stoodOn = Collisions.StandingOn(hero, gravity, self);
             if (stoodOn)
             {
                 currentMoveSpeed = Option<float>.None;
@@ -469,7 +469,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     if (scaredThisStep || animator.AnimationPlaying == "scared" && !animator.AnimationFinished)
                                     {
                                         animator.PlayAnimation("scared");
-                                        self.IsFlipped = qh.X < self.X;
+                                        self.IsFlipped = hero.X < self.X;
                                     }
                                     else
                                     {

@@ -182,7 +182,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             self.SetCollisionDefinition(self.definedRectangles[0].WithOffset(-self.Pos));
             self.zOrder = 10000;
-            qj = new ReflectShader(_spriteHandler, self, 0.02f, -0.4f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, -0.4f);
             level.AddToEnemyList(self);
         }
 
@@ -206,10 +206,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                         var mgr = mCageManager.Value;
                         mgr.ShotByTwig();
                     }
-                    qj.Offset = 0f;
+                    reflectShader.Offset = 0f;
                     // Holds the reflection effect for one full sweep: with speed 0.02 that is 50
                     // frames.
-                    reflectDelay = (int)(1f / qj.Speed.Value);
+                    reflectDelay = (int)(1f / reflectShader.Speed.Value);
                     level.effects.CreateHitSteamEffect(bullet.self.X, bullet.self.Y, (float)bullet.Angle,
                           45f);
                     SetShakeAmount(2.0f, 0.0f);
@@ -235,8 +235,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 switch (bullet.bulletType)
                 {
                     case BulletType.HeroSpinAttack:
-                        qj.Offset = 0f;
-                        reflectDelay = (int)(1f / qj.Speed.Value);
+                        reflectShader.Offset = 0f;
+                        reflectDelay = (int)(1f / reflectShader.Speed.Value);
                         level.effects.CreateHitSteamEffect(destPoint.X, destPoint.Y, bullet.Angle,
                               45f);
                         SetShakeAmount(2.0f, 0.0f);
@@ -244,18 +244,18 @@ namespace Owlboy.GameMovements.EnemyMovements
                         AudioManager.PlaySound("CageHit", "relicCageHit");
                         break;
                     case BulletType.AlphonseShotgunBlast:
-                        qj.Offset = 0f;
+                        reflectShader.Offset = 0f;
                         mgr.ShotByAlphonse();
-                        reflectDelay = (int)(1f / qj.Speed.Value);
+                        reflectDelay = (int)(1f / reflectShader.Speed.Value);
                         level.effects.CreateHitSteamEffect(destPoint.X, destPoint.Y, bullet.Angle,
                               45f);
                         SetShakeAmount(2.0f, 0.0f);
                         AudioManager.PlaySound("AlphonseCageHit", "relicCageHitAlphonse");
                         break;
                     case BulletType.TwigBullet:
-                        qj.Offset = 0f;
+                        reflectShader.Offset = 0f;
                         mgr.ShotByTwig();
-                        reflectDelay = (int)(1f / qj.Speed.Value);
+                        reflectDelay = (int)(1f / reflectShader.Speed.Value);
                         level.effects.CreateHitSteamEffect(destPoint.X, destPoint.Y, bullet.Angle,
                               45f);
                         SetShakeAmount(2.0f, 0.0f);

@@ -84,7 +84,7 @@ public class RollFrog : BaseEnemyMovement
 					grav.force = -(6 + Utility.Randomize(2f));
 					self.Animator.setAnimation("curl", true);
 					// A hit while idle skips the Spot delay and jumps straight at the hero.
-					self.IsFlipped = qh.X > self.X;
+					self.IsFlipped = hero.X > self.X;
 				}
 
 				AudioManager.PlaySound("RollFrogHit", "sndHit");
@@ -142,7 +142,7 @@ public class RollFrog : BaseEnemyMovement
 						self.Y += (int)num2;
 						grav.force = -6;
 						self.Animator.setAnimation("curl", true);
-						self.IsFlipped = qh.X > self.X;
+						self.IsFlipped = hero.X > self.X;
 						self.SetCollisionDefinition(-32, -32, 64, 64);
 						// Detectors must be rebuilt after the collision box grows, or ground
 						// checks would still use the short idle box.
@@ -241,17 +241,17 @@ public class RollFrog : BaseEnemyMovement
 								reuseSprite3.zOrder = int.MaxValue;
 							}
 						}
-						else if (!jumpedThisFall && Geometry.Distance(self.X, qh.X) < 128f && self.Y + 48 > qh.Y)
+						else if (!jumpedThisFall && Geometry.Distance(self.X, hero.X) < 128f && self.Y + 48 > hero.Y)
 						{
 							jumpedThisFall = true;
 							if (self.IsFlipped)
 							{
-								if (qh.X > self.X)
+								if (hero.X > self.X)
 								{
 									Jump(3.0f, -6.0f);
 								}
 							}
-							else if (qh.X < self.X)
+							else if (hero.X < self.X)
 							{
 								Jump(-3.0f, -6.0f);
 							}
@@ -264,7 +264,7 @@ public class RollFrog : BaseEnemyMovement
 
 						// With no ground ahead, the frog jumps the gap if jumpAtLedges is set or
 						// the hero is higher up; otherwise it drops.
-						if (jumpAtLedges || self.Y + 32 > qh.Y)
+						if (jumpAtLedges || self.Y + 32 > hero.Y)
 						{
 							if (self.IsFlipped)
 							{
@@ -300,7 +300,7 @@ public class RollFrog : BaseEnemyMovement
 						}
 
 						// On landing it turns to face the hero before rolling again.
-						self.IsFlipped = self.X < qh.X;
+						self.IsFlipped = self.X < hero.X;
 						if (self.IsFlipped)
 						{
 							hspeed = 1.0f;

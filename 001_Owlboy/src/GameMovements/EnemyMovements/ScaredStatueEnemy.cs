@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // Jump up and away from the hero: 135 degrees points left when the
                             // hero is to the right, 45 degrees points right otherwise (negative
                             // because screen Y grows downward).
-                            float dir = pos.X < pn.X ? -Geometry.Rad(135) : -Geometry.Rad(45);
+                            float dir = pos.X < hero.X ? -Geometry.Rad(135) : -Geometry.Rad(45);
                             SetVelocity(4, new Rad(dir));
                         }
                         break;
@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     case Action.Attack:
                         vulnerable = false;
                         // Charge toward the hero at a fixed 5 pixels per tick.
-                        if (pos.X < pn.X) { moveSpeed = 5; }
+                        if (pos.X < hero.X) { moveSpeed = 5; }
                         else { moveSpeed = -5; }
                         break;
                 }
@@ -117,11 +117,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (!vulnerable)
             {
                 // While charging it always faces the hero.
-                self.IsFlipped = pos.X < pn.X;
+                self.IsFlipped = pos.X < hero.X;
             }
             else
             {
-                Option<TextureSprite> statueOption = po.PilotedStatue;
+                Option<TextureSprite> statueOption = heroMovement.PilotedStatue;
                 if (statueOption.HasValue)
                 {
                     TextureSprite statue = statueOption.Value;
@@ -160,9 +160,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // Hover 150 pixels on the hero's side it is already on, with a 10-pixel dead
                     // zone so it does not jitter around the spot.
                     int preferredX;
-                    if (self.X < pn.X)
+                    if (self.X < hero.X)
                     {
-                        preferredX = pn.X - 150;
+                        preferredX = hero.X - 150;
                         if (self.X < preferredX - 10)
                         {
                             targetMoveSpeed = 0.4f;
@@ -174,7 +174,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     else
                     {
-                        preferredX = pn.X + 150;
+                        preferredX = hero.X + 150;
                         if (self.X < preferredX - 10)
                         {
                             targetMoveSpeed = 0.4f;
@@ -224,7 +224,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         bool collidingWithStuffAhead = grav.CheckLeft(null);
                         self.X -= inc;
                         // Stop charging 200 pixels past the hero or at a wall.
-                        if (self.X < pn.X - 200 | collidingWithStuffAhead)
+                        if (self.X < hero.X - 200 | collidingWithStuffAhead)
                         {
                             Wait();
                         }
@@ -235,7 +235,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         self.X += inc;
                         bool collidingWithStuffAhead = grav.CheckRight(null);
                         self.X -= inc;
-                        if (self.X > pn.X + 200 | collidingWithStuffAhead)
+                        if (self.X > hero.X + 200 | collidingWithStuffAhead)
                         {
                             Wait();
                         }

@@ -82,8 +82,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
       var speed = 1f + Utility.Randomize(3f);
       // Aims the debris between 20 degrees before and about 20 after the direction from the wall
-      // to qh, so with a random span of 40 it fans across that arc.
-      var angle = Rad.Direction(self.X, self.Y, qh.X, qh.Y) - Rad.FromDeg(20) + Rad.Random * 40;
+      // to hero, so with a random span of 40 it fans across that arc.
+      var angle = Rad.Direction(self.X, self.Y, hero.X, hero.Y) - Rad.FromDeg(20) + Rad.Random * 40;
       var force = Geometry.ToVector(speed, angle);
       var particle = ParticleMovement.BouncerWithSpeed(level, sqr, force);
       sqr.AddAnimator(particle);

@@ -69,10 +69,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             itemName = "BLUE_ISH";
             KnockOutHero = true;
 
-            qj = new ReflectShader(_spriteHandler, self, 0.02f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f);
             // reflectDelay is later copied from this Ticks value, so lowering it by 5 shortens the
             // reflect window.
-            qj.Ticks = qj.Ticks.Value - 5;
+            reflectShader.Ticks = reflectShader.Ticks.Value - 5;
 
             flashEffect = new FullColorShader(_spriteHandler, Color.White);
             flashEffect.LoadEffect();
@@ -109,7 +109,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     //For all other bullet types, reflect the bullet
                     tintTimer = 7;
                     bulletCollision = BulletCollisionType.Reflect;
-                    reflectDelay = qj.Ticks.Value;
+                    reflectDelay = reflectShader.Ticks.Value;
                     self.Tint = DefinedColors.ReflectColor;
 
                     if(bullet.bulletType == BulletType.GeddyBullet)
@@ -136,7 +136,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 //Fruits can hit the ball but they should bounce back
                 tintTimer = 7;
                 bulletCollision = BulletCollisionType.Reflect;
-                reflectDelay = qj.Ticks.Value;
+                reflectDelay = reflectShader.Ticks.Value;
                 self.Tint = DefinedColors.ReflectColor;
                 AudioManager.PlaySound("SpikeballRicochet", "ricochet");
                 return true;

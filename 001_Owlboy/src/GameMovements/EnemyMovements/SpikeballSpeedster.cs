@@ -80,9 +80,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             bulletCollision = BulletCollisionType.Reflect;
             KnockOutHero = true;
 
-            qj = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
+            reflectShader = new ReflectShader(_spriteHandler, self, 0.02f, 0.1f);
             // Starts the reflect shader 5 ticks short of its usual length.
-            qj.Ticks = qj.Ticks.Value - 5;
+            reflectShader.Ticks = reflectShader.Ticks.Value - 5;
 
             // The solid white shader is only switched on while hitCooldown is above zero (see
             // Update).
@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             if (bullet.fireDamage <= 0)
             {
-                reflectDelay = qj.Ticks.Value;
+                reflectDelay = reflectShader.Ticks.Value;
             }
 
             base.bulletDamage(bullet, parent, damage, isProjectile);

@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.EnemyMovements
       // Runs every working tick before the sight check.
       TeleportOutSpottedGunners();
 
-      var b = InSightRange(qh, self.definedRectangles);
+      var b = InSightRange(hero, self.definedRectangles);
 
       if (b)
       {

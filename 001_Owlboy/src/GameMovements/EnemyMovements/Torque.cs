@@ -124,8 +124,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			TextureSprite self3 = TextureSprite.CreateSprite(level, "Effects\\DazeStar\\dazeStar_25x17", 25, 17, self.X, self.Y, self.Layer);
 			dazeEffect = new DazeStarEffect(level, self3, self, 4, -52);
 			dazeEffect.AddTo(self3);
-			qj = new ReflectShader(_spriteHandler, self, 0.025f, 0.2f);
-			qj.Ticks = (Option<int>)(qj.Ticks.Value - 8);
+			reflectShader = new ReflectShader(_spriteHandler, self, 0.025f, 0.2f);
+			reflectShader.Ticks = (Option<int>)(reflectShader.Ticks.Value - 8);
 			AudioManager.PreloadSounds("torqueThrow2", "torqueThrow1", "torqueSeen");
 			level.AddToEnemyList(self);
 		}
@@ -821,8 +821,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					currentRock.self.destroy();
 					currentRock = null;
 				}
-				qj.Offset = 0.2f;
-				reflectDelay = qj.Ticks.Value;
+				reflectShader.Offset = 0.2f;
+				reflectDelay = reflectShader.Ticks.Value;
 				anims.setAnimation("hurt", true, 1);
 				dazeDelay = 120;
 				AudioManager.PlaySound("TorqueWebbed1", "gawkBigflap");

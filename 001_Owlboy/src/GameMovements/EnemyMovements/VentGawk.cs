@@ -15,8 +15,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         public override void Update(Sprite parent) {
             base.Update(parent);
-            if (qh.CollidesWith(insideRect)) {
-                Target = qh.Position;
+            if (hero.CollidesWith(insideRect)) {
+                Target = hero.Position;
             }
             else {
                 Target = restingPosition;

@@ -208,12 +208,12 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 case Action.SpottedHero:
                     velocity = 0f;
                     // While spotted the head turns to face the hero and walking stops.
-                    self.IsFlipped = qh.X < self.X;
+                    self.IsFlipped = hero.X < self.X;
 
                     bool targetSpotted = IsHeroSpotted();
                     if (targetSpotted) {
                         lookAwayTimer = 180;
-                        var angleToHero = head.PointDirection(qh);
+                        var angleToHero = head.PointDirection(hero);
                         head.angle = angleToHero;
                         targetAngle = Option<Rad>.None;
                     }
@@ -342,7 +342,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         private void SlamFloor() {
             var goLeft = Utility.Randomize(1f) < 0.5f;
-            int xTarget = goLeft ? qh.X - 360 : qh.X - 40;
+            int xTarget = goLeft ? hero.X - 360 : hero.X - 40;
         }
 
         private void UpdateLegs() {
@@ -361,7 +361,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // The inverted flag means an unflipped head looks to the right.
             bool isFlipped = !self.IsFlipped;
             // The hero counts as seen only when his current animation is none of the listed ones.
-            bool notAnimating = !qi.animator.CurrentAnimation.Is(
+            bool notAnimating = !heroMovement.animator.CurrentAnimation.Is(
                 Enumerable.Empty<int>()
                 .Append(MOVING_FRONT)
                 .Append(MOVING_LEFT).Append(MOVING_RIGHT).Append(MOVING_BACK)
@@ -378,7 +378,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 SPOT_RANGE_Y
             );
 
-            return notAnimating && spotRect.Intersects(qh.collisionRect);
+            return notAnimating && spotRect.Intersects(hero.collisionRect);
         }
     }
 }

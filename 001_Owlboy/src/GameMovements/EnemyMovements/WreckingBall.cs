@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 else {
                     // The push is 0.01 rad per frame in the direction away from the hero.
-                    var sign = self.X < qh.X ? new Rad(0.01f) : new Rad(-0.01f);
+                    var sign = self.X < hero.X ? new Rad(0.01f) : new Rad(-0.01f);
                     var velocity = pendulum.Velocity;
                     var maxVelocity = -(float)pendulum.Velocity * 0.9f;
 

@@ -130,7 +130,7 @@ namespace Owlboy.GameMovements.Movements
                         }
                         // Reacts only on the first frame the hero's jump-attack animation plays,
                         // not for as long as it lasts.
-                        bool jumpAttaccccc = heroMovement.animator.CurrentAnimation == Aniplexer.BO_AL_Sit_JumpAttack && heroMovement.animator.LastAnimation != Aniplexer.BO_AL_Sit_JumpAttack;
+                        bool jumpAttaccccc = heroMovement.animator.AnimationPlaying == "jumpAttack" && heroMovement.animator.LastAnimation != heroMovement.animator.CurrentAnimation;
                         if (jumpAttaccccc)
                         {
                             GiveJumpForce(4, self.X > hero.X);

@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.Movements
             // pixels on both axes.
             if (anims.CurrentAnimation == 0 && level.hero.X > parent.X - 32 && level.hero.X < parent.X + 32 &&
                 level.hero.Y > parent.Y - 32 && level.hero.Y < parent.Y + 32
-                && level.heroMove.animator.CurrentAnimation == (int)HeroMovement.Animations.Slide)
+                && level.heroMove.animator.AnimationPlaying == "slide")
             {
                 CutGrass();
             }
