@@ -79,7 +79,7 @@ namespace Localization {
 				progressRatio = 0;
 				numSteps = 0;
 
-				var sceneContentDir = new DirectoryInfo( Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).FullName, @"Content\Events") );
+				var sceneContentDir = new DirectoryInfo( Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).FullName, "Content", "Events") );
 				var files = sceneContentDir.GetFiles("*.xnb", SearchOption.AllDirectories).ToList();
 
 				numSteps = files.Count;

@@ -195,9 +195,9 @@ namespace Owlboy.GameMovements
                 if (P2active)
                 {
                     controlActive = controlT;
-                    if (MainGameFrame.sprGunner != null)
+                    if (Input.ActiveLevel.sprGunner != null)
                     {
-                        Sprite temp = MainGameFrame.sprGunner;
+                        Sprite temp = Input.ActiveLevel.sprGunner;
                         float angle;
 
                         // A centred stick keeps the previous aim angle instead of snapping to
@@ -228,9 +228,9 @@ namespace Owlboy.GameMovements
                 else
                 {
                     controlActive = controlO;
-                    if (MainGameFrame.sprGunner != null)
+                    if (Input.ActiveLevel.sprGunner != null)
                     {
-                        Sprite temp = MainGameFrame.sprGunner;
+                        Sprite temp = Input.ActiveLevel.sprGunner;
                         float angle;
 
                         if (controlActive.ThumbSticks.Right.X == 0 && controlActive.ThumbSticks.Right.Y == 0)
@@ -339,9 +339,9 @@ namespace Owlboy.GameMovements
         public static bool JoystickPressLeft()
         {
             bool output = false;
-            SpriteHandler sprites = MainGameFrame.sprites;
+            Vector2 current = Input.padState.ThumbSticks.Left, last = Input.lastPadState.ThumbSticks.Left;
 
-            if (sprites.currentInput.LeftThumbstick.X <= -0.5 && sprites.lastInput.LeftThumbstick.X > -0.5)
+            if (current.X <= -0.5 && last.X > -0.5)
                 output = true;
 
             return output;
@@ -350,9 +350,9 @@ namespace Owlboy.GameMovements
         public static bool JoystickPressDown()
         {
             bool output = false;
-            SpriteHandler sprites = MainGameFrame.sprites;
+            Vector2 current = Input.padState.ThumbSticks.Left, last = Input.lastPadState.ThumbSticks.Left;
 
-            if (sprites.currentInput.LeftThumbstick.Y >= 0.5 && sprites.lastInput.LeftThumbstick.Y < 0.5)
+            if (current.Y >= 0.5 && last.Y < 0.5)
                 output = true;
 
             return output;
@@ -361,9 +361,9 @@ namespace Owlboy.GameMovements
         public static bool JoystickPressUp()
         {
             bool output = false;
-            SpriteHandler sprites = MainGameFrame.sprites;
+            Vector2 current = Input.padState.ThumbSticks.Left, last = Input.lastPadState.ThumbSticks.Left;
 
-            if (sprites.currentInput.LeftThumbstick.Y <= -0.5 && sprites.lastInput.LeftThumbstick.Y > -0.5)
+            if (current.Y <= -0.5 && last.Y > -0.5)
                 output = true;
 
             return output;
@@ -372,9 +372,9 @@ namespace Owlboy.GameMovements
         public static bool JoystickPressRight()
         {
             bool output = false;
-            SpriteHandler sprites = MainGameFrame.sprites;
+            Vector2 current = Input.padState.ThumbSticks.Left, last = Input.lastPadState.ThumbSticks.Left;
 
-            if (sprites.currentInput.LeftThumbstick.X >= 0.5 && sprites.lastInput.LeftThumbstick.X < 0.5)
+            if (current.X >= 0.5 && last.X < 0.5)
                 output = true;
 
             return output;

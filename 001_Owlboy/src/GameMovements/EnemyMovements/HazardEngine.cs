@@ -163,7 +163,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         CheckHeroCollision(magnitude);
                         lastMagnitude = magnitude;
                         // Dust appears around 70% of the inward sweep.
-                        if (IsCloseTo(ratio, 0.7f))
+                        if (Utility.IsCloseTo(ratio, 0.7f))
                         {
                             var dustLoc = Geometry.ToVector(16, self.angle + (float)Rad.PiOverTwo);
                             for (int i = 0; i < 3; i++)
@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             private bool JustReachedMagnitude(float magnitude)
             {
-                return Abs(magnitude) == 60 && Abs(lastMagnitude) != 60;
+                return Utility.Abs(magnitude) == 60 && Utility.Abs(lastMagnitude) != 60;
             }
 
             private bool HeroCollision()

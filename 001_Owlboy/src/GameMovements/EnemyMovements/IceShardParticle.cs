@@ -26,7 +26,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			self.SetSourceRectY(90);
 			self.SetSourceRectX(self.Width * Utility.Randomize(7));
 			self.SetCollisionDefinition(-4, -4, 8, 8);
-			grav = MovementCreator.CreateGravityMovement(level, self);
+			grav = MovementCreator.CreateGravityMovement(self, level);
 			grav.ObstacleList = null;
 			grav.OnlyFloors = true;
 			grav.MaxPull = grav.PullDelay = 0.2f;

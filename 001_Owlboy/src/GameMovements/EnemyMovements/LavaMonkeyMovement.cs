@@ -126,7 +126,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			KnockOutHero = true;
 
 			// gravity
-			gravity = MovementCreator.CreateGravityMovement (level, self);
+			gravity = MovementCreator.CreateGravityMovement (self, level);
 			gravity.MaxPull = gravity.PullDelay = 0.3f;
 			// The texture path chooses the start state. Floor monkeys fall, ceiling monkeys hide,
 			// and ladder monkeys wait hidden.

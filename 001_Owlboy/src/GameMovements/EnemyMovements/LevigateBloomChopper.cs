@@ -33,7 +33,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Starts mid-way through the cover animation so it looks already hidden.
             self.Animator.setAnimation("takeCover");
             self.Animator.CurrentFrame = 2;
-            grav = MovementCreator.CreateGravityMovement(level, self);
+            grav = MovementCreator.CreateGravityMovement(self, level);
             grav.active = false;
             self.AddAnimator(grav);
             pos = self.Position.AsVector2();

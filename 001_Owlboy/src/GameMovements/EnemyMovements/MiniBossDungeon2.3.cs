@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             ceilingDebris = new CeilingDebrisManager(level, self, self.definedRectangles[0]);
             self.AddAnimator(ceilingDebris);
 
-            gravity = MovementCreator.CreateGravityMovement(level.sprites, boss, level.collisions);
+            gravity = MovementCreator.CreateGravityMovement(level.sprites, boss, level.collisions, null);
             // Gravity pull is instaneous for this entity
             gravity.PullDelay = gravity.MaxPull = 0.3f;
             gravity.MaxFallSpeed = 100;

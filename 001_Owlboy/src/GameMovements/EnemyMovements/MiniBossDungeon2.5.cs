@@ -119,7 +119,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // appearRatio rises by 0.15 per tick, so the 0.9 to 1 snap-out scale settles after
                 // about 7 ticks.
                 appearRatio = appearRatio.StepTowards(0.15f, 1);
-                var size = Tween.ByFunction(0.9f, 1f, appearRatio, new Tween.SnapOut());
+                var size = Tween.ByFunction(0.9f, 1f, appearRatio, new Tween.SnapOut(1.1f));
 
                 self.SetScale(size);
             }
@@ -528,7 +528,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					Boss.X += (int)cumulativeX;
 					cumulativeX = cumulativeX - (int) cumulativeX;
 
-					if (stepAfterIdle == ActionAfterIdle.None)
+					if (stepAfterIdle == ActionAfterIdle.Jump)
 					{
 						jumpTimer++;
 					}

@@ -20,6 +20,31 @@ namespace Owlboy.GameMovements.EnemyMovements
             Punch,
         }
 
+        /// <summary>
+        /// Indexes of the boss body's animations, as MovementCreator defines them ("jump" 1,
+        /// "descend" 2, "shocked" 10, "stunned" 13); 5 is the rage-jump slam pose.
+        /// </summary>
+        private enum Dungeon2Miniboss
+        {
+            Jumping = 1,
+            Falling = 2,
+            RageJumpSlam = 5,
+            Shocked = 10,
+            Stunned = 13,
+        }
+
+        /// <summary>
+        /// Indexes of the four arm keyframe animations: 0 is the straight punch, 3 the diagonal
+        /// punch that holds open at frame 17 when stuck in a plug, 1 and 2 the longer reaches.
+        /// </summary>
+        private enum ArmAnimations
+        {
+            StretchUp = 0,
+            OpenToStiff = 1,
+            Stretch = 2,
+            StiffToOpen = 3,
+        }
+
         public enum RoomPosition
         {
             Left,
@@ -81,7 +106,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // blast resets the cooldown. So pellets from one blast landing on the same
                         // frame or shortly after add up to 5, not 5 per pellet.
                         total = this.alphonseHitCooldown <= 0 ? 5 : 0;
-                        this.alphonseHitCooldown = this.ShockDelay;
+                        this.alphonseHitCooldown = ShockDelay;
                         break;
                     default:
                         total = 0;

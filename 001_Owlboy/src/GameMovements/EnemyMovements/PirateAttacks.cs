@@ -33,7 +33,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.Shader = new FullColorShader(_spriteHandler, Color.White);
             self.SetOrigin(self.Width - 5, self.Height / 2);
 
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             gravity.ObstacleList = null;
 
             fuseSound = new GameCue("missileFuse1");

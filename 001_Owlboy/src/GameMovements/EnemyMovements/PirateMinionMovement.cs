@@ -1004,7 +1004,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 this.heroMovement.InputDisabled.AddRequest( "grabbedbypirate" );
                 this.heroMovement.animator.setAnimation( 18 );
                 if (this.grabWebCooldown == 2)
-                    this.level.heroMove.HurtPlayer(1, true, true, true, 30, null, 30, 0, 0, 30, false, allowStatusEffects: false);
+                    this.level.heroMove.HurtPlayer(1, true, true, true, 30, null, 30, 0, 0, 30, false);
                 this.grabWebCooldown--;
                 if(this.grabWebCooldown <= 0 )
                 {
@@ -1023,7 +1023,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
 
 
-                    this.heroMovement.HurtPlayer(1, true, true, false, 30, this.sprArm, 30, 0, 0, 0, false, allowStatusEffects: false);
+                    this.heroMovement.HurtPlayer(1, true, true, false, 30, this.sprArm, 30, 0, 0, 0, false);
                     this.heroMovement.InputDisabled.CancelRequest("grabbedbypirate");
 
                     this.heroMovement.TeleportGunnerOut();

@@ -145,7 +145,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // Horizontal drift slows by deaccelX per frame; jumps set it to 0, so that speed lasts
             // until something resets it.
-            if (Abs(velocityX) >0 )
+            if (Utility.Abs(velocityX) >0 )
             {
                 velocityX = velocityX.StepTowards(deaccelX, 0);
                 pos.X += velocityX;

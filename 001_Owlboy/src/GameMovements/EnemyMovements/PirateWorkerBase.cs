@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.EnemyMovements
       
       self.SetCollisionDefinition(-16, -48, 32, 37);
 
-      grav = MovementCreator.CreateGravityMovement(level, self);
+      grav = MovementCreator.CreateGravityMovement(self, level);
       grav.AddTo(self);
       
       shakeMove = new ShakerMovement(level, self);

@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             weight = args.GetMaybe<float>("weight").OrElse(-1);
             FrictionConstant = 0.1f;
             moving = true;
-            gravity = MovementCreator.CreateGravityMovement(level, self);
+            gravity = MovementCreator.CreateGravityMovement(self, level);
             gravity.FloatingPointPrecision = true;
             self.AddAnimator(gravity);
             self.ObstacleEnabled = true;

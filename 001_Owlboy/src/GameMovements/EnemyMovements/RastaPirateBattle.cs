@@ -187,17 +187,17 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Two white overlays are drawn above the boss during the charge. The second is drawn
             // one z step higher at half alpha to strengthen the glow; both copy the boss frame
             // each tick.
-            sprChargeOverlay = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprChargeWhite_strip3", 100, 110, self.X, self.Y, level.spriteLayer, isPmaTexture: true);
+            sprChargeOverlay = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprChargeWhite_strip3", 100, 110, self.X, self.Y, level.spriteLayer, addToLayer: true);
             sprChargeOverlay.zOrder = 1000000;
             sprChargeOverlay.Alpha = 0f;
             sprChargeOverlay.origin = self.origin;
-            sprChargeOverlay.CreateAnimations(level, 1, canLoop: false);
+            sprChargeOverlay.CreateAnimations(level, 1, active: false);
             sprChargeOverlay.DefineAnimation(3, 0, 0, 1f);
-            sprChargeOverlay2 = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprChargeWhite_strip3", 100, 110, self.X, self.Y, level.spriteLayer, isPmaTexture: true);
+            sprChargeOverlay2 = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprChargeWhite_strip3", 100, 110, self.X, self.Y, level.spriteLayer, addToLayer: true);
             sprChargeOverlay2.zOrder = 1000001;
             sprChargeOverlay2.Alpha = 0f;
             sprChargeOverlay2.origin = self.origin;
-            sprChargeOverlay2.CreateAnimations(level, 1, canLoop: false);
+            sprChargeOverlay2.CreateAnimations(level, 1, active: false);
             sprChargeOverlay2.DefineAnimation(3, 0, 0, 1f);
             // Added to the enemy list a second time, after the first call near the top.
             level.AddToEnemyList(self);
@@ -689,7 +689,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         {
                                             actionTimer = 30;
                                             AudioManager.PlaySound("RastaPirateBattleDash", "sndDashAttack");
-                                            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\readyGlow_94x94_strip6", 94, 94, self.X, self.CenterY + 4, level.spriteLayer, isPmaTexture: true);
+                                            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\readyGlow_94x94_strip6", 94, 94, self.X, self.CenterY + 4, level.spriteLayer, addToLayer: true);
                                             textureSprite.setOriginMiddle();
                                             textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 5, 0.08f, true, true));
                                             textureSprite.zOrder = 10000000;
@@ -850,7 +850,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 // Spawns a fading afterimage every tick of the charge; each fades
                                 // out at 0.1 per tick and destroys itself.
                                 string name = "Characters\\RastaPirate\\shadow_100x110";
-                                TextureSprite shadow = TextureSprite.CreateSprite(level, name, 100, 110, self.X, self.Y, self.Layer, isPmaTexture: true);
+                                TextureSprite shadow = TextureSprite.CreateSprite(level, name, 100, 110, self.X, self.Y, self.Layer, addToLayer: true);
                                 shadow.angle = self.angle;
                                 shadow.flipped = self.flipped;
                                 shadow.origin = self.origin;
@@ -1259,7 +1259,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void ThrowDagger(float offsetAngle = 0f, float speed = 16f)
         {
             AudioManager.PlaySound("RastaPirateBattleThrowDagger", "throw");
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, isPmaTexture: true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, addToLayer: true);
             textureSprite.setOriginMiddle();
             if (self.IsFlipped)
             {
@@ -1277,7 +1277,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void ThrowDaggerInDirection(float angle)
         {
             AudioManager.PlaySound("RastaPirateBattleThrowDagger", "throw");
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, isPmaTexture: true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, addToLayer: true);
             textureSprite.setOriginMiddle();
             if (self.IsFlipped)
             {
@@ -1289,7 +1289,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void ThrowKnifeCutscene()
         {
             AudioManager.PlaySound("RastaPirateBattleThrowDagger", "knifeHit");
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, isPmaTexture: true);
+			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, self.X, self.CenterY, level.spriteLayer, addToLayer: true);
 			textureSprite.setOriginMiddle();
 			textureSprite.flipped = SpriteEffects.FlipVertically;
 			// Aims from 32 px left of the boss at 48 px above the hero centre; the dagger sticks
@@ -1341,7 +1341,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public void CreateLandingDust(int x, int y, float rotation)
         {
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "sprLandingDust_79x50_strip8", 79, 50, x, y, level.spriteLayer, isPmaTexture: true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "sprLandingDust_79x50_strip8", 79, 50, x, y, level.spriteLayer, addToLayer: true);
             textureSprite.setOriginBottom();
             textureSprite.angle = Utility.ToRadians(rotation);
             textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 8, 0.12f, true, false));
@@ -1353,11 +1353,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Each beam adds 160 to 200 to the angle, placing the pair on roughly opposite sides.
             // The value is passed straight to the sprite angle.
             chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, isPmaTexture: true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
             textureSprite.origin = new Vector2(0f, 0f);
             textureSprite.angle = chargeOffsetAngle;
             chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, isPmaTexture: true);
+            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
             textureSprite2.origin = new Vector2(0f, 0f);
             textureSprite2.angle = chargeOffsetAngle;
             textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 12, 0.06f, true, true));
@@ -1368,13 +1368,13 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Ticks before the circle lightning dies and the hue fade begins.
             int num = 100;
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\circle_320x320", 320, 320, self.X, self.Y, self.Layer, isPmaTexture: true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\circle_320x320", 320, 320, self.X, self.Y, self.Layer, addToLayer: true);
             CircleLightningEffect circleLightningEffect = new CircleLightningEffect(level, textureSprite);
             circleLightningEffect.SetDeathDelay(num);
             circleLightningEffect.AddTo(textureSprite);
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\sprLightningBurst_216x100", 216, 100, self.X, self.Y - 22, self.Layer, isPmaTexture: true);
+            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\sprLightningBurst_216x100", 216, 100, self.X, self.Y - 22, self.Layer, addToLayer: true);
             textureSprite2.setOriginMiddle();
-            textureSprite2.CreateAnimations(level, 2, canLoop: true);
+            textureSprite2.CreateAnimations(level, 2, active: true);
             textureSprite2.DefineAnimation(8, 0, 0, 0.08f, 1);
             textureSprite2.DefineAnimation(5, 0, 0, 0.08f, -1);
             textureSprite2.UpdateOffscreen = true;

@@ -42,7 +42,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             anim.active = false;
 
             // The start heading is the sprite angle plus 180 degrees, rounded to whole degrees.
-            this.roam = new RoamMovement(level, self, Round(MaxSpeed), Round(Geometry.Deg(self.angle)) + 180);
+            this.roam = new RoamMovement(level, self, Utility.Round(MaxSpeed), Utility.Round(Geometry.Deg(self.angle)) + 180);
             this.roam.TurnSpeed = 0.02f;
             this.roam.Epsilon = 0.05f;
             this.roam.Acceleration = 0.03f;
@@ -101,7 +101,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Target is brought into 0..360 before comparing; for example a target of
                         // -30 becomes 330, and against a current angle of 200 the difference is
                         // 130, which picks the sharper frame.
-                        float difference = Abs((this.roam.TargetAngle+360) % 360 - this.roam.CurrentAngle);
+                        float difference = Utility.Abs((this.roam.TargetAngle+360) % 360 - this.roam.CurrentAngle);
                         if(difference > 120)
                             anim.CurrentFrame = 6;
                         else
@@ -117,7 +117,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             anim.CurrentFrame++;
                         else
                         {
-                            float difference = Abs((this.roam.TargetAngle + 360) % 360 - this.roam.CurrentAngle);
+                            float difference = Utility.Abs((this.roam.TargetAngle + 360) % 360 - this.roam.CurrentAngle);
                             if (difference > 120)
                                 anim.CurrentFrame = 2;
                             else

@@ -62,7 +62,7 @@ public class SpitBall : SpriteAnimator
 
 	public void CollisionHero()
 	{
-		level.heroMove.HurtPlayer(5, shield: true, knockback: true, healthReduce: true, 30, self, 30, 0, 0, 0, invulnerable: false, "sndHit", alwaysPlaySound: false);
+		level.heroMove.HurtPlayer(5, setHurtAnimation: true, ignoreHurtDelay: true, activateHurtScreen: true, 30, self, 30, 0, 0, 0, dontKill: false, "sndHit", mustKill: false);
 		level.heroMove.SetPoison(3, 5);
 		Destroy();
 	}

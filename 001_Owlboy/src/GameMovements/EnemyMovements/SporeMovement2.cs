@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.targetPos = targetPos;
             // Starts with a speed of 1 to 1.5 in a random direction, so spores fan out before
             // homing in.
-            velocity = ToVector(1 + Randomize(0.5f), Rad(Randomize(360f)));
+            velocity = ToVector(1 + Utility.Randomize(0.5f), Geometry.Rad(Utility.Randomize(360f)));
         }
 
         #endregion
@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Steering toward the target uses a new random step every frame, so the paths
                 // wobble.
-                float moveSpeed = 0.025f + Randomize(0.025f);
+                float moveSpeed = 0.025f + Utility.Randomize(0.025f);
                 if (pos.X < targetPos.X)
                     velocity.X = velocity.X.StepTowards(moveSpeed, 1);
                 else

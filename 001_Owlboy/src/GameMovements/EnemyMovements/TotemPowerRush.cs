@@ -89,8 +89,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 var camW = camRight - camLeft;
                 var camH = camBottom - camTop;
 
-                var particleX = camLeft + Randomize(camW);
-                var particleY = camTop + Randomize(camH);
+                var particleX = camLeft + Utility.Randomize(camW);
+                var particleY = camTop + Utility.Randomize(camH);
 
                 var maybeParticle = particles.PlaceParticle(particleX, particleY, layer);
                 
@@ -186,7 +186,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         break;
                     case State.RushLeft:
                         velocity.X -= 0.5f;
-                        velocity.Y += 0.2f - Randomize(0.4f);
+                        velocity.Y += 0.2f - Utility.Randomize(0.4f);
 
                         // Wrapping in all three directions keeps the sideways-blown, vertically
                         // jittered particles on screen.
@@ -197,7 +197,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         var heightPixelSize = (int) ((velocity.X * 0.5f).Abs()).Min(2);
                         // Width jitters by up to ±7 pixels around the speed-based size, so fast
                         // particles look like streaks.
-                        self.SetDestinationRectBounds(heightPixelSize - 7 + Randomize(14), pixelSize);
+                        self.SetDestinationRectBounds(heightPixelSize - 7 + Utility.Randomize(14), pixelSize);
                         // Rotates each streak to point along its direction of travel.
                         self.angle = velocity.GetAngle();
                         break;
@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 // 1..3.
                 var fraction = (layer.scrollingCoeff.X - minScrollSpeed) / (maxScrollSpeed - minScrollSpeed);
                 var range = minSize + ((maxSize - minSize) * fraction);
-                return Round(range);
+                return Utility.Round(range);
             }
 
             private Vector2 WrapToTop() {
@@ -240,7 +240,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     var screenLeft = level.cam.Left(layer.scrollingCoeff.X);
                     var screenRight = level.cam.Right(layer.scrollingCoeff.X);
                     var screenWidth = screenRight - screenLeft;
-                    var particleX = screenLeft + Randomize(screenWidth);
+                    var particleX = screenLeft + Utility.Randomize(screenWidth);
                     var particleY = level.cam.Top(layer.scrollingCoeff.Y);
                     return new Vector2(particleX, particleY);
                 }
@@ -256,7 +256,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     var screenLeft = level.cam.Left(layer.scrollingCoeff.X);
                     var screenRight = level.cam.Right(layer.scrollingCoeff.X);
                     var screenWidth = screenRight - screenLeft;
-                    var particleX = screenLeft + Randomize(screenWidth);
+                    var particleX = screenLeft + Utility.Randomize(screenWidth);
                     var particleY = level.cam.Bottom(layer.scrollingCoeff.Y);
                     return new Vector2(particleX, particleY);
                 }
@@ -273,7 +273,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     var screenBottom = level.cam.Bottom(layer.scrollingCoeff.Y);
                     var screenHeight = screenBottom - screenTop;
                     var particleX = level.cam.Right(layer.scrollingCoeff.X);
-                    var particleY = screenTop + Randomize(screenHeight);
+                    var particleY = screenTop + Utility.Randomize(screenHeight);
                     return new Vector2(particleX, particleY);
                 }
 

@@ -139,13 +139,13 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     // Recomputed every tick from current positions, so the beam follows a moving
                     // hero.
                     var beamWidth = Tween.ByFunction(0, pointDistance, showRatio, Tween.LinearTween);
-                    beam.SetDestinationRectWidth(Round(beamWidth));
+                    beam.SetDestinationRectWidth(Utility.Round(beamWidth));
                     beam.angle = pointDirection;
                     beamTip.SetPosition(pointA + ToVector(beamWidth, pointDirection));
 
                     // Height ranges from 8 to 24. sinStep only advances in Suck, so the height
                     // stays fixed while the beam grows.
-                    var beamHeight = 16 + Round(Sin(sinStep) * 8);
+                    var beamHeight = 16 + Utility.Round(Geometry.Sin(sinStep) * 8);
                     beam.SetDestinationRectHeight(beamHeight);
                     beamTip.SetDestinationRectBounds(beamHeight, beamHeight);
                     beamOrigin.SetDestinationRectBounds(beamHeight, beamHeight);
@@ -181,11 +181,11 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
                     // showRatio is already 1 here, so the beam spans the full distance.
                     var beamEndWidth = Tween.ByFunction(0, pointEndDistance, showRatio, Tween.LinearTween);
-                    beam.SetDestinationRectWidth(Round(beamEndWidth));
+                    beam.SetDestinationRectWidth(Utility.Round(beamEndWidth));
                     beam.angle = pointEndDirection;
                     beamTip.SetPosition(pointEndA += pointEndCircle);
 
-                    var beamEndHeight = 16 + Round(Sin(sinStep) * 8);
+                    var beamEndHeight = 16 + Utility.Round(Geometry.Sin(sinStep) * 8);
                     beam.SetDestinationRectHeight(beamEndHeight);
                     beamTip.SetDestinationRectBounds(beamEndHeight, beamEndHeight);
                     beamOrigin.SetDestinationRectBounds(beamEndHeight, beamEndHeight);
@@ -211,7 +211,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     // The beam stays up, though no longer re-aimed, until every globe already in
                     // flight has arrived.
                     if (energyGlobes.ActiveParticles.Count > 0) {
-                        var beamFadeHeight = 16 + Round(Sin(sinStep) * 8);
+                        var beamFadeHeight = 16 + Utility.Round(Geometry.Sin(sinStep) * 8);
                         beam.SetDestinationRectHeight(beamFadeHeight);
                         beamTip.SetDestinationRectBounds(beamFadeHeight, beamFadeHeight);
                         beamOrigin.SetDestinationRectBounds(beamFadeHeight, beamFadeHeight);
