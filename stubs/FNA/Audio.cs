@@ -1,6 +1,7 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Audio (XACT engine, sound and wave banks, cues,
 // categories, 3D listener and emitter; FNA is served by no registry here). Nothing is played, but
-// the state the code reads back is kept: playing, paused, stopped, volumes and cue variables.
+// the state the code reads back is kept: playing, paused, stopped, volumes and cue variables; the
+// banks read no file. Each cue started is reported through FNALoggerEXT.LogInfo, in place of sound.
 using System;
 using System.Collections.Generic;
 
@@ -120,6 +121,8 @@ namespace Microsoft.Xna.Framework.Audio
 
         public void Play()
         {
+            if (FNALoggerEXT.LogInfo != null)
+                FNALoggerEXT.LogInfo("Cue started: " + Name);
             IsPrepared = false;
             IsPlaying = true;
             IsPaused = false;

@@ -136,12 +136,13 @@ namespace Microsoft.Xna.Framework.Content
             throw new ContentLoadException("No type reader " + readerName);
         }
 
-        // The name is taken as given, else with XNB's extension.
+        // The name is taken as given, else with XNB's extension; either separator is taken for
+        // this system's.
         protected virtual Stream OpenStream(string assetName)
         {
             try
             {
-                string path = Path.Combine(RootDirectory, assetName);
+                string path = Path.Combine(RootDirectory, assetName).Replace('\\', Path.DirectorySeparatorChar);
                 return File.OpenRead(File.Exists(path) ? path : path + ".xnb");
             }
             catch (IOException e)

@@ -199,7 +199,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
+        // RGBA bytes, four a pixel, row by row.
+        private byte[] pixels;
 
         public int Width { get; private set; }
         public int Height { get; private set; }
@@ -210,49 +211,66 @@ namespace Microsoft.Xna.Framework.Graphics
             GraphicsDevice = graphicsDevice;
             Width = width;
             Height = height;
-            pixels = new Color[width * height];
+            pixels = new byte[width * height * 4];
+        }
+
+        // Copies count bytes between the pixels (from pixelOffset) and an array of any pixel type
+        // (from its byte dataOffset), in the direction given.
+        private void Copy<T>(T[] data, int dataOffset, int pixelOffset, int count, bool toPixels) where T : struct
+        {
+            GCHandle pin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pointer = pin.AddrOfPinnedObject() + dataOffset;
+                if (toPixels)
+                    Marshal.Copy(pointer, pixels, pixelOffset, count);
+                else
+                    Marshal.Copy(pixels, pixelOffset, pointer, count);
+            }
+            finally
+            {
+                pin.Free();
+            }
         }
 
         public void SetData<T>(T[] data) where T : struct
         {
-            Buffer.BlockCopy(data, 0, pixels, 0, Math.Min(Buffer.ByteLength(data), pixels.Length * 4));
+            Copy(data, 0, 0, Math.Min(data.Length * Marshal.SizeOf(typeof(T)), pixels.Length), true);
         }
 
         public void GetData<T>(T[] data) where T : struct
         {
-            Buffer.BlockCopy(pixels, 0, data, 0, Math.Min(Buffer.ByteLength(data), pixels.Length * 4));
+            Copy(data, 0, 0, Math.Min(data.Length * Marshal.SizeOf(typeof(T)), pixels.Length), false);
         }
 
         /// <summary>Reads elementCount pixels of rect (the whole texture when null) into data from startIndex.</summary>
         public void GetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
         {
             Rectangle r = rect ?? Bounds;
-            int size = Buffer.ByteLength(data) / data.Length;
+            int size = Marshal.SizeOf(typeof(T));
             for (int i = 0; i < elementCount; i++)
             {
                 int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
-                Buffer.BlockCopy(pixels, pixel * 4, data, (startIndex + i) * size, size);
+                Copy(data, (startIndex + i) * size, pixel * 4, size, false);
             }
         }
 
-        /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
         /// <summary>Writes elementCount pixels from data (from startIndex) into rect (the whole texture when null).</summary>
         public void SetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
         {
             Rectangle r = rect ?? Bounds;
-            int size = Buffer.ByteLength(data) / data.Length;
+            int size = Marshal.SizeOf(typeof(T));
             for (int i = 0; i < elementCount; i++)
             {
                 int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
-                Buffer.BlockCopy(data, (startIndex + i) * size, pixels, pixel * 4, size);
+                Copy(data, (startIndex + i) * size, pixel * 4, size, true);
             }
         }
 
+        /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
         public void SetDataPointerEXT(int level, Rectangle? rect, IntPtr data, int dataLength)
         {
-            byte[] bytes = new byte[Math.Min(dataLength, pixels.Length * 4)];
-            Marshal.Copy(data, bytes, 0, bytes.Length);
-            SetData(bytes);
+            Marshal.Copy(data, pixels, 0, Math.Min(dataLength, pixels.Length));
         }
 
         /// <summary>Reads an image (PNG) for its size and pixels.</summary>

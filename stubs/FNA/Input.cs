@@ -1,6 +1,8 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Input (FNA is served by no registry here). The
-// keyboard takes the names of keys from standard input, one line a press, held for one update;
-// no gamepad is connected; the mouse stays where it was last put.
+// keyboard takes the names of keys from standard input, one line a press, held for one update. A
+// line "Pad <button>" (Pad A, Pad DPadDown, ...) presses a button of the first gamepad the same
+// way; that pad counts as connected from its first press on, and none is before. The mouse stays
+// where it was last put.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -46,11 +48,12 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class Keyboard
     {
-        private static readonly Queue<Keys> typed = new Queue<Keys>();
+        // What standard input typed, in order: Keys for the keyboard, Buttons for the gamepad.
+        private static readonly Queue<object> typed = new Queue<object>();
         private static Thread reader;
         private static KeyboardState current = new KeyboardState();
 
-        // Called by Game once per update: the next key typed on standard input is held for it.
+        // Called by Game once per update: the next key or button typed on standard input is held for it.
         internal static void NextUpdate()
         {
             if (reader == null)
@@ -58,8 +61,12 @@ namespace Microsoft.Xna.Framework.Input
                 reader = new Thread(ReadStandardInput) { IsBackground = true };
                 reader.Start();
             }
+            object next = null;
             lock (typed)
-                current = typed.Count > 0 ? new KeyboardState(typed.Dequeue()) : new KeyboardState();
+                if (typed.Count > 0)
+                    next = typed.Dequeue();
+            current = next is Keys ? new KeyboardState((Keys)next) : new KeyboardState();
+            GamePad.Hold(next is Buttons ? (Buttons)next : 0, next is Buttons);
         }
 
         private static void ReadStandardInput()
@@ -67,8 +74,13 @@ namespace Microsoft.Xna.Framework.Input
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {
+                string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 Keys key;
-                if (Enum.TryParse(line.Trim(), true, out key))
+                Buttons button;
+                if (words.Length == 2 && words[0].Equals("Pad", StringComparison.OrdinalIgnoreCase) && Enum.TryParse(words[1], true, out button))
+                    lock (typed)
+                        typed.Enqueue(button);
+                else if (words.Length == 1 && Enum.TryParse(words[0], true, out key))
                     lock (typed)
                         typed.Enqueue(key);
             }
@@ -127,10 +139,14 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadDPad
     {
-        public ButtonState Up { get; private set; }
-        public ButtonState Down { get; private set; }
-        public ButtonState Left { get; private set; }
-        public ButtonState Right { get; private set; }
+        private readonly Buttons buttons;
+
+        public GamePadDPad(Buttons buttons) { this.buttons = buttons; }
+
+        public ButtonState Up { get { return (buttons & Buttons.DPadUp) != 0 ? ButtonState.Pressed : ButtonState.Released; } }
+        public ButtonState Down { get { return (buttons & Buttons.DPadDown) != 0 ? ButtonState.Pressed : ButtonState.Released; } }
+        public ButtonState Left { get { return (buttons & Buttons.DPadLeft) != 0 ? ButtonState.Pressed : ButtonState.Released; } }
+        public ButtonState Right { get { return (buttons & Buttons.DPadRight) != 0 ? ButtonState.Pressed : ButtonState.Released; } }
     }
 
     public struct GamePadButtons
@@ -155,21 +171,41 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadState
     {
+        private readonly Buttons held;
+
+        public GamePadState(bool isConnected, Buttons held) : this()
+        {
+            IsConnected = isConnected;
+            this.held = held;
+        }
+
         public bool IsConnected { get; private set; }
-        public GamePadButtons Buttons { get; private set; }
+        public GamePadButtons Buttons { get { return new GamePadButtons(held); } }
         public GamePadThumbSticks ThumbSticks { get; private set; }
         public GamePadTriggers Triggers { get; private set; }
-        public GamePadDPad DPad { get; private set; }
+        public GamePadDPad DPad { get { return new GamePadDPad(held); } }
 
-        public bool IsButtonDown(Buttons button) { return false; }
+        public bool IsButtonDown(Buttons button) { return (held & button) == button; }
 
-        public bool IsButtonUp(Buttons button) { return true; }
+        public bool IsButtonUp(Buttons button) { return !IsButtonDown(button); }
     }
 
     public static class GamePad
     {
-        // No gamepad is connected.
-        public static GamePadState GetState(PlayerIndex playerIndex) { return new GamePadState(); }
+        private static bool connected;
+        private static Buttons held;
+
+        // The first pad plugs in with its first typed button, and holds each one for an update.
+        internal static void Hold(Buttons buttons, bool pressed)
+        {
+            connected |= pressed;
+            held = buttons;
+        }
+
+        public static GamePadState GetState(PlayerIndex playerIndex)
+        {
+            return playerIndex == PlayerIndex.One ? new GamePadState(connected, held) : new GamePadState();
+        }
 
         public static string GetGUIDEXT(PlayerIndex playerIndex) { return ""; }
     }

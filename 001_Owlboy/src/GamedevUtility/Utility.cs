@@ -326,6 +326,14 @@ namespace GamedevUtility
             // An int is already whole, so the value comes back unchanged.
             return (int)Math.Round(value + 0f);
         }
+        /// <summary>
+        /// A time in milliseconds as seconds: 50.ToSeconds() is a frame delay of 0.05.
+        /// </summary>
+        public static float ToSeconds(this int milliseconds)
+        {
+            return milliseconds / 1000f;
+        }
+
         public static int Ceil(this float value)
         {
             return (int)Math.Ceiling(value);

@@ -384,13 +384,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 var hole = TextureSprite.CreateSprite(
                     level: level,
-                    baseName: @"levels\dungeon3\_hexmachine\para2_gearhole",
+                    texture: @"levels\dungeon3\_hexmachine\para2_gearhole",
                     width: 18,
                     height: 18,
                     x: pos.X,
                     y: pos.Y,
-                    layer: self.Layer,
-                    pixel: true);
+                    spriteList: self.Layer,
+                    addToLayer: true);
 
                 hole.setOriginMiddle();
 

@@ -40,9 +40,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             heroMove.sprArmOverlay.Layer = level.hero.Layer;
             heroMove.sprArmOverlay.zOrder = this.guardian.self.zOrder + 3;
 
-            heroMove.animator.setAnimationDetails((int)HeroAnimations.FlyCarry, 11, -1, 0, 0.08f, "flyCarry", null);
-            heroMove.animator.setAnimationDetails((int)HeroAnimations.StartFlyCarryingUp, 8, 0, 0f, 0.08f, (int) HeroAnimations.FlyCarry, "startFlyUpCarry", 0, null);
-            heroMove.animator.setAnimationDetails((int)HeroAnimations.StartFlyCarryDescend, 6, 0, 0f, 0.08f, (int) HeroAnimations.FlyCarry, "startDescendCarry", 0, null);
+            heroMove.animator.setAnimationDetails((int)HeroAnim.Action.FlyCarry, 11, -1, 0, 0.08f, "flyCarry", null);
+            heroMove.animator.setAnimationDetails((int)HeroAnim.Action.StartFlyCarryingUp, 8, 0, 0, 0.08f, (int) HeroAnim.Action.FlyCarry, "startFlyUpCarry", 0, null);
+            heroMove.animator.setAnimationDetails((int)HeroAnim.Action.StartFlyCarryDescend, 6, 0, 0, 0.08f, (int) HeroAnim.Action.FlyCarry, "startDescendCarry", 0, null);
         }
 
         public void Pull()

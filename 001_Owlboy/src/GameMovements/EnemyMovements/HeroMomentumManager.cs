@@ -37,7 +37,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			bool standing = HeroStandingOn;
 			// Only a stand of more than 5 ticks counts, so brief contact gives no push.
-			if (standing.Not() && stoodOnTime > 5)
+			if (!standing && stoodOnTime > 5)
 			{
 				// A custom momentum set this tick wins over the platform's own movement, and is
 				// scaled to 70%, e.g. 10 becomes 7.

@@ -1,5 +1,6 @@
 namespace Owlboy.GameMovements.EnemyMovements
 {
+    using GamedevUtility;
     using Microsoft.Xna.Framework;
     using Owlboy.GameMovements.Movements;
     using Owlboy.ScreenManagement;

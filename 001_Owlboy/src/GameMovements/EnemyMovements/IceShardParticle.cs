@@ -38,7 +38,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// Once the shard rests on a floor it stops spinning and sliding. Vertical motion stays
 			// with the gravity movement.
-			if (grav.collision[(int)Direction.South])
+			if (grav.collision[Gravity.DOWN])
 			{
 				rotateSpeed = 0;
 				velocity.X = 0;

@@ -500,7 +500,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							{
 								aiAlarm = 60;
 								
-								bool nearEnoughToHero = hero.Position.PointDistance(self.Position) < 200;
+								bool nearEnoughToHero = hero.Position.AsVector2().PointDistance(self.Position.AsVector2()) < 200;
 
 								if (nearEnoughToHero)
 								{
@@ -1401,7 +1401,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				// The distance is computed but never used, so this check never calls GrabHero and
 				// no grab starts from here.
-				float dist = self.Center.PointDistance(hero.Center);
+				float dist = self.Center.AsVector2().PointDistance(hero.Center.AsVector2());
 			}
 		}
 

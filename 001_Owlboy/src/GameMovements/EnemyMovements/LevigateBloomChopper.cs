@@ -190,7 +190,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                            // this level must contain that NPC.
                                            sprAlphonseArm = level.npcList["Alphonse"].GetAnimator<NPCMovements.PickUpNPC>().GunnerParts[0];
                                         }
-                                        float dir1 = sprAlphonseArm.Pos.PointDirection(self.Pos) % Geometry.TWO_PI;
+                                        float dir1 = sprAlphonseArm.Pos.PointDirection(self.Pos) % MathHelper.TwoPi;
                                         float dir2 = sprAlphonseArm.Pos.PointDirection(bullet.Pos);
                                         // A shot within 25 degrees of the gunner-to-bloom line
                                         // counts as aimed at the bloom.

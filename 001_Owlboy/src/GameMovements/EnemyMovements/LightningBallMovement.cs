@@ -1,6 +1,7 @@
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.Movements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
 namespace Owlboy.GameMovements.EnemyMovements

@@ -29,7 +29,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			isCheckDefeat = true;
 			isBattleStarted = true;
-			pirateAttackManager.FadeInTensionTrack();
+			pirateAttackManager.FadeInTensionTrack(180);
 		}
 
 		public void StartBattle()
@@ -94,7 +94,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			if (isBattleStarted && (level.ticks % 180U) == 0U && pirateAttackManager != null)
 			{
-				pirateAttackManager.FadeInTensionTrack();
+				pirateAttackManager.FadeInTensionTrack(180);
 			}
 			// Fires once per StartCheckDefeat. Waves 2 to 4 start in turn, and after wave 4 the
 			// end event plays and the tension track fades out.

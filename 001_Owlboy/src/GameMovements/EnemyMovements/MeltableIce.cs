@@ -61,7 +61,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			tilesRect = self.definedRectangles[2];
 
-			var tiles = new BackgroundTileCombiner(level: level, position: pos, tileLayer: layerName, backgroundDatas: backdrops);
+			var tiles = new BackgroundTileCombiner(level: level, origin: pos, layerName: layerName, backdrops: backdrops);
 			self.SpriteRenderer = new TileCombinerRenderer(level, tiles, renderRect);
 
 			self.Layer.RendertargetModifiedSprites.Add(self);
@@ -86,12 +86,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			// Height is captured on the first visible tick, because DestinationRect may not be set
 			// before then.
-			if (!height && self.Visible)
+			if (!height.HasValue && self.Visible)
 			{
 				height = self.DestinationRect.Height;
 			}
 
-			if (melting && height)
+			if (melting && height.HasValue)
 			{
 				var curHeight = height.Value;
 
@@ -114,7 +114,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					var times = (collisionRect.Width / 100f).Ceil();
 					for (var i = 0; i < times; i += 1)
 					{
-						level.effects.CreateSlowSteamEffect(x: collisionRect.X + collisionRect.Width.Randomize(), y: collisionRect.Y + collisionRect.Height, layer: self.Layer, minInterval: 0.5f, maxInterval: 1, interval: 1);
+						level.effects.CreateSlowSteamEffect(x: collisionRect.X + collisionRect.Width.Randomize(), y: collisionRect.Y + collisionRect.Height, layer: self.Layer, minScale: 0.5f, maxScale: 1, amount: 1);
 					}
 				}
 

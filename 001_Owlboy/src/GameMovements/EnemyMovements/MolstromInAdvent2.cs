@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             /// </summary>
             public Option<string> HasActionAt(int x)
             {
-                var position = GetMaybe(positions, currentIndex);
+                var position = Option.GetMaybe(positions, currentIndex);
                 if (position.HasValue && x > position.Value)
                 {
                     lastAction = actions[currentIndex];
@@ -256,7 +256,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     case State.Idle:
                         self.Animator.PlayAnimation("idle");
-                        targetX = None;
+                        targetX = Option<int>.None;
                         break;
                     case State.Walking:
                     case State.WalkingSlowly:
@@ -697,7 +697,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // force.
                         float zAngle = self.IsFlipped ? Geometry.Rad(215) : -Geometry.Rad(35);
                         Vector2 throwForce = Geometry.ToVector(12f, zAngle);
-                        var target = ToOption(GrabTarget).OrElse(level.hero);
+                        var target = Option.ToOption(GrabTarget).OrElse(level.hero);
                         var grabable = target.TryGetAnimator<IMolstromGrabbable>();
                         if (grabable.HasValue)
                         {
@@ -1086,7 +1086,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 otusPos.Y += -68;
                 return otusPos;
             }
-            return None;
+            return Option<Vector2>.None;
         }
 
         private class MolstromAdventAnchor2 : BaseParticle

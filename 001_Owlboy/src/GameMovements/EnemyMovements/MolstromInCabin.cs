@@ -289,10 +289,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                 self.AddAnimator(
                     new LightweightAnimator(
                         level, self,
-                        frameCount: 8,
-                        delayPerFrame: 0.06f,
-                        useScaledDelta: false,
-                        isActive: true
+                        maxFrame: 8,
+                        speed: 0.06f,
+                        oneTimeOnly: false,
+                        loops: true
                         )
                 );
             }

@@ -33,6 +33,14 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			Petrified = 6,
 			Webbed = 7
 		}
+		/// <summary>
+		/// Indexes of the animations the constructor defines, in the order it defines them.
+		/// </summary>
+		enum AnimationNames {
+			step1 = 11,
+			step2 = 12,
+			petrifiedFall = 15
+		}
 		readonly Sprite hero;
 		readonly Gravity gravity;
 		float aimAngle = 0;
@@ -413,13 +421,13 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				// Strong water adds to the douse meter and costs one health even when the bullet
 				// was reflected.
 				if (bullet.waterDamage > 9) {
-					waterChecker.AddDouse();
+					waterChecker.AddDouse(1f);
 					AudioManager.PlaySound("MoltAimedShriek", "moltSquack");
 					health--;
 				}
 				if (bulletCollision == BulletCollisionType.Destroy) {
 					flashDelay = 7;
-					health -= bullet.GetDamage();
+					health -= bullet.GetDamage(this);
 					self.Shader = flashEffect;
 					if (health <= 0) {
 						Defeat();

@@ -134,7 +134,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (crushRectangle.Intersects(hero.collisionRect))
                 {
                     // Damage of 10000 is meant to kill outright.
-                    MainGameFrame.heroMovement.HurtPlayer(10000, true);
+                    level.heroMove.HurtPlayer(10000, true);
                 }
             }
         }

@@ -216,7 +216,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // A spin attack only reacts while the relic is at rest, with pos equal to target. A
             // relic already knocked off its spot ignores further hits.
             if (CurrentState == State.AttachedToTotem && bullet.bulletType == BulletType.HeroSpinAttack && Geometry.DistanceTo(pos, target).IsCloseTo(0)) {
-                self.Animator.PlayAnimation();
+                self.Animator.PlayAnimation(0);
                 start = pos;
                 target = pos + Geometry.ToVector(10, Geometry.Rad(20));
                 pathRatio = 0f;

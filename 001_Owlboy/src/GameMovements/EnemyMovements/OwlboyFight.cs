@@ -191,7 +191,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             cycloneMove.active = false;
             cycloneSpr.AddAnimator(cycloneMove);
             cycloneMove.Hide();
-            centerCam = new CameraPoint(room.Center.WithOffset(0, -10).AsVector2());
+            centerCam = new CameraPoint(room.Center.AsVector2().WithOffset(0, -10));
             camManager = new SharedFocusCameraManager(level, self);
             camManager.SetTargetA(centerCam);
             self.AddAnimator(camManager);
@@ -1756,8 +1756,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 targetPoint = spinPoints.GetRandomItem();
                                 // The head attack starts from the floor under a spin point, 30
                                 // pixels lower.
-                                targetPoint = MovedToFloor(
-                                    targetPoint.Value).WithOffset(0, 30);
+                                var floorPoint = MovedToFloor(targetPoint.Value);
+                                targetPoint = new Point(floorPoint.X, floorPoint.Y + 30);
                                 subsequentMove = Move.PickUpHead;
                                 CurrentState = Move.TeleportToPosition;
                                 break;
@@ -2062,7 +2062,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             bool chooseFirst = Utility.Randomize(1f) < 0.5f;
             int offx = 40;
             int xx = chooseFirst ? offx : -offx;
-            Point p1 = level.hero.Position.WithOffset(xx, 40);
+            Point p1 = new Point(level.hero.Position.X + xx, level.hero.Position.Y + 40);
 
             p1.Y = p1.Y.Max(room.Bottom);
 
@@ -2820,7 +2820,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     Rectangle destinationRect = new Rectangle(l, owlY, r - l, 120);
                     sb.Draw(
                         render._texture[0], destinationRect, sourceFrames,
-                        Color.White * alpha, 0f, org);
+                        Color.White * alpha, 0f, org, SpriteEffects.None, 0f);
                 }
             }
         }

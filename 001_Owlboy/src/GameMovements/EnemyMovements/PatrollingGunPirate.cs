@@ -94,7 +94,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (self.Animator.ChangedFrameTo(1, 5))
 				{
 					Owlboy.ScreenManagement.AudioManager.PlayRandomSound("PatrollingGunPirateStep", 1,
-						pitchVariation: 0,
+						pitch: 0,
 						"pirateStep2", "pirateStep3", "pirateStep4");
 				}
 			}

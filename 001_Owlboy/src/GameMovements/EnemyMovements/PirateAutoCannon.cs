@@ -95,7 +95,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             // The offsets are cleared so the shake starts from a neutral position.
                             // ratio restarts the aim tween at 0, giving 20 frames at 0.05 a step.
-                            shakeMove.SetShakeAmount(3, 3, fadeout: true);
+                            shakeMove.SetShakeAmount(3, 3, randomOffset: true);
                             self.offsetX = 0;
                             self.offsetY = 0;
                             ratio = 0;
@@ -229,7 +229,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 
                 bullet.SetVelocity(currentAngle, speed);
                 bullet.self.UpdateOffscreen = self.UpdateOffscreen;
-                bullet.self.IsFlipped = currentAngle > Rad(90);
+                bullet.self.IsFlipped = currentAngle > Geometry.Rad(90);
 
                 level.cam.SetWildShake(3, .25f, 3);
                 if (self.IsInsideView(level))

@@ -30,11 +30,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             shootDelay = 80;
             // Arguments are, in order: the delay, the firing period, and the ball lifetime.
             // Defaults are 80, the same as the delay, and 180.
-            if (args.Count > 0) shootDelay = Utility.AsInt(args[0]);
+            if (args.Count > 0) shootDelay = Parse.AsInt(args[0]);
             shootDelayMax = shootDelay;
-            if (args.Count > 1) shootDelayMax = Utility.AsInt(args[1]);
+            if (args.Count > 1) shootDelayMax = Parse.AsInt(args[1]);
             cannonballDeathDelay = 180;
-            if (args.Count > 2) cannonballDeathDelay = Utility.AsInt(args[2]);
+            if (args.Count > 2) cannonballDeathDelay = Parse.AsInt(args[2]);
             self.Animator.setAnimationSpeed(1, 0);
             self.Animator.setAnimLoops(1, -1);
         }
@@ -68,7 +68,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 bullet.SetVelocity(self.angle, 3);
                 bullet.SetDeathDelay(cannonballDeathDelay);
                 bullet.self.UpdateOffscreen = self.UpdateOffscreen;
-                bullet.self.IsFlipped = self.angle > Rad(90);
+                bullet.self.IsFlipped = self.angle > Geometry.Rad(90);
 
                 if (self.IsInsideView(level))
                 {

@@ -186,7 +186,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Bullets always bounce off; damage comes only through DamageBlock.
-            base.bulletCollision = BaseEnemyMovement.BulletCollisionType.Reflect;
+            base.bulletCollision = BulletCollisionType.Reflect;
             this.sndReflect = "jumpHard";
             base.SetShakeAmount(0f, 3f, true);
             base.bulletDamage(bullet, parent, damage, isProjectile, null);

@@ -185,7 +185,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             #region boilerplate
             // The crow caw is allowed only on the frame Shooting turns on.
-            level.enemySearcher.RegisterThreat(self, shooting: Shooting ? 50 : 0, allowCrowCaw: Shooting && !wasShooting);
+            level.enemySearcher.RegisterThreat(self, timeThreatening: Shooting ? 50 : 0, newThreat: Shooting && !wasShooting);
             #endregion
         }
 
@@ -241,8 +241,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             var offset = self.IsFlipped ? 40 : -40; //shooting offset
             var bomb = bombCreator.PutSpriteOnLayer(self.X + offset, self.Y - 80, self.Layer);
-            bomb.Map(
-                some: p =>
+            bomb.Try(
+                p =>
                 {
                     // Aimed straight at the hero at speed 5.
                     var dir = p.self.PointDirection(level.hero);
@@ -255,8 +255,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             var offset = self.IsFlipped ? 40 : -40; //shooting offset
             var bomb = bombCreator.PutSpriteOnLayer(self.X + offset, self.Y - 80, self.Layer);
-            bomb.Map(
-                some: p =>
+            bomb.Try(
+                p =>
                 {
                     // dir is not passed on; the throw uses a pattern speed and an upward speed of
                     // -2.

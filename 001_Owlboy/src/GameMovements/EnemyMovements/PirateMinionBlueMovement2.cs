@@ -14,6 +14,11 @@ namespace Owlboy.GameMovements.EnemyMovements {
     /// </summary>
     [Obsolete]
     public class PirateMinionBlueMovement2 : BaseEnemyMovement {
+        /// <summary>
+        /// Animation slots, in the order of the textures set in the constructor.
+        /// </summary>
+        private enum Movement { Idle, Walking, Running, Stopping, JumpingUp, JumpingDown, Clamoring, Climbing, Braking }
+
         private TextureSpriteAnimator anims;
         
         // A pirateminion needs to have a reference to his gravity.

@@ -381,7 +381,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     GameInfo.ScreenManager.AddScreen(new StopTimeScreen(level, 3));
                 }
 
-                level.effects.CreateHitLines(self.CenterX, self.CenterY);
+                level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
                 Destroy();
                 return true;
             }

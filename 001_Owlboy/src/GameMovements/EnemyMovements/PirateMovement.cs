@@ -1,6 +1,8 @@
+using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.BulletMovements;
 using Owlboy.GameMovements.PlayerMovements;
+using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 using Owlboy.ScreenManagement.SpriteClasses;
 using Microsoft.Xna.Framework;

@@ -502,7 +502,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						this.level.heroMove.DisableMovement("proxybomb");
 						// Hero movement comes back after spotTimer frames, the same 120 frames as
 						// the spot pause.
-						base.Delay(this.spotTimer, new Action(this.ReenableHeroMovement));
+						base.Delay(this.spotTimer, new System.Action(this.ReenableHeroMovement));
 					}
 					if (this.fellowPirateList != null)
 					{
@@ -567,7 +567,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.self.IsFlipped = !otherMovement.self.IsFlipped;
 				}
 				// Time stops one frame later, after the hit pose has been set.
-				base.Delay(1, new Action(base.StopTime));
+				base.Delay(1, new System.Action(base.StopTime));
 				return true;
 			}
 			if (action == "fireBlast" && !this.shakeMove.Shaking)
@@ -577,7 +577,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				AudioManager.PlaySound("PirateSpotterProxyBombWhack", "sndHit");
 				this.shakeMove.SetShakeAmount(0f, 5f, true);
 				this.level.effects.CreateHitLines(this.self.CenterX, this.self.CenterY, 4);
-				base.Delay(1, new Action(base.StopTime));
+				base.Delay(1, new System.Action(base.StopTime));
 				// 300 frames of daze before the recover jump.
 				this.knockoutDelay = 300;
 				this.jumpY = -1f;

@@ -16,6 +16,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 
     public Vector2 Target { get; set; }
 
+    /// <summary>
+    /// Raised when the target changes in a way an observer cares about: when it is destroyed.
+    /// </summary>
+    public event System.Action Changed;
+
     private State CurrentState
     {
       get
@@ -138,6 +143,11 @@ namespace Owlboy.GameMovements.EnemyMovements
       // Only Y is recomputed; X keeps whatever value offset already had. Sin returns a value
       // between -1 and 1, so the bob spans 2 pixels.
       offset = new Vector2(offset.X, Geometry.Sin(sin));
+    }
+
+    private void SignalChange()
+    {
+      Changed?.Invoke();
     }
   }
 }

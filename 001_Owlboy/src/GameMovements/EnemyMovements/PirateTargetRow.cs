@@ -64,7 +64,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
       result.setOriginBottom();
 
-      var pt = new PirateTarget(level, self, spawnPos);
+      var pt = new PirateTarget(level, result, spawnPos);
 
       result.AddAnimator(pt);
 

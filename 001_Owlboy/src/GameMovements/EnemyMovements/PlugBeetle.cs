@@ -70,7 +70,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Launches at 25 degrees above horizontal, mirrored by the hero's facing, at speed
                 // 5; the X part becomes momentum and the Y part the gravity force.
-                Rad bulletAngle = hero.IsFlipped ? -155.Rad() : -25.Rad();
+                Rad bulletAngle = hero.IsFlipped ? Rad.FromDeg(-155) : Rad.FromDeg(-25);
                 Vector2 vector2 = Geometry.ToVector(5, bulletAngle);
                 momentum = vector2.X;
                 gravity.force = vector2.Y;
@@ -249,7 +249,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         // Some(0) rather than None keeps the beetle counted as
                                         // moving, so SetAnimation picks the moving animations
                                         // instead of the frozen walk frame.
-                                        currentMoveSpeed = Option<float>.Some(0);
+                                        currentMoveSpeed = new Option<float>(0);
                                         cornered = true;
                                     }
                                 }
@@ -257,7 +257,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 {
                                     if (WallCloseRight())
                                     {
-                                        currentMoveSpeed = Option<float>.Some(0);
+                                        currentMoveSpeed = new Option<float>(0);
                                         cornered = true;
                                     }
                                 }
@@ -418,7 +418,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Being cornered overrides every other animation except when stuck.
             if (cornered && CurrentState != State.Stuck)
             {
-                animator.PlayCutOffAnimation("scared", cutOffLoops: 2);
+                animator.PlayCutOffAnimation("scared", maxFrame: 2);
             }
             else
             {

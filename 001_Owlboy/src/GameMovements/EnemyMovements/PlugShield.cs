@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (bullet.bulletType == BulletType.HeroSpinAttack && !still && !stuck)
             {
                 bool left = bullet.self.X < self.X;
-                Deg angle = left ? -45.Deg() : -135.Deg();
+                Deg angle = left ? new Deg(-45) : new Deg(-135);
                 // Lifts the shield out of the ground first so the bottom check does not zero the
                 // launch velocity at once.
                 while (grav.CheckBottom())
@@ -94,7 +94,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     allowGrav = true;
                     if (distance < 50)
                     {
-                        closest.CloseHole(self, self.spriteID, ghostHole: true);
+                        closest.CloseHole(self, self.spriteID, startEvents: true);
                         targetPos = new Vector2(closest.PlugPoint.X, closest.PlugPoint.Y);
                         stuck = true;
                         stuckTo = closest;
@@ -136,7 +136,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 bool toTheRightOfHole =
                     stuckTo.self.X > self.X; //Stuck to a hole to the right of the shield or the left one
                 float angleDiff = Geometry.TurnDistance(
-                    self.angle, toTheRightOfHole ? -90.Deg().Rad : 90.Deg().Rad
+                    self.angle, toTheRightOfHole ? new Deg(-90).Rad : new Deg(90).Rad
                 ); //how far to turn, and which direction
                 self.angle += angleDiff / 2; //Turn halfway there
 
@@ -147,7 +147,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 float direction = Geometry.PointDirection(pos, targetPos);
                 //The closer it gets, the higher the influence
                 float influence = snapDistance / dist;
-                influence = Utility.Clamp(influence); //Influence cannot exceed 1
+                influence = Utility.Clamp(influence, 0f, 1f); //Influence cannot exceed 1
                 float speed = minSpeed + (maxSpeed - minSpeed) * influence;
                 Vector2 moveForce = Geometry.ToVector(speed, direction);
                 Vector2 diff = targetPos - pos;
@@ -156,8 +156,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (moveForce.Length() > diff.Length())
                 {
                     moveForce = diff;
-                    CreateDust(-40, -90.Deg().Rad, false);
-                    CreateDust(40, -90.Deg().Rad, true);
+                    CreateDust(-40, new Deg(-90).Rad, false);
+                    CreateDust(40, new Deg(-90).Rad, true);
                     still = true;
                     flashDelay = 7;
                 }

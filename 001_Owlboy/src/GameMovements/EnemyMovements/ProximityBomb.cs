@@ -17,6 +17,17 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// </summary>
     public class ProximityBomb : BaseEnemyMovement, IRecycler
     {
+        /// <summary>
+        /// Animation slots in the order the constructor defines them; opening runs on into
+        /// parachuting.
+        /// </summary>
+        private enum AnimationState
+        {
+            ProximityBombFalling,
+            ProximityBombOpening,
+            ProximityBombParachuting
+        }
+
         private const int ExplodeDistance = 100;
         protected readonly AutoTimer timer;
         private readonly BlendColorShader shader;

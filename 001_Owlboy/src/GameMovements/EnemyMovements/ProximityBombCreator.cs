@@ -20,7 +20,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             ProximityBombCreator creator = new ProximityBombCreator(level);
             // The creator holds 100 bombs at 43 by 55 pixels.
-            creator = Init(creator, 43, 55, 100, "Levels\\Hazards\\sprPirateSmallBomb_43x55");
+            creator = (ProximityBombCreator)Init(creator, 43, 55, 100, "Levels\\Hazards\\sprPirateSmallBomb_43x55");
             AudioManager.PreloadSound("torqueThrow1");
             return creator;
         }

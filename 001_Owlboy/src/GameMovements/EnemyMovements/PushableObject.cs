@@ -105,7 +105,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     IsFlying = true;
                     // Eases the fractional offset toward the area's X by 0.5 per step, pulling the
                     // block to the area centre.
-                    x = x.StepTowards(.5f, area.self.X - self.X);
+                    x = x.StepTowards(.5f, ((SpriteAnimator)area).self.X - self.X);
                 }
                 
             }
@@ -145,7 +145,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     momentum = right ? momentum : -momentum;
                 }
                 else {
-                    Rad dir = Geometry.PointDirection(self.Position, nearestLeak.PlugPoint);
+                    Rad dir = new Rad(Geometry.PointDirection(self.Position, nearestLeak.PlugPoint));
                     var val = Geometry.ToVector(momentumValue, dir);
                     momentum = val.X;
                     gravity.force = val.Y;

@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // the torch; any other bullet just takes the base damage handling.
             if (texture.textureName[0].StartsWith("alphonse") || texture.textureName[0].StartsWith("levels\\level2\\molt"))
             {
-                level.availableEvents[eventName].AddNextEvent();
+                level.availableEvents[eventName].AddNextEvent(this, new Owlboy.GameEvents.EventFinishedArgs());
                 // Relighting while already lit restarts the full countdown and fires the level
                 // event again.
                 currentTime = timeOn;

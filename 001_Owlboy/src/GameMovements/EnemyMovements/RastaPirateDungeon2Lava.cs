@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.hideTimer--;
 					if (this.hideTimer <= 0)
 					{
-						this.self.SetPosition(-1000f, -1000f);
+						this.self.SetPosition(-1000, -1000);
 						this.velocityX = 0f;
 						this.anims.setAnimation("idle");
 					}
@@ -96,7 +96,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		public void RunOff()
 		{
-			self.SetPosition(-1000f, -1000f);
+			self.SetPosition(-1000, -1000);
 			this.velocityX = 0f;
 			this.anims.setAnimation("idle");
 		}
@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// posX must be reset along with the sprite, or the next Update would write the stale
 			// posX back into self.X.
 			this.posX = (float)x;
-			this.self.SetPosition((float)x, (float)y);
+			this.self.SetPosition(x, y);
 			this.anims.setAnimation("idle");
 			this.self.Visible = true;
 		}

@@ -77,8 +77,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void Explode()
         {
             // The explosion is centred 50px above the sprite's position.
-            Point pos = this.self.Position.WithOffset(0, -50);
-            level.effects.CreateMetalDebrisCircle(pos.X, pos.Y, this.self.Layer!, count: 15, initialSpeed: 30, extraStepSpeed: 5, gravity: 2);
+            Point pos = new Point(this.self.Position.X, this.self.Position.Y - 50);
+            level.effects.CreateMetalDebrisCircle(pos.X, pos.Y, this.self.Layer!, amount: 15, radius: 30, baseSpeed: 5, speedOffset: 2);
             level.effects.CreateExplosionCloud(pos.AsVector2(), this.self.Layer!);
 
             level.cam.SetWildShake(6, 0.02f, 3);

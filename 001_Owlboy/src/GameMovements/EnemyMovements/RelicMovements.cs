@@ -389,7 +389,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     active = false;
                     self.destroy();
-                    level.effects.CreateHitLines(target.X, target.Y);
+                    level.effects.CreateHitLines(target.X, target.Y, 4);
                     level.cam.SetWildShake(10, 0.2f, 3);
 
                     // Stuns the hero, knocks it back 10 pixels and pauses the game briefly with a

@@ -320,7 +320,7 @@ public class RollFrog : BaseEnemyMovement
 					if (attackDelay == 0)
 					{
 						level.cam.SetWildShake(3, 0.5f);
-						level.effects.CreateExplosionCentered(parent.CenterPos, self.Layer, Color.White, self, playSound: true);
+						level.effects.CreateExplosionCentered(parent.CenterPos, self.Layer, Color.White, self, makeSound: true);
 					}
 
 					break;

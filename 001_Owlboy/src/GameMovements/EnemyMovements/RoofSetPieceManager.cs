@@ -21,8 +21,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// Start and end of the current tween. The start stays None until a second target arrives,
         /// and until then the roof snaps straight to the target.
         /// </summary>
-        Option<int> previousTargetOffset = null;
-        Option<int> targetOffset = null;
+        Option<int> previousTargetOffset = Option<int>.None;
+        Option<int> targetOffset = Option<int>.None;
         float currentOffset = 0;
         float ratio = 0;
         int progress;
@@ -121,7 +121,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // triangle.
                 var testPoint = new Point(rect.X, rect.Top);
 
-                if(testPoint.PointInTriangle(left_top, right_top, right_bottom))
+                if(Geometry.PointInTriangle(testPoint, left_top, right_top, right_bottom))
                 {
                     return true;
                 }
@@ -249,7 +249,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         void SetBottleneck(ObstructionSetPieceManager obs, int delay = 0)
         {
-            var fun = new Action(() =>
+            var fun = new System.Action(() =>
             {
                 obs.active = true;
             });

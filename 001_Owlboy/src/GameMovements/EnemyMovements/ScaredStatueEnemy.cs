@@ -194,8 +194,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                     sinOffsetY += 0.02f + 0.02f.Randomize();
                     float offX;
                     float offY;
-                    sinOffsetX.FastSin(out offX);
-                    sinOffsetY.FastSin(out offY);
+                    Geometry.FastSin(sinOffsetX, out offX);
+                    Geometry.FastSin(sinOffsetY, out offY);
                     offX *= 20;
                     offset = new Vector2(offX, 0);
                     // Fade the bob in over 50 ticks, and out again in PrepareForMove, so the

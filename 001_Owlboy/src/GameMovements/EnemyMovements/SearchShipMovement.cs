@@ -461,7 +461,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             angle = targetAngle;
                             // The cannon fires only after the beam has fully eased onto the
                             // target, which takes 20 frames at 0.05 per frame.
-                            cannonMove.Activate();
+                            cannonMove.Activate(Option<string>.None);
                             status = Status.LockedOnTarget;
                         }
                         break;
@@ -474,7 +474,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (searchCooldown <= 0 && !SearchForTarget())
                         {
                             status = Status.Searching;
-                            cannonMove.Deactivate();
+                            cannonMove.Deactivate(Option<string>.None);
                             searchCooldown = 90;
                             sprBeam.Tint = Color.White;
                         }
@@ -614,7 +614,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // as solid against the beam's opaque pixels.
                 if (Collisions.IntersectPixels(targetMatrix, sprTarget.collisionRect.Width, sprTarget.collisionRect.Height, null,
                     beamMatrix, sprBeam.DestinationRect.Width, sprBeam.DestinationRect.Height, lightBeamData,
-                    updateAnimators: false))
+                    onlyEdges: false))
                 {
                     // Found target!
                     sprBeam.Alpha = 1;

@@ -70,7 +70,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void Activate()
         {
             anim.active = true;
-            anim.setAnimation(1, loop: false);
+            anim.setAnimation(1, force: false);
         }
 
         public void HitWithHand()
@@ -137,7 +137,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         else
                         {
                             // Repeat
-                            anim.setAnimation(1, loop: true);
+                            anim.setAnimation(1, force: true);
                             animCooldown = 15;
                         }
                         break;
@@ -149,12 +149,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (!HasAHandStuckInIt)
                         {
                             // Go back to non-filled idle animation jolt
-                            anim.setAnimation(1, loop: true);
+                            anim.setAnimation(1, force: true);
                         }
                         else
                         {
                             // Go to filled shock idle animation
-                            anim.setAnimation(3, loop: true);
+                            anim.setAnimation(3, force: true);
                         }
                         break;
                     }

@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 				}
 
-				if (grown.Not())
+				if (!grown)
 				{
 					GrowShootArm(top);
 					// Custom offsets apply only when all three point lists are given.
@@ -99,7 +99,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					var arm = ShootArm.Value;
 					// The resting angle is not changed during an attack.
-					if (arm.Attacking.Not())
+					if (!arm.Attacking)
 					{
 						arm.TargetAngle = (float)lookAngle;
 					}

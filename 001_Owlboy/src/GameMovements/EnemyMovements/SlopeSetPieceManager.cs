@@ -128,7 +128,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 clonedSprite.X = x + offsetX + XOffset;
                 clonedSprite.Y = y + offsetY + YOffset;
-                clonedSprite.Tint = Tint ?? Color.White;
+                clonedSprite.Tint = Tint.OrElse(Color.White);
                 clonedSprite.Layer = layer;
                 // Later spawns get a lower zOrder. numSpawned is never incremented in the code
                 // shown, so every piece gets the same zOrder.

@@ -232,7 +232,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // Flying comportment
             FlyingEnemyMovement1 flyingEnemy = new FlyingEnemyMovement1(_spriteHandler, gravity, anims, level.hero, level.cam, sprite,
-                level.enemyList, level.spriteLayer, level.explosionType1);
+                level.enemyList, level.spriteLayer, level.explosionType1, 2);
             // Home point chosen at random: up to 300 px either side horizontally and 100 to 499 px
             // above the spawner.
             flyingEnemy.originalX = self.X - 300 + GameInfo.random.Next(600);

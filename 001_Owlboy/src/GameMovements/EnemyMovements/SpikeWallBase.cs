@@ -85,8 +85,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.handleTimer = 150;
 			switch (turnState)
 			{
-			case TurnState.Left:
-			case TurnState.Right:
+			case TurnState.Side:
+			case TurnState.Bottom:
 			{
 				TextureSprite[] array = this.spikeList;
 				for (int i = 0; i < array.Length; i++)
@@ -166,7 +166,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// all timer and handle logic.
 			if (this.molstromRoom.factor < 1f)
 			{
-				this.pos = Tween.ByFunction(this.origPos, this.targetPos, this.factor, new TweenFunction(Tween.LinearTween));
+				this.pos = Tween.ByFunction(this.origPos, this.targetPos, this.factor, Tween.LinearTween);
 				this.self.SetPosition(this.pos);
 				return;
 			}
@@ -280,8 +280,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			else
 			{
 				float num5 = 15f.Rad();
-				float num6 = this.self.angle.TurnDistance(this.fallAngle1.Rad());
-				float num7 = this.self.angle.TurnDistance(this.fallAngle2.Rad());
+				float num6 = Geometry.TurnDistance(this.self.angle, this.fallAngle1.Rad());
+				float num7 = Geometry.TurnDistance(this.self.angle, this.fallAngle2.Rad());
 				// More than 15° away from both fall angles, the wall slides back toward origPos
 				// and jitters.
 				if (num6.Abs() > num5 && num7.Abs() > num5 && this.factor > 0f)
@@ -292,7 +292,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			// The position is recomputed here from the current factor on every branch outside the
 			// early return.
-			this.pos = Tween.ByFunction(this.origPos, this.targetPos, this.factor, new TweenFunction(Tween.LinearTween));
+			this.pos = Tween.ByFunction(this.origPos, this.targetPos, this.factor, Tween.LinearTween);
 			this.self.SetPosition(this.pos);
 		}
 

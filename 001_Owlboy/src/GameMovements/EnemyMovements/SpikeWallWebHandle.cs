@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		public bool IsPulled { get; private set; }
 
-		public SpikeWallWebHandle(Level level, TextureSprite self, Vector2 moveVector, SpikeWallBase spikeWall) : base(level, self, null, 0, 0, -1, false, Id.Interactable.None)
+		public SpikeWallWebHandle(Level level, TextureSprite self, Vector2 moveVector, SpikeWallBase spikeWall) : base(level, self, null, 0, 0, -1, false, 0)
 		{
 			this.moveVector = moveVector;
 			this.spikeWall = spikeWall;
@@ -67,7 +67,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// moves.
 			if (!this.IsPulled)
 			{
-				Vector2 pos = this.spikeWall.self.Pos + Geometry.ToVector((double)this.moveVector.X, (double)(this.moveVector.Y + this.spikeWall.self.angle));
+				Vector2 pos = this.spikeWall.self.Pos + Geometry.ToVector(this.moveVector.X, this.moveVector.Y + this.spikeWall.self.angle);
 				this.self.SetPosition(pos);
 				this.self.angle = this.spikeWall.self.angle + angleOffset;
 				this.self.Offset = this.spikeWall.self.Offset;

@@ -64,7 +64,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 _spriteHandler,
                 self,
                 speed: args[1].AsInt(),
-                movingRight: args[0].ToUpperInvariant() == "RIGHT" || args[0].ToUpperInvariant() == "DOWN",
+                moveRightOrDown: args[0].ToUpperInvariant() == "RIGHT" || args[0].ToUpperInvariant() == "DOWN",
                 gravity: gravity,
                 isHorizontal: (args[0].ToUpperInvariant() == "RIGHT" || args[0].ToUpperInvariant() == "LEFT")
             );

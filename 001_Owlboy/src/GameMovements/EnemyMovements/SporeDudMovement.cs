@@ -15,6 +15,15 @@ namespace Owlboy.GameMovements.EnemyMovements
     /// </summary>
     public class SporeDudMovement : BaseEnemyMovement
     {
+        /// <summary>
+        /// Slots of AnimationCreator.CreateSporeAnims: 0 idle, 1 the pop.
+        /// </summary>
+        private enum MonochromePodAnims
+        {
+            IDLE,
+            EXPLODE
+        }
+
         private TextureSpriteAnimator anims;
         private Vector2 pos;
         private Vector2 posTarget;
@@ -62,7 +71,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     launchSpeed = 0;
                     anims.active = true;
-                    anims.setAnimation((int)Levels.Level1.Level1.MonochromePodAnims.EXPLODE, false, 0);
+                    anims.setAnimation((int)MonochromePodAnims.EXPLODE, false, 0);
                 }
 
                 velocity.X = (float)(launchSpeed * Math.Cos(launchAngle));
@@ -76,7 +85,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // Once the explode animation is playing nothing else moves the spore, and it is
             // removed when the animation ends.
-            if (anims.CurrentAnimation == (int)Levels.Level1.Level1.MonochromePodAnims.EXPLODE)
+            if (anims.CurrentAnimation == (int)MonochromePodAnims.EXPLODE)
             {
                 if (anims.AnimationFinished)
                     parent.destroy();
@@ -136,8 +145,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // overlap tries to hurt the hero.
                 if (parent.collisionRect.Intersects(hero.self.collisionRect))
                 {
-                    if (hero.animator.IsAnimationPlaying((int)HeroPlatformAnimationsEnum.PUNCHRIGHT,
-                        (int)HeroPlatformAnimationsEnum.PUNCHLEFT))
+                    if (hero.animator.IsAnimationPlaying("melee",
+                        "meleeLoop"))
                     {
                         launchAngle = MathHelper.ToRadians(GameInfo.random.Next(360));
                         launchSpeed = 6;

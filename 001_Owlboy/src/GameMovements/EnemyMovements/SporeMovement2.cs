@@ -1,3 +1,4 @@
+using GamedevUtility;
 using Owlboy.GameMovements.Movements;
 using Owlboy.GameMovements.PlayerMovements;
 using Owlboy.ScreenManagement.Animators;

@@ -179,7 +179,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             // The sprite stays down for 60 frames, then runs back at molstrom.
                             recoverFromLandingDelay = 60;
-                            IAnimationController animationController = self.MustGetAnimator<IAnimationController>();
+                            animationController = self.MustGetAnimator<IAnimationController>();
                             animationController.RestoreAnimation();
                             level.cam.SetWildShake(3, 0.2f, 3);
                             AudioManager.PlaySound("StrugglingGunnerLand", "crush2");

@@ -80,14 +80,14 @@ namespace Owlboy.GameMovements.EnemyMovements {
         // After skipping ahead, back up by one sprite width along the travel direction, so the
         // beam enters the view with its full length rather than appearing partway in.
         if ( phasedThroughViewRect ) {
-          var initVector = -checkVector.Normalized() * this.self.Width;
+          var initVector = -Vector2.Normalize(checkVector) * this.self.Width;
           x += initVector.X;
           y += initVector.Y;
         }
 
         // Enemies are gathered once for the whole area this frame's move will sweep, so the
         // per-step loop below only tests sprites near the path.
-        Rectangle beamRect = self.collisionRect.WithBounds( ( int )moveVector.X, ( int )moveVector.Y );
+        Rectangle beamRect = new Vector2(self.collisionRect.X, self.collisionRect.Y).WithBounds( ( int )moveVector.X, ( int )moveVector.Y );
         var closeEnemies = level.enemySearcher.GetCloseSprites( beamRect );
 
         var distanceTraveled = new Vector2( 0, 0 );
@@ -354,8 +354,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
             break;
 
           case Action.Stirring:
-            AudioManager.PlaySound( "SuperTurretStirring", "crush", gain: 6 );
-            AudioManager.PlaySound( "SuperTurretStirring2", "sndSteamShort", gain: 6 );
+            AudioManager.PlaySound( "SuperTurretStirring", "crush", volume: 6 );
+            AudioManager.PlaySound( "SuperTurretStirring2", "sndSteamShort", volume: 6 );
             flashDelay = 12;
             baseAngle = self.angle;
             shakeMove.SetShake( 3, 3 );
@@ -363,7 +363,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             break;
 
           case Action.Alarm:
-            AudioManager.PlaySound( "SuperTurretAlarm", "sndAlarm", gain: 6 );
+            AudioManager.PlaySound( "SuperTurretAlarm", "sndAlarm", volume: 6 );
             AudioManager.PlaySound( "SuperTurretAlarm2", "sndChargeShot" );
             self.Animator.PlayAnimation( "alarm" );
             delay = 60;
@@ -514,8 +514,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
     /// </summary>
     public void TurnOff() {
       State = Action.TurnedOff;
-      AudioManager.PlaySound( "SuperTurretTurnOff", "crush", gain: 6 );
-      AudioManager.PlaySound( "SuperTurretTurnOff2", "sndSteamShort", gain: 6 );
+      AudioManager.PlaySound( "SuperTurretTurnOff", "crush", volume: 6 );
+      AudioManager.PlaySound( "SuperTurretTurnOff2", "sndSteamShort", volume: 6 );
       flashDelay = 12;
       shakeMove.SetShake( 3, 3 );
       self.Animator.setAnimation( 0 );
@@ -578,7 +578,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             }
             if (angleFactor >= 1) {
               shakeMove.SetShake( 3, 3 );
-              AudioManager.PlaySound( "SuperTurretReachedTarget", "crushSmall", gain: 6 );
+              AudioManager.PlaySound( "SuperTurretReachedTarget", "crushSmall", volume: 6 );
             }
           }
           break;
@@ -593,7 +593,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             }
             if (angleFactor >= 1) {
               shakeMove.SetShake( 3, 3 );
-              AudioManager.PlaySound( "SuperTurretReachedTarget", "crushSmall", gain: 6 );
+              AudioManager.PlaySound( "SuperTurretReachedTarget", "crushSmall", volume: 6 );
               // This gives a short shader flash once the turret has settled in its off position.
               flashDelay = 7;
             }
@@ -610,7 +610,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // charge ends and fires.
             if ( self.Animator.ChangedFrameTo(12) )
             {
-              AudioManager.PlaySound("SuperTurretIncoming", "incoming", gain: 2);
+              AudioManager.PlaySound("SuperTurretIncoming", "incoming", volume: 2 );
             }
 
             if ( self.Animator.AnimationFinished ) {
@@ -779,7 +779,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
     }
 
     public void PlayIncomingSound() {
-      AudioManager.PlaySound( "SuperTurretPlayIncomingSound", "incoming", gain: 4 );
+      AudioManager.PlaySound( "SuperTurretPlayIncomingSound", "incoming", volume: 4 );
     }
 
     void MaintainChargeEffect() {

@@ -248,7 +248,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     DropItem(self);
                     level.effects.CreateExplosionEffect(self.X, self.Y, level.spriteLayer);
-                    CreateSmokeEffect(self.X, self.Y);
+                    CreateSmokeEffect(self.X, self.Y, 15, 8);
                     level.cam.SetShakeAmount(3f, 0.25f);
                     AudioManager.PlaySound("TaurboreExplode", "sndExplosionSmall2");
                     dust.destroy();

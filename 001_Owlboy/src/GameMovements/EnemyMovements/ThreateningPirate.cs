@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		protected override void StartedWorking()
 		{
-			self.Animator.PlayAnimation("idlenoarm", AnimationIsLooping: false);
+			self.Animator.PlayAnimation("idlenoarm", force: false);
 			PointGunForwards();
 		}
 
@@ -52,7 +52,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 				if (vel.Y != 0)
 				{
-					self.Animator.PlayAnimation(vel.Y < 0 ? "jumpup" : "jumpdown", AnimationIsLooping: false);
+					self.Animator.PlayAnimation(vel.Y < 0 ? "jumpup" : "jumpdown", force: false);
 					gun.Visible = false;
 				}
 				else

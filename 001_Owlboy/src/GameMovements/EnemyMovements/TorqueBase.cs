@@ -411,7 +411,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// The random target from CalcTargetPos is replaced straight away by the rectangle
 			// centre, so the first target is always the middle.
 			targetPos = currentWindRect.Center.AsVector2();
-			randomPosDelay = 60 + GameInfo.Randomize(60);
+			randomPosDelay = 60 + Utility.Randomize(60);
 		}
 
 		public void CalcTargetPos(Rectangle windRect)
@@ -425,7 +425,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			if (!isPunched && health > 0)
 			{
-				float move = .025f + GameInfo.Randomize(.025f);
+				float move = .025f + Utility.Randomize(.025f);
 
 				if (pos.X < targetPos.X)
 				{
@@ -461,7 +461,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					randomPosDelay--;
 					if (randomPosDelay <= 0)
 					{
-						randomPosDelay = 30 + GameInfo.Randomize(30);
+						randomPosDelay = 30 + Utility.Randomize(30);
 						CalcTargetPos(currentWindRect);
 					}
 				}
@@ -531,7 +531,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				CalcTargetPos(currentWindRect);
 				targetPos = currentWindRect.Center.AsVector2();
 			}
-			randomPosDelay = 60 + GameInfo.Randomize(60);
+			randomPosDelay = 60 + Utility.Randomize(60);
 		}
 	}
 
@@ -552,8 +552,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			anims = self.Animator;
 			
 			windCorridorId = args[0];
-			startWindRect = GameInfo.AsInt(args[1]);
-			spawnTimer = 60 + GameInfo.Randomize(60);
+			startWindRect = Parse.AsInt(args[1]);
+			spawnTimer = 60 + Utility.Randomize(60);
 			sporePool = Pool.SharedSprites<WindSpore>
 				("windSpores", level, 50, "levels\\dungeon2\\sprSpore_29x28", 29, 28);
 		}
@@ -582,7 +582,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				spawnTimer--;
 				if (near && spawnTimer <= 0)
 				{
-					spawnTimer = 120 + GameInfo.Randomize(60);
+					spawnTimer = 120 + Utility.Randomize(60);
 					SpawnSpore();
 				}
 			}

@@ -96,7 +96,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void ThrowObject()
         {
             var target = level.hero;
-            float direction = currentItem.self.Center.PointDirection(target.Center);
+            float direction = currentItem.self.Center.AsVector2().PointDirection(target.Center.AsVector2());
             // Zero pull keeps the rock on a straight line toward where the hero was at the moment
             // of the throw.
             currentItem.Gravity.MaxPull = 0;

@@ -46,7 +46,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             health = 5;
             enemyDamage = 20;
             gravity = MovementCreator.CreateGravityMovement(level, self, 0);
-            reflectEffect = new ReflectShader(this._spriteHandler, self, 0.02f, 0f);
+            reflectShader = new ReflectShader(this._spriteHandler, self, 0.02f, 0f);
             flashEffect = new FullColorShader(this._spriteHandler, Color.White);
             this.DamageResistance = DamageResistance.None;
 
@@ -100,7 +100,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                         flashDelay = 20;
                         targetOffset = 0;
-                        velocity = self.CenterPos.VectorTowards(target.CenterPos, 5);
+                        velocity = Geometry.VectorTowards(self.CenterPos, hero.CenterPos, 5);
                         // A swoop lasts 60 ticks, then returns to InAir with a 60-tick movement
                         // pause.
                         Delay(60, () => CurrentState = State.InAir);
@@ -126,7 +126,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // bullets are reflected.
                     if (bullet.bulletType == BulletType.HeroSpinAttack)
                     {
-                        var angle = self.Center.PointDirection(bullet.self.Center);
+                        var angle = self.Center.AsVector2().PointDirection(bullet.self.Center.AsVector2());
                         var facingRight = 0.Rad().AngleDistance(angle) < 45.Rad();
                         var facingLeft = 180.Rad().AngleDistance(angle) < 45.Rad();
 
@@ -153,7 +153,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     break;
                 case State.InAir:
-                    var angleToBullet = self.Center.PointDirection(bullet.self.Center);
+                    var angleToBullet = self.Center.AsVector2().PointDirection(bullet.self.Center.AsVector2());
                     // Flying, it takes damage only when the bullet is 45 degrees or more away from
                     // straight below (90 degrees is downward in screen coordinates).
                     var bulletIsHittingRight = 90.Rad().AngleDistance(angleToBullet) >= 45.Rad();
@@ -293,14 +293,14 @@ namespace Owlboy.GameMovements.EnemyMovements
                             }
                         }
 
-                        var direction = Geometry.PointDirection(self.X, self.Y, target.X, target.Y);
+                        var direction = Geometry.PointDirection(self.X, self.Y, hero.X, hero.Y);
                         var forwardMovement = direction.ToVector(0.3f);
 
                         velocity -= velocity * 0.1f;
                         velocity += forwardMovement;
                         pos += velocity;
 
-                        var distance = self.PointDistance(target);
+                        var distance = self.PointDistance(hero);
 
                         // Swoops when within 100 of the target and its turn delay has expired.
                         if (distance < 100 && turnDelay <= 0)
@@ -368,9 +368,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // Sideways dodge offset scales with distance: none at 50 or closer, full beyond 120.
             // At 85 it is half.
-            var len = (pos.PointDistance(target.Pos)
+            var len = (pos.PointDistance(hero.Pos)
                 .Clamp(50, 120) - 50);
-            var angle = pos.PointDirection(target.Pos);
+            var angle = pos.PointDirection(hero.Pos);
             var min = 50f;
             var max = 120f;
             var distFraction = len / (max - min);
@@ -424,9 +424,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             selfBounds.Inflate(10, 10);
 
             return Geometry.LineIntersectsRect(
-                point1: bulletPos,
-                point2: _1000ahead,
-                rectangle: selfBounds);
+                p1: bulletPos,
+                p2: _1000ahead,
+                r: selfBounds);
         }
     }
 }

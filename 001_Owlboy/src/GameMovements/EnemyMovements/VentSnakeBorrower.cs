@@ -423,8 +423,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			float scaleY = minScale + (maxScale - minScale) * absSin;
 			offset.X /= scaleX;
 			offset.Y /= scaleY;
-			textureSprite.X += (float)Utility.Floor(offset.X);
-			textureSprite.Y += (float)Utility.Floor(offset.Y);
+			textureSprite.X += Utility.Floor(offset.X);
+			textureSprite.Y += Utility.Floor(offset.Y);
 			launchAngle -= angle;
 			launchAngle %= 6.28318548f;
 			// The launch angle is mirrored about the perpendicular of angle so the piece flies
@@ -461,8 +461,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// move at 3 to 5 in that same direction.
 			float launchAngle = angle + Utility.ToRadians(30 - Utility.Randomize(60));
 			Vector2 offset = Geometry.ToVector(24f, launchAngle);
-			textureSprite.X += (float)Utility.Floor(offset.X);
-			textureSprite.Y += (float)Utility.Floor(offset.Y);
+			textureSprite.X += Utility.Floor(offset.X);
+			textureSprite.Y += Utility.Floor(offset.Y);
 			offset = Geometry.ToVector(3f + Utility.Randomize(2f), launchAngle);
 			ParticleMovement particleMovement = new ParticleMovement(this.level, textureSprite, true, offset.X, offset.Y, Utility.Randomize(0.5f), 0.12f);
 			particleMovement.bounceFromGround = true;

@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			bool visible = self.IsInsideView(level);
 			bool grow = ShouldGrow();
-			if (grow && grown.Not())
+			if (grow && !grown)
 			{
 				grown = true;
 				GrowVineArm();

@@ -164,7 +164,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 level.effects.CreateExplosionCentered(
                     self.Pos,
                     (SpriteList)self.Layer, null, self,
-                    hit: true
+                    makeSound: true
                 );
             }
         }

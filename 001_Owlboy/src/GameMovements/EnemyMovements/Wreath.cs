@@ -199,7 +199,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // draw wreath (doing it this way doesn't draw the flare shapes over Otus)
             self.Shader = relicGlowShader;
             self.Shader.Active = true;
-            self.Shader.BeginEffect(sb);
+            self.Shader.BeginEffect(sb, null);
 
             int wreathDrawCount = 3;
             // Splits alpha 0.8 across the passes, so the stacked copies add up to about 80 percent
@@ -240,7 +240,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // add Otus blend
                 heroBlend.Alpha = realBlendAmount;
                 heroBlend.Active = true;
-                heroBlend.BeginEffect(sb);
+                heroBlend.BeginEffect(sb, null);
                 render.DrawSpriteAtPosition(sb, parent, self.X, self.Y);
                 heroBlend.EndEffect(sb);
             }
@@ -250,7 +250,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 self.Shader = myShader;
                 if (self.Shader != null && self.Shader.Active)
                 {
-                    self.Shader.BeginEffect(sb);
+                    self.Shader.BeginEffect(sb, null);
                     render.DrawSpriteAtPosition(sb, parent, self.X, self.Y);
                     self.Shader.EndEffect(sb);
                 }

@@ -455,7 +455,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                  float momentumRemoval = 20f;
                 // Damping takes a twentieth of the current speed each frame, against the direction
                 // of motion.
-                moveForce = moveForce + Geometry.ToVector(velocity.Length()/momentumRemoval, velocity.ToAngle() + Geometry.Rad(180));
+                moveForce = moveForce + Geometry.ToVector(velocity.Length()/momentumRemoval, Geometry.ToAngle(velocity) + Geometry.Rad(180));
                 this.velocity += moveForce;
             } else {
                 this.pos = parent.collisionRect.Center.AsVector2();

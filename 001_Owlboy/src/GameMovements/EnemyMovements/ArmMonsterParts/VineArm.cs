@@ -1489,7 +1489,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                             attackAngle += xAngleOffset;
 
                         var xAnim = armAnims.GetAnimation(Monster.IsArmMonster ? 0 : 1);
-                        var key = xAnim[0];
+                        var key = xAnim.Keyframes[0];
                         var point = key[i];
                         var posOff = new Vector2(point.X, point.Y);
                         var pointAngle = point.angle;
@@ -1574,7 +1574,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                     {
                         TextureSprite s = parts[i];
                         var xAnim = armAnims.GetAnimation(0);
-                        var key = xAnim[xAnim.Count - 1];  //last frame
+                        var key = xAnim.Keyframes[xAnim.Keyframes.Count - 1];  //last frame
                         var point = key[i];
                         var posOff = new Vector2(point.X, point.Y);
                         var pointAngle = point.angle;
