@@ -39,7 +39,7 @@ namespace Localization {
 			fontNameBox.SetBounds(100, 12, 160, 22);
 			fontNameBox.Text = Analysis.fontName;
 			AddLabel("Size:", 275, 15);
-			fontSizeBox.SetBounds(320, 12, 60, 22);
+			fontSizeBox.SetBounds(360, 12, 60, 22);
 			fontSizeBox.Maximum = 1000;
 			fontSizeBox.Value = Analysis.fontSize;
 			AddLabel("Line spacing:", 12, 45);
