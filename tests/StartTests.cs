@@ -36,11 +36,28 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void StartShowsTheTitleScreenAndQuitsFromItsMenu()
+        // Updated after the screen manager: ends the run after two seconds' updates in a level.
+        class ExitInLevel : GameComponent
         {
-            // Options, config and saves go to a fresh user folder; the game reads its data from
-            // its output folder, as Program.Main does.
+            public MainGameFrame Level;
+            int updates;
+
+            public ExitInLevel(Game game) : base(game) { }
+
+            public override void Update(GameTime gameTime)
+            {
+                foreach (GameScreen screen in Game1.screenManager.GetScreens())
+                    if (screen is MainGameFrame frame)
+                        Level = frame;
+                if ((Level != null && ++updates > 120) || gameTime.TotalGameTime.TotalMinutes > 1)
+                    Game.Exit();
+            }
+        }
+
+        // Runs the start as Program.Main joins it, with a fresh user folder and the game's output
+        // folder as the working directory.
+        static void Start(Func<Game, GameComponent> watcher)
+        {
             string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
@@ -48,19 +65,43 @@ namespace Tests
             new Options { FirstLanguagePromptCleared = true }.Save();
 
             GameInfo.CloudService = CloudService.Initialize();
-            QuitFromTitle quit;
             using (var game = new Game1())
             {
                 game.IsFixedTimeStep = false;
-                quit = new QuitFromTitle(game);
-                game.Components.Add(quit);
+                game.Components.Add(watcher(game));
                 game.Run();
             }
             GameInfo.CloudService.Shutdown();
+        }
+
+        [Fact]
+        public void StartShowsTheTitleScreenAndQuitsFromItsMenu()
+        {
+            QuitFromTitle quit = null;
+            Start(game => quit = new QuitFromTitle(game));
 
             Assert.NotNull(quit.Title);
             Assert.True(quit.Title.MenuSprites.ContainsKey("Exit game"));
             Assert.True(Game1.screenManager.GameClosed);
+        }
+
+        [Fact]
+        public void StartWithAMapArgumentStartsInThatMap()
+        {
+            ExitInLevel exit = null;
+            GameInfo.CommandLineMap = "dreamScene2";
+            try
+            {
+                Start(game => exit = new ExitInLevel(game));
+            }
+            finally
+            {
+                GameInfo.CommandLineMap = null;
+            }
+
+            Assert.NotNull(exit.Level);
+            Assert.Equal("dreamScene2", GameInfo.levelName);
+            Assert.Empty(GameInfo.Log.FindAll(line => line.StartsWith("Crash")));
         }
     }
 }

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Owlboy.GameMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using FNALoggerEXT = Microsoft.Xna.Framework.FNALoggerEXT;
@@ -73,7 +74,11 @@ namespace Owlboy
 
 		private void LoadGameplayScreen(object sender, EventArgs e)
 		{
-			screenManager.AddScreen(new DalraTec(), -1);
+			// A map named on the command line is started directly, as the map test starts its maps.
+			if (GameInfo.CommandLineMap != null)
+				LevelCreator.CreateNewGame(GameInfo.CommandLineMap);
+			else
+				screenManager.AddScreen(new DalraTec(), -1);
 		}
 
 		private void Window_ClientSizeChanged(object sender, EventArgs e)

@@ -68,6 +68,17 @@ namespace Microsoft.Xna.Framework.Content
         }
     }
 
+    // Reads an effect as XNB stores it: the size of its compiled code, then the code.
+    public class EffectReader : ContentTypeReader<Effect>
+    {
+        protected internal override Effect Read(ContentReader input, Effect existingInstance)
+        {
+            byte[] code = input.ReadBytes(input.ReadInt32());
+            IGraphicsDeviceService service = (IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
+            return new Effect(service.GraphicsDevice, code);
+        }
+    }
+
     public class ContentManager : IDisposable
     {
         private readonly Dictionary<string, object> loadedAssets = new Dictionary<string, object>();

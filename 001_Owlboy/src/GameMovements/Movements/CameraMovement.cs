@@ -252,12 +252,11 @@ namespace Owlboy.GameMovements.Movements {
 
         /// <summary>
         /// An empty list is replaced with one default room bounded on three sides so room queries
-        /// still work. Room must be a struct, since the element is assigned without construction.
-        /// The room manager is built at a fixed 1280x720.
+        /// still work. The room manager is built at a fixed 1280x720.
         /// </summary>
         public void SetRoomList(Room[] roomList, int mapWidth, int mapHeight) {
             if (roomList.Length == 0) {
-                roomList = new Room[1];
+                roomList = new Room[] { new Room() };
                 roomList[0].boundedBottom = true;
                 roomList[0].boundedLeft = true;
                 roomList[0].boundedRight = true;
