@@ -3,6 +3,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Owlboy;
 using Owlboy.GameMovements.MenuMovements;
+using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using Xunit;
@@ -58,6 +59,7 @@ namespace Tests
         // folder as the working directory.
         static void Start(Func<Game, GameComponent> watcher)
         {
+            string current = Environment.CurrentDirectory;
             string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
@@ -65,13 +67,22 @@ namespace Tests
             new Options { FirstLanguagePromptCleared = true }.Save();
 
             GameInfo.CloudService = CloudService.Initialize();
-            using (var game = new Game1())
+            try
             {
-                game.IsFixedTimeStep = false;
-                game.Components.Add(watcher(game));
-                game.Run();
+                using (var game = new Game1())
+                {
+                    game.IsFixedTimeStep = false;
+                    game.Components.Add(watcher(game));
+                    game.Run();
+                }
+                GameInfo.CloudService.Shutdown();
             }
-            GameInfo.CloudService.Shutdown();
+            finally
+            {
+                // The language the game set would keep the tool's character sets empty.
+                Environment.CurrentDirectory = current;
+                Localizer.Lang = null;
+            }
         }
 
         [Fact]
