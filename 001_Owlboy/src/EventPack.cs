@@ -183,7 +183,7 @@ namespace Owlboy
 			{
 				return GetEvent(value);
 			}
-			return File.ReadLines("Data\\Events\\" + eventName + ".lvl").ToArray();
+			return FileExt.ReadAllLines("Data\\Events\\" + eventName + ".lvl");
 		}
 
         /// <summary>

@@ -330,7 +330,7 @@ namespace Owlboy
                                 {
                                     var oldKey = (Keys)key1;
                                     var newKey = (Keys)key2;
-                                    GameMovements.Input.RemapKey(oldKey, newKey);
+                                    GameMovements.Input.RemapKey(oldKey, newKey, false);
                                 }
                             }
                         }

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using K4os.Compression.LZ4;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Owlboy;
+using Owlboy.GameMovements;
+using Owlboy.GameMovements.MenuMovements;
+using Owlboy.Localization;
+using Owlboy.ScreenManagement;
+using Owlboy.Screens;
+using Xunit;
+
+namespace Tests
+{
+    // The game reads Data/ under the working directory, options and saves under the XDG folders:
+    // each test gets a fresh folder for them, and they and the game's statics are put back after it.
+    public class RuleTests : IDisposable
+    {
+        readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        readonly string[] homes = { "XDG_CONFIG_HOME", "XDG_DATA_HOME" }, savedHomes;
+        readonly (string, Options, Localizer, FontManager) saved = (Environment.CurrentDirectory, GameInfo.Options, Localizer.Lang, TextureHandler.fontManager);
+
+        public RuleTests()
+        {
+            savedHomes = homes.Select(Environment.GetEnvironmentVariable).ToArray();
+            foreach (string home in homes)
+                Environment.SetEnvironmentVariable(home, folder);
+            (Environment.CurrentDirectory, TextureHandler.fontManager) = (folder, null);
+        }
+
+        public void Dispose()
+        {
+            for (int i = 0; i < homes.Length; i++)
+                Environment.SetEnvironmentVariable(homes[i], savedHomes[i]);
+            (Environment.CurrentDirectory, GameInfo.Options, Localizer.Lang, TextureHandler.fontManager) = saved;
+        }
+
+        // Core: the event pack ScreenManager loads, the options and the localizer Game1 starts with.
+
+        [Fact]
+        public void EventPackReadsEventsByNameAndRefusesABodyThatDoesNotMatchItsChecksum()
+        {
+            string events = Directory.CreateDirectory(Path.Combine(folder, "Data", "Events")).FullName;
+            byte[] body = LZ4Pickler.Pickle(Encoding.UTF8.GetBytes(">> speech\notus\nHello.")), header;
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                writer.Write(0); writer.Write(body.Length); writer.Write(1);
+                writer.Write(7); writer.Write(Encoding.UTF8.GetBytes("npc_egg")); writer.Write(body.Length); writer.Write(0);
+                header = stream.ToArray();
+            }
+            File.WriteAllBytes(Path.Combine(events, "Pack-header.pak"), header);
+            File.WriteAllBytes(Path.Combine(events, "Pack-body.pak"), body);
+            File.WriteAllLines(Path.Combine(events, "md5-checksums.txt"), new[] { header, body }.Select(b => string.Concat(MD5.Create().ComputeHash(b).Select(x => x.ToString("x2")))));
+
+            Assert.Equal(new[] { ">> speech", "otus", "Hello." }, new EventPack().LoadEvent("Data\\Events\\NPC_egg"));
+
+            body[body.Length - 1] ^= 1;
+            File.WriteAllBytes(Path.Combine(events, "Pack-body.pak"), body);
+            Assert.StartsWith("The event file seems to be corrupt.", Assert.Throws<Exception>(() => new EventPack()).Message);
+        }
+
+        [Fact]
+        public void OptionsFromACorruptFileAreAllTheDefaults()
+        {
+            new Options { FirstLanguagePromptCleared = true, ShowHUD = false, Locale = "fr" }.Save();
+            string file = Path.Combine(folder, "Owlboy", "options.ini");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("MasterVolume=1", "MasterVolume=loud"));
+
+            var corrupt = new Options();
+            Assert.Equal((false, true, "en"), (corrupt.FirstLanguagePromptCleared, corrupt.ShowHUD, corrupt.Locale));
+        }
+
+        [Fact]
+        public void OptionsWithARemappedKeyAreReadBackWhole()
+        {
+            new Options { FirstLanguagePromptCleared = true, Locale = "fr" }.Save();
+            string file = Path.Combine(folder, "Owlboy", "options.ini");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("remapInfo=", "remapInfo=87;38"));
+
+            var read = GameInfo.Options = new Options();
+            Owlboy.GameMovements.Input.RevertToDefaultKeyMaps();
+            Assert.Equal((true, "fr"), (read.FirstLanguagePromptCleared, read.Locale));
+        }
+
+        [Fact]
+        public void LocalizerFallsBackToEnglishForAMissingTextAndRevertsToEnglishWhenTheCsvIsBroken()
+        {
+            string csv = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Data", "Localizations")).FullName, "Translations.csv");
+            File.WriteAllText(csv, ",0,A,B,C,D\nContext,ID,Original,fr,Context,Line\nx,1,Start,Jouer,default.ini,0\n");
+            GameInfo.Options = new Options();
+
+            var french = Localizer.Lang = new Localizer("fr");
+            Assert.Equal(("Jouer", "Quit"), (french.GetString("Start"), french.GetString("Quit")));
+
+            File.AppendAllText(csv, "x,2,Broken\n");
+            var reverted = Localizer.Lang = new Localizer("fr");
+            Assert.Equal(("en", "en", "Start"), (reverted.Language, GameInfo.Options.Locale, reverted.GetString("Start")));
+        }
+
+        // Screens: the title map, which MenuScreen builds the title menu from.
+
+        [Fact]
+        public void TitleMapGivesEachSpriteItsMovementAndArgumentsAndAMapMissingAValueGivesNothing()
+        {
+            string title = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Maps", "Menus", "titleScreen.ini"));
+            Func<string, LevelData> parse = map => SaveGameParser.ParseMapFile(new MemoryStream(Encoding.UTF8.GetBytes(map)));
+            SpriteData exit = parse(title).Sprites.Single(sprite => sprite.SprID == "Exit game");
+            Assert.Equal(new[] { "TitleScreenBubble" }, exit.MovementNames);
+            Assert.Equal(new[] { new[] { "index:3", "group:titlescreen", "onclick:ExitGame" } }, exit.MovementArgsList);
+
+            Assert.Null(parse(title.Replace("sprClass=0", "sprClass=")));
+        }
+
+        // Menus: the title menu's selection, which README's quit moves with the pad.
+
+        // Updated after the screen manager: ends the game once its check is done.
+        class AfterScreens : GameComponent
+        {
+            public Func<bool> Check;
+
+            public AfterScreens(Game game) : base(game) { }
+
+            public override void Update(GameTime gameTime)
+            {
+                if (Check() || gameTime.TotalGameTime.TotalMinutes > 1)
+                    Game.Exit();
+            }
+        }
+
+        // Once the title menu has its selection, it takes fresh presses of Down (the first under
+        // mouse control) and Up, in an Input made as UpdateCurrentInputs makes it.
+        static bool PressOnTitle(List<string> selected)
+        {
+            var title = Game1.screenManager.GetScreens().OfType<MenuScreen>().FirstOrDefault(m => m.fileName == "Menus/titleScreen");
+            if (!(title?.Controller is TitleScreenMenuController menu && menu.SelectedSprite.HasValue))
+                return false;
+            selected.Add(menu.SelectedSprite.Value.spriteID);
+            GameButtons down = new GameButtons { dpadDown = ButtonState.Pressed }, up = new GameButtons { dpadUp = ButtonState.Pressed };
+            foreach (var (p1, mouse) in new[] { (down, true), (down, false), (down, false), (down, false), (down, false), (up, false) })
+            {
+                Input.State = (Input)typeof(Input).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).First(c => c.GetParameters().Length == 9)
+                    .Invoke(new object[] { new MouseState(), p1, new GameButtons(), Input.mousePos, Vector2.Zero, Vector2.Zero, Input.adjustedMousePos, Vector2.Zero, Vector2.Zero });
+                Input.mouseControl = mouse;
+                menu.Update(menu.self);
+                selected.Add(menu.SelectedSprite.Value.spriteID);
+            }
+            return true;
+        }
+
+        [Fact]
+        public void DownAndUpMoveTheTitleSelectionOnlyWithoutMouseControlAndWrapAtTheEnds()
+        {
+            var selected = new List<string>();
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            new Options { FirstLanguagePromptCleared = true }.Save();
+            GameInfo.CloudService = CloudService.Initialize();
+            using (var game = new Game1())
+            {
+                game.IsFixedTimeStep = false;
+                game.Components.Add(new AfterScreens(game) { Check = () => PressOnTitle(selected) });
+                game.Run();
+            }
+            GameInfo.CloudService.Shutdown();
+
+            Assert.Equal(new[] { "Start new game", "Start new game", "Options", "Languages", "Exit game", "Start new game", "Exit game" }, selected);
+        }
+    }
+}
