@@ -24,6 +24,12 @@ namespace Microsoft.Xna.Framework.Content
         // The type readers that the file's header names, in its order.
         internal Type[] TypeReaders { get; set; }
 
+        // The device the manager's services hold, which textures and effects are made on.
+        internal GraphicsDevice GraphicsDevice
+        {
+            get { return ((IGraphicsDeviceService)ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice; }
+        }
+
         public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
 
         /// <summary>Reads a T without the reader index before it, through the header's reader for T.</summary>
@@ -56,8 +62,7 @@ namespace Microsoft.Xna.Framework.Content
             if (input.ReadInt32() != (int)SurfaceFormat.Color)
                 throw new ContentLoadException(input.AssetName + ": only Color textures are read");
             int width = input.ReadInt32(), height = input.ReadInt32(), levels = input.ReadInt32();
-            IGraphicsDeviceService service = (IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
-            Texture2D texture = new Texture2D(service.GraphicsDevice, width, height);
+            Texture2D texture = new Texture2D(input.GraphicsDevice, width, height);
             for (int level = 0; level < levels; level++)
             {
                 byte[] data = input.ReadBytes(input.ReadInt32());
@@ -74,8 +79,7 @@ namespace Microsoft.Xna.Framework.Content
         protected internal override Effect Read(ContentReader input, Effect existingInstance)
         {
             byte[] code = input.ReadBytes(input.ReadInt32());
-            IGraphicsDeviceService service = (IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
-            return new Effect(service.GraphicsDevice, code);
+            return new Effect(input.GraphicsDevice, code);
         }
     }
 

@@ -243,28 +243,27 @@ namespace Microsoft.Xna.Framework.Graphics
             Copy(data, 0, 0, Math.Min(data.Length * Marshal.SizeOf(typeof(T)), pixels.Length), false);
         }
 
-        /// <summary>Reads elementCount pixels of rect (the whole texture when null) into data from startIndex.</summary>
-        public void GetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
+        // Copies elementCount pixels between rect (the whole texture when null), row by row, and
+        // data from startIndex, in the direction given.
+        private void CopyRectangle<T>(Rectangle? rect, T[] data, int startIndex, int elementCount, bool toPixels) where T : struct
         {
             Rectangle r = rect ?? Bounds;
             int size = Marshal.SizeOf(typeof(T));
             for (int i = 0; i < elementCount; i++)
             {
                 int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
-                Copy(data, (startIndex + i) * size, pixel * 4, size, false);
+                Copy(data, (startIndex + i) * size, pixel * 4, size, toPixels);
             }
         }
 
-        /// <summary>Writes elementCount pixels from data (from startIndex) into rect (the whole texture when null).</summary>
+        public void GetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
+        {
+            CopyRectangle(rect, data, startIndex, elementCount, false);
+        }
+
         public void SetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
         {
-            Rectangle r = rect ?? Bounds;
-            int size = Marshal.SizeOf(typeof(T));
-            for (int i = 0; i < elementCount; i++)
-            {
-                int pixel = (r.Y + i / r.Width) * Width + r.X + i % r.Width;
-                Copy(data, (startIndex + i) * size, pixel * 4, size, true);
-            }
+            CopyRectangle(rect, data, startIndex, elementCount, true);
         }
 
         /// <summary>Copies dataLength bytes of RGBA pixels from data (level and rectangle: the whole texture).</summary>
