@@ -120,20 +120,6 @@ namespace Tests
 
         // Menus: the title menu's selection, which README's quit moves with the pad.
 
-        // Updated after the screen manager: ends the game once its check is done.
-        class AfterScreens : GameComponent
-        {
-            public Func<bool> Check;
-
-            public AfterScreens(Game game) : base(game) { }
-
-            public override void Update(GameTime gameTime)
-            {
-                if (Check() || gameTime.TotalGameTime.TotalMinutes > 1)
-                    Game.Exit();
-            }
-        }
-
         // Once the title menu has its selection, it takes fresh presses of Down (the first under
         // mouse control) and Up, in an Input made as UpdateCurrentInputs makes it.
         static bool PressOnTitle(List<string> selected)
@@ -158,16 +144,7 @@ namespace Tests
         public void DownAndUpMoveTheTitleSelectionOnlyWithoutMouseControlAndWrapAtTheEnds()
         {
             var selected = new List<string>();
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            new Options { FirstLanguagePromptCleared = true }.Save();
-            GameInfo.CloudService = CloudService.Initialize();
-            using (var game = new Game1())
-            {
-                game.IsFixedTimeStep = false;
-                game.Components.Add(new AfterScreens(game) { Check = () => PressOnTitle(selected) });
-                game.Run();
-            }
-            GameInfo.CloudService.Shutdown();
+            GameRun.Start(() => PressOnTitle(selected));
 
             Assert.Equal(new[] { "Start new game", "Start new game", "Options", "Languages", "Exit game", "Start new game", "Exit game" }, selected);
         }

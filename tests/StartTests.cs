@@ -1,9 +1,6 @@
 using System;
-using System.IO;
-using Microsoft.Xna.Framework;
 using Owlboy;
 using Owlboy.GameMovements.MenuMovements;
-using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using Xunit;
@@ -15,102 +12,51 @@ namespace Tests
 {
     public class StartTests
     {
-        // Updated after the screen manager: once the title screen's menu is up, it takes its quit
-        // choice on every update until the menu lets it through.
-        class QuitFromTitle : GameComponent
+        [Fact]
+        public void StartShowsTheTitleScreenAndQuitsFromItsMenu()
         {
-            public MenuScreen Title;
-            int updates;
-
-            public QuitFromTitle(Game game) : base(game) { }
-
-            public override void Update(GameTime gameTime)
+            MenuScreen title = null;
+            // Once the title screen's menu is up, it takes its quit choice on every update until
+            // the menu lets it through.
+            GameRun.Start(() =>
             {
                 foreach (GameScreen screen in Game1.screenManager.GetScreens())
                     if (screen is MenuScreen menu && menu.fileName == "Menus/titleScreen" && menu.Controller is TitleScreenMenuController controller)
                     {
-                        Title = menu;
+                        title = menu;
                         controller.ExitGame(null);
                     }
-                if (++updates > 20000)
-                    Game.Exit();
-            }
-        }
+                return false;
+            });
 
-        // Updated after the screen manager: ends the run after two seconds' updates in a level.
-        class ExitInLevel : GameComponent
-        {
-            public MainGameFrame Level;
-            int updates;
-
-            public ExitInLevel(Game game) : base(game) { }
-
-            public override void Update(GameTime gameTime)
-            {
-                foreach (GameScreen screen in Game1.screenManager.GetScreens())
-                    if (screen is MainGameFrame frame)
-                        Level = frame;
-                if ((Level != null && ++updates > 120) || gameTime.TotalGameTime.TotalMinutes > 1)
-                    Game.Exit();
-            }
-        }
-
-        // Runs the start as Program.Main joins it, with a fresh user folder and the game's output
-        // folder as the working directory.
-        static void Start(Func<Game, GameComponent> watcher)
-        {
-            string current = Environment.CurrentDirectory;
-            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-            Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Game1).Assembly.CodeBase).LocalPath);
-            new Options { FirstLanguagePromptCleared = true }.Save();
-
-            GameInfo.CloudService = CloudService.Initialize();
-            try
-            {
-                using (var game = new Game1())
-                {
-                    game.IsFixedTimeStep = false;
-                    game.Components.Add(watcher(game));
-                    game.Run();
-                }
-                GameInfo.CloudService.Shutdown();
-            }
-            finally
-            {
-                // The language the game set would keep the tool's character sets empty.
-                Environment.CurrentDirectory = current;
-                Localizer.Lang = null;
-            }
-        }
-
-        [Fact]
-        public void StartShowsTheTitleScreenAndQuitsFromItsMenu()
-        {
-            QuitFromTitle quit = null;
-            Start(game => quit = new QuitFromTitle(game));
-
-            Assert.NotNull(quit.Title);
-            Assert.True(quit.Title.MenuSprites.ContainsKey("Exit game"));
+            Assert.NotNull(title);
+            Assert.True(title.MenuSprites.ContainsKey("Exit game"));
             Assert.True(Game1.screenManager.GameClosed);
         }
 
         [Fact]
         public void StartWithAMapArgumentStartsInThatMap()
         {
-            ExitInLevel exit = null;
+            MainGameFrame level = null;
+            int updates = 0;
             GameInfo.CommandLineMap = "dreamScene2";
             try
             {
-                Start(game => exit = new ExitInLevel(game));
+                // Ends the run after two seconds' updates in a level.
+                GameRun.Start(() =>
+                {
+                    foreach (GameScreen screen in Game1.screenManager.GetScreens())
+                        if (screen is MainGameFrame frame)
+                            level = frame;
+                    return level != null && ++updates > 120;
+                });
             }
             finally
             {
                 GameInfo.CommandLineMap = null;
             }
 
-            Assert.NotNull(exit.Level);
+            Assert.NotNull(level);
             Assert.Equal("dreamScene2", GameInfo.levelName);
             Assert.Empty(GameInfo.Log.FindAll(line => line.StartsWith("Crash")));
         }
