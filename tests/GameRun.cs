@@ -50,6 +50,9 @@ namespace Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
             Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Game1).Assembly.CodeBase).LocalPath);
             new Options { FirstLanguagePromptCleared = true }.Save();
+            // xunit runs a shadow copy of the game's assembly, without the content/scripts folder
+            // that the build puts beside the exe and that LuaContext reads on each level load.
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(Game1).Assembly.Location), "content", "scripts"));
 
             GameInfo.CloudService = CloudService.Initialize();
             try

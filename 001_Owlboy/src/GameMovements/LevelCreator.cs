@@ -424,6 +424,18 @@ namespace Owlboy.GameMovements
 				createdSprites[i] = sprite;
 			}
 
+			// A fresh Lua state per level: the map's scripts first, then each scripted sprite or
+			// backdrop runs its script through a LuaMovement.
+			LuaContext.RemakeContext(level);
+			if (map.MapScripts != null)
+				foreach (var mapScript in map.MapScripts)
+					LuaContext.Get().RegisterScript(mapScript.Script, mapScript.Name);
+			foreach (var scripted in scriptedSprites)
+			{
+				var script = map.SpriteScripts[scripted.Key];
+				scripted.Value.AddAnimator(new LuaMovement(level, scripted.Value, script.Constructor, script.Update, scripted.Key));
+			}
+
 			//Add capacity to all lists
 			level.spriteLayer.Capacity += level.addToCapactiy;
 			level.spriteLayer.SpritesToUpdate.Capacity += level.addToCapactiy;

@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.Movements
                 if ((sbs.displayText.Length == sbs.storedText.Length) && (delay == DefaultDelay))
                 {
                     AudioManager.PlaySound("SpeechBubblePrinterFinishText", "sndFinishText");
-                    var speechChecker = target.TryGetAnimator<SpeechAnimChecker>();
+                    var speechChecker = target != null ? target.TryGetAnimator<SpeechAnimChecker>() : Option<SpeechAnimChecker>.None;
                     if (speechChecker.HasValue)
                     {
                         var s = speechChecker.Value;

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Owlboy;
+using Owlboy.GameMovements;
+using Owlboy.ScreenManagement;
+using Owlboy.Screens;
+using Xunit;
+
+namespace Tests
+{
+    // Jobs in a level: each starts the game in a map of tests/Maps, whose sprites start the events
+    // of tests/Events.
+    public class LevelTests
+    {
+        // Starts in the map; once the level is built, presses Space every half second (to close
+        // speech bubbles) until done says so for it. Hands back the lines the run logged, which
+        // leave the shared log so that no other test sees this run's crash.
+        static List<string> RunMap(string map, Func<Level, bool> done)
+        {
+            int updates = 0, logged = GameInfo.Log.Count;
+            GameInfo.CommandLineMap = map;
+            try
+            {
+                GameRun.Start(() =>
+                {
+                    Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
+                    if (level != null && ++updates % 30 == 0)
+                        GameRun.Type("Space");
+                    return done(level);
+                });
+            }
+            finally
+            {
+                GameInfo.CommandLineMap = null;
+            }
+            Assert.Equal(map, GameInfo.levelName);
+            List<string> lines = GameInfo.Log.GetRange(logged, GameInfo.Log.Count - logged);
+            GameInfo.Log.RemoveRange(logged, lines.Count);
+            return lines;
+        }
+
+        static bool Crashed(List<string> log) => log.Any(line => line.StartsWith("Crash"));
+
+        [Fact]
+        public void AnEventStartedBySpriteRunsItsDialogueThenItsOtherLines()
+        {
+            var said = new HashSet<string>();
+            List<string> log = RunMap("talkLevel", level =>
+            {
+                if (level == null) return false;
+                foreach (SpeechBubbleSprite bubble in level.guiLayer.OfType<SpeechBubbleSprite>())
+                    said.Add(bubble.storedText);
+                return level.Flags["talkedToOtus"] == 1;
+            });
+
+            Assert.Contains("Hello, you.", said);
+            Assert.Contains("The owls are waiting for you.", said);
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
+        public void ASaveEventAndACheckpointWriteTheSaveFiles()
+        {
+            List<string> log = RunMap("saveLevel", level => level != null && level.Flags["saveEventDone"] == 1);
+
+            string saves = SaveGameManager.GetSaveFolder();
+            Assert.Contains("file=saveLevel", File.ReadAllLines(Path.Combine(saves, "save0.sav")));
+            Assert.True(File.Exists(Path.Combine(saves, "AutoSaves0", "1_firstCheckpoint.sav")));
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
+        public void ASpriteScriptRunsItsConstructorAndUpdateAndItsErrorShowsTheErrorScreen()
+        {
+            // The map's script moves the sprite up in its constructor and right on each update,
+            // through a function of the map's scripts, and fails once it is past x 600.
+            List<string> log = RunMap("luaLevel", level => Game1.screenManager.GetScreens().OfType<DebugScreen>().Any(screen => screen.IsErrorScreen));
+
+            Assert.Contains(log, line => line.Contains("mover reached 602,604"));
+        }
+
+        static void ForgetAchievements()
+        {
+            foreach (Achievement entry in Achievement.achievements)
+                (entry.unlocked, entry.currentValue) = (false, entry.minValue);
+        }
+
+        [Fact]
+        public void SteamEventsAreKeptInTheUsersFileAndReadBackAtTheNextStart()
+        {
+            string file = null;
+            ForgetAchievements();
+            RunMap("steamLevel", level =>
+            {
+                file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Steam", "115800", "stats.txt");
+                return File.Exists(file) && File.ReadAllLines(file).Contains("stat TreasureSeekerStat 3");
+            });
+            Assert.Contains("achievement ListenedToShell", File.ReadAllLines(file));
+
+            // The next start: the game knows nothing until the Steam client reads the file.
+            ForgetAchievements();
+            GameInfo.CloudService = CloudService.Initialize();
+            GameInfo.CloudService.Update();
+            GameInfo.CloudService.Shutdown();
+
+            Assert.True(Achievement.achievements[(int)Achievements.ListenedToShell].unlocked);
+            Assert.Equal(3, Achievement.achievements[(int)Achievements.TreasureSeeker].currentValue);
+        }
+    }
+}
