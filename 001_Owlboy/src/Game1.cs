@@ -37,6 +37,7 @@ namespace Owlboy
 			GameInfo.Options = new Options();
 			Localizer.Lang = new Localizer(GameInfo.Options.Locale);
 
+			SavedGames.Config.Read();
 			PickResolution();
 			
 			// Assigned to GameInfo before Components.Add, so static code reaching

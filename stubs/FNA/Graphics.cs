@@ -113,12 +113,17 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public static readonly GraphicsAdapter DefaultAdapter = new GraphicsAdapter();
 
-        // Without a display the desktop is taken to be the common 1920x1080.
+        // Without a display the desktop is taken to be the common 1920x1080, which offers the
+        // common smaller modes too.
         public DisplayMode CurrentDisplayMode { get { return new DisplayMode(1920, 1080); } }
 
         public DisplayModeCollection SupportedDisplayModes
         {
-            get { return new DisplayModeCollection(new List<DisplayMode> { CurrentDisplayMode }); }
+            get
+            {
+                return new DisplayModeCollection(new List<DisplayMode> {
+                    new DisplayMode(1280, 720), new DisplayMode(1366, 768), new DisplayMode(1600, 900), CurrentDisplayMode });
+            }
         }
     }
 

@@ -83,6 +83,11 @@ namespace Owlboy.SavedGames
 
 		public static void Save()
 		{
+			string path = Path.Combine(GetConfigDirPath(), "config.cfg");
+			using (StreamWriter writer = new StreamWriter(FileExt.MakeFileStream(path, FileMode.Create, FileAccess.Write)))
+			{
+				SaveConfig(writer);
+			}
 		}
 
 		public static string GetConfigDirPath()

@@ -148,11 +148,13 @@ namespace Owlboy.GameMovements.MenuMovements
 
             RevertResolutionAction?.Invoke();
             // Revert always leaves windowed mode, besides any resolution revert supplied by the
-            // caller.
+            // caller, and the next start is windowed too.
             if (GameInfo.ScreenManager.IsFullScreen)
             {
                 GameInfo.ScreenManager.ToggleFullScreen();
             }
+            GameInfo.Options.StartInFullscreen = false;
+            GameInfo.Options.Save();
             AudioManager.Unpause("fullscreenDialog");
             screen.ExitScreen();
         }

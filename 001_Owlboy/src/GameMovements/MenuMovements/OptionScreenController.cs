@@ -512,7 +512,8 @@ namespace Owlboy.GameMovements.MenuMovements
 
 		public void PanInFromBottom()
 		{
-
+			camTarget.PanInFromBottom();
+			PanIn();
 		}
 
 		/// <summary>
