@@ -42,10 +42,14 @@ namespace Tests
             }
         }
 
-        public static void Start(Func<bool> done)
+        static string home;
+
+        // Again: in the user folder of the last start, as that user's next start.
+        public static void Start(Func<bool> done, bool again = false)
         {
             string current = Environment.CurrentDirectory;
-            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            if (!again)
+                home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
             Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Game1).Assembly.CodeBase).LocalPath);
