@@ -66,7 +66,7 @@ namespace Owlboy.GameMovements.MenuMovements
             overlayFadespeed = 0.02f;
             // Tab 3 is the item panel this screen opens on; GoToTargetScreen keeps it unless
             // SetQuitScreenState asked for tab 0 or 2 first.
-            currentTopBarItem = 3;
+            currentTopBarItem = targetTopBarItem = 3;
         }
 
         public override void LoadAdditionalContent()

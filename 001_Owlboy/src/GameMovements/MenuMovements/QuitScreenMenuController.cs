@@ -51,9 +51,10 @@ namespace Owlboy.GameMovements.MenuMovements
             SelectMenuItem("Return to title screen");
             SelectMenuItem("Return to game");
             initialized = true;
-            // The earlier-checkpoint entry is removed when the current slot has no autosaves.
+            // The earlier-checkpoint entry is hidden when the current slot has no autosaves, so the
+            // selection, already gathered above, skips it.
             if (screen.GameLevel.GetAutosaves(SaveGameManager.CurrentSlot).Count <= 0)
-                screen.MenuSprites["Load from earlier checkpoint"].destroy();
+                screen.MenuSprites["Load from earlier checkpoint"].Visible = false;
         }
 
         public void SetState(PauseMenuState state)
