@@ -164,6 +164,7 @@ namespace Microsoft.Xna.Framework
         {
             if (graphicsDeviceManager != null)
                 graphicsDeviceManager.CreateDevice();
+            Input.GamePad.Unplug();
             Initialize();
             initialized = true;
             Stopwatch clock = Stopwatch.StartNew();

@@ -195,6 +195,9 @@ namespace Microsoft.Xna.Framework.Input
         private static bool connected;
         private static Buttons held;
 
+        // A game that starts has no pad until its first typed button.
+        internal static void Unplug() { connected = false; }
+
         // The first pad plugs in with its first typed button, and holds each one for an update.
         internal static void Hold(Buttons buttons, bool pressed)
         {
