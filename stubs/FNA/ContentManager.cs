@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
 
 namespace Microsoft.Xna.Framework.Content
 {
@@ -80,6 +81,15 @@ namespace Microsoft.Xna.Framework.Content
         {
             byte[] code = input.ReadBytes(input.ReadInt32());
             return new Effect(input.GraphicsDevice, code);
+        }
+    }
+
+    // Reads a video's size and length (milliseconds), which is all that a video here holds.
+    public class VideoReader : ContentTypeReader<Video>
+    {
+        protected internal override Video Read(ContentReader input, Video existingInstance)
+        {
+            return new Video { Width = input.ReadInt32(), Height = input.ReadInt32(), Duration = TimeSpan.FromMilliseconds(input.ReadSingle()) };
         }
     }
 

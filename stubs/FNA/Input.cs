@@ -133,6 +133,13 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadTriggers
     {
+        // A typed trigger button pulls its trigger all the way.
+        public GamePadTriggers(Buttons buttons) : this()
+        {
+            Left = (buttons & Buttons.LeftTrigger) != 0 ? 1f : 0f;
+            Right = (buttons & Buttons.RightTrigger) != 0 ? 1f : 0f;
+        }
+
         public float Left { get; private set; }
         public float Right { get; private set; }
     }
@@ -182,7 +189,7 @@ namespace Microsoft.Xna.Framework.Input
         public bool IsConnected { get; private set; }
         public GamePadButtons Buttons { get { return new GamePadButtons(held); } }
         public GamePadThumbSticks ThumbSticks { get; private set; }
-        public GamePadTriggers Triggers { get; private set; }
+        public GamePadTriggers Triggers { get { return new GamePadTriggers(held); } }
         public GamePadDPad DPad { get { return new GamePadDPad(held); } }
 
         public bool IsButtonDown(Buttons button) { return (held & button) == button; }

@@ -62,9 +62,10 @@ namespace Owlboy.Screens
 
         public override void Draw(GameTime gameTime)
         {
-            // Skipped while another screen covers this one or has focus. The flag is set by the
-            // last Update call.
-            if (!currentlyInactive)
+            // Skipped while another screen covers this one or has focus (the flag is set by the
+            // last Update call), and once it is leaving: the level's frame may have freed the
+            // cache this screen draws from in the same update.
+            if (!currentlyInactive && !IsExiting)
             {
                 ScreenManager.SpriteBatch.Camera = camera;
                 ScreenManager.SpriteBatch.fixRoomSize(false);
