@@ -1,8 +1,10 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Input (FNA is served by no registry here). The
-// keyboard takes the names of keys from standard input, one line a press, held for one update. A
+// keyboard takes the names of keys from standard input, one line a press, held for one update;
+// keys pressed together stand on one line joined by '+' (C+H+E). A
 // line "Pad <button>" (Pad A, Pad DPadDown, ...) presses a button of the first gamepad the same
 // way; that pad counts as connected from its first press on, and none is before. The mouse stays
-// where it was last put.
+// where it was last put: by the game, or by a line "Mouse <x> <y>" in window pixels, which with
+// "Left" after it (Mouse 700 205 Left) also holds the left button for that update.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -48,7 +50,8 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class Keyboard
     {
-        // What standard input typed, in order: Keys for the keyboard, Buttons for the gamepad.
+        // What standard input typed, in order: Keys[] for the keyboard, Buttons for the gamepad,
+        // MouseState for the mouse.
         private static readonly Queue<object> typed = new Queue<object>();
         private static Thread reader;
         private static KeyboardState current = new KeyboardState();
@@ -65,8 +68,9 @@ namespace Microsoft.Xna.Framework.Input
             lock (typed)
                 if (typed.Count > 0)
                     next = typed.Dequeue();
-            current = next is Keys ? new KeyboardState((Keys)next) : new KeyboardState();
+            current = next is Keys[] ? new KeyboardState((Keys[])next) : new KeyboardState();
             GamePad.Hold(next is Buttons ? (Buttons)next : 0, next is Buttons);
+            Mouse.Hold(next as MouseState?);
         }
 
         private static void ReadStandardInput()
@@ -75,14 +79,29 @@ namespace Microsoft.Xna.Framework.Input
             while ((line = Console.In.ReadLine()) != null)
             {
                 string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                Keys key;
                 Buttons button;
-                if (words.Length == 2 && words[0].Equals("Pad", StringComparison.OrdinalIgnoreCase) && Enum.TryParse(words[1], true, out button))
+                int x, y;
+                if (words.Length >= 3 && words.Length <= 4 && words[0].Equals("Mouse", StringComparison.OrdinalIgnoreCase) && int.TryParse(words[1], out x) && int.TryParse(words[2], out y))
+                {
+                    bool left = words.Length == 4 && words[3].Equals("Left", StringComparison.OrdinalIgnoreCase);
+                    if (words.Length == 3 || left)
+                        lock (typed)
+                            typed.Enqueue(new MouseState(x, y, left ? ButtonState.Pressed : ButtonState.Released));
+                }
+                else if (words.Length == 2 && words[0].Equals("Pad", StringComparison.OrdinalIgnoreCase) && Enum.TryParse(words[1], true, out button))
                     lock (typed)
                         typed.Enqueue(button);
-                else if (words.Length == 1 && Enum.TryParse(words[0], true, out key))
-                    lock (typed)
-                        typed.Enqueue(key);
+                else if (words.Length == 1)
+                {
+                    string[] names = words[0].Split('+');
+                    var keys = new Keys[names.Length];
+                    int parsed = 0;
+                    while (parsed < names.Length && Enum.TryParse(names[parsed], true, out keys[parsed]))
+                        parsed++;
+                    if (parsed == names.Length)
+                        lock (typed)
+                            typed.Enqueue(keys);
+                }
             }
         }
 
@@ -104,10 +123,11 @@ namespace Microsoft.Xna.Framework.Input
         public ButtonState RightButton { get; private set; }
         public ButtonState MiddleButton { get; private set; }
 
-        public MouseState(int x, int y) : this()
+        public MouseState(int x, int y, ButtonState leftButton = ButtonState.Released) : this()
         {
             X = x;
             Y = y;
+            LeftButton = leftButton;
         }
     }
 
@@ -115,8 +135,17 @@ namespace Microsoft.Xna.Framework.Input
     {
         private static int x;
         private static int y;
+        private static ButtonState left;
 
-        public static MouseState GetState() { return new MouseState(x, y); }
+        // A mouse line typed on standard input moves the mouse, and holds its button for one update.
+        internal static void Hold(MouseState? typed)
+        {
+            if (typed.HasValue)
+                SetPosition(typed.Value.X, typed.Value.Y);
+            left = typed.HasValue ? typed.Value.LeftButton : ButtonState.Released;
+        }
+
+        public static MouseState GetState() { return new MouseState(x, y, left); }
 
         public static void SetPosition(int x, int y)
         {

@@ -111,10 +111,11 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     public void Break()
     {
-      // At most one debug screen is added. The cooldowns keep the same key press from also
-      // triggering an attack, a jump or the pause menu.
+      // At most one debug screen is added, with a cache of its own, which it unloads on closing.
+      // The cooldowns keep the same key press from also triggering an attack, a jump or the pause
+      // menu.
       if (!this.screenManager.GetFirstScreen<DebugScreen>().HasValue)
-        this.screenManager.AddScreen((GameScreen) DebugScreen.Reflection(this.level, this.level.cam, this.level.MainGameFrame.LoadHandle));
+        this.screenManager.AddScreen((GameScreen) DebugScreen.Reflection(this.level, this.level.cam, TextureHandler.CreateAssetCache("debugScreen")));
       this.attackCooldown = 5;
       this.jumpCooldown = 10;
       this.pauseMenuCooldown = 30;
