@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.IO;
+using System.Text;
 using GamedevUtility;
 using Steamworks;
 using Utility = GamedevUtility.Utility;
@@ -92,10 +94,19 @@ namespace Owlboy.ScreenManagement
 
         public void SaveConfigFile()
         {
+            this.SaveTo(this.GetContentFilename());
         }
 
+        /// <summary>
+        /// Writes every config in the lookup in the form ReadConfigFile reads: the file version,
+        /// then one caller-sound=volume line each.
+        /// </summary>
         void SaveTo(string fileName)
         {
+            var text = new StringBuilder("1\n");
+            foreach (var config in this.lookup.GetSoundConfigs())
+                text.Append(config.caller + "-" + config.soundName + "=" + config.volume.ToString(CultureInfo.InvariantCulture) + "\n");
+            FileExt.WriteAllText(fileName, text.ToString());
         }
 
         SoundLookup ReadConfigFile()
