@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Owlboy
@@ -41,6 +42,11 @@ namespace Owlboy
         public static void WriteAllText(this string path, string text)
         {
             File.WriteAllText(Safe(path), text);
+        }
+
+        public static void WriteAllLines(this string path, IEnumerable<string> lines)
+        {
+            File.WriteAllLines(Safe(path), lines);
         }
 
         /// <summary>

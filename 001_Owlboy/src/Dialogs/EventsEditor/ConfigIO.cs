@@ -13,8 +13,8 @@ namespace Owlboy.Dialogs.EventsEditor {
     /// </summary>
     public static LinkedList<string> GetRecentEventsList() {
       var list = new LinkedList<string>();
-      if ( File.Exists( RecentEventsFile ) ) {
-        foreach ( var line in File.ReadAllLines( RecentEventsFile ) ) {
+      if ( FileExt.Exists( RecentEventsFile ) ) {
+        foreach ( var line in FileExt.ReadAllLines( RecentEventsFile ) ) {
           if ( line.Length > 0 ) {
             list.AddLast( line );
           }
@@ -23,12 +23,15 @@ namespace Owlboy.Dialogs.EventsEditor {
       return list;
     }
 
+    /// <summary>
+    /// The name is a Windows path, which FileExt reads on every system; so is its folder here.
+    /// </summary>
     public static void SaveRecentEvents( string fileName, LinkedList<string> recentEvents ) {
-      string folder = Path.GetDirectoryName( fileName );
+      string folder = Path.GetDirectoryName( fileName.Replace( '\\', '/' ) );
       if ( !string.IsNullOrEmpty( folder ) ) {
         Directory.CreateDirectory( folder );
       }
-      File.WriteAllLines( fileName, recentEvents );
+      FileExt.WriteAllLines( fileName, recentEvents );
     }
   }
 }
