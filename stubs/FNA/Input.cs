@@ -4,7 +4,7 @@
 // line "Pad <button>" (Pad A, Pad DPadDown, ...) presses a button of the first gamepad the same
 // way; that pad counts as connected from its first press on, and none is before. The mouse stays
 // where it was last put: by the game, or by a line "Mouse <x> <y>" in window pixels, which with
-// "Left" after it (Mouse 700 205 Left) also holds the left button for that update.
+// "Left" after it (Mouse 760 454 Left) also holds the left button for that update.
 using System;
 using System.Collections.Generic;
 using System.Threading;
