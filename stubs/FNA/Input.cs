@@ -1,6 +1,6 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Input (FNA is served by no registry here). The
-// keyboard takes the names of keys from standard input, one line a press, held for one update;
-// keys pressed together stand on one line joined by '+' (C+H+E). A
+// keyboard takes the names of keys from standard input, one line a press, held for one update
+// and released for the next, so that lines typed at once stay presses of their own; keys pressed together stand on one line joined by '+' (C+H+E). A
 // line "Pad <button>" (Pad A, Pad DPadDown, ...) presses a button of the first gamepad the same
 // way; that pad counts as connected from its first press on, and none is before. The mouse stays
 // where it was last put: by the game, or by a line "Mouse <x> <y>" in window pixels, which with
@@ -55,8 +55,10 @@ namespace Microsoft.Xna.Framework.Input
         private static readonly Queue<object> typed = new Queue<object>();
         private static Thread reader;
         private static KeyboardState current = new KeyboardState();
+        private static bool pressed;
 
-        // Called by Game once per update: the next key or button typed on standard input is held for it.
+        // Called by Game once per update: the next key or button typed on standard input is held
+        // for it, unless the last update held one.
         internal static void NextUpdate()
         {
             if (reader == null)
@@ -66,8 +68,9 @@ namespace Microsoft.Xna.Framework.Input
             }
             object next = null;
             lock (typed)
-                if (typed.Count > 0)
+                if (typed.Count > 0 && !pressed)
                     next = typed.Dequeue();
+            pressed = next != null;
             current = next is Keys[] ? new KeyboardState((Keys[])next) : new KeyboardState();
             GamePad.Hold(next is Buttons ? (Buttons)next : 0, next is Buttons);
             Mouse.Hold(next as MouseState?);
