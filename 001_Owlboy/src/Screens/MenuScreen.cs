@@ -466,7 +466,10 @@ namespace Owlboy.Screens {
         }
 
         public override void UnloadGraphicsContent(bool unloadAllContent) {
-            base.UnloadGraphicsContent(unloadAllContent);
+            // A screen that retains its content stays loaded when it is removed, so it updates and
+            // draws again when it is added back.
+            if(!retainContent)
+                base.UnloadGraphicsContent(unloadAllContent);
             if (OnUnload != null)
             {
                 OnUnload();

@@ -14,7 +14,7 @@ namespace Owlboy.Screens
 {
     public class PopupMenuScreen : MenuScreen
     {
-        public bool neverReload = false;
+        public bool neverReload { get { return retainContent; } set { retainContent = value; } }
         private readonly bool dim;
         private bool loaded = false;
 
