@@ -439,9 +439,9 @@ namespace Owlboy.ScreenManagement
             bassWatch.Stop();
             GameInfo.DebugStrings["audio update"] = bassWatch.ElapsedTicks.ToString();
 
-            // At most one dialog is pending at a time; it is built here on the next update and
-            // then dropped.
-            if (confirmDialogAction != null)
+            // At most one dialog is pending at a time; it is built here on the next update without
+            // a loading screen (one would wait forever for a dialog put below it) and then dropped.
+            if (confirmDialogAction != null && !containsLoadingScreen())
             {
                 confirmDialogAction.Invoke();
                 confirmDialogAction = null;

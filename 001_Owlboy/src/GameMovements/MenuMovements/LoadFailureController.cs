@@ -133,14 +133,11 @@ namespace Owlboy.GameMovements.MenuMovements
                     GameInfo.ScreenManager.ExitAllScreens();
                     SaveGameManager.CurrentSlot = slot;
 
-                    // MoveToMap is given to the loading screen and also called directly right
-                    // after.
                     Owlboy.ScreenManagement.LoadingScreen.Load(
                         GameInfo.ScreenManager, (o, e) =>
                         {
                             LevelCreator.MoveToMap(firstsave, slot);
                         }, false, false, false, null, false);
-                    LevelCreator.MoveToMap(firstsave, slot);
                     autosaveLoadSuccess = true;
                 }
             }
