@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using SDL2;
 
 namespace Owlboy
 {
@@ -47,6 +49,16 @@ namespace Owlboy
         public static void WriteAllLines(this string path, IEnumerable<string> lines)
         {
             File.WriteAllLines(Safe(path), lines);
+        }
+
+        /// <summary>
+        /// Opens a document in the desktop's program for it. Mono's shell start opens none on
+        /// Linux: the desktop's opener does.
+        /// </summary>
+        public static void OpenDocument(string path)
+        {
+            if (SDL.SDL_GetPlatform().Equals("Linux")) Process.Start("xdg-open", path);
+            else Process.Start(path);
         }
 
         /// <summary>

@@ -433,9 +433,7 @@ namespace Owlboy.ScreenManagement
             {
                 if (IsFullScreen) ToggleFullScreen();
                 var helpFile = Path.Combine("Data", "Help", "troubleshooting.html");
-                // Mono's shell start opens no document on Linux: the desktop's opener does.
-                if (SDL.SDL_GetPlatform().Equals("Linux")) Process.Start("xdg-open", helpFile);
-                else Process.Start(helpFile);
+                FileExt.OpenDocument(helpFile);
             }
 
             bassWatch.Stop();

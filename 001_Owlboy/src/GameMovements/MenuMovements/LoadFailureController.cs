@@ -160,7 +160,7 @@ namespace Owlboy.GameMovements.MenuMovements
             }
             else
             {
-                // Fullscreen is left first so the browser window opened by Process.Start is not
+                // Fullscreen is left first so the browser window opened by OpenDocument is not
                 // hidden behind the game.
                 if (GameInfo.ScreenManager.IsFullScreen)
                 {
@@ -168,7 +168,7 @@ namespace Owlboy.GameMovements.MenuMovements
                 }
 
                 var file = Path.Combine("Data", "Help", "troubleshooting.html");
-                Process.Start(file);
+                FileExt.OpenDocument(file);
             }
         }
 
