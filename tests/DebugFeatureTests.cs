@@ -33,20 +33,12 @@ namespace Tests
         static void InLevel(Action<Options> options, Func<Level, int, bool> step)
         {
             int updates = 0, crashes = Crashes();
-            GameInfo.CommandLineMap = "dreamScene2";
-            try
+            GameRun.Start(() =>
             {
-                GameRun.Start(() =>
-                {
-                    options(GameInfo.Options);
-                    Level level = RunningLevel();
-                    return level?.hero != null && step(level, ++updates);
-                });
-            }
-            finally
-            {
-                GameInfo.CommandLineMap = null;
-            }
+                options(GameInfo.Options);
+                Level level = RunningLevel();
+                return level?.hero != null && step(level, ++updates);
+            }, map: "dreamScene2");
             Assert.Equal(crashes, Crashes());
         }
 
@@ -190,7 +182,6 @@ namespace Tests
             File.WriteAllText(browser, "#!/bin/sh\ncp \"$1\" " + opened + "\n");
             Process.Start("chmod", "+x " + browser).WaitForExit();
             Environment.SetEnvironmentVariable("BROWSER", browser);
-            GameInfo.CommandLineMap = "dreamScene2";
             int log = GameInfo.Log.Count, updates = 0;
             try
             {
@@ -203,13 +194,12 @@ namespace Tests
                     if (Screen<DebugScreen>()?.IsErrorScreen == true && ++updates == 30)
                         GameRun.Type("F10");
                     return File.Exists(opened) || updates > 600;
-                });
+                }, map: "dreamScene2");
             }
             finally
             {
                 // The crash made here stays out of the log that other tests read.
                 GameInfo.Log.RemoveRange(log, GameInfo.Log.Count - log);
-                GameInfo.CommandLineMap = null;
                 Environment.SetEnvironmentVariable("BROWSER", saved);
             }
             System.Threading.Thread.Sleep(500);

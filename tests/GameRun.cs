@@ -44,8 +44,9 @@ namespace Tests
 
         static string home;
 
-        // Again: in the user folder of the last start, as that user's next start.
-        public static void Start(Func<bool> done, bool again = false)
+        // Again: in the user folder of the last start, as that user's next start. Map: the map
+        // that the start goes into, as the command line's map argument.
+        public static void Start(Func<bool> done, bool again = false, string map = null)
         {
             string current = Environment.CurrentDirectory;
             if (!again)
@@ -58,6 +59,7 @@ namespace Tests
             // that the build puts beside the exe and that LuaContext reads on each level load.
             Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(Game1).Assembly.Location), "content", "scripts"));
 
+            GameInfo.CommandLineMap = map;
             GameInfo.CloudService = CloudService.Initialize();
             try
             {
@@ -74,6 +76,7 @@ namespace Tests
                 // The language the game set would keep the tool's character sets empty.
                 Environment.CurrentDirectory = current;
                 Localizer.Lang = null;
+                GameInfo.CommandLineMap = null;
             }
         }
     }

@@ -33,28 +33,20 @@ namespace Tests
             int step = 0, updates = 0, logged = GameInfo.Log.Count;
             level = null;
             Func<bool> crashed = () => GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"));
-            GameInfo.CommandLineMap = map;
-            try
+            GameRun.Start(() =>
             {
-                GameRun.Start(() =>
+                var frame = Screen<MainGameFrame>();
+                if (frame != null)
+                    level = frame.Sprites.level;
+                if (level == null || step == steps.Length || crashed())
+                    return level != null;
+                if (steps[step](++updates))
                 {
-                    var frame = Screen<MainGameFrame>();
-                    if (frame != null)
-                        level = frame.Sprites.level;
-                    if (level == null || step == steps.Length || crashed())
-                        return level != null;
-                    if (steps[step](++updates))
-                    {
-                        step++;
-                        updates = 0;
-                    }
-                    return false;
-                });
-            }
-            finally
-            {
-                GameInfo.CommandLineMap = null;
-            }
+                    step++;
+                    updates = 0;
+                }
+                return false;
+            }, map: map);
             Assert.Equal(steps.Length, step);
             Assert.False(crashed());
         }

@@ -20,21 +20,13 @@ namespace Tests
         static List<string> RunMap(string map, Func<Level, bool> done)
         {
             int updates = 0, logged = GameInfo.Log.Count;
-            GameInfo.CommandLineMap = map;
-            try
+            GameRun.Start(() =>
             {
-                GameRun.Start(() =>
-                {
-                    Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
-                    if (level != null && ++updates % 30 == 0)
-                        GameRun.Type("Space");
-                    return done(level);
-                });
-            }
-            finally
-            {
-                GameInfo.CommandLineMap = null;
-            }
+                Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
+                if (level != null && ++updates % 30 == 0)
+                    GameRun.Type("Space");
+                return done(level);
+            }, map: map);
             Assert.Equal(map, GameInfo.levelName);
             List<string> lines = GameInfo.Log.GetRange(logged, GameInfo.Log.Count - logged);
             GameInfo.Log.RemoveRange(logged, lines.Count);

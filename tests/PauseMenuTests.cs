@@ -14,26 +14,18 @@ namespace Tests
         static void InALevel(string key, Func<MenuScreen, int, bool> done)
         {
             int inLevel = 0, updates = 0;
-            GameInfo.CommandLineMap = "dreamScene2";
-            try
+            GameRun.Start(() =>
             {
-                GameRun.Start(() =>
+                bool finished = false;
+                foreach (GameScreen screen in Game1.screenManager.GetScreens())
                 {
-                    bool finished = false;
-                    foreach (GameScreen screen in Game1.screenManager.GetScreens())
-                    {
-                        if (screen is MainGameFrame && ++inLevel == 60)
-                            GameRun.Type(key);
-                        if (screen is MenuScreen menu)
-                            finished |= done(menu, ++updates);
-                    }
-                    return finished;
-                });
-            }
-            finally
-            {
-                GameInfo.CommandLineMap = null;
-            }
+                    if (screen is MainGameFrame && ++inLevel == 60)
+                        GameRun.Type(key);
+                    if (screen is MenuScreen menu)
+                        finished |= done(menu, ++updates);
+                }
+                return finished;
+            }, map: "dreamScene2");
             Assert.Empty(GameInfo.Log.FindAll(line => line.StartsWith("Crash")));
         }
 

@@ -39,22 +39,14 @@ namespace Tests
         {
             MainGameFrame level = null;
             int updates = 0;
-            GameInfo.CommandLineMap = "dreamScene2";
-            try
+            // Ends the run after two seconds' updates in a level.
+            GameRun.Start(() =>
             {
-                // Ends the run after two seconds' updates in a level.
-                GameRun.Start(() =>
-                {
-                    foreach (GameScreen screen in Game1.screenManager.GetScreens())
-                        if (screen is MainGameFrame frame)
-                            level = frame;
-                    return level != null && ++updates > 120;
-                });
-            }
-            finally
-            {
-                GameInfo.CommandLineMap = null;
-            }
+                foreach (GameScreen screen in Game1.screenManager.GetScreens())
+                    if (screen is MainGameFrame frame)
+                        level = frame;
+                return level != null && ++updates > 120;
+            }, map: "dreamScene2");
 
             Assert.NotNull(level);
             Assert.Equal("dreamScene2", GameInfo.levelName);
