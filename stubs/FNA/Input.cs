@@ -1,10 +1,11 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Input (FNA is served by no registry here). The
 // keyboard takes the names of keys from standard input, one line a press, held for one update
-// and released for the next, so that lines typed at once stay presses of their own; keys pressed together stand on one line joined by '+' (C+H+E). A
-// line "Pad <button>" (Pad A, Pad DPadDown, ...) presses a button of the first gamepad the same
-// way; that pad counts as connected from its first press on, and none is before. The mouse stays
-// where it was last put: by the game, or by a line "Mouse <x> <y>" in window pixels, which with
-// "Left" after it (Mouse 760 454 Left) also holds the left button for that update.
+// and released for the next, so that lines typed at once stay presses of their own; keys pressed
+// together stand on one line joined by '+' (C+H+E). A line "Pad <button>" (Pad A, Pad DPadDown,
+// ...) presses a button of the first gamepad the same way; that pad counts as connected from its
+// first press on, and none is before. The mouse stays where it was last put: by the game, or by a
+// line "Mouse <x> <y>" in window pixels, which with "Left" after it (Mouse 760 454 Left) also
+// holds the left button for that update.
 using System;
 using System.Collections.Generic;
 using System.Threading;
