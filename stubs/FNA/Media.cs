@@ -1,6 +1,8 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Media (Song, MediaPlayer, Video, VideoPlayer; FNA is
-// served by no registry here). Nothing is played; the player state the code reads is kept.
+// served by no registry here). Nothing is played; the player state the code reads is kept, and a
+// video that doesn't loop stops once it has played its length.
 using System;
+using System.Diagnostics;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Media
@@ -54,8 +56,20 @@ namespace Microsoft.Xna.Framework.Media
     public class VideoPlayer : IDisposable
     {
         private Video video;
+        private MediaState state;
+        // Counts only the time spent playing.
+        private readonly Stopwatch played = new Stopwatch();
 
-        public MediaState State { get; private set; }
+        public MediaState State
+        {
+            get
+            {
+                if (state == MediaState.Playing && !IsLooped && played.Elapsed >= video.Duration)
+                    Stop();
+                return state;
+            }
+        }
+
         public bool IsLooped { get; set; }
         public float Volume { get; set; }
         public bool IsDisposed { get; private set; }
@@ -63,14 +77,15 @@ namespace Microsoft.Xna.Framework.Media
         public void Play(Video video)
         {
             this.video = video;
-            State = MediaState.Playing;
+            played.Restart();
+            state = MediaState.Playing;
         }
 
-        public void Pause() { State = MediaState.Paused; }
+        public void Pause() { played.Stop(); state = MediaState.Paused; }
 
-        public void Resume() { State = MediaState.Playing; }
+        public void Resume() { played.Start(); state = MediaState.Playing; }
 
-        public void Stop() { State = MediaState.Stopped; }
+        public void Stop() { played.Reset(); state = MediaState.Stopped; }
 
         public Texture2D GetTexture()
         {
