@@ -126,5 +126,18 @@ namespace Tests
             Assert.True(trailer.IsExiting);
             Assert.Null(Screen<MainGameFrame>());
         }
+
+        [Fact]
+        public void TrailerScreenLeavesByItselfToTheTitleScreenOnceItsTrailerHasPlayed()
+        {
+            MenuScreen trailer = null;
+            Run("trailerLevel",
+                n => (trailer = Menu<TrailerMenuController>()) != null,
+                // No key: the trailer plays its length, then the screen leaves for the title menu.
+                n => Game1.screenManager.GetScreens().OfType<MenuScreen>().Any(s => s.fileName == "Menus/titleScreen"));
+
+            Assert.True(trailer.IsExiting);
+            Assert.Null(Screen<MainGameFrame>());
+        }
     }
 }
