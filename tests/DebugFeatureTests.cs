@@ -144,14 +144,14 @@ namespace Tests
             bool listed = false;
             try
             {
-                // Once the rows have settled, the first slider lies under window pixel (760, 454); a
+                // Once the rows have settled, the first slider lies under window pixel (760, 532); a
                 // click there sets its volume.
                 InLevel(options => options.aaa_SoundMixerEnabled = true, (level, updates) =>
                 {
                     if (updates == 60)
                         GameRun.Type("LeftShift");
                     if (updates == 180)
-                        GameRun.Type("Mouse 760 454 Left", "LeftShift");
+                        GameRun.Type("Mouse 760 532 Left", "LeftShift");
                     listed |= Menu(menu => menu.fileName == "Menus//audioScreen") && AudioManager.Mixer.GetRecentSounds().Any(sound => sound.soundName == "sndOtusLand");
                     saved = File.ReadAllText(config);
                     return saved != shipped || updates > 300;

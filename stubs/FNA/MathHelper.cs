@@ -21,7 +21,7 @@ namespace Microsoft.Xna.Framework
 
         public static float Lerp(float value1, float value2, float amount) { return value1 + (value2 - value1) * amount; }
 
-        public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
+        public static float Clamp(float value, float min, float max) { value = value > max ? max : value; return value < min ? min : value; }
 
         /// <summary>Brings an angle into -Pi..Pi.</summary>
         public static float WrapAngle(float angle)
