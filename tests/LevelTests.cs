@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework.Input;
 using Owlboy;
 using Owlboy.GameMovements;
 using Owlboy.ScreenManagement;
@@ -11,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     // Jobs in a level: each starts the game in a map of tests/Maps, whose sprites start the events
-    // of tests/Events.
+    // of tests/Events, or in the shipped dreamScene2.
     public class LevelTests
     {
         // Starts in the map; once the level is built, presses Space every half second (to close
@@ -71,6 +72,28 @@ namespace Tests
             List<string> log = RunMap("luaLevel", level => Game1.screenManager.GetScreens().OfType<DebugScreen>().Any(screen => screen.IsErrorScreen));
 
             Assert.Contains(log, line => line.Contains("mover reached 602,604"));
+        }
+
+        [Fact]
+        public void AHeldKeyWalksTheHero()
+        {
+            int start = 0, x = 0, updates = 0;
+            GameRun.Start(() =>
+            {
+                Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
+                if (level?.hero == null)
+                    return false;
+                if (++updates == 60)
+                {
+                    start = level.hero.X;
+                    GameRun.Type("Right 120");
+                }
+                x = level.hero.X;
+                // Done once the key is let go, so that none of its updates is left for another test.
+                return updates > 60 && x > start + 100 && Keyboard.GetState().IsKeyUp(Keys.Right) || updates > 600;
+            }, map: "dreamScene2");
+
+            Assert.True(x > start + 100, $"the hero went from x {start} to {x}");
         }
 
         static void ForgetAchievements()

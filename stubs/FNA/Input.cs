@@ -1,11 +1,12 @@
 // Stand-in for FNA's Microsoft.Xna.Framework.Input (FNA is served by no registry here). The
 // keyboard takes the names of keys from standard input, one line a press, held for one update
 // and released for the next, so that lines typed at once stay presses of their own; keys pressed
-// together stand on one line joined by '+' (C+H+E). A line "Pad <button>" (Pad A, Pad DPadDown,
-// ...) presses a button of the first gamepad the same way; that pad counts as connected from its
-// first press on, and none is before. The mouse stays where it was last put: by the game, or by a
-// line "Mouse <x> <y>" in window pixels, which with "Left" after it (Mouse 760 454 Left) also
-// holds the left button for that update.
+// together stand on one line joined by '+' (C+H+E), and a number at the end holds them for that
+// many updates (Right 90). A line "Pad <button>" (Pad A, Pad DPadDown 90, ...) presses a button
+// of the first gamepad the same way; that pad counts as connected from its first press on, and
+// none is before. The mouse stays where it was last put: by the game, or by a line
+// "Mouse <x> <y>" in window pixels, which with "Left" after it (Mouse 760 454 Left) also holds
+// the left button for that update.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -56,10 +57,10 @@ namespace Microsoft.Xna.Framework.Input
         private static readonly Queue<object> typed = new Queue<object>();
         private static Thread reader;
         private static KeyboardState current = new KeyboardState();
-        private static bool pressed;
+        private static object held;
 
         // Called by Game once per update: the next key or button typed on standard input is held
-        // for it, unless the last update held one.
+        // for it, unless the last update held another one.
         internal static void NextUpdate()
         {
             if (reader == null)
@@ -69,9 +70,9 @@ namespace Microsoft.Xna.Framework.Input
             }
             object next = null;
             lock (typed)
-                if (typed.Count > 0 && !pressed)
+                if (typed.Count > 0 && (held == null || typed.Peek() == held))
                     next = typed.Dequeue();
-            pressed = next != null;
+            held = next;
             current = next is Keys[] ? new KeyboardState((Keys[])next) : new KeyboardState();
             GamePad.Hold(next is Buttons ? (Buttons)next : 0, next is Buttons);
             Mouse.Hold(next as MouseState?);
@@ -84,7 +85,12 @@ namespace Microsoft.Xna.Framework.Input
             {
                 string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 Buttons button;
-                int x, y;
+                int x, y, updates = 1;
+                // A line held for a number of updates is queued once for each of them.
+                if (words.Length > 1 && !words[0].Equals("Mouse", StringComparison.OrdinalIgnoreCase) && int.TryParse(words[words.Length - 1], out updates))
+                    Array.Resize(ref words, words.Length - 1);
+                else
+                    updates = 1;
                 if (words.Length >= 3 && words.Length <= 4 && words[0].Equals("Mouse", StringComparison.OrdinalIgnoreCase) && int.TryParse(words[1], out x) && int.TryParse(words[2], out y))
                 {
                     bool left = words.Length == 4 && words[3].Equals("Left", StringComparison.OrdinalIgnoreCase);
@@ -93,8 +99,7 @@ namespace Microsoft.Xna.Framework.Input
                             typed.Enqueue(new MouseState(x, y, left ? ButtonState.Pressed : ButtonState.Released));
                 }
                 else if (words.Length == 2 && words[0].Equals("Pad", StringComparison.OrdinalIgnoreCase) && Enum.TryParse(words[1], true, out button))
-                    lock (typed)
-                        typed.Enqueue(button);
+                    Type(button, updates);
                 else if (words.Length == 1)
                 {
                     string[] names = words[0].Split('+');
@@ -103,10 +108,16 @@ namespace Microsoft.Xna.Framework.Input
                     while (parsed < names.Length && Enum.TryParse(names[parsed], true, out keys[parsed]))
                         parsed++;
                     if (parsed == names.Length)
-                        lock (typed)
-                            typed.Enqueue(keys);
+                        Type(keys, updates);
                 }
             }
+        }
+
+        private static void Type(object line, int updates)
+        {
+            lock (typed)
+                for (int i = 0; i < updates; i++)
+                    typed.Enqueue(line);
         }
 
         public static KeyboardState GetState() { return current; }
