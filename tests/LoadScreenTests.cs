@@ -94,11 +94,12 @@ namespace Tests
             }
         }
 
-        // Slot 2 holds a file that is no save; its autosave folder holds one. The load failure
-        // dialog that the load screen raises takes "Load autosave" twice (the first press warns),
-        // and the autosave's level must then run, with no loading screen left over it.
+        // Slot 2 holds a file that is no save; its autosave folder holds two, the newest (highest
+        // order) in OwlboyLibrary. The load failure dialog that the load screen raises takes "Load
+        // autosave" twice (the first press warns), and the newest autosave's level must then run,
+        // whatever order the folder lists its files in, with no loading screen left over it.
         [Fact]
-        public void LoadAutosaveInTheLoadFailureDialogRunsTheAutosavesLevel()
+        public void LoadAutosaveInTheLoadFailureDialogRunsTheNewestAutosavesLevel()
         {
             MainGameFrame level = null;
             int title = 0, dialog = 0, inLevel = 0;
@@ -112,8 +113,9 @@ namespace Tests
                         written = true;
                         var manager = new SaveGameManager(null);
                         File.WriteAllText(manager.GetSavePath(2), "not a save");
-                        using (Stream file = File.Create(Path.Combine(manager.GetAutosaveFolder(2), "1_start" + SaveGameManager.SaveExtension)))
-                            new SaveGameStructure { mapfileName = "dreamScene2", mapCommonName = "dreamScene2", savedX = 700, savedY = 600 }.WriteSaveFile(file);
+                        foreach (var (name, map) in new[] { ("5_keeperDesk", "OwlboyLibrary"), ("3_lampRoom", "dreamScene2") })
+                            using (Stream file = File.Create(Path.Combine(manager.GetAutosaveFolder(2), name + SaveGameManager.SaveExtension)))
+                                new SaveGameStructure { mapfileName = map, mapCommonName = map, savedX = 700, savedY = 600 }.WriteSaveFile(file);
                     }
                     level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().FirstOrDefault() ?? level;
                     if (level != null)
@@ -140,7 +142,7 @@ namespace Tests
                 Assert.NotNull(level);
                 Assert.False(Loading());
                 Assert.Equal(ScreenState.Active, level.ScreenState);
-                Assert.Equal("dreamScene2", GameInfo.levelName);
+                Assert.Equal("OwlboyLibrary", GameInfo.levelName);
                 Assert.Equal(2, SaveGameManager.CurrentSlot);
             }
             finally

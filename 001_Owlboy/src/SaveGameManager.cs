@@ -149,7 +149,7 @@ namespace Owlboy
 			{
 				return new string[0];
 			}
-			return directoryInfo.GetFiles().Select((FileInfo file) => file.FullName).ToArray<string>();
+			return directoryInfo.GetFiles().Select((FileInfo file) => file.FullName).OrderBy((string name) => name).ToArray<string>();
 		}
 
 		private static string GetFileName(string path)
