@@ -73,6 +73,24 @@ namespace Tests
             Assert.Contains(log, line => line.Contains("mover reached 602,604"));
         }
 
+        [Fact]
+        public void AMapScriptsSyntaxErrorShowsTheErrorScreenOnTopWherePadBGoesToTheTitle()
+        {
+            // The map's script misses an operand. Its error screen must come above the level, and
+            // Pad B on it go to the title, as on a sprite script's error.
+            int onTop = 0;
+            GameRun.Start(() =>
+            {
+                GameScreen top = Game1.screenManager.GetScreens().LastOrDefault();
+                if (top is DebugScreen screen && screen.IsErrorScreen && ++onTop == 30)
+                    GameRun.Type("Pad B");
+                return top is MenuScreen menu && menu.fileName == "Menus/titleScreen";
+            }, map: "luaSyntaxLevel");
+
+            Assert.True(onTop >= 30);
+            Assert.Single(Game1.screenManager.GetScreens());
+        }
+
         static void ForgetAchievements()
         {
             foreach (Achievement entry in Achievement.achievements)

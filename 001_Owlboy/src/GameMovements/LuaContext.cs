@@ -113,7 +113,8 @@ namespace Owlboy.GameMovements {
         }
 
         /// <summary>
-        /// Returns true when the script failed and the error was shown, false on success.
+        /// Returns true when the script failed, false on success. The error is shown on the level's
+        /// first update, once the level being built is among the screens, so it shows above it.
         /// </summary>
         public bool RegisterScript(string script, string name = null) {
             try {
@@ -123,7 +124,7 @@ namespace Owlboy.GameMovements {
                     lua.DoString(script);
             } catch (Exception e) {
                 var luaException = new LuaExceptionWrapper(Lua, e, script);
-                GameInfo.ScreenManager.ShowError(luaException, level);
+                level.sprites.DelayAction(1, () => GameInfo.ScreenManager.ShowError(luaException, level));
                 return true;
             }
             return false;
