@@ -1000,7 +1000,7 @@ namespace Owlboy.ScreenManagement
 
         /// <summary>
         /// Adding a screen resets the frame rate to 60 unless SetFPS has been called. It also sizes
-        /// and loads the screen immediately when a device exists.
+        /// the screen when a device exists, and loads it the first time it is added.
         /// </summary>
         public void AddScreen(GameScreen screen, int position = -1)
         {

@@ -39,6 +39,7 @@ namespace Owlboy.GameMovements.MenuMovements
         public PauseScreenController(MenuScreen screen, TextureSprite self) : base(screen, self)
         {
             var optionScreen = new PopupMenuScreen("Menus\\optionScreen", screen.LoadHandle, false);
+            optionScreen.neverReload = true;
             optionScreen.StealsFocus = false;
             optionController = (OptionScreenController)optionScreen.Controller;
 

@@ -29,6 +29,7 @@ namespace Owlboy.GameMovements.MenuMovements
         {
             // The options popup is built once and reused each time options is opened.
             optionScreen = new PopupMenuScreen("Menus/optionScreen", screen.LoadHandle, false);
+            optionScreen.neverReload = true;
             optionScreen.StealsFocus = false;
         }
 
