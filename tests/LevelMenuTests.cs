@@ -15,6 +15,7 @@ namespace Tests
     public class LevelMenuTests
     {
         static Level level;
+        static MenuScreen shopMenu;
 
         static T Screen<T>() where T : GameScreen
         {
@@ -88,6 +89,39 @@ namespace Tests
             Assert.NotEqual(1, level.Flags["buccGeddyHat"]);
             Assert.DoesNotContain(level.CurrentPlayerInfo.CurrentItems, item => item.itemName == "HAT_GEDDY");
             Assert.Equal(500, level.Flags["nextItemUnlockAtRing"]);
+        }
+
+        // Talks to the shopkeeper once the hero stands on the floor: the press that ends a
+        // hand-over makes the hero jump, and an unlock's press reaches a hero in the air as the
+        // shop closes, who then flies, and the hand-over waits for an animation that never ends.
+        static bool TalkedToTheShop(int n)
+        {
+            if (n % 60 == 1 && level.heroMove.gravity.collision[3]) GameRun.Type("Pad LeftTrigger");
+            return (shopMenu = Menu<BuccanaryMenuController>()) != null;
+        }
+
+        // The unlock closes the shop and hands the item over, which a press ends once the hero
+        // has held it up (a press before that makes the hero jump).
+        static bool HandedOver(int n)
+        {
+            if (n % 30 == 0 && level.heroMove.animator.AnimationFinished) GameRun.Type("Pad A");
+            return Menu<BuccanaryMenuController>() == null && level.gameEvents.isEmpty();
+        }
+
+        [Fact]
+        public void BackInTheShopAfterAnUnlockTheItemIsOnItsShelf()
+        {
+            Level first = null;
+            Run("shopLevel",
+                TalkedToTheShop,
+                n => Headline(shopMenu) == "Cool Canteen",
+                n => { first = level; GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                // Leaves through the door on the left, which leads back into the shop.
+                n => { if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left"); return level != first; },
+                TalkedToTheShop);
+
+            Assert.Contains(level.layerDictionary["shopItemLayer"], item => item.spriteID == "Cool Canteen");
         }
 
         [Fact]
