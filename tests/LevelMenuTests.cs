@@ -62,6 +62,7 @@ namespace Tests
         {
             var headlines = new List<string>();
             int icons = 0;
+            bool said = false;
             MenuScreen shop = null;
             Run("shopLevel",
                 // Talks to the shopkeeper (again after a while if the hero was not yet down).
@@ -79,11 +80,13 @@ namespace Tests
                 n => { if (n % 60 == 1) GameRun.Type("Pad LeftTrigger"); return (shop = Menu<BuccanaryMenuController>()) != null; },
                 n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shop) == "Dorky Hat"; },
                 n => { headlines.Add(Headline(shop)); GameRun.Type("Pad A"); return true; },
-                n => n > 30,
+                // Inspecting the hat, which the coins don't reach, has the shopkeeper say a line.
+                n => { said |= level.guiLayer.OfType<SpeechBubbleSprite>().Any(b => b.storedText == "A fine piece, isn't it?"); return n > 30; },
                 n => { if (n == 1) GameRun.Type("Pad B"); return Menu<BuccanaryMenuController>() == null; });
 
             Assert.Equal(9, icons);
             Assert.Equal(new[] { "Cool Canteen", "Dorky Hat" }, headlines);
+            Assert.True(said);
             Assert.Equal(1, level.Flags["Canteen1Unlocked"]);
             Assert.Contains(level.CurrentPlayerInfo.CurrentItems, item => item.itemName == "CANTEEN_1");
             Assert.NotEqual(1, level.Flags["buccGeddyHat"]);
@@ -122,6 +125,31 @@ namespace Tests
                 TalkedToTheShop);
 
             Assert.Contains(level.layerDictionary["shopItemLayer"], item => item.spriteID == "Cool Canteen");
+        }
+
+        [Fact]
+        public void EquippingTheBoughtHatPutsItOn()
+        {
+            Func<int, bool> toTheHat = n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shopMenu) == "Dorky Hat"; };
+            Run("shopLevel",
+                TalkedToTheShop,
+                n => Headline(shopMenu) == "Cool Canteen",
+                n => { GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                // The coins that the hat's unlock asks for, as if the hero had picked them up.
+                n => { level.CurrentPlayerInfo.money = 500; return true; },
+                TalkedToTheShop,
+                toTheHat,
+                n => { GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                TalkedToTheShop,
+                toTheHat,
+                n => { GameRun.Type("Pad A"); return true; },
+                n => level.Flags["CurrentHat"] != 0 || n > 60);
+
+            Assert.Equal(1, level.Flags["buccGeddyHat"]);
+            Assert.Equal(1, level.Flags["CurrentHat"]);
+            Assert.Equal("HAT_GEDDY", level.equippedHat);
         }
 
         [Fact]
