@@ -15,6 +15,7 @@ namespace Tests
     public class LevelMenuTests
     {
         static Level level;
+        static MenuScreen shopMenu;
 
         static T Screen<T>() where T : GameScreen
         {
@@ -61,6 +62,7 @@ namespace Tests
         {
             var headlines = new List<string>();
             int icons = 0;
+            bool said = false;
             MenuScreen shop = null;
             Run("shopLevel",
                 // Talks to the shopkeeper (again after a while if the hero was not yet down).
@@ -78,16 +80,76 @@ namespace Tests
                 n => { if (n % 60 == 1) GameRun.Type("Pad LeftTrigger"); return (shop = Menu<BuccanaryMenuController>()) != null; },
                 n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shop) == "Dorky Hat"; },
                 n => { headlines.Add(Headline(shop)); GameRun.Type("Pad A"); return true; },
-                n => n > 30,
+                // Inspecting the hat, which the coins don't reach, has the shopkeeper say a line.
+                n => { said |= level.guiLayer.OfType<SpeechBubbleSprite>().Any(b => b.storedText == "A fine piece, isn't it?"); return n > 30; },
                 n => { if (n == 1) GameRun.Type("Pad B"); return Menu<BuccanaryMenuController>() == null; });
 
             Assert.Equal(9, icons);
             Assert.Equal(new[] { "Cool Canteen", "Dorky Hat" }, headlines);
+            Assert.True(said);
             Assert.Equal(1, level.Flags["Canteen1Unlocked"]);
             Assert.Contains(level.CurrentPlayerInfo.CurrentItems, item => item.itemName == "CANTEEN_1");
             Assert.NotEqual(1, level.Flags["buccGeddyHat"]);
             Assert.DoesNotContain(level.CurrentPlayerInfo.CurrentItems, item => item.itemName == "HAT_GEDDY");
             Assert.Equal(500, level.Flags["nextItemUnlockAtRing"]);
+        }
+
+        // Talks to the shopkeeper once the hero stands on the floor: the press that ends a
+        // hand-over makes the hero jump, and an unlock's press reaches a hero in the air as the
+        // shop closes, who then flies, and the hand-over waits for an animation that never ends.
+        static bool TalkedToTheShop(int n)
+        {
+            if (n % 60 == 1 && level.heroMove.gravity.collision[3]) GameRun.Type("Pad LeftTrigger");
+            return (shopMenu = Menu<BuccanaryMenuController>()) != null;
+        }
+
+        // The unlock closes the shop and hands the item over, which a press ends once the hero
+        // has held it up (a press before that makes the hero jump).
+        static bool HandedOver(int n)
+        {
+            if (n % 30 == 0 && level.heroMove.animator.AnimationFinished) GameRun.Type("Pad A");
+            return Menu<BuccanaryMenuController>() == null && level.gameEvents.isEmpty();
+        }
+
+        [Fact]
+        public void BackInTheShopAfterAnUnlockTheItemIsOnItsShelf()
+        {
+            Level first = null;
+            Run("shopLevel",
+                TalkedToTheShop,
+                n => Headline(shopMenu) == "Cool Canteen",
+                n => { first = level; GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                // Leaves through the door on the left, which leads back into the shop.
+                n => { if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left"); return level != first; },
+                TalkedToTheShop);
+
+            Assert.Contains(level.layerDictionary["shopItemLayer"], item => item.spriteID == "Cool Canteen");
+        }
+
+        [Fact]
+        public void EquippingTheBoughtHatPutsItOn()
+        {
+            Func<int, bool> toTheHat = n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shopMenu) == "Dorky Hat"; };
+            Run("shopLevel",
+                TalkedToTheShop,
+                n => Headline(shopMenu) == "Cool Canteen",
+                n => { GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                // The coins that the hat's unlock asks for, as if the hero had picked them up.
+                n => { level.CurrentPlayerInfo.money = 500; return true; },
+                TalkedToTheShop,
+                toTheHat,
+                n => { GameRun.Type("Pad A"); return true; },
+                HandedOver,
+                TalkedToTheShop,
+                toTheHat,
+                n => { GameRun.Type("Pad A"); return true; },
+                n => level.Flags["CurrentHat"] != 0 || n > 60);
+
+            Assert.Equal(1, level.Flags["buccGeddyHat"]);
+            Assert.Equal(1, level.Flags["CurrentHat"]);
+            Assert.Equal("HAT_GEDDY", level.equippedHat);
         }
 
         [Fact]
