@@ -128,8 +128,9 @@ namespace Tests
         }
 
         [Fact]
-        public void EquippingTheBoughtHatPutsItOn()
+        public void EquippingTheBoughtHatPutsItOnAndTheNextLevelStartsWithIt()
         {
+            Level first = null;
             Func<int, bool> toTheHat = n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shopMenu) == "Dorky Hat"; };
             Run("shopLevel",
                 TalkedToTheShop,
@@ -145,11 +146,18 @@ namespace Tests
                 TalkedToTheShop,
                 toTheHat,
                 n => { GameRun.Type("Pad A"); return true; },
-                n => level.Flags["CurrentHat"] != 0 || n > 60);
+                n => level.Flags["CurrentHat"] != 0 || n > 60,
+                // Out through the door on the left: the shop's level is built again, with the hat on.
+                n => { if (n % 30 == 1) GameRun.Type("Pad B"); first = level; return Menu<BuccanaryMenuController>() == null; },
+                n => { if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left"); return level != first; },
+                // The hero's spin draws the hat from the second row of its sheet.
+                n => { if (n % 20 == 0 && level.heroMove.gravity.collision[3]) GameRun.Type("Pad X"); return level.heroMove.animator.CurrentAnimation == 25; },
+                n => n > 30);
 
             Assert.Equal(1, level.Flags["buccGeddyHat"]);
             Assert.Equal(1, level.Flags["CurrentHat"]);
             Assert.Equal("HAT_GEDDY", level.equippedHat);
+            Assert.Equal("sprhatgeddy", level.heroMove.hat.sprHat.TexRenderer.Texture[0]);
         }
 
         [Fact]
