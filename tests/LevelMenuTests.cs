@@ -16,6 +16,7 @@ namespace Tests
     {
         static Level level;
         static MenuScreen shopMenu;
+        static Level shopBefore;
 
         static T Screen<T>() where T : GameScreen
         {
@@ -111,17 +112,25 @@ namespace Tests
             return Menu<BuccanaryMenuController>() == null && level.gameEvents.isEmpty();
         }
 
+        // Walks out through the door on the left, which leads back into the shop, until the level
+        // is built again.
+        static bool WalkedOutThroughTheDoor(int n)
+        {
+            if (n == 1)
+                shopBefore = level;
+            if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left");
+            return level != shopBefore;
+        }
+
         [Fact]
         public void BackInTheShopAfterAnUnlockTheItemIsOnItsShelf()
         {
-            Level first = null;
             Run("shopLevel",
                 TalkedToTheShop,
                 n => Headline(shopMenu) == "Cool Canteen",
-                n => { first = level; GameRun.Type("Pad A"); return true; },
+                n => { GameRun.Type("Pad A"); return true; },
                 HandedOver,
-                // Leaves through the door on the left, which leads back into the shop.
-                n => { if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left"); return level != first; },
+                WalkedOutThroughTheDoor,
                 TalkedToTheShop);
 
             Assert.Contains(level.layerDictionary["shopItemLayer"], item => item.spriteID == "Cool Canteen");
@@ -130,7 +139,6 @@ namespace Tests
         [Fact]
         public void EquippingTheBoughtHatPutsItOnAndTheNextLevelStartsWithIt()
         {
-            Level first = null;
             Func<int, bool> toTheHat = n => { if (n == 10) GameRun.Type("Pad DPadRight"); return Headline(shopMenu) == "Dorky Hat"; };
             Run("shopLevel",
                 TalkedToTheShop,
@@ -147,9 +155,9 @@ namespace Tests
                 toTheHat,
                 n => { GameRun.Type("Pad A"); return true; },
                 n => level.Flags["CurrentHat"] != 0 || n > 60,
-                // Out through the door on the left: the shop's level is built again, with the hat on.
-                n => { if (n % 30 == 1) GameRun.Type("Pad B"); first = level; return Menu<BuccanaryMenuController>() == null; },
-                n => { if (n % 2 == 0 && !level.heroMove.isExiting) GameRun.Type("Left"); return level != first; },
+                n => { if (n % 30 == 1) GameRun.Type("Pad B"); return Menu<BuccanaryMenuController>() == null; },
+                // The shop's level is built again, with the hat on.
+                WalkedOutThroughTheDoor,
                 // The hero's spin draws the hat from the second row of its sheet.
                 n => { if (n % 20 == 0 && level.heroMove.gravity.collision[3]) GameRun.Type("Pad X"); return level.heroMove.animator.CurrentAnimation == 25; },
                 n => n > 30);

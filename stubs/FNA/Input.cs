@@ -85,7 +85,7 @@ namespace Microsoft.Xna.Framework.Input
             {
                 string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 Buttons button;
-                int x, y, updates = 1;
+                int x, y, updates;
                 // A line held for a number of updates is queued once for each of them.
                 if (words.Length > 1 && !words[0].Equals("Mouse", StringComparison.OrdinalIgnoreCase) && int.TryParse(words[words.Length - 1], out updates))
                     Array.Resize(ref words, words.Length - 1);
