@@ -127,9 +127,9 @@ namespace Owlboy {
       Option<string> maybe = Option.GetMaybe(args, index);
       if (maybe) {
         Tuple<Type, object> typeAndValue = GetVar(maybe.Value);
-        // The cast is to T after converting to the inferred type, so asking for a float where the
-        // text parses as an int unboxes the wrong type and throws.
-        return (T) Convert.ChangeType(typeAndValue.Item2, typeAndValue.Item1);
+        // The value of the inferred type is then converted to T, so asking for a float where the
+        // text parses as an int still succeeds.
+        return ConvertValue<T>(typeAndValue.Item2);
       }
 
       return Option<T>.None;
@@ -158,20 +158,26 @@ namespace Owlboy {
     public T ConvertValue<T>(object val) {
       Type typeToConvertTo = typeof(T);
 
-      // A single value requested as a list is wrapped in a one-item list of its own runtime type.
-      // That works only when this type matches T's element type.
+      // A single value requested as a list is wrapped in a one-item list of T's element type, and a
+      // list of another element type has each item converted to T's element type.
       if (val.GetType() != typeToConvertTo &&
           typeToConvertTo.IsGenericType &&
           typeToConvertTo.GetGenericTypeDefinition() == typeof(List<>)) {
-        Type listType = typeof(List<>).MakeGenericType(val.GetType());
-        T list = (T) Activator.CreateInstance(listType);
-        ((System.Collections.IList) list).Add(val);
+        Type elementType = typeToConvertTo.GetGenericArguments()[0];
+        T list = (T) Activator.CreateInstance(typeToConvertTo);
+        if (val is System.Collections.IList)
+          foreach (object item in (System.Collections.IList) val)
+            ((System.Collections.IList) list).Add(Convert.ChangeType(item, elementType));
+        else
+          ((System.Collections.IList) list).Add(Convert.ChangeType(val, elementType));
         return list;
       }
       else if (typeToConvertTo == typeof(Range) && val is string) {
-        // A range is written as "min-max", for example "2-7". A value with no dash fails on
-        // nums[1], and a negative min splits in the wrong place.
-        string[] nums = ((string) val).Split('-');
+        // A range is written as "min-max", for example "2-7". A value with no dash after its first
+        // character fails.
+        string str = (string) val;
+        int dash = str.IndexOf('-', 1);
+        string[] nums = { str.Substring(0, dash), str.Substring(dash + 1) };
         int min = Parse.AsInt(nums[0]);
         int max = Parse.AsInt(nums[1]);
         return (T) (object) new Range(min, max);
