@@ -32,7 +32,7 @@ namespace Owlboy
             catch (TextureLoadException loadError)
             {
                 GameInfo.AddLog(loadError.ToString());
-                GameInfo.ScreenManager.CreateConfirmDialog(
+                GameInfo.ScreenManager?.CreateConfirmDialog(
                     "Texture checksum mismatch",
                     "The game files appear to have changed.\nYou may experience bugs.\nRepairing or reinstalling might fix the issue.");
             }
@@ -40,7 +40,7 @@ namespace Owlboy
             {
                 GameInfo.AddLog(ex.ToString());
                 // Uses ?. because ScreenManager may not exist yet during an early load error. The
-                // checksum branch above calls it without that guard.
+                // checksum branch above uses the same guard.
                 GameInfo.ScreenManager?.CreateConfirmDialog(
                     "Unknown load error", "Got an unknown error while loading\ntextures.\nThis is a bug.");
             }
