@@ -16,10 +16,12 @@ namespace Owlboy
     {
         protected override ContentString Read(ContentReader input, ContentString existingInstance)
         {
-            // A reused instance is returned without reading the string, so the reader's stream
-            // position does not move past it.
+            // A reused instance is filled with the string read from the stream and returned.
             if (existingInstance != null)
+            {
+                existingInstance.text = input.ReadString();
                 return existingInstance;
+            }
 
             return new ContentString(input.ReadString());
         }
