@@ -276,13 +276,13 @@ namespace Owlboy
                             else
                             {
                                 // While the player is carrying something, activateDelay is zeroed
-                                // so the enemy resumes on the next frame. The countdown ticks only
-                                // when playerMovement is null.
+                                // so the enemy resumes on the next frame. Otherwise the countdown
+                                // ticks down each frame.
                                 if (playerMovement != null && playerMovement.isCarrying)
                                 {
                                     activateDelay = 0;
                                 }
-                                else if (playerMovement == null)
+                                else
                                 {
                                     activateDelay--;
                                 }
