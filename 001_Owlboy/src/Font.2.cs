@@ -319,7 +319,7 @@ namespace Owlboy
         public static void ReloadFont(string fontId)
         {
             Font font;
-            if (fonts.TryGetValue(fontId, out font))
+            if (fonts.TryGetValue(fontId, out font) && font != null)
             {
                 // Bitmap fonts were not built from LoadFontParameters, so they are never reloaded
                 // here.
