@@ -112,6 +112,9 @@ namespace Owlboy
 
                 var (path, origData) = InternalLoadFont(fontName);
 
+                // The new font is swapped in first, so the language values below land on it.
+                original.SetNewFont(path, origData);
+
                 // Unlike LoadFont, this applies the language config to this font for English too,
                 // and skips it when no config is loaded.
                 if (fontName == "SpriteFont1")
@@ -123,10 +126,6 @@ namespace Owlboy
                         original.LineSpacing = langConfig.LineSpacing;
                     }
                 }
-
-                // SetNewFont also sets line spacing from the language config, so it must not run
-                // while that config is null.
-                original.SetNewFont(path, origData);
             }
         }
 
@@ -222,9 +221,8 @@ namespace Owlboy
         {
             this.path = path;
             this.xnaFont = replacement;
-            // Reads the language config without a null check, so a config must be loaded whenever
-            // fonts are swapped.
-            this.LineSpacing = Localizer.Lang.langConfig.LineSpacing;
+            // Keeps the line spacing from the font file; language values are applied by the caller.
+            this.LineSpacing = replacement.LineSpacing;
         }
 
         public DynamicFont DynamicFont => font!;
