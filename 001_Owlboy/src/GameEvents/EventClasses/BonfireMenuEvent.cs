@@ -373,9 +373,11 @@ namespace Owlboy.GameEvents.EventClasses
 				{
 					index = 0;
 				}
-				// Highlight is only ever set here, never cleared, so earlier items stay
-				// highlighted after moving. An empty list throws.
-				menuItems[index].Highlighted = true;
+				// Only the item at index stays highlighted; all others are cleared.
+				for (int i = 0; i < menuItems.Count; i++)
+				{
+					menuItems[i].Highlighted = i == index;
+				}
 			}
 
 			public void PickedItem(string label)
