@@ -40,6 +40,7 @@ namespace Owlboy.GameEvents.EventClasses
             {
                 sprite.X = x;
                 sprite.Y = y;
+                gravi.CheckBottom(sprite);
                 // Coarse pass in 8-pixel steps until the bottom check reports contact. If there is
                 // no ground below, this loop never ends.
                 while(!gravi.collision[3])
