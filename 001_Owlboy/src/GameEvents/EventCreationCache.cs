@@ -68,7 +68,7 @@ namespace Owlboy.GameEvents
             // Matches a positive number in angle brackets, with leading zeros allowed, such as
             // <30> or <007>. A bare <0> does not match.
             PauseRegEx = new Regex("<0*[1-9][0-9]*>");
-            LongPauseRegEx = new Regex("[0*[1-9][0-9]*]");
+            LongPauseRegEx = new Regex("\\[0*[1-9][0-9]*\\]");
             // Matches the first positive integer in a string, so it can pull the count out of a
             // pause tag.
             NumRegEx = new Regex("0*[1-9][0-9]*");

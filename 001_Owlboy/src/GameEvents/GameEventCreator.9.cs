@@ -17,7 +17,7 @@ namespace Owlboy.GameEvents
         private static readonly Regex pauseRegEx = new Regex(@"<0*[1-9][0-9]*>", RegexOptions.Compiled);
         private static readonly Regex colorSwitchRegEx = new Regex(@"<b>", RegexOptions.Compiled);
         private static readonly Regex longPauseRegEx
-            = new Regex(@"[0*[1-9][0-9]*]", RegexOptions.Compiled);
+            = new Regex(@"\[0*[1-9][0-9]*\]", RegexOptions.Compiled);
         private static readonly Regex numRegEx = new Regex(@"0*[1-9][0-9]*", RegexOptions.Compiled);
     }
 }

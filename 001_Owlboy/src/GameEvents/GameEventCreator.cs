@@ -39,7 +39,7 @@ namespace Owlboy.GameEvents
 		/// </summary>
 		public const string RegExPause = "<0*[1-9][0-9]*>";
 		public const string RegExColorSwitch = "<b>";
-		public const string RegExLongPause = @"[0*[1-9][0-9]*]";
+		public const string RegExLongPause = @"\[0*[1-9][0-9]*\]";
 		/// <summary>
 		/// Pulls the first non-zero number out of a matched tag.
 		/// </summary>
