@@ -81,7 +81,7 @@ namespace Owlboy.GameEvents
         protected string readLineStripComments(System.IO.StringReader re)
         {
             string line = "//";
-            while (line.Length >= 2 && line.Substring(0, 2).Equals("//"))
+            while (line != null && line.Length >= 2 && line.Substring(0, 2).Equals("//"))
             {
                 line = re.ReadLine();
             }
