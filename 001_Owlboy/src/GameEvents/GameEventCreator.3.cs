@@ -586,7 +586,7 @@ namespace Owlboy.GameEvents
                     Match match = create.LongPauseRegEx.Match(text);
                     int index = match.Index;
                     int time = int.Parse(create.NumRegEx.Match(match.Value).Value);
-                    pauses.Add(index, time);
+                    longPauses.Add(index, time);
                     text = create.LongPauseRegEx.Replace(text, "", 1);
                 }
 
@@ -637,7 +637,7 @@ namespace Owlboy.GameEvents
                     Match match = create.LongPauseRegEx.Match(text);
                     int index = match.Index;
                     int time = int.Parse(create.NumRegEx.Match(match.Value).Value);
-                    pauses.Add(index, time);
+                    longPauses.Add(index, time);
                     text = create.LongPauseRegEx.Replace(text, "", 1);
                 }
 
