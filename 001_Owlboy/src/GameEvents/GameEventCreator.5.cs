@@ -700,7 +700,7 @@ namespace Owlboy.GameEvents
             string flag = re.ReadLine();
 
             // CreateCheckPos and CreateCheckSpritePositionMustStand build the same
-            // CheckSpriteLocation with the same final false. Only their local names differ.
+            // CheckSpriteLocation; this one passes a final false, the other a final true.
             GameEvent e = new CheckSpriteLocation(create.CurrentEventQueue, id, x, y, range, range2, flag, false);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
@@ -725,7 +725,7 @@ namespace Owlboy.GameEvents
             // The trigger flag is the last line of this command.
             string triggerFlag = re.ReadLine();
 
-            GameEvent e = new CheckSpriteLocation(create.CurrentEventQueue, spriteID, x, y, range, heightRange, triggerFlag, false);
+            GameEvent e = new CheckSpriteLocation(create.CurrentEventQueue, spriteID, x, y, range, heightRange, triggerFlag, true);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
 
