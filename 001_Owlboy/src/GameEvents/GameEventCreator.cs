@@ -231,7 +231,7 @@ namespace Owlboy.GameEvents
 			List<int> colorSwitchValues) {
 			try {
 				var textNoColor = longPauseRegEx.Replace(colorSwitchRegEx.Replace(text, ""), "");
-				var textNoEvents = longPauseRegEx.Replace(colorSwitchRegEx.Replace(text, ""), "");
+				var textNoEvents = pauseRegEx.Replace(colorSwitchRegEx.Replace(text, ""), "");
 				var textNoPause = longPauseRegEx.Replace(pauseRegEx.Replace(text, ""), "");
 				// One tag is removed per pass, so later matches are measured without the earlier
 				// ones. Two pauses at the same spot give the same index, and Add throws on that
