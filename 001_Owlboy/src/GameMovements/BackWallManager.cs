@@ -49,7 +49,7 @@ namespace Owlboy.GameMovements {
         ReuseSprite PremakeSideBackWall(Pool<ReuseSprite> pool) {
             var sprite = new ReuseSprite(level, pool, "Levels\\Dungeon2\\_Lava\\backwallleft2", 107, 226);
             sprite.IsFlipped = false;
-            var anim = new BackWall(level, sprite, this);
+            var anim = new BackWall(level, sprite, this) { jump = 20 * 190 };
             sprite.AddAnimator(anim);
             return sprite;
         }
@@ -66,6 +66,8 @@ namespace Owlboy.GameMovements {
 
         class BackWall : ChaseAnimator {
             readonly BackWallManager manager;
+            // Height spanned by the full tiling; back wall rows span 20 * 110 px.
+            public int jump = 20 * 110;
 
             public BackWall(Level level, TextureSprite self, BackWallManager manager) : base(level, self) {
                 this.manager = manager;
@@ -74,7 +76,7 @@ namespace Owlboy.GameMovements {
             public override void Update(Sprite parent) {
                 base.Update(parent);
                 if (self.DestinationRect.Bottom < chase.GetCamTop(manager.Cy))
-                    self.Y += 2090;
+                    self.Y += jump;
             }
         }
     }
