@@ -943,7 +943,7 @@ namespace Owlboy.GameMovements
                     sprite.setOriginBottom();
                     var hspeed = -1f + Utility.Randomize(2f);
                     var vspeed = 2 - Utility.Randomize(4f);
-                    SetMovementBeforeUse(sprite, hspeed, vspeed, 1, 1, 0.01f, 0.02f, 0.05f, gravity: 0.005f);
+                    SetMovementBeforeUse(sprite, hspeed, vspeed, minScale, maxScale, 0.01f, 0.02f, 0.05f, gravity: 0.005f);
                 }
             }
         }
@@ -1169,7 +1169,7 @@ namespace Owlboy.GameMovements
         {
             for (var i = 0; i < amount; i++)
             {
-                var dust = CreateDustEffect(x, y, 0, level.spriteLayer, 1f, 2f);
+                var dust = CreateDustEffect(x, y, 0, layer, 1f, 2f);
                 if (dust != null)
                 {
                     dust.setOriginMiddle();
@@ -1187,7 +1187,7 @@ namespace Owlboy.GameMovements
         {
             for (var i = 0; i < amount; ++i)
             {
-                var dust = CreateDustEffect(x, y, 0, level.spriteLayer, 1f, 2f);
+                var dust = CreateDustEffect(x, y, 0, layer, 1f, 2f);
                 if (dust != null)
                 {
                     dust.setOriginMiddle();
@@ -1263,7 +1263,7 @@ namespace Owlboy.GameMovements
                 pixel.Tint = color;
                 pixel.SetScale(1 + Utility.Randomize(additionalScale));
                 pixel.zOrder = 200001;
-                pixel.AddAnimators(new DeleteOffScreen(level, pixel), new FadeOutAndDestroy(level, pixel, fadeOut));
+                pixel.MustGetAnimator<FadeOutAndDestroy>().SetFadePerStep(fadeOut);
             }
         }
 
