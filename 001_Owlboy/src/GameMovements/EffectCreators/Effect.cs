@@ -213,6 +213,8 @@ namespace Owlboy.GameMovements.EffectCreators {
     public class SpriteSprayEffect : Effect {
         private string sprName;
         private TextureSpriteAnimator anim;
+        private int? animRepeatFrame;
+        private List<TextureSpriteAnimator> anims = new List<TextureSpriteAnimator>();
 
         private string[] info;
         private int width;
@@ -265,10 +267,20 @@ namespace Owlboy.GameMovements.EffectCreators {
 
         public SpriteList Layer { get; set; }
 
-        public int AnimRepeatFrame { get { return this.anim.RepeatFrame; } set { this.anim.RepeatFrame = value; } }
+        public int AnimRepeatFrame {
+            get { return this.animRepeatFrame ?? this.anim.RepeatFrame; }
+            set {
+                this.animRepeatFrame = value;
+                foreach (TextureSpriteAnimator a in this.anims) {
+                    a.RepeatFrame = value;
+                }
+            }
+        }
 
         public override void Create() {
             base.Create();
+
+            this.anims.Clear();
 
             for (int i = 0; i < this.Amount; ++i) {
                 // Width and height must come from the name unless they are given explicitly.
@@ -299,6 +311,10 @@ namespace Owlboy.GameMovements.EffectCreators {
                 anim = new TextureSpriteAnimator(level.sprites, 1);
                 anim.setAnimationDetails(0, MaxFrame, 0, 0, 0.09f, -1, "");
                 anim.setAnimation(0);
+                if (this.animRepeatFrame != null) {
+                    anim.RepeatFrame = (int)this.animRepeatFrame;
+                }
+                this.anims.Add(anim);
                 // A random starting frame keeps sprayed sprites from animating in step.
                 anim.CurrentFrame = (int)Utility.Random(MaxFrame);
                 anim.active = true;
