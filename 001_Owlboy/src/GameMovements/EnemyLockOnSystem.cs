@@ -88,10 +88,10 @@ namespace Owlboy.GameMovements {
         public Sprite LockedEnemy { get; set; }
 
         private void CheckLockOn() {
-            // Assumes every locked sprite has a BaseEnemyMovement, because the lock is only set
-            // through SearchForLockOnEnemyInDirection.
-            BaseEnemyMovement animator = lockedEnemy.GetAnimator<BaseEnemyMovement>();
-            if (animator.health <= 0 || lockedEnemy.ShouldDelete()) {
+            // A locked sprite may be a shootable without a BaseEnemyMovement, in which case it has
+            // no health to check.
+            Option<BaseEnemyMovement> animator = lockedEnemy.TryGetAnimator<BaseEnemyMovement>();
+            if ((animator.HasValue && animator.Value.health <= 0) || lockedEnemy.ShouldDelete()) {
                 // When the locked target dies, the search continues in the same direction from the
                 // aim point to find the next target.
                 var angle = Geometry.PointDirection(centerPoint, lockedEnemy.Center.AsVector2());
