@@ -146,8 +146,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public override void CollisionWithPlayer(TextureSprite sprHero)
         {
-            // Only bombs that ignore the hero explode on contact with them.
-            if (IgnoreHero)
+            // Only bombs that do not ignore the hero explode on contact with them.
+            if (!IgnoreHero)
             {
                 base.CollisionWithPlayer(sprHero);
                 Explode();
