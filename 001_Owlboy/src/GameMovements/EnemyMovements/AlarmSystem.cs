@@ -96,9 +96,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 closestHole = (ChaseBombHole)null;
             }
 
-            // Turns itself off only when no bombs are left to spawn and the pool count is exactly
-            // 5.
-            if (toSpawn == 0 && bombPool.Count == 5)
+            // Turns itself off only when no bombs are left to spawn and every bomb is back in the
+            // pool.
+            if (toSpawn == 0 && bombPool.Count == PoolSize)
             {
                 AlarmActive = false;
             }
