@@ -74,6 +74,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     while (mag >= 1.0f)
                     {
                         pos = pos + unitVelocity;
+                        self.SetPosition(pos);
                         mag--;
 
                         // Only the collision that matches the current state ends the loop, so each
@@ -99,7 +100,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             state = State.Bounced;
                             break;
                         }
-                        else if (state == State.Bounced && grav.CheckBottom())
+                        else if (state == State.Bounced && velocity.Y > 0 && grav.CheckBottom())
                         {
                             AudioManager.PlaySound("AlphonseSmackedLand", "crushSmall");
                             self.angle = 0;
