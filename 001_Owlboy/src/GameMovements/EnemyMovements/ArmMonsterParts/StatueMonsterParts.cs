@@ -167,7 +167,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             if (Utility.IsCloseTo(qb, 0f)) {
                 foreach (var part in parts) {
                     var scale = part.GetScale();
-                    scale = scale.StepTowards(0.05f, 1f);
+                    scale = scale.StepTowards(0.05f, 0f);
                     part.SetScale(scale);
                 }
             }
@@ -313,9 +313,9 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             }
         }
         protected virtual void UpdateGrowth() {
-            // Stepping stops once qb reaches 1, so when Dying or Shrinking starts from a full arm
-            // it does not retract here.
-            if (appearDelay == 0 && qb < 1f) {
+            // Stepping stops once qb reaches 1, so when Dying starts from a full arm it writhes at
+            // full length; Shrinking steps it back to 0 for UpdateDisappear.
+            if (appearDelay == 0 && (qb < 1f || ArmState == State.Shrinking)) {
                 var to = ArmState == State.Growing ? 1 : 0;
                 qb = qb.StepTowards(0.02f, to);
                 // Length eases out toward GetMaxWidth; at qb 0.5 the arm is about 71% of 120,
