@@ -89,7 +89,6 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void TakeSpriteFromLayer(Sprite sprite)
         {
             SpriteList fromLayer = sprite.Layer;
-            if (fromLayer != self.Layer)
             if (fromLayer == self.Layer)
             {
                 throw new System.Exception("The synchronizer should not be on the same layer as the sprites it synchronizes, because that would cause concurrent modification of its own layer. Move the synchronizer or its sprites to a new layer and try again.");
