@@ -14,24 +14,31 @@ namespace Owlboy.GameMovements.EnemyMovements
         private readonly string[] backdrops;
         private readonly Level level;
         /// <summary>
-        /// Pairs a tile with its position in the layer so sorting restores the layer's draw order
+        /// Pairs a tile with its layer and its position in that layer so sorting restores the draw order
         /// regardless of the order the backdrop names were passed in.
         /// </summary>
         protected struct TileData : IComparable<TileData>
         {
+            private readonly int layer;
             private readonly int index;
             public BackdropTile tile;
             public Texture2D texture;
 
             public TileData(int index, BackdropTile tile, Texture2D texture)
+                : this(0, index, tile, texture)
             {
+            }
+            public TileData(int layer, int index, BackdropTile tile, Texture2D texture)
+            {
+                this.layer = layer;
                 this.index = index;
                 this.tile = tile;
                 this.texture = texture;
             }
             public int CompareTo(TileData other)
             {
-                return index.CompareTo(other.index);
+                int byLayer = layer.CompareTo(other.layer);
+                return byLayer != 0 ? byLayer : index.CompareTo(other.index);
             }
         }
         public BackgroundTileCombiner(Level level, Vector2 origin, string layerName, params string[] backdrops)
@@ -83,7 +90,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // Hides the source tile in the layer so it is not drawn twice once the combined
                 // copy is drawn.
                 layer.tiles[index].visible = false;
-                indexedTiles.Add(new TileData(index, tile, texture));
+                indexedTiles.Add(new TileData(layerIndex, index, tile, texture));
             }
             // Sorting by layer index keeps the original back-to-front order; with layer indices 7,
             // 2, 5 the output arrays hold 2, 5, 7.
