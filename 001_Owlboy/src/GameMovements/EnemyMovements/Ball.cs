@@ -112,9 +112,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // ahead, and a bounce replaces velocity mid-loop, so the loop bound
                         // changes with it.
                         Vector2 pointInTheWay = pos + velocity;
-                        // Bottom corners are probed at the look-ahead point but top corners at the
-                        // current pos, and only the first hit is returned, so bottom contacts win
-                        // over top and sides.
+                        // All corners are probed at the look-ahead point, and only the first hit
+                        // is returned, so bottom contacts win over top and sides.
                         Collision collision = Collide(pointInTheWay);
                         if (collision != Collision.None)
                         {
@@ -240,10 +239,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (colBottomRight) return Collision.BottomRight;
             if (colBottomLeft) return Collision.BottomLeft;
 
-            Vector2 topRight = pos + Geometry.ToVector(radius, Geometry.Rad(315));
+            Vector2 topRight = at + Geometry.ToVector(radius, Geometry.Rad(315));
             if (Col(topRight)) return Collision.TopRight;
 
-            Vector2 topLeft = pos + Geometry.ToVector(radius, Geometry.Rad(225));
+            Vector2 topLeft = at + Geometry.ToVector(radius, Geometry.Rad(225));
             if (Col(topLeft)) return Collision.TopLeft;
 
             if (Col(at, 0, radius)) return Collision.Bottom;
