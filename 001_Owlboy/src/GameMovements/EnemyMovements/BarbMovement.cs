@@ -597,7 +597,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         else
                         {
-                            angle = -1 * ((float)Math.Acos(-0.9) + MathHelper.ToRadians(180));
+                            angle = -1 * (float)Math.Acos(-0.9);
                         }
                     }
                     else
@@ -608,7 +608,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         else
                         {
-                            angle = -1 * ((float)Math.Acos(0.9) + MathHelper.ToRadians(180));
+                            angle = -1 * (float)Math.Acos(0.9);
                         }
                     }
                 }

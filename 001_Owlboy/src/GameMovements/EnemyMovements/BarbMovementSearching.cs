@@ -501,7 +501,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     else
                     {
-                        angle = (-1 * ((float)Math.Acos(-0.9) + (float)Math.PI));
+                        angle = -(float)Math.Acos(-0.9);
                     }
                 }
 
@@ -515,7 +515,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     else
                     {
-                        angle = (-1 * ((float)Math.Acos(0.9) + (float)Math.PI));
+                        angle = -(float)Math.Acos(0.9);
                     }
                 }
             }
