@@ -119,7 +119,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // cloak animations
             anims.setAnimationDetails(13, 1, -1, 0, 0.1f, "cloakedIdle");
             anims.setAnimationDetails(14, 10, -1, 2, 0.1f, "cloakedRun");
-            anims.setAnimationDetails(15, 20, 0, 0, 0.1f, "cloakedFall");
+            anims.setAnimationDetails(15, 12, 0, 0, 0.1f, "cloakedFall");
             anims.setAnimationDetails(16, 12, 0, 0, 0.1f, 17, "cloakedGetUp", 0);
             anims.setAnimationDetails(17, 6, 0, 0, 0.1f, "cloakedGetUp2");
             anims.setAnimationDetails(18, 12, -1, 0, 0.16f, "cloakedTalk");
