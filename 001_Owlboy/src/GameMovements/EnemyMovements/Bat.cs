@@ -242,11 +242,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
 
                     // Keep strafing within the room, don't go out
-                    if (self.X > 7220)
+                    if (self.X > roomRight)
                     {
                         speed = -Speed;
                     }
-                    if (self.X < 6880)
+                    if (self.X < roomLeft)
                     {
                         speed = Speed;
                     }
