@@ -95,8 +95,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				
 				if (self.collisionRect.Intersects(level.hero.collisionRect))
 				{
-					// The hero check stays active every frame until the statue is hit, so the hero
-					// can be hurt on several frames.
+					// The hero check stays active every frame until the statue is hit or the blade
+					// passes the floor, so the hero can be hurt on several frames.
 					level.heroMove.HurtPlayer(30, true, false, true, 30, null, 30);
 				}
 
@@ -110,9 +110,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			// Fixed floor height. A blade that falls past it is destroyed even if it missed the
 			// statue.
-			if (self.Y > 7101)
+			if (!doneDamage && self.Y > 7101)
 			{
 				Destroy();
+				doneDamage = true;
 			}
 		}
 
