@@ -442,8 +442,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
         private void CheckCollisions() {
-            // Ignored while already in Hit, so one fall cannot be hit again.
-            if(Action != State.Hit) {
+            // Ignored while already in Hit or Dead, so one fall cannot be hit again.
+            if(Action != State.Hit && Action != State.Dead) {
                 foreach(HazardBlade blade in hazardBlades) {
                     TextureSprite bladeTex = blade.self;
                     if(!blade.Crashed && GamedevUtility.Geometry.CircleCollision(bladeTex.X, bladeTex.Y, 40, self.collisionRect)) {
@@ -452,6 +452,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Keeps the crashed blade from resetting, so it cannot hit again.
                         blade.ShouldBeReset = false; //so it won't reset
                         GetHitByBlade(bladeTex);
+                        break;
                     }
                 }
             }
