@@ -147,7 +147,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                 }
             }
-            if (!startedChase)
+            if (!startedChase && beeList.Count > 0)
             {
                 float heroDistanceMid = Geometry.PointDistance(level.hero.Pos, midPos);
                 // Between 400 and 150 units the buzz grows; factor runs from 0 at 400 to 1 at 150,
