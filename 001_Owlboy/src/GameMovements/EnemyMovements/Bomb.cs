@@ -86,6 +86,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Clears the throw state so that a reused bomb starts idle.
             thrown = false;
             Bounced = false;
+            exploding = false;
         }
 
         public override void Update(Sprite parent)
