@@ -80,6 +80,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
     private IEnumerable<IRecycler> CreateParticles(int num)
     {
+      partsPerMaskFrame = PartsPerMaskFrame;
       for (var i = 0; i < num; i++)
       {
         var splinter = TextureSprite.FromSameTexturedSprite(level, self, true);
