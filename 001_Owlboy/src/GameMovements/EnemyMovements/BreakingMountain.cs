@@ -219,8 +219,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (spawnDelay <= 0)
                 {
                     delayPerStep -= 0.25f;
-                    // Min caps delayPerStep at 3, so after the first spawn it is 3 and stays 3,
-                    // because the countdown only runs while delayPerStep is above 0.
+                    // Utility.Min sets a floor of 3, so the interval shrinks by 0.25 a spawn and then
+                    // stays 3.
                     delayPerStep = Utility.Min(delayPerStep, 3);
                     spawnDelay = (int)delayPerStep;
 
