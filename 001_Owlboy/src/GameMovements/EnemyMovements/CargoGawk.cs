@@ -149,6 +149,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     UpdateCargo();
                     if (ReachedTarget(self, initialOffset, Target.Value.AsVector2())) {
                         Target = currentPath.NextPoint();
+                        if (Target) {
+                            initialOffset = Target.Value.AsVector2() - self.Pos;
+                        }
                     }
 
                     // NextPoint returns nothing once the path is used up, which sends the gawk
