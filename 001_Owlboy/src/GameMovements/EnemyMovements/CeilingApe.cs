@@ -109,6 +109,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
                     case State.Hanging:
                         pounceTimer = 180;
+                        turnTimer = 40 + Util.Randomize(40);
                         velocity = Vector2.Zero;
                         velocity.X = RandomXSpeed;
                         // FlippedAtVelocity assigns IsFlipped itself as a side effect.
