@@ -17,7 +17,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			self.CreateAnimations(level, 4, true, null);
 			self.DefineAnimation(1, "closed", -1, 0, 0.12f, -1, null);
-			self.DefineAnimation(10, 0, 0, 0.06f, 3, "opening", null);
+			self.DefineAnimation(10, 0, 0, 0.06f, 2, "opening", null);
 			self.DefineAnimation(1, "opened", -1, 0, 0.12f, -1, null);
 			self.DefineAnimation(5, 0, 0, 0.06f, 0, "close", null);
 			aboveLayer = level.layerDictionary["aboveLayer"];
