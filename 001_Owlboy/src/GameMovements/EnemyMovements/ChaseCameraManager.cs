@@ -99,6 +99,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             // turbulence 3 that is about ±1.5 pixels.
             Vector2 tur = new Vector2(-turbulence / 2 + Utility.Randomize(turbulence), -turbulence / 2 + Utility.Randomize(turbulence));
             Vector2 basePos = guardian.BasePosition;
+            if (m_dontTrackX)
+            {
+                basePos.X = lockedX;
+            }
             if (MaxX.HasValue)
             {
                 basePos.X = Utility.Max(basePos.X, MaxX.Value);
@@ -141,6 +145,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             float sin = Geometry.Sin(sinStep) * amplitude;
             Vector2 tur = new Vector2(-turbulence / 2 + Utility.Randomize(turbulence), -turbulence / 2 + Utility.Randomize(turbulence));
             Vector2 basePos = guardian.BasePosition;
+            if (m_dontTrackX)
+            {
+                basePos.X = lockedX;
+            }
 
             if (MaxX.HasValue)
             {
@@ -168,6 +176,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             float sin = Geometry.Sin(sinStep) * amplitude;
             Vector2 tur = new Vector2(-turbulence / 2 + Utility.Randomize(turbulence), -turbulence / 2 + Utility.Randomize(turbulence));
             Vector2 basePos = guardian.BasePosition;
+            if (m_dontTrackX)
+            {
+                basePos.X = lockedX;
+            }
 
             if (MaxX.HasValue)
             {
