@@ -81,7 +81,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 newVelocity.Y = -0.5f * SpeedCoefficient;
 
             velocity = velocity + newVelocity;
-            // Min keeps velocity.Y at or below -5 × coefficient, which forces a steady upward
+            // Min keeps velocity.Y at or above -5 × coefficient, which caps the upward
             // speed.
             velocity.Y = Utility.Min(velocity.Y, -5.0f * SpeedCoefficient);
 
