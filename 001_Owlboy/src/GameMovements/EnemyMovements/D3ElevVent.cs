@@ -227,7 +227,7 @@ public class D3ElevVent : SpriteAnimator, IResettable {
 	}
 
 	/// <summary>
-	/// Peaks at 3 when ratio is 0.5, and is clamped to at least 1 everywhere, 1 at both ends.
+	/// Three times a sine of ratio, clamped to at most 1 everywhere, 0 at both ends.
 	/// </summary>
 	class VentTween : TweenFunction {
 		public override float AtPoint(float ratio) {
