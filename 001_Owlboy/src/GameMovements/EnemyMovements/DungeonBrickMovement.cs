@@ -139,7 +139,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
 
             }
-            base.bulletDamage(bullet, parent, damage, isProjectile);
+            base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
         }
         public void Break()
         {
