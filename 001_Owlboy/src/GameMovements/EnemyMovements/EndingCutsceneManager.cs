@@ -632,9 +632,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     }
 
                     // The sprite is nudged sideways in the new direction until it is clear of the
-                    // wall and off the ground. With bounce 0 the speed is 0, so the nudge goes
+                    // wall. With bounce 0 the speed is 0, so the nudge goes
                     // right.
-                    while (IsColliding(pos.WithOffset(0, -30)) || gravity.CheckBottom()) {
+                    while (IsColliding(pos.WithOffset(0, -30))) {
                         if (velocity.X < 0) {
                             pos.X -= 1;
                             self.X -= 1;
