@@ -286,7 +286,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         eventOnDefeat = args[0];
                         // This overrides the named shootSmallBolts argument read above.
-                        shootSmallBolts = args[1] == "true";
+                        if (args.UnnamedArgs.Length > 1) {
+                            shootSmallBolts = args[1] == "true";
+                        }
                         _spriteHandler.AddCustomEvent(eventOnDefeat);
                         break;
                     }
@@ -297,7 +299,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             if (bullet.bulletType == BulletType.HeroSpinAttack)
             {
-                if (State != Action.Coward)
+                if (State != Action.Coward && State != Action.Defeat)
                 {
                     // Animations 2, 3 and 4 are the flipped and recovering poses. A spin attack
                     // while any of them plays, or while charging the megabeam, only ricochets and
