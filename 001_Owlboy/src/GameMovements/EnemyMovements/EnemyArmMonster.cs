@@ -776,6 +776,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private void Kill()
         {
+            if (this.CurrentState == State.Dying)
+                return;
+
             enemyDamage = 0;
 
             // Entering Dying starts the explosion sequence. Goo, sprite removal and arm kills
