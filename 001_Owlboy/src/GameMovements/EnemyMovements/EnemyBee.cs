@@ -350,7 +350,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			float num = Geometry.ToDegrees(direction);
 			// Direction is in degrees in either the range -180 to 180 or 0 to 360; the bee is left
 			// unflipped, facing left, for any angle on the left side.
-			if ((num > 90f && num <= 270f) || (num < 0f && num > -90f))
+			if ((num > 90f && num <= 270f) || num < -90f)
 			{
 				self.IsFlipped = false;
 				return;

@@ -176,7 +176,7 @@ public class EnemyBeeMidBossMovement : BaseEnemyMovement
                         // Chooses the sprite flip from which half of the circle the hero is in.
                         // The range check accepts degree values in either the 0 to 360 or the -180
                         // to 180 form.
-                        if ((degrees > 90f && degrees <= 270f) || (degrees < 0f && degrees > -90f))
+                        if ((degrees > 90f && degrees <= 270f) || degrees < -90f)
                         {
                             self.IsFlipped = false;
                         }

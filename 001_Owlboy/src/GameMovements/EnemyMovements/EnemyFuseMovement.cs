@@ -493,7 +493,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                                     var dir = Geometry.ToDegrees(direction);
                                     // The angle is in degrees and may be negative, so both sign
                                     // ranges are checked to face the fuse toward the hero.
-                                    if ((dir > 90 && dir <= 270) || (dir < 0 && dir > -90)) {
+                                    if ((dir > 90 && dir <= 270) || dir < -90) {
                                         self.IsFlipped = false;
                                     } else {
                                         self.IsFlipped = true;
