@@ -127,9 +127,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 AudioManager.PlaySound("EnemyBeeFollowerHit", "sndHit");
                 SetShakeAmount(3f, 0f, true);
-                // bullet.Angle is read here without a null check, so this line is only reached
-                // safely when a bullet object is passed in.
-                CreateHitSteamEffect(self.X, self.Y, bullet.Angle, 180f, 2, 4, null, 99999, -1f);
+                // bullet.Angle is only read when a bullet object is passed in; otherwise the steam
+                // uses an angle of 0.
+                CreateHitSteamEffect(self.X, self.Y, bullet != null ? (float)bullet.Angle : 0f, 180f, 2, 4, null, 99999, -1f);
             }
         }
 
