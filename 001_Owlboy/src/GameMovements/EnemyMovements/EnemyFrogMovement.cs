@@ -191,6 +191,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             velocity = 0;
             targetVelocity = 0;
+            currentVelocityX = 0;
 
             // xPos carries the fractional position, so it has to be reset along with self.X or the
             // next roll would resume from the old spot.
