@@ -383,6 +383,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 if (this.animations.AnimationFinished && this.animations.AnimationPlaying == "ignite") {
                     this.animations.setAnimation("flyFlame2", false, 0);
                 }
+                if (this.flameTimer > 0) {
+                    this.flameTimer--;
+                }
                 switch (status) {
                     case Status.Idle:
                         UpdateOffsetPos();
