@@ -115,7 +115,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
         /// <summary>
-        /// base.HurtEnemy is called twice. The second call's result is what gets returned.
+        /// base.HurtEnemy is called once, and its result is what gets returned.
         /// </summary>
         public override bool HurtEnemy(int damage, string action, SpriteAnimator otherMovement)
         {
@@ -125,7 +125,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 GawkHasBeenHit(self);
             }
 
-            return base.HurtEnemy(damage, action, otherMovement);
+            return hurt;
         }
 
         public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
