@@ -46,6 +46,9 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// </summary>
         public void StartChase()
         {
+            if (moveNormal)
+                return;
+
             moveNormal = true;
             SetPos(pos + offset);
         }
@@ -54,16 +57,15 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             bool hurt = base.HurtEnemy(damage, action, otherMovement);
 
-            if (hurt)
+            if (hurt && !moveNormal)
             {
                 moveNormal = true;
                 SetPos(pos + offset);
                 leaderMove.GawkHasBeenHit(self);
             }
 
-            // base.HurtEnemy runs a second time here. Its result is returned, not the first
-            // call's.
-            return base.HurtEnemy(damage, action, otherMovement);
+            // The result of the single base.HurtEnemy call is returned.
+            return hurt;
         }
 
         public override void bulletDamage(BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
