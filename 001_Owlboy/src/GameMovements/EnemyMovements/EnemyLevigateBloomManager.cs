@@ -107,6 +107,8 @@ public class EnemyLevigateBloomManager : SpriteAnimator
 						textureSprite.SetPosition(rectangle.Right, rectangle.Y + Utility.Randomize(rectangle.Height));
 						enemyLevigateBloomOneTime.Spawn(Utility.ToRadians(270));
 					}
+
+					bloomList.Add(enemyLevigateBloomOneTime);
 				}
 			}
 
