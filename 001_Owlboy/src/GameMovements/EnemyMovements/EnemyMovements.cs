@@ -138,7 +138,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						this.enemyDamage = 0;
 					}
 				}
-				else
+				else if (bullet.bulletType != BulletType.HeroSpinAttack)
 				{
 					BulletType bulletType = bullet.bulletType;
 					// A hammer or shotgun blast kills outright whatever the remaining health. The
@@ -146,6 +146,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (bulletType == BulletType.GeddyHammer || bulletType == BulletType.AlphonseShotgunBlast)
 					{
 						this.Kill();
+						num = this.health;
 						// Kill has already reported and zeroed health, so num equals health by now
 						// and this block never adds a second decrease.
 						if (this.hpBarBoss != null && num != this.health)
@@ -169,6 +170,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 								int amount2 = num - this.health;
 								this.hpBarBoss.DecreaseHp(amount2);
 							}
+							num = this.health;
 						}
 						else
 						{
@@ -191,8 +193,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 					}
 				}
-				// A single weak-spot hit lands here as a decrease of 1. On a weak-spot kill, Kill
-				// has already reported it, so num equals health.
+				// A single weak-spot hit lands here as a decrease of 1. On a weak-spot kill, the
+				// block above has already reported it, so num equals health.
 				if (this.hpBarBoss != null && num != this.health)
 				{
 					int amount3 = num - this.health;
