@@ -79,6 +79,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (flashingDelay <= 0)
                 {
                     anims.setAnimation(2);
+                    sprArm.Visible = true;
                 }
                 else
                 {
