@@ -82,6 +82,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 			if (!active) return;
 
+			if ((int) pos.X != self.X)
+				pos.X = self.X;
+
 			var state = CurrentState;
 
 			switch (state)
