@@ -207,7 +207,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
                 if (value) {
                     spotHeroDistanceX = 500;
-                    spotHeroDistanceY = 500;
+                    spotHeroDistanceY = -500;
                     xSpeed = 2;
                     active = false;
                     BattleAirlock = Option.GetMaybe(level.npcList, "BattleAirlock")
