@@ -582,7 +582,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         self.Animator.setAnimation("idleSleep", false, 0);
                     }
                 }
-                bool flag25 = deathTimer > 0;
+                bool flag25 = deathTimer > 0 && !gravity.active;
                 if (flag25)
                 {
                     deathTimer--;
