@@ -125,8 +125,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                         start = pos;
                         target = new Vector2(MiddleX(), pos.Y);
                         anims.setAnimationSpeed(1, 0.09f);
-                        // Face the centre: flipped when the middle lies to the left.
-                        self.IsFlipped = MiddleX() < pos.X;
+                        // Face the centre: flipped when the middle lies to the right.
+                        self.IsFlipped = MiddleX() > pos.X;
                         anims.setAnimation("slide", false, 0);
                         anims.active = false;
                         sprArm.Visible = false;
