@@ -151,9 +151,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 var startFade = 700;
                 // The overlay only starts to darken once |delay| is past 700, and it is fully
-                // black at 900: (900-500)/200 = 2, clamped to 1. From 500 to 700 the value
-                // (700-500)/200 = 1 is always clamped up to 1.
-                var rawDelay = Utility.Max(Utility.Abs(delay), startFade) - 500;
+                // black at 900: (900-700)/200 = 1. From 500 to 700 the value
+                // (700-700)/200 = 0 keeps it clear.
+                var rawDelay = Utility.Max(Utility.Abs(delay), startFade) - startFade;
                 var fade = (float)rawDelay / 200;
                 fade = Utility.Clamp(fade, 0f, 1f);
                 blackOverlay.Alpha = fade;
@@ -184,9 +184,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
 
             // && binds tighter than ||, so pressing back skips at any time, while the automatic
-            // exit also needs the screen to be fully faded in. This test runs on every frame the
-            // back button counts as pressed.
-            if (Input.State.BackPressed || delay == -8000 && level.MainGameFrame.ScreenFade == 0)
+            // exit also needs the screen to be fully faded in. This test runs only until the
+            // fade-out has begun.
+            if (!fading && (Input.State.BackPressed || delay == -8000 && level.MainGameFrame.ScreenFade == 0))
             {
                 fading = true;
                 AudioManager.FadeGroundMusic();
