@@ -264,7 +264,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     SetShakeAmount(3f, 0f, true);
                 }
                 else
-                    base.bulletDamage(bullet, parent, damage, isProjectile);
+                    base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
             }
         }
     }
