@@ -31,7 +31,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             velocity.Y += 0.08f;
 
             //To see when he hits the ground
-            if (grav.CheckLeft(null))
+            if (grav.CheckBottom(null))
             {
                 // Stops further updates here; removal is delayed a frame so it does not change the
                 // animator list during this update.
