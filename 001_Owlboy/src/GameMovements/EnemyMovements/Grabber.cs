@@ -156,8 +156,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                     case Action.Searching:
                         {
-                            // Only Searching gives the speed back, so an arm that goes Grabbing,
-                            // then Throwing, then Shrinking keeps it until it searches again.
+                            // Searching and Shrinking give the speed back, so an arm that goes
+                            // Grabbing, then Throwing keeps it until it searches or shrinks.
                             if (stolenSpeed.HasValue)
                             {
                                 hero.maxRunningSpeed += stolenSpeed.Value;
@@ -188,6 +188,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                     case Action.Shrinking:
                         {
+                            if (stolenSpeed.HasValue)
+                            {
+                                hero.maxRunningSpeed += stolenSpeed.Value;
+                                stolenSpeed = Option<float>.None;
+                                hero.CanJump = true;
+                            }
                             throwTimer = 30;
                             break;
                         }
