@@ -35,11 +35,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                 velocity.Y += 0.16f;
                 velocity *= 0.98f;
                 UpdatePos();
-                // A crystal does not leave on hitting the floor, so it places 3 shards on every
-                // tick it stays below FloorLevel.
+                // A crystal breaks on hitting the floor, placing 3 shards once it passes
+                // FloorLevel.
                 if (pos.Y > FloorLevel)
                 {
                     shards.PlaceSeveral(self.Pos, 3, self.Layer, GiveVelocity);
+                    self.destroy();
                 }
             }
 
