@@ -958,7 +958,7 @@ namespace Owlboy.GameMovements.EnemyMovements
          bulletCollision = BulletCollisionType.Reflect;
          ReflectFlash = 8;
 
-         base.bulletDamage(bullet, parent, damage, isProjectile);
+         base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
       }
 
       public void Emerge()
