@@ -266,14 +266,14 @@ namespace Owlboy.GameMovements.EnemyMovements
 				bool belowRoom = self.Y > roomRect.Bottom;
 				bool movingDown = Utility.IsCloseTo(roam.CurrentAngle, 90f);
 				// Below the room the body is forced straight down. Otherwise a downward move picks
-				// its horizontal direction from its side of roomRect.X, which is the left edge.
+				// its horizontal direction from its side of the room's centre.
 				if (belowRoom)
 				{
 					roam.TargetAngle = 90f;
 				}
 				else if (movingDown)
 				{
-					if (self.X > roomRect.X)
+					if (self.X > roomRect.Center.X)
 					{
 						if (!Utility.IsCloseTo(roam.TargetAngle, 180f))
 						{
@@ -281,7 +281,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 						roam.TargetAngle = 180f;
 					}
-					else if (self.X < roomRect.X)
+					else if (self.X < roomRect.Center.X)
 					{
 						if (!Utility.IsCloseTo(roam.TargetAngle, 0f))
 						{
