@@ -254,12 +254,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                 level.hero.Layer = self.Layer;
             }
 
-            // loadingNextLevel is set only inside LoadChase. Until the frame closes, this branch
-            // runs again on every frame and adds LoadChase to OnClose again each time.
+            // loadingNextLevel is set as soon as this branch runs, so exit is requested and
+            // LoadChase is added to OnClose only once.
             if (snakeAnims.CurrentAnimation == finalAnim && snakeAnims.AnimationFinished && !loadingNextLevel)
             {
                 level.MainGameFrame.ExitScreen();
                 level.MainGameFrame.OnClose += LoadChase;
+                loadingNextLevel = true;
             }
         }
 
