@@ -293,8 +293,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				progress = Progress.TurnedUp;
 			}
 			else if (ReachedTime(TimeInMusic, LevigateTime, Progress.SpawnedLevigates)) {
-				// Only advances progress; levigateManager is not activated here, and
-				// EndedLevigates turns it off.
+				// Activates levigateManager; EndedLevigates turns it off.
+				levigateManager.active = true;
 				progress = Progress.SpawnedLevigates;
 			}
 			else if (ReachedTime(TimeInMusic, NoMoreLevigates, Progress.EndedLevigates)) {
