@@ -132,8 +132,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 holeOverlay.Alpha = 0f;
 
                 var holeOverlay2 = this.level.storedSprites["HoleOverlay2"];
-                holeOverlay.SetPosition(holeOverlay2.Pos + iceDiff);
-                holeOverlay.Alpha = 0f;
+                holeOverlay2.SetPosition(holeOverlay2.Pos + iceDiff);
+                holeOverlay2.Alpha = 0f;
 
                 wallArt.Visible = false;
                 wallArt.SetPosition(wallArt.Pos + iceDiff);
@@ -194,13 +194,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 this.setPieceManager.MoveIceToLayer(this.level.spriteLayer);
 
-                // Offset between the overlay's old spot and the hole, reused to place the overlay
-                // relative to HoleOverlay2.
+                // Offset between the overlay's old spot and the hole, reused to move HoleOverlay2
+                // by the same amount.
                 var iceDiff = iceHole.Pos - initialPosition;
 
                 var holeOverlay2 = this.level.storedSprites["HoleOverlay2"];
-                holeOverlay.SetPosition(holeOverlay2.Pos + iceDiff);
-                holeOverlay.Alpha = 0f;
+                holeOverlay2.SetPosition(holeOverlay2.Pos + iceDiff);
+                holeOverlay2.Alpha = 1f;
 
                 this.level.MainGameFrame.SetFadeSpeed(0.05f);
 
