@@ -910,9 +910,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             level.col.CheckBottom(heroSprite, playerMovement.PlayerGravity);
             level.col.CheckTop(heroSprite, playerMovement.PlayerGravity);
-            // While the top is blocked, the hero is nudged up one pixel at a time. If the bottom
-            // is blocked too, the pickup is abandoned, but the loop keeps rechecking until the top
-            // is clear.
+            // While the bottom is blocked, the hero is nudged up one pixel at a time. If the top
+            // is blocked too, the pickup is abandoned and the loop ends.
             while (playerMovement.PlayerGravity.collision[3] == true)
             {
                 if (playerMovement.PlayerGravity.collision[1] == false)
@@ -926,6 +925,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     isPickedUp = false;
                     playerMovement.CarryingSprite = null;
                     playerMovement.isCarrying = false;
+                    break;
                 }
                 level.col.CheckBottom(heroSprite, playerMovement.PlayerGravity);
                 level.col.CheckTop(heroSprite, playerMovement.PlayerGravity);
