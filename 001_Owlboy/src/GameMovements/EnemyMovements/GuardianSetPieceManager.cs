@@ -253,8 +253,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             var change = px.Pos - oldPos;
             var lava = level.storedSprites["SomeLava"];
             var rect = lava.definedRectangles[0];
-            // The lava sprite is moved onto the pit's new position so both start aligned.
-            lava.SetPosition(px.Pos);
+            // The lava sprite is moved by the same amount as the pit so both stay aligned.
+            lava.SetPosition(lava.Pos + change);
         }
 
         /// <summary>
