@@ -172,10 +172,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private bool AdministerTangling()
         {
-            // tangledTimer is never decreased in the shown code, so once it is set the pillar
-            // stays tangled.
+            // tangledTimer counts down one per frame, so the pillar stays tangled until it runs out.
             if (this.tangledTimer > 0)
             {
+                this.tangledTimer--;
                 if (this.tangleSprite == null)
                 {
                     // The web sprite is made once, at the pillar position plus the offsets.
@@ -190,7 +190,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             
             if (this.tangleSprite != null)
             {
-                this.tangleSprite.ShouldDelete();
+                this.tangleSprite.destroy();
+                this.tangleSprite = null;
             }
             return false;
         }
