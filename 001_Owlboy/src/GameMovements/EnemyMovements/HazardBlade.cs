@@ -169,6 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 Crash();
                                 Reset();
                             }
+                            falling = !gravity.collision[3];
                         }
                     }
                     else
