@@ -244,12 +244,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         /// <summary>
         /// Returns true while the web timer runs, creating the web sprite once; afterwards the web
-        /// sprite is marked for deletion. The timer itself is never decremented here.
+        /// sprite is marked for deletion. The timer is counted down by one each call here.
         /// </summary>
         private bool AdministerTangling()
         {
             if (tangledTimer > 0)
             {
+                tangledTimer--;
                 if (tangleSprite == null)
                 {
                     tangleSprite = new TextureSprite(_spriteHandler, "web3", 41, 32);
@@ -262,7 +263,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                 return true;
             }
             else if (tangleSprite != null)
-                tangleSprite.ShouldDelete();
+            {
+                tangleSprite.destroy();
+                tangleSprite = null;
+            }
 
             return false;
         }
