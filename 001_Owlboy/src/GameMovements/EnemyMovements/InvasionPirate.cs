@@ -140,7 +140,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 currentState = value;
                 // Every state change resets pos, hides the parachute and restores hero collisions;
                 // each case below turns back on only what it needs. HasJumped reads pos, so it is
-                // false after entering Running, Jumping or PoppedParachute.
+                // false after entering Running or Jumping.
                 pos = Vector2.Zero;
                 parachute.Visible = false;
                 level.heroMove.PlayerGravity.IgnoreCollisions = false;
@@ -208,6 +208,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         break;
                     case State.PoppedParachute:
                         parachute.Animator.PlayAnimation(2);
+                        pos = self.Position.AsVector2();
                         gravity.active = true;
                         break;
                 }
