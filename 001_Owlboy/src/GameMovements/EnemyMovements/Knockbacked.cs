@@ -67,6 +67,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				if (velY > 0)
 				{
+					collBounds = self.collisionRect;
+					adjustedCenter = self.Center;
 					for (int i = collBounds.Center.Y; i < collBounds.Bottom + 1; ++i)
 					{
 						if (level.col.IsObstacleOrPlatformTile(adjustedCenter.X, i))
@@ -77,7 +79,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 				}
 
-				self.Y = (velY > 0) ? self.Y + 1 : self.Y - 1;
+				if (!collided)
+					self.Y = (velY > 0) ? self.Y + 1 : self.Y - 1;
 			}
 
 			// Horizontal movement is applied in one jump, with no tile check.
