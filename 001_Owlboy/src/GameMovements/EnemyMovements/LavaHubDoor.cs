@@ -55,13 +55,13 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             open = true;
             level.col.RemoveCollisionArea(self.definedRectangles[0]);
-            self.Animator.CurrentFrame = self.Animator.CurrentMaxFrame - 1;
+            self.Animator.CurrentFrame = currentFrame = self.Animator.CurrentMaxFrame - 1;
         }
 
         public void CloseInstant()
         {
             open = false;
-            self.Animator.CurrentFrame = 0;
+            self.Animator.CurrentFrame = currentFrame = 0;
             // Characters inside the rectangle are moved out as it becomes solid, so none end up
             // stuck in it.
             level.col.AddCollisionsAndMoveCharacters(self.definedRectangles[0], shift, true);
