@@ -904,6 +904,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							heroMovement.HurtPlayer(10, true, true, true, 30, self);
 							heroMovement.DisableOnlyMovement = false;
 						}
+						isHeroGrabbed = false;
 						// Floor wait after landing with the hero. For example, speedFactor 1.0
 						// gives 45 - 20 = 25 ticks, and the clamp keeps the result between 15 and
 						// 45.

@@ -636,6 +636,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 heroMovement.InputDisabled.CancelRequest("lavamonkey");
                                 heroMovement.gravity.active = true;
                             }
+                            isHeroGrabbed = false;
+                            heroMovement.DisableOnlyMovement = false;
                             // Faster monkeys wait less before jumping again: speedFactor 1 gives
                             // 45 - 20 = 25 frames, 0.1 gives 45 - 2 = 43; the clamp keeps it
                             // within 15 to 45.
