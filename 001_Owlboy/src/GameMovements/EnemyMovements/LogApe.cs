@@ -74,6 +74,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                         self.angle = 0f;
                         // Snaps onto the cover. The first throw comes 60 frames after landing.
                         self.SetPosition(currentCover.self.Pos);
+                        pos = self.Pos;
                         actionDelay = 60;
                         changeDelay = 30;
                         break;
@@ -139,11 +140,13 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 case State.Jumping:
                     var target = currentCover.self;
                     var potentialMovement = Util.Abs(self.X - target.X);
-                    if (potentialMovement < velocity.X) {
+                    if (potentialMovement < Util.Abs(velocity.X)) {
                         self.X = target.X;
                         CurrentState = State.Throwing;
+                    } else {
+                        pos += velocity;
+                        velocity.Y += 0.16f;
                     }
-                    pos += velocity;
                     break;
             }
             self.SetPosition(pos);
