@@ -84,12 +84,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                 var minVolume = -20f;
                 var maxVolume = 8f;
 
-                if (ticksBeforeFade <= 60)
+                if (ticksBeforeFade > 0 && ticksBeforeFade <= 60)
                 {
                     // Volume ramps from maxVolume down to -96 over the last 30 ticks; between 60
-                    // and 31 ticks left the ratio is negative, so the tween extrapolates above
-                    // maxVolume (at 60 ticks left the ratio is -1).
-                    var stepRatio  = 1f - ticksBeforeFade / 30f;
+                    // and 31 ticks left the ratio is held at 0, so the volume stays at
+                    // maxVolume.
+                    var stepRatio  = Utility.Clamp(1f - ticksBeforeFade / 30f, 0, 1);
                     var volume = Tween.ByFunction(maxVolume, -96f, stepRatio, Tween.LinearTween);
 
                     lightningShieldSound.SetVolume(volume);
