@@ -478,9 +478,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                     case State.Saiyan:
                         level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.6f, 0.02f);
                         self.Animator.PlayAnimation("saiyan");
+                        DestroyWreath();
                         wreath.PlaceParticle(self.X - 6, self.Y - 106, level.spriteLayer);
                         crushRelicDelay = 35;
-                        DestroyWreath();
                         DestroyRelic();
                         break;
                     case State.Fall:
@@ -1146,7 +1146,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             if (anims.CurrentFrame == frame)
             {
-                if (anims.LastFrame == frame && anims.active)
+                if (anims.LastFrame != frame && anims.active)
                 {
                     anims.active = false;
                     timer = stepDelayMax;
