@@ -172,6 +172,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 AudioManager.PlayRandomSound("crush", "crush2");
 
                 vel = Geometry.ToVector(speed, angle);
+                pos = self.Pos;
                 currentState = State.KnockedAway;
             }
 
