@@ -40,6 +40,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.angle = newAngle;
             this.pos = self.Pos;
             this.self.angle = Geometry.Rad((360).Randomize());
+            this.self.Alpha = 1f;
+            this.self.Visible = true;
+            this.self.zOrder = zOrder;
         }
 
         /// <summary>
