@@ -108,6 +108,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 
 					xPos += velocityX;
+					xPos = MathHelper.Clamp(xPos, xMin, xMax);
 					parent.X = (int)xPos;
 				}
 				

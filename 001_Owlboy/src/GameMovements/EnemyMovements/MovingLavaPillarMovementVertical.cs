@@ -120,6 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Position is accumulated as a float because per-update steps below one
                         // pixel would be lost by the int sprite position.
                         yPos += velocityY;
+                        yPos = MathHelper.Clamp(yPos, yMin, yMax);
                         parent.Y = (int)yPos;
                     }
                 }
