@@ -244,12 +244,12 @@ End animation playback: Escape
 				// Add animation frame or animation
 				if (input.KeyPressed(Keys.Enter))
 				{
-					if (input.KeyPressed(Keys.LeftControl))
+					if (input.KeyHeld(Keys.LeftControl))
 					{
 						// The new animation is inserted at the current index, and NextAnim then
 						// selects the animation that used to be current, not the new one. The same
 						// applies to frames.
-						this.animations.Insert(this.currentAnim, new Animation3D(this.parts));
+						this.animations.Insert(Math.Max(this.currentAnim, 0), new Animation3D(this.parts));
 						NextAnim();
 					}
 					else
@@ -257,7 +257,7 @@ End animation playback: Escape
 						var maybeAnim = GamedevUtility.Option.GetMaybe(this.animations, this.currentAnim);
 						if (maybeAnim.HasValue)
 						{
-							maybeAnim.Value.InsertFrame(this.currentFrame, this.parts);
+							maybeAnim.Value.InsertFrame(Math.Max(this.currentFrame, 0), this.parts);
 							NextFrame();
 						}
 					}
@@ -269,13 +269,13 @@ End animation playback: Escape
 					if (!input.KeyHeld(Keys.LeftShift))
 					{
 						var maybeAnim = this.MaybeCurrentAnim;
-						if (maybeAnim.HasValue)
+						if (maybeAnim.HasValue && this.MaybeCurrentFrame.HasValue)
 						{
 							maybeAnim.Value.RemoveFrame(this.currentFrame);
 							PreviousFrame();
 						}
 					}
-					else
+					else if (this.MaybeCurrentAnim.HasValue)
 					{
 						// After a delete, the index moves back one and wraps to the last entry.
 						// With an empty list it ends at -1, and the Maybe lookups then return
@@ -377,8 +377,8 @@ End animation playback: Escape
 		private void NextFrame()
 		{
 			this.currentFrame++;
-			// Wraps within the current animation. It relies on currentAnim being a valid index.
-			if (this.currentFrame >= this.animations[this.currentAnim].Count)
+			// Wraps within the current animation. Without one, the index returns to 0.
+			if (this.currentFrame >= this.MaybeCurrentAnim.Map(anim => anim.Count).OrElse(0))
 			{
 				this.currentFrame = 0;
 			}
@@ -390,7 +390,7 @@ End animation playback: Escape
 			this.currentFrame--;
 			if (this.currentFrame < 0)
 			{
-				this.currentFrame = this.animations[this.currentAnim].Count - 1;
+				this.currentFrame = this.MaybeCurrentAnim.Map(anim => anim.Count).OrElse(0) - 1;
 			}
 		}
 
