@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         otherShootConfig = Utility.Randomize(1) > 0.5f;
         if (value) {
-          attackMode = AttackMode.Lazor;
+          attackMode = Utility.Randomize(1) > 0.5f ? AttackMode.Lazor : AttackMode.Fire;
           if (attackMode == AttackMode.Lazor) {
             CurrentState = State.Attacking;
             laserShotCount = 0;
