@@ -42,6 +42,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             parentSearchLight = args.GetMaybe<string>("parent");
             fireOffscreen = args.GetMaybe<bool>("fireOffScreen").OrElse(false);
+            idleAngle = new Rad(self.angle);
+            currentAngle = idleAngle;
             // Without a parent searchlight the cannon can shoot at once. With one, firing waits
             // for SetActive.
             if (!parentSearchLight.HasValue) SetActive(true);
@@ -98,6 +100,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                             shakeMove.SetShakeAmount(3, 3, randomOffset: true);
                             self.offsetX = 0;
                             self.offsetY = 0;
+                            previousAngle = currentAngle;
+                            targetAngle = Rad.Direction(self.Pos, level.hero.CenterPos);
                             ratio = 0;
                             break;
                         }
