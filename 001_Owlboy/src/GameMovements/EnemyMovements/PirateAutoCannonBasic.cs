@@ -42,10 +42,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void UpdateCannon()
         {
             if (!active || !level.enemyMovementEnabled) return;
-            // The wind-up animation starts 30 frames before each shot. With a period of 80 it
-            // starts on frames where ticks mod 50 is 0, which only matches the firing frame once
-            // in a while. A period of 30 makes this a modulo by zero.
-            if (level.ticks % (shootDelayMax-30) == 0)
+            // The wind-up animation starts 30 frames before each shot.
+            if ((level.ticks + 30) % shootDelayMax == 0)
             {
                 self.Animator.setAnimation(1);
             }
