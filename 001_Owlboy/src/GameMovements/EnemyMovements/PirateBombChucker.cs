@@ -120,12 +120,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             #region colliding with otus hurt box
             var rect = self.definedRectangles[0];
-            // Everything after this only runs while the hero overlaps the first defined rectangle.
-            if (!rect.Intersects(hero.collisionRect)) {
-                return;
-            }
-            // Returns to animation 0 exactly once, on the frame "reflect" first reaches frame 4.
-            if (ca.AnimationPlaying == "reflect" && ca.CurrentFrame == 4 && ca.LastFrame != 4)
+            // While the hero overlaps the first defined rectangle, returns to animation 0 exactly
+            // once, on the frame "reflect" first reaches frame 4.
+            if (rect.Intersects(hero.collisionRect) && ca.AnimationPlaying == "reflect" && ca.CurrentFrame == 4 && ca.LastFrame != 4)
             {
                 ca.PlayAnimation(0);
             }
