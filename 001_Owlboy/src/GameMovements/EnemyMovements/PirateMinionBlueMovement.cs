@@ -167,8 +167,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     CreatePixelParticle(self.X, self.Y - 32, bullet.Angle + Utility.ToRadians(180), 35f, 8, 8, bullet.pixelColorList);
                 }
-                // The hit branch reads bullet.Angle, so a null bullet that does not kill reaches
-                // it with no bullet object.
+                // The hit branch uses a random angle when there is no bullet object.
                 if (health <= 0)
                 {
                     Kill();
@@ -177,7 +176,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     AudioManager.PlaySound("PirateMinionBlueHit", "sndHit");
                     SetShakeAmount(3f, 0f);
-                    CreateHitSteamEffect(self.CenterX, self.CenterY, bullet.Angle, 180f, 2, 8);
+                    CreateHitSteamEffect(self.CenterX, self.CenterY, (bullet == null) ? Utility.Randomize(Utility.ToRadians(360)) : bullet.Angle, 180f, 2, 8);
                 }
             }
             else
