@@ -132,6 +132,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     // body centre for a bottom-anchored sprite.
                     level.effects.CreateExplosionEffect(self.X, self.Y - self.Height / 2 , level.spriteLayer);
                     self.destroy();
+                    sprArm.destroy();
                 }
             }
         }
