@@ -647,7 +647,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 {
                                     var pirateList = this.otherPirates;
 
-                                    if (pirateList != null)
+                                    if (pirateList != null && this.currentPirate < pirateList.Count)
                                     {
                                         if (this.alarmManager != null)
                                         {
