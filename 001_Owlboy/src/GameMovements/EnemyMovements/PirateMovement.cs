@@ -201,6 +201,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             AudioManager.PlaySound("PirateStartFlee", "jumpHard");
             anims.setAnimation("jumpUp", true, 3);
             CreateLandingDust(self.X, self.Y, 0);
+            pos = self.Pos;
         }
 
         #region Controlling interface
@@ -261,6 +262,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             AudioManager.PlaySound("PirateJumpToCannon", "jumpHard");
             anims.setAnimation("jumpUp", true, 3);
             CreateLandingDust(self.X, self.Y, 0);
+            pos = self.Pos;
             status = Status.JumpToCannon;
         }
 
