@@ -129,7 +129,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var other = new PlugBeetle(level, otherSprite, new Arguments(), true);
             Plug(hole);
             other.CurrentState = State.Stuck;
-            otherSprite.Animator.PlayAnimation("stuck");
+            otherSprite.Animator.PlayAnimation("plugged");
             otherSprite.angle = (float) direction;
             otherSprite.AddAnimator(other);
             return other;
