@@ -196,11 +196,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// Replays the pause animation with a shake for each remaining repeat, three by
 					// default, then moves on.
 					if (remaining == 0)
-						self.Animator.PlayAnimation(3);
+						secondPart.Animator.PlayAnimation(3);
 					else
 					{
 						remaining--;
-						self.Animator.PlayAnimation(2, true);
+						secondPart.Animator.PlayAnimation(2, true);
 						level.cam.SetWildShake(4, 0.2f, 3);
 					}
 				}
