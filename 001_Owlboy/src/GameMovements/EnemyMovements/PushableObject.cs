@@ -170,7 +170,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // Moves one pixel at a time so a wall check runs at each pixel. On a hit the step is
             // undone, the accumulator is cleared and a crash flag is set.
             for (int i = (int)Utility.Abs(x); i > 0; i--) {
-                if (momentum > 0) {
+                if (x > 0) {
                     self.X++;
                     if (!gravity.CheckRight(null)) continue;
 
@@ -200,13 +200,12 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         //returns plugged prefab
         public virtual PushableObject GetPluggedSprite(EscapingAirHole hole, Rad direction) {
-            // Builds a fresh 32x32 block. Note that Plug here acts on this block, not on the new
-            // one.
+            // Builds a fresh 32x32 block and plugs the new one into the hole.
             TextureSprite sprite = new TextureSprite(_spriteHandler, "sprite", 32, 32);
             sprite.Visible = true;
-            Plug(hole);
-            var m = new PushableObject(level, sprite, new Arguments());
+            var m = new PushableObject(level, sprite, new Arguments(), true);
             sprite.AddAnimator(m);
+            m.Plug(hole);
             return m;
         }
         
