@@ -807,9 +807,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     {
                                         self.Y--;
                                         num4++;
-                                        // The upward move checks CheckLeft rather than a top
-                                        // check.
-                                        if (gravity.CheckLeft(self))
+                                        // The upward move checks the top side.
+                                        if (gravity.CheckTop(self))
                                         {
                                             self.Y++;
                                             num4 = 0;
