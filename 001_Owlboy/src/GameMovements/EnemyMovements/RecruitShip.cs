@@ -58,9 +58,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             foreach (var ship in ships)
             {
-                // A ship past the last slot (TargetIndex equal to the slot count) has reached the
+                // A ship past the last slot (TargetIndex at or beyond the slot count) has reached the
                 // leave point; it is moved to the respawn X and sent back to slot 0.
-                if (ship.TargetIndex != targets.Length || !ship.Arrived) continue;
+                if (ship.TargetIndex < targets.Length || !ship.Arrived) continue;
 
                 var index = 0;
                 ship.TargetIndex = index;
