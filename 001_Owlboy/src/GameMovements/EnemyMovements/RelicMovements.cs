@@ -260,9 +260,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 ledge = level.Interactors.Is<TotemLedge>();
 
             var onlyLedge = level.Interactors.Is<TotemLedge>();
-            // Checks the ledge's own animators before linking, so this totem attaches to the ledge
+            // Checks this totem's own animators before linking, so it attaches to the ledge
             // only once.
-            if (!onlyLedge.self.HasAnimator<RelativePositioner>())
+            if (!self.HasAnimator<RelativePositioner>())
             {
                 var positioner = new RelativePositioner(level, self, onlyLedge.self);
                 self.AddAnimator(positioner);
