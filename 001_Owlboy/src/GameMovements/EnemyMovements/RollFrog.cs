@@ -26,7 +26,7 @@ public class RollFrog : BaseEnemyMovement
 	public RollFrog(Level level, TextureSprite self, Arguments args)
 		: base(level, self)
 	{
-		// Short box while idle; it becomes 64 tall once the frog curls up in the Spot state.
+		// Short box while idle; it becomes 64 tall once the frog curls up.
 		self.SetCollisionDefinition(-32, -32, 64, 28);
 		self.CreateAnimations(level, 2, true);
 		self.DefineAnimation(6, "idle");
@@ -81,6 +81,11 @@ public class RollFrog : BaseEnemyMovement
 				if (status == Status.Idle)
 				{
 					status = Status.Jump;
+					float oldOriginY = self.origin.Y;
+					self.SetOrigin(41, 37);
+					self.Y += (int)(self.origin.Y - oldOriginY);
+					self.SetCollisionDefinition(-32, -32, 64, 64);
+					grav.RecalculateDetectors(self);
 					grav.force = -(6 + Utility.Randomize(2f));
 					self.Animator.setAnimation("curl", true);
 					// A hit while idle skips the Spot delay and jumps straight at the hero.
@@ -164,8 +169,8 @@ public class RollFrog : BaseEnemyMovement
 					int num3;
 					bool flag;
 					// Moves one pixel per step toward the truncated speed, so a speed of 2.7 gives
-					// 2 pixel moves and a wall is hit exactly; each blocked step reverses
-					// direction.
+					// 2 pixel moves and a wall is hit exactly; a blocked step reverses
+					// direction once and ends the loop.
 					for (num3 = (int)hspeed; Utility.Abs(num3) > 0; num3 = Utility.StepTowards(num3, 1))
 					{
 						flag = Move(num3);
@@ -176,6 +181,7 @@ public class RollFrog : BaseEnemyMovement
 
 						self.IsFlipped = !self.IsFlipped;
 						hspeed = -hspeed;
+						num3 = 0;
 						AudioManager.PlaySound("RollFrogCollidedWithWall", "crush");
 						level.cam.SetWildShake(3, 0.5f);
 						ReuseSprite reuseSprite = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
