@@ -267,16 +267,16 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// <summary>
         /// Returns true once for the cue whose index equals progress, while time is within ±10 of
         /// its target. The caller must then increment progress. A cue whose window was missed also
-        /// fires late, because time is past the target and progress is still below the index. Cues
-        /// at or below the current progress never fire. For example, with progress 3, a check for
+        /// fires late, because time is past the target and progress is still at or below the index.
+        /// Cues below the current progress never fire. For example, with progress 3, a check for
         /// index 3 at time 2695 returns true.
         /// </summary>
         bool IsCloseTo(uint time, int target, int targetProgress)
         {
-            if (progress == targetProgress)
+            if (progress > targetProgress)
                 return false;
 
-            if (time > target && progress < targetProgress)
+            if (time > target && progress <= targetProgress)
                 return true;
 
             return ((target - 10) <= time && time <= (target + 10));
