@@ -402,13 +402,13 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
 
             TextureSprite hero = level.hero;
-            // Allowed area for the hero: the tall box by default, the wide box at 0, 90 and -180
+            // Allowed area for the hero: the tall box by default, the wide box at 0, 180 and -180
             // degrees.
             Rectangle limit = new Rectangle(302, 382, 178, 195); 
             switch (deg)
             {
                 case 0:
-                case 90:
+                case 180:
                 case -180:
                     limit = new Rectangle(208, 287, 382, 206);
                     break;
