@@ -346,7 +346,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.cannonMove = cannonMove;
             sprTarget = level.hero;
 
-            sprBeam = new TextureSprite(_spriteHandler, "ship_search_light_beam2", 495, 119);
+            sprBeam = new TextureSprite(_spriteHandler, "ship_search_light_beam", 495, 119);
             sprBeam.origin = new Vector2(-26, 57);
             sprBeam.zOrder = Int32.MaxValue;
             lightLayer.AddSprite(sprBeam);
