@@ -127,6 +127,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		void DestroyIceArea()
 		{
+			if (self.ShouldDelete())
+			{
+				return;
+			}
 			self.destroy();
 
 			// Shrinks the rect by 20 on each side and raises it by 20, so a 100x60 area becomes
@@ -138,7 +142,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			area.Width 	= Utility.Min(area.Width,  2);
 			area.Height = Utility.Min(area.Height, 2);
 
-			if(iceChestList.Count >0)
+			if(iceList.Count >0)
 			{
 				foreach (var ice in iceList)
 				{
