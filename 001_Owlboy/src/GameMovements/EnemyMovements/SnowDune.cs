@@ -33,7 +33,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             SnowflakeSpawner spawn = null;
 
             // Only the first NPC carrying a SnowflakeSpawner is used; if none exists the flakes
-            // get no wind source or sibling list.
+            // get no wind source.
             foreach (var sprite in level.npcList.Values)
             {
                 var thisOne = sprite.GetAnimator<SnowflakeSpawner>();
@@ -66,6 +66,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 SnowParticle anim = new SnowParticle(level,sprite);
                 sprite.AddAnimator(anim);
 
+                anim.Siblings = particles;
                 particles.Add(anim);
                 this.level.AddToEnemyList(sprite);
             }
@@ -128,8 +129,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             float pull = Math.Max(Math.Min(0.2f, 5000 / distance),0.05f);
             float playerDir = Geometry.PointDirection(this.pos, playerPos);
             accel += Geometry.ToVector(pull, playerDir);
-            // Needs WindSource and Siblings set by SnowDune; without a spawner these are null and
-            // this line throws.
+            // Needs Siblings set by SnowDune when the flake is created.
             int randomNumber = Utility.Randomize(Siblings.Count - 1);
             // The group target is a cheap estimate: three random siblings folded together by
             // repeated halving, not a true mean.
@@ -164,7 +164,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 
             }
 
-            var wind = Geometry.ToVector(WindSource.windStrength / 2, WindSource.windTarget);
+            var wind = WindSource != null ? Geometry.ToVector(WindSource.windStrength / 2, WindSource.windTarget) : Vector2.Zero;
             this.velocity += wind;
 
             accel.X = Utility.Clamp(accel.X, -2, 2);
