@@ -76,7 +76,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             if (enemiesSpawned < maxEnemiesToSpawn)
                             {
                                 TextureSprite gawk = CreateGawk();
-                                level.AddToEnemyList(gawk);
+                                enemyList.Add(gawk);
                                 spawnCooldown = maxSpawnCooldown;
                                 enemiesSpawned++;
 
@@ -249,8 +249,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             sprite.AddAnimator(flyingEnemy);
             level.spriteLayer.AddSprite(sprite);
 
-            // Each gawk is added to the level enemy list here and again by the caller. It is not
-            // put into this class's enemyList.
+            // Each gawk is added to the level enemy list here. The caller puts it into this
+            // class's enemyList.
             level.AddToEnemyList(sprite);
             return sprite;
         }
