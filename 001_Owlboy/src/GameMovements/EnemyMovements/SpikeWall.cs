@@ -67,11 +67,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (!active)
                 return;
 
-            if (!Intersecting)
+            if (!exploded && !Intersecting)
                 return;
 
             // Damage only on the first contact; later ticks only advance the explosion.
-            if(!exploded)
+            if(!exploded && level.hero.collisionRect.Intersects(checkRect))
                 level.heroMove.HurtPlayer(20, false, true, true, 30, null, 30, 0, 0, 0, false, "sndHit", false);
             Explode();
         }
