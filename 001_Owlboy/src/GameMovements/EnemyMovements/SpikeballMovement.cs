@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             if (active)
             {
-                if (isWebbed)
+                if (isWebbed && health > 0)
                 {
                     breakFreeFromWebsDelay--;
                     breakFreeBlinkDelay--;
