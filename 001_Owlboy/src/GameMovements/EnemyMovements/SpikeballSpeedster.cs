@@ -144,8 +144,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 breakFreeFromWebsDelay = 120;
                 animations.setAnimation("webbed", false, 0);
                 flashDelay = 12;
-                // Webbing sets enemyDamage to 0, and nothing shown here sets it back when the ball
-                // breaks free.
+                // Webbing sets enemyDamage to 0 until the ball breaks free.
                 enemyDamage = 0;
 
                 AudioManager.PlaySound("SpikeballSpeedsterWebbed", "gawkBigflap");
@@ -172,7 +171,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 sprite.SpriteRenderer.SetUseEffect(hitCooldown > 0);
 
-                if (isWebbed)
+                if (isWebbed && hp > 0)
                 {
                     breakFreeFromWebsDelay--;
                     breakFreeBlinkDelay--;
@@ -193,13 +192,14 @@ namespace Owlboy.GameMovements.EnemyMovements
                     if (breakFreeFromWebsDelay < 0)
                     {
                         isWebbed = false;
+                        enemyDamage = 25;
                         animations.PlayAnimation(0);
                         level.effects.CreateHitSteamEffect(self.X, self.Y, 0, 180, 5, 10, self.Layer, 99999);
                         AudioManager.PlaySound("SpikeballBreakWeb", "break");
                     }
                     UpdateFlashEffect();
-                    // While webbed, Update returns early, so movement, wall hits and death
-                    // countdown all pause.
+                    // While webbed and alive, Update returns early, so movement and wall hits
+                    // pause.
                     return;
                 }
 
