@@ -164,9 +164,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                             self.X = xDelta > 0 ? self.X + 1 : self.X - 1;
                             xDelta = GamedevUtility.Utility.StepTowards(xDelta, 1, 0);
 
-                            // After the final step xDelta is already 0, so that step is checked
-                            // with CheckLeft even when moving right.
-                            bool hitWall = xDelta > 0 ? gravity.CheckRight() : gravity.CheckLeft();
+                            // Each step is checked against the wall on the side it moved toward.
+                            bool hitWall = self.X > origX ? gravity.CheckRight() : gravity.CheckLeft();
                             if (hitWall)
                             {
                                 self.X = origX;
