@@ -68,10 +68,11 @@ namespace Owlboy.GameMovements.EnemyMovements {
         var phasedThroughViewRect = false;
 
         // Step the beam forward in 16-unit checks until it reaches the camera view, so a shot
-        // fired from off screen does not spend frames crossing empty space. The Right and Bottom
-        // bounds stop the loop once the beam has passed the view.
+        // fired from off screen does not spend frames crossing empty space. The view bounds on the
+        // far side in the travel direction stop the loop once the beam has passed the view.
         while ( !level.cam.IsInCurrentView( ( int )x, ( int )y ) &&
-                x < level.cam.ViewRect.Right && y < level.cam.ViewRect.Bottom ) {
+                ( checkVector.X >= 0 ? x < level.cam.ViewRect.Right : x > level.cam.ViewRect.Left ) &&
+                ( checkVector.Y >= 0 ? y < level.cam.ViewRect.Bottom : y > level.cam.ViewRect.Top ) ) {
           x += checkVector.X;
           y += checkVector.Y;
           phasedThroughViewRect = true;
@@ -92,10 +93,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         var distanceTraveled = new Vector2( 0, 0 );
         // A frame moves the beam by moveVector, sampled in 16-unit checkVector steps. With speed
-        // 100 that gives about six checks per frame. Both axes must still be short of the target,
-        // so a beam moving along one axis (where the other component is near zero) does no checks
-        // at all.
-        while ( Math.Abs( distanceTraveled.X ) < Math.Abs( moveVector.X ) - 0.1f &&
+        // 100 that gives about six checks per frame. Checks continue while either axis is still
+        // short of the target, so a beam moving along one axis is still checked.
+        while ( Math.Abs( distanceTraveled.X ) < Math.Abs( moveVector.X ) - 0.1f ||
                 Math.Abs( distanceTraveled.Y ) < Math.Abs( moveVector.Y ) - 0.1f ) {
           // The hero is tested before each advance, so a hit lands even when the hero is right at
           // the muzzle.
