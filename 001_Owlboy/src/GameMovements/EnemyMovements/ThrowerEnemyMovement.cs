@@ -143,7 +143,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     MainGameFrame.spriteLayer.AddSprite(rock);
                                     // The key uses the sprite ID and a running count so each rock
                                     // added to the shared pickup list has its own key.
-                                    MainGameFrame.pickUpObjectList.Add("rock" + thisEnemy.spriteID + rocksThrown, rock);
+                                    MainGameFrame.pickUpObjectList.Add("rock" + thisEnemy.spriteID + "_" + rocksThrown, rock);
                                     rock.addListSubscription(MainGameFrame.pickUpObjectList);
                                     rocksThrown++;
                                     foreach (SpriteAnimator sAnim in rock.SpriteAnimators)
