@@ -647,6 +647,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (m_state == State.ThrowCharge && currentRock != null)
 			{
 				currentRock.Destroy();
+				currentRock = null;
 			}
 			level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
 			actionDelay = 120;
@@ -668,6 +669,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (m_state == State.ThrowCharge && currentRock != null)
 			{
 				currentRock.Destroy();
+				currentRock = null;
 			}
 			CurrentState = State.Dead;
 			actionDelay = 30;
@@ -732,6 +734,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (currentRock != null)
 				{
 					currentRock.Destroy();
+					currentRock = null;
 				}
 				flashDelay = 7;
 				SetShakeAmount(0f, 3f);
