@@ -48,10 +48,10 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
         /// <summary>
-        /// True only mid-hop while the pause timer still counts; the thrower waits for this to be
+        /// True only mid-hop, while the pause timer is at zero; the thrower waits for this to be
         /// false before picking up a rock.
         /// </summary>
-        public bool Moving => (timer > 0 && ratio < 1f && ratio != 0f);
+        public bool Moving => (timer == 0 && ratio < 1f && ratio != 0f);
 
         public override void Update(Sprite parent)
         {
