@@ -48,6 +48,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
         public void Requeue() {
+            this.delay = 60;
+            this.self.Alpha = 1f;
             this.pool.Requeue(this);
         }
 
