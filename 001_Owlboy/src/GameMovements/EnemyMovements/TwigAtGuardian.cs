@@ -51,9 +51,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // standing spot.
                         pos = TargetGuardianPart.Pos
                             + new Vector2(-1000, -1000)
-                            - guardian.BasePosition;
+                            - guardian.Head.Pos;
 
-                        self.SetPosition(pos + guardian.BasePosition);
+                        self.SetPosition(pos + guardian.Head.Pos);
                         self.AddToLayer(guardian.self.Layer);
                         self.IsFlipped = false;
 
