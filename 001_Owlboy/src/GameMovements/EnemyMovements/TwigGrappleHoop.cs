@@ -23,13 +23,13 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.SetCollisionDefinition(self.RealDestRect.WithOffset(-self.Pos).WithInflate(50, 50));
             int chainY = self.Y - self.Height - 1;
             //Skip platform collision
-            while (!level.col.IsObstacleTile(self.X, chainY) || chainY < 0)
+            while (!level.col.IsObstacleTile(self.X, chainY) && chainY >= 0)
             {
                 chainY -= 16;
             }
             chainY += 16;
             //Find top point of chain
-            while (!level.col.IsObstacleTile(self.X, chainY) || chainY < 0)
+            while (!level.col.IsObstacleTile(self.X, chainY) && chainY >= 0)
             {
                 chainY--;
             }
