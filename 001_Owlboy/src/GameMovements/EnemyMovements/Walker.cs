@@ -181,10 +181,11 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     velocity = GamedevUtility.Utility.StepTowards(velocity, 0.2f, targetVelocity);
 
                     findNewSpotTimer--;
-                    // The timer is not reset here, so once it runs out the target swaps edge on
-                    // every frame while walking.
+                    // The timer restarts each time it runs out, so the target swaps edge every 60
+                    // frames while walking.
                     if (findNewSpotTimer <= 0) {
                         targetX = targetX != walkRect.Left ? walkRect.Left : walkRect.Right;
+                        findNewSpotTimer = 60;
                     }
 
                     bool towardsLeft = targetX < self.X;
@@ -372,9 +373,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // The view box starts at the head's x and reaches 200 pixels ahead and 100 pixels down
             // from the top of the head.
             Rectangle spotRect = new Rectangle(
-                head.X,
+                isFlipped ? head.X : head.X - SPOT_RANGE_X,
                 head.collisionRect.Y,
-                isFlipped ? SPOT_RANGE_X : -SPOT_RANGE_X,
+                SPOT_RANGE_X,
                 SPOT_RANGE_Y
             );
 
