@@ -38,8 +38,6 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			if (!active)
 				return;
 
-			self.destroy();
-
 			// A zero position means not yet placed, so the first update drops it at a random spot
 			// inside the view.
 			if (pos == Vector2.Zero)
