@@ -45,9 +45,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                     loc_x += debrisArea;
                     debrisAreas.Add(debris);
                 }
-                // After the loop, area is at least the width, so this equals area minus width, not
-                // the leftover width.
-                int area_remaining = System.Math.Max(rect.Width - area, area - rect.Width);
+                // After the loop, this is the leftover width past the last full slice.
+                int area_remaining = rect.Width - (loc_x - rect.X);
                 if (area_remaining > 0)
                 {
                     var debris = new DebrisArea(level, self, loc_x, rect.Y + rect.Height, area_remaining, rect.Height, wood, rumble);
