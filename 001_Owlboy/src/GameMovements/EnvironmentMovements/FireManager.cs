@@ -19,6 +19,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
     {
         private List<TextureSprite> fires;
         DarknessControlMovement darknessControl;
+        private bool lightsAdded;
 
         private string emberLayer;
         private string[] backdropNames;
@@ -102,11 +103,15 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             get { return fires[0].Active; }
             set
             {
-                // Each set attaches a pulsing light of radius 128 to every fire, centred on its
-                // hitbox.
+                // The first set to true attaches a pulsing light of radius 128 to every fire,
+                // centred on its hitbox.
                 foreach (var fire in fires)
                 {
                     fire.Active = value;
+                    if (!value || lightsAdded)
+                    {
+                        continue;
+                    }
                     var light = new TextureSprite(_spriteHandler, "spr_light_circle", 256, 256);
                     light.LoadTexture();
                     light.setOriginMiddle();
@@ -116,6 +121,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                     light.SetPosition(fire.collisionRect.Center);
                     darknessControl.AddLightSource(pulsate);
                 }
+                if (value && !lightsAdded)
                 {
                     var light = new TextureSprite(_spriteHandler, "spr_light_circle", 256, 256);
                     light.LoadTexture();
@@ -126,9 +132,10 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                     level.hero.AddAnimator(distance);
                     light.SetPosition(level.hero.collisionRect.Center);
                     darknessControl.AddLightSource(distance);
-
-                    SetEmbersVisible(value);
                 }
+
+                SetEmbersVisible(value);
+                lightsAdded |= value;
 
             }
         }
