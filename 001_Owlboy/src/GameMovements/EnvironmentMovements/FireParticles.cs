@@ -255,6 +255,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
         public void Place()
         {
             grav = -0.04f;
+            lifeSpan = 0;
             pos = ps.Pos;
             ps.Tint = new Color(255, 255, 30);
 
