@@ -13,7 +13,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
     {
         private IEnumerable<TextureSprite> flippers;
 
-        private float scale;
+        private float scale = 1f;
 
         public FlipperShower(Level level, TextureSprite self) : base(level, self)
         {
