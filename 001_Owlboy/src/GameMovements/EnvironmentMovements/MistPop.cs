@@ -93,8 +93,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                 {
                     delaySteps = 0,
                 });
-                // Puffs are never added to mists, so Update sees an empty list unless something
-                // else fills it.
+                // Each puff is tracked in mists so Update can knock it back.
+                mists.Add(particle);
                 fading.Add(false);
             }
         }
