@@ -139,11 +139,11 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 				int num = component.startDuration - component.duration;
 				int num2 = component.duration;
 				float num3;
-				// The ease-in term is 60 divided by the elapsed ticks, which is greater than 1; at
-				// 30 ticks it doubles the gust.
-				if (num < 60 && num != 0)
+				// The ease-in term is the elapsed ticks divided by 60, which is below 1; at
+				// 30 ticks it halves the gust.
+				if (num < 60)
 				{
-					num3 = 60f / (float)num;
+					num3 = (float)num / 60f;
 				}
 				else if (num2 < 60 && num2 != 0)
 				{
