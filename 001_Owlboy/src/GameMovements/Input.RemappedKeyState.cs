@@ -42,7 +42,7 @@ namespace Owlboy.GameMovements
             public KeyboardState LastKeyState => lastState;
 
             /// <summary>
-            /// Each pressed key found in the default-to-actual table is replaced by its mapped key.
+            /// Each pressed key found in the actual-to-default table is replaced by its default key.
             /// Keys not in the table pass through unchanged.
             /// </summary>
             public Keys[] GetPressedKeys()
@@ -51,7 +51,7 @@ namespace Owlboy.GameMovements
                 var fakedTo = new List<Keys>();
                 foreach (var key in pressed)
                 {
-                    var maybeMappedTo = Option.GetMaybe(defaultToActual, key);
+                    var maybeMappedTo = Option.GetMaybe(actualToDefault, key);
                     var actualKey = maybeMappedTo.OrElse(key);
                     fakedTo.Add(actualKey);
                 }
