@@ -114,8 +114,8 @@ namespace Owlboy.GameMovements.ItemMovements
 			                break;
 			        }
 
-                    // The condition is checked every frame. With no delay a full batch spawns each
-                    // frame while it holds; with a delay, itemsSpawned caps the total at
+                    // The condition is checked every frame. With no delay a full batch spawns the
+                    // first time it holds; in both cases itemsSpawned caps the total at
                     // itemSpawnNumber.
                     if (allHaveLeft)
                     {
@@ -158,7 +158,7 @@ namespace Owlboy.GameMovements.ItemMovements
         {
             if (spawnDelay == 0)
             {
-                for (int i = 0; i < itemSpawnNumber; i++)
+                for (; itemsSpawned < itemSpawnNumber; itemsSpawned++)
                 {
                     var item = new TextureSprite(_spriteHandler, self.TexRenderer.textureName, self.Width, self.Height);
                     item.LoadTexture();
