@@ -52,8 +52,8 @@ namespace Owlboy.GameMovements
 				ColorSwap swap = levelData.ColorSwapPresets[i];
 				paletteData.id = swap.Id;
 				paletteData.index = swap.Index;
-				paletteData.from = new Color[swap.FromColors.Count];
-				paletteData.to = new Color[swap.ToColors.Count];
+				paletteData.from = swap.FromColors.ToArray();
+				paletteData.to = swap.ToColors.ToArray();
 				palettes[i] = paletteData;
 			}
 
@@ -389,7 +389,7 @@ namespace Owlboy.GameMovements
 				SpriteMeta finalMeta = new SpriteMeta();
 
 				finalMeta.Angle = old.Angle.OrElse(0f);
-				finalMeta.Alpha = old.Alpha.OrElse(0f);
+				finalMeta.Alpha = old.Alpha.OrElse(1f);
 				// Default origin is bottom-centre, using integer division. For example, W=33 and
 				// H=40 give (16, 40).
 				finalMeta.Origin = old.Origin.OrElse(new Vector2(old.W / 2, old.H));
@@ -586,10 +586,9 @@ namespace Owlboy.GameMovements
 				BufWriter.Write(buffer, sprite.SprID);
 				BufWriter.Write(buffer, sprite.MovementType);
 				WriteList(buffer, sprite.MovementNames, BufWriter.Write);
-				// MovementArgsList must not be null here, because its count is written without a
-				// check.
-				BufWriter.Write(buffer, sprite.MovementArgsList.Count);
-				for (int i = 0; i < sprite.MovementArgsList.Count; i++)
+				// A null MovementArgsList is written with count 0.
+				BufWriter.Write(buffer, sprite.MovementArgsList == null ? 0 : sprite.MovementArgsList.Count);
+				for (int i = 0; sprite.MovementArgsList != null && i < sprite.MovementArgsList.Count; i++)
 				{
 					WriteList(buffer, sprite.MovementArgsList[i], BufWriter.Write);
 				}
@@ -664,6 +663,7 @@ namespace Owlboy.GameMovements
 			/// </summary>
 			public static void Serialize(string mapName, MapData map)
 			{
+				BufWriter.index = 0;
 				byte[] BUF = new byte[20000000];
 
 				{ // Metadata
@@ -784,7 +784,8 @@ namespace Owlboy.GameMovements
 						BufWriter.Write(BUF, meta.MovementType);
 						WriteList(BUF, meta.MovementNames, BufWriter.Write);
 						{
-							BufWriter.Write(BUF, meta.MovementArgsList.Count);
+							BufWriter.Write(BUF, meta.MovementArgsList == null ? 0 : meta.MovementArgsList.Count);
+							if (meta.MovementArgsList != null)
 							foreach (string[] args in meta.MovementArgsList)
 							{
 								WriteList(BUF, args, BufWriter.Write);
@@ -1641,7 +1642,7 @@ namespace Owlboy.GameMovements
 				string ascii2 = ascii ?? "";
 				int length = System.Text.Encoding.UTF8.GetByteCount(ascii2);
 				Write(buffer, length);
-				System.Text.Encoding.UTF8.GetBytes(ascii2.ToCharArray(), 0, length, buffer, index);
+				System.Text.Encoding.UTF8.GetBytes(ascii2.ToCharArray(), 0, ascii2.Length, buffer, index);
 				index += length;
 			}
 		}
