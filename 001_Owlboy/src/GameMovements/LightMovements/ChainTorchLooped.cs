@@ -95,7 +95,7 @@ namespace Owlboy.GameMovements.LightMovements
                 anchorPos.Y -= 8;
             }
             anchorPos.Y += 1;
-            while (!level.col.IsObstacleTile((int)anchorPos.X, (int)anchorPos.Y))
+            while (level.col.IsObstacleTile((int)anchorPos.X, (int)anchorPos.Y))
             {
                 anchorPos.Y += 1;
             }
