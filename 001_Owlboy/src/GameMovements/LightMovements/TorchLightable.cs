@@ -176,8 +176,11 @@ namespace Owlboy.GameMovements.LightMovements
         public void SetDimValue(int rectId, int dimValue)
         {
             darknessControl.SetDimValue(rectId, dimValue);
-            // darknessAreas is null when fewer than three args were given, which makes this loop
-            // throw.
+            // darknessAreas is null when fewer than three args were given.
+            if (darknessAreas == null)
+            {
+                return;
+            }
             foreach (var insert in darknessAreas)
             {
                 if (insert.insertIndex == rectId)
