@@ -223,7 +223,7 @@ namespace Owlboy.GameMovements {
                             var location = stackTrace.Location;
                             // ToLine indexes the source lines directly while the message shows the
                             // same number.
-                            var line = script.GetSourceCode(location.SourceIdx).Lines[location.ToLine];
+                            var line = location != null ? script.GetSourceCode(location.SourceIdx).Lines[location.ToLine] : "";
                             traceMessage += "\nProblem with the line  " + line;
                             if (name != null)
                                 traceMessage += "\nIn the script: " + name;
