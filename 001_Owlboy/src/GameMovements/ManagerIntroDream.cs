@@ -178,6 +178,9 @@ namespace Owlboy.GameMovements
             // here.
             var depthMovement = new DepthMovement(level.sprites, Int32.MaxValue - 1);
             keyTutorial.AddAnimator(depthMovement);
+            keyTutorial.AddAnimator(keyAnim);
+            level.spriteLayer.AddSprite(keyTutorial);
+            level.AddToNpcList(keyTutorial);
 
             rockList = new List<ThrowableRockMovement>();
             AudioManager.PlaySound("DreamMusicPart1", "musicDreamPart1");
