@@ -275,6 +275,11 @@ namespace Owlboy.GameMovements.MenuMovements
                 if (flightTimer == 0)
                 {
                     anims.PlayAnimation(4);
+                    if (skipPath != null)
+                    {
+                        skipPath = null;
+                        skipTimer = 10 + properties.groundEnergy;
+                    }
                     flightPath = CreateFlightPath();
                     moveRatio = 0;
                 }
