@@ -65,9 +65,6 @@ namespace Owlboy.GameMovements.MenuMovements
 			{
 				base.Update(parent);
 				self.Alpha = 1f;
-				// Reset to 7 every frame, so the effect stays on and the countdown below never
-				// reaches zero.
-				flashDelay = 7;
 				if (flashDelay > 0)
 				{
 					flashDelay--;
