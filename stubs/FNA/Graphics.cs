@@ -15,7 +15,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
 
     [Flags]
-    public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2, FlipBoth = 3 }
+    public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
 
     public enum SurfaceFormat { Color }
 

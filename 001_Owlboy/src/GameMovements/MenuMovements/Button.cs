@@ -207,8 +207,8 @@ namespace Owlboy.GameMovements.MenuMovements
 			SpriteEffects effects;
 			if (flip)
 			{
-				// Both flags together map to FlipBoth; either alone maps to its single flip.
-				effects = (flipY ? SpriteEffects.FlipBoth : SpriteEffects.FlipHorizontally);
+				// Both flags together combine both flips; either alone maps to its single flip.
+				effects = (flipY ? (SpriteEffects.FlipHorizontally | SpriteEffects.FlipVertically) : SpriteEffects.FlipHorizontally);
 			}
 			else
 			{
