@@ -181,8 +181,8 @@ namespace Owlboy.GameMovements.MenuMovements
                 confirmBubble.self.Visible = false;
             }
 
-            // Index may equal confirmBubbles.Length after the final confirm; the delayed lambda
-            // then indexes past the array.
+            // Index is always below confirmBubbles.Length; after the final confirm this is not
+            // called.
             Delay(2, () => confirmBubbles[index].self.Visible = true);
         }
 
@@ -219,7 +219,10 @@ namespace Owlboy.GameMovements.MenuMovements
                 return;
             }
             currentConfirmBubble++;
-            ShowConfirmBubble(currentConfirmBubble);
+            if (currentConfirmBubble < confirmBubbles.Length)
+            {
+                ShowConfirmBubble(currentConfirmBubble);
+            }
             if (currentConfirmBubble == confirmBubbles.Length && saveToLoad != null)
             {
                 LoadGameAction(saveToLoad);
@@ -263,8 +266,9 @@ namespace Owlboy.GameMovements.MenuMovements
 
         public void ClickedBackupLink(object obj)
         {
-            TitleScreenBubble bubble = (TitleScreenBubble)obj;
-            SaveGameStructure save = (SaveGameStructure)bubble.data;
+            SaveGameStructure save = obj is BackupSaveLink link
+                ? link.saveGame
+                : (SaveGameStructure)((TitleScreenBubble)obj).data;
             if (save != null)
             {
                 LoadGameAction(save);
