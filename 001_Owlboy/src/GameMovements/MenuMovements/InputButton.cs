@@ -25,10 +25,11 @@ namespace Owlboy.GameMovements.MenuMovements
 		protected override string GetString() => self.spriteID;
 
 		/// <summary>
-		/// A click when no onclick was given reads an empty Option.
+		/// A click when no onclick was given does nothing.
 		/// </summary>
 		protected override void OnClick() {
-			method.Value.Call();
+			if (method.HasValue)
+				method.Value.Call();
 		}
 
 	}
