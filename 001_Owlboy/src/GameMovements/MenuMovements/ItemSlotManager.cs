@@ -32,6 +32,8 @@ namespace Owlboy.GameMovements.MenuMovements
 
                 var itemSlot = new ItemSlot(screen, slot, this, i, item);
                 slot.AddAnimator(itemSlot);
+                i++;
+                y += slot.Height;
             }
         }
 
