@@ -54,6 +54,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmotionChoiceWithAPauseThenALongPauseShowsItsText()
+        {
+            // A short pause and a long pause at one place of the text: each goes to its own table.
+            var said = new HashSet<string>();
+            List<string> log = RunMap("emoteLevel", level =>
+            {
+                if (GameInfo.Log.Any(line => line.StartsWith("Crash"))) return true;
+                if (level == null) return false;
+                foreach (SpeechBubbleSprite bubble in level.guiLayer.OfType<SpeechBubbleSprite>())
+                    said.Add(bubble.storedText);
+                return said.Contains("Well, maybe.");
+            });
+
+            Assert.False(Crashed(log));
+            Assert.Contains("Well, maybe.", said);
+        }
+
+        [Fact]
         public void ASaveEventAndACheckpointWriteTheSaveFiles()
         {
             List<string> log = RunMap("saveLevel", level => level != null && level.Flags["saveEventDone"] == 1);
