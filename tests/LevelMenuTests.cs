@@ -122,6 +122,24 @@ namespace Tests
             return level != shopBefore;
         }
 
+        // An icon flashes in full colour only for the few updates after its unlock: a second in
+        // the shop, no icon uses the flash.
+        [Fact]
+        public void NoShopIconStaysInItsUnlockFlash()
+        {
+            int flashing = -1;
+            Run("shopLevel",
+                TalkedToTheShop,
+                n =>
+                {
+                    flashing = shopMenu.MenuSprites["ItemRow"].Layer.Count(s => s.GetAnimator<TexturedButton>() != null && s.UseEffect);
+                    return n > 60;
+                },
+                n => { if (n % 30 == 1) GameRun.Type("Pad B"); return Menu<BuccanaryMenuController>() == null; });
+
+            Assert.Equal(0, flashing);
+        }
+
         [Fact]
         public void BackInTheShopAfterAnUnlockTheItemIsOnItsShelf()
         {
