@@ -93,6 +93,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ASpawnerWhoseWatchedSpritesAreGoneSpawnsItsCountOnce()
+        {
+            // The spawner watches no sprite, so they are all gone from the start; it spawns its
+            // three items once, not three on every update.
+            int updates = 0, spawned = 0;
+            List<string> log = RunMap("spawnerLevel", level =>
+            {
+                if (level == null)
+                    return false;
+                spawned = level.spriteLayer.Count(sprite => sprite.spriteID != null && sprite.spriteID.StartsWith("spawner") && sprite.spriteID != "spawner");
+                return ++updates > 60;
+            });
+
+            Assert.Equal(3, spawned);
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
