@@ -150,6 +150,24 @@ namespace Tests
             Assert.Single(Game1.screenManager.GetScreens());
         }
 
+        [Fact]
+        public void TheMachineEditorKeepsRunningWhenShiftDeleteFindsNoAnimationLeft()
+        {
+            // The editor starts with one animation: the first Shift+Delete removes it, the second
+            // finds none.
+            int updates = 0;
+            List<string> log = RunMap("machineEditor", level =>
+            {
+                if (level == null) return false;
+                if (++updates == 30 || updates == 60)
+                    GameRun.Type("LeftShift+Delete");
+                return updates > 120;
+            });
+
+            Assert.True(updates > 120, $"the level ran {updates} updates");
+            Assert.False(Crashed(log));
+        }
+
         static void ForgetAchievements()
         {
             foreach (Achievement entry in Achievement.achievements)
