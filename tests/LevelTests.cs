@@ -58,9 +58,10 @@ namespace Tests
         {
             // A short pause and a long pause at one place of the text: each goes to its own table.
             var said = new HashSet<string>();
+            int logged = GameInfo.Log.Count;
             List<string> log = RunMap("emoteLevel", level =>
             {
-                if (GameInfo.Log.Any(line => line.StartsWith("Crash"))) return true;
+                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
                 if (level == null) return false;
                 foreach (SpeechBubbleSprite bubble in level.guiLayer.OfType<SpeechBubbleSprite>())
                     said.Add(bubble.storedText);
