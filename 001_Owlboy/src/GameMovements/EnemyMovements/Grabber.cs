@@ -158,12 +158,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             // Searching and Shrinking give the speed back, so an arm that goes
                             // Grabbing, then Throwing keeps it until it searches or shrinks.
-                            if (stolenSpeed.HasValue)
-                            {
-                                hero.maxRunningSpeed += stolenSpeed.Value;
-                                stolenSpeed = Option<float>.None;
-                                hero.CanJump = true;
-                            }
+                            GiveSpeedBack();
 
                             GrabbingAnim = false;
                             break;
@@ -188,16 +183,21 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                     case Action.Shrinking:
                         {
-                            if (stolenSpeed.HasValue)
-                            {
-                                hero.maxRunningSpeed += stolenSpeed.Value;
-                                stolenSpeed = Option<float>.None;
-                                hero.CanJump = true;
-                            }
+                            GiveSpeedBack();
                             throwTimer = 30;
                             break;
                         }
                 }
+            }
+        }
+        void GiveSpeedBack()
+        {
+            var hero = level.heroMove;
+            if (stolenSpeed.HasValue)
+            {
+                hero.maxRunningSpeed += stolenSpeed.Value;
+                stolenSpeed = Option<float>.None;
+                hero.CanJump = true;
             }
         }
         public float GrownLength
