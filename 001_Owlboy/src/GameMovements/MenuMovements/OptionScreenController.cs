@@ -248,6 +248,8 @@ namespace Owlboy.GameMovements.MenuMovements
 			if (camTarget != null)
 			{
 				camTarget.PanAwayToOffset(y, speedCoefficient);
+				OnPanAway?.Invoke();
+				panningAway = true;
 			}
 		}
 
