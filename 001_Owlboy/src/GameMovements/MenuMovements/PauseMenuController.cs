@@ -1520,10 +1520,10 @@ namespace Owlboy.GameMovements.MenuMovements
                         gunnerPortraits[i].X = 118;
                         gunnerPortraits[i].Y = gunnerMenuOffsetY + 58;
                     }
-                    if (InputHandler.mouseControl == false)
+                    if (InputHandler.mouseControl == false && selectedGunner != -1)
                     {
-                        // Keyboard selection lifts the chosen icon 3 pixels; selectedGunner must
-                        // be 0..3 here, as it is in keyboard mode.
+                        // Keyboard selection lifts the chosen icon 3 pixels; nothing is lifted
+                        // while selectedGunner is still -1 from mouse mode.
                         gunnerIcons[selectedGunner].Y -= 3;
                     }
                 }
