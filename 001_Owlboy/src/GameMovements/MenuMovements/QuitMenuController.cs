@@ -49,7 +49,7 @@ namespace Owlboy.GameMovements.MenuMovements
             // Back counts only on the press edge and only after 30 updates, so a Back press that
             // opened the menu cannot close it at once. The timer check also keeps the first
             // frame's null lastInput from being read.
-            if (input.Buttons.back == ButtonState.Pressed && lastInput.Buttons.back == ButtonState.Released && timer > 30)
+            if (timer > 30 && input.Buttons.back == ButtonState.Pressed && lastInput.Buttons.back == ButtonState.Released)
             {
                 quitScreen.ExitScreen();
             }
