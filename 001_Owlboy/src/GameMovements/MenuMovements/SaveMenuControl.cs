@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.MenuMovements
         public override void Update(Sprite parent)
         {
             base.Update(parent);
-            var maxItemCount = -1;
+            var maxItemCount = this.MenuItems.Count - 1;
 
             // selectedGame is captured only once; it is not replaced while it is already set.
             if (this.selected && this.selectedItem < maxItemCount && !this.IsDeleteMode
