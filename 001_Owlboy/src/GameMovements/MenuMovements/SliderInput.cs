@@ -165,12 +165,12 @@ namespace Owlboy.GameMovements.MenuMovements
                 }
                 else if (highlighted)
                 {
-                    // Scrolling steps by 1% and is not clamped here, so the value can leave 0..1
-                    // on this path.
+                    // Scrolling steps by 1% and is clamped to 0..1.
                     if (input.MouseScrolledDown)
                         sliderValue += 0.01f;
                     if (input.MouseScrolledUp)
                         sliderValue -= 0.01f;
+                    sliderValue = Utility.Clamp(sliderValue, 0, 1);
                     var scrolled = input.MouseScrolledDown || input.MouseScrolledUp;
                     if (scrolled)
                         OnParameterChange(sliderValue);
