@@ -1204,7 +1204,7 @@ namespace Owlboy.GameMovements {
 			ts.ObstacleCollisionList = rotate.GetCollisionRects();
 			
 			// A hover needs both args[1] and args[2], the second a percentage.
-			if(movementArgs.Length >= 2) {
+			if(movementArgs.Length >= 3) {
 				var hover = new RingHoverMovement(
 					sprites, int.Parse(movementArgs[1]), (int.Parse(movementArgs[2]))/100f, rotate, ts
 				);
@@ -2205,7 +2205,7 @@ namespace Owlboy.GameMovements {
 			var ts = currentSprite;
 			string[] args = currentArgs;
 			var amountOfFrames = int.Parse(args[0]);
-			var speed = float.Parse(args[1].Replace(".", ","));
+			var speed = float.Parse(args[1].Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
 			var anim = new TextureSpriteAnimator(buildingLevel, ts, 1);
 			anim.setAnimationDetails(0, amountOfFrames, -1, 0, speed, -1, "", 0, null);
 			anim.active = true;

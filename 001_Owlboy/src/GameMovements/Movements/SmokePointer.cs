@@ -79,12 +79,12 @@ namespace Owlboy.GameMovements.Movements
                 handleLeft = true;
             if (args.Length > 2)
             {
-                // The dot is replaced by a comma before parsing. The value is then rounded toward
+                // A comma is read as the decimal point. The value is then rounded toward
                 // zero to a 22.5-degree step, so 50 becomes 45 and 100 becomes 90, matching the
                 // turn step.
-                float min = Parse.AsFloat(args[1].Replace(".", ","));
+                float min = Parse.AsFloat(args[1].Replace(",", "."));
                 min -= min % 22.5f;
-                float max = Parse.AsFloat(args[2].Replace(".", ","));
+                float max = Parse.AsFloat(args[2].Replace(",", "."));
                 max -= max % 22.5f;
                 minAngle = Geometry.Rad(min);
                 // Without at least three arguments both limits stay 0, so every angle clamps to 0
@@ -93,11 +93,11 @@ namespace Owlboy.GameMovements.Movements
             }
             float smokeSpeed = 3;
             if (args.Length > 3)
-                smokeSpeed = Parse.AsFloat(args[3].Replace(".", ","));
+                smokeSpeed = Parse.AsFloat(args[3].Replace(",", "."));
 
             float defaultAngle = self.angle;
             if (args.Length > 4)
-                defaultAngle = Geometry.Rad(Parse.AsFloat(args[4].Replace(".", ",")));
+                defaultAngle = Geometry.Rad(Parse.AsFloat(args[4].Replace(",", ".")));
             if (args.Length > 5)
             {
                 var sArgs = args;
