@@ -1571,6 +1571,7 @@ namespace Owlboy.GameMovements.Movements
                     // own maxY survives.
                     room.maxY = room.minY + (int) roomHeight;
                     zoom = Utility.EaseTowards(zoom, 0.1f, targetZoom);
+                    room.maxZoom = zoom;
                 }
             }
 
