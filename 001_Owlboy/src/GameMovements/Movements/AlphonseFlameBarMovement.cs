@@ -258,6 +258,12 @@ namespace Owlboy.GameMovements.Movements
             sprBarLeft.destroy();
             sprBarCenter.destroy();
             sprBarRight.destroy();
+            foreach (AddedCharge addedCharge in addedChargeList)
+            {
+                addedCharge.Destroy();
+            }
+            addedChargeList.Clear();
+            addedCharges = 0;
         }
 
         /// <summary>
@@ -271,6 +277,8 @@ namespace Owlboy.GameMovements.Movements
                 int index = addedChargeList.Count - 1;
                 addedChargeList[index].Destroy();
                 addedChargeList.RemoveAt(index);
+                addedCharges--;
+                shotgunFired = false;
             }
             else
             {
