@@ -230,11 +230,13 @@ namespace Owlboy.GameMovements.Movements
 				self.X = viewRect.Left - self.Width / 2;
 				self.Y = viewRect.Top + Utility.Randomize(viewRect.Height);
 				pos.X = self.X;
+				pos.Y = self.Y;
 			}
 			if (self.X + self.Width / 2 < viewRect.Left) {
 				self.X = viewRect.Right + self.Width / 2;
 				self.Y = viewRect.Top + Utility.Randomize(viewRect.Height);
 				pos.X = self.X;
+				pos.Y = self.Y;
 			}
 			if (self.Y - self.Height / 2 > viewRect.Bottom) {
 				self.Y = viewRect.Top - self.Height / 2;
