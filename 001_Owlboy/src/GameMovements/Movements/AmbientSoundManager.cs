@@ -92,10 +92,9 @@ namespace Owlboy.GameMovements.Movements
             for (int i = 0; i < seeds.Length; i++)
             {
                 int seed = seeds[i];
-                // The comparison uses the raw seed while the best value stored is the randomised
-                // one, so the pick depends on both.
+                // The comparison and the best value stored both use the randomised seed.
                 var finalSeed = seed * GameInfo.random.Next(20);
-                if (seed > maxSeed)
+                if (finalSeed > maxSeed)
                 {
                     maxSeed = finalSeed;
                     maxSeedIndex = i;
