@@ -80,6 +80,7 @@ namespace Owlboy.GameMovements.Movements
             // Applies the tint at once, unlike SetNewTargetTint, which fades toward it.
             tint = tintTarget;
             flickerTint = false;
+            TintLayers();
         }
 
         public Vector3 GetTargetTint()
@@ -136,11 +137,12 @@ namespace Owlboy.GameMovements.Movements
         {
             // Each channel moves by tintPerStep every frame. At 0.8, going from 255 to 214 takes
             // about 51 frames.
+            var previousTint = tint;
             tint.X = Utility.StepTowards(tint.X, tintPerStep, tintTarget.X);
             tint.Y = Utility.StepTowards(tint.Y, tintPerStep, tintTarget.Y);
             tint.Z = Utility.StepTowards(tint.Z, tintPerStep, tintTarget.Z);
             // Once the tint reaches its target, the layers stop being rewritten each frame.
-            if (tint != tintTarget)
+            if (tint != previousTint)
             {
                 TintLayers();
             }
