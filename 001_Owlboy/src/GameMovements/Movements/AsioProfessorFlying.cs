@@ -92,7 +92,7 @@ namespace Owlboy.GameMovements.Movements {
 						// Dust spreads over a 64-pixel square around the sprite center.
 						int x = this.self.RealDestRect.Center.X - 32 + Utility.Randomize(64);
 						int y = this.self.RealDestRect.Center.Y - 32 + Utility.Randomize(64);
-						var nextParticle = this.dustPool.PlaceParticle(this.self.X + x, this.self.Y + y, this.self.Layer);
+						var nextParticle = this.dustPool.PlaceParticle(x, y, this.self.Layer);
 						if (nextParticle.HasValue) {
 							var dust = nextParticle.Value.MustGetAnimator<FloatingDustParticle>();
 							float speed = 0.5f + Utility.Randomize(0.5f);
