@@ -44,9 +44,12 @@ namespace Owlboy.GameMovements.Movements
         {
             base.LoadAdditionalContent();
 
-            // This needs a gate ID; with none given, bombGateName is null and the lookup cannot
-            // succeed.
-            bombGate = level.storedSprites[bombGateName].MustGetAnimator<BombOnRackGate>();
+            // The gate ID is optional; with none given, bombGateName is null and bombGate stays
+            // null.
+            if (bombGateName != null)
+            {
+                bombGate = level.storedSprites[bombGateName].MustGetAnimator<BombOnRackGate>();
+            }
         }
 
         public override void Update(Sprite parent)
