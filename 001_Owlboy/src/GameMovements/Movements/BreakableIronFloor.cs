@@ -74,9 +74,9 @@ namespace Owlboy.GameMovements.Movements
 
             bit.setOriginMiddle();
 
-            // The animators are built with the floor's sprite, not the new bit.
-            var p = new ParticleMovement(level, self, false, 0f, 0f, Deg.Random.AngleAsDeg, 0.12f);
-            var dead = new DeleteOffScreen(level, self);
+            // The animators are built with the new bit.
+            var p = new ParticleMovement(level, bit, false, 0f, 0f, Deg.Random.AngleAsDeg, 0.12f);
+            var dead = new DeleteOffScreen(level, bit);
 
             bit.AddAnimators(dead, p);
 
