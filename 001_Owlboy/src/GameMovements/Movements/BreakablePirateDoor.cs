@@ -151,6 +151,11 @@ public class BreakablePirateDoor : BaseEnemyMovement
 			{
 				self.SetCollisionDefinition(closedRectangle);
 				RemoveCollisions();
+				AudioManager.PlaySound("breakablePirateDoorDestroy", "break");
+				if (GamedevUtility.Utility.IsNotNull(deathEventName))
+				{
+					StartEvent(deathEventName);
+				}
 			}
 			stirCounter = 8;
 		}
