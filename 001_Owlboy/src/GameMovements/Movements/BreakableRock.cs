@@ -480,16 +480,19 @@ namespace Owlboy.GameMovements.Movements
         }
 
         /// <summary>
-        /// The sprite's shader must be a FullColorShader, or the cast throws. After this the rock
+        /// The red tint applies only when the sprite's shader is a FullColorShader. After this the rock
         /// blocks neither bullets nor movement.
         /// </summary>
         protected override void DestroyEffect()
         {
             AudioManager.PlaySound("breakableRockDestroy", "sndCrack");
 
-            Shaders.FullColorShader shader = (Shaders.FullColorShader)self.SpriteRenderer.shader;
+            Shaders.FullColorShader shader = self.SpriteRenderer.shader as Shaders.FullColorShader;
 
-            shader.SetColor(Color.Red);
+            if (shader != null)
+            {
+                shader.SetColor(Color.Red);
+            }
 
             bulletCollision = BulletCollisionType.Nothing;
             self.ObstacleEnabled = false;
