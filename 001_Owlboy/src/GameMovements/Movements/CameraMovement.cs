@@ -377,8 +377,8 @@ namespace Owlboy.GameMovements.Movements {
         public float yScrollCoeff { get { return scrollingCoeff.Y; } }
 
         public float getMinScale() {
-            float minX = ScaledSpriteBatch.originalWidth / (currentRoom.maxX - currentRoom.minX);
-            float minY = ScaledSpriteBatch.originalHeight / (currentRoom.maxY - currentRoom.minY);
+            float minX = (float)ScaledSpriteBatch.originalWidth / (currentRoom.maxX - currentRoom.minX);
+            float minY = (float)ScaledSpriteBatch.originalHeight / (currentRoom.maxY - currentRoom.minY);
             return Math.Max(minX,minY);
         }
 
