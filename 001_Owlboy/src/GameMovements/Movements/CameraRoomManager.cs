@@ -26,6 +26,7 @@ namespace Owlboy.GameMovements.Movements
         /// first call always builds the result.
         /// </summary>
         private uint lastIndexes = int.MaxValue;
+        private Rectangle lastCells;
 
         public CameraRoomManager(IEnumerable<Room> rooms, int cellWidth, int cellHeight, int mapWidth, int mapHeight)
         {
@@ -65,19 +66,18 @@ namespace Owlboy.GameMovements.Movements
             var p1 = new Point(r.X + r.Width, r.Y + r.Height);
             var i0 = GetBucketIndexFromPosition(p0.X, p0.Y);
             var i1 = GetBucketIndexFromPosition(p1.X, p1.Y);
-            // Column and row come from the flat index. A point past the right edge therefore wraps
-            // into the next row instead of clamping.
-            var x0 = i0 % xCells;
-            var x1 = i1 % xCells;
-            var y0 = i0 / xCells;
-            var y1 = i1 / xCells;
+            // Column and row come straight from the coordinates, so a point past the right edge
+            // is clamped to the last column.
+            var x0 = p0.X / cellWidth;
+            var x1 = p1.X / cellWidth;
+            var y0 = p0.Y / cellHeight;
+            var y1 = p1.Y / cellHeight;
             x0 = Math.Max(0, x0);
             x1 = Math.Min(xCells - 1, x1);
             y0 = Math.Max(0, y0);
             y1 = Math.Min(yCells - 1, y1);
-            // The cache compares only i0 + i1, so two different rectangles whose corner indexes
-            // have the same sum get the cached result back.
-            if ((int)lastIndexes == i0 + i1)
+            // The cache compares i0 + i1 together with the clamped cell range.
+            if ((int)lastIndexes == i0 + i1 && lastCells == new Rectangle(x0, y0, x1, y1))
                 return result;
             result.Clear();
             // The set removes rooms that span several cells before they are copied into the result
@@ -95,6 +95,7 @@ namespace Owlboy.GameMovements.Movements
                 result.Add(handler);
             lastCount = result.Count;
             lastIndexes = (uint)(i0 + i1);
+            lastCells = new Rectangle(x0, y0, x1, y1);
             return result;
         }
 
@@ -112,17 +113,19 @@ namespace Owlboy.GameMovements.Movements
                 for (int y = minY; y < maxY + 1; y++)
                 {
                     int index = y * xCells + x;
-                    // GetMaybe and Try skip indexes outside the bucket array, so a room that
-                    // extends past the map is not added there.
+                    // GetMinMax clamps the range to the grid, so a room that extends past the map
+                    // is kept in the edge cells.
                     var list = buckets.GetMaybe(index);
                     list.Try(r => r.Add(room));
                 }
             allRooms.Add(room);
+            lastIndexes = int.MaxValue;
         }
 
         public void RemoveSprite(Room room)
         {
             allRooms.Remove(room);
+            lastIndexes = int.MaxValue;
 
             int minX;
             int minY;
@@ -141,8 +144,8 @@ namespace Owlboy.GameMovements.Movements
         }
 
         /// <summary>
-        /// The index refers to allRooms, but allRooms itself is not changed here. Later calls with
-        /// the same index still find the room that was there before.
+        /// The index refers to allRooms, and allRooms is updated to the new room here. Later calls
+        /// with the same index find the room passed in last.
         /// </summary>
         public void UpdateSpritePosition(int index, Room room)
         {
@@ -168,22 +171,21 @@ namespace Owlboy.GameMovements.Movements
                     var list = buckets.GetMaybe(newIndex);
                     list.Try(r => r.Add(room));
                 }
+            allRooms[index] = room;
+            lastIndexes = int.MaxValue;
         }
 
         private void GetMinMax(Room room, out int minX, out int minY, out int maxX, out int maxY)
         {
-            var i0 = GetBucketIndexFromPosition(room.minX, room.minY);
-            var i1 = GetBucketIndexFromPosition(room.maxX, room.maxY);
-            minX = i0 % xCells;
-            maxX = i1 % xCells;
-            minY = i0 / xCells;
-            maxY = i1 / xCells;
-            // The clamp uses the total bucket count rather than xCells or yCells, so it only
-            // catches negative values.
-            minX = GamedevUtility.Utility.Clamp(minX, 0, buckets.Length - 1);
-            minY = GamedevUtility.Utility.Clamp(minY, 0, buckets.Length - 1);
-            maxX = GamedevUtility.Utility.Clamp(maxX, 0, buckets.Length - 1);
-            maxY = GamedevUtility.Utility.Clamp(maxY, 0, buckets.Length - 1);
+            minX = room.minX / cellWidth;
+            maxX = room.maxX / cellWidth;
+            minY = room.minY / cellHeight;
+            maxY = room.maxY / cellHeight;
+            // The clamp keeps every column and row inside the grid.
+            minX = GamedevUtility.Utility.Clamp(minX, 0, xCells - 1);
+            minY = GamedevUtility.Utility.Clamp(minY, 0, yCells - 1);
+            maxX = GamedevUtility.Utility.Clamp(maxX, 0, xCells - 1);
+            maxY = GamedevUtility.Utility.Clamp(maxY, 0, yCells - 1);
         }
 
         /// <summary>
