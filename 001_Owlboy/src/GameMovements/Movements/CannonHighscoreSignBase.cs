@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.Movements
 			Vector2 vector = self.Pos + new Vector2(xOffset, thisOffsetY + offsetY);
 			if (!FreeTypeFont.NoFreeTypeFound)
 			{
-				signTitle.Precalculate(sb);
+				font.Precalculate(sb);
 				float x = font.MeasureString().X;
 				vector.X -= x / 2f;
 				font.DrawString(sb, vector, color);
@@ -284,6 +284,8 @@ namespace Owlboy.GameMovements.Movements
 							AudioManager.PlaySound("signExplode", "sndEnemyDeath");
 							level.effects.CreateSmallColorfulExplosion(self.collisionRect.Center.AsVector2(), level.spriteLayer);
 							self.destroy();
+							sprText.destroy();
+							sprBack.destroy();
 							return;
 						}
 						flashDelay = 7;
