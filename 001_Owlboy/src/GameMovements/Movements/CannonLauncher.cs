@@ -38,7 +38,9 @@ namespace Owlboy.GameMovements.Movements
             // hero on top, in that order.
             targetY = args[0].AsInt();
 
-            IsInteractable = true;
+            // A cannon given a repair event waits for Repair(); one without it has nothing to
+            // repair and is usable from the start.
+            IsInteractable = args.Length <= 3 || args[3].IsNull();
             IsFlyingInteraction = false;
             Tooltip = "open";
 
