@@ -18,9 +18,9 @@ namespace Owlboy.GameMovements.Movements
 			self.UpdateOffscreen = true;
 			recordString = "99.99.99";
 			recordTime = int.MaxValue;
-			// The best run is kept in the "timeOfDay" flag, with -1 or below meaning none yet;
+			// The best run is kept in the "timeOfDay" flag, with 0 or below meaning none yet;
 			// int.MaxValue makes any first finish a record.
-			if (level.Flags["timeOfDay"] > -1)
+			if (level.Flags["timeOfDay"] > 0)
 			{
 				int num = level.Flags["timeOfDay"];
 				recordTime = num;
