@@ -458,7 +458,7 @@ namespace Owlboy.GameMovements.Movements
                 return;
             var prevSpr = Previous.self;
             var dist = Geometry.PointDistance(self.X, self.Y, prevSpr.X, prevSpr.Y);
-            var dir = Geometry.PointDirection(prevSpr.X, prevSpr.Y, self.X, self.Y);
+            var dir = Geometry.PointDirection(self.X, self.Y, prevSpr.X, prevSpr.Y);
             var currentBend = dir - self.angle;
             var adjustBend = ShouldAdjustBend(currentBend);
             float maxDist = MaxDistance;
@@ -517,9 +517,9 @@ namespace Owlboy.GameMovements.Movements
 
         private bool ShouldAdjustBend(float currentBend)
         {
-            // The second test catches raw differences just under plus or minus 2π, which really
+            // Wrapping catches raw differences just under plus or minus 2π, which really
             // are small bends when wrapped.
-            return Utility.Abs(currentBend) > MaxBend || Utility.Abs(currentBend) - MathHelper.TwoPi > MaxBend;
+            return Utility.Abs(MathHelper.WrapAngle(currentBend)) > MaxBend;
         }
 
         private float AdjustedBendAngle(float currentBend)
