@@ -41,6 +41,7 @@ namespace Owlboy.GameMovements.Movements
             // base point.
             self.X = (int)(BaseX + Math.Cos(SinStep) * Radius);
             self.Y = (int)(BaseY + Math.Sin(SinStep) * Radius);
+            SinStep += SinIncrement;
         }
     }
 }
