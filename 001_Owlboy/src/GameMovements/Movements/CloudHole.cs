@@ -30,9 +30,9 @@ namespace Owlboy.GameMovements.Movements
 			{
 				maxCloudsToSpawn = Parse.AsInt(args[0]);
 
-				// The cooldown argument is read only when the count is positive, so a count of -1
-				// always uses the default interval of 300 ticks.
-				if(maxCloudsToSpawn > 0 && args.Length > 1 && !args[1].IsNull())
+				// The cooldown argument is read only when the count is -1, the only mode that
+				// spawns on a timed interval.
+				if(maxCloudsToSpawn == -1 && args.Length > 1 && !args[1].IsNull())
 					spawnCooldownMax = Parse.AsInt(args[1]);
 			}
 			
