@@ -56,8 +56,8 @@ namespace Owlboy.GameMovements.Movements
 			int screenH = cam.getRealScreenHeight();
 
 			int index = 0;
-			// Starting at 1 skips layers[0], so the first listed layer never gets clouds or mist.
-			for (int i = 1; i < layers.Length; i++)
+			// Starting at 0 covers every listed layer, since the count was already skipped.
+			for (int i = 0; i < layers.Length; i++)
 			{
 				SpriteList layer = level.layerDictionary[layers[i]];
 				// The camera position is scaled by the layer's scrolling coefficient, so this
