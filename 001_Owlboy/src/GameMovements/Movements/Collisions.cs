@@ -1402,7 +1402,7 @@ namespace Owlboy.GameMovements.Movements
 
         public bool IsObstacleOrPlatformTile(int x, int y, Gravity g, int maxHeightOffset)
         {
-            return IsObstacleOrPlatformTile(x, y, g.collisionMap, maxHeightOffset);
+            return IsObstacleOrPlatformTile(x, y, g.collisionMap, maxHeightOffset, g);
         }
 
         /// <summary>
@@ -1998,9 +1998,9 @@ namespace Owlboy.GameMovements.Movements
 
                 bool hit = false;
                 hit |= ColorVisibleAt(pos0ASpace, 0, 0, widthA, widthB, heightB, dataA, dataB);
-                hit |= ColorVisibleAt(pos1ASpace, widthA, 0, widthA, widthB, heightB, dataA, dataB);
-                hit |= ColorVisibleAt(pos2ASpace, 0, heightA, widthA, widthB, heightB, dataA, dataB);
-                hit |= ColorVisibleAt(pos3ASpace, widthA, heightA, widthA, widthB, heightB, dataA, dataB);
+                hit |= ColorVisibleAt(pos1ASpace, widthA - 1, 0, widthA, widthB, heightB, dataA, dataB);
+                hit |= ColorVisibleAt(pos2ASpace, 0, heightA - 1, widthA, widthB, heightB, dataA, dataB);
+                hit |= ColorVisibleAt(pos3ASpace, widthA - 1, heightA - 1, widthA, widthB, heightB, dataA, dataB);
                 hit |= ColorVisibleAt(posMiddleSpace, widthA / 2, heightA / 2, widthA, widthB, heightB, dataA, dataB);
 
                 return hit;
