@@ -29,7 +29,7 @@ namespace Owlboy.GameMovements.Movements {
         else {
           // Clears once the hero leaves the rectangle, so the effect plays once per entry and not
           // every frame while inside.
-          heroInside = !level.hero.CollidesWith(self.definedRectangles[1]);
+          heroInside = level.hero.CollidesWith(self.definedRectangles[1]);
         }
       }
     }
