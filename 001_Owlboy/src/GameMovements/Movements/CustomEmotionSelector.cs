@@ -121,13 +121,12 @@ namespace Owlboy.GameMovements.Movements {
 			}
 
 			if ( aboveHero ) {
-				// Glides 2 pixels per frame; an odd gap can step past heroHeight, so the spread
-				// below never starts.
+				// Glides 2 pixels per frame and stops exactly on heroHeight.
 				if ( yOffset > heroHeight ) {
-					yOffset -= 2;
+					yOffset = Math.Max( yOffset - 2, heroHeight );
 				}
 			} else if ( yOffset < heroHeight ) {
-				yOffset += 2;
+				yOffset = Math.Min( yOffset + 2, heroHeight );
 			}
 
 			// The icons fan out only after the vertical slide has settled, 2 degrees per frame.
