@@ -63,7 +63,10 @@ namespace Owlboy.GameMovements.Movements
 				else if (level.ticks % 3 == 0)
 				{
 					rustleIndex++;
-					darkGnatList[rustleIndex].SetShakeAmount(2f, 0);
+					if (rustleIndex < darkGnatList.Count)
+					{
+						darkGnatList[rustleIndex].SetShakeAmount(2f, 0);
+					}
 					if (rustleIndex >= darkGnatList.Count - 1)
 					{
 						rustleTimer = 240 + Utility.Randomize(120);
