@@ -6,12 +6,13 @@ namespace Owlboy.GameMovements.Movements
 {
     /// <summary>
     /// Open state is read from ObstacleEnabled, so with a TileRect set that flag is not updated and
-    /// IsOpen stays as it was.
+    /// IsOpen is taken from the last Open or Close instead.
     /// </summary>
     [System.Obsolete]
     public class DoorAirlock : SpriteAnimator
     {
         private readonly TextureSpriteAnimator anims;
+        private bool isOpen = true;
 
         public DoorAirlock(TextureSprite self) : this(MovementCreator.buildingSprites, self) { }
         public DoorAirlock(SpriteHandler sprHandler, TextureSprite self) : base(sprHandler, self)
@@ -33,7 +34,7 @@ namespace Owlboy.GameMovements.Movements
 
         public bool IsOpen
         {
-            get { return !this.self.ObstacleEnabled; }
+            get { return TileRect.HasValue ? this.isOpen : !this.self.ObstacleEnabled; }
         }
 
         public Rectangle? TileRect { get; set; }
@@ -43,6 +44,7 @@ namespace Owlboy.GameMovements.Movements
             this.anims.setAnimation(1, false, 0);
             this.anims.active = true;
             level.airlocked = false;
+            this.isOpen = true;
             // Opening ends airlocked flight: the hero stops flying, drops anything carried and
             // plays the fall animation.
             level.heroMove.flightEnabled = false;
@@ -63,6 +65,7 @@ namespace Owlboy.GameMovements.Movements
             this.anims.active = true;
             level.heroMove.flightEnabled = true;
             level.airlocked = true;
+            this.isOpen = false;
             if (!TileRect.HasValue)
             {
                 self.ObstacleEnabled = true;
@@ -110,6 +113,7 @@ namespace Owlboy.GameMovements.Movements
             // Frame 9 is the last of the 10-frame close animation.
             this.anims.SetAnimationFrame(0, 9);
             level.airlocked = true;
+            this.isOpen = false;
             if (TileRect.HasValue)
             {
                 AddCollisions();
