@@ -10,6 +10,7 @@ namespace Owlboy.GameMovements.Movements
     public class DoorLavaPillar : SpriteAnimator
     {
         private float openFactor;
+        private bool isOpen;
         public DoorLavaPillar(Level level, TextureSprite self, string[] args) : base(level, self)
         {
             movementType = "DoorLavaPillar";
@@ -57,20 +58,25 @@ namespace Owlboy.GameMovements.Movements
             if (openFactor < 1)
             {
                 openFactor += value;
-                if (openFactor >= 1)
+                if (openFactor >= 1 && !isOpen)
+                {
+                    isOpen = true;
                     Open();
+                }
             }
         }
         public void RemoveOpenFactor(float value)
         {
-            // Losses are only applied while the pillar is fully open. For example, at 1.0 a
-            // removal of 0.4 leaves 0.6, which keeps it open. Once it drops below 1, further
-            // removals are ignored, so only a single removal large enough to reach 0 closes it.
-            if (openFactor >= 1)
+            // Losses are only applied while the pillar is open. For example, at 1.0 a
+            // removal of 0.4 leaves 0.6, which keeps it open. It closes once removals bring it to 0.
+            if (isOpen)
             {
                 openFactor -= value;
                 if (openFactor <= 0)
+                {
+                    isOpen = false;
                     Close();
+                }
             }
         }
 
