@@ -482,8 +482,8 @@ namespace Owlboy.GameMovements.Movements
 
         private void CreateBlanket(List<CirclePoint> circlePoints, string layer)
         {
-            // Pairs each even sprite with the next odd, flipped sprite: the odd sprite reuses the
-            // even one's CirclePoint, so both move together and the list holds each point twice.
+            // Pairs each even sprite with the next odd, flipped sprite: each sprite gets its own
+            // CirclePoint, and TheyWillKnowFear places the odd one directly below the even one.
             for (int i = 0; i < 10; i++)
             {
                 var sprite = new TextureSprite(_spriteHandler, "Levels\\Dream\\blackMist_558x208", 558, 208);
@@ -497,7 +497,7 @@ namespace Owlboy.GameMovements.Movements
                 CirclePoint circlePoint;
                 if (i % 2 == 1)
                 {
-                    circlePoint = circlePoints[i - 1];
+                    circlePoint = new CirclePoint(level, sprite) { Radius = 20 };
                 }
                 else
                 {
