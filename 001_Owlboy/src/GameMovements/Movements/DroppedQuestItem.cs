@@ -34,8 +34,9 @@ namespace Owlboy.GameMovements.Movements
         {
             this.itemName = itemName;
 
-            // shaker is never assigned in this class, so the value added here is its default.
-            self.AddAnimator(shaker);
+            // shaker is never assigned in this class, so it is only added when it has been set.
+            if (shaker != null)
+                self.AddAnimator(shaker);
 
             sprTop = TextureSprite.CreateSprite(level, "Items\\White\\" + itemName, 32, 32, self.X, self.Y, level.spriteLayer, true);
             sprTop.setOriginMiddle();
