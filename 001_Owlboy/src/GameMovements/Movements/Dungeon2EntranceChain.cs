@@ -124,6 +124,7 @@ namespace Owlboy.GameMovements.Movements
 					
 					// The partner's hp is set to 0 so later hits on it do nothing.
 					otherChain.hp = 0;
+					level.RemoveCollisions(otherChain.self.definedRectangles[0]);
 					otherChain.self.Animator.active = true;
 					otherChain.bulletCollision = BulletCollisionType.Nothing;
 					
