@@ -323,6 +323,7 @@ namespace Owlboy.GameMovements.Movements
 
 			operational = true;
 			active = true;
+			stopped = false;
 
 			this.velocityMax = velocityMax;
 		}
