@@ -81,9 +81,9 @@ namespace Owlboy.GameMovements.Movements {
                         // 0 means nothing selected. 1 is happy, 2 is angry and 3 is sad, matching
                         // the switch below.
                         int choice = 0;
-                        // The hit boxes are built while this is still zero. The flip offset added
-                        // below arrives too late to move them.
-                        float offsetAngle = 0f;
+                        // Half a turn when the wheel is flipped, so the hit boxes mirror with the
+                        // drawn pictures.
+                        float offsetAngle = emotionRenderer.IsFlipped ? (float)Math.PI : 0f;
 
                         Rectangle happyRect;
                         Rectangle angryRect;
@@ -109,10 +109,6 @@ namespace Owlboy.GameMovements.Movements {
 
 
                         if (Input.mouseControl) {
-                            if (emotionRenderer.IsFlipped) {
-                                offsetAngle += (float)Math.PI;
-                            }
-
                             Rectangle mouseRect = new Rectangle(
                                 (int)Input.adjustedMousePos.X,
                                 (int)Input.adjustedMousePos.Y,
@@ -167,14 +163,14 @@ namespace Owlboy.GameMovements.Movements {
                                     aimAngle != -1f)
                                     choice = 3; //Sad option
                             } else {
-                                // In the flipped case the side bands are unchanged. Sad moves to
+                                // In the flipped case the side bands mirror upward. Sad moves to
                                 // the upward cone, sin < -√3/2.
                                 if (Math.Cos(aimAngle) < 0) {
-                                    if (Math.Sin(aimAngle) >= 0 && Math.Sin(aimAngle) < Math.Sqrt(3) / 2) {
+                                    if (aimAngle != -1f && Math.Sin(aimAngle) <= 0 && Math.Sin(aimAngle) > -(Math.Sqrt(3) / 2)) {
                                         choice = 1; //Left option
                                     }
                                 }else{
-                                    if (Math.Sin(aimAngle) >= 0 && Math.Sin(aimAngle) < Math.Sqrt(3) / 2) {
+                                    if (aimAngle != -1f && Math.Sin(aimAngle) <= 0 && Math.Sin(aimAngle) > -(Math.Sqrt(3) / 2)) {
                                         choice = 2; //Right option
                                     }
                                 }
