@@ -29,7 +29,7 @@ namespace Owlboy.GameMovements.Movements
 
             // The alpha drops by 0.01 per frame, so after placement it reaches zero in about 40
             // frames.
-            self.Alpha = Utility.StepTowards(self.Alpha, 0.01f, 0.4f);
+            self.Alpha = Utility.StepTowards(self.Alpha, 0.01f, 0f);
             UpdatePos();
 
             if (self.RealDestRect.Bottom < level.cam.Top()) self.destroy();
