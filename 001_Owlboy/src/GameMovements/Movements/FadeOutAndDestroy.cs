@@ -90,6 +90,7 @@ namespace Owlboy.GameMovements.Movements
             alphaPerStep = 0.02f;
             currentStep = firstStep;
             Destroyed = false;
+            active = true;
             delaySteps = origDelaySteps;
             self.Alpha = origAlpha;
         }
