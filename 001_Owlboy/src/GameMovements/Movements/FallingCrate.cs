@@ -84,13 +84,13 @@ namespace Owlboy.GameMovements.Movements
             self.Shader = new FullColorShader(_spriteHandler, Color.White);
             // Climbs in 16-pixel steps until it hits an obstacle tile, then steps back one tile
             // and climbs pixel by pixel to find the exact underside.
-            while (!level.col.IsObstacleTile(self.X, y) || y < 0)
+            while (!level.col.IsObstacleTile(self.X, y) && y >= 0)
             {
                 y -= 16;
             }
 
             y += 16;
-            while (!level.col.IsObstacleTile(self.X, y) || y < 0)
+            while (!level.col.IsObstacleTile(self.X, y) && y >= 0)
             {
                 y--;
             }
@@ -382,7 +382,6 @@ namespace Owlboy.GameMovements.Movements
             fallEvent.Try(AddEvent);
             self.SetObstacleRect(self.collisionDefinition);
             self.ObstacleEnabled = true;
-            self.spriteID = "FallingCrate" + GameInfo.UniqueSpriteId;
             level.AddToObstacleList(self);
         }
 
@@ -409,7 +408,7 @@ namespace Owlboy.GameMovements.Movements
             health = 3;
             AdjustChainLengthAndAngle();
             level.effects.PrepareMetalDebris(50);
-            if (!string.IsNullOrEmpty(self.spriteID))
+            if (string.IsNullOrEmpty(self.spriteID))
             {
                 self.spriteID = GameInfo.UniqueSpriteId;
             }
@@ -468,9 +467,6 @@ namespace Owlboy.GameMovements.Movements
                 chain.offsetX = 0;
                 self.offsetX = 0;
             }
-
-            AdjustChain();
-            AdjustChainLengthAndAngle();
         }
 
         public void Hide()
