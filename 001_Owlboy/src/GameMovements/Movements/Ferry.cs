@@ -152,10 +152,13 @@ namespace Owlboy.GameMovements.Movements
 
         public void Show()
         {
-            active = false;
-            self.Alpha = 0f;
-            sprFerryMan.Alpha = 0f;
-            underlay.Alpha = 0f;
+            active = true;
+            self.Visible = true;
+            sprFerryMan.Visible = true;
+            underlay.Visible = true;
+            self.Alpha = 1f;
+            sprFerryMan.Alpha = 1f;
+            underlay.Alpha = 1f;
         }
 
         /// <summary>
