@@ -41,11 +41,15 @@ namespace Owlboy.GameMovements.Movements {
       alphonseMode = a;
       if(a) {
         target = level.npcList["Alphonse"] as TextureSprite;
-        self.definedRectangles[0].Inflate(160, 0);
+        var rect = self.definedRectangles[0];
+        rect.Inflate(160, 0);
+        self.definedRectangles[0] = rect;
       }
       else {
         target = level.hero;
-        self.definedRectangles[0].Inflate(-160, 0);
+        var rect = self.definedRectangles[0];
+        rect.Inflate(-160, 0);
+        self.definedRectangles[0] = rect;
       }
     }
     public override void Update(Sprite parent) {
