@@ -684,12 +684,7 @@ namespace Owlboy.GameMovements.Movements
 						}
 					}
 				}
-				// This runs after the eased offsetX is set and before line 633 copies the target
-				// into offsetX, so the look-ahead reaching GetPosition is 0 and the easing above
-				// has no effect there.
-				this.targetOffsetX = 0;
 			}
-			this.offsetX = this.targetOffsetX;
 			this.offsetY = this.targetOffsetY;
 			this.self.SetPosition(this.GetPosition(true));
 			this.pos = this.self.Pos;
