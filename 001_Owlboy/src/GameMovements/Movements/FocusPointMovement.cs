@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.Movements
 		{
 			base.active = false;
 			this.focusPoint = this.level.heroMove.focusPoint.AddFocusPoint(self, insideRadius, (float)factor, 0, activeFromStart, zoom);
-			if (self.definedRectangles != null)
+			if (limitToDefinedRect && self.definedRectangles != null)
 			{
 				this.focusPoint.insideRect = this.self.definedRectangles[0];
 			}
