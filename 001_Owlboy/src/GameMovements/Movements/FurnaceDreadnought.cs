@@ -58,7 +58,7 @@ namespace Owlboy.GameMovements.Movements
         {
             // When the crash flag is already set on load, the level is restored to its exploded
             // state without replaying the sequence.
-            if (level.Flags["Dreadnaught\\\\alphonseCrash"] == 1)
+            if (level.Flags["Dreadnaught\\alphonseCrash"] == 1)
             {
                 var destroyedFarm = level.npcList["HueAreaFurnace"].MustGetAnimator<HueShaderArea>();
                 destroyedFarm.SetFade(false);
