@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.Movements
 			if (spawnCooldown > 0)
 			{
 				spawnCooldown--;
-				if (gnats > 0)
+				if (spawnCooldown == 0 && gnats > 0)
 				{
 					gnats--;
 					TextureSprite gnat = TextureSprite.CreateSprite(level, "Enemies\\DarkMite\\flyGlow_strip6", 14, 14, self.X + 8 - Utility.Randomize(16), self.Y - 4 + Utility.Randomize(8), self.Layer);
