@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.Movements {
 
 				// If it's coming off, start the timer and then
 				// start wiggling.
-				if (comingOffTimer > 0) {
+				if (comingOffTimer > 0 && !cameOff) {
 					comingOffTimer--;
 					if (comingOffTimer <= 0) {
 						// Timed pull launches at 8 or more, faster than the 3 to 4 of a hero
