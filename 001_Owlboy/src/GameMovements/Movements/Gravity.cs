@@ -318,7 +318,7 @@ namespace Owlboy.GameMovements.Movements
                 var subUnit = gravity - (int)gravity;
                 cumulativeY += subUnit;
             }
-            verticalMovement((int)(gravity + cumulativeY), mover);
+            verticalMovement((int)gravity + (int)cumulativeY, mover);
             if (FloatingPointPrecision)
             {
                 cumulativeY -= (int)(cumulativeY);
