@@ -126,6 +126,7 @@ namespace Owlboy.GameMovements.Movements
 
         void CheckSnowmanFormed()
         {
+            standingOn = null;
             if (IsPickedUp) return;
             // The probe sits 12 pixels below the collision bottom, matching the 12-pixel inset of
             // the obstacle rectangle, so it reaches a snowball this one rests on.
