@@ -312,6 +312,7 @@ namespace Owlboy.GameMovements.Movements
                             level.effects.CreateExplosionEffect(self.X + (32 - Utility.Random(64)), self.Y + (32 - Utility.Random(64)), level.spriteLayer);
                         level.effects.CreateDustEffect(self.X, self.Y, 10, 32, level.spriteLayer);
                         self.Alpha = 0;
+                        explosionTimer = 0;
                         return;
                     }
                     AudioManager.PlaySound("Guardian1BeehiveExplode", "explode");
