@@ -92,39 +92,40 @@ namespace Owlboy.GameMovements.Movements
             // wall.
             var pos = part.Position;
 
-            part.X += (int) Math.Round(vector.X);
-            part.Y += (int) Math.Round(vector.Y);
+            var applied = new Point((int) Math.Round(vector.X), (int) Math.Round(vector.Y));
+            part.X += applied.X;
+            part.Y += applied.Y;
 
             // Assumes the Gravity animator added in the constructor; a sprite with no such
             // animator fails here.
             var gravity = part.GetAnimator<Gravity>();
-            // The side to test comes from the sign of the sprite's X and Y after the shift, not
-            // from the direction of the shift. At exactly 0 no check is made.
-            if (part.X < 0)
+            // The side to test comes from the direction of the shift. At exactly 0 no check is
+            // made.
+            if (applied.X < 0)
             {
                 if (gravity.CheckLeft(part))
                     part.SetPosition(pos);
             }
-            else if (part.X > 0) 
+            else if (applied.X > 0) 
             {
                 if(gravity.CheckRight(part))
                     part.SetPosition(pos);
             }
 
-            if (part.Y < 0)
+            if (applied.Y < 0)
             {
                 if (gravity.CheckTop(part))
                     part.SetPosition(pos);
             }
-            else if (part.Y > 0)
+            else if (applied.Y > 0)
             {
                 if (gravity.CheckBottom(part))
                     part.SetPosition(pos);
             }
             
-            // Returns the unrounded vector even when the move was reverted, so ResetOffsets can
-            // still subtract a shift that never took effect.
-            return Utility.AsPoint(vector);
+            // Returns the shift actually applied, or zero when the move was reverted, so
+            // ResetOffsets subtracts only what took effect.
+            return part.Position == pos ? Point.Zero : applied;
         }
 
     }
