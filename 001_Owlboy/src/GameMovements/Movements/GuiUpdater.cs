@@ -819,6 +819,10 @@ namespace Owlboy.GameMovements.Movements
 
         public void ShakeAlphonseCooldown()
         {
+            if (alphonseGunShaker == null || sprCooldownAlphonseGun == null)
+            {
+                return;
+            }
             alphonseGunShaker.SetShakeAmount(0f, 3f, false);
             sprCooldownAlphonseGun.Tint = Color.Red;
         }
