@@ -166,6 +166,8 @@ namespace Owlboy.GameMovements.Movements
 
                 if (self.Y >= origY)
                 {
+                    self.Y = origY;
+                    posY = origY;
                     AudioManager.PlaySound("HandleChainPullInChain2", "break");
                     flashDelay = 7;
                     shakeMove.SetShakeAmount(3f, 0f, true);
