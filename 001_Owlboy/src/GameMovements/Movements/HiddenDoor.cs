@@ -245,11 +245,11 @@ namespace Owlboy.GameMovements.Movements
                         int nw = loc.Width.StepTowards(2, 0);
                         // Without reverse the source X moves right so the right part of the
                         // texture stays; with reverse the left part stays, and the sprite slides
-                        // left 5 pixels per tick.
+                        // left by the width lost each tick.
                         int newSourceX = this.reverse ? 0 : self.Width - nw;
                         if (this.reverse)
                         {
-                            self.X -= 5;
+                            self.X -= loc.Width - nw;
                         }
                         this.SetWidth(nw, newSourceX);
 
