@@ -66,9 +66,15 @@ namespace Owlboy.GameMovements.Movements
         protected override void OnOpen()
         {
             base.OnOpen();
-            // An animated open always ends invisible, whatever hideWhenOpen says; only
-            // OpenInstantly honours it.
-            self.Alpha = 0;
+            // An animated open ends invisible only when hideWhenOpen is set, as OpenInstantly does.
+            if (this.hideWhenOpen)
+            {
+                self.Alpha = 0;
+            }
+            else
+            {
+                self.Alpha = 1;
+            }
         }
 
         public override void Close()
