@@ -30,8 +30,8 @@ namespace Owlboy.GameMovements.Movements {
 			TextureSprite followed = level.hero;
 			if (insideRect.Intersects(followed.collisionRect)) {
 				Point? changePoint = null;
-				// Every point to the right of the hero overwrites changePoint, so the last such
-				// point in the list wins. The chosen focus is the point after it, or the point
+				// The first point in the list that lies to the right of the hero is the one
+				// used. The chosen focus is the point after it, or the point
 				// itself when it is the last one.
 				for (int i = 0; i < points.Count; i++) {
 					var p = points[i];
@@ -42,6 +42,7 @@ namespace Owlboy.GameMovements.Movements {
 						else {
 							changePoint = points[i];
 						}
+						break;
 					}
 				}
 				if (changePoint != null) {
