@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.Movements
                 x += 16;
                 if (x >= 128)
                     x = 0;
-                // Surface tiles go only into lavaListTop, so drain does not move or destroy them.
+                // Surface tiles go into lavaListTop, which drain moves and destroys with the pool.
                 lavaListTop.Add(spr);
                 layer.AddSprite(spr);
                 // Each tile gets its own LavaTopMovement to make the surface ripple.
@@ -115,6 +115,9 @@ namespace Owlboy.GameMovements.Movements
         {
             drain = true;
             this.drainY = drainY;
+            // The ripple sets each surface tile's Y on every update, so it stops here to let the
+            // drain move the tiles down with the pool.
+            foreach (var spr in lavaListTop) spr.MustGetAnimator<LavaTopMovement>().active = false;
         }
 
         public override void Update(Sprite parent)
@@ -142,18 +145,22 @@ namespace Owlboy.GameMovements.Movements
 
             if (drain)
             {
-                // A drain moves only lavaList pieces and self one pixel per update, then destroys
-                // them.
+                // A drain moves lavaList and lavaListTop pieces and self one pixel per update, then
+                // destroys them.
                 if (self.Y <= drainY)
                 {
                     self.Y += 1;
                     foreach (var spr in lavaList) spr.Y += 1;
+                    foreach (var spr in lavaListTop) spr.Y += 1;
                     return;
                 }
 
                 foreach (var spr in lavaList)
                     spr.destroy();
                 lavaList.Clear();
+                foreach (var spr in lavaListTop)
+                    spr.destroy();
+                lavaListTop.Clear();
                 self.destroy();
             }
         }
