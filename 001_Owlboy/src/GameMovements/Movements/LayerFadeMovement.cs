@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.Movements
                 FadedOut = false;
                 if (currentRect != Rectangle.Empty)
                 {
-                    if (layerAlpha >= targetAlpha && layer.LayerTint.HasValue)
+                    if (layerAlpha > targetAlpha && layer.LayerTint.HasValue)
                     {
                         // Steps of 5 per frame, so going from 255 to 64 takes about 39 frames.
                         layerAlpha = Utility.StepTowards(layerAlpha, 5, targetAlpha);
