@@ -51,7 +51,7 @@ namespace Owlboy.GameMovements.Movements
             }
             if (level.Flags["PirateAttack\\CheckChaseBombPuzzleDoor"] == 1)
             {
-                HiddenDoorHorizontal HDH = level.npcList["ChDoor3"].MustGetAnimator<HiddenDoorHorizontal>();
+                HiddenDoorHorizontal HDH = level.GetAnimator<HiddenDoorHorizontal>("chaseBombDoor");
                 HDH.CloseInstantly();
             }
             if (level.Flags["PirateAttack\\CloseAnneDoors"] == 1)
