@@ -165,6 +165,7 @@ namespace Owlboy.GameMovements.Movements
             // Needs WebAnchor to be set and a prior WebPull, because web is dereferenced here.
             WebAnchor.DestroyWebs();
             LeverSprite.Animator.PlayAnimation(0);
+            startedPulling = false;
             web.ReleasePulling();
             web = null;
         }
