@@ -49,6 +49,7 @@ namespace Owlboy.GameMovements.Movements
         {
             if (this.pinchTimer == 0)
             {
+                this.pinchFor = null;
                 this.pinchTimer = PinchTime;
             }
         }
