@@ -89,9 +89,9 @@ namespace Owlboy.GameMovements.Movements
 
         public override void Interact()
         {
-            // Assumes the event option holds a value; interaction is only enabled through
-            // SetActivate.
-            StartEvent(mTeleportEvent.Value);
+            // Starts the event only when the option holds a value; interaction is only enabled
+            // through SetActivate.
+            if (mTeleportEvent) StartEvent(mTeleportEvent.Value);
         }
 
         public override void Update(Sprite parent)
@@ -135,7 +135,22 @@ namespace Owlboy.GameMovements.Movements
                 SizeFactor = 1.0f;
             }
 
-            public bool TeleportingIn { get; set; }
+            private bool teleportingIn;
+
+            public bool TeleportingIn
+            {
+                get { return teleportingIn; }
+                set
+                {
+                    teleportingIn = value;
+                    if (value)
+                    {
+                        // Teleporting in starts from the circle, with the sprite still shrunk to 0.
+                        state = State.Disappear;
+                        self.SetScale(0.0f);
+                    }
+                }
+            }
             public float SizeFactor { get; set; }
 
             public override void Update(Sprite parent)
@@ -232,7 +247,11 @@ namespace Owlboy.GameMovements.Movements
                                 return;
                             }
 
-                            if (TeleportingIn && ratio < -1) state = State.TurnToCircle;
+                            if (TeleportingIn && ratio < -1)
+                            {
+                                state = State.TurnToCircle;
+                                ratio = 1;
+                            }
                         }
                         break;
                 }
