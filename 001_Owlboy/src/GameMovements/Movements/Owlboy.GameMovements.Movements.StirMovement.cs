@@ -34,8 +34,8 @@ namespace Owlboy.GameMovements.Movements
 
         public StirMovement(Level level, TextureSprite self, Arguments args) : base(level, self)
         {
-            // This constructor leaves Self unset. Update dereferences Self, so it must be assigned
-            // before the first Update.
+            // Update dereferences Self, so it is assigned here before the first Update.
+            Self = self;
             Magnitude = args.GetMaybe<int>(0).OrElse(1);
             RemoveAtEnd = false;
         }
@@ -98,8 +98,8 @@ namespace Owlboy.GameMovements.Movements
                     if (Timer == 0 && RemoveAtEnd)
                     {
                         Self.SpriteAnimators.Remove(this);
-                        self.X -= movedX;
-                        self.Y -= movedY;
+                        Self.X -= movedX;
+                        Self.Y -= movedY;
                     }
 
                 }
