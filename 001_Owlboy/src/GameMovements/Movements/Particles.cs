@@ -1013,6 +1013,10 @@ namespace Owlboy.GameMovements.Movements
                     {
                         hero.X += moveToShopSpeed;
                     }
+                    else
+                    {
+                        moveToShop = false;
+                    }
                 }
             }
         }
