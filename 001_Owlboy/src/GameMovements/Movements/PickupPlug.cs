@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.Movements
             self.SetCollisionDefinition(origColDef);
             grav.RecalculateDetectors(self);
             bool wasPickedUp = base.PickUpByHero(origCollisions, origIsCarrying);
-            if (!wasPickedUp)
+            if (!wasPickedUp && isPlugged)
             {
                 self.SetCollisionDefinition(-20, -20, 40, 40);
                 grav.RecalculateDetectors(self);
