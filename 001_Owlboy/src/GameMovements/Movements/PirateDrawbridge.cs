@@ -111,9 +111,9 @@ namespace Owlboy.GameMovements.Movements
 
         public void Open()
         {
-            // The opening animation plays directly only when no event is set and the bridge has
-            // already opened once. Otherwise the jitter is not started here.
-            if(eventPlayed && !openEvent.HasValue)
+            // The opening animation plays directly when no event is set. Otherwise the jitter is
+            // not started here.
+            if(!openEvent.HasValue)
             {
                     open = true;
                     self.Animator.PlayAnimation("jitterBeforeOpen");
