@@ -95,9 +95,8 @@ namespace Owlboy.GameMovements.Movements
 			FadeInSprite fadeIn = new FadeInSprite(level.sprites, 0.1f, newPlug);
 			newPlug.AddAnimator(fadeIn);
 
-			// The key here is the same fixed string on every call, so a second spawn can make
-			// Dictionary.Add throw for a duplicate key.
-			level.pickUpObjectList.Add("fjapfjfjp", newPlug);
+			// The key includes the plug's ID, so each spawn gets its own entry.
+			level.pickUpObjectList.Add("fjapfjfjp" + newPlug.spriteID, newPlug);
 			level.spriteLayer.AddSprite(newPlug);
 
 			return newPlug;
