@@ -125,7 +125,7 @@ namespace Owlboy.GameMovements.Movements
             var rect = self.RealDestRect;
             // Characters standing in the gate are pushed along its short axis, so a tall gate
             // shifts them sideways.
-            var shift = (rect.Width < rect.Height) ? Shift.Vertical : Shift.Horizontal;
+            var shift = (rect.Width < rect.Height) ? Shift.Horizontal : Shift.Vertical;
             level.col.AddCollisionsAndMoveCharacters(self.definedRectangles[0], shift);
         }
 
