@@ -58,9 +58,11 @@ namespace Owlboy.GameMovements.Movements
             String[] names = self.spriteID.Split("_".ToCharArray());
             string screwName = names[0];
             foreach(Sprite sprite in level.enemyList.Values) {
-                if(sprite.spriteID.StartsWith(screwName) && sprite != self) {
+                if(sprite.spriteID.Split("_".ToCharArray())[0] == screwName && sprite != self) {
                     PuzzleScrewMovement other = sprite.GetAnimator<PuzzleScrewMovement>();
-                    otherPuzzleScrews.Add(other);
+                    if(other != null) {
+                        otherPuzzleScrews.Add(other);
+                    }
                 }
             }
             base.LoadAdditionalContent();
