@@ -536,7 +536,9 @@ namespace Owlboy.GameMovements.Movements
                     y = Utility.Clamp(y, 0, sprRain.DestinationRect.Bottom - 32);
                     waterDrops.PlaceParticle(x, y, sprRain.Layer);
                 }
-                sound.Stop();
+                if (sound != null) {
+                    sound.Stop();
+                }
             }
             // An idle cloud is 54 px tall and a raining one 44 px, so it visibly shrinks while
             // raining.
