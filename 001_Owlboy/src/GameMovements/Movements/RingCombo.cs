@@ -265,6 +265,7 @@ namespace Owlboy.GameMovements.Movements
                         {
                             currentScale = 1.0f;            
                             currentEffectFrame = -1;
+                            status = Status.None;
                         }
                         break;
                     }
