@@ -25,9 +25,10 @@ namespace Owlboy.GameMovements.Movements
 			{
 				shakeDelay--;
 				float distance_to_hero = Geometry.PointDistance(self.X, self.Y, level.hero.X, level.hero.Y);
-				// At a distance of maxDistance the intensity is 0; beyond it the value turns
-				// negative. Example: at 160 of 640 the intensity is 0.75, so the offset is ±1.5.
+				// At a distance of maxDistance the intensity is 0; beyond it the value stays
+				// at 0. Example: at 160 of 640 the intensity is 0.75, so the offset is ±1.5.
 				float intensity = 1f - (distance_to_hero / maxDistance);
+				if (intensity < 0f) intensity = 0f;
 				if (shakeDelay <= 0)
 				{
 					level.cam.offsetY = shakeOffset * (intensity * 2f);
