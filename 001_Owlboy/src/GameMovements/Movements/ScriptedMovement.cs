@@ -249,8 +249,9 @@ namespace Owlboy.GameMovements.Movements
                         // currentMove is incremented after interpreting, so for commands that call
                         // NextMove, which chains straight on to the following command, this adds
                         // one more step on top of the increment NextMove already made.
+                        // It is skipped when NextMove reset the script, which clears started.
                         InterpretInput(moves[currentMove]);
-                        currentMove++;
+                        if (started) currentMove++;
                     }
                 }
                 else
@@ -446,10 +447,10 @@ namespace Owlboy.GameMovements.Movements
                         break;
                     case "moveCircle":
                         double circleDistance = this.radius * 2 * Math.PI;
-                        // This is the full turn divided by the arc being swept, the inverse of the
-                        // arc's share of the circle. A quarter arc gives 4, so distanceNeeded is
-                        // four circumferences rather than one quarter.
-                        float multiplierNeeded = (2 * MathHelper.Pi) / (this.endAngle - this.circleMovementAngle);
+                        // This is the arc being swept divided by the full turn, the arc's share of
+                        // the circle. A quarter arc gives 0.25, so distanceNeeded is one quarter
+                        // of the circumference.
+                        float multiplierNeeded = (this.endAngle - this.circleMovementAngle) / (2 * MathHelper.Pi);
                         int distanceNeeded = (int)(circleDistance * multiplierNeeded);
 
                         if (distanceNeeded > distanceToMove)
@@ -562,7 +563,7 @@ namespace Owlboy.GameMovements.Movements
                         break;
                     case "moveCircle":
                         double circleDistance = this.radius * 2 * Math.PI;
-                        float multiplierNeeded = (2 * MathHelper.Pi) / (this.endAngle - this.circleMovementAngle);
+                        float multiplierNeeded = (this.endAngle - this.circleMovementAngle) / (2 * MathHelper.Pi);
                         int distanceNeeded = (int)(circleDistance * multiplierNeeded);
                         debugStep += distanceNeeded;
                         Vector2 center = new Vector2(this.originX, this.originY);
@@ -660,11 +661,17 @@ namespace Owlboy.GameMovements.Movements
 
                 if (gravity != null)
                 {
-                    // X is checked with CheckRight whichever way the sprite moves, and Y with
-                    // CheckBottom; on a hit the step and its fraction are rolled back so the move
-                    // retries next frame.
-                    level.col.CheckRight(self, gravity);
-                    if (gravity.collision[0])
+                    // X and Y are each checked on the side the sprite moves toward; on a hit the
+                    // step and its fraction are rolled back so the move retries next frame.
+                    if (movementNeeded.X < 0)
+                    {
+                        level.col.CheckLeft(self, gravity);
+                    }
+                    else
+                    {
+                        level.col.CheckRight(self, gravity);
+                    }
+                    if (gravity.collision[movementNeeded.X < 0 ? 2 : 0])
                     {
                         cumulativeMovementX = originalMovementX;
                         self.X = originalX;
@@ -703,8 +710,15 @@ namespace Owlboy.GameMovements.Movements
 
                 if (gravity != null)
                 {
-                    level.col.CheckBottom(self, gravity);
-                    if (gravity != null && gravity.collision[3])
+                    if (movementNeeded.Y < 0)
+                    {
+                        level.col.CheckTop(self, gravity);
+                    }
+                    else
+                    {
+                        level.col.CheckBottom(self, gravity);
+                    }
+                    if (gravity != null && gravity.collision[movementNeeded.Y < 0 ? 1 : 3])
                     {
                         self.Y = originalY;
                         cumulativeMovementY = originalMovementY;
@@ -749,9 +763,8 @@ namespace Owlboy.GameMovements.Movements
             {
               float angle = Geometry.PointDirection(self.X, self.Y, point.X, point.Y);
               Vector2 adv = Geometry.ToVector(MoveSpeed, angle);
-              // pos moves by the full MoveSpeed, not by the leftover budget, and it is not
-              // resynced after snapping to a point, so it can drift from the sprite's actual
-              // position.
+              // pos moves by the full MoveSpeed, not by the leftover budget; it is resynced
+              // whenever the sprite snaps to a point.
               pos += adv;
               self.SetPosition(pos);
               remainingSpeedThisStep = 0;
@@ -759,6 +772,7 @@ namespace Owlboy.GameMovements.Movements
             else
             {
                 self.SetPosition(point);
+                pos = new Vector2(point.X, point.Y);
                 remainingSpeedThisStep -= diff;
                 currentPoint++;
                 if (currentPoint < points.Count)
@@ -979,10 +993,10 @@ namespace Owlboy.GameMovements.Movements
                     self.X = (int)(this.originX + Math.Cos(circleMovementAngle) * radius);
                     self.Y = (int)(this.originY + Math.Sin(circleMovementAngle) * radius);
                     // The arc only ends when the angle lands within Epsilon of endAngle and
-                    // endAngle is above 1000000000; otherwise the circle never ends.
+                    // endAngle is above -1000000000; otherwise the circle never ends.
                     // moveCircleInfinite sets endAngle to the sentinel, so it runs until something
                     // else clears radius.
-                    if (this.endAngle > 1000000000 &&
+                    if (this.endAngle > -1000000000 &&
                             this.endAngle - Epsilon < circleMovementAngle &&
                             circleMovementAngle < this.endAngle + Epsilon)
                     {
