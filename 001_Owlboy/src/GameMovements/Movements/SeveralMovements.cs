@@ -28,8 +28,9 @@ namespace Owlboy.GameMovements.Movements
 
 				var anim = InstanceCreator.GetAnimator(level, self, movementName, movementArguments);
 				animators.Add(anim);
-				// Two children with the same name make Add throw.
-				animatorNames.Add(movementName, i);
+				// With two children of the same name, the first one is kept for lookup.
+				if (!animatorNames.ContainsKey(movementName))
+					animatorNames.Add(movementName, i);
 				self.AddAnimator(anim);
 				// Children are added to the sprite but kept inactive, so only this class updates
 				// them.
