@@ -42,9 +42,10 @@ namespace Owlboy.GameMovements.Movements
 				{
 					sound.SetVariable("Volume", soundValue);
 				}
+			} else
+			{
+				AudioManager.stopSound(sndName);
 			}
-
-			AudioManager.stopSound(sndName);
 		}
 	}
 }
