@@ -43,8 +43,8 @@ namespace Owlboy.GameMovements.Movements
 
 			if (active)
 			{
-				// Each later check overwrites this flag, so a colliding pickup decides over an NPC
-				// and an NPC over the hero, even when the earlier one was pressing.
+				// Each later check can only set this flag, so the switch stays pressed while any
+				// colliding hero, NPC or pickup is pressing it.
 				bool wasPressed = false;
 				var hero = this.level.hero;
 				if (hero.collisionRect.Intersects(self.collisionRect))
@@ -66,7 +66,7 @@ namespace Owlboy.GameMovements.Movements
 					if (gravityOption.HasValue)
 					{
 						var gravity = gravityOption.Value;
-						wasPressed = gravity.willAffectSwitches && gravity.CheckBottom();
+						wasPressed |= gravity.willAffectSwitches && gravity.CheckBottom();
 					}
 				}
 
@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.Movements
 					if (gravityOption.HasValue)
 					{
 						var gravity = gravityOption.Value;
-						wasPressed = gravity.willAffectSwitches && gravity.CheckBottom();
+						wasPressed |= gravity.willAffectSwitches && gravity.CheckBottom();
 					}
 				}
 
