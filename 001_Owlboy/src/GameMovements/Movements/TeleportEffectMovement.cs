@@ -7,7 +7,7 @@ namespace Owlboy.GameMovements.Movements {
 		TextureSpriteAnimator animations;
 		SpriteList spriteLayer;
 
-		bool startAnimating = true;
+		bool startAnimating = false;
 
 
 		public TeleportEffectMovement(SpriteHandler spriteHandler, TextureSpriteAnimator anims, SpriteList sprLayer)
@@ -26,8 +26,8 @@ namespace Owlboy.GameMovements.Movements {
 
 			if (parent_ != null && active) {
 
-			    // startAnimating begins true and nothing here clears it, so this branch only runs
-			    // if another class sets it false.
+			    // startAnimating begins false, so the first update with a valid parent
+			    // starts the animation once.
 			    if (!startAnimating)
 			    {
 			        startAnimating = true;
