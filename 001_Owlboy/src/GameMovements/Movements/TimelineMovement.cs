@@ -166,7 +166,7 @@ namespace Owlboy.GameMovements.Movements
                     }
                     float? step =
                         current.startTime.HasValue ?
-                        (currentTime - current.startTime + startTime / timeScale) :
+                        (currentTime - current.startTime - startTime / timeScale) :
                         (currentTime - currentStartTime);
 
                     if (step >= current.endTime)
@@ -177,10 +177,11 @@ namespace Owlboy.GameMovements.Movements
                             // The next step starts from where this step was meant to end, not from
                             // where the sprite actually is.
                             startPos = current.target;
-                            startAngle = current.targetAngle;
+                            startAngle = current.targetAngle.HasValue ? MathHelper.WrapAngle(current.targetAngle.Value) : (float?)null;
+                            current = steps[currentStep];
 
-                            // startAngle was just set from current.targetAngle, so the two are
-                            // equal here and the wrap test compares a value with itself.
+                            // startAngle was just set from the finished step's target angle, and
+                            // the wrap test turns the next step's angle the short way from it.
                             if (startAngle.HasValue && current.targetAngle.HasValue)
                             {
                                 if (current.targetAngle > startAngle)
@@ -228,14 +229,17 @@ namespace Owlboy.GameMovements.Movements
                     // With no earlier step, the first step starts from wherever the sprite is at
                     // that moment.
                     if (startPos == null)
+                    {
                         startPos = sprite.Pos;
+                        startAngle = sprite.angle;
+                    }
 
                     Vector2 result = Tween.ByFunction(startPos.Value, current.target, scale, current.tween);
                     sprite.SetPosition(result);
 
                     if (startAngle.HasValue && current.targetAngle.HasValue)
                     {
-                        float r = Tween.ByFunction(startAngle.Value, MathHelper.WrapAngle(current.targetAngle.Value), scale, current.tween);
+                        float r = Tween.ByFunction(startAngle.Value, current.targetAngle.Value, scale, current.tween);
                         sprite.angle = r;
                     }
 
