@@ -83,7 +83,11 @@ namespace Owlboy.GameMovements.Movements {
 			if (soundName == "null" || String.IsNullOrEmpty(soundName)) {
 
 			}
-			else {
+			else if (this.sndEnvironment == null || soundName != this.environmentSoundName) {
+
+				if (this.sndEnvironment != null) {
+					this.sndEnvironment.Stop(AudioStopOptions.AsAuthored);
+				}
 
 				this.environmentSoundName = soundName;
 				this.sndEnvironment = AudioManager.GetCue(soundName);
@@ -128,8 +132,9 @@ namespace Owlboy.GameMovements.Movements {
 			this.exitAreaTimer = 5;
 
 			SetEnvironmentSound(soundName, volume);
-			// Passing null layerNames throws here, since SetLayers reads its Length.
-			SetLayers(layerNames);
+			// Null layerNames keeps the current layers, since SetLayers reads its Length.
+			if (layerNames != null)
+				SetLayers(layerNames);
 		}
 
 		public void SetTintPerStep(float tintPerStep = 2.0f) {
