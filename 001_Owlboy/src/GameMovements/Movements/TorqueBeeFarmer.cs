@@ -550,9 +550,9 @@ namespace Owlboy.GameMovements.Movements
                     break;
 
                 case Status.GnatAttack:
-                    // While gnats are attached, the enemy just holds animation 4. The hurt pulse
-                    // below only runs when there are no gnats and the enemy is on screen.
-                    if(attackingGnatsList == null)
+                    // While gnats are attached, the enemy holds animation 4. The hurt pulse
+                    // below only runs while gnats are attached and the enemy is on screen.
+                    if(attackingGnatsList != null)
                     {
                         self.Animator.setAnimation(4);
 
