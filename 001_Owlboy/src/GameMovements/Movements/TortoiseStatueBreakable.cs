@@ -74,12 +74,12 @@ namespace Owlboy.GameMovements.Movements {
 		}
 
 		public override bool HurtEnemy(int damage, string action, SpriteAnimator otherMovement) {
-			// A spectre roll sets health to 0 before DamageStatue, whose health > 0 check then
-			// stops it. This branch therefore does not break the statue, and it falls through to
-			// the base.
+			// A spectre roll sets health to 1 before DamageStatue, so this one hit breaks the
+			// statue.
 			if (action == "spectreRoll") {
-				health = 0;
+				health = 1;
 				DamageStatue();
+				return true;
 			}
 			if (action == "heroRoll") {
 				DamageStatue();
