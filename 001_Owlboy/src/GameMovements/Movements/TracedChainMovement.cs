@@ -37,8 +37,8 @@ namespace Owlboy.GameMovements.Movements
 			{
 				this.distance = value;
 
-				// Each set appends a new set of followers without clearing the old ones, so the
-				// earlier ones also keep running.
+				// Each set replaces the followers with a new set built for the current distance.
+				this.traceMovements.Clear();
 				for (int i = 0; i < this.elements.Count - 1; i++)
 				{
 					var self = this.elements[i];
