@@ -540,7 +540,10 @@ namespace Owlboy.GameMovements.Movements
 
 		public override void LoadAdditionalContent()
 		{
-			CreateFlame(self.X + 14, self.Y + 20);
+			if (torchFlame == null)
+			{
+				CreateFlame(self.X + 14, self.Y + 20);
+			}
 			base.LoadAdditionalContent();
 		}
 
