@@ -38,12 +38,12 @@ namespace Owlboy.GameMovements.Movements
             centerX = self.X;
             origY = self.Y;
             // Moves up in 16-pixel steps until it finds solid ground above. It then steps back
-            // down one tile and scans up one pixel at a time to find the exact ceiling edge. While
-            // chainTop is negative, the condition keeps the loop running.
-            for (; !level.col.IsObstacleTile(self.X, chainTop) || chainTop < 0;)
+            // down one tile and scans up one pixel at a time to find the exact ceiling edge. Both
+            // scans stop once chainTop passes the top edge.
+            for (; !level.col.IsObstacleTile(self.X, chainTop) && chainTop >= 0;)
                 chainTop -= 16;
             chainTop += 16;
-            for (; !level.col.IsObstacleTile(self.X, chainTop) || chainTop < 0; chainTop--)
+            for (; !level.col.IsObstacleTile(self.X, chainTop) && chainTop >= 0; chainTop--)
                 ;
 
             backChandelier = new TextureSprite(_spriteHandler, 73, 22, "Levels\\Dungeon3\\chandelierSmall");

@@ -120,9 +120,9 @@ namespace Owlboy.GameMovements.Movements
 
         private void FindObstacle(int increment, ref int checker)
         {
-            // Loops until it finds a solid tile; if no obstacle lies in that direction the loop
-            // never ends.
-            while (!this.level.col.IsObstacleTile(self.X, checker) || checker < 0)
+            // Loops until it finds a solid tile or passes the top edge; if no obstacle lies below
+            // the loop never ends.
+            while (!this.level.col.IsObstacleTile(self.X, checker) && checker >= 0)
             {
                 checker += increment;
             }
