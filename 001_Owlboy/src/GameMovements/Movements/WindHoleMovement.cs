@@ -263,7 +263,7 @@ namespace Owlboy.GameMovements.Movements
                                     spawnCooldown--;
                                     if (spawnCooldown <= 0) {
                                         SpawnCloud();
-                                        spawnCooldown = spawnCooldownMax;
+                                        spawnCooldown = 0;
                                     }
                                 }
                             }
