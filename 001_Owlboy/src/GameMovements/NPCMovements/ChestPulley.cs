@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.NPCMovements
             // and settled, showing animation 5.
             if (level.Flags[FlagId] > 0)
             {
-                self.Y -= 96;
+                self.Y += 96;
                 self.angle = 0;
                 IsInteractable = false;
 
