@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.NPCMovements
             this.alphonseMove.Animator.setAnimation("fall");
             GunnerFloating floatingAlphonse = new GunnerFloating(this.level, this.alphonseMove.self, new Vector2(62, 72), Geometry.Rad(0.75f));
             floatingAlphonse.SetVelocity(6f, Rad.FromDeg(-85f));
-            floatingAlphonse.AddTo(this.geddyMove.self);
+            floatingAlphonse.AddTo(this.alphonseMove.self);
 
             this.twigMove.Animator.setAnimation("cower");
             this.twigMove.Animator.CurrentFrame = 3;
@@ -94,7 +94,7 @@ namespace Owlboy.GameMovements.NPCMovements
             this.twigMove.Animator.active = false;
             GunnerFloating floatingtwig = new GunnerFloating(this.level, this.twigMove.self, new Vector2(69, 80), Geometry.Rad(0.5f));
             floatingtwig.SetVelocity(6f, Rad.FromDeg(-80f));
-            floatingtwig.AddTo(this.geddyMove.self);
+            floatingtwig.AddTo(this.twigMove.self);
 
             HeroFloating heroFloat = new HeroFloating(this.level, this.level.hero, new Vector2(46, 60));
             heroFloat.AddTo(this.level.hero);
