@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements.NPCMovements {
             if (isBroke == false) {
                 // Needs a second defined rectangle; the hero must be standing, not just touching
                 // it.
-                if (level.hero.Intersects(self.definedRectangles[1]) && level.heroMove.gravity.BottomCollision) {
+                if (self.definedRectangles != null && level.hero.Intersects(self.definedRectangles[1]) && level.heroMove.gravity.BottomCollision) {
                     isBroke = true;
                     AudioManager.PlaySound("FloatyPlatfromBreak", "groundBreak");
                     AudioManager.PlaySound("FloatyPlatformAttachedExplode", "sndExplodeBig");
