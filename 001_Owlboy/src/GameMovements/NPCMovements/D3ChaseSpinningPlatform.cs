@@ -251,8 +251,8 @@ namespace Owlboy.GameMovements.NPCMovements
                 velocity.Y = Utility.Min(velocity.Y, -8.0f);
                 pos += velocity;
                 self.SetPosition(pos);
-                colChecker.RecalculateTransform();
-                if (colChecker.CollidesWith(level.hero.collisionRect))
+                colChecker?.RecalculateTransform();
+                if (colChecker != null && colChecker.CollidesWith(level.hero.collisionRect))
                 {
                     level.heroMove.HurtPlayer(20, true, false, true, 30, self, 30, 0, 0, 0, false, "sndHit");
                 }
