@@ -45,9 +45,9 @@ namespace Owlboy.GameMovements.NPCMovements
         private void SpawnInAngleRange(int amount, float start, float end, int value, float speed)
         {
             var layer = level.layerDictionary["aboveLayer"];
-            // The count is halved again here, so SpawnCoins(8, 1) places 2 upward and 2 downward
-            // coins; SpawnMoney places 10 in all.
-            for (int i = 0; i < amount / 2; i++)
+            // The count is used as given, so SpawnCoins(8, 1) places 4 upward and 4 downward
+            // coins; SpawnMoney places 20 in all.
+            for (int i = 0; i < amount; i++)
             {
                 // The factor never reaches 1, so the end angle itself is never used.
                 var factor = (float)i / amount;
