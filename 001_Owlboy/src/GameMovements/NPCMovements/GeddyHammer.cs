@@ -65,6 +65,7 @@ namespace Owlboy.GameMovements.NPCMovements {
 							// hammer's angle.
 							enemyHit.bulletDamage(bullet, sprite, 10, false);
 						}
+						enemyHitList.Clear();
 					}
 				}
 			}
