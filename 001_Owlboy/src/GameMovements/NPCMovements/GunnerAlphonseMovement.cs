@@ -682,9 +682,9 @@ namespace Owlboy.GameMovements.NPCMovements
 							sprArms.Visible = true;
 							sprJump.Visible = true;
 							level.cam.SetCursorAnimation(CrossHairType.Gunner);
-							// Mid-air aiming points from the mouse position toward the gunner's
-							// center, which is the reverse order from AdjustAim's Atan2.
-							pickupMove.aimAngle = Geometry.PointDirection(Input.adjustedMousePos, self.CenterPos);
+							// Mid-air aiming points from the gunner's center toward the mouse
+							// position, in the same order as AdjustAim's Atan2.
+							pickupMove.aimAngle = Geometry.PointDirection(self.CenterPos, Input.adjustedMousePos);
 							CalculateArmRotation();
 							if (!animJump.active)
 							{
