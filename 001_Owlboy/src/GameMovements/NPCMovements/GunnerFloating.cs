@@ -26,9 +26,9 @@ namespace Owlboy.GameMovements.NPCMovements
             this.oldOrigin = self.origin;
             self.SetOrigin(newOrigin);
             // Shifts the sprite by the origin change so it stays in place on screen, e.g. origin
-            // moving from (20,30) to (47,72) moves X by -27 and Y by -42.
-            self.X -= (int)self.origin.X - (int)this.oldOrigin.X;
-            self.Y -= (int)self.origin.Y - (int)this.oldOrigin.Y;
+            // moving from (20,30) to (47,72) moves X by 27 and Y by 42.
+            self.X += (int)self.origin.X - (int)this.oldOrigin.X;
+            self.Y += (int)self.origin.Y - (int)this.oldOrigin.Y;
 
             this.rotateSpeed = rotateSpeed;
         }
