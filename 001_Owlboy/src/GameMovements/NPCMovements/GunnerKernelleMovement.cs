@@ -277,6 +277,13 @@ namespace Owlboy.GameMovements.NPCMovements
                     {
                         sprArm.Visible = false;
                         anims.active = true;
+                        if (chargeCooldown < 120)
+                        {
+                            chargeCooldown = 120;
+                            charged = false;
+                            AudioManager.stopSound("sndBulletCharge");
+                            AudioManager.stopSound("sndBulletChargeLoop");
+                        }
                         if (!gravity.collision[Gravity.DOWN])
                             anims.setAnimation("idle", false, 0);
                         else
@@ -365,8 +372,8 @@ namespace Owlboy.GameMovements.NPCMovements
             TextureSprite tSprite = TextureSprite.CreateSprite(level, sprite, 59, 46, (int)pos.X, (int)pos.Y, level.spriteLayer, true);
             // Speed grows with how long fire was held: at chargeCooldown 60 the multiplier is 0.5
             // and speed 6 + 3 = 9; fully charged gives 12. A value below 0 still counts as full,
-            // as it makes the multiplier over 1.
-            float chargeMultiplier = (120 - this.chargeCooldown) / (120f);
+            // as the multiplier is capped at 1.
+            float chargeMultiplier = Math.Min(1f, (120 - this.chargeCooldown) / (120f));
             float charge = 6 * chargeMultiplier;
             // Reset here so a partial charge is spent by the shot as well, not just a full one.
             this.chargeCooldown = 120;
