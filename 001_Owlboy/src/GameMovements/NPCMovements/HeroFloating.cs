@@ -36,8 +36,9 @@ namespace Owlboy.GameMovements.NPCMovements
 
             Vector2 oldOrigin = self.origin;
             self.SetOrigin(newOrigin);
-            self.X -= (int)self.origin.X - (int)oldOrigin.X;
-            self.Y -= (int)self.origin.Y - (int)oldOrigin.Y;
+            self.X += (int)self.origin.X - (int)oldOrigin.X;
+            self.Y += (int)self.origin.Y - (int)oldOrigin.Y;
+            this.pos = self.Pos;
 
             // Initial push right and slightly up, which the easing below settles back toward rest.
             this.velocity.X = 3f;
