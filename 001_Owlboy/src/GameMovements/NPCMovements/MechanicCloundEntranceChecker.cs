@@ -55,11 +55,11 @@ namespace Owlboy.GameMovements.NPCMovements
                     return;
                 }
 
-                // This condition holds whenever the hero is not near the top of either named level
+                // This block is skipped whenever the hero is not near the top of either named level
                 // or the game is busy.
-                if((playerMovement.InputDisabled) || (!gameEvents.isEmpty())
+                if(!((playerMovement.InputDisabled) || (!gameEvents.isEmpty())
                     || (pickUpNpc.IsPickedUp) || (((thisFrame.LevelName != "firstSettlement") || (hero.Y >= 110))
-                    && ((thisFrame.LevelName != "cloud_entrance") || (hero.Y >= 420))))
+                    && ((thisFrame.LevelName != "cloud_entrance") || (hero.Y >= 420)))))
                 {
                     if ((!playerMovement.InputDisabled) && (gameEvents.isEmpty()))
                     {
