@@ -40,6 +40,7 @@ namespace Owlboy.GameMovements.NPCMovements
         /// </summary>
         public void ActivateWith(Owlboy.GameMovements.Movements.INPC npcMove, Sprite npc)
         {
+            this.eventOnCheck = null;
             this.npc = npc;
             this.npcMove = npcMove;
             Activate(npc);
@@ -77,8 +78,8 @@ namespace Owlboy.GameMovements.NPCMovements
             var target = GetTargetX();
             int newPos = this.self.X + amountAndState;
             bool reached = false;
-            // The arrival test uses the sign of relativePos.
-            if (this.relativePos > 0)
+            // The arrival test uses the direction of the step.
+            if (amountAndState > 0)
             {
                 if (newPos >= target)
                 {
@@ -87,7 +88,7 @@ namespace Owlboy.GameMovements.NPCMovements
                     reached = true;
                 }
             }
-            else if (this.relativePos < 0)
+            else if (amountAndState < 0)
             {
                 if (newPos <= target)
                 {
