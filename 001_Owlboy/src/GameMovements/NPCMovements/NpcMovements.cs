@@ -211,13 +211,14 @@ namespace Owlboy.GameMovements.NPCMovements
             }
             else
             {
-                // Any intersection here sets isInside back to false, so the next frame can
-                // retrigger if the flag matches again.
+                // Once the hero overlaps none of the areas, isInside goes back to false, so a
+                // later entry can retrigger if the flag matches again.
                 foreach (var rect in self.definedRectangles)
                 {
                     if (level.hero.collisionRect.Intersects(rect))
-                        isInside = false;
+                        return;
                 }
+                isInside = false;
             }
         }
     }
