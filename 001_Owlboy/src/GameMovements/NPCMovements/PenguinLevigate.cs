@@ -23,6 +23,7 @@ namespace Owlboy.GameMovements.NPCMovements {
           // Restores state on load: the chain is gone once the meeting flag reaches 2, and the
           // penguin is gone entirely once PenguinMet3 is set.
           if (level.Flags["Penguins\\meetMesosPenguin1"] >= 2) {
+            isSaved = true;
             levigateChain.DestroyChain();
           }
           if (level.Flags["PenguinMet3"] > 0) {
