@@ -86,12 +86,12 @@ namespace Owlboy.GameMovements.NPCMovements
 
         public void CrushFromAbove(Gravity source)
         {
-            // Overlap between the crusher's top detector and this sprite's bottom; pushed down in
+            // Overlap between the crusher's bottom detector and this sprite's top; pushed down in
             // steps of at most 16 so each step can be checked for getting stuck.
-            int pixelsShifted = source.detectorTop.Top - source.detectorBottom.Bottom;
+            int pixelsShifted = source.detectorBottom.WithOffset(source.self.Pos).Bottom - Gravity.detectorTop.WithOffset(self.Pos).Top;
             while(pixelsShifted > 0)
             {
-                int safeAmountToShift = Utility.Min(16, pixelsShifted);
+                int safeAmountToShift = Utility.Max(16, pixelsShifted);
                 pixelsShifted -= safeAmountToShift;
                 self.Y += safeAmountToShift;
 
