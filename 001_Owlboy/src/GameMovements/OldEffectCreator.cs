@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -76,8 +77,8 @@ namespace Owlboy.GameMovements
 				return true;
 
 			// Two distinct creators count as equal only when they have the same runtime type and
-			// their name arrays hash alike.
-			if (ec.GetType() == GetType() && textureNames.GetHashCode() == ec.textureNames.GetHashCode())
+			// their name arrays hold the same names in the same order.
+			if (ec.GetType() == GetType() && textureNames.SequenceEqual(ec.textureNames))
 				return true;
 
 			return false;
