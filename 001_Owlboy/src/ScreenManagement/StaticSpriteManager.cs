@@ -178,12 +178,12 @@ namespace Owlboy.ScreenManagement
             int minCell = GetCell(topLeft.X, topLeft.Y);
             int maxCell = GetCell(bottomRight.X, bottomRight.Y);
 
-            // Splits the flat index back into column and row; for example with 4 columns, cell 9
-            // is column 1, row 2.
-            minX = minCell % xCells;
-            maxX = maxCell % xCells;
-            minY = minCell / xCells;
-            maxY = maxCell / xCells;
+            // Column and row come from the coordinates, so an edge past the right map border gives a
+            // column beyond the grid rather than wrapping into the next row.
+            minX = topLeft.X / cellWidth;
+            maxX = bottomRight.X / cellWidth;
+            minY = topLeft.Y / cellHeight;
+            maxY = bottomRight.Y / cellHeight;
 
             minX = Math.Max(0, minX);
             maxX = Math.Min(xCells - 1, maxX);

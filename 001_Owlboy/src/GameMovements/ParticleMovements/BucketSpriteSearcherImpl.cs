@@ -86,13 +86,13 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         int minIndex = GetBucketIndexFromPosition(min.X, min.Y);
         int maxIndex = GetBucketIndexFromPosition(max.X, max.Y);
 
-        // Column and row are recovered from the flat index, so a rectangle edge past the right map
-        // border wraps into the next row's column numbers.
-        int xMin = minIndex % xCells;
-        int xMax = maxIndex % xCells;
+        // Column and row are computed from the coordinates directly, so a rectangle edge past the
+        // right map border gives a column beyond the grid rather than wrapping into the next row.
+        int xMin = min.X / cellWidth;
+        int xMax = max.X / cellWidth;
 
-        int yMin = minIndex / xCells;
-        int yMax = maxIndex / xCells;
+        int yMin = min.Y / cellHeight;
+        int yMax = max.Y / cellHeight;
 
         // The clamp keeps the loops inside the grid for edges beyond the map.
         xMin = Math.Max(0, xMin);
@@ -141,10 +141,10 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         int minIndex = GetBucketIndexFromPosition(minCoords.X, minCoords.Y);
         int maxIndex = GetBucketIndexFromPosition(maxCoords.X, maxCoords.Y);
 
-        int xMin = minIndex % xCells;
-        int xMax = maxIndex % xCells;
-        int yMin = minIndex / xCells;
-        int yMax = maxIndex / xCells;
+        int xMin = minCoords.X / cellWidth;
+        int xMax = maxCoords.X / cellWidth;
+        int yMin = minCoords.Y / cellHeight;
+        int yMax = maxCoords.Y / cellHeight;
 
         xMin = Math.Max(0, xMin);
         xMax = Math.Min(xCells-1, xMax);
@@ -206,10 +206,10 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         int minIndex = GetBucketIndexFromPosition(minCoords.X, minCoords.Y);
         int maxIndex = GetBucketIndexFromPosition(maxCoords.X, maxCoords.Y);
 
-        int xNewMin = minIndex % xCells;
-        int xNewMax = maxIndex % xCells;
-        int yNewMin = minIndex / xCells;
-        int yNewMax = maxIndex / xCells;
+        int xNewMin = minCoords.X / cellWidth;
+        int xNewMax = maxCoords.X / cellWidth;
+        int yNewMin = minCoords.Y / cellHeight;
+        int yNewMax = maxCoords.Y / cellHeight;
 
         xNewMin = Math.Max(0, xNewMin);
         xNewMax = Math.Min(xCells-1, xNewMax);
