@@ -52,9 +52,9 @@ namespace Owlboy.GameMovements.ParticleMovements
                 var xDiff = (int)pos.X - self.X;
                 var yDiff = (int)pos.Y - self.Y;
 
-                // Steps stop once either axis reaches zero, so any leftover on the other axis is
-                // covered by the SetPosition below without a wall check.
-                while (xDiff != 0 && yDiff != 0)
+                // Steps continue until both axes reach zero, so every pixel on either axis is
+                // checked against walls.
+                while (xDiff != 0 || yDiff != 0)
                 {
                     if (xDiff < 0)
                     {
