@@ -18,6 +18,7 @@ namespace Owlboy.GameMovements.ParticleMovements
         private TextureSprite sheen;
         private Rectangle bossRoom;
         private bool sploded = false;
+        private TextureSprite spark;
 
         public MinibossSparkSheen(Level level, TextureSprite self, Rectangle bossRoom) : base(level, self)
         {
@@ -28,8 +29,9 @@ namespace Owlboy.GameMovements.ParticleMovements
             sheen.DefineAnimation(9, -1, 0, .09f, -1, "", null);
             sheen.DefineAnimation(9, -1, 0, .09f, -1, "", null);
             sheen.DefineAnimation(6, 0, 0, .06f, -1, "", null);
-            // From here on, self refers to the sheen. The original sprite is no longer followed;
-            // sheen.X = self.X copies the sheen's own value.
+            // From here on, self refers to the sheen. The original sprite is kept in spark and
+            // followed through it.
+            spark = self;
             this.self = sheen;
         }
 
@@ -44,14 +46,14 @@ namespace Owlboy.GameMovements.ParticleMovements
                 return;
             }
 
-            sheen.X = self.X;
+            sheen.X = spark.X;
 
             // In the upper half the sheen sits on the ceiling. Otherwise it is flipped 180 degrees
             // onto the floor.
-            if (self.Y < bossRoom.Y + (bossRoom.Height / 2))
+            if (spark.Y < bossRoom.Y + (bossRoom.Height / 2))
             {
                 float maxHeight = bossRoom.Height / 2;
-                float yoff = self.Y - bossRoom.Y;
+                float yoff = spark.Y - bossRoom.Y;
                 // Alpha is 0.3 of half the room height divided by the distance, clamped to 0..1.
                 // For example, with a room 200 high, a distance of 30 gives full alpha and 60
                 // gives 0.5.
@@ -71,7 +73,7 @@ namespace Owlboy.GameMovements.ParticleMovements
             else
             {
                 float maxHeight = bossRoom.Height / 2;
-                float yoff = (bossRoom.Y + bossRoom.Height) - self.Y;
+                float yoff = (bossRoom.Y + bossRoom.Height) - spark.Y;
                 sheen.Alpha = Utility.Clamp(maxHeight * .3f / yoff, 0, 1);
                 sheen.Y = bossRoom.Y + bossRoom.Height;
                 sheen.angle = Geometry.Rad(180);
