@@ -76,9 +76,8 @@ namespace Owlboy.GameMovements.ParticleMovements
                     }
                 }
             }else{
-                // This decrement goes through the property setter, so origZoomOutDelay is
-                // overwritten as well.
-                ZoomOutDelay--;
+                // This decrement uses the backing field, so origZoomOutDelay is kept.
+                m_zoomOutDelay--;
             }
         }
 
