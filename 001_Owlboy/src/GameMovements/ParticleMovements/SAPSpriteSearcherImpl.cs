@@ -20,6 +20,7 @@ namespace Owlboy.GameMovements.ParticleMovements
         readonly List<Extent> xExtents;
         readonly List<Extent> yExtents;
         readonly IList<Sprite> sourceList;
+        readonly SortedList<string, Sprite> sourceTable;
         readonly List<Sprite> oversizedSprites;
 
         /// <summary>
@@ -37,6 +38,7 @@ namespace Owlboy.GameMovements.ParticleMovements
             // The live value collection of the sorted list is kept, so removals here also change
             // the caller's list.
             this.sourceList = sourceList.Values;
+            sourceTable = sourceList;
             oversizedSprites = new List<Sprite>();
 
             if (width > 0) {
@@ -66,7 +68,7 @@ namespace Owlboy.GameMovements.ParticleMovements
             if (!active) {
                 return;
             }
-            foreach (Sprite sprite in sourceList) {
+            foreach (Sprite sprite in sourceList.ToArray()) {
                 // Positions are refreshed in place and the lists are re-sorted afterwards, since
                 // binary search needs sorted order.
                 EnsureEquality(sprite);
@@ -82,6 +84,14 @@ namespace Owlboy.GameMovements.ParticleMovements
 
         public override void RemoveSprite(Sprite sprite)
         {
+            int sourceIndex = sourceTable.IndexOfValue(sprite);
+            if (sourceIndex >= 0) {
+                sourceTable.RemoveAt(sourceIndex);
+            }
+            // An oversized sprite owns no extents.
+            if (oversizedSprites.Remove(sprite)) {
+                return;
+            }
             // Each sprite owns four extents in the order xMin, xMax, yMin, yMax, as stored in
             // AddSprite.
             Extent[] extent = ownershipTable[sprite];
@@ -90,7 +100,6 @@ namespace Owlboy.GameMovements.ParticleMovements
             yExtents.Remove(extent[2]);
             yExtents.Remove(extent[3]);
             ownershipTable.Remove(sprite);
-            sourceList.Remove(sprite);
         }
 
         public override FastClearList<Sprite> GetCloseSprites(Sprite sprite)
@@ -196,9 +205,9 @@ namespace Owlboy.GameMovements.ParticleMovements
         int BinarySearchLower(int pos, int lo, int hi, List<Extent> extents)
         {
             if (hi < lo) {
-                // An empty search range gives 0 here and -1 for the higher bound, so the scan loop
-                // runs zero times.
-                return 0;
+                // An exhausted search range gives lo here (0 for an empty list, with -1 for the
+                // higher bound), so the scan loop runs zero times.
+                return lo;
             }
             int mid = lo + (hi - lo) / 2;
             Extent extentMid = extents[mid];
@@ -246,7 +255,7 @@ namespace Owlboy.GameMovements.ParticleMovements
                 extent[1].Position = sprite.collisionRect.Right;
                 extent[2].Position = sprite.collisionRect.Top;
                 extent[3].Position = sprite.collisionRect.Bottom;
-            } else {
+            } else if (!oversizedSprites.Contains(sprite)) {
                 AddSprite(sprite);
             }
         }
