@@ -424,7 +424,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             Vector2 speedOffset = Geometry.ToVector(speedFacing, speedAngle);
             Vector2 actualAccelVec = Geometry.ToVector(actualAccel, flightAngle + Geometry.Rad(180));
             Vector2 gravVec = Geometry.ToVector(0.25f, Geometry.Rad(90));
-            velocity += actualAccelVec + gravVec;
+            velocity += speedOffset + actualAccelVec + gravVec;
             // Velocity is clamped to a length of 12.
             velocity = Utility.Clamp(velocity, 12);
 
