@@ -201,7 +201,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             dreamFilter.SpriteRenderer.loadTexture();
             dreamFilter.X = 0;
             dreamFilter.Y = 0;
-            border.SpriteAnimators.Add(new DepthMovement(_spriteHandler, 70000));
+            dreamFilter.SpriteAnimators.Add(new DepthMovement(_spriteHandler, 70000));
 
             Owlboy.Screens.MainGameFrame.spriteLayer.AddSprite(dreamFilter);
 
