@@ -684,11 +684,11 @@ namespace Owlboy.GameMovements.PlayerMovements
         {
             int gunnersUnlocked =
                 level.NumberOfGunnersUnlocked();
-            // The stored index is wrapped, not the new index passed in. The icon is set from the
+            // The new index passed in is wrapped and stored. The icon is set from the
             // wrapped value, while currentGunner and the name come from the index argument.
             currentGunnerIndex =
                 Utility.ExceedsTo(
-                    currentGunnerIndex,
+                    index,
                     0,
                     gunnersUnlocked -
                     1);
@@ -1363,7 +1363,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                             attackingFinished =
                                 true;
                             if (!flightEnabled ||
-                                GameInfo.Options.
+                                !GameInfo.Options.
                                 StartFlightAfterSpin ||
                                 LandAfterSpin)
                             {
