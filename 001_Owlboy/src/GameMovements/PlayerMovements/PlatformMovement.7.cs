@@ -839,7 +839,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             var targetY = doorRect.Bottom;
             var boundsBottom  = self.Y + heroGrav.detectorBottom.Bottom;
             var targetBottom = Math.Max(boundsBottom, targetY);
-            var movementDistance = boundsBottom - targetBottom;
+            var movementDistance = targetBottom - boundsBottom;
             var origY = self.Y;
             self.Y += movementDistance;
             var attempts = 0;
