@@ -660,7 +660,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                 {
                                     Throw(true);
                                 }
-                                if (Input.buttonsP2.B == ButtonState.Pressed && Input.buttonsP2.B == ButtonState.Released)
+                                if (Input.buttonsP2.B == ButtonState.Pressed && Input.lastButtonsP2.B == ButtonState.Released)
                                 {
                                     Drop();
                                 }
