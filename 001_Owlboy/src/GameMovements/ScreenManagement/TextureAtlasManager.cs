@@ -47,13 +47,12 @@ namespace Owlboy.GameMovements.ScreenManagement
         public DrawInfo AddFrame(string groupName, Frame frame)
         {
             // Frames whose texture exceeds 500 pixels on either side skip the atlas and draw
-            // straight from their own texture, covering the whole texture rather than the frame's
-            // source rectangle.
+            // straight from their own texture, using the frame's source rectangle.
             if (frame.texture.Height > 500 || frame.texture.Width > 500)
             {
                 return new DrawInfo(
                     frame.texture,
-                    new Rectangle(0, 0, frame.texture.Width, frame.texture.Height)
+                    frame.sourceRect
                 );
             }
 
