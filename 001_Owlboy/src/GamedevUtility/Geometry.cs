@@ -687,10 +687,10 @@ namespace GamedevUtility
 				Matrix.CreateTranslation(new Vector3(origin, 0)) *
 				Matrix.CreateTranslation(new Vector3(new Vector2(rect.X, rect.Y), 0));
 
-			Vector2 topLeft = new Vector2(rect.Left, rect.Top);
-			Vector2 topRight = new Vector2(rect.Right, rect.Top);
-			Vector2 bottomLeft = new Vector2(rect.Left, rect.Bottom);
-			Vector2 bottomRight = new Vector2(rect.Right, rect.Bottom);
+			Vector2 topLeft = new Vector2(0, 0);
+			Vector2 topRight = new Vector2(rect.Width, 0);
+			Vector2 bottomLeft = new Vector2(0, rect.Height);
+			Vector2 bottomRight = new Vector2(rect.Width, rect.Height);
 
 			Vector2.Transform(ref topLeft, ref translation, out topLeft);
 			Vector2.Transform(ref topRight, ref translation, out topRight);
@@ -724,7 +724,7 @@ namespace GamedevUtility
 				// For |dy/dx| > 1 this uses atan(x) = PI/2 - atan(1/x), with the same rational
 				// approximation applied to 1/x. Example: dx = 1, dy = 2 gives 1.571 - 2/4.28 ≈
 				// 1.104, against atan(2) ≈ 1.107.
-				var res = MathHelper.PiOver2 - x / (x * x + 0.28f);
+				var res = MathHelper.PiOver2 - (dx / dy) / (1 + 0.28f * (dx / dy) * (dx / dy));
 				// The steep branch yields ]0; PI[, so a negative dy moves the result into the
 				// lower half-plane.
 				if (dy < 0)
@@ -917,7 +917,7 @@ namespace GamedevUtility
 
 		public static float LongestTurnDistance(float angle1, float angle2)
 		{
-			return 2 * MathHelper.Pi - Geometry.TurnDistance(angle1, angle2);
+			return 2 * MathHelper.Pi - Math.Abs(Geometry.TurnDistance(angle1, angle2));
 		}
 
 		public static void MoveInDirection(ref Vector2 pos, float speed, float angle)
