@@ -126,9 +126,9 @@ namespace GamedevUtility
 		}
 		public Option<T0> TryCast<T0>()
 		{
-			// This tests the Option struct itself against T0, not the value it holds.
-			if (this is T0)
-				return (Option<T0>)(T0)(Tramp)this;
+			// This tests the value it holds against T0.
+			if (HasValue && (Tramp)value is T0)
+				return (Option<T0>)(T0)(Tramp)value;
 			else
 				return new Option<T0>();
 		}
