@@ -308,6 +308,7 @@ namespace Owlboy
             // new location.
             this.pos = self.Pos;
             self.UpdateOffscreen = true;
+            self.Visible = true;
             anims.setAnimation("spin", true);
             anims.active = true;
             status = hurry ? Status.GetAlphonseHurry : Status.GetAlphonse;
