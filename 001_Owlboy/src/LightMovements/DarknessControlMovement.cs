@@ -273,7 +273,7 @@ namespace Owlboy.LightMovements
 
 			if (this.isInside)
 			{
-				if (this.currentDarknessArea.darknessDirection == DarknessDirection.None || this.darknessAllOver)
+				if (this.darknessAllOver || this.currentDarknessArea.darknessDirection == DarknessDirection.None)
 				{
 					// Moves toward the target by 0.019 per frame, so going from 0 to 1 takes about
 					// 53 frames.
