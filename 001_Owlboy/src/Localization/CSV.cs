@@ -16,8 +16,8 @@ namespace Owlboy.Localization
         const string quot = "\"\"";
         const string stringDelimiter = "\"";
         /// <summary>
-        /// A quoted cell only ends at a quote directly followed by a comma, so a quote ending the
-        /// line leaves the closing quote in the last cell.
+        /// A quoted cell only ends at a quote directly followed by a comma, or at a quote ending the
+        /// line, which closes the last cell.
         /// </summary>
         const string stringDelimiterEnd = "\",";
 
@@ -68,7 +68,12 @@ namespace Owlboy.Localization
                     }
                     else
                     {
-                        if (IsAtPosition(stringDelimiterEnd, line, i))
+                        if (IsAtPosition(quot, line, i))
+                        {
+                            // A doubled quote is literal text, so both halves are skipped.
+                            i++;
+                        }
+                        else if (IsAtPosition(stringDelimiterEnd, line, i))
                         {
                             inString = false;
                             string str = line.Substring(lastCursor, i - lastCursor);
@@ -84,6 +89,8 @@ namespace Owlboy.Localization
                 // Whatever follows the last separator is always added, so a line ending in a comma
                 // gets a trailing empty cell and an empty line gives one empty cell.
                 string rest = line.Substring(lastCursor, line.Length - lastCursor);
+                if (inString && rest.EndsWith(stringDelimiter))
+                    rest = rest.Substring(0, rest.Length - stringDelimiter.Length);
                 cellList.Add(rest);
 
                 rowList.Add(cellList);
@@ -156,8 +163,7 @@ namespace Owlboy.Localization
         }
 
         /// <summary>
-        /// Taken from the first row only; Save uses it for every row, so a shorter row throws and a
-        /// longer one loses cells.
+        /// Taken from the first row only.
         /// </summary>
         public int Width
         {
@@ -191,7 +197,8 @@ namespace Owlboy.Localization
             {
                 for (int i = 0; i < Height; i++)
                 {
-                    for (int j = 0; j < Width; j++)
+                    int rowWidth = GetRow(i).Count;
+                    for (int j = 0; j < rowWidth; j++)
                     {
                         string cell = this[i, j];
                         // Quotes are doubled before the check, so any cell holding a quote or
@@ -206,7 +213,7 @@ namespace Owlboy.Localization
                             writer.Write('"');
                         }
 
-                        if (j + 1 < Width)
+                        if (j + 1 < rowWidth)
                             writer.Write(comma);
                         else
                             writer.Write("\n");
