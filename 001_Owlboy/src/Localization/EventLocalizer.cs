@@ -80,6 +80,8 @@ namespace Owlboy.Localization
                 if (counter > 1)
                     lineContents += counter.ToString();
 
+                if (string.IsNullOrWhiteSpace(trans) && !string.IsNullOrWhiteSpace(original))
+                    trans = original;
                 directLookup[lineContents] = trans;
             }
 
