@@ -884,6 +884,7 @@ namespace Owlboy
 			if (_viewportOverride)
 			{
 				base.GraphicsDevice.Viewport = _origViewport;
+				_viewportOverride = false;
 			}
 		}
 
