@@ -12,6 +12,7 @@ namespace Owlboy.ScreenManagement.Animators {
         
         public ManualFireVent(Level level, TextureSprite self, Arguments args) : base(level, self, args) {
             mode = Mode.Manual;
+            active = false;
         }
         
         public void SetManual(bool manual) {
