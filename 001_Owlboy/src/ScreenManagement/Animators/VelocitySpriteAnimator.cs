@@ -93,8 +93,8 @@ namespace Owlboy.ScreenManagement.Animators
             {
                 if (parent.DestinationRect.X < BoundingBox.X) visible = false;
                 if (parent.DestinationRect.Y < BoundingBox.Y) visible = false;
-                if (parent.DestinationRect.X > BoundingBox.X + BoundingBox.Width) visible = false;
-                if (parent.DestinationRect.Y > BoundingBox.Y + BoundingBox.Height) visible = false;
+                if (BoundingBox.X >= 0 && parent.DestinationRect.X > BoundingBox.X + BoundingBox.Width) visible = false;
+                if (BoundingBox.X >= 0 && parent.DestinationRect.Y > BoundingBox.Y + BoundingBox.Height) visible = false;
             }
 
             parent.Visible = visible;
