@@ -216,7 +216,7 @@ public class AudioManager
 
     public static MusicCue GetMusicCue(string musicName)
     {
-        if (additionalMusicCues.ContainsKey(musicName))
+        if (additionalMusicCues != null && additionalMusicCues.ContainsKey(musicName))
         {
             return additionalMusicCues[musicName];
         }
@@ -362,7 +362,7 @@ public class AudioManager
 	        volume = catVolume + volume.Value;
         }
 
-        PlaySoundSimple(cue.Name, volume.ToOption());
+        PlaySoundSimple(cue.Name, volume.ToOption()).Play();
     }
 
     private static Sound PlaySoundSimple(string soundName, Option<float> volume)
@@ -734,7 +734,7 @@ public class AudioManager
 	{
 		if (cue == null)
         {
-            cue = LoadCue(cue.Name);
+            return;
         }
 
         if (IsPlayable(cue))
@@ -1540,6 +1540,7 @@ public class AudioManager
     {
         if (isMediaPlayerAbsent)
         {
+            targetSongVolume = songVolume = volume;
             float min = -10.0f + trackVolumeOffset;
             float max = 3.0f + trackVolumeOffset;
             float result = min + (max - min) * Utility.Clamp(volume, 0.0f, 1.0f);
@@ -1659,6 +1660,7 @@ public class AudioManager
 
         if (fadeSongAndStop && songVolume <= 0)
         {
+            fadeSongAndStop = false;
             StopSong();
         }
     }

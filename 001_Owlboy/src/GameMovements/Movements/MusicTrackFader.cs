@@ -37,11 +37,11 @@ namespace Owlboy.GameMovements.Movements
 
             if (isInside)
             {
-                m.SetCurrentTrackVolume(AudioManager.MaxVolume, true);
+                m?.SetCurrentTrackVolume(AudioManager.MaxVolume, true);
             }
             else
             {
-                m.SetCurrentTrackVolume(-96f, true);
+                m?.SetCurrentTrackVolume(-96f, true);
             }
 
             base.LoadAdditionalContent();
@@ -59,7 +59,7 @@ namespace Owlboy.GameMovements.Movements
 
                         // Fading in uses a step of 0.15 and fading out uses 0.25, so leaving is
                         // quicker than entering.
-                        m.SetTargetVolume(AudioManager.MaxVolume, 0.15f);
+                        m?.SetTargetVolume(AudioManager.MaxVolume, 0.15f);
 
                         isInside = true;
                     }
@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.Movements
                 if(!isInside)
                 {
                     var m = AudioManager.GetMusicCue(musicTrack);
-                    m.SetTargetVolume(-96f, 0.25f);
+                    m?.SetTargetVolume(-96f, 0.25f);
                 }
             }
 
