@@ -37,6 +37,8 @@ namespace Owlboy.ScreenManagement
         {
             var maybeConfig = this.lookup.GetSound(caller, sound, getExactSound);
             if (maybeConfig.HasValue) return maybeConfig.Value;
+            maybeConfig = this.lookup.GetSound(caller, sound, true);
+            if (maybeConfig.HasValue) return maybeConfig.Value;
             
             var newSoundConfig = new SoundConfig(caller, sound);
             this.lookup.AddConfig(caller, newSoundConfig);
