@@ -51,15 +51,15 @@ namespace Owlboy.ScreenManagement
         }
 
         /// <summary>
-        /// Hides the base Requeue, so a call through a Pool&lt;FireParticle&gt; reference skips
-        /// this version and leaves the particle in activeParticles, where it can still be recycled
-        /// while sitting in the queue.
+        /// Overrides the base Requeue, so a call through a Pool&lt;FireParticle&gt; reference also
+        /// takes the particle out of activeParticles, and it is never recycled while sitting in the
+        /// queue.
         /// </summary>
-        public new void Requeue(FireParticle particle)
+        public override void Requeue(FireParticle particle)
         {
-            // The particle stays in activeObjects.
+            // The particle also leaves activeObjects.
             activeParticles.Remove(particle);
-            queue.Enqueue(particle);
+            base.Requeue(particle);
         }
 
         public Option<FireParticle> PlaceParticle(int x, int y, List<SpriteBase> layer)
@@ -327,7 +327,7 @@ namespace Owlboy.ScreenManagement
         /// Requeuing an object twice puts it in the queue twice, so one object can be handed out
         /// twice.
         /// </summary>
-        public void Requeue(T part)
+        public virtual void Requeue(T part)
         {
             queue.Enqueue(part);
             activeObjects.Remove(part);
