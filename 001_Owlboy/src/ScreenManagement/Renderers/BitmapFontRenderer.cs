@@ -102,8 +102,8 @@ namespace Owlboy.ScreenManagement.Renderers
                 setCharSize(default_char_width, char_height);
 
                 // Each entry in char_sizes maps by position to a charmap character. Entries that
-                // are not numbers are skipped and leave a width of 0; setDefaultCharSize is never
-                // called here to fill them. More entries than charmap characters would index past
+                // are not numbers are skipped, and setDefaultCharSize then fills every width still
+                // 0 with the default. More entries than charmap characters would index past
                 // the array.
                 for(int i = 0; i < specialCharSize.Length; i++)
                 {
@@ -113,6 +113,7 @@ namespace Owlboy.ScreenManagement.Renderers
                         setCharSizeAtIndex(i, width);
                     }
                 }
+                setDefaultCharSize(default_char_width);
             }
         }
 
