@@ -82,6 +82,8 @@ namespace Owlboy.ScreenManagement.Renderers
             {
                 spriteBatch.Draw(_texture[0], OuterBoundary, new Rectangle(0, 0, 4, 4), color, 0.0f, Vector2.Zero, SpriteEffects.None, 0f);
             }
+
+            OuterBoundary.Inflate(-20, -20);
         }
     }
 }
