@@ -169,6 +169,23 @@ namespace Tests
             Assert.False(Crashed(log));
         }
 
+        [Fact]
+        public void AHangingCrateWithNoCeilingAboveItStillHangsAboveTheFloor()
+        {
+            // Nothing is above the crate (the room has only a floor, at y 704), so the search for
+            // the tile its rope hangs from stops at the top of the map, not at the floor.
+            int y = 0, updates = 0;
+            List<string> log = RunMap("crateRoom", level =>
+            {
+                if (level == null) return false;
+                y = level.spriteLayer.First(sprite => sprite.HasAnimator<Owlboy.GameMovements.Movements.FallingCrate>()).Y;
+                return ++updates > 30;
+            });
+
+            Assert.True(y < 704, $"the crate is at y {y}");
+            Assert.False(Crashed(log));
+        }
+
         static void ForgetAchievements()
         {
             foreach (Achievement entry in Achievement.achievements)
