@@ -112,6 +112,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AStirMovementOfAMapShakesItsSprite()
+        {
+            // The map gives the movement by name with its magnitude, which the Arguments
+            // constructor takes.
+            var ys = new HashSet<int>();
+            int updates = 0, logged = GameInfo.Log.Count;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
+                if (level == null) return false;
+                ys.Add(level.storedSprites["stirred"].Y);
+                return ++updates > 30;
+            });
+
+            Assert.False(Crashed(log));
+            Assert.True(ys.Count > 1);
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
