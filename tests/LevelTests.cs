@@ -131,6 +131,23 @@ namespace Tests
         }
 
         [Fact]
+        public void APlugSpawnerSpawnsItsSecondPlug()
+        {
+            // The spawner stands off camera with room for two plugs in its area.
+            int plugs = 0, updates = 0, logged = GameInfo.Log.Count;
+            List<string> log = RunMap("plugSpawnerLevel", level =>
+            {
+                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
+                if (level == null) return false;
+                plugs = level.pickUpObjectList.Values.Count(sprite => sprite.spriteID.StartsWith("plug"));
+                return ++updates > 30;
+            });
+
+            Assert.False(Crashed(log));
+            Assert.Equal(2, plugs);
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
