@@ -148,6 +148,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SeveralMovementsTakeTwoChildrenOfOneName()
+        {
+            int updates = 0, logged = GameInfo.Log.Count;
+            List<string> log = RunMap("severalLevel", level =>
+            {
+                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
+                return level != null && ++updates > 30;
+            });
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
