@@ -161,6 +161,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AScriptedMoveCircleEndsAtItsAngleAndTheScriptGoesOn()
+        {
+            // A quarter of a radian at 0.005 a frame, then the script's next command sets the
+            // sprite's position.
+            bool placed = false;
+            int updates = 0;
+            List<string> log = RunMap("circleLevel", level =>
+            {
+                if (level == null) return false;
+                placed |= level.storedSprites["circler"].X == 100;
+                return placed || ++updates > 240;
+            });
+
+            Assert.True(placed);
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
