@@ -179,6 +179,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAttachedFloatyPlatformWithoutDefinedRectanglesUpdates()
+        {
+            // The sprite has no definedRects, the case its constructor gives a fallback box for.
+            int logged = GameInfo.Log.Count, updates = 0;
+            List<string> log = RunMap("floatyLevel", level =>
+                GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash")) || (level != null && ++updates > 60));
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
