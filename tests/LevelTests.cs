@@ -190,6 +190,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AWebWithNoCeilingAboveItTopsOutAtTheMapTop()
+        {
+            // The web's upper strand runs from the first solid tile above it; here there is none.
+            int webY = 0, topY = int.MaxValue, updates = 0;
+            List<string> log = RunMap("webLevel", level =>
+            {
+                if (level == null)
+                    return false;
+                webY = level.spriteLayer.First(sprite => sprite.spriteID == "web").Y;
+                topY = level.spriteLayer.OfType<TextureSprite>().Where(sprite => sprite.Texture.ToLowerInvariant().EndsWith("web_128x8")).Min(sprite => sprite.Y);
+                return ++updates > 10;
+            });
+
+            Assert.True(topY < webY);
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
