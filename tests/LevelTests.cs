@@ -230,6 +230,29 @@ namespace Tests
         }
 
         [Fact]
+        public void TheHeroTalksToAnNpcAtTheMapsRightEdge()
+        {
+            // The map is 1200 wide, three cells of the searchers' 400; the one it talks to ends at
+            // the map's right edge.
+            int updates = 0;
+            bool talked = false;
+            GameRun.Start(() =>
+            {
+                Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
+                if (level?.hero == null)
+                    return false;
+                if (++updates == 60)
+                    GameRun.Type("Right 20");
+                if (updates == 120)
+                    GameRun.Type("Pad LeftTrigger");
+                talked = level.Flags["edgeTalked"] == 1;
+                return talked || updates > 240;
+            }, map: "edgeTalkLevel");
+
+            Assert.True(talked);
+        }
+
+        [Fact]
         public void AMapScriptsSyntaxErrorShowsTheErrorScreenOnTopWherePadBGoesToTheTitle()
         {
             // The map's script misses an operand. Its error screen must come above the level, and
