@@ -208,6 +208,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AMusicTrackFaderWhoseTrackHasNotPlayedLoadsWithoutACrash()
+        {
+            // No additional music has played when the fader looks its track up at load.
+            int updates = 0;
+            List<string> log = RunMap("faderLevel", level => level != null && ++updates > 30);
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
