@@ -218,6 +218,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AQuestItemThatAnEventSpawnsLiesInTheLevelWithoutACrash()
+        {
+            // The map's event spawns a quest item away from the hero, then sets its flag.
+            int updates = 0;
+            List<string> log = RunMap("questItemLevel", level => level != null && level.Flags["questItemSpawned"] == 1 && ++updates > 60);
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
