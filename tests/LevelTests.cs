@@ -16,15 +16,16 @@ namespace Tests
     public class LevelTests
     {
         // Starts in the map; once the level is built, presses Space every half second (to close
-        // speech bubbles) until done says so for it. Hands back the lines the run logged, which
-        // leave the shared log so that no other test sees this run's crash.
-        static List<string> RunMap(string map, Func<Level, bool> done)
+        // speech bubbles; not without bubbles, as it flies the hero) until done says so for it.
+        // Hands back the lines the run logged, which leave the shared log so that no other test
+        // sees this run's crash.
+        static List<string> RunMap(string map, Func<Level, bool> done, bool bubbles = true)
         {
             int updates = 0, logged = GameInfo.Log.Count;
             GameRun.Start(() =>
             {
                 Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
-                if (level != null && ++updates % 30 == 0)
+                if (bubbles && level != null && ++updates % 30 == 0)
                     GameRun.Type("Space");
                 return done(level);
             }, map: map);
@@ -223,6 +224,15 @@ namespace Tests
             // The map's event spawns a quest item away from the hero, then sets its flag.
             int updates = 0;
             List<string> log = RunMap("questItemLevel", level => level != null && level.Flags["questItemSpawned"] == 1 && ++updates > 60);
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
+        public void AColonyOfOneGnatRustlesWithoutACrash()
+        {
+            // The colony is in view, so it rustles within 360 updates of the level.
+            List<string> log = RunMap("gnatColonyLevel", level => level != null && level.ticks > 600, bubbles: false);
 
             Assert.False(Crashed(log));
         }
