@@ -238,6 +238,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ABombRackWithoutAGateLoadsWithItsLevel()
+        {
+            // The rack's one argument, the gate it opens, is optional; this rack names none.
+            int updates = 0;
+            List<string> log = RunMap("bombrackLevel", level => level != null && ++updates > 60);
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
