@@ -248,6 +248,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ARingWithAnAngleAndAHeightButNoHoverPercentLoadsWithItsLevel()
+        {
+            // A hover needs the height and the percent; with two arguments the ring doesn't hover.
+            int updates = 0;
+            List<string> log = RunMap("ringLevel", level => level != null && ++updates > 60);
+
+            Assert.False(Crashed(log));
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
