@@ -16,9 +16,9 @@ namespace Tests
     public class LevelTests
     {
         // Starts in the map; once the level is built, presses Space every half second (to close
-        // speech bubbles; not without bubbles, as it flies the hero) until done says so for it.
-        // Hands back the lines the run logged, which leave the shared log so that no other test
-        // sees this run's crash.
+        // speech bubbles; not without bubbles, as it flies the hero) until done says so for it or
+        // the run logs a crash. Hands back the lines the run logged, which leave the shared log so
+        // that no other test sees this run's crash.
         static List<string> RunMap(string map, Func<Level, bool> done, bool bubbles = true)
         {
             int updates = 0, logged = GameInfo.Log.Count;
@@ -27,7 +27,7 @@ namespace Tests
                 Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
                 if (bubbles && level != null && ++updates % 30 == 0)
                     GameRun.Type("Space");
-                return done(level);
+                return GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash")) || done(level);
             }, map: map);
             Assert.Equal(map, GameInfo.levelName);
             List<string> lines = GameInfo.Log.GetRange(logged, GameInfo.Log.Count - logged);
@@ -59,10 +59,8 @@ namespace Tests
         {
             // A short pause and a long pause at one place of the text: each goes to its own table.
             var said = new HashSet<string>();
-            int logged = GameInfo.Log.Count;
             List<string> log = RunMap("emoteLevel", level =>
             {
-                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
                 if (level == null) return false;
                 foreach (SpeechBubbleSprite bubble in level.guiLayer.OfType<SpeechBubbleSprite>())
                     said.Add(bubble.storedText);
@@ -118,10 +116,9 @@ namespace Tests
             // The map gives the movement by name with its magnitude, which the Arguments
             // constructor takes.
             var ys = new HashSet<int>();
-            int updates = 0, logged = GameInfo.Log.Count;
+            int updates = 0;
             List<string> log = RunMap("stirLevel", level =>
             {
-                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
                 if (level == null) return false;
                 ys.Add(level.storedSprites["stirred"].Y);
                 return ++updates > 30;
@@ -135,10 +132,9 @@ namespace Tests
         public void APlugSpawnerSpawnsItsSecondPlug()
         {
             // The spawner stands off camera with room for two plugs in its area.
-            int plugs = 0, updates = 0, logged = GameInfo.Log.Count;
+            int plugs = 0, updates = 0;
             List<string> log = RunMap("plugSpawnerLevel", level =>
             {
-                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
                 if (level == null) return false;
                 plugs = level.pickUpObjectList.Values.Count(sprite => sprite.spriteID.StartsWith("plug"));
                 return ++updates > 30;
@@ -148,15 +144,17 @@ namespace Tests
             Assert.Equal(2, plugs);
         }
 
-        [Fact]
-        public void SeveralMovementsTakeTwoChildrenOfOneName()
+        // Each map holds one movement whose setup or first updates used to throw.
+        [Theory]
+        [InlineData("severalLevel")]   // SeveralMovements with two children of one name
+        [InlineData("floatyLevel")]    // an attached floaty platform without definedRects, the case its constructor gives a fallback box for
+        [InlineData("faderLevel")]     // a music fader whose track no additional music has played when it looks it up at load
+        [InlineData("bombrackLevel")]  // a bomb rack without its optional gate argument
+        [InlineData("ringLevel")]      // a ring with an angle and a height but no hover percent, so it doesn't hover
+        public void AMovementOfAMapRunsWithoutACrash(string map)
         {
-            int updates = 0, logged = GameInfo.Log.Count;
-            List<string> log = RunMap("severalLevel", level =>
-            {
-                if (GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash"))) return true;
-                return level != null && ++updates > 30;
-            });
+            int updates = 0;
+            List<string> log = RunMap(map, level => level != null && ++updates > 60);
 
             Assert.False(Crashed(log));
         }
@@ -180,17 +178,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AnAttachedFloatyPlatformWithoutDefinedRectanglesUpdates()
-        {
-            // The sprite has no definedRects, the case its constructor gives a fallback box for.
-            int logged = GameInfo.Log.Count, updates = 0;
-            List<string> log = RunMap("floatyLevel", level =>
-                GameInfo.Log.Skip(logged).Any(line => line.StartsWith("Crash")) || (level != null && ++updates > 60));
-
-            Assert.False(Crashed(log));
-        }
-
-        [Fact]
         public void AWebWithNoCeilingAboveItTopsOutAtTheMapTop()
         {
             // The web's upper strand runs from the first solid tile above it; here there is none.
@@ -209,16 +196,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AMusicTrackFaderWhoseTrackHasNotPlayedLoadsWithoutACrash()
-        {
-            // No additional music has played when the fader looks its track up at load.
-            int updates = 0;
-            List<string> log = RunMap("faderLevel", level => level != null && ++updates > 30);
-
-            Assert.False(Crashed(log));
-        }
-
-        [Fact]
         public void AQuestItemThatAnEventSpawnsLiesInTheLevelWithoutACrash()
         {
             // The map's event spawns a quest item away from the hero, then sets its flag.
@@ -233,26 +210,6 @@ namespace Tests
         {
             // The colony is in view, so it rustles within 360 updates of the level.
             List<string> log = RunMap("gnatColonyLevel", level => level != null && level.ticks > 600, bubbles: false);
-
-            Assert.False(Crashed(log));
-        }
-
-        [Fact]
-        public void ABombRackWithoutAGateLoadsWithItsLevel()
-        {
-            // The rack's one argument, the gate it opens, is optional; this rack names none.
-            int updates = 0;
-            List<string> log = RunMap("bombrackLevel", level => level != null && ++updates > 60);
-
-            Assert.False(Crashed(log));
-        }
-
-        [Fact]
-        public void ARingWithAnAngleAndAHeightButNoHoverPercentLoadsWithItsLevel()
-        {
-            // A hover needs the height and the percent; with two arguments the ring doesn't hover.
-            int updates = 0;
-            List<string> log = RunMap("ringLevel", level => level != null && ++updates > 60);
 
             Assert.False(Crashed(log));
         }
@@ -286,9 +243,8 @@ namespace Tests
             // the map's right edge.
             int updates = 0;
             bool talked = false;
-            GameRun.Start(() =>
+            RunMap("edgeTalkLevel", level =>
             {
-                Level level = Game1.screenManager.GetScreens().OfType<MainGameFrame>().Any() ? MovementCreator.buildingLevel : null;
                 if (level?.hero == null)
                     return false;
                 if (++updates == 60)
@@ -297,7 +253,7 @@ namespace Tests
                     GameRun.Type("Pad LeftTrigger");
                 talked = level.Flags["edgeTalked"] == 1;
                 return talked || updates > 240;
-            }, map: "edgeTalkLevel");
+            }, bubbles: false);
 
             Assert.True(talked);
         }
