@@ -22,11 +22,10 @@ namespace Owlboy.GameMovements.Movements
         private int yCells;
         private int lastCount;
         /// <summary>
-        /// Cache key for GetCloseRooms, set to a sum that no real query produces at first so the
-        /// first call always builds the result.
+        /// Cache key for GetCloseRooms: the clamped cell range of the last query, null until the
+        /// first call and after any room changes, so the next call builds the result.
         /// </summary>
-        private uint lastIndexes = int.MaxValue;
-        private Rectangle lastCells;
+        private Rectangle? lastCells;
 
         public CameraRoomManager(IEnumerable<Room> rooms, int cellWidth, int cellHeight, int mapWidth, int mapHeight)
         {
@@ -64,8 +63,6 @@ namespace Owlboy.GameMovements.Movements
         {
             var p0 = new Point(r.X, r.Y);
             var p1 = new Point(r.X + r.Width, r.Y + r.Height);
-            var i0 = GetBucketIndexFromPosition(p0.X, p0.Y);
-            var i1 = GetBucketIndexFromPosition(p1.X, p1.Y);
             // Column and row come straight from the coordinates, so a point past the right edge
             // is clamped to the last column.
             var x0 = p0.X / cellWidth;
@@ -76,8 +73,7 @@ namespace Owlboy.GameMovements.Movements
             x1 = Math.Min(xCells - 1, x1);
             y0 = Math.Max(0, y0);
             y1 = Math.Min(yCells - 1, y1);
-            // The cache compares i0 + i1 together with the clamped cell range.
-            if ((int)lastIndexes == i0 + i1 && lastCells == new Rectangle(x0, y0, x1, y1))
+            if (lastCells == new Rectangle(x0, y0, x1, y1))
                 return result;
             result.Clear();
             // The set removes rooms that span several cells before they are copied into the result
@@ -94,7 +90,6 @@ namespace Owlboy.GameMovements.Movements
             foreach (Room handler in roomExcluder)
                 result.Add(handler);
             lastCount = result.Count;
-            lastIndexes = (uint)(i0 + i1);
             lastCells = new Rectangle(x0, y0, x1, y1);
             return result;
         }
@@ -119,13 +114,13 @@ namespace Owlboy.GameMovements.Movements
                     list.Try(r => r.Add(room));
                 }
             allRooms.Add(room);
-            lastIndexes = int.MaxValue;
+            lastCells = null;
         }
 
         public void RemoveSprite(Room room)
         {
             allRooms.Remove(room);
-            lastIndexes = int.MaxValue;
+            lastCells = null;
 
             int minX;
             int minY;
@@ -172,7 +167,7 @@ namespace Owlboy.GameMovements.Movements
                     list.Try(r => r.Add(room));
                 }
             allRooms[index] = room;
-            lastIndexes = int.MaxValue;
+            lastCells = null;
         }
 
         private void GetMinMax(Room room, out int minX, out int minY, out int maxX, out int maxY)
@@ -186,17 +181,6 @@ namespace Owlboy.GameMovements.Movements
             minY = GamedevUtility.Utility.Clamp(minY, 0, yCells - 1);
             maxX = GamedevUtility.Utility.Clamp(maxX, 0, xCells - 1);
             maxY = GamedevUtility.Utility.Clamp(maxY, 0, yCells - 1);
-        }
-
-        /// <summary>
-        /// Integer division truncates toward zero, so negative coordinates from -cellWidth+1 up to
-        /// -1 fall in column 0.
-        /// </summary>
-        private int GetBucketIndexFromPosition(int x, int y)
-        {
-            var row = y / cellHeight;
-            var column = x / cellWidth;
-            return row * xCells + column;
         }
     }
 }
