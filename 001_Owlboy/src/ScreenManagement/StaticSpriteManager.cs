@@ -175,9 +175,6 @@ namespace Owlboy.ScreenManagement
             var topLeft = new Point(left, top);
             var bottomRight = new Point(right, bottom);
 
-            int minCell = GetCell(topLeft.X, topLeft.Y);
-            int maxCell = GetCell(bottomRight.X, bottomRight.Y);
-
             // Column and row come from the coordinates, so an edge past the right map border gives a
             // column beyond the grid rather than wrapping into the next row.
             minX = topLeft.X / cellWidth;
@@ -190,18 +187,6 @@ namespace Owlboy.ScreenManagement
 
             minY = Math.Max(0, minY);
             maxY = Math.Min(yCells - 1, maxY);
-        }
-
-        /// <summary>
-        /// Flat row-major index of the cell holding point (x, y); integer division truncates toward
-        /// zero.
-        /// </summary>
-        private int GetCell(int x, int y)
-        {
-            int cellY = y / cellHeight;
-            int cellX = x / cellWidth;
-            cellY *= xCells;
-            return cellY + cellX;
         }
         #endregion
     }

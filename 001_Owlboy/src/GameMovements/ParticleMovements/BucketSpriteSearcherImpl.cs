@@ -83,8 +83,6 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
     public override FastClearList<Sprite> GetCloseSprites(Rectangle rectangle) {
         Point min = new Point(rectangle.X, rectangle.Y);
         Point max = new Point(rectangle.X + rectangle.Width, rectangle.Y + rectangle.Height);
-        int minIndex = GetBucketIndexFromPosition(min.X, min.Y);
-        int maxIndex = GetBucketIndexFromPosition(max.X, max.Y);
 
         // Column and row are computed from the coordinates directly, so a rectangle edge past the
         // right map border gives a column beyond the grid rather than wrapping into the next row.
@@ -138,8 +136,6 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         int bottom = rect.Bottom;
         Point minCoords = new Point(left, top);
         Point maxCoords = new Point(right, bottom);
-        int minIndex = GetBucketIndexFromPosition(minCoords.X, minCoords.Y);
-        int maxIndex = GetBucketIndexFromPosition(maxCoords.X, maxCoords.Y);
 
         int xMin = minCoords.X / cellWidth;
         int xMax = maxCoords.X / cellWidth;
@@ -203,8 +199,6 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         int bottom = rect.Bottom;
         Point minCoords = new Point(left, top);
         Point maxCoords = new Point(right, bottom);
-        int minIndex = GetBucketIndexFromPosition(minCoords.X, minCoords.Y);
-        int maxIndex = GetBucketIndexFromPosition(maxCoords.X, maxCoords.Y);
 
         int xNewMin = minCoords.X / cellWidth;
         int xNewMax = maxCoords.X / cellWidth;
@@ -243,14 +237,6 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         }
 
         UpdatePositionInfo(sprite, xNewMin, xNewMax, yNewMin, yNewMax);
-    }
-
-    int GetBucketIndexFromPosition(int x, int y) {
-        // Integer division truncates toward zero, so negative coordinates from -cellWidth+1 to -1
-        // still land in column 0.
-        int yPos = y / cellHeight;
-        int xPos = x / cellWidth;
-        return (yPos * xCells) + xPos;
     }
 
     void CachePositionInfo(Sprite sprite, int minX, int maxX, int minY, int maxY) {
