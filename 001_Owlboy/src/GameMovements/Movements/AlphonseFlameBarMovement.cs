@@ -22,7 +22,6 @@ namespace Owlboy.GameMovements.Movements
         float cooldownFactor = 1f;
         bool shotgunFired;
         bool usingLighter;
-        int addedCharges = 0;
         List<AddedCharge> addedChargeList;
 
         /// <summary>
@@ -98,10 +97,9 @@ namespace Owlboy.GameMovements.Movements
             for (int i = 0; i < numberOfChargesToAdd; i++)
             {
                 // Charges past 5 are ignored; each extra bar sits 7 pixels below the last.
-                if (addedCharges < 5) // Max Total of 6 Charges
+                if (addedChargeList.Count < 5) // Max Total of 6 Charges
                 {
-                    addedChargeList.Add(new AddedCharge(level, addedCharges*7));
-                    addedCharges++;
+                    addedChargeList.Add(new AddedCharge(level, addedChargeList.Count*7));
                 }
             }
         }
@@ -263,7 +261,6 @@ namespace Owlboy.GameMovements.Movements
                 addedCharge.Destroy();
             }
             addedChargeList.Clear();
-            addedCharges = 0;
         }
 
         /// <summary>
@@ -277,7 +274,6 @@ namespace Owlboy.GameMovements.Movements
                 int index = addedChargeList.Count - 1;
                 addedChargeList[index].Destroy();
                 addedChargeList.RemoveAt(index);
-                addedCharges--;
                 shotgunFired = false;
             }
             else
