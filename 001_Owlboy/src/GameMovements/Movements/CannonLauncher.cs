@@ -38,9 +38,6 @@ namespace Owlboy.GameMovements.Movements
             // hero on top, in that order.
             targetY = args[0].AsInt();
 
-            // A cannon given a repair event waits for Repair(); one without it has nothing to
-            // repair and is usable from the start.
-            IsInteractable = args.Length <= 3 || args[3].IsNull();
             IsFlyingInteraction = false;
             Tooltip = "open";
 
@@ -61,6 +58,9 @@ namespace Owlboy.GameMovements.Movements
                 eventOnRepair = args[3];
                 AddEvent(eventOnRepair);
             }
+            // A cannon given a repair event waits for Repair(); one without it has nothing to
+            // repair and is usable from the start.
+            IsInteractable = eventOnRepair.IsNull();
             if (args.Length > 4)
             {
                 eventHeroOnTop = args[4];

@@ -494,15 +494,7 @@ namespace Owlboy.GameMovements.Movements
                     sprite.flipped = SpriteEffects.FlipVertically;
                 }
 
-                CirclePoint circlePoint;
-                if (i % 2 == 1)
-                {
-                    circlePoint = new CirclePoint(level, sprite) { Radius = 20 };
-                }
-                else
-                {
-                    circlePoint = new CirclePoint(level, sprite) { Radius = 20 };
-                }
+                var circlePoint = new CirclePoint(level, sprite) { Radius = 20 };
                 sprite.AddAnimator(circlePoint);
                 sprite.AddToLayer(level, layer);
                 circlePoints.Add(circlePoint);

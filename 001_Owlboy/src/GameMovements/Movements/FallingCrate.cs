@@ -408,10 +408,6 @@ namespace Owlboy.GameMovements.Movements
             health = 3;
             AdjustChainLengthAndAngle();
             level.effects.PrepareMetalDebris(50);
-            if (string.IsNullOrEmpty(self.spriteID))
-            {
-                self.spriteID = GameInfo.UniqueSpriteId;
-            }
 
             level.interactiveObjectList.Add(this);
             level.AddToEnemyList(self);

@@ -41,16 +41,13 @@ namespace Owlboy.GameMovements.Movements {
       alphonseMode = a;
       if(a) {
         target = level.npcList["Alphonse"] as TextureSprite;
-        var rect = self.definedRectangles[0];
-        rect.Inflate(160, 0);
-        self.definedRectangles[0] = rect;
       }
       else {
         target = level.hero;
-        var rect = self.definedRectangles[0];
-        rect.Inflate(-160, 0);
-        self.definedRectangles[0] = rect;
       }
+      var rect = self.definedRectangles[0];
+      rect.Inflate(a ? 160 : -160, 0);
+      self.definedRectangles[0] = rect;
     }
     public override void Update(Sprite parent) {
       if (!active) {
