@@ -122,7 +122,7 @@ namespace Owlboy
 
             // Only a non-empty event name detaches the selector; an empty result keeps it running
             // for the next frame.
-            if (!string.IsNullOrEmpty(input))
+            if (input.IsNotNull())
             {
                 Destroy();
             }

@@ -221,8 +221,6 @@ namespace Owlboy
         {
             this.path = path;
             this.xnaFont = replacement;
-            // Keeps the line spacing from the font file; language values are applied by the caller.
-            this.LineSpacing = replacement.LineSpacing;
         }
 
         public DynamicFont DynamicFont => font!;

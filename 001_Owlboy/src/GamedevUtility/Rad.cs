@@ -21,7 +21,7 @@ namespace GamedevUtility {
 		public static readonly Rad UpRight = (Up + PiOverFour);
 
 		public static Rad Between(Deg lower, Deg higher)
-			{ return new Deg(Utility.Randomize(higher.AngleAsDeg - lower.AngleAsDeg) + lower.AngleAsDeg).Rad; }
+			{ return FromDeg(Utility.Randomize(higher.AngleAsDeg - lower.AngleAsDeg) + lower.AngleAsDeg); }
 		public static Rad Between(float lower, float higher)
 			{ return new Rad(Utility.Randomize(higher - lower) + lower); }
 		public static Rad Between(Rad lower, Rad higher)

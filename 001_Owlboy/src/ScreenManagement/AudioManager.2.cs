@@ -374,8 +374,6 @@ public class AudioManager
 
 	    cue.SetFadeFactor(1f);
 
-	    playingCues.Add(cue);
-
 		return cue;
     }
 
@@ -732,11 +730,6 @@ public class AudioManager
 
 	public static void SetVariable(Sound cue, string variableName, float variableValue)
 	{
-		if (cue == null)
-        {
-            return;
-        }
-
         if (IsPlayable(cue))
         {
 	        cue.SetVariable(variableName, variableValue);
