@@ -150,10 +150,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 windVolume = windVolume.StepTowards(0.1f, volumeTarget);
 
                 var startFade = 700;
-                // The overlay only starts to darken once |delay| is past 700, and it is fully
-                // black at 900: (900-700)/200 = 1. From 500 to 700 the value
-                // (700-700)/200 = 0 keeps it clear.
-                var rawDelay = Utility.Max(Utility.Abs(delay), startFade) - startFade;
+                // |delay| is capped at 700, so the overlay darkens from 500 to 700 and stays black
+                // after: (600-500)/200 = 0.5, (700-500)/200 = 1.
+                var rawDelay = Utility.Max(Utility.Abs(delay), startFade) - 500;
                 var fade = (float)rawDelay / 200;
                 fade = Utility.Clamp(fade, 0f, 1f);
                 blackOverlay.Alpha = fade;
