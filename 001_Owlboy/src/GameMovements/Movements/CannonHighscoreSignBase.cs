@@ -311,6 +311,8 @@ namespace Owlboy.GameMovements.Movements
 					AudioManager.PlaySound("signExplode", "sndEnemyDeath");
 					level.effects.CreateSmallColorfulExplosion(self.collisionRect.Center.AsVector2(), level.spriteLayer);
 					self.destroy();
+					sprText.destroy();
+					sprBack.destroy();
 				}
 				else
 				{
