@@ -74,10 +74,10 @@ namespace Owlboy.GameMovements.Movements {
 		}
 
 		public override bool HurtEnemy(int damage, string action, SpriteAnimator otherMovement) {
-			// A spectre roll sets health to 1 before DamageStatue, so this one hit breaks the
-			// statue.
+			// A spectre roll lowers health to 1 before DamageStatue, so this one hit breaks the
+			// statue; a broken one stays at 0.
 			if (action == "spectreRoll") {
-				health = 1;
+				health = Math.Min(health, 1);
 				DamageStatue();
 				return true;
 			}
