@@ -540,10 +540,7 @@ namespace Owlboy.GameMovements.Movements
 
 		public override void LoadAdditionalContent()
 		{
-			if (torchFlame == null)
-			{
-				CreateFlame(self.X + 14, self.Y + 20);
-			}
+			CreateFlame(self.X + 14, self.Y + 20);
 			base.LoadAdditionalContent();
 		}
 
@@ -691,12 +688,6 @@ namespace Owlboy.GameMovements.Movements
 	{
 		public TorchHanging(Level level, TextureSprite self) : base (level, self)
 		{
-		}
-
-		public override void LoadAdditionalContent()
-		{
-			CreateFlame(self.X + 14, self.Y + 20);
-			base.LoadAdditionalContent();
 		}
 	}
 
