@@ -80,16 +80,8 @@ public class RollFrog : BaseEnemyMovement
 			{
 				if (status == Status.Idle)
 				{
-					status = Status.Jump;
-					float oldOriginY = self.origin.Y;
-					self.SetOrigin(41, 37);
-					self.Y += (int)(self.origin.Y - oldOriginY);
-					self.SetCollisionDefinition(-32, -32, 64, 64);
-					grav.RecalculateDetectors(self);
-					grav.force = -(6 + Utility.Randomize(2f));
-					self.Animator.setAnimation("curl", true);
 					// A hit while idle skips the Spot delay and jumps straight at the hero.
-					self.IsFlipped = hero.X > self.X;
+					StartRoll(-(6 + Utility.Randomize(2f)));
 				}
 
 				AudioManager.PlaySound("RollFrogHit", "sndHit");
@@ -138,20 +130,7 @@ public class RollFrog : BaseEnemyMovement
 					attackDelay--;
 					if (attackDelay <= 0)
 					{
-						status = Status.Jump;
-						// The origin changes to the curled pose, so Y is moved by the same origin
-						// difference to keep the sprite from jumping on screen.
-						float num = self.origin.Y;
-						self.SetOrigin(41, 37);
-						float num2 = self.origin.Y - num;
-						self.Y += (int)num2;
-						grav.force = -6;
-						self.Animator.setAnimation("curl", true);
-						self.IsFlipped = hero.X > self.X;
-						self.SetCollisionDefinition(-32, -32, 64, 64);
-						// Detectors must be rebuilt after the collision box grows, or ground
-						// checks would still use the short idle box.
-						grav.RecalculateDetectors(self);
+						StartRoll(-6);
 					}
 
 					break;
@@ -372,6 +351,27 @@ public class RollFrog : BaseEnemyMovement
 				self.SetDestinationRectBounds(self.Width, self.Height);
 			}
 		}
+	}
+
+	/// <summary>
+	/// Curls up and jumps toward the hero with the given upward force.
+	/// </summary>
+	private void StartRoll(float force)
+	{
+		status = Status.Jump;
+		// The origin changes to the curled pose, so Y is moved by the same origin
+		// difference to keep the sprite from jumping on screen.
+		float num = self.origin.Y;
+		self.SetOrigin(41, 37);
+		float num2 = self.origin.Y - num;
+		self.Y += (int)num2;
+		grav.force = force;
+		self.Animator.setAnimation("curl", true);
+		self.IsFlipped = hero.X > self.X;
+		self.SetCollisionDefinition(-32, -32, 64, 64);
+		// Detectors must be rebuilt after the collision box grows, or ground
+		// checks would still use the short idle box.
+		grav.RecalculateDetectors(self);
 	}
 
 	private void Jump(float xSpeed, float ySpeed)
