@@ -943,7 +943,7 @@ namespace Owlboy.GameMovements
                     sprite.setOriginBottom();
                     var hspeed = -1f + Utility.Randomize(2f);
                     var vspeed = 2 - Utility.Randomize(4f);
-                    SetMovementBeforeUse(sprite, hspeed, vspeed, minScale, maxScale, 0.01f, 0.02f, 0.05f, gravity: 0.005f);
+                    SetMovementBeforeUse(sprite, hspeed, vspeed, scale, scale, 0.01f, 0.02f, 0.05f, gravity: 0.005f);
                 }
             }
         }
@@ -1257,13 +1257,12 @@ namespace Owlboy.GameMovements
                 var speed = 1 + Utility.Randomize(2);
                 var randSpeed = Geometry.ToVector(speed, randAngle);
                 // gravity -1 keeps the pool's premade gravity of 0.005.
-                SetMovementBeforeUse(pixel, randSpeed.X, randSpeed.Y, 1f, 1f, 0.01f, 0.02f, 0.2f, gravity: -1f);
+                SetMovementBeforeUse(pixel, randSpeed.X, randSpeed.Y, 1f, 1f, fadeOut, 0f, 0.2f, gravity: -1f);
                 pixel.setOriginMiddle();
                 pixel.angle = Utility.ToRadians(angle);
                 pixel.Tint = color;
                 pixel.SetScale(1 + Utility.Randomize(additionalScale));
                 pixel.zOrder = 200001;
-                pixel.MustGetAnimator<FadeOutAndDestroy>().SetFadePerStep(fadeOut);
             }
         }
 

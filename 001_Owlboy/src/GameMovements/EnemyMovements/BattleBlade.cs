@@ -124,8 +124,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			collided = false;
 			script.Reset();
 			self.Alpha = 1;
-			// Removes this cycle's fade. Only the latest fade is tracked, so a second Destroy
-			// within one cycle adds a fade that is never removed.
+			// Removes this cycle's fade; Destroy runs at most once a cycle, as doneDamage guards it.
 			self.SpriteAnimators.Remove(fadeOut);
 
 			self.SetPosition(origPos);

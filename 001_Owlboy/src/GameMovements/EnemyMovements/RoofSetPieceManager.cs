@@ -276,7 +276,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (progress > targetProgress)
                 return false;
 
-            if (time > target && progress <= targetProgress)
+            if (time > target)
                 return true;
 
             return ((target - 10) <= time && time <= (target + 10));

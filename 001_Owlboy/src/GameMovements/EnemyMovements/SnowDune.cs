@@ -49,7 +49,6 @@ namespace Owlboy.GameMovements.EnemyMovements
                 foreach (SnowParticle animator in this.particles)
                 {
                     animator.WindSource = spawn;
-                    animator.Siblings = particles;
                 }
             }
         }

@@ -23,7 +23,6 @@ namespace Owlboy.GameMovements.Movements
         private Rectangle colRect;
         private Rectangle insideRect;
         private Option<string> openEvent;
-        private bool eventPlayed;
 
         public PirateDrawbridge(Level level, TextureSprite self) : base(level, self)
         {
@@ -128,7 +127,6 @@ namespace Owlboy.GameMovements.Movements
                         return;
                     }
                 );
-                eventPlayed = true;
             }
         }
 

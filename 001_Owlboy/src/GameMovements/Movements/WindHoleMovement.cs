@@ -263,7 +263,6 @@ namespace Owlboy.GameMovements.Movements
                                     spawnCooldown--;
                                     if (spawnCooldown <= 0) {
                                         SpawnCloud();
-                                        spawnCooldown = 0;
                                     }
                                 }
                             }
