@@ -155,9 +155,9 @@ namespace Owlboy.ScreenManagement.Renderers
 
 		public void DrawString(ScaledSpriteBatch spriteBatch, string text, Vector2 pos, Color tint)
 		{
-			// This draws with onScreen set, so it ignores scale and camera just like
+			// This draws in world space, so it respects scale and camera unlike
 			// DrawStringIgnoreScale.
-			InternalDraw(spriteBatch, text, pos, tint, 1f, onScreen: true);
+			InternalDraw(spriteBatch, text, pos, tint, 1f, onScreen: false);
 		}
 
 		private void InternalDraw(ScaledSpriteBatch spriteBatch, string text, Vector2 pos, Color tint, float scale, bool onScreen)
