@@ -270,7 +270,7 @@ namespace Owlboy.ScreenManagement.Renderers
 
         public GuiRenderer(SpriteHandler spriteHandler, Texture2D texture) : base(spriteHandler)
         {
-            if (level.fileName != "dream") appear = true;
+            if (level?.fileName != "dream") appear = true;
             this._texture = new TextureCollection(this, texture);
         }
 
