@@ -42,8 +42,8 @@ namespace Owlboy.ScreenManagement.Renderers
 
             self.UpdateOffscreen = true;
 
-            // Two text lines plus padding. Utility.Min keeps the smaller of this and 26, so 26 is
-            // a cap on the height, not a floor.
+            // Two text lines plus padding. Utility.Min keeps the larger of this and 26, so 26 is
+            // a floor on the height, not a cap.
             var height = font.Height * 2 + 8;
             var minHeight = 26;
             height = Utility.Min(height, minHeight);
@@ -134,6 +134,7 @@ namespace Owlboy.ScreenManagement.Renderers
                 completed = false;
 
                 self.Active = true;
+                self.Visible = true;
                 currentChar = 0;
                 currentLine = 0;
                 CurrentState = State.Appearing;
