@@ -32,12 +32,13 @@ namespace Owlboy.ScreenManagement.Renderers
         }
 
         /// <summary>
-        /// When the renderer was built from a Font object, fontName is null here, and the lookup
-        /// replaces that font with whatever GetFont returns for null.
+        /// When the renderer was built from a Font object, fontName is null here, and that
+        /// font is kept instead of being looked up.
         /// </summary>
         public override void loadTexture()
         {
-            this.Font = fontName;
+            if (fontName != null || _font == null)
+                this.Font = fontName;
         }
 
         public string Font
