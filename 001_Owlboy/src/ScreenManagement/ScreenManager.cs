@@ -343,10 +343,18 @@ namespace Owlboy.ScreenManagement
             // computes.
             internalMasterVolume = inGameFade * GameInfo.Options.MasterVolume;
 
-            RemakeWaveBanks();
-            AudioManager.SetSoundVolume(GameInfo.Options.SoundVolume);
-            AudioManager.SetMusicVolume(GameInfo.Options.MusicVolume);
-            AudioManager.SetMasterVolume(internalMasterVolume);
+            try
+            {
+                RemakeWaveBanks();
+                AudioManager.SetSoundVolume(GameInfo.Options.SoundVolume);
+                AudioManager.SetMusicVolume(GameInfo.Options.MusicVolume);
+                AudioManager.SetMasterVolume(internalMasterVolume);
+            }
+            catch (Exception)
+            {
+                // Initialize tries the audio again and reports the failure.
+                audioEngine = null;
+            }
 
             // Screens added before the device existed are sized here.
             ResizeAndReload();
