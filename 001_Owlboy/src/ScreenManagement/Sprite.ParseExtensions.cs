@@ -35,7 +35,7 @@ namespace Owlboy.ScreenManagement
             var info = new SpriteInfo();
 
             // (Some Tiled sprites don't start with '_', and it makes things complicated. This is a hackish method for that.)
-            index += (splitted[0] == "spr" ? 0 : 1);
+            index += (splitted[0] == "spr" ? 2 : 1);
 
             info.Width = Option.GetMaybe(splitted, index++).Map(Parse.MaybeInt).Value;
             info.Height = Option.GetMaybe(splitted, index++).Map(Parse.MaybeInt).Value;
@@ -44,7 +44,7 @@ namespace Owlboy.ScreenManagement
             // and the rest is parsed as the count.
             info.Frames = Option.GetMaybe(splitted, index)
                     .SuchThat((string val) => val.Length > 5)
-                    .Map((string val) => Parse.MaybeInt(val.Remove(0, 5))).Value;
+                    .Map((string val) => Parse.MaybeInt(val.Remove(0, 5))).OrElse(Option<int>.None);
 
             return info;
         }
