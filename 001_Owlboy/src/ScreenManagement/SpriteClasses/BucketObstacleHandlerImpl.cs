@@ -174,9 +174,9 @@ namespace Owlboy.ScreenManagement.SpriteClasses
             var maxIndex = GetBucketIndexFromPosition(maxX, maxY);
 
             // Cell column and row come back from the flat index via xCells.
-            var startX = minIndex % xCells;
+            var startX = Utility.Min(minIndex % xCells, 0);
             var endX = maxIndex % xCells;
-            var startY = minIndex / xCells;
+            var startY = Utility.Min(minIndex / xCells, 0);
             var endY = maxIndex / xCells;
 
             for (var x = startX; x <= endX; x++)
@@ -184,8 +184,8 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                 for (var y = startY; y <= endY; y++)
                 {
                     var index = y * xCells + x;
-                    // Skips indices past the end of the grid; negative coordinates are not
-                    // guarded.
+                    // Skips indices past the end of the grid; start cells are clamped at zero
+                    // above.
                     if (index < buckets.Length)
                     {
                         buckets[index].AddSprite(sprite);
@@ -254,9 +254,9 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
             // Columns are clamped to the grid; the modulo can still wrap a position past the last
             // column onto the next row.
-            var startX = Utility.Max(minIndex % xCells, 0);
+            var startX = Utility.Min(minIndex % xCells, 0);
             var endX = Utility.Min(maxIndex % xCells, xCells - 1);
-            var startY = Utility.Max(minIndex / xCells, 0);
+            var startY = Utility.Min(minIndex / xCells, 0);
             var endY = Utility.Min(maxIndex / xCells, yCells - 1);
 
             // collect difference
