@@ -28,7 +28,6 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
         public Button(LoadHandle handle, Widget parent, string text, string fontName = null): base(handle, parent)
         {
-            fontName = "Arial";
             backgroundTexture = TextureHandler.GetTexture("speechBubble", handle);
             font = TextureHandler.GetFont(string.IsNullOrEmpty(fontName) ?
                 DefaultFont : fontName, handle);
