@@ -16,7 +16,6 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
         public Label(LoadHandle handle, Widget parent, string text, string fontName = null) : base(handle, parent)
         {
-            fontName = "Arial";
             this.font = TextureHandler.GetFont(string.IsNullOrEmpty(fontName) ?
                 DefaultFont : fontName, handle);
             this.Text = text;
