@@ -116,7 +116,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
             if (oversizedTiles.Contains(sprite))
             {
                 oversizedTiles.Remove(sprite);
-            } else
+            } else if (obstacleInfos.ContainsKey(sprite))
             {
                 var positions = obstacleInfos[sprite];
                 var leftExt = positions.LeftExtentPos;
@@ -169,6 +169,8 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                 setInfo.TopExtentPos = top;
                 setInfo.BottomExtentPos = bottom;
                 setInfo.Sprite = s;
+                setInfo.BasePosX = s.X;
+                setInfo.BasePosY = s.Y;
                 obstacleInfos.Add(s, setInfo);
                 obstacleSprites.Add(s);
             }
@@ -228,6 +230,16 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                 }
             }
 
+            for (var i = 0; i < oversizedTiles.Count; i++)
+            {
+                var spr = oversizedTiles[i];
+                if (!added.Contains(spr) && GetObstacleBounds(spr).Intersects(area))
+                {
+                    added.Add(spr);
+                    obstacles.Add(spr);
+                }
+            }
+
             return obstacles;
         }
 
@@ -253,7 +265,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                 return BinarySearchLower(pos, mid + 1, hi, extents);
             }
 
-            if (midTile.Position > pos)
+            if (midTile.Position >= pos)
             {
                 // we have either reached our target (lowest tile before the extent of the area we are searching for) or are above the target, in which case we recurse. 
                 if (mid == 0 || extents[mid - 1].Position < pos)
@@ -322,8 +334,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
         private static Rectangle GetCollisionRect(Sprite parent) => parent.collisionRect;
 
         /// <summary>
-        /// r and b take the largest Width and Height, which become the rectangle's size rather than
-        /// its far edges.
+        /// r and b take the far right and bottom edges, from which the rectangle's size is derived.
         /// </summary>
         private static Rectangle GetObstacleBounds(Sprite parent)
         {
@@ -335,12 +346,12 @@ namespace Owlboy.ScreenManagement.SpriteClasses
             foreach (var obs in parent.ObstacleCollisionList)
             {
                 l = System.Math.Min(obs.X + parent.X, l);
-                r = System.Math.Max(obs.Width, r);
+                r = System.Math.Max(obs.X + parent.X + obs.Width, r);
                 t = System.Math.Min(obs.Y + parent.Y, t);
-                b = System.Math.Max(obs.Height, b);
+                b = System.Math.Max(obs.Y + parent.Y + obs.Height, b);
             }
 
-            return new Rectangle(l, t, r, b);
+            return new Rectangle(l, t, r - l, b - t);
         }
     }
 }
