@@ -421,7 +421,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
                     // The last child is taken to be the lowest one, so scrolling stops when its
                     // bottom meets the panel bottom.
-                    int bottomY = Widgets[Widgets.Count - 1].RelativeBoundingRect.Bottom;
+                    int bottomY = Widgets.Count > 0 ? Widgets[Widgets.Count - 1].RelativeBoundingRect.Bottom : Size.Y;
                     int maxScroll = bottomY - Size.Y;
                     scrollY = Utility.Clamp(scrollY, 0, maxScroll);
                     // An immediate scroll forces a redraw now. Smooth scrolling instead redraws
@@ -435,7 +435,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                     else
                         targetScrollY += 80;
 
-                    if (Widgets.Count > 1)
+                    if (Widgets.Count > 0)
                     {
                         int bottomY = Widgets[Widgets.Count - 1].RelativeBoundingRect.Bottom;
                         int maxScroll = bottomY - Size.Y;
