@@ -488,11 +488,15 @@ namespace Owlboy.ScreenManagement.SpriteClasses
         }
 
         /// <summary>
-        /// Works on the full backing list without adjusting Size.
+        /// Removes the first match within Size and shrinks Size by one.
         /// </summary>
         public bool Remove(T item)
         {
-            return items.Remove(item);
+            var index = IndexOf(item);
+            if (index < 0)
+                return false;
+            RemoveAt(index);
+            return true;
         }
 
         public int Count
@@ -557,16 +561,18 @@ namespace Owlboy.ScreenManagement.SpriteClasses
         }
 
         /// <summary>
-        /// Acts on the backing list directly and leaves Size unchanged.
+        /// Acts on the backing list directly and grows Size by one.
         /// </summary>
         public void Insert(int index, T item)
         {
             items.Insert(index, item);
+            Size++;
         }
 
         public void RemoveAt(int index)
         {
             items.RemoveAt(index);
+            Size--;
         }
 
         public T this[int index]
