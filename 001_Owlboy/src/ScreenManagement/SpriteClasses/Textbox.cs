@@ -281,9 +281,12 @@ namespace Owlboy.ScreenManagement.SpriteClasses
                             AddText(',');
                             break;
                         default:
-                            // Any other key appends its enum name, lowercased unless Shift is
-                            // held: Keys.A gives "a", or "A" with Shift.
-                            AddText(shiftDown ? key.ToString() : key.ToString().ToLowerInvariant());
+                            // A letter key appends its enum name, lowercased unless Shift is
+                            // held: Keys.A gives "a", or "A" with Shift. Other keys are ignored.
+                            if (key >= Keys.A && key <= Keys.Z)
+                            {
+                                AddText(shiftDown ? key.ToString() : key.ToString().ToLowerInvariant());
+                            }
                             break;
                     }
                 }
