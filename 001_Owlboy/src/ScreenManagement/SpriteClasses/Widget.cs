@@ -74,6 +74,11 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
 		public Widget(LoadHandle loadHandle, Widget parent, PositionOptions options) : this(loadHandle, parent)
     {
+			this.LayoutScheme = options;
+			if (options == PositionOptions.Absolute)
+			{
+				this.Position.Y = 0;
+			}
 		}
 
 		public bool Visible
