@@ -145,6 +145,11 @@ namespace Owlboy.ScreenManagement
 
         public override void DownloadScores(LeaderboardType leaderboardType, int min, int max, Action onSuccess = null)
         {
+            if (!initialized)
+            {
+                return;
+            }
+
             // Any type other than FriendList or TopList requests entries around the user. In that
             // case min and max are offsets from the user's rank.
             ELeaderboardDataRequest request;
