@@ -152,7 +152,7 @@ namespace Owlboy.Screens
 			ControllerButtonWidget cWidget = new ControllerButtonWidget(spriteHandler.LoadHandle, panel);
 			cWidget.OnBPressed += ExitToMenu;
 			// The Y handler is bound even when the checkpoint button is hidden; LoadFromCheckpoint
-			// repeats the same check, so pressing Y then only exits all screens.
+			// repeats the same check, so pressing Y then does nothing.
 			cWidget.OnYPressed += LoadFromCheckpoint;
 			cWidget.OnAPressed += CopyTraceTextToClipboard;
 			#endregion
@@ -220,8 +220,10 @@ namespace Owlboy.Screens
 
 		private void LoadFromCheckpoint(object useless, EventArgs alsoUseless)
 		{
+			if (!crashedLevel.HasValue || GameInfo.LastCheckPointSave == null)
+				return;
 			GameInfo.ScreenManager.IsTroubleshootingButtonEnabled = false;
-			// Screens are exited before the level loads, whether or not a checkpoint exists.
+			// Screens are exited before the level loads, only when a checkpoint exists.
 			GameInfo.ScreenManager.ExitAllScreens();
 			// also relies on crashedLevel
 			if (crashedLevel.HasValue && GameInfo.LastCheckPointSave != null)
