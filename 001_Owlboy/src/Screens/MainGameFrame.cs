@@ -93,7 +93,8 @@ namespace Owlboy.Screens
         /// </summary>
         public MainGameFrame() : base(CreateHandle())
         {
-            InitDefaultValues(level.CurrentPlayerInfo.mapfileName);
+            InitDefaultValues(null);
+            level.fileName = level.CurrentPlayerInfo.mapfileName;
             GameInfo.levelName = level.CurrentPlayerInfo.mapfileName;
             PlayerFlyAtStart = false;
             level.MainGameFrame = this;
