@@ -105,8 +105,10 @@ namespace Owlboy.Screens
             // Moves the camera sprite onto this screen's layer until close.
             layer1.AddSprite(sprCamera);
 
+            var origEnemyLayers = new Dictionary<TextureSprite, SpriteList>();
             foreach (var spr in enemyList)
             {
+                origEnemyLayers[spr] = spr.Layer;
                 layer1.AddSprite(spr);
             }
 
@@ -115,6 +117,8 @@ namespace Owlboy.Screens
             OnClose += () =>
             {
                 sprCamera.Layer = origCamLayer;
+                foreach (var pair in origEnemyLayers)
+                    pair.Key.Layer = pair.Value;
             };
         }
 
