@@ -66,12 +66,16 @@ public class ScriptedMovement2 : SpriteAnimator
     private void AddMoreTasks()
     {
         var task = instructions[nextTask];
+        if (currentTasks.Contains(task))
+        {
+            return;
+        }
         currentTasks.Add(task);
         // Wraps past the last instruction back to 0, so the script loops.
         nextTask = (nextTask + 1).ExceedsTo(0, instructions.Count - 1);
 
-        // Keeps pulling instructions until a blocking one is added; with no blocking instruction
-        // in the list this recursion never ends.
+        // Keeps pulling instructions until a blocking one is added, or until the next one is
+        // already running.
         if (!task.Blocking)
         {
             AddMoreTasks();
