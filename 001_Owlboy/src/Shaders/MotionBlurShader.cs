@@ -78,15 +78,15 @@ namespace Owlboy.Shaders
                 spriteBatch.Draw(srcTexture, renderRect, Color.White);
                 spriteBatch.End();
 
-                // Nothing is drawn into the second target; the next pass draws to the back buffer
-                // while blurMap still points at the first target.
+                // The second target receives the next pass while blurMap still points at the
+                // first target.
                 graphicsDevice.SetRenderTarget(renderTarget2);
 
                 // Pass 2 - take the first pass result
                 blurMap = (Texture2D)renderTarget1;
 
                 // Pass 3 - blend with the previous frame and output.
-                graphicsDevice.SetRenderTarget(null);
+                graphicsDevice.SetRenderTarget(renderTarget2);
 
                 // The previous frame's result goes in as the colour map for blending; on the first
                 // frame it is still null.
