@@ -39,7 +39,7 @@ namespace Owlboy.Shaders {
 			// The source is offset one sprite width to the left of the sprite, converted from
 			// world to screen coordinates using the camera centre.
 			var sourceRect = new Rectangle(self.X - (int)(level.cam.x - level.cam.getRealScreenWidth() / 2) - self.Width, self.Y - (int)(level.cam.y - level.cam.getRealScreenHeight() / 2), self.Width, self.Height);
-			var destRect = new Rectangle(0, 0, 800, 600);
+			var destRect = new Rectangle(0, 0, mirrorSurface.Width, mirrorSurface.Height);
 			spriteBatch.Draw( totalScreen, destRect, sourceRect, Color.White );
 			var tex = (Texture2D) mirrorSurface;
 
