@@ -15,7 +15,7 @@ namespace Owlboy
             // Anything that is not a Sprite sorts first, so it is drawn before real sprites.
             if (s1a == null)
             {
-                return -1;
+                return s2a == null ? 0 : -1;
             }
 
             if (s2a == null)
