@@ -1312,12 +1312,12 @@ namespace Owlboy
             {
             this.alpha = value;				
 			
-			// Linked sprites get the raw field, not the Alpha property. Their cached byte and
-			// drawing colour are not recalculated, and their own linked sprites are not updated.
+			// Linked sprites get the Alpha property, so their cached byte, drawing colour and
+			// own linked sprites are updated too.
 			if(linkedSprites != null)
 			{
 				foreach(Sprite sp in linkedSprites)
-					sp.alpha = alpha;
+					sp.Alpha = alpha;
 			}
 			
 			// Out-of-range alpha is clamped only in the cached byte; the float keeps the raw
