@@ -321,8 +321,8 @@ namespace Owlboy
             }
             else
             {
-                // Sprites flagged UpdateOffscreen pass without a room check; for the rest, camera
-                // is used without a null check.
+                // Sprites flagged UpdateOffscreen pass without a room check; for the rest, a
+                // missing camera lets every active sprite pass, as the unbounded view rect does.
                 this.ClearSpritesOnScreen();
 
                 if (camera != null) //we won't have a camera early in the engine init
@@ -332,7 +332,7 @@ namespace Owlboy
                 {
                     if (s.Active)
                     {
-                        if (s.UpdateOffscreen || camera.IsInCurrentRooms(s.RealDestRect))
+                        if (s.UpdateOffscreen || camera == null || camera.IsInCurrentRooms(s.RealDestRect))
                         {
                             s.HasBeenUpdated = false;
                             this.AddToUpdateList(s);
