@@ -54,6 +54,8 @@ namespace Owlboy
         /// </summary>
         static StringBuilder builder = new StringBuilder();
 
+        static readonly object spriteLock = new object();
+
         public static Texture2D LoadTextureByIndex(int start, int length, int width, int height, LoadHandle handle)
             => _content.LoadTexture(handle, start, length, width, height);
 
@@ -62,16 +64,15 @@ namespace Owlboy
 
         public static TextureSprite GetSprite(Level level, string spriteName, LoadHandle handle)
         {
-            // The first call has no lock object yet, so the passed level becomes the lock before
-            // it is swapped below.
+            // The first call has no level yet, so the passed level is stored before it is
+            // swapped below.
             if (_level == null)
             {
                 _level = level;
             }
 
-            // The lock is taken on whichever level was current, then the field points to the new
-            // one, so two callers can lock different objects.
-            lock (_level)
+            // The lock is taken on one fixed object, then the field points to the new level.
+            lock (spriteLock)
             {
                 _level = level;
                 if (handle != null)
@@ -614,14 +615,16 @@ namespace Owlboy
                         var disposable = value.asset as IDisposable;
                         if (disposable != null)
                         {
-                            // Disposes only what no shared or other screen cache holds under the
-                            // same key; shared assets therefore survive any screen unload.
-                            bool otherCacheUsingAsset = sharedAssets.ContainsKey(key);
+                            // Disposes only what no shared or other screen cache holds as the
+                            // same instance; shared assets therefore survive any screen unload.
+                            var sharedAsset = sharedAssets.GetMaybe(key);
+                            bool otherCacheUsingAsset = sharedAsset.HasValue && sharedAsset.Value.asset == value.asset;
                             if (!otherCacheUsingAsset)
                             {
                                 foreach (var otherCache in perScreenCaches)
                                 {
-                                    if (otherCache.ContainsKey(key))
+                                    var otherAsset = otherCache.GetMaybe(key);
+                                    if (otherAsset.HasValue && otherAsset.Value.asset == value.asset)
                                     {
                                         otherCacheUsingAsset = true;
                                         break;
