@@ -128,6 +128,10 @@ namespace Owlboy
 		{
 			this.spriteHandler = spriteHandler;
 			var tr = new TextureSpriteRenderer(spriteHandler, textures);
+			tr.SourceRect = new Rectangle(0, 0, width, height);
+			DestinationRect = new Rectangle(0, 0, width, height);
+			Width = width;
+			Height = height;
 			Init(tr, -1);
 		}
 
