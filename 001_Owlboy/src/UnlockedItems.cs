@@ -33,7 +33,7 @@ namespace Owlboy
 			{UnlockedItemID.GoldenCoin, "A golden coin with an owl emblem on it." },
 			{UnlockedItemID.AlphonseCooldownReduction, "Reduces the time Alphonse's shotgun takes to cool down between shots."},
 			{UnlockedItemID.GeddyRange, "Increases the range of Geddy's pistol." },
-			{UnlockedItemID.SpectreCloak, "Golden Coin" }
+			{UnlockedItemID.SpectreCloak, "A mysterious cloak with a spectral sheen." }
 		};
 
 		public static string GetName(UnlockedItemID id)
