@@ -59,6 +59,9 @@ namespace Owlboy {
 			if (this.level.FlagIs("twigUnlocked", 1)) {
 				this.TwigUnlocked = true;
 			}
+			if (this.level.FlagIs("KernelleUnlocked", 1)) {
+				this.KernelleUnlocked = true;
+			}
 
 			// Must run after the gunner setters, which may set activeGunnerName to "Mechanic"; an
 			// unknown name leaves currentGunner unchanged.
@@ -181,11 +184,11 @@ namespace Owlboy {
 				yield return new KeyValuePair<string, int>(field.Name, unlocked ? 1 : 0);
 			}
 
-			// Every held item is reported with a value of 1, not its amount; after a reload an
-			// item held three times comes back with an amount of 1.
+			// Every held item is reported with its amount, so a reload restores how many of each
+			// item are held.
 			foreach (UnlockedItem item in this.unlockedItems) {
 				string itemFlag = GetItemFlag(item.id);
-				yield return new KeyValuePair<string, int>(itemFlag, 1);
+				yield return new KeyValuePair<string, int>(itemFlag, item.amount);
 			}
 		}
 
