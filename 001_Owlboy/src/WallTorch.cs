@@ -82,7 +82,7 @@ namespace Owlboy
                     {
                         LightUp();
                     }
-                    else
+                    else if (self.Animator.CurrentAnimation == 0)
                     {
                         // Nothing!
                         bulletCollision = BulletCollisionType.Nothing;
