@@ -327,7 +327,7 @@ LineSpacing={0}
 			File.WriteAllText(configFile, configText);
 		}
 		private static string GetCharacterRange(char start, char end) {
-			return string.Format("      <CharacterRegion><Start>{0}</Start><End>{1}</End></CharacterRegion>\n", start, end);
+			return string.Format("      <CharacterRegion><Start>{0}</Start><End>{1}</End></CharacterRegion>\n", System.Security.SecurityElement.Escape(start.ToString()), System.Security.SecurityElement.Escape(end.ToString()));
 		}
 
 		private static void WriteFontExtent(string charset, string folder) {
