@@ -19,6 +19,7 @@ namespace Owlboy.ScreenManagement
 
         private readonly HashSet<Sprite>[]  buckets;
         private readonly FastClearList<Sprite> toDestroy;
+        private readonly HashSet<Sprite> updatedSprites = new HashSet<Sprite>();
         private int count;
 
         #endregion
@@ -68,10 +69,11 @@ namespace Owlboy.ScreenManagement
 
         public override void Update(Sprite parent)
         {
-            // With nothing added there is no work, and the draw list keeps whatever it held
-            // before.
+            // With nothing added there is no work, but the draw list is emptied so nothing stale
+            // is drawn.
             if (count == 0)
             {
+                ClearDrawList();
                 return;
             }
 
@@ -82,6 +84,7 @@ namespace Owlboy.ScreenManagement
             double time = level.sprites.CurrentElapsedTime;
             ClearDrawList();
             toDestroy.Clear();
+            updatedSprites.Clear();
 
             for (int x = minX; x <= maxX; x++)
             {
@@ -90,11 +93,11 @@ namespace Owlboy.ScreenManagement
                     int bucket = y*xCells + x;
                     var collection = buckets[bucket];
 
-                    // A sprite that spans several cells is reached once per cell, so it can be
-                    // updated and drawn more than once in a frame.
+                    // A sprite that spans several cells is reached once per cell, so the set keeps
+                    // it to one update and draw per frame.
                     foreach (var sprite in collection)
                     {
-                        if (sprite.RealDestRect.Intersects(visibleArea) && sprite.Active)
+                        if (sprite.RealDestRect.Intersects(visibleArea) && sprite.Active && updatedSprites.Add(sprite))
                         {
                             sprite.HasBeenUpdated = true;
                             sprite.Update(time);
