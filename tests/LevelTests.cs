@@ -215,6 +215,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AnObstacleReachingPastTheLeftEdgeOfTheMapIsFoundAtItsRightEnd()
+        {
+            // The wall starts 500 pixels left of the map (more than one 400-pixel cell) and ends at
+            // x 100, so it lies in the map's first cell.
+            bool found = false;
+            int updates = 0;
+            List<string> log = RunMap("edgeWallLevel", level =>
+            {
+                if (level == null) return false;
+                found = level.col.GetObstacles(new Microsoft.Xna.Framework.Rectangle(50, 100, 10, 10)).Any(sprite => sprite.spriteID == "edgeWall");
+                return ++updates > 30;
+            });
+
+            Assert.False(Crashed(log));
+            Assert.True(found);
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
