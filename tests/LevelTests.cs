@@ -233,6 +233,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ASpriteSprayOfASprNamedSpriteFinishesItsEvent()
+        {
+            // "spr_pebble_8x7": the size follows the name part, as TextureSprite reads it.
+            bool done = false;
+            List<string> log = RunMap("sprayLevel", level => done = level != null && level.Flags["sprayDone"] == 1);
+
+            Assert.False(Crashed(log));
+            Assert.True(done);
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;
