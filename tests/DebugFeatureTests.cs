@@ -73,6 +73,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AnArrowKeyTypedIntoTheSearchBoxAddsNoText()
+        {
+            FieldInfo widgets = typeof(DebugScreen).GetField("widgets", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool found = false;
+            // Right between the letters adds nothing, so the search is still for "hero".
+            InLevel(options => options.EnableDebugging = true, (level, updates) =>
+            {
+                DebugScreen overlay = Screen<DebugScreen>();
+                if (updates == 60)
+                    GameRun.Type("C+H+E", "OemQuotes", "H", "E", "Right", "R", "O", "Enter");
+                found |= overlay != null && ((IList)widgets.GetValue(overlay)).Count == 2;
+                return found || updates > 300;
+            });
+            Assert.True(found);
+        }
+
+        [Fact]
         public void CheatKeysHealHurtTheHeroAndRoamTheCamera()
         {
             bool healed = false, roamed = false, roamEnded = false, hurt = false;
