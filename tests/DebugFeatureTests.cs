@@ -224,6 +224,36 @@ namespace Tests
         }
 
         [Fact]
+        public void YOnTheErrorScreenWithoutACheckpointKeepsTheScreen()
+        {
+            int log = GameInfo.Log.Count, updates = 0;
+            SaveGameStructure checkpoint = GameInfo.LastCheckPointSave;
+            try
+            {
+                // Without a checkpoint the error screen shows no checkpoint button, and Y has
+                // nothing to load.
+                GameRun.Start(() =>
+                {
+                    Level level = RunningLevel();
+                    if (level?.hero != null && Screen<DebugScreen>() == null && updates == 0)
+                        level.hero.AddAnimator(new Crash(level));
+                    if (Screen<DebugScreen>()?.IsErrorScreen == true && ++updates == 30)
+                    {
+                        GameInfo.LastCheckPointSave = null;
+                        GameRun.Type("Pad Y");
+                    }
+                    return updates > 90 || updates > 30 && Screen<DebugScreen>() == null;
+                }, map: "dreamScene2");
+            }
+            finally
+            {
+                GameInfo.Log.RemoveRange(log, GameInfo.Log.Count - log);
+                GameInfo.LastCheckPointSave = checkpoint;
+            }
+            Assert.True(updates > 90, "the error screen closed after Y");
+        }
+
+        [Fact]
         public void EventDialogKeepsAChosenEventInItsRecentList()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Content", "Events")).Parent.Parent.FullName;
