@@ -64,13 +64,6 @@ namespace Owlboy
 
         public static TextureSprite GetSprite(Level level, string spriteName, LoadHandle handle)
         {
-            // The first call has no level yet, so the passed level is stored before it is
-            // swapped below.
-            if (_level == null)
-            {
-                _level = level;
-            }
-
             // The lock is taken on one fixed object, then the field points to the new level.
             lock (spriteLock)
             {

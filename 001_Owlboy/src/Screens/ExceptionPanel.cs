@@ -226,10 +226,7 @@ namespace Owlboy.Screens
 			// Screens are exited before the level loads, only when a checkpoint exists.
 			GameInfo.ScreenManager.ExitAllScreens();
 			// also relies on crashedLevel
-			if (crashedLevel.HasValue && GameInfo.LastCheckPointSave != null)
-			{
-				crashedLevel.Value.LoadGame(GameInfo.LastCheckPointSave);
-			}
+			crashedLevel.Value.LoadGame(GameInfo.LastCheckPointSave);
 		}
 
 		/// <summary>

@@ -232,11 +232,10 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
             for (var i = 0; i < oversizedTiles.Count; i++)
             {
-                var spr = oversizedTiles[i];
-                if (!added.Contains(spr) && GetObstacleBounds(spr).Intersects(area))
+                // Oversized obstacles have no extents, so the loops above never added them.
+                if (GetObstacleBounds(oversizedTiles[i]).Intersects(area))
                 {
-                    added.Add(spr);
-                    obstacles.Add(spr);
+                    obstacles.Add(oversizedTiles[i]);
                 }
             }
 
