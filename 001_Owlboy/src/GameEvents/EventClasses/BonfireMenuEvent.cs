@@ -118,8 +118,8 @@ namespace Owlboy.GameEvents.EventClasses
 					{
 						speech.Remove();
 					}
-					Topic topic = topics[index];
-					string key = Embellish(topic, first);
+					Topic shownTopic = topics[index];
+					string key = Embellish(shownTopic, first);
 					// Invisible sprite used only to anchor the speech bubble.
 					TextureSprite textureSprite = TextureSprite.CreateSprite(level, "white", 32, 32, base.self.Pos, level.topmostLayer);
 					textureSprite.Visible = false;
@@ -129,13 +129,13 @@ namespace Owlboy.GameEvents.EventClasses
 					speech = slowSpeech;
 					speech.SetOffset(0, -base.self.Height);
 					int xOffset = speech.XOffset;
-					int num = speech.YOffset - 17;
+					int arrowY = speech.YOffset - 17;
 					// Arrows are placed just outside the bubble edges: 12 px left of it and 14 px
 					// right of it, 17 px above its offset.
-					up.SetPosition(speech.self.Pos.WithOffset((float)(xOffset - speech.Width / 2 - 12), (float)num));
-					down.SetPosition(speech.self.Pos.WithOffset((float)(xOffset + speech.Width / 2 + 14), (float)num));
+					up.SetPosition(speech.self.Pos.WithOffset((float)(xOffset - speech.Width / 2 - 12), (float)arrowY));
+					down.SetPosition(speech.self.Pos.WithOffset((float)(xOffset + speech.Width / 2 + 14), (float)arrowY));
 				}
-				bool flag = (state.XPressed || state.APressed) ? true : false;
+				bool isSelectPressed = (state.XPressed || state.APressed) ? true : false;
 				if (GameMovements.Input.mouseControl)
 				{
 					level.guiUpdater.SetTooltipRightTop("select", "mouseLeft", "", true, false, false);
@@ -148,14 +148,14 @@ namespace Owlboy.GameEvents.EventClasses
 					level.guiUpdater.SetTooltipRight("next", "Right", "", true, false, true);
 					level.guiUpdater.SetTooltipLeft("previous", "Left", "", true, false, true);
 				}
-				if (flag)
+				if (isSelectPressed)
 				{
 					if (speech != null)
 					{
 						speech.Remove();
 					}
-					Topic topic2 = topics[index];
-					eventController.GoToLabel(topic2.label);
+					Topic pickedTopic = topics[index];
+					eventController.GoToLabel(pickedTopic.label);
 					// Removal waits one frame so this Update finishes before the animator is
 					// detached.
 					Delay(1, Remove);
@@ -185,12 +185,12 @@ namespace Owlboy.GameEvents.EventClasses
 			{
 				// Randomize(6) is expected to return 0 to 5; any other value reaches the default
 				// case.
-				int num = first ? 0 : Utility.Randomize(6);
+				int wording = first ? 0 : Utility.Randomize(6);
 				if (topic.isWholeSentence)
 				{
-					num = 6;
+					wording = 6;
 				}
-				switch (num)
+				switch (wording)
 				{
 				case 0:
 					return Localizer.Lang.GetString("You want me to tell you about ") + topic.name + "?";
@@ -260,13 +260,13 @@ namespace Owlboy.GameEvents.EventClasses
 					white = TextureHandler.GetTexture("white", _spriteHandler.GameScreen.LoadHandle);
 					font = TextureHandler.GetFont("SpriteFont1", _spriteHandler.GameScreen.LoadHandle);
 					origY = self.Y;
-					Vector2 vector = font.MeasureString(displayText);
+					Vector2 textSize = font.MeasureString(displayText);
 					// Adds 2 px to each side of the text size to make room for the 1 px outline
 					// drawn in Generate.
-					self.Width = (int)vector.X + 2;
-					self.Height = (int)vector.Y + 2;
+					self.Width = (int)textSize.X + 2;
+					self.Height = (int)textSize.Y + 2;
 					self.SetDestinationRectBounds(self.Width, self.Height);
-					GeneratedSpriteRenderer generatedSpriteRenderer = new GeneratedSpriteRenderer(_spriteHandler, self, (int)vector.X + 2, (int)vector.Y + 2)
+					GeneratedSpriteRenderer generatedSpriteRenderer = new GeneratedSpriteRenderer(_spriteHandler, self, (int)textSize.X + 2, (int)textSize.Y + 2)
 					{
 						GenerateFunction = Generate,
 						DrawFunction = Draw
@@ -276,7 +276,7 @@ namespace Owlboy.GameEvents.EventClasses
 					self.UpdateOffscreen = true;
 					self.Visible = true;
 					self.Alpha = 0f;
-					Rectangle rectangle = Vector2.Zero.WithInflate(vector / 2f).WithInflate(0, 4);
+					Rectangle rectangle = Vector2.Zero.WithInflate(textSize / 2f).WithInflate(0, 4);
 					self.SetCollisionDefinition(rectangle);
 				}
 
@@ -309,17 +309,17 @@ namespace Owlboy.GameEvents.EventClasses
 
 				private void Generate(ScaledSpriteBatch spriteBatch, Sprite parent, TextureSpriteRenderer renderer)
 				{
-					Vector2 vector = Vector2.One;
-					Color color = Color.Black;
-					Color color2 = (IsUnread ? Color.Yellow : Color.White);
+					Vector2 textPos = Vector2.One;
+					Color outlineColor = Color.Black;
+					Color textColor = (IsUnread ? Color.Yellow : Color.White);
 					spriteBatch.GraphicsDevice.Clear(Color.Transparent);
 					// The four black copies offset by one pixel make an outline behind the colored
 					// text.
-					spriteBatch.DrawStringIgnoreScale(font, displayText, vector.WithOffset(-1f, 0f), color);
-					spriteBatch.DrawStringIgnoreScale(font, displayText, vector.WithOffset(1f, 0f), color);
-					spriteBatch.DrawStringIgnoreScale(font, displayText, vector.WithOffset(0f, -1f), color);
-					spriteBatch.DrawStringIgnoreScale(font, displayText, vector.WithOffset(0f, 1f), color);
-					spriteBatch.DrawStringIgnoreScale(font, displayText, vector, color2);
+					spriteBatch.DrawStringIgnoreScale(font, displayText, textPos.WithOffset(-1f, 0f), outlineColor);
+					spriteBatch.DrawStringIgnoreScale(font, displayText, textPos.WithOffset(1f, 0f), outlineColor);
+					spriteBatch.DrawStringIgnoreScale(font, displayText, textPos.WithOffset(0f, -1f), outlineColor);
+					spriteBatch.DrawStringIgnoreScale(font, displayText, textPos.WithOffset(0f, 1f), outlineColor);
+					spriteBatch.DrawStringIgnoreScale(font, displayText, textPos, textColor);
 				}
 
 				private void Draw(ScaledSpriteBatch spriteBatch, Sprite parent, TextureSpriteRenderer renderer)
@@ -327,8 +327,8 @@ namespace Owlboy.GameEvents.EventClasses
 					renderer.DrawSprite(spriteBatch, self, 0, 0);
 					// The red underline grows to 40% of the text width on each side as hover
 					// rises.
-					int num = (int)Tween.ByFunction(0f, (float)self.Width * 0.4f, hoverRatio, Tween.EaseOutSine);
-					Rectangle destinationRectangle = self.Pos.WithInflate((float)num, 0f).WithHeight(1).WithOffset(0, 7);
+					int underlineHalfWidth = (int)Tween.ByFunction(0f, (float)self.Width * 0.4f, hoverRatio, Tween.EaseOutSine);
+					Rectangle destinationRectangle = self.Pos.WithInflate((float)underlineHalfWidth, 0f).WithHeight(1).WithOffset(0, 7);
 					Rectangle value = new Rectangle(0, 0, 32, 32);
 					spriteBatch.Draw(white, destinationRectangle, value, new Color(255, 0, 0, (int)self.AlphaAsByte));
 				}
@@ -429,17 +429,17 @@ namespace Owlboy.GameEvents.EventClasses
 			// labels must be at least as long as texts, or this throws.
 			for (int i = 0; i < texts.Length; i++)
 			{
-				string item = texts[i];
-				string item2 = labels[i];
+				string topicName = texts[i];
+				string topicLabel = labels[i];
 				bool isWholeSentence = false;
 				// A leading '*' marks the text as a whole sentence shown as written; every leading
 				// '*' is removed.
-				if (item.StartsWith("*"))
+				if (topicName.StartsWith("*"))
 				{
-					item = item.TrimStart('*');
+					topicName = topicName.TrimStart('*');
 					isWholeSentence = true;
 				}
-				topicPicker.AddTopic(item, item2, isWholeSentence);
+				topicPicker.AddTopic(topicName, topicLabel, isWholeSentence);
 			}
 			textureSprite.AddAnimator(topicPicker);
 			// The crosshair shows during the menu and is turned off again in GoToLabel.
