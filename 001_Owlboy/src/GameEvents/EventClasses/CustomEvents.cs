@@ -372,16 +372,16 @@ namespace Owlboy.GameEvents.EventClasses
 		public override void createEvent()
 		{
 			base.createEvent();
-			Sprite sprite = thisQueue.GetSprite(shipid);
-			Sprite sprite2 = thisQueue.GetSprite(npcid);
+			Sprite shipSprite = thisQueue.GetSprite(shipid);
+			Sprite targetSprite = thisQueue.GetSprite(npcid);
 			// Every search-ship animator on the ship is pointed at the target; a target that is
 			// not a TextureSprite is passed as null.
-			foreach (SpriteAnimator spriteAnimator in sprite.SpriteAnimators)
+			foreach (SpriteAnimator spriteAnimator in shipSprite.SpriteAnimators)
 			{
 				SearchShipMovement searchShipMovement = spriteAnimator as SearchShipMovement;
 				if (searchShipMovement != null)
 				{
-					searchShipMovement.SetTargetSprite(sprite2 as TextureSprite);
+					searchShipMovement.SetTargetSprite(targetSprite as TextureSprite);
 				}
 			}
 			onFinish(this, new EventFinishedArgs());
@@ -481,14 +481,14 @@ namespace Owlboy.GameEvents.EventClasses
 			// The first random line is only a placeholder until createEvent draws one; the arrays
 			// built here are indexed together with randomText.
 			displayText = randomText[0];
-			int num = pauseValues.Length;
-			printInfos = new PrintInformation[num];
-			for (int i = 0; i < num; i++)
+			int lineCount = pauseValues.Length;
+			printInfos = new PrintInformation[lineCount];
+			for (int i = 0; i < lineCount; i++)
 			{
-				Dictionary<int, int> pauseValues2 = pauseValues[i];
-				Dictionary<int, int> longPauses2 = longPauses[i];
-				int[] colorSwitches2 = colorSwitches[i];
-				printInfos[i] = new PrintInformation(pauseValues2, longPauses2, colorSwitches2);
+				Dictionary<int, int> linePauseValues = pauseValues[i];
+				Dictionary<int, int> lineLongPauses = longPauses[i];
+				int[] lineColorSwitches = colorSwitches[i];
+				printInfos[i] = new PrintInformation(linePauseValues, lineLongPauses, lineColorSwitches);
 			}
 			speechTimer = time;
 			this.randomText = randomText;
@@ -575,10 +575,10 @@ namespace Owlboy.GameEvents.EventClasses
 					spriteName = base.level.activeGunnerName;
 				}
 			}
-			Sprite sprite;
+			Sprite speakerSprite;
 			if (gunnerDialogue && base.level.sprGunner != null)
 			{
-				sprite = base.level.sprGunner;
+				speakerSprite = base.level.sprGunner;
 				// A companion bubble is dropped when the companion is more than 200 units from the
 				// hero on either axis, unless the hero is carrying. For example, a gap of 250 on X
 				// and 10 on Y drops it, while 150 and 190 keeps it. The event still finishes
@@ -591,9 +591,9 @@ namespace Owlboy.GameEvents.EventClasses
 			}
 			else
 			{
-				sprite = thisQueue.GetSprite(spriteName);
+				speakerSprite = thisQueue.GetSprite(spriteName);
 			}
-			Sprite sprite2 = thisQueue.GetSprite("hero");
+			Sprite heroSprite = thisQueue.GetSprite("hero");
 			SpeechBubbleSprite speechBubbleSprite = new SpeechBubbleSprite(thisQueue.GetSpriteHandler(), "speechBubble", "SpriteFont1");
 			int index;
 			PrintInformation printInformation;
@@ -655,9 +655,9 @@ namespace Owlboy.GameEvents.EventClasses
 			speechBubbleSprite.SetDestinationRectHeight((int)speechBubbleSprite.measureText(displayText).Y - 15);
 			speechBubbleSprite.AddToLayer(base.level.guiLayer);
 			base.level.guiLayer.SpritesOnScreen.Add(speechBubbleSprite);
-			SpeechBubbleFollowSprite speechBubbleFollowSprite = new SpeechBubbleFollowSprite(spriteHandler, sprite, camera, config);
+			SpeechBubbleFollowSprite speechBubbleFollowSprite = new SpeechBubbleFollowSprite(spriteHandler, speakerSprite, camera, config);
 			speechBubbleSprite.AddAnimator(speechBubbleFollowSprite);
-			SpeechBubblePrinter speechBubblePrinter = new SpeechBubblePrinter(spriteHandler, speechBubbleSprite, (TextureSprite)sprite, printInformation.pauseValues, printInformation.longPauseValues, EventValues);
+			SpeechBubblePrinter speechBubblePrinter = new SpeechBubblePrinter(spriteHandler, speechBubbleSprite, (TextureSprite)speakerSprite, printInformation.pauseValues, printInformation.longPauseValues, EventValues);
 			speechBubbleSprite.AddAnimator(speechBubblePrinter);
 			if (config.instant)
 			{
@@ -672,7 +672,7 @@ namespace Owlboy.GameEvents.EventClasses
 				speechBubblePrinter.SetCharDelay(1);
 				if (config.noStop)
 				{
-					speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, sprite2, speechTimer, noStop: true);
+					speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, heroSprite, speechTimer, noStop: true);
 					speechBubbleDestroyer.onFinish += bubbleDestroyed;
 					speechBubbleSprite.AddAnimator(speechBubbleDestroyer);
 					// With noStop the queue is told to move on as soon as the bubble is built, so
@@ -684,7 +684,7 @@ namespace Owlboy.GameEvents.EventClasses
 				{
 					// When not noStop, the speaking sprite is passed so the destroyer can relate
 					// the bubble to its speaker.
-					speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, sprite2, speechTimer, noStop: false, sprite);
+					speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, heroSprite, speechTimer, noStop: false, speakerSprite);
 					speechBubbleDestroyer.onFinish += bubbleDestroyed;
 					speechBubbleSprite.AddAnimator(speechBubbleDestroyer);
 				}
@@ -692,7 +692,7 @@ namespace Owlboy.GameEvents.EventClasses
 			}
 			else
 			{
-				speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, sprite2);
+				speechBubbleDestroyer = new SpeechBubbleDestroyer(spriteHandler, heroSprite);
 				speechBubbleDestroyer.onFinish += bubbleDestroyed;
 				speechBubbleSprite.AddAnimator(speechBubbleDestroyer);
 			}
@@ -706,7 +706,7 @@ namespace Owlboy.GameEvents.EventClasses
 			}
 			// The speaker becomes the queue's current sprite; a speaker that is not a
 			// TextureSprite leaves it null.
-			thisQueue.CurrentSprite = (sprite as TextureSprite);
+			thisQueue.CurrentSprite = (speakerSprite as TextureSprite);
 		}
 
 		public void bubbleDestroyed(object o, EventFinishedArgs e)
@@ -987,28 +987,28 @@ namespace Owlboy.GameEvents.EventClasses
 		public override void createEvent()
 		{
 			base.createEvent();
-			Sprite sprite = thisQueue.GetSprite(spriteName);
-			Sprite sprite2 = thisQueue.GetSprite(targetName);
+			Sprite turningSprite = thisQueue.GetSprite(spriteName);
+			Sprite targetSprite = thisQueue.GetSprite(targetName);
 			// Equal X counts as the target being on the right. isOpposite turns the sprite away
 			// from the target instead of towards it.
-			if (sprite2.X < sprite.X)
+			if (targetSprite.X < turningSprite.X)
 			{
 				if (isOpposite)
 				{
-					sprite.IsFlipped = false;
+					turningSprite.IsFlipped = false;
 				}
 				else
 				{
-					sprite.IsFlipped = true;
+					turningSprite.IsFlipped = true;
 				}
 			}
 			else if (isOpposite)
 			{
-				sprite.IsFlipped = true;
+				turningSprite.IsFlipped = true;
 			}
 			else
 			{
-				sprite.IsFlipped = false;
+				turningSprite.IsFlipped = false;
 			}
 			onFinish(this, new EventFinishedArgs());
 			destroy();
