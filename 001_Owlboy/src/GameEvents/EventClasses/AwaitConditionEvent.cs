@@ -81,8 +81,8 @@ namespace Owlboy.GameEvents.EventClasses
 			{
 				for (int i = 0; i < parameterList.Length; i++)
 				{
-					object obj = parameterList[i];
-					if (obj is PositionExpression)
+					object parameter = parameterList[i];
+					if (parameter is PositionExpression)
 					{
 						list.Add(i);
 					}
@@ -159,19 +159,18 @@ namespace Owlboy.GameEvents.EventClasses
 			}
 			if (positionExpressions != null)
 			{
-				int[] array = positionExpressions;
-				foreach (int num in array)
+				foreach (int paramIndex in positionExpressions)
 				{
-					PositionExpression expression = (PositionExpression)parameterList[num];
-					int num2 = EvaluatePosition(expression);
+					PositionExpression expression = (PositionExpression)parameterList[paramIndex];
+					int evaluatedPosition = EvaluatePosition(expression);
 					// Each call replaces the expression with its current value, so moving targets
 					// are followed.
-					arguments[num] = num2;
+					arguments[paramIndex] = evaluatedPosition;
 				}
 			}
 			// The method must return bool, or the cast throws.
-			object obj = method.Invoke(sa, arguments);
-			return (bool)obj;
+			object result = method.Invoke(sa, arguments);
+			return (bool)result;
 		}
 
 		private bool CheckBooleanVariable(SpriteAnimator sa)
@@ -186,11 +185,11 @@ namespace Owlboy.GameEvents.EventClasses
 			if (field == null)
 			{
 				PropertyInfo property = type.GetProperty(functionName);
-				object value = property.GetValue(sa, null);
-				return (bool)value;
+				object propertyValue = property.GetValue(sa, null);
+				return (bool)propertyValue;
 			}
-			object value2 = field.GetValue(sa);
-			return (bool)value2;
+			object fieldValue = field.GetValue(sa);
+			return (bool)fieldValue;
 		}
 
 		/// <summary>

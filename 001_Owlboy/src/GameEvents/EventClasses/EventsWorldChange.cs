@@ -998,14 +998,12 @@ namespace Owlboy.GameEvents.EventClasses
                 var prop = saType.GetProperty(variableName);
                 // This throws if the name is neither a public field nor a public property, or if
                 // the value is not a bool.
-                var value1 = prop.GetValue(sa, null);
-                var result1 = (bool)value1;
-                return result1;
+                var propertyValue = prop.GetValue(sa, null);
+                return (bool)propertyValue;
             }
 
-            var value2 = field.GetValue(sa);
-            var result2 = (bool)value2;
-            return result2;
+            var fieldValue = field.GetValue(sa);
+            return (bool)fieldValue;
         }
     }
 
