@@ -62,24 +62,24 @@ namespace Owlboy.GameEvents.EventClasses
             addCols(221, 9, 263, 9);
         }
 
-        private EOWCloudPiece getCloud(int num)
+        private EOWCloudPiece getCloud(int cloudNumber)
         {
-            return spranim<EOWCloudPiece>("cloud-" + num);
+            return spranim<EOWCloudPiece>("cloud-" + cloudNumber);
         }
 
-        private WorldEndRisingPiece getRisePart(int num)
+        private WorldEndRisingPiece getRisePart(int partNumber)
         {
-            return spranim<WorldEndRisingPiece>("rise-" + num);
+            return spranim<WorldEndRisingPiece>("rise-" + partNumber);
         }
 
-        private void rise(int num, float speed)
+        private void rise(int partNumber, float speed)
         {
-            getRisePart(num).Rise(speed);
+            getRisePart(partNumber).Rise(speed);
         }
 
-        private void color(int num, int r, int g, int b)
+        private void color(int partNumber, int r, int g, int b)
         {
-            var spr = getRisePart(num).self;
+            var spr = getRisePart(partNumber).self;
         }
 
         private void partClouds()
@@ -105,27 +105,27 @@ namespace Owlboy.GameEvents.EventClasses
             manager.shakeDelta = delta;
         }
 
-        private void showSplash(int num)
+        private void showSplash(int splashNumber)
         {
-            var name = "splash-" + num;
+            var name = "splash-" + splashNumber;
             EOWSplash eowSplash = spranim<EOWSplash>(name);
             eowSplash.Show();
         }
 
-        private EOWCloudPiece getDarkCloud(int num)
+        private EOWCloudPiece getDarkCloud(int cloudNumber)
         {
-            return spranim<EOWCloudPiece>("darkCloud-" + num);
+            return spranim<EOWCloudPiece>("darkCloud-" + cloudNumber);
         }
 
         private void fadeDarkClouds()
         {
-            EOWCloudPiece Obj = getDarkCloud(1);
-            EOWCloudPiece obj2 = getDarkCloud(2);
-            EOWCloudPiece obj3 = getDarkCloud(3);
+            EOWCloudPiece darkCloud1 = getDarkCloud(1);
+            EOWCloudPiece darkCloud2 = getDarkCloud(2);
+            EOWCloudPiece darkCloud3 = getDarkCloud(3);
             
-            Obj.Show = false;
-            obj2.Show = false;
-            obj3.Show = false;
+            darkCloud1.Show = false;
+            darkCloud2.Show = false;
+            darkCloud3.Show = false;
         }
 
         private void poof(string sprid)

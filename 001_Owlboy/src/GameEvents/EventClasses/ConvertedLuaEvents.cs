@@ -107,9 +107,9 @@ namespace Owlboy.GameEvents.EventClasses
             return true;
         }
 
-        private void set(string name, object obj)
+        private void set(string name, object value)
         {
-            vars[name] = obj;
+            vars[name] = value;
         }
 
         /// <summary>
@@ -264,18 +264,18 @@ namespace Owlboy.GameEvents.EventClasses
                 level.ActivateDoor(name);
             }
         }
-        private void deactivateRoom(params int[] nums)
+        private void deactivateRoom(params int[] roomIDs)
         {
-            foreach (var num in nums)
+            foreach (var roomID in roomIDs)
             {
-                level.SetRoomActive(num, false);
+                level.SetRoomActive(roomID, false);
             }
         }
-        private void activateRoom(params int[] nums)
+        private void activateRoom(params int[] roomIDs)
         {
-            foreach (var num in nums)
+            foreach (var roomID in roomIDs)
             {
-                level.SetRoomActive(num, true);
+                level.SetRoomActive(roomID, true);
             }
         }
 
@@ -678,9 +678,9 @@ namespace Owlboy.GameEvents.EventClasses
         {
             getMolstromAdvent().WalkTo(x, true);
         }
-        private void molstromTakeSteps(int num, int target = 0)
+        private void molstromTakeSteps(int stepCount, int target = 0)
         {
-            getMolstromAdvent().TakeSlowSteps(num, target);
+            getMolstromAdvent().TakeSlowSteps(stepCount, target);
         }
 
         private void minionRise(string name)
