@@ -85,15 +85,15 @@ namespace Owlboy.GameEvents
 			// from the base reader.
 			if (peekedLines.Count > 0)
 			{
-				string text = peekedLines.Dequeue();
-				readStrings.Add((LineNumber - 1, text));
-				return text;
+				string peekedLine = peekedLines.Dequeue();
+				readStrings.Add((LineNumber - 1, peekedLine));
+				return peekedLine;
 			}
-			string text2 = base.ReadLine();
-			readStrings.Add((LineNumber - 1, text2));
-			if (text2 != null)
+			string rawLine = base.ReadLine();
+			readStrings.Add((LineNumber - 1, rawLine));
+			if (rawLine != null)
 			{
-				return text2.Trim();
+				return rawLine.Trim();
 			}
 			return null;
 		}

@@ -729,10 +729,10 @@ namespace Owlboy.GameEvents
         private void CreateFixCameraOnPoint(EventCreationCache create, EventStringReader re) {
             // Each point is read from its own line and parsed by ParsePosition; both are handed to
             // the event in the order they were read.
-            var point1 = ParsePosition(re.ReadLine());
-            var point2 = ParsePosition(re.ReadLine());
+            var x = ParsePosition(re.ReadLine());
+            var y = ParsePosition(re.ReadLine());
             
-            var returner = new FixCameraOnPosEvent(create.CurrentEventQueue, point1, point2);
+            var returner = new FixCameraOnPosEvent(create.CurrentEventQueue, x, y);
             returner.onFinish += create.CurrentEventQueue.AddNextEvent;
             create.CurrentEventQueue.Enqueue(returner);
         }

@@ -116,14 +116,14 @@ namespace Owlboy.GameEvents
 
             private void AddField(FieldInfo field, GameEvent @event)
             {
-                var obj = field.GetValue(@event);
-                if (obj.GetType() == typeof(float))
+                var fieldValue = field.GetValue(@event);
+                if (fieldValue.GetType() == typeof(float))
                 {
-                    displaytext += obj.ToString().Replace(",", ".");
+                    displaytext += fieldValue.ToString().Replace(",", ".");
                 }
                 else
                 {
-                    displaytext += obj;
+                    displaytext += fieldValue;
                 }
             }
 

@@ -30,8 +30,8 @@ namespace Owlboy.GameEvents.EventClasses
 				// Unknown backdrop names are skipped silently. The layer lookup itself still
 				// throws if the layer is missing.
 				if (level.storedBackdrops.ContainsKey (key)) {
-					int num = level.storedBackdrops [key];
-					level.layerDictionary [layerName].tiles [num].visible = !hide;
+					int tileIndex = level.storedBackdrops [key];
+					level.layerDictionary [layerName].tiles [tileIndex].visible = !hide;
 				}
 			}
 			onFinish.Invoke (this, new EventFinishedArgs ());
