@@ -88,9 +88,9 @@ namespace Owlboy.Screens
 
             // An empty sprite holds the camera animator, so the camera is updated along with the
             // other sprites in the layer.
-            Sprite temp = new Sprite();
-            temp.AddAnimator(camera);
-            layer1.Add(temp);
+            Sprite cameraSprite = new Sprite();
+            cameraSprite.AddAnimator(camera);
+            layer1.Add(cameraSprite);
 
 
 

@@ -78,9 +78,9 @@ namespace Owlboy.Screens
 
             // A sprite with no texture that carries the camera animator, so the layer update moves
             // the camera too.
-            Sprite temp = new Sprite();
-            temp.AddAnimator(camera);
-            layer1.Add(temp);
+            Sprite cameraSprite = new Sprite();
+            cameraSprite.AddAnimator(camera);
+            layer1.Add(cameraSprite);
 
             layer1.AddSprite(mainTextSprite);
 

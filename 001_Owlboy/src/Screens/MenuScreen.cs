@@ -327,8 +327,8 @@ namespace Owlboy.Screens {
             var mi = typeof(AnimationCreator).GetMethod(methodName, BindingFlags.Public | BindingFlags.Static);
             var @params = new object[2] { sprites, ts };
             if(mi != null) {
-                var obj = mi.Invoke(null, @params);
-                result = obj as TextureSpriteAnimator;
+                var created = mi.Invoke(null, @params);
+                result = created as TextureSpriteAnimator;
             }
             ts.X = ts.X;
             return result;

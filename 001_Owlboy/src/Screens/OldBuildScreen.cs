@@ -103,9 +103,9 @@ namespace Owlboy.Screens
             // Added before the camera sprite and the text, so the text is later in the same layer.
             layer1.AddSprite(geddy);
 
-            Sprite temp = new Sprite();
-            temp.AddAnimator(camera);
-            layer1.Add(temp);
+            Sprite cameraSprite = new Sprite();
+            cameraSprite.AddAnimator(camera);
+            layer1.Add(cameraSprite);
 
 
 

@@ -106,9 +106,9 @@ namespace Owlboy.Screens
             layer1.AddSprite(geddy);
 
             // Carrier sprite so the camera animator runs during the layer update.
-            Sprite temp = new Sprite();
-            temp.AddAnimator(camera);
-            layer1.Add(temp);
+            Sprite cameraSprite = new Sprite();
+            cameraSprite.AddAnimator(camera);
+            layer1.Add(cameraSprite);
 
 
 

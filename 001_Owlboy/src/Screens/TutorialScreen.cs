@@ -78,9 +78,9 @@ namespace Owlboy.Screens {
             camera.setTarget(sprite);
             camera.fixTarget();
             camera.ySpeed = 0.1f;
-            Sprite sprite2 = new Sprite();
-            sprite2.AddAnimator(camera);
-            layer1.AddSprite(sprite2);
+            Sprite cameraSprite = new Sprite();
+            cameraSprite.AddAnimator(camera);
+            layer1.AddSprite(cameraSprite);
             sprites.Camera = camera;
             TextureSprite textureSprite = TextureSprite.CreateSprite(level, "arrow", 14, 14, 0, 0, tempLayer3, true);
             camera.CrossHairSprite = textureSprite;
