@@ -489,8 +489,8 @@ public class AudioManager
 	
     public static void PlayRandomSound(string caller, params string[] soundList)
     {
-        int num = GameInfo.random.Next(soundList.Length);
-        PlaySound(caller, soundList[num]);
+        int soundIndex = GameInfo.random.Next(soundList.Length);
+        PlaySound(caller, soundList[soundIndex]);
     }
 
     public static void PlayRandomSound(string caller, float volume, params string[] soundList)

@@ -228,9 +228,9 @@ namespace Owlboy.ScreenManagement
                 left = self.X + g.detectorTop.X;
                 right = self.X + g.detectorTop.X + g.detectorTop.Width;
                 top = self.Y + g.detectorTop.Y;
-                int y2 = top - 3;
+                int topLimit = top - 3;
                 bool topTileBlocked = false;
-                while (top >= y2)
+                while (top >= topLimit)
                 {
                     topTileBlocked |= level.col.IsObstacleOrPlatformTile(left, top, g, 1) || level.col.IsObstacleOrPlatformTile(right, top, g, 1);
 

@@ -169,9 +169,9 @@ namespace Owlboy.ScreenManagement
         /// <summary>
         /// Lazy sequence: spriteCreate runs only when the result is enumerated.
         /// </summary>
-        protected IEnumerable<T> CreateParticles(int num)
+        protected IEnumerable<T> CreateParticles(int count)
         {
-            for (var i = 0; i < num; i++)
+            for (var i = 0; i < count; i++)
                 yield return spriteCreate(this);
         }
 

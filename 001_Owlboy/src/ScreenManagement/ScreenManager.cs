@@ -177,7 +177,7 @@ namespace Owlboy.ScreenManagement
         }
 
         // Handles the DeviceLost event when the game needs to respond to the event.
-        private void OnDeviceLost(object obj, EventArgs e)
+        private void OnDeviceLost(object sender, EventArgs e)
         {
             // Each time Reset throws DeviceLostException, this waits 500 ms and tries again.
             try
@@ -190,7 +190,7 @@ namespace Owlboy.ScreenManagement
             }
             catch (DeviceLostException)
             {
-                OnDeviceLost(obj, e);
+                OnDeviceLost(sender, e);
             }
         }
 
