@@ -225,9 +225,9 @@ namespace Owlboy.LightMovements
 
 		public void SetDimValue(int darknessAreaId, int dimValue) 
 		{
-			var tmp = dimValue / 100f;
-			tmp = Utility.Clamp(tmp, 0f, 1f);
-			this.darknessAreas[darknessAreaId - 1].dimValue = tmp;
+			var dimFraction = dimValue / 100f;
+			dimFraction = Utility.Clamp(dimFraction, 0f, 1f);
+			this.darknessAreas[darknessAreaId - 1].dimValue = dimFraction;
 		}
 
 		public bool IsInsideDarkness

@@ -13,40 +13,40 @@ namespace Owlboy.GameEvents.EventClasses
 		internal static void SetVariable (string variableName, string value, object sa)
 		{
 			Type type = sa.GetType ();
-			FieldInfo f1 = type.GetField (variableName);
-			object inType = f1.GetValue (sa);
+			FieldInfo field = type.GetField (variableName);
+			object inType = field.GetValue (sa);
 			if (inType is int) {
 				int setVal = int.Parse (value);
-				f1.SetValue (sa, setVal);
+				field.SetValue (sa, setVal);
 			} else if (inType is bool) {
 				// Only the exact lowercase "true" sets true. "True" and "1" set false.
 				bool setVal = value == "true";
-				f1.SetValue (sa, setVal);
+				field.SetValue (sa, setVal);
 			} else if (inType is float) {
 				// int.Parse uses the current culture. Floats go through Parse.AsFloat instead.
 				float setVal = Parse.AsFloat (value);
-				f1.SetValue (sa, setVal);
+				field.SetValue (sa, setVal);
 			} else {
-				f1.SetValue (sa, value);
+				field.SetValue (sa, value);
 			}
 		}
 
 		internal static void SetProperty (string variableName, string value, object sa)
 		{
 			Type type = sa.GetType ();
-			PropertyInfo f1 = type.GetProperty (variableName);
-			object inType = f1.GetValue (sa, null);
+			PropertyInfo property = type.GetProperty (variableName);
+			object inType = property.GetValue (sa, null);
 			if (inType is int) {
 				int setVal = int.Parse (value);
-				f1.SetValue (sa, setVal, null);
+				property.SetValue (sa, setVal, null);
 			} else if (inType is bool) {
 				bool setVal = value == "true";
-				f1.SetValue (sa, setVal, null);
+				property.SetValue (sa, setVal, null);
 			} else if (inType is float) {
 				float setVal = Parse.AsFloat (value);
-				f1.SetValue (sa, setVal, null);
+				property.SetValue (sa, setVal, null);
 			} else {
-				f1.SetValue (sa, value, null);
+				property.SetValue (sa, value, null);
 			}
 		}
 	}
