@@ -270,16 +270,16 @@ namespace Owlboy.ScreenManagement.Renderers
 				// Kerning must be applied after all SetChar calls, or SetChar throws.
 				if (kerningEntries.Length > 0)
 				{
-					foreach (Entry entry2 in kerningEntries)
+					foreach (Entry kerningEntry in kerningEntries)
 					{
-						string pair = entry2.name.Substring("kerning_".Length);
+						string pair = kerningEntry.name.Substring("kerning_".Length);
 						if (pair.Length != 2)
 						{
 							throw new Exception("A kerning offset should be between two characters, like kerning_ti=2");
 						}
 						char currentChar = pair[0];
 						char afterChar = pair[1];
-						SetKerningOffset(currentChar, afterChar, Parse.AsInt(entry2.value));
+						SetKerningOffset(currentChar, afterChar, Parse.AsInt(kerningEntry.value));
 					}
 				}
 			}

@@ -133,9 +133,9 @@ namespace Owlboy.ScreenManagement.Renderers
 			float maxDescent = 0f;
 			for (int i = 0; i < text.Length; i++)
 			{
-				char c = text[i];
-				uint charIndex = face.GetCharIndex(c);
-				face.LoadGlyph(charIndex, LoadFlags.Default, LoadTarget.Normal);
+				char measuredChar = text[i];
+				uint measuredCharIndex = face.GetCharIndex(measuredChar);
+				face.LoadGlyph(measuredCharIndex, LoadFlags.Default, LoadTarget.Normal);
 				FTVector26Dot6 advance = face.Glyph.Advance;
 				float advanceX = (float)advance.X;
 				float bearingX = (float)face.Glyph.Metrics.HorizontalBearingX;
@@ -181,8 +181,8 @@ namespace Owlboy.ScreenManagement.Renderers
 				textWidth += advanceX;
 				if (face.HasKerning && i < text.Length - 1)
 				{
-					char charcode = text[i + 1];
-					advance = face.GetKerning(charIndex, face.GetCharIndex(charcode), KerningMode.Default);
+					char nextMeasuredChar = text[i + 1];
+					advance = face.GetKerning(measuredCharIndex, face.GetCharIndex(nextMeasuredChar), KerningMode.Default);
 					kerning = (float)advance.X;
 					// Kerning larger than five advances is treated as bogus and ignored.
 					if (kerning > advanceX * 5f || kerning < -(advanceX * 5f))
@@ -212,9 +212,9 @@ namespace Owlboy.ScreenManagement.Renderers
 			textWidth = 0f;
 			for (int j = 0; j < text.Length; j++)
 			{
-				char c2 = text[j];
-				uint charIndex2 = face.GetCharIndex(c2);
-				face.LoadGlyph(charIndex2, LoadFlags.Default, LoadTarget.Normal);
+				char drawnChar = text[j];
+				uint drawnCharIndex = face.GetCharIndex(drawnChar);
+				face.LoadGlyph(drawnCharIndex, LoadFlags.Default, LoadTarget.Normal);
 				face.Glyph.RenderGlyph(RenderMode.Normal);
 				FTBitmap bitmap = face.Glyph.Bitmap;
 				FTVector26Dot6 advance = face.Glyph.Advance;
@@ -273,8 +273,8 @@ namespace Owlboy.ScreenManagement.Renderers
 				penY += (float)advance.Y;
 				if (face.HasKerning && j < text.Length - 1)
 				{
-					char charcode2 = text[j + 1];
-					advance = face.GetKerning(charIndex2, face.GetCharIndex(charcode2), KerningMode.Default);
+					char nextDrawnChar = text[j + 1];
+					advance = face.GetKerning(drawnCharIndex, face.GetCharIndex(nextDrawnChar), KerningMode.Default);
 					kerning = (float)advance.X;
 					if (kerning > advanceX * 5f || kerning < -(advanceX * 5f))
 					{
