@@ -308,8 +308,8 @@ namespace Owlboy.Screens {
             
             // "(none)" marks a sprite that has no movement.
             if(!string.IsNullOrWhiteSpace(movementName) && movementName != "(none)") {
-                var anim2 = InstanceCreator.GetMenuAnimator(this, sprite, movementName, movementArgs);
-                sprite.AddAnimator(anim2);
+                var movementAnimator = InstanceCreator.GetMenuAnimator(this, sprite, movementName, movementArgs);
+                sprite.AddAnimator(movementAnimator);
             }
             
 

@@ -131,9 +131,9 @@ namespace Owlboy.Shaders
                 SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
                 // FirstOrDefault yields a default binding when nothing is bound; its RenderTarget
                 // is null, so the later SetRenderTarget goes back to the backbuffer.
-                var origRenderTarget =
+                var origBinding =
                 (RenderTargetBinding) spriteBatch.GraphicsDevice.GetRenderTargets().FirstOrDefault();
-                var origRenderTarget2 = (RenderTarget2D) origRenderTarget.RenderTarget;
+                var origTarget = (RenderTarget2D) origBinding.RenderTarget;
                 spriteBatch.GraphicsDevice.SetRenderTarget(renderTarget);
                 spriteBatch.GraphicsDevice.Clear(Color.Black);
                 effect.CurrentTechnique.Passes[0].Apply();
@@ -168,7 +168,7 @@ namespace Owlboy.Shaders
                 spriteBatch.End();
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied,
                 SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
-                spriteBatch.GraphicsDevice.SetRenderTarget(origRenderTarget2);
+                spriteBatch.GraphicsDevice.SetRenderTarget(origTarget);
                 effect.CurrentTechnique.Passes[1].Apply();
             }
         }
