@@ -473,17 +473,17 @@ namespace Owlboy.GameEvents
 			// before the speech and the optional second plays after it.
 			string[] animList = re.ReadLine().Split(',');
 
-			string anim = animList[0];
+			string firstAnim = animList[0];
 			// A numeric entry is used as an animation index and anything else as an animation
 			// name.
-			if (int.TryParse(anim, out int animNum)) {
+			if (int.TryParse(firstAnim, out int animNum)) {
 				var spriteSetAnim = new ChangeSpriteAnimation(
 					create.CurrentEventQueue, spriteName, animNum, true);
 				spriteSetAnim.onFinish += create.CurrentEventQueue.AddNextEvent;
 				create.CurrentEventQueue.Enqueue(spriteSetAnim);
 			} else {
 				var spriteSetAnim = new ChangeSpriteAnimation(
-					create.CurrentEventQueue, spriteName, anim, true, -1);
+					create.CurrentEventQueue, spriteName, firstAnim, true, -1);
 				spriteSetAnim.onFinish += create.CurrentEventQueue.AddNextEvent;
 				create.CurrentEventQueue.Enqueue(spriteSetAnim);
 			}
@@ -509,9 +509,9 @@ namespace Owlboy.GameEvents
 			}
 
 			// Now add second anim
-			var anim2 = Option.GetMaybe(animList, 1);
-			if (anim2.HasValue) {
-				string animationName = anim2.Value;
+			var secondAnim = Option.GetMaybe(animList, 1);
+			if (secondAnim.HasValue) {
+				string animationName = secondAnim.Value;
 				if (int.TryParse(animationName, out animNum)) {
 					var spriteSetAnim = new ChangeSpriteAnimation(
 						create.CurrentEventQueue, spriteName, animNum, true);

@@ -94,8 +94,7 @@ namespace Owlboy.GameEvents.EventClasses
                             var text = "Calling a function in " + thisQueue.EventFileName + " failed with the following message:";
                             // The rethrow reads InnerException, which is set when the invoked
                             // method itself throws.
-                            var exc2 = new Exception(text + exc.InnerException.Message);
-                            throw exc2;
+                            throw new Exception(text + exc.InnerException.Message);
                         }
 
                         found = true;
