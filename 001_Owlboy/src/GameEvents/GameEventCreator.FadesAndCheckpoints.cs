@@ -294,9 +294,9 @@ namespace Owlboy.GameEvents {
 
     void CreateSkipCheck(EventCreationCache create, EventStringReader re) {
       // Two label lines are read; both go to CheckSkipFlagEvent in the order they appear.
-      string label = re.ReadLine();
-      string label2 = re.ReadLine();
-      GameEvent skipCheckEvent = new CheckSkipFlagEvent(create.CurrentEventQueue, label, label2);
+      string skipFlag = re.ReadLine();
+      string skipLabel = re.ReadLine();
+      GameEvent skipCheckEvent = new CheckSkipFlagEvent(create.CurrentEventQueue, skipFlag, skipLabel);
       skipCheckEvent.onFinish += create.CurrentEventQueue.AddNextEvent;
       create.CurrentEventQueue.Enqueue(skipCheckEvent);
     }
@@ -325,9 +325,9 @@ namespace Owlboy.GameEvents {
     }
 
     void CreateIfHappenedThisSession(EventCreationCache create, EventStringReader re) {
-      string label = re.ReadLine();
-      string label2 = re.ReadLine();
-      GameEvent eventCheckShowFriend = new CheckHappenedThisSession(create.CurrentEventQueue, label, label2);
+      string eventName = re.ReadLine();
+      string targetLabel = re.ReadLine();
+      GameEvent eventCheckShowFriend = new CheckHappenedThisSession(create.CurrentEventQueue, eventName, targetLabel);
       eventCheckShowFriend.onFinish += create.CurrentEventQueue.AddNextEvent;
       create.CurrentEventQueue.Enqueue(eventCheckShowFriend);
     }

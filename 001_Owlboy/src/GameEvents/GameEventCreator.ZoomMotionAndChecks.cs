@@ -695,13 +695,13 @@ namespace Owlboy.GameEvents
             PositionExpression y = ParsePosition(re);
             // Two integer ranges follow the positions, then the flag on its own line.
             int range = int.Parse(re.ReadLine());
-            int range2 = int.Parse(re.ReadLine());
+            int heightRange = int.Parse(re.ReadLine());
 
             string flag = re.ReadLine();
 
             // CreateCheckPos and CreateCheckSpritePositionMustStand build the same
             // CheckSpriteLocation; this one passes a final false, the other a final true.
-            GameEvent e = new CheckSpriteLocation(create.CurrentEventQueue, id, x, y, range, range2, flag, false);
+            GameEvent e = new CheckSpriteLocation(create.CurrentEventQueue, id, x, y, range, heightRange, flag, false);
             e.onFinish += create.CurrentEventQueue.AddNextEvent; create.CurrentEventQueue.Enqueue(e);
         }
 
