@@ -78,8 +78,7 @@ namespace Owlboy.ScreenManagement
                 }
             }
 
-            var info = new SpriteInfo(x, y, frames);
-            return info;
+            return new SpriteInfo(x, y, frames);
         }
     }
 }
