@@ -1258,8 +1258,8 @@ namespace Owlboy.ScreenManagement
 
             while (newTestWidth * 2f <= actualResolution.X && newTestHeight * 2f <= actualResolution.Y)
             {
-                newTestWidth = (int)(newTestWidth * 2);
-                newTestHeight = (int)(newTestHeight * 2);
+                newTestWidth = newTestWidth * 2;
+                newTestHeight = newTestHeight * 2;
             }
 
             // The render surface always stays 1280x720 plus padding; only the back buffer follows

@@ -249,7 +249,7 @@ namespace Owlboy.ScreenManagement.Renderers
                 // Clear target with completely transparent color
                 sb.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
 
-                Color textColor = new Color(bubble.textColor.R, bubble.textColor.G, bubble.textColor.B, (int)255);
+                Color textColor = new Color(bubble.textColor.R, bubble.textColor.G, bubble.textColor.B, 255);
                 if (!DrawOnlyText)
                 {
                     // The nine pieces are: centre (5), top and bottom edges (4), right and left
