@@ -232,7 +232,7 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public void SetCurrentTrackVolume(float volume, bool fixTargetVolume)
         {
-            volume = Utility.Clamp(volume, -96f, AudioManager.MaxVolume);
+            volume = Utility.Clamp(volume, AudioManager.MinVolume, AudioManager.MaxVolume);
 
             if (currentCue != null)
             {
@@ -247,7 +247,7 @@ namespace Owlboy.ScreenManagement
 
         void SetLastTrackVolume(DeletedCue cue, float volume)
         {
-            volume = Utility.Clamp(volume, -96f, AudioManager.MaxVolume);
+            volume = Utility.Clamp(volume, AudioManager.MinVolume, AudioManager.MaxVolume);
             cue.cue.SetVariable("Volume", volume);
             cue.lastVolume = volume;
         }
@@ -309,9 +309,9 @@ namespace Owlboy.ScreenManagement
                     float targetVol = cue.lastVolume;
                     // Each Update fades by volOutPerStep. From 0 at 0.5 per step, reaching -96
                     // takes 192 updates.
-                    targetVol = Utility.StepTowards(targetVol, volOutPerStep, -96f);
+                    targetVol = Utility.StepTowards(targetVol, volOutPerStep, AudioManager.MinVolume);
                     SetLastTrackVolume(cue, targetVol);
-                    if (targetVol <= -96f)
+                    if (targetVol <= AudioManager.MinVolume)
                     {
                         cue.cue.Stop(AudioStopOptions.AsAuthored);
                         // Removal is deferred because changing a HashSet while enumerating it

@@ -293,7 +293,7 @@ namespace Owlboy.Screens
                     AudioManager.PlayMusicGround(GameInfo.groundMusic, fadeIn, 4f, 0.5f, 0.5f);
 
                 if (GameInfo.flyingMusic != "" && GameInfo.flyingMusic != AudioManager.CurrentMusicFlying())
-                    AudioManager.PlayMusicFlying(GameInfo.flyingMusic, -96, -96, 0.5f, 0.5f);
+                    AudioManager.PlayMusicFlying(GameInfo.flyingMusic, AudioManager.MinVolume, AudioManager.MinVolume, 0.5f, 0.5f);
             }
             level.ticks = 0;
             level.sprites = Sprites;
