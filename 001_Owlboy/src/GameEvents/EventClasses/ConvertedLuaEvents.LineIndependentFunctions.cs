@@ -1874,8 +1874,8 @@ namespace Owlboy.GameEvents.EventClasses
                 {"grav(\"Spiderguy\").MaxHeight = spr(\"Spiderguy\").y",(Sprite Self) =>
                                                                         {
                                                                             // Caps the height at the sprite's Y when the line
-                                                                            // runs, cast to int; for example 512.6 becomes 512.
-                                                                            grav("Spiderguy").MaxHeight = (int)spr("Spiderguy").Y;
+                                                                            // runs.
+                                                                            grav("Spiderguy").MaxHeight = spr("Spiderguy").Y;
                                                                         }},
                 {"spr(\"hero\").zOrder = 1",(Sprite Self) =>
                                             {
@@ -2317,8 +2317,8 @@ namespace Owlboy.GameEvents.EventClasses
                 } },
                 { "hero.x = spr(\"SadGuy\").x + 50", (Sprite Self) =>
                 {
-                    // 50 right of SadGuy's X, cast to int; for example SadGuy at 812.5 gives 862.
-                    level.hero.X = (int)(spr("SadGuy").X + 50);
+                    // 50 right of SadGuy's X; for example SadGuy at 812 gives 862.
+                    level.hero.X = spr("SadGuy").X + 50;
                 } },
                 { "level.hero.tint = Color.Gray", (Sprite Self) =>
                 {
