@@ -15,7 +15,7 @@ namespace Owlboy.ScreenManagement
         {
             // The cue must already be playing, because a null result makes the volume read throw.
             cue = AudioManager.getPlayingCue(soundName);
-            currentVolume = (float)cue.GetVariable("Volume");
+            currentVolume = cue.GetVariable("Volume");
             this.fadePerStep = fadePerStep;
         }
     }

@@ -26,7 +26,7 @@ namespace Owlboy.ScreenManagement
 
 		public static float PointDirection(this Sprite s1, Sprite s2) 
 		{
-	        return GamedevUtility.Geometry.PointDirection((Point)s1.Center, (Point)s2.Center);
+	        return GamedevUtility.Geometry.PointDirection(s1.Center, s2.Center);
 		}
 
         public static float PointDirectionFast(Sprite s1, Sprite s2)

@@ -28,7 +28,7 @@ namespace Owlboy.ScreenManagement.Animators
 
         public override void Update(Sprite parent)
         {
-            Sprite thisParent = parent as Sprite;
+            Sprite thisParent = parent;
 
             if (thisParent == null)
             {
