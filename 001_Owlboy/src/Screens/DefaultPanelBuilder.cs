@@ -755,7 +755,7 @@ namespace Owlboy.Screens
             {
                 foreach (var sprite in layer)
                 {
-                    var spriteBase = sprite as Sprite;
+                    var spriteBase = sprite;
 
                     // There is no break, so when several sprites share the id, the last one found
                     // in layer order is shown.

@@ -340,7 +340,7 @@ namespace Owlboy.Screens {
             if(sd.Texture == "sprite") {
                 sprite.Visible = false;
             }
-            var tex_renderer = (TextureSpriteRenderer)sprite.TexRenderer;
+            var tex_renderer = sprite.TexRenderer;
             float angle = 0;
             if(sd.Angle.HasValue) {
                 angle = sd.Angle.Value;

@@ -69,7 +69,7 @@ namespace Owlboy.Screens
             camera = new CameraMovement(sprites);
             // The array is [rows, columns], height first. Dividing 533 and 300 by the tile size
             // drops any partial tile.
-            Tile[,] map = new Tile[(int)currentRoom.maxY / Tile.tileHeight, (int)currentRoom.maxX / Tile.tileWidth];
+            Tile[,] map = new Tile[currentRoom.maxY / Tile.tileHeight, currentRoom.maxX / Tile.tileWidth];
             camera.setMap(map);
             // Replaces the global input camera with this screen's one.
             InputHandler.camera = camera;

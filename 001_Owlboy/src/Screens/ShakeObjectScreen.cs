@@ -127,20 +127,20 @@ namespace Owlboy.Screens
                 int type = Utility.Round(Utility.Randomize(1));
                 if (type == 0)
                 {
-                    death = TextureSprite.CreateSprite(level, "Effects\\deathLine_4x250", 4, 250, (int)spriteToShake.CenterX, (int)spriteToShake.CenterY, objectList);
+                    death = TextureSprite.CreateSprite(level, "Effects\\deathLine_4x250", 4, 250, spriteToShake.CenterX, spriteToShake.CenterY, objectList);
                     // The origin sits at the bottom centre of the texture, so the line rotates
                     // about the sprite's centre.
                     death.origin = new Vector2(2, 250);
                 }
                 else
                 {
-                    death = TextureSprite.CreateSprite(level, "Effects\\deathLine_5x142", 5, 142, (int)(spriteToShake.CenterX), (int)(spriteToShake.CenterY), objectList);
+                    death = TextureSprite.CreateSprite(level, "Effects\\deathLine_5x142", 5, 142, spriteToShake.CenterX, spriteToShake.CenterY, objectList);
                     death.origin = new Vector2(2, 142);
                 }
 
                 death.angle = rot;
                 rot += Utility.ToRadians(120);
-                Vector2 v = new Vector2((int)death.X, (int)death.Y);
+                Vector2 v = new Vector2(death.X, death.Y);
                 // Each line is pushed 12 pixels along the next angle, away from the centre.
                 Geometry.MoveInDirection(ref v, 12, rot);
                 death.SetPosition(v);
