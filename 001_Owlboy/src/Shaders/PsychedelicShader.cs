@@ -132,7 +132,7 @@ namespace Owlboy.Shaders
                 // FirstOrDefault yields a default binding when nothing is bound; its RenderTarget
                 // is null, so the later SetRenderTarget goes back to the backbuffer.
                 var origBinding =
-                (RenderTargetBinding) spriteBatch.GraphicsDevice.GetRenderTargets().FirstOrDefault();
+                spriteBatch.GraphicsDevice.GetRenderTargets().FirstOrDefault();
                 var origTarget = (RenderTarget2D) origBinding.RenderTarget;
                 spriteBatch.GraphicsDevice.SetRenderTarget(renderTarget);
                 spriteBatch.GraphicsDevice.Clear(Color.Black);

@@ -47,9 +47,7 @@ namespace Owlboy.Shaders {
 			effect.Parameters["ScreenTexture"].SetValue( tex );
 			spriteBatch.Draw( totalScreen, new Rectangle( 0, 0, totalScreen.Width, totalScreen.Height ), null, Color.White );
 
-			// Drawing back onto the game surface assumes it is a RenderTarget2D; the cast fails
-			// otherwise.
-			spriteBatch.GraphicsDevice.SetRenderTarget( (RenderTarget2D) totalScreen );
+			spriteBatch.GraphicsDevice.SetRenderTarget( totalScreen );
 			spriteBatch.Draw( (Texture2D) container, new Rectangle( 0, 0, totalScreen.Width, totalScreen.Height ), null,Color.White );
 			
 			spriteBatch.End();
