@@ -57,22 +57,22 @@ namespace Owlboy.Screens
 			Input.camera = this.cameraMovement;
 			this.cameraMovement.currentRoom = this.currentRoom;
 			this.sprites.Camera = this.cameraMovement;
-			SpriteList spriteList = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("0", spriteList);
-			SpriteList spriteList2 = new SpriteList(this.sprites, 1f, 1f);
-			this.sprites.SetSpriteList("5", spriteList2);
-			this.layer1 = spriteList2;
+			SpriteList layerBack = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("0", layerBack);
+			SpriteList layerMain = new SpriteList(this.sprites, 1f, 1f);
+			this.sprites.SetSpriteList("5", layerMain);
+			this.layer1 = layerMain;
 			// Layer 1 is sorted, so the sequence sprite and the camera sprite draw in order.
 			this.layer1.sortList = true;
-			SpriteList spriteList3 = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("z", spriteList3);
+			SpriteList layerFront = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("z", layerFront);
 			// A DeathEffect outside these cases adds no sequence sprite.
 			switch (this.deathEffect)
 			{
 			case DeathEffect.Normal:
 			{
-				TextureSprite textureSprite = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
-				textureSprite.AddAnimator(new DeathScreenManager(this.sprites, this.level, textureSprite, this, spriteList, this.cameraMovement));
+				TextureSprite deathSequenceSprite = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
+				deathSequenceSprite.AddAnimator(new DeathScreenManager(this.sprites, this.level, deathSequenceSprite, this, layerBack, this.cameraMovement));
 				// The Abyss case leaves sounds and music playing. Only the other two cases stop
 				// the audio and play the final punch.
 				AudioManager.StopAllSounds();
@@ -82,8 +82,8 @@ namespace Owlboy.Screens
 			}
 			case DeathEffect.EatenByGnome:
 			{
-				TextureSprite textureSprite2 = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
-				textureSprite2.AddAnimator(new GnomeDeathManager(this.sprites, this.level, textureSprite2, this, spriteList, this.cameraMovement));
+				TextureSprite gnomeSequenceSprite = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
+				gnomeSequenceSprite.AddAnimator(new GnomeDeathManager(this.sprites, this.level, gnomeSequenceSprite, this, layerBack, this.cameraMovement));
 				AudioManager.StopAllSounds();
 				AudioManager.StopMusic();
 				AudioManager.PlaySound("DeathScreenEatenByGnome", "sndPunchFinal");
@@ -91,8 +91,8 @@ namespace Owlboy.Screens
 			}
 			case DeathEffect.Abyss:
 			{
-				TextureSprite textureSprite4 = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
-				textureSprite4.AddAnimator(new AbyssDeathManager(this.sprites, this.level, textureSprite4, this, spriteList, this.cameraMovement));
+				TextureSprite abyssSequenceSprite = TextureSprite.CreateSprite(this.sprites, "sprite", 32, 32, 0, 0, this.layer1, true);
+				abyssSequenceSprite.AddAnimator(new AbyssDeathManager(this.sprites, this.level, abyssSequenceSprite, this, layerBack, this.cameraMovement));
 				break;
 			}
 			}
@@ -107,22 +107,22 @@ namespace Owlboy.Screens
 			this.layer1.AddSprite(this.sprCamera);
 			// The arrow sprite becomes the camera crosshair. Its four animations each hold a
 			// single still frame.
-			TextureSprite textureSprite3 = new TextureSprite(this.sprites, "arrow");
-			textureSprite3.Height = 14;
-			TextureSpriteRenderer textureSpriteRenderer = textureSprite3.SpriteRenderer as TextureSpriteRenderer;
+			TextureSprite crosshairSprite = new TextureSprite(this.sprites, "arrow");
+			crosshairSprite.Height = 14;
+			TextureSpriteRenderer textureSpriteRenderer = crosshairSprite.SpriteRenderer as TextureSpriteRenderer;
 			textureSpriteRenderer.SetSourceRectX(0);
 			textureSpriteRenderer.SetSourceRectY(0);
 			textureSpriteRenderer.Width = 14;
 			textureSpriteRenderer.Height = 14;
-			textureSprite3.SetDestinationRectWidth(14);
-			textureSprite3.SetDestinationRectHeight(14);
-			this.cameraMovement.CrossHairSprite = textureSprite3;
+			crosshairSprite.SetDestinationRectWidth(14);
+			crosshairSprite.SetDestinationRectHeight(14);
+			this.cameraMovement.CrossHairSprite = crosshairSprite;
 			TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(this.sprites, 4);
 			textureSpriteAnimator.setAnimationDetails(0, 1, -1, 0, 0.0f, -1, "", 0, null);
 			textureSpriteAnimator.setAnimationDetails(1, 1, -1, 0, 0.0f, -1, "", 0, null);
 			textureSpriteAnimator.setAnimationDetails(2, 1, -1, 0, 0.0f, -1, "", 0, null);
 			textureSpriteAnimator.setAnimationDetails(3, 1, -1, 0, 0.0f, -1, "", 0, null);
-			textureSprite3.AddAnimator(textureSpriteAnimator);
+			crosshairSprite.AddAnimator(textureSpriteAnimator);
 			// Health is shown as 0, and DiedInMap is set as soon as the screen initialises, not
 			// when the sequence ends.
 			this.level.guiRender.setHealth(0);

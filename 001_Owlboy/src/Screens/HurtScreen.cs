@@ -58,14 +58,14 @@ namespace Owlboy.Screens
 			// The wild shake is set on the level camera itself, so it carries on in the level
 			// after this screen closes.
 			this.cameraMovement.SetWildShake(12, 0.5f, 3, null);
-			SpriteList spriteList = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("0", spriteList);
-			SpriteList spriteList2 = new SpriteList(this.sprites, 1f, 1f);
-			this.sprites.SetSpriteList("5", spriteList2);
+			SpriteList layerBack = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("0", layerBack);
+			SpriteList layerMain = new SpriteList(this.sprites, 1f, 1f);
+			this.sprites.SetSpriteList("5", layerMain);
 			this.sprites.Camera = this.cameraMovement;
-			SpriteList spriteList3 = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("z", spriteList3);
-			TextureSprite hero = this.level.hero;
+			SpriteList layerFront = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("z", layerFront);
+			TextureSprite levelHero = this.level.hero;
 			this.hero = new TextureSprite(this.sprites);
 			this.hero.SetNewTexture("Characters\\Otus\\", 112, 96, new string[]
 			{
@@ -73,12 +73,12 @@ namespace Owlboy.Screens
 				"sprOtusDeathSpin_strip9",
 				"sprOtusDie_112x96_strip12"
 			});
-			this.hero.X = hero.X;
-			this.hero.Y = hero.Y;
+			this.hero.X = levelHero.X;
+			this.hero.Y = levelHero.Y;
 			this.hero.SpriteRenderer.loadTexture();
-			this.hero.flipped = hero.flipped;
-			this.hero.Offset = hero.Offset;
-			this.hero.origin = hero.origin;
+			this.hero.flipped = levelHero.flipped;
+			this.hero.Offset = levelHero.Offset;
+			this.hero.origin = levelHero.origin;
 			this.heroAnims = new TextureSpriteAnimator(this.sprites, 5);
 			// Animations 0 to 2 each run two frames of the hurt strip. Which of them plays depends
 			// on the level hero's current animation.
@@ -113,13 +113,13 @@ namespace Owlboy.Screens
 			// The manager is added after heroAnims, so it runs after the frame has advanced. It
 			// takes this.hero.Offset after it has been copied, so it can shake around the hero's
 			// real offset.
-			this.hero.AddAnimator(new HurtScreenManager(this.level, this.sprites, this.hero, this.shakeAmount, spriteList, this, this.hero.Offset, this.delay));
-			spriteList2.AddSprite(this.hero);
+			this.hero.AddAnimator(new HurtScreenManager(this.level, this.sprites, this.hero, this.shakeAmount, layerBack, this, this.hero.Offset, this.delay));
+			layerMain.AddSprite(this.hero);
 			this.sprCamera = this.level.CameraSprite;
 			this.origCameraLayer = this.sprCamera.Layer;
 			// The level camera sprite is added to this screen's layer, which changes its Layer.
 			// The OnClose handler puts the original layer back.
-			spriteList2.AddSprite(this.sprCamera);
+			layerMain.AddSprite(this.sprCamera);
 			this.OnClose += delegate()
 			{
 				this.sprCamera.Layer = this.origCameraLayer;

@@ -55,23 +55,23 @@ namespace Owlboy.Screens
 			this.cameraMovement = this.level.cam;
 			Input.camera = this.cameraMovement;
 			this.cameraMovement.currentRoom = this.currentRoom;
-			SpriteList spriteList = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("0", spriteList);
-			SpriteList spriteList2 = new SpriteList(this.sprites, 1f, 1f);
-			this.sprites.SetSpriteList("5", spriteList2);
+			SpriteList layerBack = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("0", layerBack);
+			SpriteList layerMain = new SpriteList(this.sprites, 1f, 1f);
+			this.sprites.SetSpriteList("5", layerMain);
 			this.sprites.Camera = this.cameraMovement;
-			SpriteList spriteList3 = new SpriteList(this.sprites, 0f, 0f);
-			this.sprites.SetSpriteList("z", spriteList3);
-			TextureSprite hero = this.level.hero;
-			// This overload takes spriteList2 directly, so unlike HurtScreen, there is no separate
+			SpriteList layerFront = new SpriteList(this.sprites, 0f, 0f);
+			this.sprites.SetSpriteList("z", layerFront);
+			TextureSprite levelHero = this.level.hero;
+			// This overload takes layerMain directly, so unlike HurtScreen, there is no separate
 			// AddSprite call for the hero here.
-			this.hero = TextureSprite.FromTextureName(this.level, "Characters\\Otus\\sprOtusDie_112x96_strip12", 112, 96, spriteList2);
-			this.hero.X = hero.X;
-			this.hero.Y = hero.Y;
-			this.hero.flipped = hero.flipped;
-			this.hero.Offset = hero.Offset;
-			this.hero.origin = hero.origin;
-			this.hero.angle = hero.angle;
+			this.hero = TextureSprite.FromTextureName(this.level, "Characters\\Otus\\sprOtusDie_112x96_strip12", 112, 96, layerMain);
+			this.hero.X = levelHero.X;
+			this.hero.Y = levelHero.Y;
+			this.hero.flipped = levelHero.flipped;
+			this.hero.Offset = levelHero.Offset;
+			this.hero.origin = levelHero.origin;
+			this.hero.angle = levelHero.angle;
 			this.hero.CreateAnimations(this.level, 1, false, this.sprites);
 			this.hero.DefineAnimation(12, 0, 0, 0.1f, -1, "die", null);
 			this.hero.Animator.setAnimation("die", false, 0);
@@ -84,12 +84,12 @@ namespace Owlboy.Screens
 			this.hero.UpdateOffscreen = true;
 			// The manager reads this.hero.Offset after it has been copied from the level hero, so
 			// the shake stays centred on the hero's real offset.
-			this.hero.AddAnimator(new HurtWallScreenManager(this.level, this.sprites, this.hero, this.shakeAmount, spriteList, this, this.hero.Offset));
+			this.hero.AddAnimator(new HurtWallScreenManager(this.level, this.sprites, this.hero, this.shakeAmount, layerBack, this, this.hero.Offset));
 			this.sprCamera = this.level.CameraSprite;
 			this.origCamLayer = this.level.CameraSprite.Layer;
-			spriteList2.AddSprite(this.sprCamera);
+			layerMain.AddSprite(this.sprCamera);
 			// Restores the camera sprite's layer, which was changed when the sprite was added to
-			// spriteList2.
+			// layerMain.
 			this.OnClose += delegate()
 			{
 				this.sprCamera.Layer = this.origCamLayer;
