@@ -1156,8 +1156,8 @@ namespace Owlboy.ScreenManagement
             lock (screens)
                 foreach (GameScreen s in screens)
                 {
-                    Type type2 = s.GetType();
-                    if (type2 == type)
+                    Type screenType = s.GetType();
+                    if (screenType == type)
                     {
                         result = true;
                         break;

@@ -183,13 +183,13 @@ namespace Owlboy.ScreenManagement.Renderers
 					Rectangle sourceRectangle = sourceRects[charIndex];
 					if (onScreen)
 					{
-						Rectangle destinationRectangle = new Rectangle(x, y, (int)((float)sourceRectangle.Width * scale), (int)((float)sourceRectangle.Height * scale));
-						spriteBatch.DrawIgnoreScaleAndCamera(_texture, destinationRectangle, sourceRectangle, tint, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+						Rectangle screenDestRect = new Rectangle(x, y, (int)((float)sourceRectangle.Width * scale), (int)((float)sourceRectangle.Height * scale));
+						spriteBatch.DrawIgnoreScaleAndCamera(_texture, screenDestRect, sourceRectangle, tint, 0f, Vector2.Zero, SpriteEffects.None, 0f);
 					}
 					else
 					{
-						Rectangle destinationRectangle2 = new Rectangle(x, y, sourceRectangle.Width, sourceRectangle.Height);
-						spriteBatch.Draw(_texture, destinationRectangle2, sourceRectangle, tint);
+						Rectangle worldDestRect = new Rectangle(x, y, sourceRectangle.Width, sourceRectangle.Height);
+						spriteBatch.Draw(_texture, worldDestRect, sourceRectangle, tint);
 					}
 					// Kerning and advance are each truncated to int separately after scaling.
 					x += (int)((float)GetKerningOffset(charIndex, i, text) * scale);
