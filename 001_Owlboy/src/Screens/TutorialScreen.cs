@@ -59,15 +59,15 @@ namespace Owlboy.Screens {
             camera.setMap(map);
             Input.camera = camera;
             camera.currentRoom = currentRoom;
-            var tempLayer1 = new SpriteList(sprites, 1f, 1f);
+            var layerMain = new SpriteList(sprites, 1f, 1f);
 
             // "z" sorts after "5", so the cursor layer is drawn on top.
-            sprites.SetSpriteList("5", tempLayer1);
-            tempLayer1.ZoomWithoutPerspective = false;
-            layer1 = tempLayer1;
-            var tempLayer3 = new SpriteList(sprites, 0f, 0f);
-            sprites.SetSpriteList("z", tempLayer3);
-            tempLayer3.ZoomWithoutPerspective = true;
+            sprites.SetSpriteList("5", layerMain);
+            layerMain.ZoomWithoutPerspective = false;
+            layer1 = layerMain;
+            var layerFront = new SpriteList(sprites, 0f, 0f);
+            sprites.SetSpriteList("z", layerFront);
+            layerFront.ZoomWithoutPerspective = true;
 
             // An invisible anchor at (320, 150) carries the button logic and is the camera's fixed
             // target.
@@ -82,7 +82,7 @@ namespace Owlboy.Screens {
             cameraSprite.AddAnimator(camera);
             layer1.AddSprite(cameraSprite);
             sprites.Camera = camera;
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "arrow", 14, 14, 0, 0, tempLayer3, true);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "arrow", 14, 14, 0, 0, layerFront, true);
             camera.CrossHairSprite = textureSprite;
             TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(sprites, 4);
             textureSpriteAnimator.setAnimationDetails(0, 1, -1, 0, 0.0f, -1, "", 0, null);

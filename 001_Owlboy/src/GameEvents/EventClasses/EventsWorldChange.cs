@@ -307,8 +307,8 @@ namespace Owlboy.GameEvents.EventClasses
         {
             base.createEvent();
             // The dictionary indexer throws if no layer has this name.
-            var layer1 = level.layerDictionary[layerName];
-            layer1.Active = visible;
+            var layer = level.layerDictionary[layerName];
+            layer.Active = visible;
 
             //Event End
             destroy();
