@@ -238,30 +238,30 @@ namespace Owlboy.GameMovements.Movements
 		private void UseMouseView(CameraMovement cam)
 		{
 			Vector2 mousePos = Input.mousePos;
-			float num = GameInfo.GameResolution.X;
-			float num2 = GameInfo.GameResolution.Y;
+			float screenWidth = GameInfo.GameResolution.X;
+			float screenHeight = GameInfo.GameResolution.Y;
 			// The mouse position is doubled, then half the screen width or height is taken away.
-			float num3 = mousePos.X * 2f - num / 2f;
-			float num4 = mousePos.Y * 2f - num2 / 2f;
-			int num5 = 150;
-			int num6 = 150;
-			int num7 = 150;
-			int num8 = 150;
+			float peekX = mousePos.X * 2f - screenWidth / 2f;
+			float peekY = mousePos.Y * 2f - screenHeight / 2f;
+			int sightXMin = 150;
+			int sightYMin = 150;
+			int sightXMax = 150;
+			int sightYMax = 150;
 			if (cam.currentRoom.SightXMin != -1)
 			{
-				num5 = cam.currentRoom.SightXMin;
+				sightXMin = cam.currentRoom.SightXMin;
 			}
 			if (cam.currentRoom.SightYMin != -1)
 			{
-				num6 = cam.currentRoom.SightYMin;
+				sightYMin = cam.currentRoom.SightYMin;
 			}
 			if (cam.currentRoom.SightXMax != -1)
 			{
-				num7 = cam.currentRoom.SightXMax;
+				sightXMax = cam.currentRoom.SightXMax;
 			}
 			if (cam.currentRoom.SightYMax != -1)
 			{
-				num8 = cam.currentRoom.SightYMax;
+				sightYMax = cam.currentRoom.SightYMax;
 			}
 
 			var input = Input.State;
@@ -269,13 +269,13 @@ namespace Owlboy.GameMovements.Movements
 			{
 				// With a pad, full stick reach is midway between 150 and the room maximum. The y
 				// axis is negated because stick up is positive while screen y grows downward.
-				num3 = input.RightThumbstick.X * (150f + (float)(num7 - 150) / 2f);
-				num4 = input.RightThumbstick.Y * -(150f + (float)(num8 - 150) / 2f);
+				peekX = input.RightThumbstick.X * (150f + (float)(sightXMax - 150) / 2f);
+				peekY = input.RightThumbstick.Y * -(150f + (float)(sightYMax - 150) / 2f);
 			}
-			num3 = GamedevUtility.Utility.Clamp(num3, (float)(-(float)num5), (float)num7);
-			num4 = GamedevUtility.Utility.Clamp(num4, (float)(-(float)num6), (float)num8);
-			this.targetOffsetX = (int)(num3 / 2f);
-			this.targetOffsetY = (int)(num4 / 2f);
+			peekX = GamedevUtility.Utility.Clamp(peekX, -(float)sightXMin, (float)sightXMax);
+			peekY = GamedevUtility.Utility.Clamp(peekY, -(float)sightYMin, (float)sightYMax);
+			this.targetOffsetX = (int)(peekX / 2f);
+			this.targetOffsetY = (int)(peekY / 2f);
 		}
 
 		private void UseMouseViewY(CameraMovement cam, Vector2 mousePos, int moveFactor)
@@ -283,18 +283,18 @@ namespace Owlboy.GameMovements.Movements
 			// Steps of 80 px from y = 150 snap to -1, 0 or 1, giving a vertical offset of -64, 0
 			// or 64. Ceil below and floor above round towards zero, so the middle band gives no
 			// offset.
-			float num = mousePos.Y - 150f;
-			int num2;
-			if (num < 0f)
+			float mouseOffsetY = mousePos.Y - 150f;
+			int peekStep;
+			if (mouseOffsetY < 0f)
 			{
-				num2 = GamedevUtility.Utility.Ceil(num / 80f);
+				peekStep = GamedevUtility.Utility.Ceil(mouseOffsetY / 80f);
 			}
 			else
 			{
-				num2 = GamedevUtility.Utility.Floor(num / 80f);
+				peekStep = GamedevUtility.Utility.Floor(mouseOffsetY / 80f);
 			}
-			num2 = GamedevUtility.Utility.Clamp(num2, -1, 1);
-			this.targetOffsetY = 64 * num2;
+			peekStep = GamedevUtility.Utility.Clamp(peekStep, -1, 1);
+			this.targetOffsetY = 64 * peekStep;
 		}
 
 		/// <summary>
@@ -306,16 +306,16 @@ namespace Owlboy.GameMovements.Movements
 		{
 			TextureSprite hero = this.level.hero;
 			CameraMovement cam = this.level.cam;
-			int num = hero.X;
-			int num2 = num;
-			int num3 = hero.collisionRect.Center.Y;
-			int num4 = num3;
+			int focusMinX = hero.X;
+			int focusMaxX = focusMinX;
+			int focusMinY = hero.collisionRect.Center.Y;
+			int focusMaxY = focusMinY;
 			List<PointOfFocus> list = new List<PointOfFocus>();
 			TextureSprite textureSprite = null;
-			float num5 = 10000000f;
-			int num6 = -1;
-			float num7 = -1f;
-			float num8 = -1f;
+			float bestDistance = 10000000f;
+			int bestPriority = -1;
+			float bestFactor = -1f;
+			float targetZoom = -1f;
 			this.activeFocusPoints = 0;
 			foreach (PointOfFocus current in this.focusPoints)
 			{
@@ -330,38 +330,37 @@ namespace Owlboy.GameMovements.Movements
 				{
 					int centerX = sprite.CenterX;
 					int centerY = sprite.CenterY;
-					float num9 = GamedevUtility.Geometry.PointDistance(GamedevUtility.Utility.AsVector2(hero.Center), sprite.Pos);
+					float distance = GamedevUtility.Geometry.PointDistance(GamedevUtility.Utility.AsVector2(hero.Center), sprite.Pos);
 					int priority = current.priority;
 					Rectangle insideRect = current.insideRect;
-					bool flag = num9 < (float)current.insideRadius || (!insideRect.IsEmpty && insideRect.Contains(hero.Center));
-					if (flag)
+										if (distance < (float)current.insideRadius || (!insideRect.IsEmpty && insideRect.Contains(hero.Center)))
 					{
 						this.activeFocusPoints++;
-						if (centerX < num)
+						if (centerX < focusMinX)
 						{
-							num = centerX;
+							focusMinX = centerX;
 						}
-						if (centerX > num2)
+						if (centerX > focusMaxX)
 						{
-							num2 = centerX;
+							focusMaxX = centerX;
 						}
-						if (centerY < num3)
+						if (centerY < focusMinY)
 						{
-							num3 = centerY;
+							focusMinY = centerY;
 						}
-						if (centerY > num4)
+						if (centerY > focusMaxY)
 						{
-							num4 = centerY;
+							focusMaxY = centerY;
 						}
 						// A point wins if its priority is at least the best so far or it is
 						// closer, so among equal priorities the later one in the list wins.
-						if (priority >= num6 || num9 < num5)
+						if (priority >= bestPriority || distance < bestDistance)
 						{
-							num6 = priority;
-							num5 = num9;
+							bestPriority = priority;
+							bestDistance = distance;
 							textureSprite = sprite;
-							num7 = current.factor;
-							num8 = current.zoom;
+							bestFactor = current.factor;
+							targetZoom = current.zoom;
 						}
 					}
 				}
@@ -374,58 +373,58 @@ namespace Owlboy.GameMovements.Movements
 			{
 				// A factor of 50 moves the camera halfway: a point 200 px away shifts it 100 px. A
 				// factor of 0 divides by infinity and leaves the camera on the hero.
-				float x = hero.X + (textureSprite.X - hero.X) / (100f / num7);
-				float y = hero.CenterY + (textureSprite.Y - hero.CenterY) / (100f / num7);
+				float x = hero.X + (textureSprite.X - hero.X) / (100f / bestFactor);
+				float y = hero.CenterY + (textureSprite.Y - hero.CenterY) / (100f / bestFactor);
 				this.self.SetPosition((int)x, (int)y);
 				// A zoom of -1 means the point does not set the zoom; the normal zoom, or max zoom
 				// when flying, is eased back.
-				if (num8 > -1f)
+				if (targetZoom > -1f)
 				{
 					CameraMovement cam2 = this.level.cam;
 					// During a cutscene only a focus point that is this sprite may change the
 					// zoom.
-					bool flag2 = !this.level.CutsceneIsPlaying || textureSprite == this.level.focusPointHero.self;
-					if (flag2 && cam2.LayerScale != num8)
+					bool mayChangeZoom = !this.level.CutsceneIsPlaying || textureSprite == this.level.focusPointHero.self;
+					if (mayChangeZoom && cam2.LayerScale != targetZoom)
 					{
 						// Zooming in steps a fixed 0.05 per frame. Zooming out eases by 1/15 of
 						// the remaining gap, kept between 0.001 and 0.5, so from 1.0 towards 0.7
 						// the first step is 0.02.
-						if (cam2.LayerScale < num8)
+						if (cam2.LayerScale < targetZoom)
 						{
-							cam2.LayerScale = GamedevUtility.Utility.StepTowards(cam2.LayerScale, 0.05f, num8);
+							cam2.LayerScale = GamedevUtility.Utility.StepTowards(cam2.LayerScale, 0.05f, targetZoom);
 						}
 						else
 						{
-							float num10 = cam2.LayerScale - num8;
-							num10 /= 15f;
-							num10 = GamedevUtility.Utility.Clamp(num10, 0.001f, 0.5f);
-							cam2.LayerScale = GamedevUtility.Utility.StepTowards(cam2.LayerScale, num10, num8);
+							float zoomStep = cam2.LayerScale - targetZoom;
+							zoomStep /= 15f;
+							zoomStep = GamedevUtility.Utility.Clamp(zoomStep, 0.001f, 0.5f);
+							cam2.LayerScale = GamedevUtility.Utility.StepTowards(cam2.LayerScale, zoomStep, targetZoom);
 						}
 					}
 				}
 				else
 				{
 					CameraMovement cam3 = this.level.cam;
-					num8 = 1f;
+					targetZoom = 1f;
 					if (this.level.heroMove.m_isFlying || cam3.alwaysZoomOut)
 					{
-						num8 = cam3.maxZoom;
+						targetZoom = cam3.maxZoom;
 					}
-					if (cam3.LayerScale != num8)
+					if (cam3.LayerScale != targetZoom)
 					{
-						if (cam3.LayerScale < num8)
+						if (cam3.LayerScale < targetZoom)
 						{
-							float num11 = num8 - cam3.LayerScale;
-							num11 /= 15f;
-							num11 = GamedevUtility.Utility.Clamp(num11, 0.001f, 0.5f);
-							cam3.LayerScale = GamedevUtility.Utility.StepTowards(cam3.LayerScale, num11, num8);
+							float zoomStep = targetZoom - cam3.LayerScale;
+							zoomStep /= 15f;
+							zoomStep = GamedevUtility.Utility.Clamp(zoomStep, 0.001f, 0.5f);
+							cam3.LayerScale = GamedevUtility.Utility.StepTowards(cam3.LayerScale, zoomStep, targetZoom);
 						}
 						else
 						{
-							float num12 = cam3.LayerScale - num8;
-							num12 /= 15f;
-							num12 = GamedevUtility.Utility.Clamp(num12, 0.001f, 0.5f);
-							cam3.LayerScale = GamedevUtility.Utility.StepTowards(cam3.LayerScale, num12, num8);
+							float zoomStep = cam3.LayerScale - targetZoom;
+							zoomStep /= 15f;
+							zoomStep = GamedevUtility.Utility.Clamp(zoomStep, 0.001f, 0.5f);
+							cam3.LayerScale = GamedevUtility.Utility.StepTowards(cam3.LayerScale, zoomStep, targetZoom);
 						}
 					}
 				}
@@ -547,9 +546,9 @@ namespace Owlboy.GameMovements.Movements
 			cam.lockY = false;
 			// Hero x change since the last frame, used both to boost look-ahead and to tell
 			// standing from walking.
-			int num = hero.X - this.lastHeroX;
+			int heroDeltaX = hero.X - this.lastHeroX;
 			this.lastHeroX = hero.X;
-			int factor = 10 * num;
+			int factor = 10 * heroDeltaX;
 			if (this.status != Status.Normal)
 			{
 				switch (this.status)
@@ -589,12 +588,12 @@ namespace Owlboy.GameMovements.Movements
 						return;
 				}
 			}
-			bool flag = false;
+			bool stickIsPushed = false;
 			if (Input.mouseControl == false)
 			{
 				if (GamedevUtility.Utility.Abs(input.RightThumbstick.X) > 0.25f || GamedevUtility.Utility.Abs(input.RightThumbstick.Y) > 0.25f)
 				{
-					flag = true;
+					stickIsPushed = true;
 				}
 			}
 
@@ -609,7 +608,7 @@ namespace Owlboy.GameMovements.Movements
 				isRescuePhase |= heroMove.CarryingSprite.spriteID == "SecondPrisoner";
 			}
 
-			if (isRescuePhase || flag)
+			if (isRescuePhase || stickIsPushed)
 			{
 				this.UseMouseView(cam);
 				cam.lockY = false;
@@ -657,7 +656,7 @@ namespace Owlboy.GameMovements.Movements
 					}
 					// Standing still resets the 10-frame walk cooldown, so look-ahead changes only
 					// after 10 frames of walking.
-					if (GamedevUtility.Utility.Abs(num) <= 0)
+					if (GamedevUtility.Utility.Abs(heroDeltaX) <= 0)
 					{
 						this.walkCooldown = 10;
 						cam.setWeightX(1f);
@@ -670,8 +669,7 @@ namespace Owlboy.GameMovements.Movements
 						{
 							// While the offset is still on the side opposite the target, it
 							// catches up at 3 px per frame instead of 2.
-							bool flag2 = (this.targetOffsetX > 0 && this.offsetX < 0) || (this.targetOffsetX < 0 && this.offsetX > 0);
-							if (flag2)
+														if ((this.targetOffsetX > 0 && this.offsetX < 0) || (this.targetOffsetX < 0 && this.offsetX > 0))
 							{
 								this.offsetX = GamedevUtility.Utility.StepTowards(this.offsetX, 3, this.targetOffsetX);
 								cam.setWeightX(0.4f);
@@ -718,16 +716,16 @@ namespace Owlboy.GameMovements.Movements
 			if (!cam.IgnoreRooms && DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus)
 			{
 				Room resizingRoom = this.level.cam.resizingRoom;
-				int num = resizingRoom.minX + 32;
-				int num2 = resizingRoom.maxX - 32;
-				int num3 = resizingRoom.minY + 32;
-				int num4 = resizingRoom.maxY - 32;
-				num = GamedevUtility.Utility.Max(num, hero.X);
-				num2 = GamedevUtility.Utility.Min(num2, hero.X);
-				num3 = GamedevUtility.Utility.Max(num3, hero.Y);
-				num4 = GamedevUtility.Utility.Min(num4, hero.Y);
-				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, num, num2);
-				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, num3, num4);
+				int minX = resizingRoom.minX + 32;
+				int maxX = resizingRoom.maxX - 32;
+				int minY = resizingRoom.minY + 32;
+				int maxY = resizingRoom.maxY - 32;
+				minX = GamedevUtility.Utility.Max(minX, hero.X);
+				maxX = GamedevUtility.Utility.Min(maxX, hero.X);
+				minY = GamedevUtility.Utility.Max(minY, hero.Y);
+				maxY = GamedevUtility.Utility.Min(maxY, hero.Y);
+				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, minX, maxX);
+				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, minY, maxY);
 			}
 			return new Point(x, y);
 		}
@@ -818,16 +816,16 @@ namespace Owlboy.GameMovements.Movements
 			if (!this.level.cam.IgnoreRooms && DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus)
 			{
 				Room resizingRoom = this.level.cam.resizingRoom;
-				int num2 = resizingRoom.minX + 32;
-				int num3 = resizingRoom.maxX - 32;
-				int num4 = resizingRoom.minY + 32;
-				int num5 = resizingRoom.maxY - 32;
-				num2 = GamedevUtility.Utility.Max(num2, this.level.hero.X);
-				num3 = GamedevUtility.Utility.Min(num3, this.level.hero.X);
-				num4 = GamedevUtility.Utility.Max(num4, this.level.hero.Y);
-				num5 = GamedevUtility.Utility.Min(num5, this.level.hero.Y);
-				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, num2, num3);
-				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, num4, num5);
+				int minX = resizingRoom.minX + 32;
+				int maxX = resizingRoom.maxX - 32;
+				int minY = resizingRoom.minY + 32;
+				int maxY = resizingRoom.maxY - 32;
+				minX = GamedevUtility.Utility.Max(minX, this.level.hero.X);
+				maxX = GamedevUtility.Utility.Min(maxX, this.level.hero.X);
+				minY = GamedevUtility.Utility.Max(minY, this.level.hero.Y);
+				maxY = GamedevUtility.Utility.Min(maxY, this.level.hero.Y);
+				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, minX, maxX);
+				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, minY, maxY);
 			}
 			this.xWeight = GamedevUtility.Utility.StepTowards(this.xWeight, 0.03f, this.xWeightTarget);
 			this.level.cam.setWeightX(this.xWeight);
@@ -838,41 +836,41 @@ namespace Owlboy.GameMovements.Movements
 			this.UpdateBorderCamX();
 			// Keeps the camera at most 120 px above the hero's y. On the ground it settles at that
 			// height.
-			int num = 120;
+			int heightAboveHero = 120;
 			if (this.level.heroMove.gravity.BottomCollision)
 			{
-				if (this.self.Y < this.level.hero.Y - num)
+				if (this.self.Y < this.level.hero.Y - heightAboveHero)
 				{
-					this.self.Y = this.level.hero.Y - num;
+					this.self.Y = this.level.hero.Y - heightAboveHero;
 				}
 				else
 				{
-					this.self.Y = GamedevUtility.Utility.StepTowards(this.self.Y, 3, this.level.hero.Y - num);
+					this.self.Y = GamedevUtility.Utility.StepTowards(this.self.Y, 3, this.level.hero.Y - heightAboveHero);
 					// If stepping leaves the camera below the hero's y, it snaps back to 120 px
 					// above.
 					if (this.self.Y < this.level.hero.Y)
 					{
-						this.self.Y = this.level.hero.Y - num;
+						this.self.Y = this.level.hero.Y - heightAboveHero;
 					}
 				}
 			}
-			else if (this.self.Y < this.level.hero.Y - num)
+			else if (this.self.Y < this.level.hero.Y - heightAboveHero)
 			{
-				this.self.Y = this.level.hero.Y - num;
+				this.self.Y = this.level.hero.Y - heightAboveHero;
 			}
 			if (!this.level.cam.IgnoreRooms && DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus)
 			{
 				Room resizingRoom = this.level.cam.resizingRoom;
-				int num2 = resizingRoom.minX + 32;
-				int num3 = resizingRoom.maxX - 32;
-				int num4 = resizingRoom.minY + 32;
-				int num5 = resizingRoom.maxY - 32;
-				num2 = GamedevUtility.Utility.Max(num2, this.level.hero.X);
-				num3 = GamedevUtility.Utility.Min(num3, this.level.hero.X);
-				num4 = GamedevUtility.Utility.Max(num4, this.level.hero.Y);
-				num5 = GamedevUtility.Utility.Min(num5, this.level.hero.Y);
-				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, num2, num3);
-				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, num4, num5);
+				int minX = resizingRoom.minX + 32;
+				int maxX = resizingRoom.maxX - 32;
+				int minY = resizingRoom.minY + 32;
+				int maxY = resizingRoom.maxY - 32;
+				minX = GamedevUtility.Utility.Max(minX, this.level.hero.X);
+				maxX = GamedevUtility.Utility.Min(maxX, this.level.hero.X);
+				minY = GamedevUtility.Utility.Max(minY, this.level.hero.Y);
+				maxY = GamedevUtility.Utility.Min(maxY, this.level.hero.Y);
+				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, minX, maxX);
+				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, minY, maxY);
 			}
 			this.level.cam.setWeightY(1f);
 			this.targetOffsetY = 0;
@@ -893,39 +891,39 @@ namespace Owlboy.GameMovements.Movements
 			this.self.X = this.level.hero.X;
 			// Same as the jump camera, but without the border logic and with an extra vertical
 			// offset set by SetPlatformSpinOffset.
-			int num = 120 + this.platformSpinOffset;
+			int heightAboveHero = 120 + this.platformSpinOffset;
 			if (this.level.heroMove.gravity.BottomCollision)
 			{
-				if (this.self.Y < this.level.hero.Y - num)
+				if (this.self.Y < this.level.hero.Y - heightAboveHero)
 				{
-					this.self.Y = this.level.hero.Y - num;
+					this.self.Y = this.level.hero.Y - heightAboveHero;
 				}
 				else
 				{
-					this.self.Y = GamedevUtility.Utility.StepTowards(this.self.Y, 3, this.level.hero.Y - num);
+					this.self.Y = GamedevUtility.Utility.StepTowards(this.self.Y, 3, this.level.hero.Y - heightAboveHero);
 					if (this.self.Y < this.level.hero.Y)
 					{
-						this.self.Y = this.level.hero.Y - num;
+						this.self.Y = this.level.hero.Y - heightAboveHero;
 					}
 				}
 			}
-			else if (this.self.Y < this.level.hero.Y - num)
+			else if (this.self.Y < this.level.hero.Y - heightAboveHero)
 			{
-				this.self.Y = this.level.hero.Y - num;
+				this.self.Y = this.level.hero.Y - heightAboveHero;
 			}
 			if (!this.level.cam.IgnoreRooms && DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus)
 			{
 				Room resizingRoom = this.level.cam.resizingRoom;
-				int num2 = resizingRoom.minX + 32;
-				int num3 = resizingRoom.maxX - 32;
-				int num4 = resizingRoom.minY + 32;
-				int num5 = resizingRoom.maxY - 32;
-				num2 = GamedevUtility.Utility.Max(num2, this.level.hero.X);
-				num3 = GamedevUtility.Utility.Min(num3, this.level.hero.X);
-				num4 = GamedevUtility.Utility.Max(num4, this.level.hero.Y);
-				num5 = GamedevUtility.Utility.Min(num5, this.level.hero.Y);
-				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, num2, num3);
-				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, num4, num5);
+				int minX = resizingRoom.minX + 32;
+				int maxX = resizingRoom.maxX - 32;
+				int minY = resizingRoom.minY + 32;
+				int maxY = resizingRoom.maxY - 32;
+				minX = GamedevUtility.Utility.Max(minX, this.level.hero.X);
+				maxX = GamedevUtility.Utility.Min(maxX, this.level.hero.X);
+				minY = GamedevUtility.Utility.Max(minY, this.level.hero.Y);
+				maxY = GamedevUtility.Utility.Min(maxY, this.level.hero.Y);
+				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, minX, maxX);
+				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, minY, maxY);
 			}
 			this.level.cam.setWeightY(0.5f);
 			this.targetOffsetY = 0;
@@ -951,16 +949,16 @@ namespace Owlboy.GameMovements.Movements
 			if (!this.level.cam.IgnoreRooms && DebugInfo.CamSetting != DebugInfo.CameraSetting.FollowOtus)
 			{
 				Room resizingRoom = this.level.cam.resizingRoom;
-				int num = resizingRoom.minX + 32;
-				int num2 = resizingRoom.maxX - 32;
-				int num3 = resizingRoom.minY + 32;
-				int num4 = resizingRoom.maxY - 32;
-				num = GamedevUtility.Utility.Max(num, hero.X);
-				num2 = GamedevUtility.Utility.Min(num2, hero.X);
-				num3 = GamedevUtility.Utility.Max(num3, hero.Y);
-				num4 = GamedevUtility.Utility.Min(num4, hero.Y);
-				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, num, num2);
-				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, num3, num4);
+				int minX = resizingRoom.minX + 32;
+				int maxX = resizingRoom.maxX - 32;
+				int minY = resizingRoom.minY + 32;
+				int maxY = resizingRoom.maxY - 32;
+				minX = GamedevUtility.Utility.Max(minX, hero.X);
+				maxX = GamedevUtility.Utility.Min(maxX, hero.X);
+				minY = GamedevUtility.Utility.Max(minY, hero.Y);
+				maxY = GamedevUtility.Utility.Min(maxY, hero.Y);
+				this.self.X = GamedevUtility.Utility.Clamp(this.self.X, minX, maxX);
+				this.self.Y = GamedevUtility.Utility.Clamp(this.self.Y, minY, maxY);
 			}
 			this.targetOffsetY = 0;
 			this.offsetY = 0;
