@@ -86,10 +86,10 @@ namespace Owlboy.GameMovements.Movements
 			}
 			IFont paddedFloatFont = BitmapFonts.PaddedFloatFont;
 			string text = font.displayText;
-			float x2 = paddedFloatFont.MeasureString(text).X;
-			vector.X -= x2 / 2f;
+			float width = paddedFloatFont.MeasureString(text).X;
+			vector.X -= width / 2f;
 			paddedFloatFont.DrawOnMap(sb, text, vector, color, 1f, int.MaxValue, -1, false, false);
-			maxSize = Math.Max(maxSize, x2);
+			maxSize = Math.Max(maxSize, width);
 		}
 
 		/// <summary>
@@ -100,39 +100,39 @@ namespace Owlboy.GameMovements.Movements
 		{
 			if (alpha > 0f)
 			{
-				float num = 0f;
-				DrawString(spriteBatch, signTitle, 0, -124, ref num, new Color(1f, 1f, 1f, alpha * 0.6f));
-				FreeTypeFont font = scores[0];
-				float x = font.MeasureString().X;
-				num = Math.Max(num, x);
+				float maxWidth = 0f;
+				DrawString(spriteBatch, signTitle, 0, -124, ref maxWidth, new Color(1f, 1f, 1f, alpha * 0.6f));
+				FreeTypeFont topScoreFont = scores[0];
+				float x = topScoreFont.MeasureString().X;
+				maxWidth = Math.Max(maxWidth, x);
 				// A score of 0 means the slot still holds the "none" placeholder, so "---" is
 				// shown instead.
 				if (scoreValues[0] > 0)
 				{
-					DrawString(spriteBatch, font, 0, -104, ref num, new Color(1f, 1f, 0.4f, alpha));
+					DrawString(spriteBatch, topScoreFont, 0, -104, ref maxWidth, new Color(1f, 1f, 0.4f, alpha));
 				}
 				else
 				{
-					DrawString(spriteBatch, empty, 0, -104, ref num, new Color(1f, 1f, 0.4f, alpha));
+					DrawString(spriteBatch, empty, 0, -104, ref maxWidth, new Color(1f, 1f, 0.4f, alpha));
 				}
 				for (int i = 1; i < 5; i++)
 				{
-					FreeTypeFont font2 = scores[i];
+					FreeTypeFont rowFont = scores[i];
 					if (scoreValues[i] > 0)
 					{
-						DrawString(spriteBatch, font2, 0, -104 + i * 16, ref num, new Color(1f, 1f, 1f, alpha));
+						DrawString(spriteBatch, rowFont, 0, -104 + i * 16, ref maxWidth, new Color(1f, 1f, 1f, alpha));
 					}
 					else
 					{
-						DrawString(spriteBatch, empty, 0, -104 + i * 16, ref num, new Color(1f, 1f, 1f, alpha));
+						DrawString(spriteBatch, empty, 0, -104 + i * 16, ref maxWidth, new Color(1f, 1f, 1f, alpha));
 					}
 				}
 				// The panel height differs by renderer because the bitmap fallback lays out taller
 				// lines than FreeType.
-				int num2 = (FreeTypeFont.NoFreeTypeFound ? 94 : 84);
-				sprBack.SetDestinationRectWidth((int)num + 12);
-				sprBack.SetDestinationRectHeight(num2 + 20);
-				sprBack.X = base.self.X - (int)(num / 2f) - 6;
+				int textHeight = (FreeTypeFont.NoFreeTypeFound ? 94 : 84);
+				sprBack.SetDestinationRectWidth((int)maxWidth + 12);
+				sprBack.SetDestinationRectHeight(textHeight + 20);
+				sprBack.X = base.self.X - (int)(maxWidth / 2f) - 6;
 				sprBack.Y = base.self.Y - 129 + offsetY;
 			}
 			// The panel is updated even at zero alpha so it fades out together with the text.
@@ -199,13 +199,13 @@ namespace Owlboy.GameMovements.Movements
 		/// </summary>
 		protected string Truncate(string text)
 		{
-			string text2 = text;
-			if (text.Length > 20)
+			string truncated = text;
+			if (text.Length > MaxNameLength)
 			{
-				text2 = text.Substring(0, 17) + "...";
-				return text2;
+				truncated = text.Substring(0, 17) + "...";
+				return truncated;
 			}
-			return text2;
+			return truncated;
 		}
 
 		private const int MaxNameLength = 20;
