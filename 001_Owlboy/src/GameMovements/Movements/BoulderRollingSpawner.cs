@@ -84,13 +84,13 @@ public class BoulderRollingSpawner : SpriteAnimator
 				}
 				return;
 			}
-			int num = int.Parse(args[1]);
-			int num2 = int.Parse(args[2]);
+			int left = int.Parse(args[1]);
+			int top = int.Parse(args[2]);
 			// args[3] and args[4] are corner coordinates, turned into width and height here:
 			// corners (100,200) and (300,260) give a 200x60 rectangle.
-			int num3 = int.Parse(args[3]) - num;
-			int num4 = int.Parse(args[4]) - num2;
-			rectangleChecker = new Rectangle(num, num2, num3, num4);
+			int width = int.Parse(args[3]) - left;
+			int height = int.Parse(args[4]) - top;
+			rectangleChecker = new Rectangle(left, top, width, height);
 			if (level.CurrentPlayerInfo.gameFlags.ContainsKey(self.spriteID))
 			{
 				activated = true;
@@ -120,22 +120,22 @@ public class BoulderRollingSpawner : SpriteAnimator
 	/// </summary>
 	public void FocusOnCurrentBoulder()
 	{
-		bool flag = false;
+		bool hasFocusPoint = false;
 		if (currentBoulder != null)
 		{
 			foreach (SpriteAnimator spriteAnimator in currentBoulder.SpriteAnimators)
 			{
 				if (spriteAnimator is FocusPointMovement focusPointMovement)
 				{
-					flag = true;
+					hasFocusPoint = true;
 					focusPointMovement.ActivateAndFocus();
 				}
 			}
-			if (!flag)
+			if (!hasFocusPoint)
 			{
-				FocusPointMovement focusPointMovement2 = ((!(self.spriteID == "SpawnerBoulderPuzzle")) ? new FocusPointMovement(_spriteHandler, currentBoulder, 350, activeFromStart: true, 25, -1f, true) : new FocusPointMovement(_spriteHandler, currentBoulder, 600, activeFromStart: true, 75, -1f, true));
-				currentBoulder.AddAnimator(focusPointMovement2);
-				focusPointMovement2.ActivateAndFocus();
+				FocusPointMovement newFocusPoint = ((!(self.spriteID == "SpawnerBoulderPuzzle")) ? new FocusPointMovement(_spriteHandler, currentBoulder, 350, activeFromStart: true, 25, -1f, true) : new FocusPointMovement(_spriteHandler, currentBoulder, 600, activeFromStart: true, 75, -1f, true));
+				currentBoulder.AddAnimator(newFocusPoint);
+				newFocusPoint.ActivateAndFocus();
 			}
 		}
 	}
@@ -217,14 +217,14 @@ public class BoulderRollingSpawner : SpriteAnimator
 	public void SpawnBoulder()
 	{
 		CameraMovement cam = level.cam;
-		if (cam.IsCloseWithinView((int)self.X, (int)self.Y) || updateRect.Contains(sprCam.Position))
+		if (cam.IsCloseWithinView(self.X, self.Y) || updateRect.Contains(sprCam.Position))
 		{
 			// Shake falls off linearly with camera distance. At 640 px the factor is 0.5, giving a
 			// shake strength of 3, and at 1280 px or more there is no shake.
-			float num = 1f - distanceToCam / 1280f;
-			if (num > 0f)
+			float shakeFactor = 1f - distanceToCam / 1280f;
+			if (shakeFactor > 0f)
 			{
-				cam.SetWildShake((int)(6f * num), 0.3f, 3);
+				cam.SetWildShake((int)(6f * shakeFactor), 0.3f, 3);
 				CreateRockSpawnEffect(self);
 			}
 		}

@@ -68,13 +68,13 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 		// Webs are placed 48 px from the centre, starting at 180 degrees and stepping back 45
 		// degrees each time, so the four cover a quarter-circle arc. Textures cycle web1, web2,
 		// web3, web1.
-		float num = GamedevUtility.Utility.ToRadians(180f);
-		int num2 = 1;
+		float webAngle = GamedevUtility.Utility.ToRadians(180f);
+		int webNumber = 1;
 		for (int i = 0; i < 4; i++)
 		{
 			int springWidth = 53;
 			int springHeight = 54;
-			switch (num2)
+			switch (webNumber)
 			{
 			case 2:
 				springWidth = 35;
@@ -86,8 +86,8 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 				break;
 			}
 			Vector2 point = GamedevUtility.Utility.AsVector2(self.Position);
-			Geometry.MoveInDirection(ref point, 48f, num);
-			TextureSprite webSprite = TextureSprite.CreateSprite(level, "Levels\\Level1\\web" + num2, springWidth, springHeight, (int)point.X, (int)point.Y, layer);
+			Geometry.MoveInDirection(ref point, 48f, webAngle);
+			TextureSprite webSprite = TextureSprite.CreateSprite(level, "Levels\\Level1\\web" + webNumber, springWidth, springHeight, (int)point.X, (int)point.Y, layer);
 			webSprite.setOriginMiddle();
 			BreakableObject breakableObject = new BreakableObject(level, webSprite, "bulletImpact2", "eggbreak");
 			webSprite.AddAnimator(breakableObject);
@@ -95,11 +95,11 @@ public class BoulderWebbedMovement : BoulderRollingMovement
 			webSprite.SetCollisionDefinition(new Microsoft.Xna.Framework.Rectangle(-springWidth / 2, -springHeight / 2, springWidth, springHeight));
 			webSprite.spriteID = self.spriteID + "Web" + GameInfo.UniqueSpriteId;
 			level.AddToEnemyList(webSprite);
-			num -= GamedevUtility.Utility.ToRadians(45f);
-			num2++;
-			if (num2 > 3)
+			webAngle -= GamedevUtility.Utility.ToRadians(45f);
+			webNumber++;
+			if (webNumber > 3)
 			{
-				num2 = 1;
+				webNumber = 1;
 			}
 		}
 	}
