@@ -22,9 +22,9 @@ namespace Owlboy.GameMovements.Movements
 			// int.MaxValue makes any first finish a record.
 			if (level.Flags["timeOfDay"] > 0)
 			{
-				int num = level.Flags["timeOfDay"];
-				recordTime = num;
-				recordString = FormatRecord(num);
+				int savedRecord = level.Flags["timeOfDay"];
+				recordTime = savedRecord;
+				recordString = FormatRecord(savedRecord);
 				hasRecord = true;
 			}
 			// Placeholder rows with score 0 stay in place until a download returns a positive
@@ -79,9 +79,9 @@ namespace Owlboy.GameMovements.Movements
 		{
 			isTimerActive = false;
 			// Ticks are 60 per second; 150 ticks is 2.5 s, uploaded as 2500 ms.
-			double num = ticks / 60.0;
-			double num2 = num * 1000.0;
-			SetScore((int)num2);
+			double seconds = ticks / 60.0;
+			double milliseconds = seconds * 1000.0;
+			SetScore((int)milliseconds);
 			// The record compares raw ticks, not milliseconds.
 			if (ticks < recordTime)
 			{
@@ -280,12 +280,12 @@ namespace Owlboy.GameMovements.Movements
 			case DownloadState.local:
 			{
 				downloadState = DownloadState.friends;
-				LeaderboardEntry[] entries2 = GameInfo.CloudService.GetEntries();
-				for (int j = 0; j < entries2.Length; j++)
+				LeaderboardEntry[] entries = GameInfo.CloudService.GetEntries();
+				for (int j = 0; j < entries.Length; j++)
 				{
-					if (entries2[j].score > 0)
+					if (entries[j].score > 0)
 					{
-						localEntries[j] = entries2[j];
+						localEntries[j] = entries[j];
 					}
 				}
 				ConvertLocalTimeStrings();
@@ -295,12 +295,12 @@ namespace Owlboy.GameMovements.Movements
 			case DownloadState.friends:
 			{
 				downloadState = DownloadState.none;
-				LeaderboardEntry[] entries3 = GameInfo.CloudService.GetEntries();
-				for (int k = 0; k < entries3.Length; k++)
+				LeaderboardEntry[] entries = GameInfo.CloudService.GetEntries();
+				for (int k = 0; k < entries.Length; k++)
 				{
-					if (entries3[k].score > 0)
+					if (entries[k].score > 0)
 					{
-						friendEntries[k] = entries3[k];
+						friendEntries[k] = entries[k];
 					}
 				}
 				ConvertFriendTimeStrings();
