@@ -50,10 +50,10 @@ public class BreakablePirateDoor : BaseEnemyMovement
 		{
 			maybeLayer = level.sprites.GetMaybeLayer("frontLayer");
 		}
-		TextureSprite obj = TextureSprite.CreateSprite(level, "Levels\\DungeonPirate\\breakableDoorForeground_60x247", 60, 247, self.X, self.Y, maybeLayer.Value);
-		obj.origin = self.origin;
-		obj.IsFlipped = self.IsFlipped;
-		obj.angle = self.angle;
+		TextureSprite foregroundSprite = TextureSprite.CreateSprite(level, "Levels\\DungeonPirate\\breakableDoorForeground_60x247", 60, 247, self.X, self.Y, maybeLayer.Value);
+		foregroundSprite.origin = self.origin;
+		foregroundSprite.IsFlipped = self.IsFlipped;
+		foregroundSprite.angle = self.angle;
 		self.Animator.setAnimation(1);
 		self.Animator.CurrentFrame = self.Animator.CurrentMaxFrame - 1;
 		level.interactiveObjectList.Add(this);
@@ -104,15 +104,15 @@ public class BreakablePirateDoor : BaseEnemyMovement
 		if (stirCounter > 0)
 		{
 			stirCounter--;
-			int num = 2;
+			int stirAmplitude = 2;
 			if (stirCounter < 4)
 			{
-				num = 1;
+				stirAmplitude = 1;
 			}
 			// Produces offsets -2, -1, 0 cycling as the counter counts down. Amplitude 2 shrinks
 			// to 1 for the last 4 frames.
-			int num2 = stirCounter % 3 - 2;
-			self.offsetX = num2 * num;
+			int stirOffset = stirCounter % 3 - 2;
+			self.offsetX = stirOffset * stirAmplitude;
 		}
 		else
 		{
@@ -123,9 +123,9 @@ public class BreakablePirateDoor : BaseEnemyMovement
 	public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
 	{
 		base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
-		bool flag = !open;
+		bool isClosed = !open;
 		// An open door takes no damage. A null bullet is a non-bullet hit.
-		if (!flag || bullet == null)
+		if (!isClosed || bullet == null)
 		{
 			return;
 		}
@@ -180,7 +180,7 @@ public class BreakablePirateDoor : BaseEnemyMovement
 		destroyedLevel = 3;
 		flashingLevel = 6;
 		self.Animator.CurrentFrame = 1;
-		CreateParticles(25, (int)self.X, (int)self.Y, GamedevUtility.Utility.Randomize(360));
+		CreateParticles(25, self.X, self.Y, GamedevUtility.Utility.Randomize(360));
 		self.SetCollisionDefinition(closedRectangle);
 		RemoveCollisions();
 		stirCounter = 8;
@@ -195,19 +195,19 @@ public class BreakablePirateDoor : BaseEnemyMovement
 	{
 		for (int i = 0; i < amount; i++)
 		{
-			int num = GamedevUtility.Utility.Randomize(4) + 1;
+			int debrisNumber = GamedevUtility.Utility.Randomize(4) + 1;
 			// Debris appears just outside the door edge on its facing side and is thrown away from
 			// it: angles -20..20 degrees flipped, 160..200 otherwise. The angle parameter is
 			// unused.
-			int x2 = (self.IsFlipped ? insideRect.Right : (insideRect.Left - GamedevUtility.Utility.Randomize(16)));
-			int y2 = insideRect.Top + GamedevUtility.Utility.Randomize(insideRect.Height);
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Destructables\\Debris\\Metal\\" + num, 13, 17, x2, y2, self.Layer);
+			int debrisX = (self.IsFlipped ? insideRect.Right : (insideRect.Left - GamedevUtility.Utility.Randomize(16)));
+			int debrisY = insideRect.Top + GamedevUtility.Utility.Randomize(insideRect.Height);
+			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Destructables\\Debris\\Metal\\" + debrisNumber, 13, 17, debrisX, debrisY, self.Layer);
 			textureSprite.setOriginMiddle();
 			textureSprite.SetCollisionDefinition(-5, -5, 10, 10);
 			textureSprite.zOrder = self.zOrder + 1;
 			textureSprite.AddAnimator(new FadeOutAndDestroy(level, textureSprite, 0.02f, 60, false));
-			float angle2 = (self.IsFlipped ? ((0f - Geometry.Rad(20)) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))) : (Geometry.Rad(160) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))));
-			Vector2 vector = Geometry.ToVector(1f + GamedevUtility.Utility.Randomize(1f), angle2);
+			float throwAngle = (self.IsFlipped ? ((0f - Geometry.Rad(20)) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))) : (Geometry.Rad(160) + GamedevUtility.Utility.Randomize(Geometry.Rad(40))));
+			Vector2 vector = Geometry.ToVector(1f + GamedevUtility.Utility.Randomize(1f), throwAngle);
 			ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, createGravityMovement: true, vector.X, vector.Y, GamedevUtility.Utility.Randomize(0.5f), 0.12f);
 			particleMovement.bounceFromGround = true;
 			particleMovement.grav.active = true;
