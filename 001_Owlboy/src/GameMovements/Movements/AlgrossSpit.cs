@@ -20,16 +20,16 @@ namespace Owlboy.GameMovements.Movements
 			{
 				CurrentFrame = GamedevUtility.Utility.Randomize(4)
 			});
-			float num = GamedevUtility.Utility.ToRadians(10 + GamedevUtility.Utility.Randomize(50));
+			float angleOffset = GamedevUtility.Utility.ToRadians(10 + GamedevUtility.Utility.Randomize(50));
 			// Randomly flips the sign so the curve comes from either side.
 			if (GamedevUtility.Utility.Round(GamedevUtility.Utility.Randomize(1)) == 0)
 			{
-				num = -num;
+				angleOffset = -angleOffset;
 			}
 			this.origPos = self.Position;
 			this.targetAngle = GamedevUtility.Geometry.PointDirection((float)self.X, (float)self.Y, (float)level.hero.X, (float)level.hero.CenterY);
 			this.speed = 8 + GamedevUtility.Utility.Randomize(8);
-			this.angle = this.targetAngle + num;
+			this.angle = this.targetAngle + angleOffset;
 			this.distanceToTravel = GamedevUtility.Geometry.PointDistance(self.Position, level.hero.Position);
 			// Spreads the starting angle offset over distanceToTravel/10 steps. For example, an
 			// offset of 30 degrees over a distance of 200 gives 20 steps of -1.5 degrees each.
@@ -57,9 +57,9 @@ namespace Owlboy.GameMovements.Movements
 			self.SetPosition(this.pos);
 			// Stretch scales with speed. At speed 12 the factor is 1.5, giving a width of 96 and a
 			// height of 39.
-			float num = this.speed / 8f;
-			self.SetDestinationRectWidth(GamedevUtility.Utility.Floor(64f * num));
-			self.SetDestinationRectHeight(GamedevUtility.Utility.Floor(59f / num));
+			float stretch = this.speed / 8f;
+			self.SetDestinationRectWidth(GamedevUtility.Utility.Floor(64f * stretch));
+			self.SetDestinationRectHeight(GamedevUtility.Utility.Floor(59f / stretch));
 			if (self.CollidesWith(level.hero))
 			{
 				this.CreateImpactEffect();
@@ -95,8 +95,8 @@ namespace Owlboy.GameMovements.Movements
 			level.MainGameFrame.BackBufferColor = new Color(155, 243, 141);
 			level.MainGameFrame.ScreenFade = 128;
 			level.MainGameFrame.backBufferColorFadePerStep = 16;
-			int num = 1 + GamedevUtility.Utility.Round(GamedevUtility.Utility.Randomize(1));
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\sprSpit" + num.ToString() + "_103x87_strip6", 103, 87, self.X, self.Y, level.spriteLayer, true);
+			int splatNumber = 1 + GamedevUtility.Utility.Round(GamedevUtility.Utility.Randomize(1));
+			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\sprSpit" + splatNumber.ToString() + "_103x87_strip6", 103, 87, self.X, self.Y, level.spriteLayer, true);
 			// The splat faces back along the flight direction.
 			textureSprite.angle = this.angle + GamedevUtility.Utility.ToRadians(180);
 			textureSprite.setOriginMiddle();
