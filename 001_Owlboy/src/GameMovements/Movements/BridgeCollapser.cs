@@ -66,19 +66,19 @@ public class BridgeCollapser : SpriteAnimator
 		// wide or narrower would never advance the loop.
 		for (int i = bridgeArea.X; i < bridgeArea.Right; i += width - 10)
 		{
-			TextureSprite self = TextureSprite.CreateSprite(level, "Levels\\Level2\\imgRockBridgeMidSection", width, height, i + width / 2, bridgeArea.Top + bridgeArea.Height / 2);
-			int num = i - bridgeArea.Left;
-			float num2 = bridgeArea.Width;
-			float num3 = (float)num / num2;
-			num3 *= (float)Math.PI;
-			ParticleMovement particleMovement = new ParticleMovement(level, self, true, 0f, 0f, 0f, 0.12f);
+			TextureSprite piece = TextureSprite.CreateSprite(level, "Levels\\Level2\\imgRockBridgeMidSection", width, height, i + width / 2, bridgeArea.Top + bridgeArea.Height / 2);
+			int pieceOffset = i - bridgeArea.Left;
+			float bridgeWidth = bridgeArea.Width;
+			float phase = (float)pieceOffset / bridgeWidth;
+			phase *= (float)Math.PI;
+			ParticleMovement particleMovement = new ParticleMovement(level, piece, true, 0f, 0f, 0f, 0.12f);
 			particleMovement.bounceFromGround = true;
-			particleMovement.grav.force = (float)Math.Sin(num3) * 4f;
+			particleMovement.grav.force = (float)Math.Sin(phase) * 4f;
 			particleMovement.rotateSpeed = GamedevUtility.Utility.Randomize(20);
 			particleMovement.grav.PullDelay = 0.16f;
 			particleMovement.grav.active = true;
-			self.AddAnimator(particleMovement);
-			level.effects.CreateDustEffect(self.X, self.Y, 20, level.spriteLayer);
+			piece.AddAnimator(particleMovement);
+			level.effects.CreateDustEffect(piece.X, piece.Y, 20, level.spriteLayer);
 		}
 	}
 }
