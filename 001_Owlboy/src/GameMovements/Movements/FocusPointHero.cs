@@ -365,9 +365,9 @@ namespace Owlboy.GameMovements.Movements
 					}
 				}
 			}
-			foreach (PointOfFocus current2 in list)
+			foreach (PointOfFocus current in list)
 			{
-				this.RemoveFocusPoint(current2.sprite);
+				this.RemoveFocusPoint(current.sprite);
 			}
 			if (this.activeFocusPoints > 0)
 			{
