@@ -51,9 +51,9 @@ namespace Owlboy.GameMovements.Movements
 
 		protected virtual int NumParticles => 20;
 
-		private IEnumerable<IRecycler> CreateParticles(int num)
+		private IEnumerable<IRecycler> CreateParticles(int count)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				var newSprite = TextureSprite.FromSameTexturedSprite(level, self, true);
 				// The copy is destroyed right away so it stays hidden until PlacePart recovers it.

@@ -54,9 +54,9 @@ namespace Owlboy.GameMovements.Movements
 
 		private int NumParticles => numParticles;
 
-		private IEnumerable<IRecycler> CreateParticles(int num)
+		private IEnumerable<IRecycler> CreateParticles(int count)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				var newSprite = TextureSprite.FromSameTexturedSprite(level, toBreak, true);
 				newSprite.destroy();

@@ -329,9 +329,9 @@ namespace Owlboy.GameMovements.Movements
             }
         }
 
-        IEnumerable<EscapingAirParticle> CreateParticle(int num)
+        IEnumerable<EscapingAirParticle> CreateParticle(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 var sprite = new TextureSprite(
                     _spriteHandler, "white", 2, 2);
@@ -429,12 +429,12 @@ namespace Owlboy.GameMovements.Movements
                 }
 
                 // Left and Right measure progress on X, while Up and Down measure it on Y.
-                var point = hideFactor ? pos.X : pos.Y;
+                var progress = hideFactor ? pos.X : pos.Y;
 
                 // Left and Up leave toward smaller coordinates, so "reached" means being below the
                 // far edge. Right and Down mean being above it.
-                var reached = (closing && point < levelLimit) ||
-                    (!closing && point > levelLimit);
+                var reached = (closing && progress < levelLimit) ||
+                    (!closing && progress > levelLimit);
 
                 if (reached)
                 {
@@ -447,10 +447,10 @@ namespace Owlboy.GameMovements.Movements
                 {
                     self.Alpha = Utility.StepTowards(self.Alpha, 0.05f, 0.6f);
 
-                    var point2 = new Point(tX, tY);
+                    var targetPoint = new Point(tX, tY);
 
                     angle = Geometry.PointDirectionFast(
-                        self.Position, point2);
+                        self.Position, targetPoint);
 
                     float factor;
                     if (hideFactor)

@@ -36,9 +36,9 @@ namespace Owlboy.GameMovements.Movements
             CreateParticles(numParticles);
         }
 
-        private void CreateParticles(int num)
+        private void CreateParticles(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 int type = 1 + Utility.Randomize(3);
                 string texture = "Destructables\\Debris\\Metal\\" + type;
