@@ -17,9 +17,9 @@ internal class Bouncer : SpriteAnimator
 	public Bouncer(SpriteHandler spriteHandler, Gravity g, Random rand)
 		: base(spriteHandler)
 	{
-		int num = rand.Next(2);
+		int coinToss = rand.Next(2);
 		direction = true;
-		if (num == 0)
+		if (coinToss == 0)
 		{
 			direction = false;
 		}

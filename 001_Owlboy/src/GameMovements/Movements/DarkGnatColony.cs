@@ -16,14 +16,14 @@ namespace Owlboy.GameMovements.Movements
 			darkGnatList = new List<DarkGnat>();
 			// args[0] is the gnat count; args[1] set to "true" deletes gnats that leave the
 			// screen.
-			int num = args[0].AsInt();
+			int gnatCount = args[0].AsInt();
 			SpriteList layer = self.Layer;
 			bool deleteOffscreenGnats = false;
 			if (args.Length > 1 && !args[1].IsNull())
 			{
 				deleteOffscreenGnats = (args[1] == "true");
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < gnatCount; i++)
 			{
 				// Gnats are stacked 3 pixels apart downward, with a small random horizontal
 				// jitter.

@@ -48,10 +48,10 @@ namespace Owlboy.GameMovements.Movements
                         min = args[2].AsInt();
                     if (args.Length > 3)
                         max = args[3].AsInt();
-                    int flag = level.Flags[args[1]];
-                    // The flag must be positive even if min is set to 0 or below. A value of 0
+                    int flagValue = level.Flags[args[1]];
+                    // The flag value must be positive even if min is set to 0 or below. A value of 0
                     // always leaves the door closed.
-                    if(flag > 0 && flag >= min && flag <= max )
+                    if(flagValue > 0 && flagValue >= min && flagValue <= max )
                     {
                         RemoveCollisionArea();
                         anims.setAnimation(3);

@@ -33,8 +33,8 @@ namespace Owlboy.GameMovements.Movements
             else
             {
                 // Example: origTime 60 and time 45 give 255 - 255 * 0.75 = 63.75, stored as 63.
-                float num = 255f - 255f * (time / (float) origTime);
-                level.MainGameFrame.ScreenFade = (int)num;
+                float screenFade = 255f - 255f * (time / (float) origTime);
+                level.MainGameFrame.ScreenFade = (int)screenFade;
             }
         }
     }

@@ -30,7 +30,7 @@ namespace Owlboy.GameMovements.Movements
             : base( level, self )
         {
             var numOption = args.GetMaybe<int>("num");
-            int num = numOption.OrElse( 40 );
+            int rockCount = numOption.OrElse( 40 );
 
             var scaleOption = args.GetMaybe<float>("scale");
             float scale = scaleOption.OrElse( 1 );
@@ -38,7 +38,7 @@ namespace Owlboy.GameMovements.Movements
             layerName = args.Get<string>("layer");
 
             self.UpdateOffscreen = true;
-            rocks = Pool.CreateAnims<Rock>( level, num, Sprites.FarMiniBoulders );
+            rocks = Pool.CreateAnims<Rock>( level, rockCount, Sprites.FarMiniBoulders );
             foreach ( Rock r in rocks )
             {
                 r.self.SetScale( scale );
