@@ -544,8 +544,8 @@ namespace Owlboy.GameMovements.Movements
                 animator.setAnimationDetails(1, 9, 0, 0, 0.06f, -1, "");
                 explosion.AddAnimator(animator);
                 explosion.zOrder = int.MaxValue;
-                FadeOutAndDestroy anim2 = new FadeOutAndDestroy(_spriteHandler, 0.025f, explosion);
-                explosion.AddAnimator(anim2);
+                FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(_spriteHandler, 0.025f, explosion);
+                explosion.AddAnimator(fadeOut);
                 level.spriteLayer.AddSprite(explosion);
                 explosion.X = x;
                 explosion.Y = y;

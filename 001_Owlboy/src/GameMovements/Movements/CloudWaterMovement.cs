@@ -299,28 +299,28 @@ namespace Owlboy.GameMovements.Movements
                             }
                         }
                         closeSprites = level.enemySearcher.GetCloseSprites(collisionRect);
-                        foreach (Sprite current2 in closeSprites)
+                        foreach (Sprite enemy in closeSprites)
                         {
-                            if (current2.collisionRect.Intersects(collisionRect))
+                            if (enemy.collisionRect.Intersects(collisionRect))
                             {
-                                addSprite(current2);
+                                addSprite(enemy);
                             }
                             else
                             {
-                                removeSprite(current2);
+                                removeSprite(enemy);
                             }
                         }
-                        foreach (Sprite current3 in itemList.Values)
+                        foreach (Sprite item in itemList.Values)
                         {
-                            if (current3.collisionRect.Intersects(collisionRect))
+                            if (item.collisionRect.Intersects(collisionRect))
                             {
                                 bool isHeld = false;
-                                foreach (SpriteAnimator spriteAnimator in current3.SpriteAnimators)
+                                foreach (SpriteAnimator spriteAnimator in item.SpriteAnimators)
                                 {
-                                    JugMovement spriteAnimator2 = spriteAnimator as JugMovement;
+                                    JugMovement jug = spriteAnimator as JugMovement;
                                     // Every item in the water refills jugs and puts out lamps,
                                     // even one being held.
-                                    spriteAnimator2?.Fill();
+                                    jug?.Fill();
 
                                     OilLampLightable lightable = spriteAnimator as OilLampLightable;
                                     lightable?.Distinguish();
@@ -335,12 +335,12 @@ namespace Owlboy.GameMovements.Movements
                                 // stale one.
                                 if (!isHeld)
                                 {
-                                    addSprite(current3);
+                                    addSprite(item);
                                 }
                             }
                             else
                             {
-                                removeSprite(current3);
+                                removeSprite(item);
                             }
                         }
                     }
