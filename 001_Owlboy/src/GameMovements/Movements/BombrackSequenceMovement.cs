@@ -59,15 +59,15 @@ namespace Owlboy.GameMovements.Movements {
                     }
                     // Each bomb in a run targets 48 units farther out: offsets -32, -80, -128 and
                     // so on; the sign reverses for a flipped rack.
-                    int speedFactor2 = -(32 + 48 * currentBomb);
+                    int bombOffsetX = -(32 + 48 * currentBomb);
                     bombTimer = 3;
                     TextureSprite sprite = TextureSprite.CreateSprite(level, "Levels\\DungeonPirate\\spr_bomb_58x35_strip2", 58, 35, self.X + 64, self.Y - 32, level.spriteLayer, true);
                     sprite.setOriginMiddle();
                     // Very low zOrder draws bombs behind other sprites on the layer.
                     sprite.zOrder = -10000000;
-                    int targetX = self.X + speedFactor2;
+                    int targetX = self.X + bombOffsetX;
                     if (self.IsFlipped) {
-                        targetX = self.X - speedFactor2;
+                        targetX = self.X - bombOffsetX;
                         sprite.flipped = SpriteEffects.FlipHorizontally;
                         sprite.X = self.X - 64;
                     }

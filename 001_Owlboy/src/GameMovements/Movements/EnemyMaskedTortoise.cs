@@ -837,7 +837,7 @@ namespace Owlboy.GameMovements.Movements
 				if (dd > 90 && dd < 225)
 				{
 					// Aimed shots get ±5 degrees of random spread.
-					dir = d + Utility.ToRadians((int)(5) - Utility.Randomize(10));
+					dir = d + Utility.ToRadians(5 - Utility.Randomize(10));
 				}
 				else
 				{
@@ -848,7 +848,7 @@ namespace Owlboy.GameMovements.Movements
 			{
 				if ((dd > 0 && dd < 90) || dd > 315)
 				{
-					dir = d + Utility.ToRadians((int)(5) - Utility.Randomize(10));
+					dir = d + Utility.ToRadians(5 - Utility.Randomize(10));
 				}
 				else
 				{
@@ -883,7 +883,7 @@ namespace Owlboy.GameMovements.Movements
 			float d = GamedevUtility.Geometry.PointDirection((float)level.hero.X, (float)level.hero.Y - 48, bullet.X, bullet.Y);
 			if (d < 0) d += (float)(Math.PI * 2);
 			d += Utility.ToRadians(180);
-			Vector2 vel = GamedevUtility.Geometry.ToVector(4, d + Utility.ToRadians((int)(5) - Utility.Randomize(10)));
+			Vector2 vel = GamedevUtility.Geometry.ToVector(4, d + Utility.ToRadians(5 - Utility.Randomize(10)));
 			// Air bolts are always aimed at the hero with ±5 degrees of spread. Unlike ground
 			// bolts, they pass 30 as the last constructor argument.
 			BulletTortoiseGuardian btm = new BulletTortoiseGuardian(level, bullet, vel, 30);
@@ -942,12 +942,12 @@ namespace Owlboy.GameMovements.Movements
 
 							if (chargeBulletTimer <= 0)
 							{
-								float d = GamedevUtility.Geometry.Distance(self.X, patrolRect.Left);
-								float d2 = GamedevUtility.Geometry.Distance(self.X, patrolRect.Right);
+								float distanceToLeft = GamedevUtility.Geometry.Distance(self.X, patrolRect.Left);
+								float distanceToRight = GamedevUtility.Geometry.Distance(self.X, patrolRect.Right);
 								// The charge starts only when more than 48 px from both patrol
 								// edges. Otherwise the timer is re-armed to 1 and retried next
 								// tick, so the volley never begins right at a turnaround.
-								if (d > 48 && d2 > 48)
+								if (distanceToLeft > 48 && distanceToRight > 48)
 								{
 									sprCharge.Animator.setAnimation(ChargeAnimationFinished, true);
 									sprCharge2.Animator.setAnimation(ChargeAnimationFinished, true);
