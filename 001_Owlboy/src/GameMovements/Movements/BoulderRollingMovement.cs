@@ -117,7 +117,7 @@ namespace Owlboy.GameMovements.Movements
                     // Box overlap is a cheap first test; the circle test uses half the inflated
                     // height as radius.
                     if (rollingStoneCollisionRect.Intersects(colRect) && Geometry.CircleCollision(
-                        self.X, self.Y, (int)rollingStoneCollisionRect.Height / 2, heroSprite.collisionRect))
+                        self.X, self.Y, rollingStoneCollisionRect.Height / 2, heroSprite.collisionRect))
                     {
                         if (falling)
                         {

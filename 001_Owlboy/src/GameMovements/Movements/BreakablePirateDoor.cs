@@ -146,7 +146,7 @@ public class BreakablePirateDoor : BaseEnemyMovement
 			}
 			flashingLevel = 6;
 			self.Animator.CurrentFrame = 1;
-			CreateParticles(5, (int)bullet.self.X, (int)bullet.self.Y, bullet.Angle);
+			CreateParticles(5, bullet.self.X, bullet.self.Y, bullet.Angle);
 			if (destroyedLevel == 3)
 			{
 				self.SetCollisionDefinition(closedRectangle);

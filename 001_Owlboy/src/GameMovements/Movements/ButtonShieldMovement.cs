@@ -51,7 +51,7 @@ namespace Owlboy.GameMovements.Movements
 
 				level.cam.SetShakeAmount(2f, .5f);
 
-				level.effects.CreateHitLines((int)self.CenterX, (int)self.CenterY, 4);
+				level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
 				for (int i = 0; i < 5; i++)
 				{
 					Vector2 pos = Utility.RandomPos(self.RealDestRect);

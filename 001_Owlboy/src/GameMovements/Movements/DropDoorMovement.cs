@@ -198,7 +198,7 @@ namespace Owlboy.GameMovements.Movements
         {
             // Random start frame and speed so puffs spawned together do not animate in step.
             self.CurrentFrame = GamedevUtility.Utility.Randomize(7);
-            self.Animator.setAnimationSpeed(0, 0.08f + (float)GamedevUtility.Utility.Randomize(0.4f));
+            self.Animator.setAnimationSpeed(0, 0.08f + GamedevUtility.Utility.Randomize(0.4f));
         }
 
     }
