@@ -65,8 +65,7 @@ namespace Owlboy.GameMovements.Movements
 			{
 				if (!isPressed)
 				{
-					bool cPress = CheckPress();
-					if (cPress)
+					if (CheckPress())
 					{
 						// isPressed is also set below, so a press counts even with no event.
 						if (pressEvent != "")
@@ -86,8 +85,7 @@ namespace Owlboy.GameMovements.Movements
 				}
 				else if (pressDelay <= 0)
 				{
-					bool c = CheckPress();
-					if (!c)
+					if (!CheckPress())
 					{
 						if (releaseEvent != "")
 						{

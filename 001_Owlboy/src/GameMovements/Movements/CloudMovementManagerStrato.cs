@@ -586,8 +586,7 @@ namespace Owlboy.GameMovements.Movements
 			static Texture2D GetRecoloredTexture(SpriteHandler spriteHandler, Texture2D source, ColorSwap swap,
 				string texName)
 			{
-				Texture2D tex = TextureHandler.GetRecoloredTexture(texName, swap, spriteHandler.LoadHandle);
-				return tex;
+				return TextureHandler.GetRecoloredTexture(texName, swap, spriteHandler.LoadHandle);
 			}
 		}
 	}
