@@ -226,8 +226,8 @@ namespace Owlboy.GameMovements.Movements
             
                     if (fadedIn) {
                         // After fading in, alpha pulses between 0.4 and 0.8 around 0.6.
-                        FastSinWrapped(sinStep, out var sinRes2);
-                        self.Alpha = 0.6f + sinRes2 * 0.2f;
+                        FastSinWrapped(sinStep, out var pulse);
+                        self.Alpha = 0.6f + pulse * 0.2f;
                     } else {
                         self.Alpha += 0.01f;
                         if (self.Alpha >= 0.6f)

@@ -56,8 +56,8 @@ namespace Owlboy.GameMovements.Movements {
             if (level.ticks % (int)freq == 0 && self.IsInsideView(level)) {
                 float vol = GetVolume();
                 if(vol > -80f){
-                    float vol2 = (hspeed / targetAccel * 0.75f);
-                    AudioManager.PlaySoundPitched("bombPoleUpdateSpeed", "break", vol2, vol);
+                    float pitch = (hspeed / targetAccel * 0.75f);
+                    AudioManager.PlaySoundPitched("bombPoleUpdateSpeed", "break", pitch, vol);
                 }
             }
 

@@ -237,8 +237,8 @@ namespace Owlboy.GameMovements.Movements
                     // Each piece gets a speed of 2 to 5 at 250 to 290 degrees, plus 3 in a random
                     // direction, with an extra 1 of upward vspeed.
                     Vector2 hvspeed = Geometry.ToVector(2.0f + Utility.Randomize(3.0f), Geometry.Rad(290 - Utility.Randomize(40)));
-                    Vector2 hvspeed2 = Geometry.ToVector(3.0f, Rad.Random);
-                    hvspeed += hvspeed2;
+                    Vector2 randomSpeed = Geometry.ToVector(3.0f, Rad.Random);
+                    hvspeed += randomSpeed;
                     par.hspeed = hvspeed.X;
                     par.vspeed = hvspeed.Y - 1f;
                     par.rotateSpeed = rotateSpeed;

@@ -114,12 +114,12 @@ namespace Owlboy.GameMovements.Movements
 
                     if (dist < maxDist)
                     {
-                        // dist2 is 1 at the source and 0 at the edge of the range.
-                        float dist2 = 1 - (float)dist / maxDist;
+                        // closeness is 1 at the source and 0 at the edge of the range.
+                        float closeness = 1 - (float)dist / maxDist;
 
                         // Example: modifier 20 at the source gives 20 - 50 + 31 = 1; the cap of 6
                         // only applies to larger modifiers.
-                        float volume = volumeModifier - 50 + dist2 * 31;
+                        float volume = volumeModifier - 50 + closeness * 31;
                         if (volume > 6) volume = 6;
                         if (sound.IsPlaying == false)
                         {

@@ -420,8 +420,8 @@ namespace Owlboy.GameMovements.Movements
 
 					if (heroInside && standingOnIt)
 					{
-						string key = Input.mouseControl ? "key" : "Up";
-						string key2 = Input.mouseControl ? "key" : "Down";
+						string upKey = Input.mouseControl ? "key" : "Up";
+						string downKey = Input.mouseControl ? "key" : "Down";
 
 						// Hints are shown only while the elevator is effectively still, and only
 						// for directions that have a further stop.
@@ -437,9 +437,9 @@ namespace Owlboy.GameMovements.Movements
 							else
 							{
 								if (currentPoint > 0)
-									level.guiUpdater.SetTooltipRight("up", key);
+									level.guiUpdater.SetTooltipRight("up", upKey);
 								if (currentPoint < destinationYPoints.Length - 1)
-									level.guiUpdater.SetTooltipLeft("down", key2);
+									level.guiUpdater.SetTooltipLeft("down", downKey);
 							}
 						}
 						// centers animation

@@ -18,7 +18,7 @@ namespace Owlboy.GameMovements.Movements {
 
 		public FlashPattern(Level level, TextureSprite self, Arguments args) : base(level, self) {
 			List<int> pattern = args.Get<List<int>>("pattern");
-			alphas = new Pattern<byte>(pattern.Select(num => (byte) num).ToArray());
+			alphas = new Pattern<byte>(pattern.Select(alpha => (byte) alpha).ToArray());
 			delay = args.GetMaybe<float>("delay").OrElse(0.06f);
 		}
 
