@@ -137,7 +137,7 @@ namespace Owlboy.GameMovements.Movements
 			anims.setAnimationDetails(AnimationMoveShoot, 8, -1, 0, 0.12f, "moveMaskShoot");
 			anims.setAnimationDetails(AnimationMoveNoMask, 8, -1, 0, 0.12f, "moveNoMask");
 			anims.setAnimationDetails(AnimationHurt, 3, -1, 1, 0.12f, -1, "");
-			anims.setAnimationDetails(AnimationEquipMask, 8, 0, 0, 0.12f, 2, "equipMask");
+			anims.setAnimationDetails(AnimationEquipMask, 8, 0, 0, 0.12f, AnimationIdle, "equipMask");
 			anims.setAnimationDetails(AnimationJumpToSpawnWings, 2, 0, 0, 1f, -1, "");
 			anims.setAnimationDetails(AnimationSpawnWings, 7, 0, 0, 0.12f, -1, "");
 			anims.setAnimationDetails(AnimationFly, 8, -1, 0, 0.12f, "fly");
