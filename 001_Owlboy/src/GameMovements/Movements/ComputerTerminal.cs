@@ -61,14 +61,14 @@ namespace Owlboy.GameMovements.Movements
 		/// </summary>
 		private void InitSmoke(AutoParticle p)
 		{
-			TextureSprite self = p.self;
+			TextureSprite smoke = p.self;
 			p.accel = new Microsoft.Xna.Framework.Vector2(0, -0.16f);
 			p.friction = 0.9f;
-			self.Alpha = 0.8f;
-			ZoomOutAndDestroy anim = new ZoomOutAndDestroy(level, self, 0.02f, 60);
+			smoke.Alpha = 0.8f;
+			ZoomOutAndDestroy anim = new ZoomOutAndDestroy(level, smoke, 0.02f, 60);
 			anim.origScale = Utility.Randomize(0.2f);
 			anim.delayTicks = 40;
-			self.AddAnimator(anim);
+			smoke.AddAnimator(anim);
 		}
 
 		public override void Interact()

@@ -65,12 +65,12 @@ namespace Owlboy.GameMovements.Movements
                 }
                 else
                 {
-                    Sprite self = parent;
+                    Sprite source = parent;
                     int testX, testY;
                     if (boundaries == false)
                     {
-                        testX = self.X;
-                        testY = self.Y;
+                        testX = source.X;
+                        testY = source.Y;
                     }
                     else
                     {

@@ -219,12 +219,12 @@ namespace Owlboy.GameMovements.Movements
 
         protected override DustParticle PremakeParticle()
         {
-            TextureSprite self = GetTextureSprite();
-            self.setOriginMiddle();
+            TextureSprite sprite = GetTextureSprite();
+            sprite.setOriginMiddle();
 
             //assign movement
-            DustParticle movement = new DustParticle(level, self, this);
-            self.AddAnimator(movement);
+            DustParticle movement = new DustParticle(level, sprite, this);
+            sprite.AddAnimator(movement);
 
             return movement;
         }
