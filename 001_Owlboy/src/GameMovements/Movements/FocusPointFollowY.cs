@@ -13,10 +13,10 @@ namespace Owlboy.GameMovements.Movements
 		/// </summary>
 		public FocusPointFollowY(Level level, TextureSprite self, string[] args) : base(level, self)
 		{
-			float i_factor = 50f;
+			float factor = 50f;
 			if (args.Length != 0)
 			{
-				i_factor = GamedevUtility.Parse.AsFloat(args[0]);
+				factor = GamedevUtility.Parse.AsFloat(args[0]);
 			}
 			float zoom = 0.75f;
 			if (args.Length > 1)
@@ -25,7 +25,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 			// A radius of -1 means distance never triggers it; only the first defined rectangle
 			// can activate it.
-			this.focusPoint = level.heroMove.focusPoint.AddFocusPoint(self, -1, i_factor, 0, true, zoom);
+			this.focusPoint = level.heroMove.focusPoint.AddFocusPoint(self, -1, factor, 0, true, zoom);
 			if (self.definedRectangles != null)
 			{
 				this.focusPoint.insideRect = self.definedRectangles[0];

@@ -179,8 +179,8 @@ namespace Owlboy.GameMovements.Movements
 
 		public PointOfFocus AddFocusPointByName(string spriteName, int insideRadius, float factor, int priority, bool isActive)
 		{
-			TextureSprite i_sprite = this.level.storedSprites[spriteName] as TextureSprite;
-			return this.AddFocusPoint(i_sprite, insideRadius, factor, priority, isActive, -1f);
+			TextureSprite sprite = this.level.storedSprites[spriteName] as TextureSprite;
+			return this.AddFocusPoint(sprite, insideRadius, factor, priority, isActive, -1f);
 		}
 
 		public void RemoveFocusPoint(TextureSprite sprite)
@@ -753,9 +753,9 @@ namespace Owlboy.GameMovements.Movements
 			this.lastHeroX = hero.X;
 			// Eases the camera up to 240 px above the hero (angle 270 degrees) over 250 frames, as
 			// the factor rises 0.004 per frame.
-			float i_val = Tween.ByFunction(0f, 240f, this.launchedFactor, Tween.EaseOutSine);
+			float lift = Tween.ByFunction(0f, 240f, this.launchedFactor, Tween.EaseOutSine);
 			this.launchedFactor = GamedevUtility.Utility.StepTowards(this.launchedFactor, 0.004f, 1f);
-			Vector2 vector = GamedevUtility.Geometry.ToVector(i_val, GamedevUtility.Geometry.Rad(270f));
+			Vector2 vector = GamedevUtility.Geometry.ToVector(lift, GamedevUtility.Geometry.Rad(270f));
 			this.self.SetPosition(hero.CenterX + (int)vector.X, hero.CenterY + (int)vector.Y);
 		}
 
