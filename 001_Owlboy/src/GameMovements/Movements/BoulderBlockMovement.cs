@@ -114,11 +114,11 @@ namespace Owlboy.GameMovements.Movements
 
         public void AddCollisions()
         {
-            int i = collisionArea.Y;
-            int j = collisionArea.X;
-            int x = collisionArea.Width;
-            int y = collisionArea.Height;
-            level.AddCollision(j, i, x, y);
+            int gridY = collisionArea.Y;
+            int gridX = collisionArea.X;
+            int maxX = collisionArea.Width;
+            int maxY = collisionArea.Height;
+            level.AddCollision(gridX, gridY, maxX, maxY);
         }
 
         public void RemoveCollisions()
