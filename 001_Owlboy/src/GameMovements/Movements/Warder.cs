@@ -148,19 +148,19 @@ public class Warder : BaseWard
 			if (action == "fireBlast")
 				{
 				health = 0;
-				var num = (12f + Utility.Randomize(2f));
-				// Launch speed points away from the hero, e.g. hero to the right gives num between
+				var launchSpeedX = (12f + Utility.Randomize(2f));
+				// Launch speed points away from the hero, e.g. hero to the right gives launchSpeedX between
 				// -14 and -12.
 				if (self.X < level.hero.X)
 					{
-					num = -num;
+					launchSpeedX = -launchSpeedX;
 					}
 
-				Defeat(num, 0.0f);
+				Defeat(launchSpeedX, 0.0f);
 				hurtDelay = 18;
 				particleMovement.gravity = 0.0f;
 				particleMovement.frictionX = 0.0f;
-				self.AddAnimator(new RotatorMovement(level, self, num));
+				self.AddAnimator(new RotatorMovement(level, self, launchSpeedX));
 				isLaunched = true;
 				return true;
 				}
@@ -254,9 +254,9 @@ public class Warder : BaseWard
 			{
 			UpdateShake(self);
 			// Wall-bang effects are only shown when the turret is near the camera view.
-			var flag = level.cam.IsCloseWithinView(self.X, self.Y);
+			var isNearView = level.cam.IsCloseWithinView(self.X, self.Y);
 			var hero = level.hero;
-			var flag2 = hero.collisionRect.Intersects(self.definedRectangles[ 1 ]);
+			var heroInArea = hero.collisionRect.Intersects(self.definedRectangles[ 1 ]);
 
 			if (flashDelay > 0)
 				{
@@ -288,33 +288,33 @@ public class Warder : BaseWard
 
 				// All movement and shooting happen only while the hero is inside the activation
 				// area.
-				if (flag2)
+				if (heroInArea)
 					{
-					var num = level.heroMove;
+					var heroMove = level.heroMove;
 					// The crush check applies only when the hero is pressed against a surface,
 					// collision[3].
-					var gotGrav = num.gravity.collision[ 3 ];
+					var gotGrav = heroMove.gravity.collision[ 3 ];
 					if (gotGrav)
 						{
 						if (velocityY < 0f)
 							{
 							// The 48-pixel band at the track end the turret is heading toward;
 							// touching it there is instant death.
-							var rectangle = new Rectangle(self.collisionRect.X, self.definedRectangles[ 0 ].Top,
+							var topCrushBand = new Rectangle(self.collisionRect.X, self.definedRectangles[ 0 ].Top,
 								self.collisionRect.Width, 48);
-							if (hero.collisionRect.Intersects(rectangle) && self.collisionRect.Intersects(rectangle))
+							if (hero.collisionRect.Intersects(topCrushBand) && self.collisionRect.Intersects(topCrushBand))
 								{
-								num.HurtPlayer(10000, true, false);
+								heroMove.HurtPlayer(10000, true, false);
 								}
 							}
 						else if (velocityY > 0f)
 							{
-							var rectangle2 = new Rectangle(self.collisionRect.X,
+							var bottomCrushBand = new Rectangle(self.collisionRect.X,
 								self.definedRectangles[ 0 ].Bottom - 48, self.collisionRect.Width, 48);
-							if (hero.collisionRect.Intersects(rectangle2) &&
-							    self.collisionRect.Intersects(rectangle2))
+							if (hero.collisionRect.Intersects(bottomCrushBand) &&
+							    self.collisionRect.Intersects(bottomCrushBand))
 								{
-								num.HurtPlayer(10000, true, false);
+								heroMove.HurtPlayer(10000, true, false);
 								}
 							}
 						}
@@ -363,7 +363,7 @@ public class Warder : BaseWard
 							if (!bangedWall)
 								{
 								bangedWall = true;
-								if (flag)
+								if (isNearView)
 									{
 									if (self.Y == self.definedRectangles[ 0 ].Top + 32)
 										{
