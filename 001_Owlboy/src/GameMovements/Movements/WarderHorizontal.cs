@@ -121,9 +121,9 @@ public class WarderHorizontal : BaseWard
 		{
 		if (active)
 			{
-			var flag = level.cam.IsCloseWithinView(self.X, self.Y);
+			var isNearView = level.cam.IsCloseWithinView(self.X, self.Y);
 			var hero = level.hero;
-			var flag2 = hero.collisionRect.Intersects(self.definedRectangles[ 1 ]);
+			var heroInArea = hero.collisionRect.Intersects(self.definedRectangles[ 1 ]);
 
 			if (flashDelay > 0)
 				{
@@ -145,20 +145,20 @@ public class WarderHorizontal : BaseWard
 				}
 			else
 				{
-				if (flag2)
+				if (heroInArea)
 					{
-					var num = level.heroMove;
+					var heroMove = level.heroMove;
 					// Crushing only happens near the end it is moving toward, inside the last 32
 					// pixels of the track.
 					if (velocityX < 0f)
 						{
 						if (self.X < self.definedRectangles[ 0 ].Left + 32)
 							{
-							var rectangle = new Rectangle(self.definedRectangles[ 0 ].Left, self.collisionRect.Top,
+							var leftCrushBand = new Rectangle(self.definedRectangles[ 0 ].Left, self.collisionRect.Top,
 								32, self.collisionRect.Height);
-							if (hero.collisionRect.Intersects(rectangle) && self.collisionRect.Intersects(rectangle))
+							if (hero.collisionRect.Intersects(leftCrushBand) && self.collisionRect.Intersects(leftCrushBand))
 								{
-								num.HurtPlayer(10000, true, false);
+								heroMove.HurtPlayer(10000, true, false);
 								}
 							}
 						}
@@ -166,12 +166,12 @@ public class WarderHorizontal : BaseWard
 						{
 						if (self.X > self.definedRectangles[ 0 ].Right - 32)
 							{
-							var rectangle2 = new Rectangle(self.definedRectangles[ 0 ].Right - 32,
+							var rightCrushBand = new Rectangle(self.definedRectangles[ 0 ].Right - 32,
 								self.collisionRect.Top, 32, self.collisionRect.Height);
-							if (hero.collisionRect.Intersects(rectangle2) &&
-							    self.collisionRect.Intersects(rectangle2))
+							if (hero.collisionRect.Intersects(rightCrushBand) &&
+							    self.collisionRect.Intersects(rightCrushBand))
 								{
-								num.HurtPlayer(10000, true, false);
+								heroMove.HurtPlayer(10000, true, false);
 								}
 							}
 						}
@@ -219,7 +219,7 @@ public class WarderHorizontal : BaseWard
 							if (!bangedWall)
 								{
 								bangedWall = true;
-								if (flag)
+								if (isNearView)
 									{
 									if (self.X == self.definedRectangles[ 0 ].Left + 32)
 										{
