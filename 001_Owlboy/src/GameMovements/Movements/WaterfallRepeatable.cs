@@ -63,15 +63,15 @@ namespace Owlboy.GameMovements.Movements
                     var platformMovement = level.heroMove;
                     if (hero.collisionRect.Intersects(parent.definedRectangles[0]))
                     {
-                        // The flag is true when the carried Spiderguy is grappling. In that case
+                        // isGrappling is true when the carried Spiderguy is grappling. In that case
                         // the hero keeps flying and is not grounded.
-                        var flag = false;
+                        var isGrappling = false;
                         var carryingSprite = level.heroMove.CarryingSprite;
                         if (carryingSprite != null && carryingSprite.spriteID == "Spiderguy")
                         {
                             var spiderguyMovement =
                                 carryingSprite.MustGetAnimator<GunnerSpiderguyMovement>();
-                            flag = spiderguyMovement.IsGrappling;
+                            isGrappling = spiderguyMovement.IsGrappling;
                         }
 
                         // The entry step runs once per visit: it blocks flying, unless grappling,
@@ -79,7 +79,7 @@ namespace Owlboy.GameMovements.Movements
                         if (!heroIsInside)
                         {
                             heroIsInside = true;
-                            if (!flag)
+                            if (!isGrappling)
                             {
                                 platformMovement.CanFly = false;
                             }
@@ -88,18 +88,18 @@ namespace Owlboy.GameMovements.Movements
                         }
 
                         var centerX = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 4;
-                        var num = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
+                        var splashY = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
                         for (var i = 0; i < 2; i++)
                         {
-                            var num2 = Utility.Randomize(12);
+                            var splashOffsetX = Utility.Randomize(12);
                             if (splashesCreated % 2 == 0)
                             {
-                                num2 *= -1;
+                                splashOffsetX *= -1;
                             }
 
                             splashesCreated = (splashesCreated + 1) % 2;
-                            var maybeSprite = splashes.PlaceParticle(centerX + 2 + num2,
-                                num - Utility.Randomize(3), level.spriteLayer);
+                            var maybeSprite = splashes.PlaceParticle(centerX + 2 + splashOffsetX,
+                                splashY - Utility.Randomize(3), level.spriteLayer);
                             if (maybeSprite.HasValue)
                             {
                                 var value = maybeSprite.Value;
@@ -109,13 +109,13 @@ namespace Owlboy.GameMovements.Movements
                         }
 
                         var currentAnimation = platformMovement.animator.CurrentAnimation;
-                        var flag2 = Array.IndexOf(fallAnims, currentAnimation) >= 0 ||
+                        var isFallPose = Array.IndexOf(fallAnims, currentAnimation) >= 0 ||
                                     platformMovement.animator.CurrentFrame >= 3;
                         // platformMovement has already been used above, so this null test comes
                         // after its first use.
-                        if (platformMovement != null && platformMovement.IsFlying && flag2)
+                        if (platformMovement != null && platformMovement.IsFlying && isFallPose)
                         {
-                            if (!flag)
+                            if (!isGrappling)
                             {
                                 platformMovement.PlayerGravity.force = 2f;
                                 platformMovement.DropItem();
@@ -125,8 +125,8 @@ namespace Owlboy.GameMovements.Movements
                                     AudioManager.PlaySound("WaterfallRepeatableSplash", "splash");
                                 }
 
-                                var center2 = hero.collisionRect.Center;
-                                wingSplashes.PlaceParticle(center2, level.spriteLayer);
+                                var heroCenter = hero.collisionRect.Center;
+                                wingSplashes.PlaceParticle(heroCenter, level.spriteLayer);
                                 platformMovement.gravity.GravityAdjustment = 0.06f;
                                 // The early return skips nothing here, because no code follows in
                                 // this method.
