@@ -31,10 +31,10 @@ public class GirderDestroyer : WallDestroyerBase
 		LevelCreator.AddEvent(level, eventName);
 		// Backdrop keys are "layer-name"; at start the intact tile shows and the broken tile is
 		// hidden.
-		string key = layer + "-" + toRemove;
-		string key2 = layer + "-" + toShow;
-		ChangeVisible(key, visible: true);
-		ChangeVisible(key2, visible: false);
+		string removeKey = layer + "-" + toRemove;
+		string showKey = layer + "-" + toShow;
+		ChangeVisible(removeKey, visible: true);
+		ChangeVisible(showKey, visible: false);
 		debrises = Pool.Populate<WallDestroyDebris>(level, 40, Sprites.GirderDebris);
 	}
 
@@ -48,30 +48,29 @@ public class GirderDestroyer : WallDestroyerBase
 
 	public override void RemoveBackdrops()
 	{
-		string key = layer + "-" + toRemove;
-		string key2 = layer + "-" + toShow;
-		ChangeVisible(key, visible: false);
-		ChangeVisible(key2, visible: true);
+		string removeKey = layer + "-" + toRemove;
+		string showKey = layer + "-" + toShow;
+		ChangeVisible(removeKey, visible: false);
+		ChangeVisible(showKey, visible: true);
 	}
 
 	protected override void CreateDebris(Point centre)
 	{
-		Rectangle arg = explodeRect;
-		Option<ReuseSprite> option = debrises.PlaceParticle(arg, self.Layer);
+		Option<ReuseSprite> option = debrises.PlaceParticle(explodeRect, self.Layer);
 		if (option.HasValue)
 		{
 			ReuseSprite value = option.Value;
 			WallDestroyDebris wallDestroyDebris = value.MustGetAnimator<WallDestroyDebris>();
-			float num = Geometry.PointDirection(self.Center, centre);
+			float flingAngle = Geometry.PointDirection(self.Center, centre);
 			// Flings debris about 180 degrees from the blast direction, with a random spread of up
 			// to 40 degrees.
-			num = num - Geometry.Rad(10) - Utility.Randomize(Geometry.Rad(40));
-			num += Geometry.Rad(180);
+			flingAngle = flingAngle - Geometry.Rad(10) - Utility.Randomize(Geometry.Rad(40));
+			flingAngle += Geometry.Rad(180);
 			// Nearer pieces fly faster: 1 + 500/distance clamped to 1..8, so 100 pixels gives 6
 			// and 500 or more gives 1.
 			float factor = 1f + 500f / Geometry.PointDistance(value.Center, centre);
 			factor = Utility.Clamp(factor, 1f, 8f);
-			Vector2 direction = Geometry.ToVector(factor, num);
+			Vector2 direction = Geometry.ToVector(factor, flingAngle);
 			wallDestroyDebris.SetMove(direction);
 		}
 	}
@@ -81,9 +80,9 @@ public class GirderDestroyer : WallDestroyerBase
 		// Unknown keys are ignored.
 		if (level.storedBackdrops.ContainsKey(key))
 		{
-			int num = level.storedBackdrops[key];
-			SpriteList key2 = level.layerDictionary[layer];
-			key2.tiles[num].visible = visible;
+			int tileIndex = level.storedBackdrops[key];
+			SpriteList layerSprites = level.layerDictionary[layer];
+			layerSprites.tiles[tileIndex].visible = visible;
 		}
 	}
 }
@@ -114,18 +113,17 @@ public class GirderFloorDestroyer : WallDestroyerBase
 
 	protected override void CreateDebris(Point centre)
 	{
-		Rectangle arg = explodeRect;
-		Option<ReuseSprite> option = debrises.PlaceParticle(arg, self.Layer);
+		Option<ReuseSprite> option = debrises.PlaceParticle(explodeRect, self.Layer);
 		if (option.HasValue)
 		{
 			ReuseSprite value = option.Value;
 			WallDestroyDebris wallDestroyDebris = value.MustGetAnimator<WallDestroyDebris>();
-			float num = Geometry.PointDirection(self.Center, centre);
-			num = num - Geometry.Rad(10) - Utility.Randomize(Geometry.Rad(40));
-			num += Geometry.Rad(180);
+			float flingAngle = Geometry.PointDirection(self.Center, centre);
+			flingAngle = flingAngle - Geometry.Rad(10) - Utility.Randomize(Geometry.Rad(40));
+			flingAngle += Geometry.Rad(180);
 			float factor = 1f + 500f / Geometry.PointDistance(value.Center, centre);
 			factor = Utility.Clamp(factor, 1f, 8f);
-			Vector2 direction = Geometry.ToVector(factor, num);
+			Vector2 direction = Geometry.ToVector(factor, flingAngle);
 			wallDestroyDebris.SetMove(direction);
 		}
 	}
