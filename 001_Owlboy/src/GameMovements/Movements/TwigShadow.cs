@@ -95,12 +95,12 @@ public class TwigShadow : SpriteAnimator
 		pos = self.Position.AsVector2();
 		self.Visible = true;
 		slowDownJumpX = false;
-		int num = x - self.X;
-		int num2 = y - self.Y;
+		int distanceX = x - self.X;
+		int distanceY = y - self.Y;
 		grav.MaxPull = (grav.PullDelay = 0.4f);
 		// Computes the launch so that, with the pull just set, it reaches the horizontal target;
 		// the Abs drops whether the target is above or below.
-		Vector2 vector = Geometry.ThrowTowards(num, Math.Abs(num2), grav.MaxPull, -14f);
+		Vector2 vector = Geometry.ThrowTowards(distanceX, Math.Abs(distanceY), grav.MaxPull, -14f);
 		jumpSpeedX = vector.X;
 		grav.force = vector.Y;
 		self.Animator.setAnimation("jumpUp");
@@ -232,18 +232,18 @@ public class TwigShadow : SpriteAnimator
 	{
 		// Moves one node every 10 frames, with Tween easing between adjacent nodes.
 		currentNode += 0.1f;
-		int num = Utility.Floor(currentNode);
-		if (num < maxNode - 1)
+		int nodeIndex = Utility.Floor(currentNode);
+		if (nodeIndex < maxNode - 1)
 		{
-			Vector2 startPos = jumpNodes[num];
-			Vector2 nextNode = jumpNodes[num + 1];
-			float progress = currentNode - (float)num;
+			Vector2 startPos = jumpNodes[nodeIndex];
+			Vector2 nextNode = jumpNodes[nodeIndex + 1];
+			float progress = currentNode - (float)nodeIndex;
 			pos = Tween.ByFunction(startPos, nextNode, progress, Tween.LinearTween);
 			self.SetPosition(pos);
 			return;
 		}
 		// At the last node, snap to it, play the landing animation and clear the path.
-		pos = jumpNodes[num];
+		pos = jumpNodes[nodeIndex];
 		self.Animator.setAnimation("land");
 		jumpNodes.Clear();
 		maxNode = -1;
