@@ -178,13 +178,13 @@ namespace Owlboy.GameMovements.Movements
                             }
                             else
                             {
-                                float num = (float)this.topY;
-                                float num2 = (float)this.targetY;
-                                float num3 = num2 - num;
+                                float fromY = (float)this.topY;
+                                float toY = (float)this.targetY;
+                                float travel = toY - fromY;
                                 // position is 0 at topY and 1 at targetY; for example topY 100,
                                 // targetY 140 and Y 120 give 0.5 for the sound pitch. If topY
                                 // equals targetY this divides by zero.
-                                float position = ((float)this.self.Y - num) / num3;
+                                float position = ((float)this.self.Y - fromY) / travel;
                                 AudioManager.PlaySoundPitched("ScrewButtonScrew", "crushSmall", position, 3f, true);
                             }
                         }
@@ -210,11 +210,11 @@ namespace Owlboy.GameMovements.Movements
                             }
                             else
                             {
-                                float num4 = (float)this.topY;
-                                float num5 = (float)this.targetY;
-                                float num6 = num5 - num4;
-                                float position2 = ((float)this.self.Y - num4) / num6;
-                                AudioManager.PlaySoundPitched("ScrewButtonScrew", "crushSmall", position2, 3f, true);
+                                float sideFromY = (float)this.topY;
+                                float sideToY = (float)this.targetY;
+                                float sideTravel = sideToY - sideFromY;
+                                float sidePosition = ((float)this.self.Y - sideFromY) / sideTravel;
+                                AudioManager.PlaySoundPitched("ScrewButtonScrew", "crushSmall", sidePosition, 3f, true);
                                 if (!this.shakeMove.Shaking)
                                 {
                                     this.shakeMove.SetShakeAmount(0f, 3f, true);
