@@ -40,12 +40,12 @@ namespace Owlboy.GameMovements.Movements
                 var platformMovement = level.heroMove;
                 if (hero.collisionRect.Intersects(parent.definedRectangles[0]))
                 {
-                    var flag = false;
+                    var isGrappling = false;
                     var carryingSprite = level.heroMove.CarryingSprite;
                     if (carryingSprite != null && carryingSprite.spriteID == "Spiderguy")
                     {
                         var spiderguyMovement = carryingSprite.MustGetAnimator<GunnerSpiderguyMovement>();
-                        flag = spiderguyMovement.IsGrappling;
+                        isGrappling = spiderguyMovement.IsGrappling;
                     }
 
                     // While the hero is airborne inside the area, the dodge cooldown is held at 5
@@ -58,7 +58,7 @@ namespace Owlboy.GameMovements.Movements
                     if (!heroIsInside)
                     {
                         heroIsInside = true;
-                        if (!flag)
+                        if (!isGrappling)
                         {
                             platformMovement.CanFly = false;
                         }
@@ -71,22 +71,22 @@ namespace Owlboy.GameMovements.Movements
                     }
 
                     var centerX = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 4;
-                    var num = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
+                    var splashY = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
                     // Splashes spawn only on even ticks, which halves the rate compared with the
                     // other waterfalls.
                     if (level.ticks % 2U == 0U)
                     {
                         for (var i = 0; i < 2; i++)
                         {
-                            var num2 = Utility.Randomize(12);
+                            var splashOffsetX = Utility.Randomize(12);
                             if (splashesCreated % 2 == 0)
                             {
-                                num2 *= -1;
+                                splashOffsetX *= -1;
                             }
 
                             splashesCreated = (splashesCreated + 1) % 2;
-                            var maybeSprite = splashes.PlaceParticle(centerX + 2 + num2,
-                                num - Utility.Randomize(3), level.spriteLayer);
+                            var maybeSprite = splashes.PlaceParticle(centerX + 2 + splashOffsetX,
+                                splashY - Utility.Randomize(3), level.spriteLayer);
                             if (maybeSprite.HasValue)
                             {
                                 var value = maybeSprite.Value;
@@ -104,7 +104,7 @@ namespace Owlboy.GameMovements.Movements
                                        || platformMovement.animator.CurrentFrame >= 3;
                     if (platformMovement != null && platformMovement.IsFlying && shouldSplash)
                     {
-                        if (!flag)
+                        if (!isGrappling)
                         {
                             platformMovement.PlayerGravity.force = 2f;
                             platformMovement.DropItem();
@@ -114,8 +114,8 @@ namespace Owlboy.GameMovements.Movements
                                 AudioManager.PlaySound("WaterfallAreaSplash", "splash");
                             }
 
-                            var center2 = hero.collisionRect.Center;
-                            wingSplashes.PlaceParticle(center2, level.spriteLayer);
+                            var heroCenter = hero.collisionRect.Center;
+                            wingSplashes.PlaceParticle(heroCenter, level.spriteLayer);
                             platformMovement.gravity.GravityAdjustment = 0.06f;
                         }
                     }

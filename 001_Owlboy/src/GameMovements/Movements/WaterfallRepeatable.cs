@@ -109,11 +109,11 @@ namespace Owlboy.GameMovements.Movements
                         }
 
                         var currentAnimation = platformMovement.animator.CurrentAnimation;
-                        var isFallPose = Array.IndexOf(fallAnims, currentAnimation) >= 0 ||
+                        var shouldSplash = Array.IndexOf(fallAnims, currentAnimation) >= 0 ||
                                     platformMovement.animator.CurrentFrame >= 3;
                         // platformMovement has already been used above, so this null test comes
                         // after its first use.
-                        if (platformMovement != null && platformMovement.IsFlying && isFallPose)
+                        if (platformMovement != null && platformMovement.IsFlying && shouldSplash)
                         {
                             if (!isGrappling)
                             {
