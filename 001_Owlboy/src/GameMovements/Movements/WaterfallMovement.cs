@@ -50,17 +50,17 @@ namespace Owlboy.GameMovements.Movements
             if (heroInside)
             {
                 // Splashes are placed ahead of the hero, using their recent movement times 4.
-                var num = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 4;
-                var num2 = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
+                var splashX = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 4;
+                var splashY = hero.collisionRect.Y - 3 + (hero.EarlierY - hero.EarliestY) * 4;
                 for (var i = 0; i < 2; i++)
                 {
-                    var num3 = (float)_spriteHandler.RandomGenerator.NextDouble() * 0.5f;
-                    var num4 = _spriteHandler.RandomGenerator.Next(12);
+                    var speedJitter = (float)_spriteHandler.RandomGenerator.NextDouble() * 0.5f;
+                    var splashOffsetX = _spriteHandler.RandomGenerator.Next(12);
                     // splashesCreated alternates between 0 and 1, so of the two splashes each
                     // frame one goes left and one goes right.
                     if (splashesCreated % 2 == 0)
                     {
-                        num4 *= -1;
+                        splashOffsetX *= -1;
                     }
 
                     splashesCreated = (splashesCreated + 1) % 2;
@@ -70,15 +70,15 @@ namespace Owlboy.GameMovements.Movements
                         spriteEffects = SpriteEffects.FlipHorizontally;
                     }
 
-                    level.SplashParticles.CreateNewParticle(num + 2 + num4,
-                        num2 - _spriteHandler.RandomGenerator.Next(3), 1.57079637f, 4f + num3,
+                    level.SplashParticles.CreateNewParticle(splashX + 2 + splashOffsetX,
+                        splashY - _spriteHandler.RandomGenerator.Next(3), MathHelper.PiOver2, 4f + speedJitter,
                         0.065f, _spriteHandler.RandomGenerator.Next(2), 30, spriteEffects);
                 }
 
                 // The overlay splash is spawned at most once every 10 frames.
                 if (splashCounter == 0)
                 {
-                    level.SplashOverlayParticles.CreateNewParticle(num, num2, 1.57079637f, 4f, 0.065f, 0, 30,
+                    level.SplashOverlayParticles.CreateNewParticle(splashX, splashY, MathHelper.PiOver2, 4f, 0.065f, 0, 30,
                         SpriteEffects.None);
                     splashCounter = 10;
                 }
@@ -123,19 +123,19 @@ namespace Owlboy.GameMovements.Movements
                                 AudioManager.PlaySound("WaterfallSplash", "splash");
                             }
 
-                            var textureSprite2 = new TextureSprite(_spriteHandler, "raincloud-splash", 84, 37);
-                            textureSprite2.setOriginBottom();
-                            textureSprite2.SpriteRenderer.loadTexture();
+                            var splashSprite = new TextureSprite(_spriteHandler, "raincloud-splash", 84, 37);
+                            splashSprite.setOriginBottom();
+                            splashSprite.SpriteRenderer.loadTexture();
                             var textureSpriteAnimator = new TextureSpriteAnimator(_spriteHandler, 1);
                             textureSpriteAnimator.active = true;
                             textureSpriteAnimator.setAnimationDetails(0, 3, 0, 0, 0.08f, -1, "");
-                            textureSprite2.AddAnimator(textureSpriteAnimator);
+                            splashSprite.AddAnimator(textureSpriteAnimator);
                             var destroyAfterAnimation =
                                 new DestroyAfterAnimation(_spriteHandler, textureSpriteAnimator);
-                            textureSprite2.AddAnimator(destroyAfterAnimation);
-                            currentLayer.AddSprite(textureSprite2);
-                            textureSprite2.X = hero.collisionRect.Center.X;
-                            textureSprite2.Y = hero.collisionRect.Center.Y;
+                            splashSprite.AddAnimator(destroyAfterAnimation);
+                            currentLayer.AddSprite(splashSprite);
+                            splashSprite.X = hero.collisionRect.Center.X;
+                            splashSprite.Y = hero.collisionRect.Center.Y;
                             // The splash sprite removes itself when its animation finishes.
                             level.heroMove.gravity.GravityAdjustment = 0.06f;
                         }
