@@ -62,11 +62,11 @@ public class TwigJumper : SpriteAnimator, IShootable
 		// radians in Y.
 		foreach (string text in args)
 		{
-			string[] array2 = text.Split(';');
-			float num = array2[0].AsFloat();
-			float angle = array2[1].AsFloat().Rad();
-			int num2 = array2[2].AsInt();
-			jumpValues.Add(new Vector3(num, angle, num2));
+			string[] parts = text.Split(';');
+			float speed = parts[0].AsFloat();
+			float angle = parts[1].AsFloat().Rad();
+			int jumpMaxY = parts[2].AsInt();
+			jumpValues.Add(new Vector3(speed, angle, jumpMaxY));
 		}
 		shakeMove = new ShakerMovement(level, self);
 		shakeMove.AddTo(self);
@@ -99,8 +99,8 @@ public class TwigJumper : SpriteAnimator, IShootable
 				// Face toward the next jump: angles below 270 degrees flip the sprite.
 				if (jumpValues.Count > currentJumpIndex)
 				{
-					float num = jumpValues[currentJumpIndex].Y.ToDegrees();
-					self.IsFlipped = (num < 270f);
+					float angleDegrees = jumpValues[currentJumpIndex].Y.ToDegrees();
+					self.IsFlipped = (angleDegrees < 270f);
 				}
 				xSpeed = 0f;
 				isJumping = false;
