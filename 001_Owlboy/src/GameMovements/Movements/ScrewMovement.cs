@@ -78,11 +78,11 @@ namespace Owlboy.GameMovements.Movements
             this.level.layerDictionary["screwBack"].AddSprite(this.sprBottomBackground);
             // The middle piece fills the gap between the top and self.Y and tiles its 32-pixel
             // texture instead of stretching it.
-            int num = self.Y - this.sprTop.Y;
+            int middleHeight = self.Y - this.sprTop.Y;
             if (!this.inPlace)
             {
                 this.sprMiddle = TextureSprite.CreateSprite("levels\\dungeon2\\sprScrewMid_64x32", 64, 32, self.X, this.sprTop.Y + 24, "screwLayer", this.level);
-                this.sprMiddle.SetDestinationRectHeight(num);
+                this.sprMiddle.SetDestinationRectHeight(middleHeight);
                 this.sprMiddle.setOriginBottom();
                 this.sprMiddle.zOrder = self.zOrder - 2;
                 this.sprMiddle.TexRenderer.Repeat = true;
@@ -138,10 +138,9 @@ namespace Owlboy.GameMovements.Movements
                         // by 32 pixels overlaps it, sheds lava rubble while moving.
                         if (this.self.definedRectangles.Count > 1)
                         {
-                            Rectangle actualCollisionRect2 = this.sprTop.collisionRect;
-                            actualCollisionRect2.Y -= 32;
-                            bool flag = actualCollisionRect2.Intersects(this.self.definedRectangles[1]);
-                            if (flag)
+                            Rectangle raisedTopRect = this.sprTop.collisionRect;
+                            raisedTopRect.Y -= 32;
+                            if (raisedTopRect.Intersects(this.self.definedRectangles[1]))
                             {
                                 Vector2 pos = this.sprTop.Pos;
                                 if (Utility.Randomize(2) == 0)
@@ -254,10 +253,9 @@ namespace Owlboy.GameMovements.Movements
                         this.effectTimer = 1;
                         if (this.self.definedRectangles.Count > 1)
                         {
-                            Rectangle actualCollisionRect2 = this.sprTop.collisionRect;
-                            actualCollisionRect2.Y -= 32;
-                            bool flag = actualCollisionRect2.Intersects(this.self.definedRectangles[1]);
-                            if (flag)
+                            Rectangle raisedTopRect = this.sprTop.collisionRect;
+                            raisedTopRect.Y -= 32;
+                            if (raisedTopRect.Intersects(this.self.definedRectangles[1]))
                             {
                                 AudioManager.PlaySound("ScrewUnknownSound1", "guardianPullAway");
                                 this.level.cam.SetShakeAmount(1f, 0.25f);
