@@ -51,19 +51,19 @@ public class TwigBush : BushBase
 			return;
 		}
 		// Leaves spawn around the bottom centre of the bush.
-		int num = self.X + self.Width / 2;
-		int num2 = self.Y + self.Height;
-		Vector2 vector = new Vector2(num, num2);
+		int baseX = self.X + self.Width / 2;
+		int baseY = self.Y + self.Height;
+		Vector2 vector = new Vector2(baseX, baseY);
 		for (int i = 0; i < 20; i++)
 		{
 			// Angle is 225 plus a random offset up to 90 degrees, aimed upward from the base.
-			float num3 = Utility.ToRadians(225 + Utility.Randomize(90));
-			Vector2 arg = vector + Geometry.ToVector(Utility.Randomize(32f), num3);
-			Option<ReuseSprite> option = leafParticles.PlaceParticle(arg, level.spriteLayer);
+			float angle = Utility.ToRadians(225 + Utility.Randomize(90));
+			Vector2 leafPos = vector + Geometry.ToVector(Utility.Randomize(32f), angle);
+			Option<ReuseSprite> option = leafParticles.PlaceParticle(leafPos, level.spriteLayer);
 			if (option.HasValue)
 			{
 				BirdyFeather birdyFeather = option.Value.MustGetAnimator<BirdyFeather>();
-				birdyFeather.SetAngle(num3);
+				birdyFeather.SetAngle(angle);
 			}
 		}
 	}
