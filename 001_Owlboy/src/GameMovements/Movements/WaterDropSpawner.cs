@@ -64,12 +64,12 @@ namespace Owlboy.GameMovements.Movements
                     // removed at its bottom edge.
                     spawnTimer = minCooldown + Utility.Randomize(randomAdditionalCooldown);
                     var rect = self.definedRectangles[Utility.Randomize(self.definedRectangles.Count)];
-                    var num = rect.Left + Utility.Randomize(rect.Width);
+                    var x = rect.Left + Utility.Randomize(rect.Width);
                     var y = rect.Top;
                     var textureSprite =
-                        TextureSprite.CreateSprite(level, "whitePixel", 1, 1, num, y, self.Layer, true);
-                    var num2 = Utility.Randomize(colorList.Count);
-                    textureSprite.Tint = colorList[num2];
+                        TextureSprite.CreateSprite(level, "whitePixel", 1, 1, x, y, self.Layer, true);
+                    var colorIndex = Utility.Randomize(colorList.Count);
+                    textureSprite.Tint = colorList[colorIndex];
                     textureSprite.AddAnimator(new WaterDropPixel(level, textureSprite, rect.Bottom));
                 }
             }
