@@ -20,12 +20,12 @@ namespace Owlboy.GameMovements.Movements {
 
 		protected UnscriptedCongaBlade(Level level, TextureSprite self, Arguments args) : base(level, self) {
 			// numBlades is required; blades are divided by it later, so it has to be at least 1.
-			int num = args.Get<int>("numBlades");
+			int bladeCount = args.Get<int>("numBlades");
 			this.offsetProviderName = args.GetMaybe<string>("offsetProvider");
 			this.RelativeSpeed = args.GetMaybe<float>("relativeSpeed").OrElse(3);
 			this.Reverse = args.GetMaybe<bool>("reverse").OrElse(false);
 
-			this.blades = this.MakeAllBlades(num);
+			this.blades = this.MakeAllBlades(bladeCount);
 			// Blades keep moving offscreen so the row stays evenly spaced when the player returns.
 			self.UpdateOffscreen = true;
 		}
@@ -51,14 +51,14 @@ namespace Owlboy.GameMovements.Movements {
 			this.PositionBladesAlongScript(betweenEach);
 		}
 
-		private List<TextureSprite> MakeAllBlades(int num) {
+		private List<TextureSprite> MakeAllBlades(int bladeCount) {
 			var bladeList = new List<TextureSprite>();
 
 			this.self.setOriginMiddle();
 			var blade1 = new EnemyBlade(this.level, this.self);
 			this.self.AddAnimator(blade1);
 			bladeList.Add(this.self);
-			for (int i = 1; i < num; i ++) {
+			for (int i = 1; i < bladeCount; i ++) {
 				TextureSprite extraBlade = this.MakeNewBlade();
 				extraBlade.setOriginMiddle();
 				bladeList.Add(extraBlade);
