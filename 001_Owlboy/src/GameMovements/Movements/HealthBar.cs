@@ -218,7 +218,7 @@ namespace Owlboy.GameMovements.Movements {
         }
 
         Vector2 GetShakeOffset() {
-            int str = shakeMagnitude;
+            int strength = shakeMagnitude;
 
             int shake = 0;
             // Each shake value holds for two frames: four wide swings, three narrow ones, then
@@ -228,25 +228,25 @@ namespace Owlboy.GameMovements.Movements {
                     shake = 0;
                     break;
                 case 1:
-                    shake = str * 2;
+                    shake = strength * 2;
                     break;
                 case 2:
-                    shake = -str * 2;
+                    shake = -strength * 2;
                     break;
                 case 3:
-                    shake = str * 2;
+                    shake = strength * 2;
                     break;
                 case 4:
-                    shake = -str * 2;
+                    shake = -strength * 2;
                     break;
                 case 5:
-                    shake = str;
+                    shake = strength;
                     break;
                 case 6:
-                    shake = -str;
+                    shake = -strength;
                     break;
                 case 7:
-                    shake = str;
+                    shake = strength;
                     break;
                 case 8:
                     shake = 0;
