@@ -25,13 +25,13 @@ namespace Owlboy.GameMovements.Movements
                 {
                     spawnTimer = 15 + Utility.Randomize(5);
                     var rect = self.definedRectangles[Utility.Randomize(self.definedRectangles.Count)];
-                    var num = rect.Left + Utility.Randomize(rect.Width);
+                    var x = rect.Left + Utility.Randomize(rect.Width);
                     var y = rect.Top;
                     var radians = Geometry.Rad(270);
                     var speed = 0.5f + Utility.Randomize(0.5f);
                     // Each particle starts 8 pixels from the top-edge point, in the 270-degree
                     // direction.
-                    var vector = new Vector2(num, y) + Geometry.ToVector(8f, radians);
+                    var vector = new Vector2(x, y) + Geometry.ToVector(8f, radians);
                     var textureSprite =
                         TextureSprite.CreateSprite(level, "Levels\\Waterfalls\\_Lava\\lavaParticle_1x1_strip4",
                             1, 1, (int)vector.X, (int)vector.Y, self.Layer, true);
