@@ -165,10 +165,10 @@ namespace Owlboy.GameMovements.Movements
                 bool wasHitFromRight = bulletAngle > MathHelper.PiOver2 && bulletAngle < MathHelper.Pi + MathHelper.PiOver2;
                 float lowerAngle = wasHitFromRight ? Geometry.Rad(155) : -Geometry.Rad(25);
                 float upperAngle = wasHitFromRight ? Geometry.Rad(205) : Geometry.Rad(25);
-                int num = twigSpawns.Length - i;
+                int twigsLeft = twigSpawns.Length - i;
                 // Integer division gives 1 only for i = 0 and 0 otherwise, so the first twig takes
                 // the upper angle and the rest the lower one.
-                int div = num / twigSpawns.Length;
+                int div = twigsLeft / twigSpawns.Length;
                 float twigAngle = lowerAngle + (upperAngle - lowerAngle) * div;
                 Vector2 dir = Geometry.ToVector(1f + Utility.Randomize(3f), twigAngle);
                 ParticleMovement pm = new ParticleMovement(level, newTwig, true,
