@@ -143,8 +143,8 @@ namespace Owlboy.GameMovements.Movements
 
 		void StirBush()
 		{
-			var num = 1 + Utility.Randomize(5);
-			var soundName = "bush" + num;
+			var soundNumber = 1 + Utility.Randomize(5);
+			var soundName = "bush" + soundNumber;
 			if (AudioManager.isSoundPlaying(soundName))
 			{
 				AudioManager.stopSound(soundName); // retrigger sound if already playing

@@ -45,8 +45,8 @@ namespace Owlboy.GameMovements.Movements
                 {
                     level.effects.CreatePixelParticleEffect(self.X, self.Y, 4, Utility.ToRadians(270f), 45f,
                         0, self.Tint, 2f, 4f, 0.4f, 0.025f, 0f);
-                    var num = 1 + Utility.Randomize(3);
-                    AudioManager.PlaySound("WaterDropPixelDrip", "raindrop" + num, 0f);
+                    var soundNumber = 1 + Utility.Randomize(3);
+                    AudioManager.PlaySound("WaterDropPixelDrip", "raindrop" + soundNumber, 0f);
                     self.destroy();
                 }
             }
