@@ -56,9 +56,9 @@ namespace Owlboy.GameMovements.Movements
         /// Lazy iterator. The Queue constructor enumerates it right away, so all clods exist once
         /// construction finishes.
         /// </summary>
-        IEnumerable<SnowClod> CreateClods(Level level, int num)
+        IEnumerable<SnowClod> CreateClods(Level level, int count)
         {
-            for(int i = 0; i < num; i++)
+            for(int i = 0; i < count; i++)
             {
                 var sprite = new TextureSprite(_spriteHandler, "levels\\mesos\\snowClod_13x8", 13, 8);
                 sprite.LoadTexture();

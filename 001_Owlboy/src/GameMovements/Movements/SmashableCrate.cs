@@ -48,9 +48,9 @@ namespace Owlboy.GameMovements.Movements
             return false;
         }
 
-        private void MakeParticles(int num)
+        private void MakeParticles(int count)
         {
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < count; ++index)
             {
                 Point point = Utility.RandomPosition(self.DestinationRect);
                 level.effects.CreateWoodDebris(point.X, point.Y, self.Layer, 0.0f, 1, 0.0f, (float)Rad.Random, 8f, 0.0f);

@@ -137,9 +137,9 @@ namespace Owlboy.GameMovements.Movements
             }
         }
 
-        private void InSpeechEffect(int num)
+        private void InSpeechEffect(int speechEvent)
         {
-            switch (num)
+            switch (speechEvent)
             {
                 case (int) InSpeechEvents.Impact:
                     // Shakes the bubble for 20 ticks and plays a punch sound.

@@ -61,9 +61,9 @@ namespace Owlboy.GameMovements.Movements
                 ActiveDust.Add(dust);
             }
         }
-        private IEnumerable<Dust> CreateDust(int num)
+        private IEnumerable<Dust> CreateDust(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 yield return new Dust();
             }
