@@ -123,15 +123,15 @@ namespace Owlboy.GameMovements.Movements
                         {
                             grabCooldown--;
                         }
-                        bool attac = self.CollidesWith(hero);
-                        if (attac && grabCooldown == 0)
+                        bool touchesHero = self.CollidesWith(hero);
+                        if (touchesHero && grabCooldown == 0)
                         {
                             CurrentState = State.LatchedOn;
                         }
                         // Reacts only on the first frame the hero's jump-attack animation plays,
                         // not for as long as it lasts.
-                        bool jumpAttaccccc = heroMovement.animator.AnimationPlaying == "jumpAttack" && heroMovement.animator.LastAnimation != heroMovement.animator.CurrentAnimation;
-                        if (jumpAttaccccc)
+                        bool jumpAttackStarted = heroMovement.animator.AnimationPlaying == "jumpAttack" && heroMovement.animator.LastAnimation != heroMovement.animator.CurrentAnimation;
+                        if (jumpAttackStarted)
                         {
                             GiveJumpForce(4, self.X > hero.X);
                         }
