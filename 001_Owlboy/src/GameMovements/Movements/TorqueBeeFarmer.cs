@@ -131,8 +131,8 @@ namespace Owlboy.GameMovements.Movements
         public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
         {
             // Bullets of this type are ignored entirely, including the base handling.
-            bool is_from_amogus = bullet != null && bullet.GetBulletType == BulletType.AlphonseLighter;
-            if (is_from_amogus)
+            bool isLighterBullet = bullet != null && bullet.GetBulletType == BulletType.AlphonseLighter;
+            if (isLighterBullet)
                 return;
 
             if (bulletCollision != BulletCollisionType.Reflect)
