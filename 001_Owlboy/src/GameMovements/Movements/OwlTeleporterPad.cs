@@ -212,7 +212,7 @@ namespace Owlboy.GameMovements.Movements
 
                         
                     }
-                    sprBeam.SetDestinationRectWidth((int)109);
+                    sprBeam.SetDestinationRectWidth(109);
                 }
                 else
                 {
