@@ -40,9 +40,9 @@ namespace Owlboy.GameMovements.Movements
         public void AddAngleAndForce(float angle, float force)
         {
             if (gravity.active) {
-                Vector2 vecAEsta = new Vector2(force * (float)Math.Cos(angle), force * (float)Math.Sin(angle));
-                Vector2 vecAnt = new Vector2(this.force * (float)Math.Cos(this.angle), this.force * (float)Math.Sin(this.angle));
-                Vector2 vecResult = vecAnt + vecAEsta;
+                Vector2 addedVector = new Vector2(force * (float)Math.Cos(angle), force * (float)Math.Sin(angle));
+                Vector2 currentVector = new Vector2(this.force * (float)Math.Cos(this.angle), this.force * (float)Math.Sin(this.angle));
+                Vector2 vecResult = currentVector + addedVector;
 
                 // The combined speed is capped at 6. Angle is in radians, with positive Y pointing
                 // up.
