@@ -48,11 +48,11 @@ namespace Owlboy.GameMovements.Movements
             }
 
             // darker after dregder is defeated
-            var dayNichi = GetAnimator<DayNightCycleManager>("DayNightCycleManager");
+            var dayNightCycle = GetAnimator<DayNightCycleManager>("DayNightCycleManager");
             // Evening and morning share 220,200,200. Night is 20 lower on every channel.
-            dayNichi.SetColorEvening(220, 200, 200);
-            dayNichi.SetColorNight(200, 180, 180);
-            dayNichi.SetColorMorning(220, 200, 200);
+            dayNightCycle.SetColorEvening(220, 200, 200);
+            dayNightCycle.SetColorNight(200, 180, 180);
+            dayNightCycle.SetColorMorning(220, 200, 200);
         }
     }
 }
