@@ -14,14 +14,14 @@ namespace Owlboy.GameMovements.Movements
             base.LoadAdditionalContent();
 
             // if we did the cannon penguins, it be getting dark outside
-            var dayNichi = GetAnimator<DayNightCycleManager>("DayNightCycleManager");
+            var dayNightCycle = GetAnimator<DayNightCycleManager>("DayNightCycleManager");
             // All four phases get the same 160,140,120, so the tint does not shift as the cycle
             // moves.
-            dayNichi.SetColorEvening(160, 140, 120);
-            dayNichi.SetColorNight(160, 140, 120);
-            dayNichi.SetColorMorning(160, 140, 120);
+            dayNightCycle.SetColorEvening(160, 140, 120);
+            dayNightCycle.SetColorNight(160, 140, 120);
+            dayNightCycle.SetColorMorning(160, 140, 120);
             // no spoilers
-            dayNichi.SetColorSunrise(160, 140, 120);
+            dayNightCycle.SetColorSunrise(160, 140, 120);
 
             // Both chests use the ChestPulley animator: ChestPulley1 gets speeds (1, 2) and Chest1
             // gets (1, 3).
