@@ -57,11 +57,11 @@ namespace Owlboy.GameMovements.Movements
 			}
 			if (progress >= 7)
 			{
-				Sprite super_reality = level.npcList["OwlWhistler2"];
-				var superL = super_reality.MustGetAnimator<TextureSpriteAnimator>();
+				Sprite whistler2 = level.npcList["OwlWhistler2"];
+				var superL = whistler2.MustGetAnimator<TextureSpriteAnimator>();
 				superL.setAnimation(3);
-				Sprite super_reality2 = level.npcList["OwlWhistler1"];
-				var superR = super_reality2.MustGetAnimator<TextureSpriteAnimator>();
+				Sprite whistler1 = level.npcList["OwlWhistler1"];
+				var superR = whistler1.MustGetAnimator<TextureSpriteAnimator>();
 				superR.setAnimation(3);
 			}
 			//setting start positions of twig and rasta
