@@ -257,8 +257,8 @@ namespace Owlboy.GameMovements.Movements
 			}
 			if (Flag("D2TeleporterActive") == 1)
 			{
-				var t_2 = this.GetAnimator<OwlTeleporter>("Teleporter");
-				t_2.SetActivate(true);
+				var teleporter = this.GetAnimator<OwlTeleporter>("Teleporter");
+				teleporter.SetActivate(true);
 			}
 			var chestDropper = GetAnimator<PopChest>("LChest1");
 			chestDropper.SetCoins(10, 4, 0);
