@@ -103,12 +103,12 @@ namespace Owlboy.GameMovements.Movements
             if (clod.HasValue)
             {
                 var val = clod.Value;
-                var cloddy = val.self;
-                cloddy.Layer = self.Layer;
+                var clodSprite = val.self;
+                clodSprite.Layer = self.Layer;
                 // Scatters each clod randomly over about 40 by 8 pixels around the block.
-                cloddy.SetPosition(self.X - 20 + Utility.Randomize(40), self.Y - 4 + Utility.Randomize(8));
+                clodSprite.SetPosition(self.X - 20 + Utility.Randomize(40), self.Y - 4 + Utility.Randomize(8));
                 // The large negative offset draws clods behind the block.
-                cloddy.zOrder = self.zOrder - 1000;
+                clodSprite.zOrder = self.zOrder - 1000;
                 return true;
             }
             return false;
