@@ -125,17 +125,17 @@ namespace Owlboy.GameMovements.Movements
                     this.cycloneSprites[i].X = this.baseX + this.offsetX[i];
                 }
 
-                float velocity = this.hide ? 0 : 0.5f;
+                float targetAlpha = this.hide ? 0 : 0.5f;
                 // Shown: fades in by 0.002 per frame toward 0.5. Hidden: fades out by 0.1 per
                 // frame.
-                float invel = this.hide ? 0.1f : 0.002f;
+                float fadeStep = this.hide ? 0.1f : 0.002f;
 
                 bool stop = true;
                 foreach (var c in this.cycloneSprites)
                 {
                     // stop is only true if every segment was already at 0 alpha before this frame.
                     stop &= c.Alpha <= 0;
-                    c.Alpha = Utility.StepTowards(c.Alpha, invel, velocity);
+                    c.Alpha = Utility.StepTowards(c.Alpha, fadeStep, targetAlpha);
                 }
 
                 if (stop && this.hide)
