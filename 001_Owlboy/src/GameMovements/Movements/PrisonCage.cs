@@ -43,9 +43,9 @@ namespace Owlboy.GameMovements.Movements {
 
             SpriteList spriteList = level.layerDictionary["foreground"];
             foreach (Sprite s in spriteList) {
-                Sprite dewws = s;
-                if (dewws != null && dewws.spriteID == "prisonDoor") {
-                    doorAnim = dewws.GetAnimator<LightweightAnimator>();
+                Sprite sprite = s;
+                if (sprite != null && sprite.spriteID == "prisonDoor") {
+                    doorAnim = sprite.GetAnimator<LightweightAnimator>();
                     // Reads the break count saved in the level flags so the door frame survives
                     // reloads. It is seeded with -1 when absent.
                     if (level.Flags.ContainsKey("prisonDoor")) {
