@@ -1091,14 +1091,14 @@ namespace Owlboy.GameMovements.Movements
                 NextMove();
                 break;
             case "shake":
-                float level_Movement_Camera_Shake = Int32.Parse(move.Value);
+                float shakeAmount = Int32.Parse(move.Value);
                 // Shaking is cancelled when the sprite is off screen, though the call below still
                 // runs with 0.
                 if (!level.cam.IsCloseWithinView(self.X, self.Y))
                 {
-                    level_Movement_Camera_Shake = 0;
+                    shakeAmount = 0;
                 }
-                level.cam.SetShakeAmount(level_Movement_Camera_Shake, .75f);
+                level.cam.SetShakeAmount(shakeAmount, .75f);
 
                 NextMove();
                 break;
