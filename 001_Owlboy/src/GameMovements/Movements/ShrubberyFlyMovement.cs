@@ -142,45 +142,45 @@ namespace Owlboy.GameMovements.Movements
             followType = FollowType.None;
             self.UpdateOffscreen = false;
 
-            var s_b = sprNew.GetAnimator<ShrubberyMovement>();
+            var shrubbery = sprNew.GetAnimator<ShrubberyMovement>();
 
-            if (s_b != null)
+            if (shrubbery != null)
             {
-                s_b.AddFly(this);
+                shrubbery.AddFly(this);
                 followType = FollowType.Bush;
             }
 
-            var s_b_2 = sprNew.GetAnimator<HangVine>();
+            var hangVine = sprNew.GetAnimator<HangVine>();
 
-            if (s_b_2 != null)
+            if (hangVine != null)
             {
-                s_b_2.AddFly(this);
+                hangVine.AddFly(this);
                 followType = FollowType.Hangvine;
             }
 
-            var s_s = sprNew.GetAnimator<StratoBush>();
+            var stratoBush = sprNew.GetAnimator<StratoBush>();
 
             
 
-            if (s_s != null)
+            if (stratoBush != null)
             {
-                s_s.AddFly(this);
+                stratoBush.AddFly(this);
             }
 
-            var s_f = sprNew.GetAnimator<BushFruit>();
+            var bushFruit = sprNew.GetAnimator<BushFruit>();
 
-            if (s_f != null)
+            if (bushFruit != null)
             {
                 followType = FollowType.Fruit;
                 self.UpdateOffscreen = true;
             }
 
-            var s_fs = sprNew.GetAnimator<BushFruitSpawner>();
+            var fruitSpawner = sprNew.GetAnimator<BushFruitSpawner>();
 
-            if (s_fs != null)
+            if (fruitSpawner != null)
             {
                 // For a spawner the fly follows its current fruit, not the spawner itself.
-                sprNew = s_fs.GetCurrentFruit();
+                sprNew = fruitSpawner.GetCurrentFruit();
                 followType = FollowType.Fruit;
                 self.UpdateOffscreen = true;
             }
