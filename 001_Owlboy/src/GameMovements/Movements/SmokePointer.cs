@@ -156,18 +156,18 @@ namespace Owlboy.GameMovements.Movements
             {
                 // Every angle change clamps to [minAngle, maxAngle] and then moves everything
                 // attached, so the handle and cutoff always follow the pointer.
-                float clpmed = Utility.Clamp(value, minAngle, maxAngle);
-                angle = clpmed;
-                pointer.angle = clpmed;
-                hole.Angle = clpmed;
-                if (fireHole != null) fireHole.Angle = clpmed;
+                float clampedAngle = Utility.Clamp(value, minAngle, maxAngle);
+                angle = clampedAngle;
+                pointer.angle = clampedAngle;
+                hole.Angle = clampedAngle;
+                if (fireHole != null) fireHole.Angle = clampedAngle;
                 if (handleLeft)
                 {
-                    handle.angle = clpmed - Geometry.Rad(90);
+                    handle.angle = clampedAngle - Geometry.Rad(90);
                 }
                 else
                 {
-                    handle.angle = clpmed + Geometry.Rad(90);
+                    handle.angle = clampedAngle + Geometry.Rad(90);
                     handle.flipped = SpriteEffects.FlipVertically;
                 }
                 // The handle's hit box is a 30x30 square centred 26 pixels along the handle's
