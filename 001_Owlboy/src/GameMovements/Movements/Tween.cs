@@ -267,11 +267,11 @@ namespace Owlboy.GameMovements.Movements {
 				float y = (float)System.Math.Sin(rad);
 
 				// The ripple only adds where the hop is above 0.3, so the ends stay smooth.
-				float meow = System.Math.Max(y - .3f, 0);
+				float rippleScale = System.Math.Max(y - .3f, 0);
 
 				float hi = (float)System.Math.Sin(ratio * 20);
 
-				return y + (hi * meow);
+				return y + (hi * rippleScale);
 			}
 		}
 
