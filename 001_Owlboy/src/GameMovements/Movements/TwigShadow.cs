@@ -390,18 +390,18 @@ public class TwigShadow : SpriteAnimator
 	{
 		if (jumpFactor < 1f)
 		{
-			Vector2 func_peak = new Vector2(targetJumpPos.X + (origJumpPos.X - targetJumpPos.X) / 2f, jumpTopY);
+			Vector2 jumpPeak = new Vector2(targetJumpPos.X + (origJumpPos.X - targetJumpPos.X) / 2f, jumpTopY);
 			if (jumpFactor <= 0.5f)
 			{
 				jumpFactor += upFactor;
-				pos.X = Tween.ByFunction(origJumpPos.X, func_peak.X, jumpFactor * 2f, Tween.LinearTween);
-				pos.Y = Tween.ByFunction(origJumpPos.Y, func_peak.Y, jumpFactor * 2f, Tween.EaseOutSine);
+				pos.X = Tween.ByFunction(origJumpPos.X, jumpPeak.X, jumpFactor * 2f, Tween.LinearTween);
+				pos.Y = Tween.ByFunction(origJumpPos.Y, jumpPeak.Y, jumpFactor * 2f, Tween.EaseOutSine);
 			}
 			else
 			{
 				jumpFactor += downFactor;
-				pos.X = Tween.ByFunction(func_peak.X, targetJumpPos.X, jumpFactor * 2f - 1f, Tween.LinearTween);
-				pos.Y = Tween.ByFunction(func_peak.Y, targetJumpPos.Y, jumpFactor * 2f - 1f, Tween.EaseInSine);
+				pos.X = Tween.ByFunction(jumpPeak.X, targetJumpPos.X, jumpFactor * 2f - 1f, Tween.LinearTween);
+				pos.Y = Tween.ByFunction(jumpPeak.Y, targetJumpPos.Y, jumpFactor * 2f - 1f, Tween.EaseInSine);
 				if (self.Animator.AnimationPlaying == "jumpUp")
 				{
 					self.Animator.setAnimation("jumpDown");
