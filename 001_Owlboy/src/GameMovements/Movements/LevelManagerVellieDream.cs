@@ -38,10 +38,10 @@ namespace Owlboy.GameMovements.Movements
             var vellieProgress = Flag("VellieProgress");
             var asio = Flag("Asio");
             var NotIntoButSleepingAfterIntro = vellieProgress == 15;
-            var MobIncludste = asio == 1;
+            var asioStateIsOne = asio == 1;
             // Mentor is placed only when neither the post-intro sleeping state (VellieProgress 15)
             // nor the Asio state 1 applies.
-            if (!NotIntoButSleepingAfterIntro && !MobIncludste)
+            if (!NotIntoButSleepingAfterIntro && !asioStateIsOne)
                 SetRelativeCutscenePos("Mentor", 60, null);
             SetRelativeCutscenePos("Mandolyn", -60, null);
             GetAnimator<MandolynAnimationController>("Mandolyn").canMove = false;
