@@ -84,9 +84,9 @@ namespace Owlboy.GameMovements.Movements {
             monkey.definedRectangles = new List<Rectangle>();
             // The monkey gets the spawn rectangle as its only defined rectangle.
             monkey.definedRectangles.Add(self.definedRectangles[spawnRectIndex]);
-            LavaMonkeyMovement lmm = new LavaMonkeyMovement(level, monkey);
-            monkey.AddAnimator(lmm);
-            monkeyList.Add(lmm);
+            LavaMonkeyMovement monkeyMovement = new LavaMonkeyMovement(level, monkey);
+            monkey.AddAnimator(monkeyMovement);
+            monkeyList.Add(monkeyMovement);
             monkeysSpawned++;
             // The counter is never reset, so the IDs stay unique for this spawner.
             monkey.spriteID = self.spriteID + "Monkey" + monkeysSpawned.ToString();
