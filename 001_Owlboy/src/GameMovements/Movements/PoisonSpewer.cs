@@ -33,10 +33,10 @@ namespace Owlboy.GameMovements.Movements {
         
         public PoisonSpewer(Level level, TextureSprite self, Arguments args) : base(level, self) {
 
-            int deInact = args.GetMaybe<int>("inactiveAngle").OrElse(-90);
-            int deAct = args.GetMaybe<int>("activeAngle").OrElse(180);
-            inactiveAngle = Rad.FromDeg(deInact);
-            activeAngle = Rad.FromDeg(deAct);
+            int inactiveDegrees = args.GetMaybe<int>("inactiveAngle").OrElse(-90);
+            int activeDegrees = args.GetMaybe<int>("activeAngle").OrElse(180);
+            inactiveAngle = Rad.FromDeg(inactiveDegrees);
+            activeAngle = Rad.FromDeg(activeDegrees);
 
             // The pointer sits 40 units from the base, rotated a quarter turn back from the base
             // angle.
