@@ -105,18 +105,18 @@ namespace Owlboy.GameMovements.Movements
             if (isUnderSprite)
             {
                 var ty = speaker.Y - by + realHeight / 2f;
-                var ttx = ty + offsetBelow;
+                var shiftedY = ty + offsetBelow;
                 // Below the speaker: one tile height under its screen position. Above: raised by
                 // the bubble height, a tile and the speaker's own height.
-                spriteBubble.Y = (int) (ttx * camera.LayerScale + th);
+                spriteBubble.Y = (int) (shiftedY * camera.LayerScale + th);
             }
             else
             {
                 var ty = speaker.Y - by + realHeight / 2f;
-                var ttx = ty + offsetAbove;
+                var shiftedY = ty + offsetAbove;
                 var yOffset = dstRect.Height + th;
                 var dstHeight = speaker.DestinationRect.Height + yOffset;
-                spriteBubble.Y = (int) (ttx * camera.LayerScale - dstHeight);
+                spriteBubble.Y = (int) (shiftedY * camera.LayerScale - dstHeight);
             }
 
             // World X turned into screen X: speaker position relative to camera base plus half the
