@@ -29,49 +29,49 @@ namespace Owlboy.GameMovements.Movements
             CreateWaterSplash(5516, 5869, false);
             CreateWaterSplash(5588, 5869, true);
 
-            // offset moves every splash in the groups below down by 57. oset moves an unflipped
+            // offset moves every splash in the groups below down by 57. xOffset moves an unflipped
             // splash right by 32.
             int offset = 57;
-            int oset = 32;
+            int xOffset = 32;
 
-            CreateWaterSplash(5852 + oset, 5056 + offset, false);
-            CreateWaterSplash(5697 + oset, 5186 + offset, false);
-            CreateWaterSplash(5490 + oset, 5137 + offset, false);
-            CreateWaterSplash(5570 + oset, 5007 + offset, false);
-            CreateWaterSplash(5471 + oset, 4897 + offset, false);
-            CreateWaterSplash(5741 + oset, 4928 + offset, false);
-            CreateWaterSplash(5482 + oset, 4223 + offset, false);
-            CreateWaterSplash(5620 + oset, 4270 + offset, false);
-            CreateWaterSplash(5746 + oset, 4336 + offset, false);
-            CreateWaterSplash(5552 + oset, 4417 + offset, false);
-            CreateWaterSplash(5443 + oset, 4512 + offset, false);
-            CreateWaterSplash(5700 + oset, 4543 + offset, false);
-            CreateWaterSplash(5866 + oset, 4465 + offset, false);
+            CreateWaterSplash(5852 + xOffset, 5056 + offset, false);
+            CreateWaterSplash(5697 + xOffset, 5186 + offset, false);
+            CreateWaterSplash(5490 + xOffset, 5137 + offset, false);
+            CreateWaterSplash(5570 + xOffset, 5007 + offset, false);
+            CreateWaterSplash(5471 + xOffset, 4897 + offset, false);
+            CreateWaterSplash(5741 + xOffset, 4928 + offset, false);
+            CreateWaterSplash(5482 + xOffset, 4223 + offset, false);
+            CreateWaterSplash(5620 + xOffset, 4270 + offset, false);
+            CreateWaterSplash(5746 + xOffset, 4336 + offset, false);
+            CreateWaterSplash(5552 + xOffset, 4417 + offset, false);
+            CreateWaterSplash(5443 + xOffset, 4512 + offset, false);
+            CreateWaterSplash(5700 + xOffset, 4543 + offset, false);
+            CreateWaterSplash(5866 + xOffset, 4465 + offset, false);
 
 
             // Flipped splashes are moved 32 to the left instead, which mirrors the shift applied
             // to the unflipped group.
-            oset = -32;
-            CreateWaterSplash(5478 + oset, 5074 + offset, true);
-            CreateWaterSplash(5631 + oset, 5137 + offset, true);
-            CreateWaterSplash(5838 + oset, 5186 + offset, true);
-            CreateWaterSplash(5710 + oset, 5007 + offset, true);
-            CreateWaterSplash(5610 + oset, 4897 + offset, true);
-            CreateWaterSplash(5877 + oset, 4928 + offset, true);
-            CreateWaterSplash(5617 + oset, 4223 + offset, true);
-            CreateWaterSplash(5759 + oset, 4270 + offset, true);
-            CreateWaterSplash(5888 + oset, 4337 + offset, true);
-            CreateWaterSplash(5487 + oset, 4369 + offset, true);
-            CreateWaterSplash(5695 + oset, 4417 + offset, true);
-            CreateWaterSplash(5583 + oset, 4512 + offset, true);
-            CreateWaterSplash(5839 + oset, 4543 + offset, true);
+            xOffset = -32;
+            CreateWaterSplash(5478 + xOffset, 5074 + offset, true);
+            CreateWaterSplash(5631 + xOffset, 5137 + offset, true);
+            CreateWaterSplash(5838 + xOffset, 5186 + offset, true);
+            CreateWaterSplash(5710 + xOffset, 5007 + offset, true);
+            CreateWaterSplash(5610 + xOffset, 4897 + offset, true);
+            CreateWaterSplash(5877 + xOffset, 4928 + offset, true);
+            CreateWaterSplash(5617 + xOffset, 4223 + offset, true);
+            CreateWaterSplash(5759 + xOffset, 4270 + offset, true);
+            CreateWaterSplash(5888 + xOffset, 4337 + offset, true);
+            CreateWaterSplash(5487 + xOffset, 4369 + offset, true);
+            CreateWaterSplash(5695 + xOffset, 4417 + offset, true);
+            CreateWaterSplash(5583 + xOffset, 4512 + offset, true);
+            CreateWaterSplash(5839 + xOffset, 4543 + offset, true);
         }
 
         public override void Update(Sprite parent)
         {
-            TextureSprite teapot = parent as TextureSprite;
+            TextureSprite textureSprite = parent as TextureSprite;
 
-            if (teapot != null)
+            if (textureSprite != null)
             {
                 if (active)
                 {
