@@ -234,8 +234,8 @@ namespace Owlboy.GameMovements.Movements
                 // Second test: an 8x8 box at the hero's centre, checked first against the ring's
                 // bounds and then against 80 sample points along the ring's axis (offsets -40 to
                 // 39) rotated by the ring angle.
-                Rectangle target = new Rectangle(level.hero.collisionRect.Center.X - 4, level.hero.collisionRect.Center.Y - 4, 8, 8);
-                if (target.Intersects(new Rectangle(parent.X - (int)parent.origin.X, parent.Y - (int)parent.origin.Y, parent.DestinationRect.Width, parent.DestinationRect.Height)))
+                Rectangle heroTarget = new Rectangle(level.hero.collisionRect.Center.X - 4, level.hero.collisionRect.Center.Y - 4, 8, 8);
+                if (heroTarget.Intersects(new Rectangle(parent.X - (int)parent.origin.X, parent.Y - (int)parent.origin.Y, parent.DestinationRect.Width, parent.DestinationRect.Height)))
                 {
                     int maxCheck = 40;
                     for (int i = -maxCheck; i < maxCheck; i++)
@@ -244,7 +244,7 @@ namespace Owlboy.GameMovements.Movements
                         remappedPosition.X += (float)Math.Cos(angle) * (parent.X + i - parent.X);
                         remappedPosition.Y += (float)Math.Sin(angle) * (parent.X + i - parent.X);
 
-                        if (target.Intersects(new Rectangle((int)remappedPosition.X - 2, (int)remappedPosition.Y - 2, 4, 4)))
+                        if (heroTarget.Intersects(new Rectangle((int)remappedPosition.X - 2, (int)remappedPosition.Y - 2, 4, 4)))
                         {
                             playerIntersected = true;
                             break;
@@ -255,8 +255,8 @@ namespace Owlboy.GameMovements.Movements
                 // hit.
                 if (gunner != null && !playerIntersected)
                 {
-                    Rectangle target2 = new Rectangle(gunner.collisionRect.Center.X - 4, gunner.collisionRect.Center.Y - 4, 8, 8);
-                    if (target2.Intersects(new Rectangle(parent.X - (int)parent.origin.X, parent.Y - (int)parent.origin.Y, parent.DestinationRect.Width, parent.DestinationRect.Height)))
+                    Rectangle gunnerTarget = new Rectangle(gunner.collisionRect.Center.X - 4, gunner.collisionRect.Center.Y - 4, 8, 8);
+                    if (gunnerTarget.Intersects(new Rectangle(parent.X - (int)parent.origin.X, parent.Y - (int)parent.origin.Y, parent.DestinationRect.Width, parent.DestinationRect.Height)))
                     {
                         int maxCheck = 40;
                         for (int i = -maxCheck; i < maxCheck; i++)
@@ -264,7 +264,7 @@ namespace Owlboy.GameMovements.Movements
                             Vector2 remappedPosition = new Vector2(parent.X, parent.Y);
                             remappedPosition.X += (float)Math.Cos(angle) * (parent.X + i - parent.X);
                             remappedPosition.Y += (float)Math.Sin(angle) * (parent.X + i - parent.X);
-                            if (target2.Intersects(new Rectangle((int)remappedPosition.X - 2, (int)remappedPosition.Y - 2, 4, 4)))
+                            if (gunnerTarget.Intersects(new Rectangle((int)remappedPosition.X - 2, (int)remappedPosition.Y - 2, 4, 4)))
                             {
                                 playerIntersected = true;
                                 break;
