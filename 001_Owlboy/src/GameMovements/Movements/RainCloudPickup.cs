@@ -270,8 +270,8 @@ namespace Owlboy.GameMovements.Movements
                                     speed.X *= .5f;
                                     cloudAnimator.Move(speed);
                                     cloudAnimator.SetFriction(.02f, .02f);
-                                    Vector2 speed2 = new Vector2(speed.X / 8f, 0f);
-                                    cloudAnimator.SetVelocity(speed2, .01f);
+                                    Vector2 driftVelocity = new Vector2(speed.X / 8f, 0f);
+                                    cloudAnimator.SetVelocity(driftVelocity, .01f);
                                     cloudParticle.angle = angle;
                                     cloudParticle.zOrder = self.zOrder + 1;
                                 }
@@ -293,8 +293,8 @@ namespace Owlboy.GameMovements.Movements
                     Vector2 speed = Geometry.ToVector(angleSpeed, angle);
                     particle.Move(speed);
                     particle.SetFriction(.02f, .02f);
-                    Vector2 speed2 = new Vector2(speed.X / 8f, 0f);
-                    particle.SetVelocity(speed2, .01f);
+                    Vector2 driftVelocity = new Vector2(speed.X / 8f, 0f);
+                    particle.SetVelocity(driftVelocity, .01f);
                     cloudParticle.angle = angle;
                     cloudParticle.zOrder = self.zOrder + 1;
                 }
