@@ -47,11 +47,11 @@ namespace Owlboy.GameMovements.Movements
                             // Each row is dimmer than the last, from full at the top to zero at
                             // the bottom; height is at least 9, so there is no division by zero.
                             float scl = (height - 1 - i) / (float)(height - 1);
-                            Color col2 = c;
-                            col2 *= scl;
+                            Color rowColor = c;
+                            rowColor *= scl;
                             Rectangle rect = dust.destRect;
                             rect.Y += i;
-                            spriteBatch.Draw(white, rect, this.sourceRect, col2, dust.angle, dust.origin, SpriteEffects.None, 0);
+                            spriteBatch.Draw(white, rect, this.sourceRect, rowColor, dust.angle, dust.origin, SpriteEffects.None, 0);
                         }
                     }
                     spriteBatch.Draw(white, dust.destRect, this.sourceRect, Color.White * a, dust.angle, dust.origin, SpriteEffects.None, 0);
