@@ -58,11 +58,11 @@ namespace Owlboy.GameMovements.Movements
                         TextureSprite spr = TextureSprite.CreateSprite(this._spriteHandler, "Levels\\Vellie\\Scarecrow\\sprScareCrowParts_20x19_strip8", 20, 19, this.self.CenterPos, this.self.Layer);
                         spr.SetSourceRect(i * 20, 0, 20, 19);
                         spr.setOriginMiddle();
-                        ParticleMovement p2 = new ParticleMovement(this.level, spr, false, 0f, 0f, 0f, 0.12f);
+                        ParticleMovement partMovement = new ParticleMovement(this.level, spr, false, 0f, 0f, 0f, 0.12f);
                         // The random angle is negated so the parts fly somewhere in the upper half
                         // circle rather than into the ground.
-                        p2.SetSpeed(3f + Utility.Randomize(3f), -Geometry.Rad(Utility.Randomize(180f)), 0.2f, 8f);
-                        spr.AddAnimator(p2);
+                        partMovement.SetSpeed(3f + Utility.Randomize(3f), -Geometry.Rad(Utility.Randomize(180f)), 0.2f, 8f);
+                        spr.AddAnimator(partMovement);
                         spr.AddAnimator(new FadeOutAndDestroy(this._spriteHandler, 0.025f, spr));
                     }
                     AudioManager.PlaySound("ScarecrowExplode", "sndExplosionSmall2");
