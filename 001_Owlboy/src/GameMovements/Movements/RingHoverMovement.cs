@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Owlboy.ScreenManagement;
 using Owlboy.ScreenManagement.Animators;
 
@@ -23,7 +24,7 @@ namespace Owlboy.GameMovements.Movements
             this.speed = speed;
             this.ringMovement = ringMovement;
             // Start at a random phase in 0 to 2π so rings do not bob in step.
-            timer = (float)random.NextDouble() * 6.28318548f;
+            timer = (float)random.NextDouble() * MathHelper.TwoPi;
             originalY = s.Y;
             y = originalY;
             active = true;
@@ -40,7 +41,7 @@ namespace Owlboy.GameMovements.Movements
                     // value is still written to Y.
                     if (ringMovement.Finished == 0)
                     {
-                        timer = (timer + speed) % 6.28318548f;
+                        timer = (timer + speed) % MathHelper.TwoPi;
                         y = originalY + (float)System.Math.Sin((double)timer) * howMuch;
                     }
                     // Y is truncated to an integer, so the motion moves in whole-pixel steps.
