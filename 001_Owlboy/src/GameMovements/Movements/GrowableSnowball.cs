@@ -216,8 +216,7 @@ namespace Owlboy.GameMovements.Movements
         {
             var zero = Rad.FromDeg(90);
             var rad = new Rad(Geometry.PointDirection(self.X, self.Y, self.X + momentum, self.Y + this.size));
-            var result = rad - zero;
-            return result;
+            return rad - zero;
         }
 
         float AddedMomentum()
