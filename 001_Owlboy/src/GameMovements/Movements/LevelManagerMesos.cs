@@ -139,8 +139,7 @@ namespace Owlboy.GameMovements.Movements
 		/// held over several updates still plays one step sound.
 		/// </summary>
 		bool changedFrame(int expected, int lastframe, TextureSpriteAnimator anim) {
-			bool val = (anim.CurrentFrame != lastframe && anim.CurrentFrame == expected);
-			return val;
+			return (anim.CurrentFrame != lastframe && anim.CurrentFrame == expected);
 		}
     }
 }
