@@ -30,12 +30,12 @@ namespace Owlboy.GameMovements.Movements
             GameFlags flags = level.Flags;
             Ferry ferry = this.GetAnimator<Ferry>("Ferry");
             ferry.Hidden = true;
-            PopChest popChest = this.GetSprite("TreasureChest5").GetAnimator<PopChest>();
-            popChest.SetCoinSpeed(1.5F, 1.5F);
-            PopChest popChest2 = this.GetSprite("TreasureChest3").GetAnimator<PopChest>();
-            popChest2.SetCoinSpeed(1.5F, 1.5F);
-            PopChest popChest3 = this.GetSprite("TreasureChest2").GetAnimator<PopChest>();
-            popChest3.SetCoinSpeed(1.5F, 1.5F);
+            PopChest chest5 = this.GetSprite("TreasureChest5").GetAnimator<PopChest>();
+            chest5.SetCoinSpeed(1.5F, 1.5F);
+            PopChest chest3 = this.GetSprite("TreasureChest3").GetAnimator<PopChest>();
+            chest3.SetCoinSpeed(1.5F, 1.5F);
+            PopChest chest2 = this.GetSprite("TreasureChest2").GetAnimator<PopChest>();
+            chest2.SetCoinSpeed(1.5F, 1.5F);
             DayNightCycleManager dayNightCycleManager = this.GetAnimator<DayNightCycleManager>("DayNightCycleManager");
             dayNightCycleManager.SetColorEvening(170, 140, 180);
             dayNightCycleManager.SetColorNight(130, 120, 160);
