@@ -25,10 +25,10 @@ namespace Owlboy.GameMovements.Movements
 
             // Both chests use the ChestPulley animator: ChestPulley1 gets speeds (1, 2) and Chest1
             // gets (1, 3).
-            var popChest2 = level.storedSprites["ChestPulley1"].GetAnimator<ChestPulley>();
-            popChest2.SetCoinSpeed(1, 2);
-            var popChest = level.storedSprites["Chest1"].GetAnimator<ChestPulley>();
-            popChest.SetCoinSpeed(1, 3);
+            var chestPulley1 = level.storedSprites["ChestPulley1"].GetAnimator<ChestPulley>();
+            chestPulley1.SetCoinSpeed(1, 2);
+            var chest1 = level.storedSprites["Chest1"].GetAnimator<ChestPulley>();
+            chest1.SetCoinSpeed(1, 3);
 
             if (Flag("DarkFigureConvos") > 0)
             {
