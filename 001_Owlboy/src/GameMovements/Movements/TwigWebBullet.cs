@@ -64,8 +64,8 @@ namespace Owlboy.GameMovements.Movements {
 
 			// Hurts the first shootable enemy that takes the hit; an enemy that refuses the hit
 			// lets the bullet fly on.
-			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
-			foreach (Sprite obj in spriteList) {
+			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> closeSprites = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
+			foreach (Sprite obj in closeSprites) {
 				if (!obj.CollidesWith(this.self)) {
 					continue;
 				}
@@ -81,8 +81,8 @@ namespace Owlboy.GameMovements.Movements {
 			}
 
 			// Sprite obstacles are checked apart from tiles and also end the bullet.
-			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> spriteList2 = this.level.col.GetObstacles(this.self);
-			foreach (Sprite obj in spriteList2) {
+			Owlboy.ScreenManagement.SpriteClasses.FastClearList<Sprite> obstacles = this.level.col.GetObstacles(this.self);
+			foreach (Sprite obj in obstacles) {
 				if (obj.CollidesWith(this.self)) {
 					this.DestroyWithEffect();
 					break;
