@@ -103,9 +103,9 @@ namespace Owlboy.GameMovements.Movements {
 						if (p.HasValue) {
 							GustFlake flake = p.Value.MustGetAnimator<GustFlake>();
 							float anglePower = 2.5f * power;
-							Rad sa = Rad.FromDeg(anglePower - Utility.Randomize(anglePower * 2));
+							Rad angleJitter = Rad.FromDeg(anglePower - Utility.Randomize(anglePower * 2));
 							float speed = 4 + Utility.Randomize(2f) + (power * 12);
-							flake.self.angle = (float)(angle + sa);
+							flake.self.angle = (float)(angle + angleJitter);
 							flake.SetVelocity(speed, angle);
 							flake.SetFadeDelay(gustFadeDelay);
 						}
