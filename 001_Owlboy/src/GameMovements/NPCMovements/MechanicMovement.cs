@@ -280,17 +280,17 @@ namespace Owlboy.GameMovements.NPCMovements {
 
     private void CreateWeapons() {
       weaponList = new List<GunnerWeaponGeddy>();
-      TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Characters\\Geddy\\arm_48x32", 48, 32, -1000, -1000, level.spriteLayer);
-      GunnerWeaponGeddyNormal item = new GunnerWeaponGeddyNormal(level, textureSprite, this);
-      weaponList.Add(item);
-      TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Characters\\Geddy\\Weapons\\redWeapon", 48, 32, -1000, -1000, level.spriteLayer);
-      GunnerWeaponGeddyRed item2 = new GunnerWeaponGeddyRed(level, textureSprite2, this);
-      weaponList.Add(item2);
-      TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Characters\\Geddy\\Weapons\\blueWeapon", 48, 32, -1000, -1000, level.spriteLayer);
-      GunnerWeaponGeddyBlue item3 = new GunnerWeaponGeddyBlue(level, textureSprite3, this);
-      weaponList.Add(item3);
-      foreach (GunnerWeaponGeddy item4 in weaponList) {
-        pickUpNPC.AddGunnerPart(item4.self);
+      TextureSprite normalArm = TextureSprite.CreateSprite(level, "Characters\\Geddy\\arm_48x32", 48, 32, -1000, -1000, level.spriteLayer);
+      GunnerWeaponGeddyNormal normalWeapon = new GunnerWeaponGeddyNormal(level, normalArm, this);
+      weaponList.Add(normalWeapon);
+      TextureSprite redArm = TextureSprite.CreateSprite(level, "Characters\\Geddy\\Weapons\\redWeapon", 48, 32, -1000, -1000, level.spriteLayer);
+      GunnerWeaponGeddyRed redWeapon = new GunnerWeaponGeddyRed(level, redArm, this);
+      weaponList.Add(redWeapon);
+      TextureSprite blueArm = TextureSprite.CreateSprite(level, "Characters\\Geddy\\Weapons\\blueWeapon", 48, 32, -1000, -1000, level.spriteLayer);
+      GunnerWeaponGeddyBlue blueWeapon = new GunnerWeaponGeddyBlue(level, blueArm, this);
+      weaponList.Add(blueWeapon);
+      foreach (GunnerWeaponGeddy weapon in weaponList) {
+        pickUpNPC.AddGunnerPart(weapon.self);
       }
     }
 
@@ -347,17 +347,17 @@ namespace Owlboy.GameMovements.NPCMovements {
       if (mood == Mood.Crying) {
         tearDelay--;
         if (tearDelay <= 0) {
-          int num = self.X;
+          int tearX = self.X;
           if (Utility.Randomize(100) < 50) {
-            num = self.X + 7;
+            tearX = self.X + 7;
           }
           if (self.IsFlipped) {
-            num = self.X;
+            tearX = self.X;
             if (Utility.Randomize(100) < 50) {
-              num = self.X - 7;
+              tearX = self.X - 7;
             }
           }
-          TextureSprite textureSprite = TextureSprite.CreateSprite(level, "whitePixel", 1, 1, num, self.Y - 36, self.Layer);
+          TextureSprite textureSprite = TextureSprite.CreateSprite(level, "whitePixel", 1, 1, tearX, self.Y - 36, self.Layer);
           textureSprite.zOrder = self.zOrder + 1;
           textureSprite.setOriginMiddle();
           textureSprite.AddAnimator(new WaterDropPixel(level, textureSprite, self.Y - 4));
@@ -384,13 +384,13 @@ namespace Owlboy.GameMovements.NPCMovements {
           isSpun = true;
           // Knock-back speed is 3 to 3.5 away from the hero. He flips to face the hero, and self.Y
           // is nudged up by one so the ground check releases him before the upward force applies.
-          float num2 = -(3f + Utility.Randomize(0.5f));
+          float knockbackSpeed = -(3f + Utility.Randomize(0.5f));
           self.IsFlipped = true;
           if (self.X > level.hero.X) {
-            num2 = 3f + Utility.Randomize(0.5f);
+            knockbackSpeed = 3f + Utility.Randomize(0.5f);
             self.IsFlipped = false;
           }
-          pickUpNPC.velocityX = num2;
+          pickUpNPC.velocityX = knockbackSpeed;
           self.Y--;
           shakeMove.SetShake(3f, 3f);
           flashDelay = 7;
@@ -401,21 +401,21 @@ namespace Owlboy.GameMovements.NPCMovements {
         // Enemies only knock him out while he stands free. While carried, he is skipped.
         if (!pickUpNPC.IsPickedUp) {
           FastClearList<Sprite> closeSprites = level.enemySearcher.GetCloseSprites(self.collisionRect);
-          foreach (Sprite item in closeSprites) {
-            if (item.CollidesWith(self)) {
-              Option<BaseEnemyMovement> option_ = item.TryGetAnimator<BaseEnemyMovement>();
-              if (option_.HasValue) {
-                BaseEnemyMovement value = option_.Value;
+          foreach (Sprite closeSprite in closeSprites) {
+            if (closeSprite.CollidesWith(self)) {
+              Option<BaseEnemyMovement> enemyOption = closeSprite.TryGetAnimator<BaseEnemyMovement>();
+              if (enemyOption.HasValue) {
+                BaseEnemyMovement value = enemyOption.Value;
                 if (value.KnockOutGeddy) {
                   AudioManager.PlaySound("SpunGeddy", "sndHit");
                   isSpun = true;
-                  float num3 = -(3f + Utility.Randomize(0.5f));
+                  float knockbackSpeed = -(3f + Utility.Randomize(0.5f));
                   self.IsFlipped = true;
-                  if (self.X > item.X) {
-                    num3 = 3f + Utility.Randomize(0.5f);
+                  if (self.X > closeSprite.X) {
+                    knockbackSpeed = 3f + Utility.Randomize(0.5f);
                     self.IsFlipped = false;
                   }
-                  pickUpNPC.velocityX = num3;
+                  pickUpNPC.velocityX = knockbackSpeed;
                   self.Y--;
                   shakeMove.SetShake(3f, 3f);
                   flashDelay = 7;
@@ -431,12 +431,12 @@ namespace Owlboy.GameMovements.NPCMovements {
       // While lying fallen he damages any shootable he touches. When the 90-frame recovery ends,
       // he hops up with force -2.
       if (anims.AnimationPlaying == "fallen" && slideRecoverDelay > 0) {
-        FastClearList<Sprite> closeSprites2 = level.enemySearcher.GetCloseSprites(self.collisionRect);
-        foreach (Sprite item2 in closeSprites2) {
-          if (item2.CollidesWith(self)) {
-            Option<IShootable> option_2 = item2.TryGetAnimator<IShootable>();
-            if (option_2.HasValue) {
-              bool state = option_2.Value.HurtEnemy(0, "geddySlide", this);
+        FastClearList<Sprite> closeSprites = level.enemySearcher.GetCloseSprites(self.collisionRect);
+        foreach (Sprite closeSprite in closeSprites) {
+          if (closeSprite.CollidesWith(self)) {
+            Option<IShootable> shootableOption = closeSprite.TryGetAnimator<IShootable>();
+            if (shootableOption.HasValue) {
+              bool state = shootableOption.Value.HurtEnemy(0, "geddySlide", this);
             }
           }
         }
@@ -452,21 +452,21 @@ namespace Owlboy.GameMovements.NPCMovements {
           self.zOrder = -1;
         }
         // Any of the three fire buttons counts as holding the trigger.
-        bool flag = currentInput.X || currentInput.LT || currentInput.RT;
+        bool isFireHeld = currentInput.X || currentInput.LT || currentInput.RT;
         // Charge weapon: holding the trigger while carried fills shotCooldown up to
         // maxShotCooldown. Releasing it drains the charge twice as fast. The bar width is the fill
         // fraction times 60, so 60 of 120 gives 30 pixels.
         if (weaponSystem == GeddyWeaponSystem.Charge) {
-          if (flag) {
+          if (isFireHeld) {
             if (IsCarried) {
               if (shotCooldown <= 0) {
                 AudioManager.PlaySound("MechanicCharge", "chargeShort");
               }
               if (shotCooldown < maxShotCooldown) {
                 shotCooldown++;
-                float num4 = (float)shotCooldown / maxShotCooldown;
-                int width = (int)(num4 * 60f);
-                sprCooldownBar.SetDestinationRectWidth(width);
+                float chargeFraction = (float)shotCooldown / maxShotCooldown;
+                int barWidth = (int)(chargeFraction * 60f);
+                sprCooldownBar.SetDestinationRectWidth(barWidth);
               }
             }
           } else {
@@ -476,19 +476,19 @@ namespace Owlboy.GameMovements.NPCMovements {
             if (shotCooldown > 0) {
               shotCooldown -= 2;
               shotCooldown = Utility.Clamp(shotCooldown, 0, maxShotCooldown);
-              float num5 = (float)shotCooldown / maxShotCooldown;
-              int width2 = (int)(num5 * 60f);
-              sprCooldownBar.SetDestinationRectWidth(width2);
+              float chargeFraction = (float)shotCooldown / maxShotCooldown;
+              int barWidth = (int)(chargeFraction * 60f);
+              sprCooldownBar.SetDestinationRectWidth(barWidth);
             }
           }
         } else if (shotCooldown > 0) {
           shotCooldown--;
-          if (weaponSystem == GeddyWeaponSystem.Rapid && !flag) {
+          if (weaponSystem == GeddyWeaponSystem.Rapid && !isFireHeld) {
             shotCooldown--;
           }
-          float num6 = 1f - (float)shotCooldown / maxShotCooldown;
-          int width3 = (int)(num6 * 60f);
-          sprCooldownBar.SetDestinationRectWidth(width3);
+          float readyFraction = 1f - (float)shotCooldown / maxShotCooldown;
+          int barWidth = (int)(readyFraction * 60f);
+          sprCooldownBar.SetDestinationRectWidth(barWidth);
         }
         // A fresh press with the normal weapon refills the burst. shootDelay is only reset if the
         // previous burst was used up, which lets the next burst start at once.
@@ -501,7 +501,7 @@ namespace Owlboy.GameMovements.NPCMovements {
             shotCooldown = maxShotCooldown;
             sprCooldownBar.SetDestinationRectWidth(60);
           }
-        } else if (flag && shots <= 0 && shootDelay <= 0) {
+        } else if (isFireHeld && shots <= 0 && shootDelay <= 0) {
           shots = maxShots;
           shotCooldown = maxShotCooldown;
         }
@@ -510,8 +510,8 @@ namespace Owlboy.GameMovements.NPCMovements {
         // Second player aims with the right stick only when it is pushed beyond 0.5 on an axis, so
         // a small drift keeps the last angle.
         if (P2active && GameInfo.p2MovementEnabled && !(bool)level.heroMove.InputDisabled) {
-          bool flag2 = Math.Abs(currentInput.RightThumbstickP2.X) > 0.5f || Math.Abs(currentInput.RightThumbstickP2.Y) > 0.5f;
-          if (flag2) {
+          bool isRightStickPushed = Math.Abs(currentInput.RightThumbstickP2.X) > 0.5f || Math.Abs(currentInput.RightThumbstickP2.Y) > 0.5f;
+          if (isRightStickPushed) {
             // Y is negated so the stick's up direction becomes the upward screen angle for Atan2.
             // The crosshair is drawn 64 pixels along that angle.
             aimAngle = (float)Math.Atan2(-1f * currentInput.RightThumbstickP2.Y, currentInput.RightThumbstickP2.X);
@@ -566,11 +566,11 @@ namespace Owlboy.GameMovements.NPCMovements {
             sprWCapsuleBar.X = -24;
           }
           sprWCapsuleBarBack.X = sprWCapsuleBar.X;
-          float num8 = WaterModuleFill / 100f;
+          float fillFraction = WaterModuleFill / 100f;
           // Bar height is 90 pixels times the fill fraction, and its top is moved up by the same
           // amount so it grows from a fixed bottom. For example, a fill of 50 gives 45 pixels.
-          sprWCapsuleBar.Y = (int)(GameInfo.GameResolution.Y / 2f) - (6 + (int)(90f * num8));
-          sprWCapsuleBar.SetDestinationRectHeight((int)(90f * num8));
+          sprWCapsuleBar.Y = (int)(GameInfo.GameResolution.Y / 2f) - (6 + (int)(90f * fillFraction));
+          sprWCapsuleBar.SetDestinationRectHeight((int)(90f * fillFraction));
         }
         SetPartPositions();
         // Turning to face the hero only runs when more than one gunner is unlocked.
@@ -621,8 +621,8 @@ namespace Owlboy.GameMovements.NPCMovements {
         FastClearList<Sprite> closeSprites = level.enemySearcher.GetCloseSprites(self.collisionRect);
         foreach (Sprite item in closeSprites) {
           if (item.DestinationRect.Intersects(dRect) && item != self) {
-            Option<BaseEnemyMovement> option_ = item.TryGetAnimator<BaseEnemyMovement>();
-            if (option_.HasValue && option_.Value.ScareGeddy) {
+            Option<BaseEnemyMovement> enemyOption = item.TryGetAnimator<BaseEnemyMovement>();
+            if (enemyOption.HasValue && enemyOption.Value.ScareGeddy) {
               anims.PlayAnimation("scared", false, 0);
               anims.setAnimationSpeed("scared", 0.1f);
               scaredDelay = 120;
@@ -641,12 +641,12 @@ namespace Owlboy.GameMovements.NPCMovements {
     /// the right way resets the count. Ineligible frames pause the count but do not reset it.
     /// </summary>
     private void CheckTurn() {
-      bool flag = self.X > level.hero.X;
+      bool isRightOfHero = self.X > level.hero.X;
       bool isFlipped = self.IsFlipped;
-      bool flag2 = level.gameEvents.isEmpty() && level.heroMove.CarryingSprite != self && gravity.CheckBottom() && !isSliding && !isSpun && self.Animator.AnimationPlaying != "fallen";
-      if (flag == isFlipped) {
+      bool canTurn = level.gameEvents.isEmpty() && level.heroMove.CarryingSprite != self && gravity.CheckBottom() && !isSliding && !isSpun && self.Animator.AnimationPlaying != "fallen";
+      if (isRightOfHero == isFlipped) {
         turnDelay = 60;
-      } else if (flag2 && turnDelay > 0) {
+      } else if (canTurn && turnDelay > 0) {
         turnDelay--;
         if (turnDelay == 0) {
           self.IsFlipped = !self.IsFlipped;
@@ -668,16 +668,16 @@ namespace Owlboy.GameMovements.NPCMovements {
               return;
             }
             float angle = 0f;
-            bool flag = self.flipped == SpriteEffects.FlipHorizontally;
-            int num = self.X;
-            if (flag) {
-              num += 15;
+            bool facesLeft = self.flipped == SpriteEffects.FlipHorizontally;
+            int puffX = self.X;
+            if (facesLeft) {
+              puffX += 15;
             } else {
-              num -= 15;
+              puffX -= 15;
             }
-            TextureSprite textureSprite = EffectCreator.CreateSpriteAnimationEffect(level, "sprSteam_61x51_strip15", num, self.Y - 75, 0.04f, level.spriteLayer, angle, flag, 0.04f, true, false);
-            textureSprite.spriteID = "1";
-            sweatParticles.Add(textureSprite);
+            TextureSprite steamPuff = EffectCreator.CreateSpriteAnimationEffect(level, "sprSteam_61x51_strip15", puffX, self.Y - 75, 0.04f, level.spriteLayer, angle, facesLeft, 0.04f, true, false);
+            steamPuff.spriteID = "1";
+            sweatParticles.Add(steamPuff);
             sweatStep = 2;
             sweatTimer = 20;
           }
@@ -686,17 +686,17 @@ namespace Owlboy.GameMovements.NPCMovements {
               sweatStep = 3;
               return;
             }
-            float angle2 = 0f;
-            bool flag2 = self.flipped == SpriteEffects.FlipHorizontally;
-            int num2 = self.X;
-            if (flag2) {
-              num2 += 15;
+            float angle = 0f;
+            bool facesLeft = self.flipped == SpriteEffects.FlipHorizontally;
+            int puffX = self.X;
+            if (facesLeft) {
+              puffX += 15;
             } else {
-              num2 -= 15;
+              puffX -= 15;
             }
-            TextureSprite textureSprite2 = EffectCreator.CreateSpriteAnimationEffect(level, "sprSteam_61x51_strip15", num2, self.Y - 75, 0.04f, level.spriteLayer, angle2, flag2, 0.04f, true, false);
-            textureSprite2.spriteID = "2";
-            sweatParticles.Add(textureSprite2);
+            TextureSprite steamPuff = EffectCreator.CreateSpriteAnimationEffect(level, "sprSteam_61x51_strip15", puffX, self.Y - 75, 0.04f, level.spriteLayer, angle, facesLeft, 0.04f, true, false);
+            steamPuff.spriteID = "2";
+            sweatParticles.Add(steamPuff);
             sweatStep = 0;
             sweatTimer = 20;
           }
@@ -707,40 +707,40 @@ namespace Owlboy.GameMovements.NPCMovements {
       }
       // Only the last finished particle found is removed per call. Removing inside the loop would
       // invalidate the foreach enumerator.
-      TextureSprite textureSprite3 = null;
+      TextureSprite finishedParticle = null;
       foreach (TextureSprite sweatParticle in sweatParticles) {
         if (sweatParticle == null || sweatParticle.ShouldDelete()) {
-          textureSprite3 = sweatParticle;
+          finishedParticle = sweatParticle;
         }
         if (sweatParticle.spriteID == "1") {
-          bool flag3 = self.flipped == SpriteEffects.FlipHorizontally;
-          int num3 = self.X;
+          bool facesLeft = self.flipped == SpriteEffects.FlipHorizontally;
+          int particleX = self.X;
           sweatParticle.flipped = self.flipped;
-          if (flag3) {
-            num3 -= 7;
+          if (facesLeft) {
+            particleX -= 7;
           } else {
-            num3 += 7;
+            particleX += 7;
           }
-          sweatParticle.X = num3;
+          sweatParticle.X = particleX;
         }
         if (sweatParticle.spriteID == "2") {
-          bool flag4 = self.flipped != SpriteEffects.FlipHorizontally;
-          int num4 = self.X;
-          if (flag4) {
+          bool facesRight = self.flipped != SpriteEffects.FlipHorizontally;
+          int particleX = self.X;
+          if (facesRight) {
             sweatParticle.flipped = SpriteEffects.FlipHorizontally;
           } else {
             sweatParticle.flipped = SpriteEffects.None;
           }
-          if (flag4) {
-            num4 += 5;
+          if (facesRight) {
+            particleX += 5;
           } else {
-            num4 -= 5;
+            particleX -= 5;
           }
-          sweatParticle.X = num4;
+          sweatParticle.X = particleX;
         }
       }
-      if (textureSprite3 != null) {
-        sweatParticles.Remove(textureSprite3);
+      if (finishedParticle != null) {
+        sweatParticles.Remove(finishedParticle);
       }
     }
 
@@ -761,13 +761,13 @@ namespace Owlboy.GameMovements.NPCMovements {
     private void UpdateChargeEffect() {
       // The charge glow sits 28 pixels along the aim angle from the arm, turned 5 degrees toward
       // the facing side.
-      float num = MathHelper.ToRadians(5f);
+      float tiltAngle = MathHelper.ToRadians(5f);
       if (self.flipped == SpriteEffects.None) {
-        sprChargeEffect.X = (int)(sprArm.X + Math.Cos(pickUpNPC.AimAngle + num) * 28.0);
-        sprChargeEffect.Y = (int)(sprArm.Y + Math.Sin(pickUpNPC.AimAngle + num) * 28.0);
+        sprChargeEffect.X = (int)(sprArm.X + Math.Cos(pickUpNPC.AimAngle + tiltAngle) * 28.0);
+        sprChargeEffect.Y = (int)(sprArm.Y + Math.Sin(pickUpNPC.AimAngle + tiltAngle) * 28.0);
       } else {
-        sprChargeEffect.X = (int)(sprArm.X + Math.Cos(pickUpNPC.AimAngle - num) * 28.0);
-        sprChargeEffect.Y = (int)(sprArm.Y + Math.Sin(pickUpNPC.AimAngle - num) * 28.0);
+        sprChargeEffect.X = (int)(sprArm.X + Math.Cos(pickUpNPC.AimAngle - tiltAngle) * 28.0);
+        sprChargeEffect.Y = (int)(sprArm.Y + Math.Sin(pickUpNPC.AimAngle - tiltAngle) * 28.0);
       }
       // The glow appears only past half a full charge (60 of 120). Its alpha is the charge over
       // 120, capped at 1. Rotation speed scales with the previous frame's alpha, at up to 20
@@ -811,13 +811,13 @@ namespace Owlboy.GameMovements.NPCMovements {
           AudioManager.stopSound("sndGunCharged02");
           AudioManager.PlaySound("MechanicChargedBullet", "sndBulletChargeShot");
         }
-        int num = 1;
+        int armDirection = 1;
         if (sprArm.flipped == SpriteEffects.FlipHorizontally) {
-          num = -1;
+          armDirection = -1;
         }
         string equippedHat = level.equippedHat;
         // The muzzle point is 24 pixels along the arm angle, mirrored when the arm is flipped.
-        Point bulletPos = Utility.AsPoint(self.Pos + Geometry.ToVector(24 * num, sprArm.angle));
+        Point bulletPos = Utility.AsPoint(self.Pos + Geometry.ToVector(24 * armDirection, sprArm.angle));
         List<TextureSprite> list = new List<TextureSprite>();
         list = weaponList[currentWeaponIndex].CreateBullet(bulletPos, shotAngle);
         level.TooltipCheck("shoot");
@@ -847,11 +847,11 @@ namespace Owlboy.GameMovements.NPCMovements {
       level.currentBulletId++;
       textureSprite.spriteID = "bullet" + level.currentBulletId;
       level.AddToBulletList(textureSprite);
-      TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, (int)vector.X, (int)vector.Y, level.spriteLayer);
-      textureSprite2.AddAnimator(new FadeOutAndDestroy(_spriteHandler, 0.33f, textureSprite2));
-      textureSprite2.angle = Geometry.Rad(Utility.Randomize(360));
-      textureSprite2.setOriginMiddle();
-      textureSprite2.zOrder = 9999999;
+      TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, (int)vector.X, (int)vector.Y, level.spriteLayer);
+      muzzleFlash.AddAnimator(new FadeOutAndDestroy(_spriteHandler, 0.33f, muzzleFlash));
+      muzzleFlash.angle = Geometry.Rad(Utility.Randomize(360));
+      muzzleFlash.setOriginMiddle();
+      muzzleFlash.zOrder = 9999999;
     }
 
     /// <summary>
@@ -865,28 +865,27 @@ namespace Owlboy.GameMovements.NPCMovements {
       if (shootDelay > 0) {
         shootDelay--;
       }
-      bool flag = Input.P2active;
-      bool flag2;
-      if (flag && GameInfo.p2MovementEnabled) {
-        flag2 = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
+      bool isFirePressed;
+      if (Input.P2active && GameInfo.p2MovementEnabled) {
+        isFirePressed = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
       } else if (chargeShot) {
         if (weaponSystem == GeddyWeaponSystem.Charge) {
           // The charge weapon fires on release of the trigger, and a release always forces a
           // single shot with no delay.
-          flag2 = (currentInput.XReleased || currentInput.LTReleased || currentInput.RTReleased);
-          if (flag2) {
+          isFirePressed = (currentInput.XReleased || currentInput.LTReleased || currentInput.RTReleased);
+          if (isFirePressed) {
             shootDelay = 0;
             shots = 1;
           }
         } else {
-          flag2 = (currentInput.X || currentInput.RT);
+          isFirePressed = (currentInput.X || currentInput.RT);
         }
       } else {
-        flag2 = (currentInput.X || currentInput.LT);
+        isFirePressed = (currentInput.X || currentInput.LT);
       }
-      bool flag3 = anims.CurrentAnimation != 2;
-      flag3 = true;
-      if (level.heroMove.attackCooldown <= 0 && flag2 && flag3 && shootDelay <= 0 && shots > 0) {
+      bool canShoot = anims.CurrentAnimation != 2;
+      canShoot = true;
+      if (level.heroMove.attackCooldown <= 0 && isFirePressed && canShoot && shootDelay <= 0 && shots > 0) {
         shootSequenceFinished = false;
         shots--;
         switch (weaponSystem) {
@@ -985,8 +984,8 @@ namespace Owlboy.GameMovements.NPCMovements {
       walkSoundCooldown -= decrement;
       if (walkSoundCooldown <= 0f) {
         walkSoundCooldown = 15f;
-        int num = 1 + GameInfo.random.Next(6);
-        string cueName = "step" + num;
+        int stepNumber = 1 + GameInfo.random.Next(6);
+        string cueName = "step" + stepNumber;
         AudioManager.PlaySound("MechanicStepSound", cueName);
       }
     }
@@ -994,10 +993,10 @@ namespace Owlboy.GameMovements.NPCMovements {
     public override void TeleportOutOfDanger() {
       // The teleport to safety happens only after the dungeon flag is set. Abuse is counted either
       // way.
-      bool flag = level.Flags["DungeonVellie/completedDungeon"] == 1;
-      bool flag2 = !flag;
+      bool isDungeonCompleted = level.Flags["DungeonVellie/completedDungeon"] == 1;
+      bool isDungeonIncomplete = !isDungeonCompleted;
       level.Flags.AddGeddyAbuse();
-      if (!flag2) {
+      if (!isDungeonIncomplete) {
         pickUpNPC.TeleportOutGunner(self);
         level.guiUpdater.StartGunnerCooldown(0.12f);
       }
@@ -1019,13 +1018,13 @@ namespace Owlboy.GameMovements.NPCMovements {
 
     private void CreateBulletSprite(int xoffset, float addAngle, string hatName) {
       Vector2 vector = new Vector2(sprArm.X + (int)(xoffset * 24 * Math.Cos(sprArm.angle)), sprArm.Y + (int)(xoffset * 24 * Math.Sin(sprArm.angle)));
-      float num = shotAngle + addAngle;
+      float bulletAngle = shotAngle + addAngle;
       TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, (int)vector.X, (int)vector.Y, level.spriteLayer);
       textureSprite.AddAnimator(new FadeOutAndDestroy(_spriteHandler, 0.33f, textureSprite));
       textureSprite.angle = Geometry.Rad(Utility.Randomize(360));
       textureSprite.setOriginMiddle();
       textureSprite.zOrder = 9999999;
-      CreateRoundBullet(vector, num);
+      CreateRoundBullet(vector, bulletAngle);
     }
 
     private void CreatEnergizedBullet(Vector2 bulletPos, float bulletAngle) {
@@ -1042,13 +1041,13 @@ namespace Owlboy.GameMovements.NPCMovements {
       float direction = Geometry.PointDirection(bulletPos, vector);
       vector = bulletPos;
       Geometry.MoveInDirection(ref vector, 480f, direction);
-      float num = 1000000f;
+      float closestDistance = 1000000f;
       TextureSprite target = null;
       foreach (Sprite value in level.enemyList.Values) {
         if (value.IsInsideView(level)) {
-          float num2 = Geometry.PointDistance(value.Position, Utility.AsPoint(Input.mousePos));
-          if (num2 < num) {
-            num = num2;
+          float mouseDistance = Geometry.PointDistance(value.Position, Utility.AsPoint(Input.mousePos));
+          if (mouseDistance < closestDistance) {
+            closestDistance = mouseDistance;
             target = (value as TextureSprite);
           }
         }
@@ -1074,10 +1073,10 @@ namespace Owlboy.GameMovements.NPCMovements {
       textureSprite.zOrder = 9999999;
       textureSprite.UpdateOffscreen = true;
       textureSprite.angle = bulletAngle;
-      TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, (int)bulletPos.X, (int)bulletPos.Y, level.spriteLayer);
-      textureSprite2.setOriginMiddle();
-      textureSprite2.angle = Utility.ToRadians(Utility.Randomize(360));
-      textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 12, 0.05f, true));
+      TextureSprite flair = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, (int)bulletPos.X, (int)bulletPos.Y, level.spriteLayer);
+      flair.setOriginMiddle();
+      flair.angle = Utility.ToRadians(Utility.Randomize(360));
+      flair.AddAnimator(new LightweightAnimator(level, flair, 12, 0.05f, true));
       GeddyRoundBullet geddyRoundBullet = new GeddyRoundBullet(level, textureSprite, isPierceWallsEnabled, IsPierceEnemiesEnabled, 30, 8f);
       textureSprite.AddAnimator(geddyRoundBullet);
       textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 8));
@@ -1126,16 +1125,16 @@ namespace Owlboy.GameMovements.NPCMovements {
         if (shootDelay > 0) {
           shootDelay--;
         }
-        bool flag = currentInput.RightThumbstickP2 != Vector2.Zero;
+        bool isAiming = currentInput.RightThumbstickP2 != Vector2.Zero;
         sprCrossHair.Visible = false;
-        if (flag) {
-          float num = (float)Math.Atan2(-1f * currentInput.RightThumbstickP2.Y, currentInput.RightThumbstickP2.X);
-          pickUpNPC.aimAngle = num;
+        if (isAiming) {
+          float stickAngle = (float)Math.Atan2(-1f * currentInput.RightThumbstickP2.Y, currentInput.RightThumbstickP2.X);
+          pickUpNPC.aimAngle = stickAngle;
           sprCrossHair.Visible = true;
-          sprCrossHair.SetPosition(self.X + (int)(Math.Cos(num) * 64.0), self.CenterY + (int)(Math.Sin(num) * 64.0));
+          sprCrossHair.SetPosition(self.X + (int)(Math.Cos(stickAngle) * 64.0), self.CenterY + (int)(Math.Sin(stickAngle) * 64.0));
           CalculateArmRotation();
           if (!animUpperBody.active) {
-            SetAimAnimationOnGround(num);
+            SetAimAnimationOnGround(stickAngle);
           }
           if (animUpperBody.CurrentAnimation == 19) {
             animArms.setAnimation(0, true, animArms.CurrentFrame);
@@ -1161,18 +1160,17 @@ namespace Owlboy.GameMovements.NPCMovements {
           sprJump.zOrder = self.zOrder;
           sprJump.flipped = self.flipped;
           self.Visible = false;
-          bool flag2 = Input.P2active;
-          bool flag3;
-          if (flag2 && GameInfo.p2MovementEnabled) {
-            flag3 = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
+          bool isFirePressed;
+          if (Input.P2active && GameInfo.p2MovementEnabled) {
+            isFirePressed = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
           } else if (chargeShot) {
-            flag3 = (currentInput.XPressed || currentInput.LTPressed);
+            isFirePressed = (currentInput.XPressed || currentInput.LTPressed);
           } else {
-            flag3 = (currentInput.X || currentInput.LT);
+            isFirePressed = (currentInput.X || currentInput.LT);
           }
           // On the ground, the shot delay is a fixed 25 frames, and shotBullet is reset right away
           // so the next press can fire.
-          if (level.heroMove.attackCooldown <= 0 && flag3 && shootDelay <= 0) {
+          if (level.heroMove.attackCooldown <= 0 && isFirePressed && shootDelay <= 0) {
             animUpperBody.CurrentFrame = 1;
             animUpperBody.active = true;
             animJump.CurrentFrame = 0;
@@ -1195,7 +1193,7 @@ namespace Owlboy.GameMovements.NPCMovements {
           // Landing from animation 4 with no stick input plays the landing animation 5, with dust,
           // sound and a stop.
           if (anims.CurrentAnimation == 4 && currentInput.LeftThumbstickP2.X == 0f) {
-            if (flag) {
+            if (isAiming) {
               if (!animUpperBody.active) {
                 SetAimAnimationOnGround(aimAngle);
               }
@@ -1211,7 +1209,7 @@ namespace Owlboy.GameMovements.NPCMovements {
           if (anims.CurrentAnimation != 5) {
             if (currentInput.LeftThumbstickP2.X > 0.5f) {
               pickUpNPC.velocityX = 4f;
-              if (flag) {
+              if (isAiming) {
                 if (!animUpperBody.active) {
                   SetAimAnimationOnGround(aimAngle);
                 }
@@ -1230,7 +1228,7 @@ namespace Owlboy.GameMovements.NPCMovements {
               }
             } else if (currentInput.LeftThumbstickP2.X < -0.5f) {
               pickUpNPC.velocityX = -4f;
-              if (flag) {
+              if (isAiming) {
                 if (!animUpperBody.active) {
                   SetAimAnimationOnGround(aimAngle);
                 }
@@ -1249,7 +1247,7 @@ namespace Owlboy.GameMovements.NPCMovements {
               }
             } else {
               pickUpNPC.velocityX = 0f;
-              if (flag) {
+              if (isAiming) {
                 if (!animUpperBody.active) {
                   SetAimAnimationOnGround(aimAngle);
                 }
@@ -1298,46 +1296,46 @@ namespace Owlboy.GameMovements.NPCMovements {
       // Animation 11 is excluded from the airborne branch because it is the stationary hammering
       // loop.
       if (!gravity.collision[3] && anims.CurrentAnimation != 11) {
-        bool flag4 = currentInput.RightThumbstickP2 != Vector2.Zero;
+        bool isAiming = currentInput.RightThumbstickP2 != Vector2.Zero;
         self.Visible = false;
         sprJump.Visible = false;
         sprArm.Visible = false;
         sprLegs.Visible = false;
         sprUpperBody.Visible = false;
-        if (flag4) {
+        if (isAiming) {
           sprArm.Visible = true;
           sprJump.Visible = true;
           if (!Input.P2active) {
             level.cam.SetCursorAnimation(CrossHairType.Gunner);
           }
-          float num2 = (float)Math.Atan2(-1f * currentInput.RightThumbstickP2.Y, currentInput.RightThumbstickP2.X);
-          pickUpNPC.aimAngle = num2;
+          float stickAngle = (float)Math.Atan2(-1f * currentInput.RightThumbstickP2.Y, currentInput.RightThumbstickP2.X);
+          pickUpNPC.aimAngle = stickAngle;
           sprCrossHair.Visible = true;
           CalculateArmRotation();
           if (!animJump.active) {
-            SetAimAnimationOnGround(num2);
+            SetAimAnimationOnGround(stickAngle);
           }
         } else {
           self.Visible = true;
           sprCrossHair.Visible = false;
           if (!hammerMovement.active) {
-            bool flag5 = false;
+            bool startedHammerDive = false;
             if (level.Unlocks.GeddyHammerUnlocked) {
               bool flag6 = anims.CurrentAnimation == 29 && anims.CurrentFrame >= 5;
               bool flag7 = anims.CurrentAnimation == 30;
               bool flag8 = anims.CurrentAnimation == 27;
-              bool flag9 = flag6 || flag7 || flag8;
+              bool canHammerDive = flag6 || flag7 || flag8;
               // When the hammer is unlocked and still charged, a fall late in animation 29, or in
               // 30 or 27, turns into the hammer dive.
-              if (charged && flag9) {
+              if (charged && canHammerDive) {
                 ActivateHammer();
                 anims.setAnimation(27);
                 anims.CurrentFrame = 1;
                 anims.active = true;
-                flag5 = true;
+                startedHammerDive = true;
               }
             }
-            if (!flag5) {
+            if (!startedHammerDive) {
               charged = false;
               if (gravity.active && !gravity.CheckBottom() && !isSliding && !isSpun) {
                 anims.setAnimation(4);
@@ -1387,11 +1385,11 @@ namespace Owlboy.GameMovements.NPCMovements {
               AudioManager.PlaySound("MechanicHammeringCannon", "sndMechanicHammer01", 3f);
             }
           } else {
-            float num3 = Geometry.PointDistance(self.Pos, level.hero.Pos);
-            if (num3 < 800f) {
+            float heroDistance = Geometry.PointDistance(self.Pos, level.hero.Pos);
+            if (heroDistance < 800f) {
               // Before the greeting flag, hammer volume fades linearly with distance: 9 at 0
               // pixels, -12 at 500, and it is not played at all beyond 800.
-              float cueVolume = 9f - 42f * (num3 / 800f);
+              float cueVolume = 9f - 42f * (heroDistance / 800f);
               AudioManager.PlaySound("MechanicHammeringCannon", "sndMechanicHammer01", cueVolume);
             }
           }
@@ -1479,11 +1477,11 @@ namespace Owlboy.GameMovements.NPCMovements {
       }
       CalculateArmRotation();
       // The arm is held 8 pixels from the body along his tilt, with the side picked by facing.
-      float num = Geometry.Rad(self.angle + 90f);
+      float armSideAngle = Geometry.Rad(self.angle + 90f);
       if (!self.IsFlipped) {
-        num += Utility.ToRadians(180);
+        armSideAngle += Utility.ToRadians(180);
       }
-      sprArm.X = self.X + self.offsetX + (int)(8.0 * Geometry.Sin(num));
+      sprArm.X = self.X + self.offsetX + (int)(8.0 * Geometry.Sin(armSideAngle));
       int currentFrame = animArms.CurrentFrame;
       if (anims.CurrentAnimation == 3) {
         animArms.setAnimation(0, true, currentFrame);
@@ -1492,7 +1490,7 @@ namespace Owlboy.GameMovements.NPCMovements {
       }
       animArms.CurrentFrame = anims.CurrentFrame;
       sprArm.flipped = self.flipped;
-      sprArm.Y = self.Y + self.offsetY + (int)(8.0 * Geometry.Cos(num));
+      sprArm.Y = self.Y + self.offsetY + (int)(8.0 * Geometry.Cos(armSideAngle));
       pickUpNPC.SetActionPoint(sprArm.Pos);
       sprArm.zOrder = self.zOrder + 1;
       if (anims.CurrentAnimation == 2 && anims.AnimationFinished) {
@@ -1601,15 +1599,15 @@ namespace Owlboy.GameMovements.NPCMovements {
         textureSprite.SetScale(1f + Utility.Random(1f));
         int index = (int)Math.Floor(Utility.Random(list.Count));
         textureSprite.Tint = list[index];
-        float num = Utility.ToRadians(Utility.Randomize(360));
-        textureSprite.X = (int)(self.CenterX + 16.0 * Math.Cos(num));
-        textureSprite.Y = (int)(self.CenterY + 16.0 * Math.Sin(num));
+        float spawnAngle = Utility.ToRadians(Utility.Randomize(360));
+        textureSprite.X = (int)(self.CenterX + 16.0 * Math.Cos(spawnAngle));
+        textureSprite.Y = (int)(self.CenterY + 16.0 * Math.Sin(spawnAngle));
         level.spriteLayer.AddSprite(textureSprite);
         textureSprite.zOrder = 200001;
         TeleportationParticleMovement teleportationParticleMovement = new TeleportationParticleMovement(level, textureSprite, new Vector2(targetX, targetY));
-        float num2 = 3f + Utility.Random(3f);
-        teleportationParticleMovement.HSpeed = num2 * (float)Math.Cos(num);
-        teleportationParticleMovement.VSpeed = num2 * (float)Math.Sin(num);
+        float particleSpeed = 3f + Utility.Random(3f);
+        teleportationParticleMovement.HSpeed = particleSpeed * (float)Math.Cos(spawnAngle);
+        teleportationParticleMovement.VSpeed = particleSpeed * (float)Math.Sin(spawnAngle);
         textureSprite.AddAnimator(teleportationParticleMovement);
       }
     }
@@ -1786,13 +1784,13 @@ namespace Owlboy.GameMovements.NPCMovements {
         if (action == "torqueRock" && !pickUpNPC.IsPickedUp) {
           AudioManager.PlaySound("SpunGeddy", "sndHit");
           isSpun = true;
-          float num = -(3f + Utility.Randomize(0.5f));
+          float knockbackSpeed = -(3f + Utility.Randomize(0.5f));
           self.IsFlipped = true;
           if (self.X > other.X) {
-            num = 3f + Utility.Randomize(0.5f);
+            knockbackSpeed = 3f + Utility.Randomize(0.5f);
             self.IsFlipped = false;
           }
-          pickUpNPC.velocityX = num;
+          pickUpNPC.velocityX = knockbackSpeed;
           self.Y--;
           shakeMove.SetShake(3f, 3f);
           flashDelay = 7;
@@ -1803,13 +1801,13 @@ namespace Owlboy.GameMovements.NPCMovements {
         if (action == "tortoise" && !pickUpNPC.IsPickedUp) {
           AudioManager.PlaySound("SpunGeddy", "sndHit");
           isSpun = true;
-          float num2 = -(3f + Utility.Randomize(0.5f));
+          float knockbackSpeed = -(3f + Utility.Randomize(0.5f));
           self.IsFlipped = true;
           if (other.IsFlipped) {
-            num2 = 3f + Utility.Randomize(0.5f);
+            knockbackSpeed = 3f + Utility.Randomize(0.5f);
             self.IsFlipped = false;
           }
-          pickUpNPC.velocityX = num2;
+          pickUpNPC.velocityX = knockbackSpeed;
           self.Y--;
           shakeMove.SetShake(3f, 3f);
           flashDelay = 7;
@@ -1888,7 +1886,7 @@ namespace Owlboy.GameMovements.NPCMovements {
             gravity.PullDelay = (gravity.MaxPull = 0.08f);
           }
         } else if (level.ticks % 5u == 0) {
-          bool flag = false;
+          bool isTouchingWall = false;
           if (level.col.IsObstacleTile(self.collisionRect.Left - 8, self.CenterY, gravity)) {
             if (gravity.force > 1f) {
               AudioManager.PlaySound("MechanicWallSlide", "throw");
@@ -1898,20 +1896,20 @@ namespace Owlboy.GameMovements.NPCMovements {
                 directDustEffect.SetAngle(Geometry.Rad(90), false);
               }
             }
-            flag = true;
+            isTouchingWall = true;
           }
           if (level.col.HasTile(self.collisionRect.Right + 8, self.CenterY, gravity)) {
             if (gravity.force > 1f) {
               AudioManager.PlaySound("MechanicWallSlide", "throw");
-              Option<ReuseSprite> option2 = dustPool.PlaceParticle(self.X - 16, self.CenterY - 32, self.Layer);
-              if (option2.HasValue) {
-                DirectDustEffect directDustEffect2 = option2.Value.MustGetAnimator<DirectDustEffect>();
-                directDustEffect2.SetAngle(Geometry.Rad(270), true);
+              Option<ReuseSprite> option = dustPool.PlaceParticle(self.X - 16, self.CenterY - 32, self.Layer);
+              if (option.HasValue) {
+                DirectDustEffect directDustEffect = option.Value.MustGetAnimator<DirectDustEffect>();
+                directDustEffect.SetAngle(Geometry.Rad(270), true);
               }
             }
-            flag = true;
+            isTouchingWall = true;
           }
-          if (!flag) {
+          if (!isTouchingWall) {
             gravity.PullDelay = (gravity.MaxPull = 0.2f);
           }
         }
