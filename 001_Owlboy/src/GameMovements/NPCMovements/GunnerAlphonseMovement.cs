@@ -330,7 +330,7 @@ namespace Owlboy.GameMovements.NPCMovements
 				currentInput = Input.State;
 				// Sine of the aim angle, computed once per frame and used to choose between the
 				// up, straight and down aim animations.
-				float num = Geometry.Sin(pickupMove.AimAngle);
+				float aimSine = Geometry.Sin(pickupMove.AimAngle);
 
 				originOffsetY = originOffsetYOrg;
 				
@@ -418,12 +418,12 @@ namespace Owlboy.GameMovements.NPCMovements
 					{
 						anims.CurrentFrame = 0;
 						anims.active = false;
-						SetAimAnimation(num);
+						SetAimAnimation(aimSine);
 						CalculateArmRotation();
 					}
 					else if (anims.CurrentAnimation != 6 && anims.CurrentAnimation != 7 && anims.CurrentAnimation != 8)
 					{
-						SetAimAnimation(num);
+						SetAimAnimation(aimSine);
 					}
 					// The arm sprite uses arm animation 0 only for shoot-down (8) and arm
 					// animation 1 otherwise. Its frame is kept in step with the body frame.
@@ -499,10 +499,10 @@ namespace Owlboy.GameMovements.NPCMovements
 						{
 							shootDelay--;
 						}
-						bool flag = currentInput.RightThumbstickP2 != Vector2.Zero;
-						if (flag)
+						bool isAiming = currentInput.RightThumbstickP2 != Vector2.Zero;
+						if (isAiming)
 						{
-							AdjustAim(num);
+							AdjustAim(aimSine);
 						}
 						else if (level.sprGunner == self)
 						{
@@ -519,11 +519,11 @@ namespace Owlboy.GameMovements.NPCMovements
 								// input held, the gunner goes into the ground aim pose instead.
 								if (currentInput.LeftThumbstickP2.X == 0f)
 								{
-									if (flag)
+									if (isAiming)
 									{
 										if (!animUpperBody.active)
 										{
-											SetAimAnimationOnGround(num);
+											SetAimAnimationOnGround(aimSine);
 										}
 									}
 									else
@@ -540,11 +540,11 @@ namespace Owlboy.GameMovements.NPCMovements
 								if (currentInput.LeftThumbstickP2.X > 0.5f)
 								{
 									pickupMove.velocityX = 4f;
-									if (flag)
+									if (isAiming)
 									{
 										if (!animUpperBody.active)
 										{
-											SetAimAnimationOnGround(num);
+											SetAimAnimationOnGround(aimSine);
 										}
 										// Moving while facing the other way (aiming behind) plays
 										// the backwards leg cycle and uses a slower 3 px speed
@@ -569,11 +569,11 @@ namespace Owlboy.GameMovements.NPCMovements
 								else if (currentInput.LeftThumbstickP2.X < -0.5f)
 								{
 									pickupMove.velocityX = -4f;
-									if (flag)
+									if (isAiming)
 									{
 										if (!animUpperBody.active)
 										{
-											SetAimAnimationOnGround(num);
+											SetAimAnimationOnGround(aimSine);
 										}
 										if (parent.flipped == SpriteEffects.FlipHorizontally)
 										{
@@ -595,11 +595,11 @@ namespace Owlboy.GameMovements.NPCMovements
 								else
 								{
 									pickupMove.velocityX = 0f;
-									if (flag)
+									if (isAiming)
 									{
 										if (!animUpperBody.active)
 										{
-											SetAimAnimationOnGround(num);
+											SetAimAnimationOnGround(aimSine);
 										}
 										animLegs.setAnimation(0, false);
 									}
@@ -669,7 +669,7 @@ namespace Owlboy.GameMovements.NPCMovements
 					// (pull 0.3, max speed 20).
 					if (!gravity.CheckBottom(null))
 					{
-						bool flag2 = currentInput.RightThumbstickP2 != Vector2.Zero;
+						bool isAiming = currentInput.RightThumbstickP2 != Vector2.Zero;
 
 						self.Visible = false;
 						sprJump.Visible = false;
@@ -677,7 +677,7 @@ namespace Owlboy.GameMovements.NPCMovements
 						sprLegs.Visible = false;
 						sprUpperBody.Visible = false;
 
-						if (flag2)
+						if (isAiming)
 						{
 							sprArms.Visible = true;
 							sprJump.Visible = true;
@@ -688,7 +688,7 @@ namespace Owlboy.GameMovements.NPCMovements
 							CalculateArmRotation();
 							if (!animJump.active)
 							{
-								SetAimAnimationOnGround(num);
+								SetAimAnimationOnGround(aimSine);
 							}
 						}
 						else
@@ -729,7 +729,7 @@ namespace Owlboy.GameMovements.NPCMovements
 						else
 						{
 
-							bool flag3 = false;
+							bool brokeBrick = false;
 							// Touching down while still in the fall pose is treated as a stomp.
 							// Bricks in a strip 12 px tall under the feet, widened by 32 px on
 							// each side, are broken. If any broke, there is a flash and a brief
@@ -746,12 +746,12 @@ namespace Owlboy.GameMovements.NPCMovements
 										Option<DungeonBrickMovement> option = current.TryGetAnimator<DungeonBrickMovement>();
 										if (option.HasValue)
 										{
-											flag3 = true;
+											brokeBrick = true;
 											option.Value.Break();
 										}
 									}
 								}
-								if (flag3)
+								if (brokeBrick)
 								{
 									AudioManager.PlaySound("GunnerAlphoneBrokeSomething", "impact");
 									level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.75f, 0.025f);
@@ -840,11 +840,11 @@ namespace Owlboy.GameMovements.NPCMovements
 		{
 			if (anims.CheckFrameChange())
 			{
-				int num = 0;
+				int stepDistance = 0;
 				switch (anims.CurrentFrame)
 				{
 				case 0:
-					num = 12;
+					stepDistance = 12;
 					self.offsetY = 0;
 					AudioManager.PlaySound("GunnerAlphonseStep", "stepGrass1");
 					TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, true);
@@ -852,15 +852,15 @@ namespace Owlboy.GameMovements.NPCMovements
 					textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 5, 0.06f, true));
 					break;
 				case 1:
-					num = 16;
+					stepDistance = 16;
 					self.offsetY = -5;
 					break;
 				case 2:
-					num = 10;
+					stepDistance = 10;
 					self.offsetY = -4;
 					break;
 				case 3:
-					num = 12;
+					stepDistance = 12;
 					self.offsetY = 0;
 					AudioManager.PlaySound("GunnerAlphonseStep", "stepGrass1");
 					TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, true);
@@ -868,21 +868,21 @@ namespace Owlboy.GameMovements.NPCMovements
 					textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 5, 0.06f, true));
 					break;
 				case 4:
-					num = 16;
+					stepDistance = 16;
 					self.offsetY = -5;
 					break;
 				case 5:
-					num = 10;
+					stepDistance = 10;
 					self.offsetY = -4;
 					break;
 				}
 				if (!self.IsFlipped)
 				{
-					self.X += num;
+					self.X += stepDistance;
 					return;
 				}
 				
-				self.X -= num;
+				self.X -= stepDistance;
 			}
 		}
 
@@ -976,19 +976,18 @@ namespace Owlboy.GameMovements.NPCMovements
 
 		private void CheckShoot()
 		{
-			bool flag;
+			bool isTriggerHeld;
 			if (Input.P2active)
 			{
-				flag = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
+				isTriggerHeld = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
 			}
 			else
 			{
-				flag = (currentInput.X || currentInput.RT);
+				isTriggerHeld = (currentInput.X || currentInput.RT);
 			}
 			if (IsLighterActive)
 			{
-				bool flag2 = !flag;
-				if (flag2)
+				if (!isTriggerHeld)
 				{
 					DeactivateLighter();
 				}
@@ -1001,16 +1000,16 @@ namespace Owlboy.GameMovements.NPCMovements
 			{
 				shootDelay--;
 			}
-			bool flag3 = currentInput.XPressed || currentInput.RTPressed;
+			bool isFirePressed = currentInput.XPressed || currentInput.RTPressed;
 			// Once charged, Shoot runs every frame to keep the flamethrower going, without needing
 			// a new press.
-			if (flag3 || charged)
+			if (isFirePressed || charged)
 			{
 				Shoot();
 			}
-			bool flag4 = currentInput.X || currentInput.RT;
+			bool isFireHeld = currentInput.X || currentInput.RT;
 			// Holding the button until frame 5 of a shot animation lights the lighter.
-			if (flag4 && anims.IsAnimationPlaying(6, 7, 8) && anims.CurrentFrame == 5)
+			if (isFireHeld && anims.IsAnimationPlaying(6, 7, 8) && anims.CurrentFrame == 5)
 			{
 				ActivateLighter();
 			}
@@ -1036,10 +1035,10 @@ namespace Owlboy.GameMovements.NPCMovements
 
 		private void Shoot()
 		{
-			int num = 1;
+			int armDirection = 1;
 			if (sprArms.IsFlipped)
 			{
-				num = -1;
+				armDirection = -1;
 			}
 			if (charged)
 			{
@@ -1059,18 +1058,18 @@ namespace Owlboy.GameMovements.NPCMovements
 					flameThrowerDelay = 3;
 					if (level.equippedHat != "HAT_SPIDERGUY")
 					{
-						CreateFlamethrowerBullet(num);
+						CreateFlamethrowerBullet(armDirection);
 					}
 					else
 					{
-						CreateNapalmParticle(num);
+						CreateNapalmParticle(armDirection);
 					}
 				}
 				armShaker.SetShakeAmount(1f, 1f, true);
 				level.MainGameFrame.SetScreenFlashEffect(Color.Red, 0.25f, 0.05f);
-				bool flag = !currentInput.X && !currentInput.RT;
+				bool isFireReleased = !currentInput.X && !currentInput.RT;
 				level.guiUpdater.AlphonseGunCooldown -= 0.01f;
-				if (flag || level.guiUpdater.AlphonseGunCooldown <= 0f)
+				if (isFireReleased || level.guiUpdater.AlphonseGunCooldown <= 0f)
 				{
 					charged = false;
 					anims.active = true;
@@ -1112,18 +1111,18 @@ namespace Owlboy.GameMovements.NPCMovements
 
 		private void UpdateLighterFlame()
 		{
-			int num = 1;
+			int armDirection = 1;
 			if (sprArms.IsFlipped)
 			{
-				num = -1;
+				armDirection = -1;
 			}
 			// The lighter sits 64 px along the arm angle, mirrored by the facing sign.
-			Vector2 pos = sprArms.Pos + Geometry.ToVector(num * 64, sprArms.angle);
+			Vector2 pos = sprArms.Pos + Geometry.ToVector(armDirection * 64, sprArms.angle);
 			sprLighterFlame.SetPosition(pos);
 			sprLighterFlame.IsFlipped = sprArms.IsFlipped;
 			sprLighterFlame.angle = sprArms.angle;
 			sprLighterFlame.SetCollisionDefinition(new Rectangle(-16, -16, 32, 32));
-			Vector2 pos2 = sprArms.Pos + Geometry.ToVector(num * 64, sprArms.angle);
+			Vector2 pos2 = sprArms.Pos + Geometry.ToVector(armDirection * 64, sprArms.angle);
 			sprLighterLight.SetPosition(pos2);
 			lighterMove.SetRadius(32f);
 		}
@@ -1167,20 +1166,20 @@ namespace Owlboy.GameMovements.NPCMovements
 		{
 			shotBullet = true;
 			AudioManager.PlaySound("GunnerAlphonseCreateBullet", "shotgun");
-			int num = 1;
+			int armDirection = 1;
 			if (sprArms.flipped == SpriteEffects.FlipHorizontally)
 			{
-				num = -1;
+				armDirection = -1;
 			}
 			level.MainGameFrame.BackBufferColor = Color.Red;
 			level.MainGameFrame.SetScreenFlashEffect(Color.Red, 0.75f, 0.025f);
 			level.cam.SetWildShake(24, 0.5f, 3);
 			GameInfo.ScreenManager.AddScreen(new StopTimeScreen(level, 7), -1);
-			Vector2 position = sprArms.Pos + Geometry.ToVector(num * 92, sprArms.angle);
+			Vector2 position = sprArms.Pos + Geometry.ToVector(armDirection * 92, sprArms.angle);
 			CreateSpreadShot(position, sprArms.angle + Geometry.Rad(180));
 			extraBlastAngle = sprArms.angle;
 			extraBlastPos = position;
-			extraBlastOffset = num;
+			extraBlastOffset = armDirection;
 			CreateBuckShotEffect(position);
 			CreateMuzzleEffect(position);
 		}
@@ -1207,20 +1206,20 @@ namespace Owlboy.GameMovements.NPCMovements
 			// Frame speed and scale grow with each follow-up: 0.09/1.0 for the main blast,
 			// 0.1/1.25 for the first follow-up and 0.11/1.5 for the second. The matching light
 			// sprite uses the same values so it stays in step.
-			float num = 0.09f;
-			float num2 = 1f;
+			float frameSpeed = 0.09f;
+			float blastScale = 1f;
 			if (extraBlasts == 2)
 			{
-				num = 0.1f;
-				num2 = 1.25f;
+				frameSpeed = 0.1f;
+				blastScale = 1.25f;
 			}
 			if (extraBlasts == 1)
 			{
-				num = 0.11f;
-				num2 = 1.5f;
+				frameSpeed = 0.11f;
+				blastScale = 1.5f;
 			}
-			textureSprite.SetScale(num2);
-			LightweightAnimator anim = new LightweightAnimator(level, textureSprite, 8, num, false);
+			textureSprite.SetScale(blastScale);
+			LightweightAnimator anim = new LightweightAnimator(level, textureSprite, 8, frameSpeed, false);
 			textureSprite.AddAnimator(anim);
 			textureSprite.AddAnimator(new LightweightAnimatorDestroyer(level, textureSprite, anim, 8));
 
@@ -1229,18 +1228,18 @@ namespace Owlboy.GameMovements.NPCMovements
 			if (level.darknessControl != null)
 			{
 				Vector2 pos = effectPos;
-				TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Misc\\Lights\\alphonseShotgun_200x289_strip9", 200, 289, pos, level.spriteLayer);
-				textureSprite2.setOriginMiddle();
-				textureSprite2.Visible = false;
-				textureSprite2.angle = a;
-				textureSprite2.CreateAnimations(level, 1);
-				textureSprite2.DefineAnimation(9, 0, 0, num, -1, "", null);
-				textureSprite2.IsFlipped = !self.IsFlipped;
-				textureSprite2.SetScale(num2);
-				LightAnimated lightAnimated = new LightAnimated(level, textureSprite2);
-				textureSprite2.AddAnimator(lightAnimated);
-				textureSprite2.AddAnimator(new DestroyAfterAnimation(_spriteHandler, textureSprite2.Animator));
-				textureSprite2.UpdateOffscreen = true;
+				TextureSprite lightSprite = TextureSprite.CreateSprite(level, "Misc\\Lights\\alphonseShotgun_200x289_strip9", 200, 289, pos, level.spriteLayer);
+				lightSprite.setOriginMiddle();
+				lightSprite.Visible = false;
+				lightSprite.angle = a;
+				lightSprite.CreateAnimations(level, 1);
+				lightSprite.DefineAnimation(9, 0, 0, frameSpeed, -1, "", null);
+				lightSprite.IsFlipped = !self.IsFlipped;
+				lightSprite.SetScale(blastScale);
+				LightAnimated lightAnimated = new LightAnimated(level, lightSprite);
+				lightSprite.AddAnimator(lightAnimated);
+				lightSprite.AddAnimator(new DestroyAfterAnimation(_spriteHandler, lightSprite.Animator));
+				lightSprite.UpdateOffscreen = true;
 			}
 		}
 
@@ -1263,14 +1262,14 @@ namespace Owlboy.GameMovements.NPCMovements
 		private void CreateBuckShotEffect(Vector2 effectPos)
 		{
 			float radians = Utility.ToRadians(240f);
-			int num = 1;
+			int armDirection = 1;
 			if (sprArms.IsFlipped)
 			{
-				num = -1;
+				armDirection = -1;
 				radians = Utility.ToRadians(300f);
 			}
-			double x = sprArms.X + num * 32 * Math.Cos(sprArms.angle);
-			double y = sprArms.Y + num * 32 * Math.Sin(sprArms.angle);
+			double x = sprArms.X + armDirection * 32 * Math.Cos(sprArms.angle);
+			double y = sprArms.Y + armDirection * 32 * Math.Sin(sprArms.angle);
 			Vector2 pos = new Vector2((float)x, (float)y);
 			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\buckShot_16x14_strip10", 16, 14, pos, self.Layer);
 			textureSprite.setOriginMiddle();
@@ -1285,7 +1284,7 @@ namespace Owlboy.GameMovements.NPCMovements
 			particleMovement.grav.Bounce = true;
 			particleMovement.grav.RecalculateDetectors(textureSprite, 0);
 			particleMovement.IgnoreObstacles = true;
-			particleMovement.rotateSpeed = 10f * num;
+			particleMovement.rotateSpeed = 10f * armDirection;
 			particleMovement.frictionX = 0.02f;
 			particleMovement.PlaySound = false;
 			textureSprite.AddAnimator(particleMovement);
@@ -1477,19 +1476,19 @@ namespace Owlboy.GameMovements.NPCMovements
 			sprJump.zOrder = self.zOrder;
 			sprJump.flipped = self.flipped;
 			self.Visible = false;
-			bool flag;
+			bool isTriggerHeld;
 			if (Input.P2active)
 			{
-				flag = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
+				isTriggerHeld = (Input.buttonsP2.X == ButtonState.Pressed || Input.buttonsP2.RT == ButtonState.Pressed);
 			}
 			else
 			{
-				flag = (currentInput.X || currentInput.RT);
+				isTriggerHeld = (currentInput.X || currentInput.RT);
 			}
 			// The first condition uses non-short-circuit &, so the cooldown comparison is always
 			// evaluated. The result is the same as &&. The 45-frame delay here is counted down in
 			// Update's second-player branch.
-			if (level.heroMove.attackCooldown <= 0 & flag && shootDelay <= 0)
+			if (level.heroMove.attackCooldown <= 0 & isTriggerHeld && shootDelay <= 0)
 			{
 				animUpperBody.CurrentFrame = 0;
 				animUpperBody.active = true;
@@ -1563,7 +1562,7 @@ namespace Owlboy.GameMovements.NPCMovements
 					}
 					if (mGrabbedFruit.HasValue)
 					{
-						Fruit value = mGrabbedFruit.Value;
+						Fruit grabbedFruit = mGrabbedFruit.Value;
 						Vector2 fruitOffset = GetFruitOffset();
 						if (self.IsFlipped)
 						{
@@ -1575,22 +1574,22 @@ namespace Owlboy.GameMovements.NPCMovements
 						if (fruitOffset != Vector2.Zero)
 						{
 							Vector2 vector = self.Pos + fruitOffset;
-							value.self.Animator.active = false;
-							value.SetVelocity(0f, 0f);
-							value.self.Layer = self.Layer;
-							value.self.zOrder = self.zOrder + 1;
-							value.posX = vector.X;
-							value.self.SetPosition(vector);
+							grabbedFruit.self.Animator.active = false;
+							grabbedFruit.SetVelocity(0f, 0f);
+							grabbedFruit.self.Layer = self.Layer;
+							grabbedFruit.self.zOrder = self.zOrder + 1;
+							grabbedFruit.posX = vector.X;
+							grabbedFruit.self.SetPosition(vector);
 							fruitDelay--;
 							if (fruitDelay <= 0)
 							{
 								// The toss is almost vertical: 93 degrees upward facing right, 87
 								// degrees facing left, so it leans slightly toward the facing
 								// direction.
-								float num = self.IsFlipped ? (-Geometry.Rad(87)) : (-Geometry.Rad(93));
-								value.SetVelocity(7f, num);
-								value.grav.PullDelay = (value.grav.MaxPull = 0.2f);
-								mThrownFruit = value;
+								float tossAngle = self.IsFlipped ? (-Geometry.Rad(87)) : (-Geometry.Rad(93));
+								grabbedFruit.SetVelocity(7f, tossAngle);
+								grabbedFruit.grav.PullDelay = (grabbedFruit.grav.MaxPull = 0.2f);
+								mThrownFruit = grabbedFruit;
 								mGrabbedFruit = Option<Fruit>.None;
 							}
 						}
@@ -1598,19 +1597,19 @@ namespace Owlboy.GameMovements.NPCMovements
 				}
 				else
 				{
-					Fruit value2 = mThrownFruit.Value;
-					float force = value2.grav.force;
+					Fruit thrownFruit = mThrownFruit.Value;
+					float force = thrownFruit.grav.force;
 					// The fruit is caught once it is falling (positive force) and below 90 px
 					// above the gunner's origin.
-					if (force > 0f && value2.self.Y > self.Y - 90)
+					if (force > 0f && thrownFruit.self.Y > self.Y - 90)
 					{
 						mThrownFruit = Option<Fruit>.None;
-						value2.self.destroy();
+						thrownFruit.self.destroy();
 						glompTime = 40;
 						glomp.PerformStretch(1f / glompTime);
 						AudioManager.PlaySound("GunnerAlphonseEatFruit", "sndOtusHeal");
 						anims.PlayAnimation("handToIdle", false, 0);
-						level.effects.CreateItemParticleEffect(value2.self.X, value2.self.Y);
+						level.effects.CreateItemParticleEffect(thrownFruit.self.X, thrownFruit.self.Y);
 						speech = new SlowSpeech(level, self, delicious.GetRandomItem(), -1)
 						{
 							ShowContinueArrow = false
