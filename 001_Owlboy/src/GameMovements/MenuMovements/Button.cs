@@ -49,10 +49,10 @@ namespace Owlboy.GameMovements.MenuMovements
 			get
 			{
 				Rectangle destinationRect = self.DestinationRect;
-				int arg = destinationRect.Width;
+				int bubbleWidth = destinationRect.Width;
 				// Only the top 80% of the bubble is selectable; a 26-high bubble gives 20.
-				int arg2 = (int)((float)destinationRect.Height * 0.8f);
-				return destinationRect.WithWidth(arg).WithHeight(arg2);
+				int topAreaHeight = (int)((float)destinationRect.Height * 0.8f);
+				return destinationRect.WithWidth(bubbleWidth).WithHeight(topAreaHeight);
 			}
 		}
 
@@ -63,13 +63,13 @@ namespace Owlboy.GameMovements.MenuMovements
 			onClick = args.GetMaybe<string>("onclick");
 			Option<int> maybe = args.GetMaybe<int>("width");
 			// Width defaults to 75; height is fixed at 26 (two 13-pixel rows).
-			int num = maybe.OrElse(75);
+			int buttonWidth = maybe.OrElse(75);
 			// The clicked button is passed as the single argument, so target methods must take one
 			// parameter of a compatible type.
 			clickArgs = new object[1] { this };
 			font = Font.GetFont("SpriteFont1");
 			speechBubbleTexture = TextureHandler.GetTexture("speechBubble", CurrentLoadHandle);
-			GeneratedSpriteRenderer generatedSpriteRenderer = new GeneratedSpriteRenderer(_spriteHandler, self, num, 26);
+			GeneratedSpriteRenderer generatedSpriteRenderer = new GeneratedSpriteRenderer(_spriteHandler, self, buttonWidth, 26);
 			generatedSpriteRenderer.GenerateFunction = Generate;
 			generatedSpriteRenderer.DrawFunction = Draw;
 			self.SpriteRenderer = generatedSpriteRenderer;
@@ -78,7 +78,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			targetAlpha = 0.8f;
 			// Starts invisible and fades toward targetAlpha in Update.
 			self.Alpha = 0f;
-			self.SetDestinationRectBounds(num, 26);
+			self.SetDestinationRectBounds(buttonWidth, 26);
 		}
 
 		public override void LoadAdditionalContent()
@@ -164,20 +164,20 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			spriteBatch.GraphicsDevice.Clear(Color.Transparent);
 			// Rows here are 10 high rather than the 13 of tileHeight.
-			int num = 10;
-			Rectangle rectangle = new Rectangle(0, 0, 6, num);
-			Rectangle rectangle2 = rectangle.WithX(12).WithHeight(num);
-			Rectangle rectangle3 = rectangle.WithX(24).WithHeight(num);
-			Rectangle sourceRectangle = rectangle.WithX(30).WithHeight(num);
+			int rowHeight = 10;
+			Rectangle cornerDest = new Rectangle(0, 0, 6, rowHeight);
+			Rectangle cornerSource = cornerDest.WithX(12).WithHeight(rowHeight);
+			Rectangle edgeSource = cornerDest.WithX(24).WithHeight(rowHeight);
+			Rectangle fillSource = cornerDest.WithX(30).WithHeight(rowHeight);
 			Rectangle destinationRect = self.DestinationRect;
-			Rectangle rectangle4 = new Rectangle(0, 0, destinationRect.Width - 12, num);
-			DrawTabPart(spriteBatch, rectangle, rectangle2);
-			DrawTabPart(spriteBatch, rectangle4.WithX(6).WithHeight(num), rectangle3);
-			DrawTabPart(spriteBatch, rectangle.WithX(6 + rectangle4.Width), rectangle2, flip: true);
-			DrawTabPart(spriteBatch, rectangle.WithY(num), rectangle2, flip: false, flipY: true);
-			DrawTabPart(spriteBatch, rectangle.WithOffset(6 + rectangle4.Width, num), rectangle2, flip: true, flipY: true);
-			DrawTabPart(spriteBatch, rectangle4.WithOffset(6, num), sourceRectangle);
-			DrawTabPart(spriteBatch, rectangle4.WithHeight(num).WithOffset(6, num), rectangle3, flip: false, flipY: true);
+			Rectangle middleDest = new Rectangle(0, 0, destinationRect.Width - 12, rowHeight);
+			DrawTabPart(spriteBatch, cornerDest, cornerSource);
+			DrawTabPart(spriteBatch, middleDest.WithX(6).WithHeight(rowHeight), edgeSource);
+			DrawTabPart(spriteBatch, cornerDest.WithX(6 + middleDest.Width), cornerSource, flip: true);
+			DrawTabPart(spriteBatch, cornerDest.WithY(rowHeight), cornerSource, flip: false, flipY: true);
+			DrawTabPart(spriteBatch, cornerDest.WithOffset(6 + middleDest.Width, rowHeight), cornerSource, flip: true, flipY: true);
+			DrawTabPart(spriteBatch, middleDest.WithOffset(6, rowHeight), fillSource);
+			DrawTabPart(spriteBatch, middleDest.WithHeight(rowHeight).WithOffset(6, rowHeight), edgeSource, flip: false, flipY: true);
 		}
 
 		private void Draw(ScaledSpriteBatch spriteBatch, Sprite parent, TextureSpriteRenderer renderer)
@@ -190,7 +190,7 @@ namespace Owlboy.GameMovements.MenuMovements
 				}
 				Rectangle destinationRect = self.DestinationRect;
 				int width = destinationRect.Width;
-				int num = (int)((float)destinationRect.Height * 0.8f);
+				int topAreaHeight = (int)((float)destinationRect.Height * 0.8f);
 				Vector2 vector = font.Measure(Text);
 				float x = vector.X;
 				float y = vector.Y;
@@ -198,7 +198,7 @@ namespace Owlboy.GameMovements.MenuMovements
 				renderer.DrawSprite(spriteBatch, parent, 0, sourceIndex);
 				Color color = Color.Black * self.Alpha;
 				// Text is centered across the width and within the top 80% of the bubble.
-				font.DrawOnMap(spriteBatch, Text, self.Pos.WithOffset(width / 2 - x / 2f, sourceIndex + num / 2 - y / 2f), color);
+				font.DrawOnMap(spriteBatch, Text, self.Pos.WithOffset(width / 2 - x / 2f, sourceIndex + topAreaHeight / 2 - y / 2f), color);
 			}
 		}
 
