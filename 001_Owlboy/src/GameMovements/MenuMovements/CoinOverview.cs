@@ -61,8 +61,8 @@ namespace Owlboy.GameMovements.MenuMovements
 				{
 					// Right alignment: the label is moved left by its text width so the text ends
 					// at x.
-					int num = (int)paddedLabel.TextWidth(text);
-					textureSprite.X -= num;
+					int textWidth = (int)paddedLabel.TextWidth(text);
+					textureSprite.X -= textWidth;
 				}
 				textureSprite.AddAnimator(paddedLabel);
 				return paddedLabel;
@@ -95,17 +95,17 @@ namespace Owlboy.GameMovements.MenuMovements
 		public override void LoadAdditionalContent()
 		{
 			base.LoadAdditionalContent();
-			bool flag = false;
+			bool anyForcesSpriteFont = false;
             foreach (var placeName in placeNames)
             {
                 if (placeName.forceSpriteFont)
                 {
-					flag = true;
+					anyForcesSpriteFont = true;
                 }
             }
 			// If any place name needs the sprite font, every name uses it, so all rows render
 			// alike.
-			if (flag)
+			if (anyForcesSpriteFont)
 			{
 				foreach (var placeName in placeNames)
 				{
@@ -117,27 +117,26 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			int x = (int)self.X;
 			// Areas not yet visited have no flag greater than 0 and get no row.
-			bool flag = screen.GameLevel.Flags["CoinsIn_" + mapName] > 0;
-			if (flag)
+			if (screen.GameLevel.Flags["CoinsIn_" + mapName] > 0)
 			{
-				int num = 0;
+				int coinCount = 0;
 				// For the current level the live count is used, because the stored flag may not
 				// include this visit yet.
 				if (mapName == screen.GameLevel.fileName)
 				{
-					num = screen.GameLevel.CoinsPickedUpThisLevel;
+					coinCount = screen.GameLevel.CoinsPickedUpThisLevel;
 				}
 				else
 				{
-					num = screen.GameLevel.Flags["CoinsIn_" + mapName];
+					coinCount = screen.GameLevel.Flags["CoinsIn_" + mapName];
 				}
 				TextureSprite entrySprite = TextureSprite.CreateSprite(_spriteHandler, "white", 32, 32, x, currentY, self.Layer, true);
-				int num2 = screen.GameLevel.CoinDictionary[mapName];
-				if (num > num2)
+				int coinTotal = screen.GameLevel.CoinDictionary[mapName];
+				if (coinCount > coinTotal)
 				{
-					num = num2;
+					coinCount = coinTotal;
 				}
-				CoinOverviewEntry entry = new CoinOverviewEntry(screen, entrySprite, name, num, num2);
+				CoinOverviewEntry entry = new CoinOverviewEntry(screen, entrySprite, name, coinCount, coinTotal);
 				entrySprite.AddAnimator(entry);
 				placeNames.Add(entry.placeName);
 				currentY += 16;
