@@ -44,29 +44,29 @@ namespace Owlboy.GameMovements.MenuMovements
 			spriteBatch.GraphicsDevice.Clear(Color.Transparent);
 			// Source tiles are 6x13 and laid side by side in the speech-bubble texture at x = 0,
 			// 6, 12, 18, 24, 30.
-			Rectangle rectangle = new Rectangle(0, 0, 6, 13);
-			Rectangle rectangle2 = rectangle.WithX(6);
-			Rectangle sourceRectangle = rectangle.WithX(12);
-			Rectangle rectangle3 = rectangle.WithX(18);
-			Rectangle rectangle4 = rectangle.WithX(24);
-			Rectangle rectangle5 = rectangle.WithX(30);
+			Rectangle cornerDest = new Rectangle(0, 0, 6, 13);
+			Rectangle bottomCornerSource = cornerDest.WithX(6);
+			Rectangle topCornerSource = cornerDest.WithX(12);
+			Rectangle sideSource = cornerDest.WithX(18);
+			Rectangle edgeSource = cornerDest.WithX(24);
+			Rectangle fillSource = cornerDest.WithX(30);
 			Rectangle destinationRect = self.DestinationRect;
 			// The inner area leaves a 6-pixel column on each side and a 13-pixel row top and
 			// bottom; a 100x60 pane gives an 88x34 middle.
-			Rectangle rectangle6 = new Rectangle(0, 0, destinationRect.Width - 12, destinationRect.Height - 26);
+			Rectangle middleDest = new Rectangle(0, 0, destinationRect.Width - 12, destinationRect.Height - 26);
 			// Y of the bottom row: with a 34-high middle, 34 + 13 = 47.
-			int num = rectangle6.Height + 13;
+			int bottomRowY = middleDest.Height + 13;
 			// Order is top row, side columns and fill, then bottom row; right-hand and bottom
 			// pieces reuse the left and top tiles flipped.
-			DrawTabPart(spriteBatch, rectangle, sourceRectangle);
-			DrawTabPart(spriteBatch, rectangle6.WithX(6).WithHeight(13), rectangle4);
-			DrawTabPart(spriteBatch, rectangle.WithX(6 + rectangle6.Width), sourceRectangle, flip: true);
-			DrawTabPart(spriteBatch, rectangle.WithY(13).WithHeight(rectangle6.Height), rectangle3);
-			DrawTabPart(spriteBatch, rectangle.WithHeight(rectangle6.Height).WithOffset(6 + rectangle6.Width, 13), rectangle3, flip: true);
-			DrawTabPart(spriteBatch, rectangle6.WithOffset(6, 13), rectangle5);
-			DrawTabPart(spriteBatch, rectangle.WithY(num), rectangle2);
-			DrawTabPart(spriteBatch, rectangle6.WithHeight(13).WithOffset(6, num), rectangle4, flip: false, flipY: true);
-			DrawTabPart(spriteBatch, rectangle.WithOffset(6 + rectangle6.Width, rectangle6.Height + 13), rectangle2, flip: true);
+			DrawTabPart(spriteBatch, cornerDest, topCornerSource);
+			DrawTabPart(spriteBatch, middleDest.WithX(6).WithHeight(13), edgeSource);
+			DrawTabPart(spriteBatch, cornerDest.WithX(6 + middleDest.Width), topCornerSource, flip: true);
+			DrawTabPart(spriteBatch, cornerDest.WithY(13).WithHeight(middleDest.Height), sideSource);
+			DrawTabPart(spriteBatch, cornerDest.WithHeight(middleDest.Height).WithOffset(6 + middleDest.Width, 13), sideSource, flip: true);
+			DrawTabPart(spriteBatch, middleDest.WithOffset(6, 13), fillSource);
+			DrawTabPart(spriteBatch, cornerDest.WithY(bottomRowY), bottomCornerSource);
+			DrawTabPart(spriteBatch, middleDest.WithHeight(13).WithOffset(6, bottomRowY), edgeSource, flip: false, flipY: true);
+			DrawTabPart(spriteBatch, cornerDest.WithOffset(6 + middleDest.Width, middleDest.Height + 13), bottomCornerSource, flip: true);
 		}
 
 		public void ShowMenu(IMenuContainer toPlaceIn)
