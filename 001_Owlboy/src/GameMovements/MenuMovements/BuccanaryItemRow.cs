@@ -151,7 +151,7 @@ namespace Owlboy.GameMovements.MenuMovements
 					{
 						screen.GameLevel.guiUpdater.SetTooltipLeft("inspect", "A", "", true, false, true);
 					}
-					bool flag = false;
+					bool isActivated = false;
 					Input state = Input.State;
 					if (Input.mouseControl)
 					{
@@ -159,14 +159,14 @@ namespace Owlboy.GameMovements.MenuMovements
 						// mouseLeft.
 						if (state.XPressed)
 						{
-							flag = true;
+							isActivated = true;
 						}
 					}
 					else if (state.APressed)
 					{
-						flag = true;
+						isActivated = true;
 					}
-					if (flag)
+					if (isActivated)
 					{
 						// Stores the item index for the event scripts that run next.
 						screen.GameLevel.Flags["currentInspectItem"] = index;
@@ -239,15 +239,15 @@ namespace Owlboy.GameMovements.MenuMovements
 			AddItem(7, "Wollen Hat", "It's a head cozy!", 1750, "twighat_28x28", "buccTwigHat", true, true);
 			AddItem(8, "Fire Drive", "Attachable musket unit. For maximum fire!", 2000, "exhaust_28x28", "FireDriveUnlocked", false, false);
 			AddItem(9, "Spectre Cloak", "Glitters of the night!", 1000000000, "cloak_28x28", "SpectreUnlocked", false, false);
-			int num = 33;
+			int iconSpacing = 33;
 			// Example: 9 icons * 33 / 2 = 148, so the first icon starts 148 px left of this
 			// sprite.
-			int num2 = self.X - icons.Count * num / 2;
+			int iconX = self.X - icons.Count * iconSpacing / 2;
 			foreach (ItemIcon current in icons)
 			{
-				current.self.X = num2;
+				current.self.X = iconX;
 				current.self.Y = self.Y;
-				num2 += num;
+				iconX += iconSpacing;
 			}
 		}
 		private ItemIcon AddItem(int index, string name, string description, int cost, string texture, string unlockFlag, bool canEquip = false, bool hidden = false)
@@ -301,16 +301,16 @@ namespace Owlboy.GameMovements.MenuMovements
 		}
 		public override void Update(Sprite parent)
 		{
-			bool flag = false;
+			bool anyHighlighted = false;
 			foreach (ItemIcon current in icons)
 			{
 				if (current.highlighted)
 				{
-					flag = true;
+					anyHighlighted = true;
 				}
 			}
 			// With no item highlighted every icon slides back to its rest position.
-			if (!flag)
+			if (!anyHighlighted)
 			{
 				// Sets -1 before the icons update, so a highlighted icon can set its own index
 				// again in the same frame.
