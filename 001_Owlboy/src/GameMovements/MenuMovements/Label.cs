@@ -61,27 +61,27 @@ namespace Owlboy.GameMovements.MenuMovements
 		public Label(MenuScreen screen, TextureSprite self, Arguments args)
 			: this(screen, self)
 		{
-			Option<string> maybe = args.GetMaybe<string>("label");
-			if (maybe.HasValue)
+			Option<string> labelArg = args.GetMaybe<string>("label");
+			if (labelArg.HasValue)
 			{
-				Text = maybe.Value;
+				Text = labelArg.Value;
 			}
 			// Color must list at least three ints (r, g, b), each 0 to 255; alpha is always
 			// opaque.
-			Option<List<int>> maybe2 = args.GetMaybe<List<int>>("color");
-			Option<string> maybe3 = args.GetMaybe<string>("align");
-			if (maybe3.HasValue)
+			Option<List<int>> colorArg = args.GetMaybe<List<int>>("color");
+			Option<string> alignArg = args.GetMaybe<string>("align");
+			if (alignArg.HasValue)
 			{
-				string value = maybe3.Value;
+				string alignName = alignArg.Value;
 				// Parsing is case-sensitive and throws on a name that is not an Align member.
-				TextAlign = (Align)Enum.Parse(typeof(Align), value);
+				TextAlign = (Align)Enum.Parse(typeof(Align), alignName);
 			}
-			if (maybe2.HasValue)
+			if (colorArg.HasValue)
 			{
-				List<int> value2 = maybe2.Value;
-				int r = value2[0];
-				int g = value2[1];
-				int b = value2[2];
+				List<int> rgb = colorArg.Value;
+				int r = rgb[0];
+				int g = rgb[1];
+				int b = rgb[2];
 				Tint = Color.FromNonPremultiplied(r, g, b, 255);
 			}
 		}
@@ -192,42 +192,42 @@ namespace Owlboy.GameMovements.MenuMovements
 			}
 			if (mBitmapFont.HasValue && !forceSpriteFont)
 			{
-				BitmapFontSprite value = mBitmapFont.Value;
+				BitmapFontSprite bitmapFont = mBitmapFont.Value;
 				// The bitmap sprite is always left-aligned; alignment is applied through the X
 				// offset below.
-				value.align = Align.Left;
-				value.displayText = Text;
-				float num = 0f;
+				bitmapFont.align = Align.Left;
+				bitmapFont.displayText = Text;
+				float alignOffsetX = 0f;
 				switch (TextAlign)
 				{
 				case Align.Left:
-					num = 0f;
+					alignOffsetX = 0f;
 					break;
 				case Align.Center:
 					// Centered text shifts left by half its width; a 40-pixel text starts 20
 					// pixels left of the label.
-					num = -mBitmapFont.Value.getTextWidth() / 2;
+					alignOffsetX = -mBitmapFont.Value.getTextWidth() / 2;
 					break;
 				case Align.Right:
-					num = -mBitmapFont.Value.getTextWidth();
+					alignOffsetX = -mBitmapFont.Value.getTextWidth();
 					break;
 				}
-				value.X = self.X + (int)num;
-				value.Y = self.Y;
-				value.Tint = ((Tint == Color.Black) ? Color.White : Tint);
-				value.Draw(spriteBatch);
+				bitmapFont.X = self.X + (int)alignOffsetX;
+				bitmapFont.Y = self.Y;
+				bitmapFont.Tint = ((Tint == Color.Black) ? Color.White : Tint);
+				bitmapFont.Draw(spriteBatch);
 				return;
 			}
 			// Alpha comes from the bitmap sprite when one exists, even when forceSpriteFont
 			// bypasses it.
-			float num2 = (mBitmapFont.HasValue ? mBitmapFont.Value.Alpha : self.Alpha);
+			float textAlpha = (mBitmapFont.HasValue ? mBitmapFont.Value.Alpha : self.Alpha);
 			Vector2 position = Vector2.Zero;
 			switch (TextAlign)
 			{
 			case Align.Center:
 			{
-				float x2 = font.Measure(Text).X;
-				position = self.Pos - new Vector2(x2 / 2f, 0f);
+				float measuredWidth = font.Measure(Text).X;
+				position = self.Pos - new Vector2(measuredWidth / 2f, 0f);
 				break;
 			}
 			case Align.Left:
@@ -235,20 +235,20 @@ namespace Owlboy.GameMovements.MenuMovements
 				break;
 			case Align.Right:
 			{
-				float x = font.Measure(Text).X;
-				position = self.Pos - new Vector2(x, 0f);
+				float measuredWidth = font.Measure(Text).X;
+				position = self.Pos - new Vector2(measuredWidth, 0f);
 				break;
 			}
 			}
 			if (padded)
 			{
 				float scale = 1f;
-				Color color = ((Tint == Color.Black) ? Color.White : Tint) * num2;
+				Color color = ((Tint == Color.Black) ? Color.White : Tint) * textAlpha;
 				font.DrawOnMap(spriteBatch, Text, position, color, scale, int.MaxValue, -1, false, true);
 			}
 			else
 			{
-				font.DrawOnMap(spriteBatch, Text, position, Tint * num2);
+				font.DrawOnMap(spriteBatch, Text, position, Tint * textAlpha);
 			}
 		}
 	}
