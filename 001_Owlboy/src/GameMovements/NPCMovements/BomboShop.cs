@@ -25,19 +25,19 @@ namespace Owlboy.GameMovements.NPCMovements
         itemIcons[i].LoadTexture();
         itemIcons[i].Y = 60;
         // The item texture has 11 icons per row in 32-pixel cells; icon 13 is column 2, row 1.
-        var num = i % NUM_ITEMS_PER_ROW;
-        var num2 = i / NUM_ITEMS_PER_ROW;
-        itemIcons[i].TexRenderer.SourceRect = new Rectangle(32 * num, 32 * num2, 30, 30);
+        var column = i % NUM_ITEMS_PER_ROW;
+        var row = i / NUM_ITEMS_PER_ROW;
+        itemIcons[i].TexRenderer.SourceRect = new Rectangle(32 * column, 32 * row, 30, 30);
       }
 
       leaveBtn = new TextureSprite(_spriteHandler, "items", 30, 30);
       leaveBtn.setOriginMiddle();
       leaveBtn.LoadTexture();
       leaveBtn.Y = 60;
-      var num3 = 9;
-      var num4 = 1;
+      var leaveColumn = 9;
+      var leaveRow = 1;
       // The leave button uses the icon at column 9, row 1.
-      leaveBtn.TexRenderer.SourceRect = new Rectangle(32 * num3, 32 * num4, 30, 30);
+      leaveBtn.TexRenderer.SourceRect = new Rectangle(32 * leaveColumn, 32 * leaveRow, 30, 30);
     }
 
     public bool LeftShop
@@ -165,7 +165,7 @@ namespace Owlboy.GameMovements.NPCMovements
 
     private int MouseGetSelectedItem()
     {
-      var num = -1;
+      var selectedIndex = -1;
       var x = (int) Input.mousePos.X;
       var y = (int) Input.mousePos.Y;
       for (var i = 0; i < shopItems.Count; i++)
@@ -174,11 +174,11 @@ namespace Owlboy.GameMovements.NPCMovements
         // If icons overlap, the last one hit wins.
         if (textureSprite.collisionRect.Contains(x, y))
         {
-          num = i;
+          selectedIndex = i;
         }
       }
 
-      return num;
+      return selectedIndex;
     }
 
     private const int NUM_ITEMS_PER_ROW = 11;
