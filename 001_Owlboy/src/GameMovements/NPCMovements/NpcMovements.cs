@@ -1071,10 +1071,10 @@ namespace Owlboy.GameMovements.NPCMovements
 
         public override bool PickUpByHero(Rectangle[] origCollisions = null, bool? origIsCarrying = new bool?())
         {
-            bool flag = base.PickUpByHero(origCollisions, origIsCarrying);
-            if (flag)
+            bool wasPickedUp = base.PickUpByHero(origCollisions, origIsCarrying);
+            if (wasPickedUp)
                 self.Animator.PlayAnimation("lowerHead", false, 0);
-            return flag;
+            return wasPickedUp;
         }
 
         public override void Drop(float angle, bool correctPlayerTop, float throwStrength = 1f, bool ignoreHero = false)
