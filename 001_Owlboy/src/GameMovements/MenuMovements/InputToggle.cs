@@ -55,24 +55,24 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			// Reads raw device state so a release is detected by comparing with the previous
 			// frame, independent of Input.State.
-			MouseState state = Mouse.GetState();
-			GamePadState state2 = GamePad.GetState(PlayerIndex.One);
+			MouseState mouseState = Mouse.GetState();
+			GamePadState padState = GamePad.GetState(PlayerIndex.One);
 			if (highlighted)
 			{
-				bool flag = state2.Buttons.X == ButtonState.Released && lastGamePad.Buttons.X == ButtonState.Pressed;
-				bool flag2 = state2.Buttons.A == ButtonState.Released && lastGamePad.Buttons.A == ButtonState.Pressed;
-				bool flag3 = state.LeftButton == ButtonState.Released && lastMouse.LeftButton == ButtonState.Pressed;
-				bool flag4 = flag || flag2;
-				bool flag5 = flag3 || flag4;
-				if (!notSelectable && highlighted && flag5)
+				bool xReleased = padState.Buttons.X == ButtonState.Released && lastGamePad.Buttons.X == ButtonState.Pressed;
+				bool aReleased = padState.Buttons.A == ButtonState.Released && lastGamePad.Buttons.A == ButtonState.Pressed;
+				bool mouseReleased = mouseState.LeftButton == ButtonState.Released && lastMouse.LeftButton == ButtonState.Pressed;
+				bool padReleased = xReleased || aReleased;
+				bool isClicked = mouseReleased || padReleased;
+				if (!notSelectable && highlighted && isClicked)
 				{
 					Click();
 				}
 			}
 			// Previous states are saved every frame, even when not highlighted, so a press made
 			// elsewhere and released over the icon still counts as a click.
-			lastMouse = state;
-			lastGamePad = state2;
+			lastMouse = mouseState;
+			lastGamePad = padState;
 		}
 
 		public override void Update(Sprite parent)
@@ -94,10 +94,10 @@ namespace Owlboy.GameMovements.MenuMovements
 
 		private void Draw(ScaledSpriteBatch spriteBatch, Sprite parent, TextureSpriteRenderer render)
 		{
-			bool flag = !Input.forceMouseAndKeyboard && Input.controllerConnected;
+			bool useControllerIcon = !Input.forceMouseAndKeyboard && Input.controllerConnected;
 			// The texture follows the active input: controller only when connected and
 			// keyboard-and-mouse is not forced.
-			string[] texture = ((!flag) ? new string[1] { "Menus\\_Options\\kbmButton_47x33" } : new string[1] { "Menus\\_Options\\controllerButton_47x33" });
+			string[] texture = ((!useControllerIcon) ? new string[1] { "Menus\\_Options\\kbmButton_47x33" } : new string[1] { "Menus\\_Options\\controllerButton_47x33" });
 			render.Texture = texture;
 			render.DrawSpriteAtPosition(spriteBatch, parent, self.X, self.Y);
 		}
