@@ -58,8 +58,8 @@ namespace Owlboy.GameMovements.NPCMovements
       // Projectile hits are ignored completely, including the base damage handling.
       if (!isProjectile)
       {
-        int num = this.level.Flags[this.flag];
-        if (num == this.flagValue)
+        int currentValue = this.level.Flags[this.flag];
+        if (currentValue == this.flagValue)
           this.twigMove.Taunt();
         base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
       }
