@@ -59,8 +59,8 @@ namespace Owlboy.GameMovements.NPCMovements
           shakeMove.SetShakeAmount(0f, -3f);
           // Landing restores gentler gravity than the 12 and 0.4 set for the jump.
           Gravity.MaxFallSpeed = 7f;
-          var num = Gravity.MaxPull = .16f;
-          Gravity.PullDelay = num;
+          var pull = Gravity.MaxPull = .16f;
+          Gravity.PullDelay = pull;
           AudioManager.PlaySound("bonacciJump", "jumpHard");
         }
         else if (Animator.ChangedFrameTo(0) && Animator.CurrentAnimation == 7)
@@ -96,8 +96,8 @@ namespace Owlboy.GameMovements.NPCMovements
       xSpeed = vector.X;
       Gravity.force = vector.Y;
       Gravity.MaxFallSpeed = 12f;
-      var num = Gravity.MaxPull = .4f;
-      Gravity.PullDelay = num;
+      var pull = Gravity.MaxPull = .4f;
+      Gravity.PullDelay = pull;
       xPos = self.X;
       isJumping = true;
       Animator.setAnimation(7, true, 2);
@@ -109,8 +109,8 @@ namespace Owlboy.GameMovements.NPCMovements
       xSpeed = vector.X;
       Gravity.force = vector.Y;
       Gravity.MaxFallSpeed = 12f;
-      var num = Gravity.MaxPull = .4f;
-      Gravity.PullDelay = num;
+      var pull = Gravity.MaxPull = .4f;
+      Gravity.PullDelay = pull;
       xPos = self.X;
       isJumping = true;
     }
