@@ -125,15 +125,15 @@ namespace Owlboy.GameMovements.NPCMovements
 
     private void MakeDrumSound()
     {
-      var num = 400f;
-      var num2 = Geometry.PointDistance(self.Pos, level.hero.Pos);
-      if (num2 < num)
+      var hearingRange = 400f;
+      var heroDistance = Geometry.PointDistance(self.Pos, level.hero.Pos);
+      if (heroDistance < hearingRange)
       {
         // Volume drops by 1 per 10 pixels of distance, capped at 3; e.g. 100 pixels gives 6 - 10 =
         // -4.
-        var num3 = 6f - num2 / 10f;
-        num3 = Utility.Clamp(num3, -32f, 3f);
-        AudioManager.PlayRandomSound("bombomanDrum", num3, "sndBongoDrum1", "sndBongoDrum2", "sndBongoDrum3");
+        var drumVolume = 6f - heroDistance / 10f;
+        drumVolume = Utility.Clamp(drumVolume, -32f, 3f);
+        AudioManager.PlayRandomSound("bombomanDrum", drumVolume, "sndBongoDrum1", "sndBongoDrum2", "sndBongoDrum3");
       }
     }
 
