@@ -46,20 +46,20 @@ namespace Owlboy.GameMovements.NPCMovements
                 {
                     // The tear starts a few pixels left of X, and further left when flipped,
                     // picking one of two offsets at random.
-                    int num = self.X - 10;
+                    int tearX = self.X - 10;
                     if (Utility.Randomize(100) < 50)
                     {
-                        num = self.X - 4;
+                        tearX = self.X - 4;
                     }
                     if (self.IsFlipped)
                     {
-                        num = self.X - 14;
+                        tearX = self.X - 14;
                         if (Utility.Randomize(100) < 50)
                         {
-                            num = self.X - 22;
+                            tearX = self.X - 22;
                         }
                     }
-                    TextureSprite textureSprite = TextureSprite.CreateSprite(level, "whitePixel", 1, 1, num, self.Y - 46, self.Layer, true);
+                    TextureSprite textureSprite = TextureSprite.CreateSprite(level, "whitePixel", 1, 1, tearX, self.Y - 46, self.Layer, true);
                     textureSprite.zOrder = self.zOrder + 1;
                     textureSprite.setOriginMiddle();
                     // The drop is given the character's Y when it spawns.
