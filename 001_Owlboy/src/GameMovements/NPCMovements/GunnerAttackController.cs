@@ -54,40 +54,40 @@ namespace Owlboy.GameMovements.NPCMovements {
 		/// </summary>
 		public override List<TextureSprite> CreateBullet(Point pos, float angle) {
 			AudioManager.PlaySound("GeddyWeaponBlueCharge", "sndBulletChargeShot");
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
-			textureSprite.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, textureSprite));
-			textureSprite.angle = Geometry.Rad(Utility.Randomize(360));
-			textureSprite.setOriginMiddle();
+			TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
+			muzzleFlash.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, muzzleFlash));
+			muzzleFlash.angle = Geometry.Rad(Utility.Randomize(360));
+			muzzleFlash.setOriginMiddle();
 			// Very high zOrder draws the flash and bullet above the other sprites.
-			textureSprite.zOrder = 9999999;
-			TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Bullets\\sprMechanicBulletCharged_49x27_strip5", 49, 27, pos.X, pos.Y, geddyMove.BulletLayer);
-			textureSprite2.SetCollisionDefinition(new Rectangle(-16, -16, 32, 32));
-			textureSprite2.setOriginMiddle();
-			textureSprite2.Tint = new Color(180, 180, 255);
-			textureSprite2.zOrder = 9999999;
+			muzzleFlash.zOrder = 9999999;
+			TextureSprite bullet = TextureSprite.CreateSprite(level, "Bullets\\sprMechanicBulletCharged_49x27_strip5", 49, 27, pos.X, pos.Y, geddyMove.BulletLayer);
+			bullet.SetCollisionDefinition(new Rectangle(-16, -16, 32, 32));
+			bullet.setOriginMiddle();
+			bullet.Tint = new Color(180, 180, 255);
+			bullet.zOrder = 9999999;
 			// Bullets keep updating offscreen so they still move and hit things out of view.
-			textureSprite2.UpdateOffscreen = true;
-			textureSprite2.angle = angle;
-			TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
-			textureSprite3.setOriginMiddle();
-			textureSprite3.angle = Utility.ToRadians(Utility.Randomize(360));
-			textureSprite3.AddAnimator(new LightweightAnimator(level, textureSprite3, 12, 0.1f, true, false));
-			textureSprite3.Tint = new Color(180, 180, 255);
-			GeddyBulletCharged bulletMove = new GeddyBulletCharged(level, textureSprite2, false, false, 25);
-			textureSprite2.AddAnimator(bulletMove);
-			textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 5, 0.1f, false, true));
+			bullet.UpdateOffscreen = true;
+			bullet.angle = angle;
+			TextureSprite flair = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
+			flair.setOriginMiddle();
+			flair.angle = Utility.ToRadians(Utility.Randomize(360));
+			flair.AddAnimator(new LightweightAnimator(level, flair, 12, 0.1f, true, false));
+			flair.Tint = new Color(180, 180, 255);
+			GeddyBulletCharged bulletMove = new GeddyBulletCharged(level, bullet, false, false, 25);
+			bullet.AddAnimator(bulletMove);
+			bullet.AddAnimator(new LightweightAnimator(level, bullet, 5, 0.1f, false, true));
 			// Each bullet gets a new ID from the level counter, which gives it a unique spriteID.
 			level.currentBulletId++;
-			textureSprite2.spriteID = "bullet" + level.currentBulletId;
-			textureSprite2.AddToBulletList(level);
+			bullet.spriteID = "bullet" + level.currentBulletId;
+			bullet.AddToBulletList(level);
 			// A bullet that starts inside a solid tile is destroyed at once with its destroy
 			// effect.
-			if (level.col.IsObstacleTile(textureSprite2.X, textureSprite2.Y, level.collisions)) {
+			if (level.col.IsObstacleTile(bullet.X, bullet.Y, level.collisions)) {
 				bulletMove.CreateDestroyEffect();
-				textureSprite2.destroy();
+				bullet.destroy();
 			}
 			return new List<TextureSprite> {
-				textureSprite2
+				bullet
 			};
 		}
 	}
@@ -104,44 +104,44 @@ namespace Owlboy.GameMovements.NPCMovements {
 		/// </summary>
 		public override List<TextureSprite> CreateBullet(Point pos, float angle) {
 			// Picks a random sound from laserSml1 to laserSml4.
-			int num = 1 + Utility.Randomize(4);
-			AudioManager.PlaySound("GeddyWeaponNormalCreate", "laserSml" + num, 2f);
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
-			textureSprite.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, textureSprite));
-			textureSprite.angle = Geometry.Rad(Utility.Randomize(360));
-			textureSprite.setOriginMiddle();
-			textureSprite.zOrder = 9999999;
-			TextureSprite textureSprite2;
+			int laserNumber = 1 + Utility.Randomize(4);
+			AudioManager.PlaySound("GeddyWeaponNormalCreate", "laserSml" + laserNumber, 2f);
+			TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
+			muzzleFlash.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, muzzleFlash));
+			muzzleFlash.angle = Geometry.Rad(Utility.Randomize(360));
+			muzzleFlash.setOriginMiddle();
+			muzzleFlash.zOrder = 9999999;
+			TextureSprite bullet;
 			if (geddyMove.GeddyUpgraded) {
-				textureSprite2 = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBulletUpgrade_14x8_strip8", 14, 8, pos.X, pos.Y, geddyMove.BulletLayer);
-				textureSprite2.SetCollisionDefinition(new Rectangle(-10, -10, 20, 20));
+				bullet = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBulletUpgrade_14x8_strip8", 14, 8, pos.X, pos.Y, geddyMove.BulletLayer);
+				bullet.SetCollisionDefinition(new Rectangle(-10, -10, 20, 20));
 			} else {
-				textureSprite2 = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBullet_8x8_strip8", 8, 8, pos.X, pos.Y, geddyMove.BulletLayer);
-				textureSprite2.SetCollisionDefinition(new Rectangle(-8, -8, 16, 16));
+				bullet = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBullet_8x8_strip8", 8, 8, pos.X, pos.Y, geddyMove.BulletLayer);
+				bullet.SetCollisionDefinition(new Rectangle(-8, -8, 16, 16));
 			}
-			textureSprite2.setOriginMiddle();
-			textureSprite2.zOrder = 9999999;
-			textureSprite2.UpdateOffscreen = true;
-			textureSprite2.angle = angle;
-			TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
-			textureSprite3.setOriginMiddle();
-			textureSprite3.angle = Utility.ToRadians(Utility.Randomize(360));
-			textureSprite3.AddAnimator(new LightweightAnimator(level, textureSprite3, 12, 0.05f, true, false));
+			bullet.setOriginMiddle();
+			bullet.zOrder = 9999999;
+			bullet.UpdateOffscreen = true;
+			bullet.angle = angle;
+			TextureSprite flair = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
+			flair.setOriginMiddle();
+			flair.angle = Utility.ToRadians(Utility.Randomize(360));
+			flair.AddAnimator(new LightweightAnimator(level, flair, 12, 0.05f, true, false));
 			int speed = 15;
 			float fadeInSpeed = 8f;
 			if (geddyMove.GeddyUpgraded) {
 				speed = 18;
 				fadeInSpeed = 12f;
 			}
-			GeddyRoundBullet bulletMove = new GeddyRoundBullet(level, textureSprite2, false, false, speed, fadeInSpeed);
-			textureSprite2.AddAnimator(bulletMove);
-			textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 8, 0.1f, false, true));
+			GeddyRoundBullet bulletMove = new GeddyRoundBullet(level, bullet, false, false, speed, fadeInSpeed);
+			bullet.AddAnimator(bulletMove);
+			bullet.AddAnimator(new LightweightAnimator(level, bullet, 8, 0.1f, false, true));
 			level.currentBulletId++;
-			textureSprite2.spriteID = "bullet" + level.currentBulletId;
-			textureSprite2.AddToBulletList(level);
-			if (level.col.IsObstacleTile(textureSprite2.X, textureSprite2.Y, level.collisions)) {
+			bullet.spriteID = "bullet" + level.currentBulletId;
+			bullet.AddToBulletList(level);
+			if (level.col.IsObstacleTile(bullet.X, bullet.Y, level.collisions)) {
 				bulletMove.CreateDestroyEffect();
-				textureSprite2.destroy();
+				bullet.destroy();
 			}
 			// A filled water module uses some of its fill on this shot, giving 10 water damage and
 			// a blue tint.
@@ -149,12 +149,12 @@ namespace Owlboy.GameMovements.NPCMovements {
 				level.effects.CreateWaterParticleSpray(pos.X, pos.Y, 20, 0f, 360f, 16, 2f, 3f, 0.2f, 0.025f, 0.05f, 0, 2f, 0f);
 				geddyMove.UseWaterFill();
 				bulletMove.AsBulletMovement.waterDamage = 10;
-				textureSprite2.Tint = new Color(64, 64, 255);
+				bullet.Tint = new Color(64, 64, 255);
 				AudioManager.PlaySound("GeddyWeaponNormalFillWaterModule", "splashShort");
-				textureSprite3.Tint = new Color(64, 64, 255);
+				flair.Tint = new Color(64, 64, 255);
 			}
 			return new List<TextureSprite> {
-				textureSprite2
+				bullet
 			};
 		}
 	}
@@ -169,36 +169,36 @@ namespace Owlboy.GameMovements.NPCMovements {
 		/// </summary>
 		public override List<TextureSprite> CreateBullet(Point pos, float angle) {
 			AudioManager.PlaySound("GeddyWeaponRedCreate", "laserHvy1", 3f + Utility.Randomize(2f));
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
-			textureSprite.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, textureSprite));
-			textureSprite.angle = Geometry.Rad(Utility.Randomize(360));
-			textureSprite.setOriginMiddle();
-			textureSprite.zOrder = 9999999;
-			TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBullet_8x8_strip8", 8, 8, pos.X, pos.Y, geddyMove.BulletLayer);
-			textureSprite2.SetCollisionDefinition(new Rectangle(-8, -8, 16, 16));
-			textureSprite2.setOriginMiddle();
-			textureSprite2.zOrder = 9999999;
-			textureSprite2.UpdateOffscreen = true;
-			textureSprite2.angle = angle;
-			TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
-			textureSprite3.setOriginMiddle();
-			textureSprite3.angle = Utility.ToRadians(Utility.Randomize(360));
-			textureSprite3.AddAnimator(new LightweightAnimator(level, textureSprite3, 12, 0.05f, true, false));
-			textureSprite3.Shader = new HueShader(level.sprites, 6.7f, true);
-			textureSprite3.Shader.LoadEffect();
-			textureSprite3.TexRenderer.SetUseEffect(true);
-			GeddyRoundBulletRed bulletMove = new GeddyRoundBulletRed(level, textureSprite2);
-			textureSprite2.AddAnimator(bulletMove);
-			textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 8, 0.1f, false, true));
+			TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\muzzle2_27x101", 27, 101, pos.X, pos.Y, level.spriteLayer);
+			muzzleFlash.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.33f, muzzleFlash));
+			muzzleFlash.angle = Geometry.Rad(Utility.Randomize(360));
+			muzzleFlash.setOriginMiddle();
+			muzzleFlash.zOrder = 9999999;
+			TextureSprite bullet = TextureSprite.CreateSprite(level, "Bullets\\sprRoundBullet_8x8_strip8", 8, 8, pos.X, pos.Y, geddyMove.BulletLayer);
+			bullet.SetCollisionDefinition(new Rectangle(-8, -8, 16, 16));
+			bullet.setOriginMiddle();
+			bullet.zOrder = 9999999;
+			bullet.UpdateOffscreen = true;
+			bullet.angle = angle;
+			TextureSprite flair = TextureSprite.CreateSprite(level, "Effects\\flairGreen_35x37_strip12", 35, 37, pos.X, pos.Y, geddyMove.BulletLayer);
+			flair.setOriginMiddle();
+			flair.angle = Utility.ToRadians(Utility.Randomize(360));
+			flair.AddAnimator(new LightweightAnimator(level, flair, 12, 0.05f, true, false));
+			flair.Shader = new HueShader(level.sprites, 6.7f, true);
+			flair.Shader.LoadEffect();
+			flair.TexRenderer.SetUseEffect(true);
+			GeddyRoundBulletRed bulletMove = new GeddyRoundBulletRed(level, bullet);
+			bullet.AddAnimator(bulletMove);
+			bullet.AddAnimator(new LightweightAnimator(level, bullet, 8, 0.1f, false, true));
 			level.currentBulletId++;
-			textureSprite2.spriteID = "bullet" + level.currentBulletId;
-			textureSprite2.AddToBulletList(level);
-			if (level.col.IsObstacleTile(textureSprite2.X, textureSprite2.Y, level.collisions)) {
+			bullet.spriteID = "bullet" + level.currentBulletId;
+			bullet.AddToBulletList(level);
+			if (level.col.IsObstacleTile(bullet.X, bullet.Y, level.collisions)) {
 				bulletMove.CreateDestroyEffect();
-				textureSprite2.destroy();
+				bullet.destroy();
 			}
 			return new List<TextureSprite> {
-				textureSprite2
+				bullet
 			};
 		}
 	}
