@@ -47,29 +47,29 @@ namespace Owlboy.GameMovements.NPCMovements {
 
 		public override void Update(Sprite parent) {
 			base.Update(parent);
-			Option<Consumable> a = TryGetCarriedFood();
+			Option<Consumable> carriedFood = TryGetCarriedFood();
 			// Food counts as thrown on the frame the carried value goes from some food to none.
-			if (a != mCarriedLast && !a.HasValue) {
+			if (carriedFood != mCarriedLast && !carriedFood.HasValue) {
 				thrownFood.Add(mCarriedLast.Value);
 			}
-			mCarriedLast = a;
+			mCarriedLast = carriedFood;
 			// Items are gathered into toRemove and removed after the loop, since the set cannot
 			// change while it is being enumerated.
 			toRemove.Clear();
-			foreach (Consumable item in thrownFood) {
-				Gravity gravity = item.Gravity;
+			foreach (Consumable food in thrownFood) {
+				Gravity gravity = food.Gravity;
 				// Food that lands is dropped from tracking but is still checked against villagers
 				// this one frame.
 				if (gravity.CheckBottom()) {
-					toRemove.Add(item);
+					toRemove.Add(food);
 				}
 				TextureSprite[] array = npcs;
 				foreach (TextureSprite textureSprite in array) {
 					// Faded-out or deleted villagers are skipped so they cannot be thanked.
-					if (textureSprite.Alpha > 0f && !textureSprite.ShouldDelete() && item.self.CollidesWith(textureSprite)) {
+					if (textureSprite.Alpha > 0f && !textureSprite.ShouldDelete() && food.self.CollidesWith(textureSprite)) {
 						LevelCreator.StartEvent(level, thanksEvent, textureSprite);
-						item.self.destroy();
-						toRemove.Add(item);
+						food.self.destroy();
+						toRemove.Add(food);
 						glow.PlaceSeveral(textureSprite.collisionRect, 10, level.layerDictionary["above1"]);
 						// Each villager must already carry a Blinker animator.
 						Blinker blinker = textureSprite.MustGetAnimator<Blinker>();
@@ -77,8 +77,8 @@ namespace Owlboy.GameMovements.NPCMovements {
 					}
 				}
 			}
-			foreach (Consumable item2 in toRemove) {
-				thrownFood.Remove(item2);
+			foreach (Consumable food in toRemove) {
+				thrownFood.Remove(food);
 			}
 		}
 
@@ -88,13 +88,12 @@ namespace Owlboy.GameMovements.NPCMovements {
 		/// </summary>
 		private Option<Consumable> TryGetCarriedFood() {
 			if (level.heroMove.isCarrying) {
-				Option<Sprite> a = level.heroMove.CarryingSprite.ToOption();
-				if (a.HasValue) {
-					Sprite value = a.Value;
-					Option<Consumable> a2 = value.TryGetAnimator<Consumable>();
-					bool flag = a2.HasValue && a2.Value.HpToRecover > 0;
-					if (flag) {
-						return a2;
+				Option<Sprite> carryingSprite = level.heroMove.CarryingSprite.ToOption();
+				if (carryingSprite.HasValue) {
+					Sprite sprite = carryingSprite.Value;
+					Option<Consumable> consumable = sprite.TryGetAnimator<Consumable>();
+					if (consumable.HasValue && consumable.Value.HpToRecover > 0) {
+						return consumable;
 					}
 				}
 			}
