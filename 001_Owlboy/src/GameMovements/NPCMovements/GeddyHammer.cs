@@ -26,9 +26,9 @@ namespace Owlboy.GameMovements.NPCMovements {
 			if (!active)
 				return;
 			base.Update(parent);
-			// flag stays set for the rest of the scan once any enemy overlaps, so later sprites in
+			// hitEnemy stays set for the rest of the scan once any enemy overlaps, so later sprites in
 			// the loop also apply damage.
-			bool flag = false;
+			bool hitEnemy = false;
 			enemyHitList.Clear();
 			whackCooldown--;
 			// After a whack, at least 10 frames pass before another scan.
@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.NPCMovements {
 					if (sprite.Visible && rectangle.Intersects(sprite.collisionRect)) {
 						Option<BaseEnemyMovement> option = sprite.TryGetAnimator<BaseEnemyMovement>();
 						if (option.HasValue) {
-							flag = true;
+							hitEnemy = true;
 							BaseEnemyMovement value = option.Value;
 							if (!value.IgnoredByHammer) {
 								// Switches between animations 27 and 28 so each whack plays the
@@ -53,12 +53,12 @@ namespace Owlboy.GameMovements.NPCMovements {
 							}
 						}
 					} else if (Geometry.DistanceSquared(self.Center, sprite.Center) < 100f * 100f) {
-						Option<BaseEnemyMovement> option2 = sprite.TryGetAnimator<BaseEnemyMovement>();
-						if (option2.HasValue) {
-							enemyHitList.Add(option2.Value);
+						Option<BaseEnemyMovement> option = sprite.TryGetAnimator<BaseEnemyMovement>();
+						if (option.HasValue) {
+							enemyHitList.Add(option.Value);
 						}
 					}
-					if (flag) {
+					if (hitEnemy) {
 						foreach (BaseEnemyMovement enemyHit in enemyHitList) {
 							bullet.Angle = self.angle;
 							// Every listed enemy takes 10 damage, with the bullet angle set to the
