@@ -22,8 +22,8 @@ namespace Owlboy.GameMovements.NPCMovements
       grav.active = false;
       grav.MaxFallSpeed = 12f;
       // Sets both PullDelay and MaxPull to 0.5.
-      var num = grav.PullDelay = .5f;
-      grav.MaxPull = num;
+      var pull = grav.PullDelay = .5f;
+      grav.MaxPull = pull;
       grav.FloatingPointPrecision = false;
       self.AddAnimator(grav);
       ShakeMove = new ShakerMovement(level, self);
