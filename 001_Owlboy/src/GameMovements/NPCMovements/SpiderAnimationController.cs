@@ -101,8 +101,8 @@ namespace Owlboy.GameMovements.NPCMovements
     /// </summary>
     public void Taunt(bool forceOffscreen = false)
     {
-      bool flag = this.anims.CurrentAnimation == 2 || this.anims.CurrentAnimation == 0 || this.anims.CurrentAnimation == 30 || this.anims.CurrentAnimation == 13 || this.anims.CurrentAnimation == 17;
-      if (!flag)
+      bool canTaunt = this.anims.CurrentAnimation == 2 || this.anims.CurrentAnimation == 0 || this.anims.CurrentAnimation == 30 || this.anims.CurrentAnimation == 13 || this.anims.CurrentAnimation == 17;
+      if (!canTaunt)
         return;
       // A forced taunt skips the on-screen check that the normal path needs.
       if (forceOffscreen)
