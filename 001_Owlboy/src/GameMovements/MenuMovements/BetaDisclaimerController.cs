@@ -23,19 +23,19 @@ namespace Owlboy.GameMovements.MenuMovements
 		public override void LoadAdditionalContent()
 		{
 			base.LoadAdditionalContent();
-			Sprite sprite = screen.MenuSprites["CamTarget"];
-			screen.Camera.setTarget((ICameraTarget)sprite);
+			Sprite camTarget = screen.MenuSprites["CamTarget"];
+			screen.Camera.setTarget((ICameraTarget)camTarget);
 			screen.Camera.fixTarget();
 			overlay.setOriginMiddle();
-			overlay.SetPosition(sprite.X, sprite.Y);
-			PaddedLabel paddedLabel = screen.MenuSprites["You are on a public beta!"].MustGetAnimator<PaddedLabel>();
-			paddedLabel.Tint = Color.Yellow;
-			foreach (Sprite sprite2 in screen.MenuSprites.Values)
+			overlay.SetPosition(camTarget.X, camTarget.Y);
+			PaddedLabel betaLabel = screen.MenuSprites["You are on a public beta!"].MustGetAnimator<PaddedLabel>();
+			betaLabel.Tint = Color.Yellow;
+			foreach (Sprite menuSprite in screen.MenuSprites.Values)
 			{
-				PaddedLabel paddedLabel2 = sprite2.TryGetAnimator<PaddedLabel>().OrElse(null);
-				if (paddedLabel2 != null)
+				PaddedLabel menuLabel = menuSprite.TryGetAnimator<PaddedLabel>().OrElse(null);
+				if (menuLabel != null)
 				{
-					paddedLabel2.mBitmapFont.Value.SetAlign(Align.Center);
+					menuLabel.mBitmapFont.Value.SetAlign(Align.Center);
 				}
 			}
 		}
