@@ -79,21 +79,21 @@ namespace Owlboy.GameMovements.MenuMovements
                 var baseResult = group.Aggregate((a, b) => a + ";" + b);
 
                 // Navigation indices follow on from the grid's own selectIndex, one per row.
-                var arg = $"group:{baseResult},index:{selectIndex + i}";
+                var inputArgs = $"group:{baseResult},index:{selectIndex + i}";
 
                 // The first and last rows point up and down to themselves, so keyboard navigation
                 // stops at the ends instead of leaving the list.
                 if (i == 0)
                 {
-                    arg += ",up:" + (selectIndex + i);
+                    inputArgs += ",up:" + (selectIndex + i);
                 }
 
                 if(i == keymaps.Length - 1)
                 {
-                    arg += ",down:" + (selectIndex + i);
+                    inputArgs += ",down:" + (selectIndex + i);
                 }
 
-                var input = new KeymapInput(screen, inputSelf, new Arguments(arg), this, keymap);
+                var input = new KeymapInput(screen, inputSelf, new Arguments(inputArgs), this, keymap);
                 inputSelf.AddAnimator(input);
                 inputs.Add(input);
                 buttons.Add(input);
