@@ -1183,8 +1183,7 @@ namespace Owlboy.GameMovements.NPCMovements
 
                     if (!pickUpNPC.isBeingThrown)
                     {
-                        var base_cond = !gravity.collision[3];
-                        if (base_cond)
+                        if (!gravity.collision[3])
                         {
                             if (!isUsingCustomFallAnimation)
                             {
@@ -1306,8 +1305,8 @@ namespace Owlboy.GameMovements.NPCMovements
         public override void TeleportOutOfDanger()
         {
             // The teleport and cooldown happen only when this flag is present in the level.
-            var prologueAndComplete = !level.Flags.ContainsKey("DungeonVellie/completedDungeon");
-            if (!prologueAndComplete)
+            var isDungeonIncomplete = !level.Flags.ContainsKey("DungeonVellie/completedDungeon");
+            if (!isDungeonIncomplete)
             {
                 pickUpNPC.TeleportOutGunner(self);
                 level.guiUpdater.StartGunnerCooldown(0.12f);
