@@ -20,8 +20,8 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             // The optional "opened" argument, default false, forces the opened state just as the
             // saved flag does.
-            var opened_ = args.GetMaybe<bool>("opened");
-            var opened = opened_.OrElse(false);
+            var openedArg = args.GetMaybe<bool>("opened");
+            var opened = openedArg.OrElse(false);
 
             IsInteractable = false;
             IsFlyingInteraction = false;
