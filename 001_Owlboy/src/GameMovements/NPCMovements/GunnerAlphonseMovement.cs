@@ -359,9 +359,9 @@ namespace Owlboy.GameMovements.NPCMovements
 						}
 						if (extraBlasts == 1)
 						{
-							float dir2 = extraBlastAngle - Geometry.Rad(20);
-							Vector2 position2 = extraBlastPos + Geometry.ToVector(96 * extraBlastOffset, dir2);
-							CreateExtraBullet(position2, dir2, 0.2f);
+							float dir = extraBlastAngle - Geometry.Rad(20);
+							Vector2 position = extraBlastPos + Geometry.ToVector(96 * extraBlastOffset, dir);
+							CreateExtraBullet(position, dir, 0.2f);
 							AudioManager.PlaySoundPitched("AlphonseBlastUpgrade2", "impact");
 							level.cam.SetWildShake(24, 0.5f, 3);
 						}
@@ -1314,14 +1314,14 @@ namespace Owlboy.GameMovements.NPCMovements
 			{
 				bulletSpeed += 1f;
 			}
-			BulletMovements.BulletMovement animator = new BulletMovements.BulletMovement(level, level.enemyList, 300, 1, bulletSpeed, shotAngle + Utility.ToRadians(5 - Utility.Randomize(10)), textureSprite, level.collisions);
-			textureSprite.AddAnimator(animator);
-			animator.DoActualDestroy = true;
-			animator.willCreateEffect = false;
-			animator.pierce = true;
-			animator.fireDamage = 1;
-			FlameParticleMovement animator2 = new FlameParticleMovement(_spriteHandler, textureSpriteAnimator, animator);
-			textureSprite.AddAnimator(animator2);
+			BulletMovements.BulletMovement bulletMove = new BulletMovements.BulletMovement(level, level.enemyList, 300, 1, bulletSpeed, shotAngle + Utility.ToRadians(5 - Utility.Randomize(10)), textureSprite, level.collisions);
+			textureSprite.AddAnimator(bulletMove);
+			bulletMove.DoActualDestroy = true;
+			bulletMove.willCreateEffect = false;
+			bulletMove.pierce = true;
+			bulletMove.fireDamage = 1;
+			FlameParticleMovement flameMove = new FlameParticleMovement(_spriteHandler, textureSpriteAnimator, bulletMove);
+			textureSprite.AddAnimator(flameMove);
 		}
 
 		private void CreateNapalmParticle(int xoffset)
