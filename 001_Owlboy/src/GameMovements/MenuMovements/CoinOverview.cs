@@ -42,11 +42,11 @@ namespace Owlboy.GameMovements.MenuMovements
 				Texture2D texture = self.TexRenderer._texture[0];
 				// Draws two 1 px underlines below the name and number columns by stretching the
 				// sprite's own texture.
-				Rectangle destinationRectangle = new Rectangle((int)self.X, (int)self.Y + 16, 145, 1);
+				Rectangle nameUnderline = new Rectangle((int)self.X, (int)self.Y + 16, 145, 1);
 				Rectangle value = new Rectangle(0, 0, 32, 32);
-				sb.Draw(texture, destinationRectangle, value, color);
-				Rectangle destinationRectangle2 = new Rectangle((int)self.X + 175, (int)self.Y + 16, 85, 1);
-				sb.Draw(texture, destinationRectangle2, value, color);
+				sb.Draw(texture, nameUnderline, value, color);
+				Rectangle countUnderline = new Rectangle((int)self.X + 175, (int)self.Y + 16, 85, 1);
+				sb.Draw(texture, countUnderline, value, color);
 			}
 			private Label CreateLabel(string text, int x, int y, bool rightAlign = false)
 			{
