@@ -24,11 +24,11 @@ namespace Owlboy.GameMovements.MenuMovements
 
 		public MessagePane(MenuScreen screen, TextureSprite self) : base(screen, self)
 		{
-			TextureSprite s1 = new TextureSprite (screen.Sprites, "sprite");
-			TextureSprite s2 = new TextureSprite (screen.Sprites, "sprite");
+			TextureSprite line1Sprite = new TextureSprite (screen.Sprites, "sprite");
+			TextureSprite line2Sprite = new TextureSprite (screen.Sprites, "sprite");
 
-			line1 = new BitmapFontLabel (screen, s1, (Arguments)"bitmapfont:PaddedFloatFont");
-			line2 = new BitmapFontLabel (screen, s2, (Arguments)"bitmapfont:PaddedFloatFont");
+			line1 = new BitmapFontLabel (screen, line1Sprite, (Arguments)"bitmapfont:PaddedFloatFont");
+			line2 = new BitmapFontLabel (screen, line2Sprite, (Arguments)"bitmapfont:PaddedFloatFont");
 		}
 
 		public void SetAnnoyingBubble(TitleScreenBubble annoying)
