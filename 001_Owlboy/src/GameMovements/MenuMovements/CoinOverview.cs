@@ -23,16 +23,16 @@ namespace Owlboy.GameMovements.MenuMovements
 				// Coins above the total are clamped before this point, so equality means all coins
 				// were found.
 				allCoinsCollected = (money == maxMoney);
-				placeName = CreateLabel(labelName, (int)self.X, (int)self.Y, false);
+				placeName = CreateLabel(labelName, self.X, self.Y, false);
 				// Right-aligned number columns end at x+200 and x+250 from the row start, with "/"
 				// ending at x+220.
-				CreateLabel(money.ToString(CultureInfo.InvariantCulture), (int)self.X + 200, (int)self.Y, true);
-				CreateLabel("/", (int)self.X + 220, (int)self.Y, true);
-				CreateLabel(maxMoney.ToString(CultureInfo.InvariantCulture), (int)self.X + 250, (int)self.Y, true);
-				TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\star_15x14", 15, 14, (int)self.X + 260, (int)self.Y + 2, self.Layer, true);
+				CreateLabel(money.ToString(CultureInfo.InvariantCulture), self.X + 200, self.Y, true);
+				CreateLabel("/", self.X + 220, self.Y, true);
+				CreateLabel(maxMoney.ToString(CultureInfo.InvariantCulture), self.X + 250, self.Y, true);
+				TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\star_15x14", 15, 14, self.X + 260, self.Y + 2, self.Layer, true);
 				// The filled star is drawn over the empty one and shown only when every coin is
 				// collected.
-				TextureSprite textureSprite = TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\activeStar_15x14", 15, 14, (int)self.X + 260, (int)self.Y + 2, self.Layer, true);
+				TextureSprite textureSprite = TextureSprite.CreateSprite(_spriteHandler, "Menus\\_Pause\\activeStar_15x14", 15, 14, self.X + 260, self.Y + 2, self.Layer, true);
 				textureSprite.Visible = allCoinsCollected;
 				self.SpriteRenderer = new GenericRenderer(self, Draw);
 			}
@@ -42,10 +42,10 @@ namespace Owlboy.GameMovements.MenuMovements
 				Texture2D texture = self.TexRenderer._texture[0];
 				// Draws two 1 px underlines below the name and number columns by stretching the
 				// sprite's own texture.
-				Rectangle nameUnderline = new Rectangle((int)self.X, (int)self.Y + 16, 145, 1);
+				Rectangle nameUnderline = new Rectangle(self.X, self.Y + 16, 145, 1);
 				Rectangle value = new Rectangle(0, 0, 32, 32);
 				sb.Draw(texture, nameUnderline, value, color);
-				Rectangle countUnderline = new Rectangle((int)self.X + 175, (int)self.Y + 16, 85, 1);
+				Rectangle countUnderline = new Rectangle(self.X + 175, self.Y + 16, 85, 1);
 				sb.Draw(texture, countUnderline, value, color);
 			}
 			private Label CreateLabel(string text, int x, int y, bool rightAlign = false)
@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		public CoinOverview(MenuScreen screen, TextureSprite self) : base(screen, self)
 		{
 			placeNames = new List<Label>();
-			currentY = (int)self.Y;
+			currentY = self.Y;
 			AddLocation("Vellie Cave", "DungeonVellie");
 			AddLocation("Vellie", "Vellie");
 			if (screen.GameLevel.Flags["NowEnteringStrato"] == 1)
@@ -115,7 +115,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		}
 		private void AddLocation(string name, string mapName)
 		{
-			int x = (int)self.X;
+			int x = self.X;
 			// Areas not yet visited have no flag greater than 0 and get no row.
 			if (screen.GameLevel.Flags["CoinsIn_" + mapName] > 0)
 			{
