@@ -41,7 +41,7 @@ namespace Owlboy.GameMovements.MenuMovements
             if (this.selected && this.selectedItem < maxItemCount && !this.IsDeleteMode
                 && this.selectedGame == null)
             {
-                this.selectedGame = this.loadedGames[(int)this.selectedItem].getLoadedGame();
+                this.selectedGame = this.loadedGames[this.selectedItem].getLoadedGame();
             }
             else if (this.selected && this.selectedItem == maxItemCount)
             {

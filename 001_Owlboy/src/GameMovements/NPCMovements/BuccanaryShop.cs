@@ -589,7 +589,7 @@ namespace Owlboy.GameMovements.NPCMovements
             sprItemPickup.SetCollisionDefinition(-8, -8, 8, 8);
             var x = level.ItemDefinitions[itemName].xOffset;
             var y = level.ItemDefinitions[itemName].yOffset;
-            sprItemPickup.SetSourceRect((int)x, (int)y, 32, 32);
+            sprItemPickup.SetSourceRect(x, y, 32, 32);
             this.heroItemMove = new ItemGainedMovement(level, sprItemPickup, level.hero);
             sprItemPickup.AddAnimator(heroItemMove);
             sprItemPickup.Visible = false;
