@@ -645,7 +645,7 @@ namespace Owlboy.GameMovements.NPCMovements {
       bool isFlipped = self.IsFlipped;
       bool canTurn = level.gameEvents.isEmpty() && level.heroMove.CarryingSprite != self && gravity.CheckBottom() && !isSliding && !isSpun && self.Animator.AnimationPlaying != "fallen";
       if (isRightOfHero == isFlipped) {
-        turnDelay = 60;
+        turnDelay = TurnDelay;
       } else if (canTurn && turnDelay > 0) {
         turnDelay--;
         if (turnDelay == 0) {
@@ -825,7 +825,7 @@ namespace Owlboy.GameMovements.NPCMovements {
         // check.
         justFiredBullet = list[0];
         charged = false;
-        chargeCooldown = 10;
+        chargeCooldown = HammerCooldown;
       }
     }
 
@@ -932,15 +932,15 @@ namespace Owlboy.GameMovements.NPCMovements {
     private void DeactivateHammer() {
       hammerMovement.active = false;
       charged = false;
-      chargeCooldown = 10;
+      chargeCooldown = HammerCooldown;
     }
 
     private void SetAimAnimation(float aimAngle) {
       // The threshold is 0.707106, which is sin 45 degrees, applied to the sine value in aimAngle.
       // Positive values point down on screen.
-      if (aimAngle > 0.707106f) {
+      if (aimAngle > TurnThreshold) {
         SetShootDownAnimation();
-      } else if (aimAngle < -0.707106f) {
+      } else if (aimAngle < -TurnThreshold) {
         SetShootUpAnimation();
       } else {
         SetShootStraightAnimation();
@@ -948,9 +948,9 @@ namespace Owlboy.GameMovements.NPCMovements {
     }
 
     private void SetAimAnimationOnGround(float aimAngle) {
-      if (aimAngle > 0.707106f) {
+      if (aimAngle > TurnThreshold) {
         SetShootDownAnimationGround();
-      } else if (aimAngle < -0.707106f) {
+      } else if (aimAngle < -TurnThreshold) {
         SetShootUpAnimationGround();
       } else {
         SetShootStraightAnimationGround();
@@ -1106,7 +1106,7 @@ namespace Owlboy.GameMovements.NPCMovements {
       sprLegs.Visible = false;
       sprUpperBody.Visible = false;
       sprJump.Visible = false;
-      chargeCooldown = 10;
+      chargeCooldown = HammerCooldown;
       if (!overrideAnimationActivity) {
         anims.active = true;
       }
@@ -1453,7 +1453,7 @@ namespace Owlboy.GameMovements.NPCMovements {
         chargeCooldown--;
         if (chargeCooldown <= 0) {
           charged = true;
-          chargeCooldown = 10;
+          chargeCooldown = HammerCooldown;
           if (animationPlaying != "drawHammer1" && animationPlaying != "drawHammer2" && animationPlaying != "hammerChargeAir1") {
             anims.PlayAnimation("drawHammer1");
             AudioManager.PlaySound("MechanicDrawHammer", "sndTransform");
