@@ -1111,11 +1111,11 @@ namespace Owlboy.GameMovements.MenuMovements
                                             {
                                                 for (int k = 0; k < 4; k++)
                                                 {
-                                                    TextureSpriteRenderer renderer1 = ((TextureSpriteRenderer)gunnerIcons[k].SpriteRenderer);
-                                                    renderer1.SetSourceRectY(0);
+                                                    TextureSpriteRenderer iconRenderer = ((TextureSpriteRenderer)gunnerIcons[k].SpriteRenderer);
+                                                    iconRenderer.SetSourceRectY(0);
                                                 }
-                                                TextureSpriteRenderer renderer = ((TextureSpriteRenderer)gunnerIcons[i].SpriteRenderer);
-                                                renderer.SetSourceRectY(48);
+                                                TextureSpriteRenderer chosenRenderer = ((TextureSpriteRenderer)gunnerIcons[i].SpriteRenderer);
+                                                chosenRenderer.SetSourceRectY(48);
                                                 Input.ActiveLevel.currentGunner = i;
                                                 // Index i is used into
                                                 // the level's gunner unlock list, which holds names
