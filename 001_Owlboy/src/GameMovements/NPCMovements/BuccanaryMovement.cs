@@ -436,44 +436,44 @@ namespace Owlboy.GameMovements.NPCMovements
             // skip them.
             items = new TextureSprite[11];
             //CANTEEN1
-            TextureSprite sprite1 = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 15, 29);
-            sprite1.SpriteRenderer.loadTexture();
-            sprite1.spriteID = "CANTEEN_1";
-            sprite1.X = 94;
-            sprite1.Y = 174;
-            TextureSpriteRenderer renderer = sprite1.SpriteRenderer as TextureSpriteRenderer;
+            TextureSprite itemSprite = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 15, 29);
+            itemSprite.SpriteRenderer.loadTexture();
+            itemSprite.spriteID = "CANTEEN_1";
+            itemSprite.X = 94;
+            itemSprite.Y = 174;
+            TextureSpriteRenderer renderer = itemSprite.SpriteRenderer as TextureSpriteRenderer;
             renderer.SourceRect = new Rectangle(0, 0, 15, 29);
-            items[0] = sprite1;
+            items[0] = itemSprite;
 
             //CANTEEN2
-            sprite1 = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 15, 29);
-            sprite1.SpriteRenderer.loadTexture();
-            sprite1.spriteID = "CANTEEN_2";
-            sprite1.X = 105;
-            sprite1.Y = 171;
-            renderer = sprite1.SpriteRenderer as TextureSpriteRenderer;
+            itemSprite = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 15, 29);
+            itemSprite.SpriteRenderer.loadTexture();
+            itemSprite.spriteID = "CANTEEN_2";
+            itemSprite.X = 105;
+            itemSprite.Y = 171;
+            renderer = itemSprite.SpriteRenderer as TextureSpriteRenderer;
             renderer.SourceRect = new Rectangle(15, 0, 15, 29);
-            items[1] = sprite1;
+            items[1] = itemSprite;
 
             //GEDDY-HAWT
-            sprite1 = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 17, 29);
-            sprite1.SpriteRenderer.loadTexture();
-            sprite1.spriteID = "HAT_GEDDY";
-            sprite1.X = 254;
-            sprite1.Y = 148;
-            renderer = sprite1.SpriteRenderer as TextureSpriteRenderer;
+            itemSprite = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 17, 29);
+            itemSprite.SpriteRenderer.loadTexture();
+            itemSprite.spriteID = "HAT_GEDDY";
+            itemSprite.X = 254;
+            itemSprite.Y = 148;
+            renderer = itemSprite.SpriteRenderer as TextureSpriteRenderer;
             renderer.SourceRect = new Rectangle(45, 0, 17, 29);
-            items[3] = sprite1;
+            items[3] = itemSprite;
 
             //TALL-BOI-HAT
-            sprite1 = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 18, 29);
-            sprite1.SpriteRenderer.loadTexture();
-            sprite1.spriteID = "HAT_ALPHONSE";
-            sprite1.X = 278;
-            sprite1.Y = 162;
-            renderer = sprite1.SpriteRenderer as TextureSpriteRenderer;
+            itemSprite = new TextureSprite("Levels\\BuccanaryShop\\imgBuccanaryShopItems", 18, 29);
+            itemSprite.SpriteRenderer.loadTexture();
+            itemSprite.spriteID = "HAT_ALPHONSE";
+            itemSprite.X = 278;
+            itemSprite.Y = 162;
+            renderer = itemSprite.SpriteRenderer as TextureSpriteRenderer;
             renderer.SourceRect = new Rectangle(63, 0, 18, 29);
-            items[4] = sprite1;
+            items[4] = itemSprite;
 
             for (int i = 0; i < 11; i++)
             {
