@@ -97,19 +97,19 @@ namespace Owlboy.GameMovements.MenuMovements
 
 			methodArgs = new object[] {this};
 
-			Option<int>    d     = args.GetMaybe<int>("right");
-			Option<int>    l     = args.GetMaybe<int>("left");
-			Option<int>    dwn   = args.GetMaybe<int>("down");
-			Option<int>    u     = args.GetMaybe<int>("up");
+			Option<int>    rightTarget     = args.GetMaybe<int>("right");
+			Option<int>    leftTarget     = args.GetMaybe<int>("left");
+			Option<int>    downTarget   = args.GetMaybe<int>("down");
+			Option<int>    upTarget     = args.GetMaybe<int>("up");
 
-			if(d.HasValue)
-				self.AlterableValues["menuRightTarget"] = d.Value;
-			if(l.HasValue)
-				self.AlterableValues["menuLeftTarget"]  = l.Value;
-			if(dwn.HasValue)
-				self.AlterableValues["menuDownTarget"]  = dwn.Value;
-			if(u.HasValue)
-				self.AlterableValues["menuUpTarget"]    = u.Value;
+			if(rightTarget.HasValue)
+				self.AlterableValues["menuRightTarget"] = rightTarget.Value;
+			if(leftTarget.HasValue)
+				self.AlterableValues["menuLeftTarget"]  = leftTarget.Value;
+			if(downTarget.HasValue)
+				self.AlterableValues["menuDownTarget"]  = downTarget.Value;
+			if(upTarget.HasValue)
+				self.AlterableValues["menuUpTarget"]    = upTarget.Value;
 
 			if(showinstant)
 				showRatio = 1.0f;
