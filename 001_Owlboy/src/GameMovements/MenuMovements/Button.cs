@@ -61,9 +61,9 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			selectIndex = args.Get<int>("index");
 			onClick = args.GetMaybe<string>("onclick");
-			Option<int> maybe = args.GetMaybe<int>("width");
+			Option<int> widthArg = args.GetMaybe<int>("width");
 			// Width defaults to 75; height is fixed at 26 (two 13-pixel rows).
-			int buttonWidth = maybe.OrElse(75);
+			int buttonWidth = widthArg.OrElse(75);
 			// The clicked button is passed as the single argument, so target methods must take one
 			// parameter of a compatible type.
 			clickArgs = new object[1] { this };
