@@ -1184,19 +1184,19 @@ namespace Owlboy.GameMovements.NPCMovements
 			CreateMuzzleEffect(position);
 		}
 
-		private void CreateExtraBullet(Vector2 pos, float a, float sndPitch)
+		private void CreateExtraBullet(Vector2 pos, float angle, float sndPitch)
 		{
 			AudioManager.PlaySoundPitched("GunnerAlphonseCreateBullet", "shotgun", sndPitch);
 			level.MainGameFrame.BackBufferColor = Color.Red;
 			level.MainGameFrame.SetScreenFlashEffect(Color.Red, 0.75f, 0.025f);
 			level.cam.SetWildShake(16, 0.5f, 3);
-			CreateSpreadShot(pos, a + Geometry.Rad(180));
+			CreateSpreadShot(pos, angle + Geometry.Rad(180));
 		}
 
-		private void CreateSpreadShot(Vector2 effectPos, float a)
+		private void CreateSpreadShot(Vector2 effectPos, float angle)
 		{
 			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, effectPos, bulletLayer);
-			textureSprite.angle = a;
+			textureSprite.angle = angle;
 			textureSprite.setOriginMiddle();
 			textureSprite.IsFlipped = !self.IsFlipped;
 			textureSprite.zOrder = 20000;
@@ -1231,7 +1231,7 @@ namespace Owlboy.GameMovements.NPCMovements
 				TextureSprite lightSprite = TextureSprite.CreateSprite(level, "Misc\\Lights\\alphonseShotgun_200x289_strip9", 200, 289, pos, level.spriteLayer);
 				lightSprite.setOriginMiddle();
 				lightSprite.Visible = false;
-				lightSprite.angle = a;
+				lightSprite.angle = angle;
 				lightSprite.CreateAnimations(level, 1);
 				lightSprite.DefineAnimation(9, 0, 0, frameSpeed, -1, "", null);
 				lightSprite.IsFlipped = !self.IsFlipped;
