@@ -695,13 +695,13 @@ namespace Owlboy.GameMovements.MenuMovements
 					previousLanguage = i;
 				}
 
-				string flag = Path.Combine( "Data", "Localizations", "Flags", lang + ".png");
+				string flagPath = Path.Combine( "Data", "Localizations", "Flags", lang + ".png");
 				// Languages with no flag image fall back to unknown.png.
-				if(!ResExt.Exists(flag))
+				if(!ResExt.Exists(flagPath))
 				{
-					flag = Path.Combine("Data", "Localizations", "Flags", "unknown.png");
+					flagPath = Path.Combine("Data", "Localizations", "Flags", "unknown.png");
 				}
-				var flagTex = TextureHandler.GetRuntimeTexture(flag, this.CurrentLoadHandle);
+				var flagTex = TextureHandler.GetRuntimeTexture(flagPath, this.CurrentLoadHandle);
 				TextureSprite sprite = new TextureSprite(_spriteHandler, flagTex);
 				sprite.Width = 142;
 				sprite.Width = 89;
