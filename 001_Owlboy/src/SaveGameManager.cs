@@ -79,56 +79,56 @@ namespace Owlboy
 		/// </summary>
 		public static string GetSaveFolder()
 		{
-			string text = SDL.SDL_GetPlatform();
-			string text2;
-			if (text.Equals("Linux") || text.Equals("FreeBSD") || text.Equals("OpenBSD") || text.Equals("NetBSD"))
+			string platform = SDL.SDL_GetPlatform();
+			string saveFolder;
+			if (platform.Equals("Linux") || platform.Equals("FreeBSD") || platform.Equals("OpenBSD") || platform.Equals("NetBSD"))
 			{
-				text2 = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-				if (string.IsNullOrEmpty(text2))
+				saveFolder = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+				if (string.IsNullOrEmpty(saveFolder))
 				{
-					text2 = Environment.GetEnvironmentVariable("HOME");
-					if (string.IsNullOrEmpty(text2))
+					saveFolder = Environment.GetEnvironmentVariable("HOME");
+					if (string.IsNullOrEmpty(saveFolder))
 					{
-						text2 = ".";
+						saveFolder = ".";
 					}
 					else
 					{
-						text2 = Path.Combine(text2, ".local/share");
+						saveFolder = Path.Combine(saveFolder, ".local/share");
 					}
 				}
-				text2 = Path.Combine(text2, "Owlboy/Saves");
+				saveFolder = Path.Combine(saveFolder, "Owlboy/Saves");
 			}
-			else if (text.Equals("Mac OS X"))
+			else if (platform.Equals("Mac OS X"))
 			{
-				text2 = Environment.GetEnvironmentVariable("HOME");
-				if (string.IsNullOrEmpty(text2))
+				saveFolder = Environment.GetEnvironmentVariable("HOME");
+				if (string.IsNullOrEmpty(saveFolder))
 				{
-					text2 = ".";
+					saveFolder = ".";
 				}
 				else
 				{
-					text2 = Path.Combine(text2, "Library/Application Support/Owlboy/Saves");
+					saveFolder = Path.Combine(saveFolder, "Library/Application Support/Owlboy/Saves");
 				}
 			}
-			else if (text.Equals("Windows"))
+			else if (platform.Equals("Windows"))
 			{
-				text2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Saved Games", "Owlboy", "Saves");
+				saveFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Saved Games", "Owlboy", "Saves");
 			}
 			else
 			{
-				text2 = Path.Combine(SDL.SDL_GetPrefPath("MelviNex", "Owlboy"), "Saves");
+				saveFolder = Path.Combine(SDL.SDL_GetPrefPath("MelviNex", "Owlboy"), "Saves");
 			}
 			try
 			{
-				if (!Directory.Exists(text2))
+				if (!Directory.Exists(saveFolder))
 				{
-					Directory.CreateDirectory(text2);
+					Directory.CreateDirectory(saveFolder);
 				}
 			}
 			catch
 			{
 			}
-			return text2;
+			return saveFolder;
 		}
 
 		public string GetPremadeSaveFolder()
@@ -170,7 +170,7 @@ namespace Owlboy
 		public List<SaveGameStructure> GetAutosaves(int slotNumber)
 		{
 			string[] autosaveFiles = this.GetAutosaveFiles(slotNumber);
-			List<SaveGameStructure> list = new List<SaveGameStructure>();
+			List<SaveGameStructure> autosaves = new List<SaveGameStructure>();
 			foreach (string text in autosaveFiles)
 			{
 				try
@@ -181,7 +181,7 @@ namespace Owlboy
 					if (SaveGameManager.IsSaveExtension(fileName))
 					{
 						saveGameStructure.mapCommonName = saveGameStructure.mapCommonName.Replace(SaveGameManager.SaveExtension, "");
-						list.Add(saveGameStructure);
+						autosaves.Add(saveGameStructure);
 					}
 				}
 				catch (Exception arg)
@@ -198,46 +198,46 @@ namespace Owlboy
 			// An autosave name must be "<order>_<checkpoint>" with an integer order, e.g.
 			// "3_Forest.sav" gives order 3. Others are dropped in a second pass so the list is not
 			// changed while enumerated.
-			List<SaveGameStructure> list2 = new List<SaveGameStructure>(0);
-			using (List<SaveGameStructure>.Enumerator enumerator = list.GetEnumerator())
+			List<SaveGameStructure> wronglyNamed = new List<SaveGameStructure>(0);
+			using (List<SaveGameStructure>.Enumerator enumerator = autosaves.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					SaveGameStructure saveFile = enumerator.Current;
-					string[] array2 = saveFile.mapCommonName.Split(new char[]
+					string[] nameParts = saveFile.mapCommonName.Split(new char[]
 					{
 						'_'
 					});
-					bool flag = array2.Length < 2;
-					int num;
-					bool flag2 = !int.TryParse(array2[0], out num);
-					if (flag || flag2)
+					bool lacksNamePart = nameParts.Length < 2;
+					int order;
+					bool orderUnparsed = !int.TryParse(nameParts[0], out order);
+					if (lacksNamePart || orderUnparsed)
 					{
-						list2.Add(saveFile);
+						wronglyNamed.Add(saveFile);
 						GameInfo.AddLog("Removed autosave " + saveFile.mapCommonName + " as the name had the wrong format.");
-						if (flag)
+						if (lacksNamePart)
 						{
 							GameInfo.AddLog("It didn't have a number part and a name part.");
 						}
-						if (flag2)
+						if (orderUnparsed)
 						{
 							GameInfo.AddLog("Couldn't parse the order number.");
 						}
 					}
 				}
 			}
-			using (List<SaveGameStructure>.Enumerator enumerator = list2.GetEnumerator())
+			using (List<SaveGameStructure>.Enumerator enumerator = wronglyNamed.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					SaveGameStructure item = enumerator.Current;
-					list.Remove(item);
+					autosaves.Remove(item);
 				}
 			}
 			// Sorting is by string, so "10_x" comes before "2_x"; the order part only keeps its
 			// numeric sense if it is written with a fixed width.
-			list = list.OrderBy((SaveGameStructure save) => save.mapCommonName).ToList<SaveGameStructure>();
-			return list;
+			autosaves = autosaves.OrderBy((SaveGameStructure save) => save.mapCommonName).ToList<SaveGameStructure>();
+			return autosaves;
 		}
 
 		public string GetAutosaveFolder(int slotNumber)
@@ -336,42 +336,42 @@ namespace Owlboy
 		/// </summary>
 		private void SaveToPath(string fileName)
 		{
-			string text = fileName + ".temp";
-			bool flag = false;
+			string tempPath = fileName + ".temp";
+			bool saveFailed = false;
 			try
 			{
-				using (FileStream fileStream = File.Open(text, FileMode.Create))
+				using (FileStream fileStream = File.Open(tempPath, FileMode.Create))
 				{
 					this.Serialize(fileStream);
 				}
 			}
 			catch (Exception e)
 			{
-				flag = true;
+				saveFailed = true;
 				SaveGameManager.HandleSaveException(e);
 			}
 			finally
 			{
 				// A failed serialize skips the swap, leaving the partial ".temp" file on disk and
 				// the previous save in place.
-				if (!flag)
+				if (!saveFailed)
 				{
-					string str = fileName + ".bak";
+					string backupPath = fileName + ".bak";
 					try
 					{
 						// The first save in a slot has nothing to replace, so the temp file is
 						// simply renamed.
 						if (!FileExt.Exists(fileName))
 						{
-							File.Move(text, fileName);
+							File.Move(tempPath, fileName);
 						}
 						else
 						{
 							// File.Replace fails if the backup name is already taken, so the
 							// previous ".bak" is removed first; afterwards ".bak" holds the save
 							// that was just replaced.
-							File.Delete(str);
-							File.Replace(text, fileName, str);
+							File.Delete(backupPath);
+							File.Replace(tempPath, fileName, backupPath);
 						}
 					}
 					catch (Exception e2)
@@ -411,12 +411,12 @@ namespace Owlboy
 		/// </summary>
 		private static bool IsDiskFull(Exception ex)
 		{
-			string text = SDL.SDL_GetPlatform();
-			if (text.Equals("Windows"))
+			string platform = SDL.SDL_GetPlatform();
+			if (platform.Equals("Windows"))
 			{
 				int hrforException = Marshal.GetHRForException(ex);
-				int num = hrforException & 65535;
-				return num == 39 || num == 112;
+				int errorCode = hrforException & 65535;
+				return errorCode == 39 || errorCode == 112;
 			}
 			return false;
 		}
@@ -459,9 +459,9 @@ namespace Owlboy
 			}
 			FileStream stream = ResExt.MakeFileStream(fileName, FileMode.Open, FileAccess.Read);
 			var ie = this.Load(stream, false);
-			SaveGameStructure item = ie.Item1;
-			Exception item2 = ie.Item2;
-			return item;
+			SaveGameStructure save = ie.Item1;
+			Exception loadError = ie.Item2;
+			return save;
 		}
 
 		public SaveGameStructure TryLoadGame(string fileName)
@@ -469,9 +469,9 @@ namespace Owlboy
 			using (Stream stream = FileExt.OpenRead(fileName))
 			{
 				var ie = this.Load(stream, true);
-				SaveGameStructure item = ie.Item1;
-				Exception item2 = ie.Item2;
-				return item;
+				SaveGameStructure save = ie.Item1;
+				Exception loadError = ie.Item2;
+				return save;
 			}
 		}
 
@@ -490,20 +490,20 @@ namespace Owlboy
 				using (Stream stream = FileExt.OpenRead(fileName))
 				{
 					var ie = this.Load(stream, pure);
-					SaveGameStructure item = ie.Item1;
-					Exception item2 = ie.Item2;
-					if (item == null)
+					SaveGameStructure save = ie.Item1;
+					Exception loadError = ie.Item2;
+					if (save == null)
 					{
-						bool flag = SaveGameManager.HandleLoadException(item2);
-						SaveGameManager.ShowLoadFailureDialog(fileName, reportErrors, flag);
+						bool unauthorized = SaveGameManager.HandleLoadException(loadError);
+						SaveGameManager.ShowLoadFailureDialog(fileName, reportErrors, unauthorized);
 					}
-					return item;
+					return save;
 				}
 			}
 			catch (Exception ex)
 			{
-				bool flag2 = SaveGameManager.HandleLoadException(ex);
-				SaveGameManager.ShowLoadFailureDialog(fileName, reportErrors, flag2);
+				bool unauthorized = SaveGameManager.HandleLoadException(ex);
+				SaveGameManager.ShowLoadFailureDialog(fileName, reportErrors, unauthorized);
 			}
 			return null;
 		}
@@ -517,8 +517,8 @@ namespace Owlboy
 		{
 			try
 			{
-				PeekableStream stream2 = new PeekableStream(stream);
-				if (this.IsSaveFile(stream2))
+				PeekableStream peekableStream = new PeekableStream(stream);
+				if (this.IsSaveFile(peekableStream))
 				{
 					SaveGameStructure saveGameStructure = SaveGameStructure.ReadSaveFile(stream);
 					if (saveGameStructure != null && !pure)
@@ -598,24 +598,24 @@ namespace Owlboy
 			if (e is INIException)
 			{
 				INIException ex = (INIException)e;
-				string text = "Failed to parse the save file.\n";
+				string message = "Failed to parse the save file.\n";
 				if (ex.FailedToReadFile)
 				{
-					text += "The file couldn't be read at all. Perhaps the file is already in use.\n";
+					message += "The file couldn't be read at all. Perhaps the file is already in use.\n";
 				}
 				if (ex.NoCategoryFound)
 				{
-					text += "An INI category was expected. The save file is likely blank or incomplete.\n";
+					message += "An INI category was expected. The save file is likely blank or incomplete.\n";
 				}
 				if (ex.NoEqualsFound)
 				{
-					text += "An equals sign was expected. The save file is likely incomplete.\n";
+					message += "An equals sign was expected. The save file is likely incomplete.\n";
 				}
 				if (ex.NoNewlineFound)
 				{
-					text += "A newline was expected. Maybe you need to convert the newlines to UNIX newlines in your text editor?\n";
+					message += "A newline was expected. Maybe you need to convert the newlines to UNIX newlines in your text editor?\n";
 				}
-				GameInfo.AddLog(text);
+				GameInfo.AddLog(message);
 				if (ex != null && !string.IsNullOrWhiteSpace(ex.lastLine))
 				{
 					GameInfo.AddLog("Last line before crash: " + ex.lastLine);
@@ -629,9 +629,9 @@ namespace Owlboy
 			}
 			else
 			{
-				string text2 = "Failed to parse the save file.\n";
-				text2 += e.ToString();
-				GameInfo.AddLog(text2);
+				string message = "Failed to parse the save file.\n";
+				message += e.ToString();
+				GameInfo.AddLog(message);
 				GameInfo.AddLog("To recover the save file, contact support@savehelp.example.");
 				GameInfo.AddLog("");
 				if (e is UnauthorizedAccessException)
@@ -659,15 +659,15 @@ namespace Owlboy
 		/// </summary>
 		private bool IsMapFile(PeekableStream stream)
 		{
-			int num = 0;
-			bool flag = false;
-			while (!stream.CompareCharRun("// MAP NAME:") && !flag)
+			int bytesRead = 0;
+			bool limitReached = false;
+			while (!stream.CompareCharRun("// MAP NAME:") && !limitReached)
 			{
-				num++;
+				bytesRead++;
 				stream.ReadByte();
-				flag = (num >= 300);
+				limitReached = (bytesRead >= 300);
 			}
-			return !flag;
+			return !limitReached;
 		}
 
 		private void LoadNextMap()
