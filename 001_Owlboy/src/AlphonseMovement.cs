@@ -245,8 +245,8 @@ namespace Owlboy
                     // downward, so positive sine aims down.
                     aimAngle = Geometry.PointDirectionFast(sprArms.Position, target.Center);
                     {
-                        float num = Geometry.Sin(aimAngle);
-                        SetAimAnimation(num);
+                        float aimSin = Geometry.Sin(aimAngle);
+                        SetAimAnimation(aimSin);
                         if (target.X < textureSprite.X)
                         {
                             sprGawk.X = textureSprite.X + 18;
@@ -367,12 +367,12 @@ namespace Owlboy
                     animations.PlayAnimation("run", force: false, 0);
                     if (animations.CurrentAnimation == 5)
                     {
-                        int num2 = 2;
+                        int runSpeed = 2;
                         // Runs 2 px per frame toward the lid. On overshoot it snaps to the lid X,
                         // so it cannot oscillate, then jumps up with -5 force.
                         if (self.X > pirateLid.self.X)
                         {
-                            self.X -= num2;
+                            self.X -= runSpeed;
                             self.IsFlipped = true;
                             if (self.X <= pirateLid.self.X)
                             {
@@ -384,7 +384,7 @@ namespace Owlboy
                         }
                         else
                         {
-                            self.X += num2;
+                            self.X += runSpeed;
                             self.IsFlipped = false;
                             if (self.X >= pirateLid.self.X)
                             {
@@ -502,49 +502,49 @@ namespace Owlboy
                     // a sound and raise dust.
                     if (animations.CurrentFrame != animations.LastFrame)
                     {
-                        int num = 0;
+                        int stepDistance = 0;
                         switch (animations.CurrentFrame)
                         {
                             case 0:
-                                num = 12;
+                                stepDistance = 12;
                                 self.offsetY = 0;
                                 AudioManager.PlaySound("alphonseBattleStep", "stepGrass1");
-                                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
-                                textureSprite2.IsFlipped = self.IsFlipped;
-                                textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 5, 0.06f, loops: true, oneTimeOnly: true));
+                                TextureSprite firstFootDust = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
+                                firstFootDust.IsFlipped = self.IsFlipped;
+                                firstFootDust.AddAnimator(new LightweightAnimator(level, firstFootDust, 5, 0.06f, loops: true, oneTimeOnly: true));
                                 break;
                             case 1:
-                                num = 16;
+                                stepDistance = 16;
                                 self.offsetY = -5;
                                 break;
                             case 2:
-                                num = 10;
+                                stepDistance = 10;
                                 self.offsetY = -4;
                                 break;
                             case 3:
-                                num = 12;
+                                stepDistance = 12;
                                 self.offsetY = 0;
                                 AudioManager.PlaySound("alphonseBattleStep", "stepGrass1");
-                                TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
-                                textureSprite3.IsFlipped = self.IsFlipped;
-                                textureSprite3.AddAnimator(new LightweightAnimator(level, textureSprite3, 5, 0.06f, loops: true, oneTimeOnly: true));
+                                TextureSprite secondFootDust = TextureSprite.CreateSprite(level, "Effects\\feetDust_16x9_strip5", 16, 9, self.X, self.collisionRect.Bottom - 13, self.Layer, addToLayer: true);
+                                secondFootDust.IsFlipped = self.IsFlipped;
+                                secondFootDust.AddAnimator(new LightweightAnimator(level, secondFootDust, 5, 0.06f, loops: true, oneTimeOnly: true));
                                 break;
                             case 4:
-                                num = 16;
+                                stepDistance = 16;
                                 self.offsetY = -5;
                                 break;
                             case 5:
-                                num = 10;
+                                stepDistance = 10;
                                 self.offsetY = -4;
                                 break;
                         }
                         if (!self.IsFlipped)
                         {
-                            self.X += num;
+                            self.X += stepDistance;
                         }
                         else
                         {
-                            self.X -= num;
+                            self.X -= stepDistance;
                         }
                     }
                     break;
@@ -650,19 +650,19 @@ namespace Owlboy
         {
             AudioManager.PlaySound("alphonseBattleShot", "shotgun");
             // Mirrors the muzzle offset when the gun sprite is flipped.
-            int num = 1;
+            int flipSign = 1;
             if (sprArms.IsFlipped)
             {
-                num = -1;
+                flipSign = -1;
             }
 
             SetShakeAmount(3f, 3f);
             level.MainGameFrame.SetScreenFlashEffect(Color.Red, 0.75f, 0.025f);
             level.cam.SetWildShake(3, 0.5f, 3);
             GameInfo.ScreenManager.AddScreen(new StopTimeScreen(level, 7));
-            int num2 = 3;
-            int num3 = -25;
-            int num4 = 25;
+            int shotCount = 3;
+            int spreadAngle = -25;
+            int spreadStep = 25;
             int startSpeed = 1;
             // The spread widens each round. Round 0 fires 3 shots at -25, 0, +25 degrees with
             // speed 1. Round 1 fires 5 shots from -30 to +18 in 12-degree steps with speed 2.
@@ -670,51 +670,51 @@ namespace Owlboy
             switch (cutsceneId)
             {
                 case 1:
-                    num2 = 5;
-                    num3 = -30;
-                    num4 = 12;
+                    shotCount = 5;
+                    spreadAngle = -30;
+                    spreadStep = 12;
                     startSpeed = 2;
                     break;
                 case 2:
-                    num2 = 7;
-                    num3 = -42;
-                    num4 = 12;
+                    shotCount = 7;
+                    spreadAngle = -42;
+                    spreadStep = 12;
                     startSpeed = 3;
                     break;
             }
 
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < shotCount; i++)
             {
                 // Every fireball starts 80 px along the aim from the gun pivot, and only its angle
                 // differs.
                 int x = sprArms.X + (int)(80.0 * Math.Cos(aimAngle));
-                int num5 = sprArms.Y + (int)(80.0 * Math.Sin(aimAngle));
-                TextureSprite textureSprite = TextureSprite.CreateSprite(level, "alphonseBullet_strip4", 32, 20, x, num5, currentLayer, addToLayer: true);
+                int y = sprArms.Y + (int)(80.0 * Math.Sin(aimAngle));
+                TextureSprite textureSprite = TextureSprite.CreateSprite(level, "alphonseBullet_strip4", 32, 20, x, y, currentLayer, addToLayer: true);
                 textureSprite.SetCollisionDefinition(-4, -4, 8, 8);
                 textureSprite.setOriginMiddle();
                 textureSprite.CreateAnimations(level, 1, active: true);
                 textureSprite.DefineAnimation(4, -1, 0, 0.1f);
-                textureSprite.angle = aimAngle + Geometry.Rad(num3);
-                num3 += num4;
-                FireBulletSmall animator = new FireBulletSmall(level, textureSprite, startSpeed);
-                textureSprite.AddAnimator(animator);
+                textureSprite.angle = aimAngle + Geometry.Rad(spreadAngle);
+                spreadAngle += spreadStep;
+                FireBulletSmall fireballMovement = new FireBulletSmall(level, textureSprite, startSpeed);
+                textureSprite.AddAnimator(fireballMovement);
                 textureSprite.spriteID = GameInfo.UniqueSpriteId;
                 level.AddToEnemyList(textureSprite);
             }
 
             // The muzzle flash is 92 px out along the drawn arm angle. It is added as a bullet and
             // destroyed when its 8 frames finish.
-            Vector2 vector = new Vector2((float)(sprArms.X + (int)((float)num * 92f * Math.Cos(sprArms.angle))), (float)(sprArms.Y + (int)((float)num * 92f * Math.Sin(sprArms.angle))));
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, (int)vector.X, (int)vector.Y, currentLayer, addToLayer: true);
-            textureSprite2.angle = sprArms.angle + Geometry.Rad(180);
-            textureSprite2.setOriginMiddle();
-            textureSprite2.IsFlipped = !self.IsFlipped;
-            textureSprite2.zOrder = 20000;
-            textureSprite2.spriteID = "fireSpreadBullet" + GameInfo.UniqueSpriteId;
-            level.AddToBulletList(textureSprite2);
-            LightweightAnimator animator2 = new LightweightAnimator(level, textureSprite2, 8, 0.09f, loops: false, oneTimeOnly: true);
-            textureSprite2.AddAnimator(animator2);
-            textureSprite2.AddAnimator(new LightweightAnimatorDestroyer(level, textureSprite2, animator2, 8));
+            Vector2 muzzlePos = new Vector2((float)(sprArms.X + (int)((float)flipSign * 92f * Math.Cos(sprArms.angle))), (float)(sprArms.Y + (int)((float)flipSign * 92f * Math.Sin(sprArms.angle))));
+            TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, (int)muzzlePos.X, (int)muzzlePos.Y, currentLayer, addToLayer: true);
+            muzzleFlash.angle = sprArms.angle + Geometry.Rad(180);
+            muzzleFlash.setOriginMiddle();
+            muzzleFlash.IsFlipped = !self.IsFlipped;
+            muzzleFlash.zOrder = 20000;
+            muzzleFlash.spriteID = "fireSpreadBullet" + GameInfo.UniqueSpriteId;
+            level.AddToBulletList(muzzleFlash);
+            LightweightAnimator flashAnimator = new LightweightAnimator(level, muzzleFlash, 8, 0.09f, loops: false, oneTimeOnly: true);
+            muzzleFlash.AddAnimator(flashAnimator);
+            muzzleFlash.AddAnimator(new LightweightAnimatorDestroyer(level, muzzleFlash, flashAnimator, 8));
         }
 
         public void StartCarry()
@@ -774,21 +774,21 @@ namespace Owlboy
         {
             for (int i = 0; i < 20; i++)
             {
-                int num = 24 + Utility.Randomize(16);
+                int distance = 24 + Utility.Randomize(16);
                 // Rubble sprays upward within ±35° of straight up, starting 24 to 40 px out, and
                 // fades 180 frames later.
-                float num2 = Utility.ToRadians(270) + Geometry.Rad(35 - Utility.Randomize(70));
-                Vector2 position = self.Pos + Geometry.ToVector(num, num2);
-                TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, position, self.Layer);
-                textureSprite.setOriginMiddle();
-                textureSprite.SetCollisionDefinition(-6, -6, 12, 12);
+                float sprayAngle = Utility.ToRadians(270) + Geometry.Rad(35 - Utility.Randomize(70));
+                Vector2 position = self.Pos + Geometry.ToVector(distance, sprayAngle);
+                TextureSprite rubble = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, position, self.Layer);
+                rubble.setOriginMiddle();
+                rubble.SetCollisionDefinition(-6, -6, 12, 12);
                 if (Utility.Randomize(1f) >= 0.5f)
                 {
-                    textureSprite.SetSourceRect(19, 0, 19, 19);
+                    rubble.SetSourceRect(19, 0, 19, 19);
                 }
 
-                Vector2 vector = Geometry.ToVector(2f + Utility.Randomize(5f), num2);
-                ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, createGravityMovement: true, vector.X, vector.Y, Utility.Randomize(0.5f), 0.12f);
+                Vector2 velocity = Geometry.ToVector(2f + Utility.Randomize(5f), sprayAngle);
+                ParticleMovement particleMovement = new ParticleMovement(level, rubble, createGravityMovement: true, velocity.X, velocity.Y, Utility.Randomize(0.5f), 0.12f);
                 particleMovement.bounceFromGround = true;
                 particleMovement.grav.active = true;
                 particleMovement.grav.PullDelay = (particleMovement.grav.MaxPull = 0.3f);
@@ -796,15 +796,15 @@ namespace Owlboy
                 particleMovement.grav.FloatingPointPrecision = true;
                 particleMovement.grav.Bounce = true;
                 particleMovement.grav.DisableShadow = true;
-                particleMovement.grav.RecalculateDetectors(textureSprite, 0);
+                particleMovement.grav.RecalculateDetectors(rubble, 0);
                 particleMovement.IgnoreObstacles = true;
                 particleMovement.rotateSpeed = -10f + Utility.Randomize(20f);
                 particleMovement.frictionX = 0.02f;
                 particleMovement.PlaySound = false;
-                textureSprite.AddAnimator(particleMovement);
-                FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(level, textureSprite, 0.05f);
+                rubble.AddAnimator(particleMovement);
+                FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(level, rubble, 0.05f);
                 fadeOutAndDestroy.delaySteps = 180;
-                textureSprite.AddAnimator(fadeOutAndDestroy);
+                rubble.AddAnimator(fadeOutAndDestroy);
             }
 
             for (int j = 0; j < 10; j++)
@@ -813,32 +813,32 @@ namespace Owlboy
                 // along the 90° direction.
                 int xValue = (int)(self.Pos.X + 32f - Utility.Randomize(64));
                 int yValue = (int)(self.Pos.Y + Utility.Randomize(32));
-                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, xValue, yValue, self.Layer, addToLayer: true);
-                textureSprite2.setOriginMiddle();
-                textureSprite2.SetCollisionDefinition(-6, -6, 12, 12);
+                TextureSprite rubble = TextureSprite.CreateSprite(level, "Levels\\Dungeon1\\_Pillars\\rubbleType1_19x19_strip2", 19, 19, xValue, yValue, self.Layer, addToLayer: true);
+                rubble.setOriginMiddle();
+                rubble.SetCollisionDefinition(-6, -6, 12, 12);
                 if (Utility.Randomize(1f) >= 0.5f)
                 {
-                    textureSprite2.SetSourceRect(19, 0, 19, 19);
+                    rubble.SetSourceRect(19, 0, 19, 19);
                 }
 
-                Vector2 vector2 = Geometry.ToVector(Utility.Randomize(1f), Utility.ToRadians(90));
-                ParticleMovement particleMovement2 = new ParticleMovement(level, textureSprite2, createGravityMovement: true, vector2.X, vector2.Y, Utility.Randomize(0.5f), 0.12f);
-                particleMovement2.bounceFromGround = true;
-                particleMovement2.grav.active = true;
-                particleMovement2.grav.PullDelay = (particleMovement2.grav.MaxPull = 0.3f);
-                particleMovement2.grav.force = particleMovement2.vspeed;
-                particleMovement2.grav.FloatingPointPrecision = true;
-                particleMovement2.grav.Bounce = true;
-                particleMovement2.grav.DisableShadow = true;
-                particleMovement2.grav.RecalculateDetectors(textureSprite2, 0);
-                particleMovement2.IgnoreObstacles = true;
-                particleMovement2.rotateSpeed = -10f + Utility.Randomize(20f);
-                particleMovement2.frictionX = 0.02f;
-                particleMovement2.PlaySound = false;
-                textureSprite2.AddAnimator(particleMovement2);
-                FadeOutAndDestroy fadeOutAndDestroy2 = new FadeOutAndDestroy(level, textureSprite2, 0.05f);
-                fadeOutAndDestroy2.delaySteps = 180;
-                textureSprite2.AddAnimator(fadeOutAndDestroy2);
+                Vector2 velocity = Geometry.ToVector(Utility.Randomize(1f), Utility.ToRadians(90));
+                ParticleMovement particleMovement = new ParticleMovement(level, rubble, createGravityMovement: true, velocity.X, velocity.Y, Utility.Randomize(0.5f), 0.12f);
+                particleMovement.bounceFromGround = true;
+                particleMovement.grav.active = true;
+                particleMovement.grav.PullDelay = (particleMovement.grav.MaxPull = 0.3f);
+                particleMovement.grav.force = particleMovement.vspeed;
+                particleMovement.grav.FloatingPointPrecision = true;
+                particleMovement.grav.Bounce = true;
+                particleMovement.grav.DisableShadow = true;
+                particleMovement.grav.RecalculateDetectors(rubble, 0);
+                particleMovement.IgnoreObstacles = true;
+                particleMovement.rotateSpeed = -10f + Utility.Randomize(20f);
+                particleMovement.frictionX = 0.02f;
+                particleMovement.PlaySound = false;
+                rubble.AddAnimator(particleMovement);
+                FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(level, rubble, 0.05f);
+                fadeOutAndDestroy.delaySteps = 180;
+                rubble.AddAnimator(fadeOutAndDestroy);
             }
         }
 
