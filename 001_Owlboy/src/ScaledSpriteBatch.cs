@@ -104,17 +104,17 @@ namespace Owlboy
 				_ignoreLayerScale = value;
 				if (!_ignoreLayerScale)
 				{
-					float num = 0f;
+					float parallaxDepth = 0f;
 					if (!ZoomWithoutPerspective)
 					{
-						num = 1f - currentScrollingCoeff.Y;
+						parallaxDepth = 1f - currentScrollingCoeff.Y;
 					}
 					// With ZoomWithoutPerspective off, layers that scroll slower than the camera
 					// are pulled towards scale 1. For example, _layerScale 0.5 and a Y coefficient
-					// of 0.5 give num 0.5, so the result is 0.5 + 0.5 * 0.5 * 1.1 = 0.775. With
-					// ZoomWithoutPerspective on, num stays 0 and the layer keeps _layerScale
+					// of 0.5 give parallaxDepth 0.5, so the result is 0.5 + 0.5 * 0.5 * 1.1 = 0.775. With
+					// ZoomWithoutPerspective on, parallaxDepth stays 0 and the layer keeps _layerScale
 					// exactly. This setter reads the Y coefficient.
-					currentLayerScale = _layerScale + num * 1f * (1f - _layerScale) * 1.1f;
+					currentLayerScale = _layerScale + parallaxDepth * 1f * (1f - _layerScale) * 1.1f;
 					realCurrentLayerScale = currentLayerScale * _scale;
 				}
 				else
@@ -136,14 +136,14 @@ namespace Owlboy
 				_layerScale = value;
 				if (!_ignoreLayerScale)
 				{
-					float num = 0f;
+					float parallaxDepth = 0f;
 					if (!ZoomWithoutPerspective)
 					{
-						num = 1f - currentScrollingCoeff.X;
+						parallaxDepth = 1f - currentScrollingCoeff.X;
 					}
 					// Same formula as in ignoreLayerScale, but this setter reads the X
 					// coefficient. Whichever setter runs last decides currentLayerScale.
-					currentLayerScale = _layerScale + num * 1f * (1f - _layerScale) * 1.1f;
+					currentLayerScale = _layerScale + parallaxDepth * 1f * (1f - _layerScale) * 1.1f;
 					realCurrentLayerScale = currentLayerScale * _scale;
 				}
 				else
@@ -515,15 +515,15 @@ namespace Owlboy
 			CheckDisposed(font);
 			ScaleVector(ref _destVector, position);
 			// The measured size here is not used for culling; this overload always draws.
-			Vector2 vector = font.MeasureString(text) * realCurrentLayerScale;
+			Vector2 textSize = font.MeasureString(text) * realCurrentLayerScale;
 			if (font.isDynamic)
 			{
 				font.DynamicFont.DrawStringIgnoreScale(this, text, _destVector, color, realCurrentLayerScale);
 			}
 			else
 			{
-				Vector2 vector2 = new Vector2(0f, font.offset);
-				base.DrawString(font.XnaFont, text, _destVector + new Vector2(0.1f, 0.1f) + vector2, color, 0f, Vector2.Zero, realCurrentLayerScale, SpriteEffects.None, 0f);
+				Vector2 fontOffset = new Vector2(0f, font.offset);
+				base.DrawString(font.XnaFont, text, _destVector + new Vector2(0.1f, 0.1f) + fontOffset, color, 0f, Vector2.Zero, realCurrentLayerScale, SpriteEffects.None, 0f);
 			}
 		}
 
@@ -531,12 +531,12 @@ namespace Owlboy
 		{
 			CheckDisposed(font);
 			ScaleVector(ref _destVector, position);
-			Vector2 vector = font.MeasureString(text) * realCurrentLayerScale * scale;
+			Vector2 textSize = font.MeasureString(text) * realCurrentLayerScale * scale;
 			// Text is skipped when its scaled box lies fully outside the area inside the letterbox
 			// offsets.
-			if (_destVector.X + vector.X > (float)_xoffset)
+			if (_destVector.X + textSize.X > (float)_xoffset)
 			{
-				if (_destVector.X < (float)(base.GraphicsDevice.Viewport.Width - _xoffset) && _destVector.Y + vector.Y > (float)_yoffset)
+				if (_destVector.X < (float)(base.GraphicsDevice.Viewport.Width - _xoffset) && _destVector.Y + textSize.Y > (float)_yoffset)
 				{
 					if (_destVector.Y < (float)(base.GraphicsDevice.Viewport.Height - _yoffset))
 					{
@@ -546,8 +546,8 @@ namespace Owlboy
 						}
 						else
 						{
-							Vector2 vector2 = new Vector2(0f, font.offset);
-							base.DrawString(font.XnaFont, text, _destVector + new Vector2(0.1f, 0.1f) + vector2, color, 0f, origin, scale * realCurrentLayerScale, effects, layerDepth);
+							Vector2 fontOffset = new Vector2(0f, font.offset);
+							base.DrawString(font.XnaFont, text, _destVector + new Vector2(0.1f, 0.1f) + fontOffset, color, 0f, origin, scale * realCurrentLayerScale, effects, layerDepth);
 						}
 					}
 				}
@@ -804,16 +804,16 @@ namespace Owlboy
 			// An unrotated tile is tested with its plain rectangle moved by the origin.
 			if (parent.angle == 0f)
 			{
-				Rectangle rectangle = new Rectangle(parent.destRect.X - (int)origin.X, parent.destRect.Y - (int)origin.Y, parent.destRect.Width, parent.destRect.Height);
-				return rectangle.Intersects(cameraRect);
+				Rectangle tileRect = new Rectangle(parent.destRect.X - (int)origin.X, parent.destRect.Y - (int)origin.Y, parent.destRect.Width, parent.destRect.Height);
+				return tileRect.Intersects(cameraRect);
 			}
 			// A rotated tile is rotated about its origin and then translated. Its axis-aligned
 			// bounds are then shifted back by the origin to match where the draw places it.
 			Matrix transform = Matrix.CreateTranslation(new Vector3(-origin, 0f)) * Matrix.CreateRotationZ(parent.angle) * Matrix.CreateTranslation(new Vector3(origin, 0f)) * Matrix.CreateTranslation(new Vector3(new Vector2(parent.destRect.X, parent.destRect.Y), 0f));
-			Rectangle rectangle2 = Collisions.CalculateBoundingRectangle(new Rectangle(0, 0, parent.destRect.Width, parent.destRect.Height), transform);
-			rectangle2.X -= (int)origin.X;
-			rectangle2.Y -= (int)origin.Y;
-			return rectangle2.Intersects(cameraRect);
+			Rectangle rotatedBounds = Collisions.CalculateBoundingRectangle(new Rectangle(0, 0, parent.destRect.Width, parent.destRect.Height), transform);
+			rotatedBounds.X -= (int)origin.X;
+			rotatedBounds.Y -= (int)origin.Y;
+			return rotatedBounds.Intersects(cameraRect);
 		}
 
 		public void addSides()
@@ -900,9 +900,9 @@ namespace Owlboy
 			_xoffset = _originalxoffset;
 			if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < (float)originalWidth)
 			{
-				float num = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
-				num *= _scale;
-				_xoffset = _originalxoffset + (int)num / 2;
+				float widthShortfall = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
+				widthShortfall *= _scale;
+				_xoffset = _originalxoffset + (int)widthShortfall / 2;
 				smallRoom = true;
 			}
 			else
@@ -914,42 +914,42 @@ namespace Owlboy
 		public void resize(ScreenManager screenManager)
 		{
 			RenderTarget2D gameSurface = ScreenManager.gameSurface;
-			float num = gameSurface.Width - ScreenManager.ScreenPadding.X;
-			float num2 = gameSurface.Height - ScreenManager.ScreenPadding.Y;
+			float fitWidth = gameSurface.Width - ScreenManager.ScreenPadding.X;
+			float fitHeight = gameSurface.Height - ScreenManager.ScreenPadding.Y;
 			if ((float)gameSurface.Width != camera.OldWindowSize.X || (float)gameSurface.Height != camera.OldWindowSize.Y)
 			{
-				camera.OldWindowSize.X = num;
-				camera.OldWindowSize.Y = num2;
+				camera.OldWindowSize.X = fitWidth;
+				camera.OldWindowSize.Y = fitHeight;
 				originalWidth = (int)(GameInfo.GameResolution.X / 2f);
 				originalSize.Width = originalWidth;
 				// Fits the game aspect ratio into the area left after padding, trimming whichever
 				// side is too long. For example, an area of 1600x1000 with a 640x360 original is
 				// too tall, because 1000 * 640/360 is about 1777, which is more than 1600. Height
 				// becomes 1600 * 360/640 = 900 and the scale becomes 1600/640 = 2.5.
-				if (num >= num2 * ((float)originalSize.Width / (float)originalSize.Height))
+				if (fitWidth >= fitHeight * ((float)originalSize.Width / (float)originalSize.Height))
 				{
-					num = num2 * ((float)originalSize.Width / (float)originalSize.Height);
+					fitWidth = fitHeight * ((float)originalSize.Width / (float)originalSize.Height);
 				}
 				else
 				{
-					num2 = num * ((float)originalSize.Height / (float)originalSize.Width);
+					fitHeight = fitWidth * ((float)originalSize.Height / (float)originalSize.Width);
 				}
 				// Centres the scaled picture on the whole surface, padding included, so the
 				// letterbox bars split evenly. The result is rounded up.
-				_xoffset = (int)Math.Ceiling((float)((float)ScreenManager.gameSurface.Width - num * manualScale) / 2f);
-				_yoffset = (int)Math.Ceiling((float)((float)ScreenManager.gameSurface.Height - num2 * manualScale) / 2f);
+				_xoffset = (int)Math.Ceiling(((float)ScreenManager.gameSurface.Width - fitWidth * manualScale) / 2f);
+				_yoffset = (int)Math.Ceiling(((float)ScreenManager.gameSurface.Height - fitHeight * manualScale) / 2f);
 				// Keeps the centred offset before any small-room shift, so fixRoomSize can start
 				// again from it.
 				_originalxoffset = _xoffset;
-				_scale = num / (float)originalSize.Width * manualScale;
+				_scale = fitWidth / (float)originalSize.Width * manualScale;
 				// Rooms narrower than the game view are centred horizontally. For example, a room
 				// 400 wide against an originalWidth of 640 at scale 2 is shifted by (240 * 2) / 2
 				// = 240 pixels.
 				if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < (float)originalWidth)
 				{
-					float num3 = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
-					num3 *= _scale;
-					_xoffset += (int)num3 / 2;
+					float widthShortfall = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
+					widthShortfall *= _scale;
+					_xoffset += (int)widthShortfall / 2;
 					smallRoom = true;
 				}
 				else
