@@ -302,20 +302,20 @@ namespace GamedevUtility
 		/// </summary>
 		private static bool LineIntersectsLine(Point a1, Point a2, Point b1, Point b2)
 		{
-			float num = (a1.Y - b1.Y) * (b2.X - b1.X) - (a1.X - b1.X) * (b2.Y - b1.Y);
-			float num2 = (a2.X - a1.X) * (b2.Y - b1.Y) - (a2.Y - a1.Y) * (b2.X - b1.X);
+			float numerator = (a1.Y - b1.Y) * (b2.X - b1.X) - (a1.X - b1.X) * (b2.Y - b1.Y);
+			float denominator = (a2.X - a1.X) * (b2.Y - b1.Y) - (a2.Y - a1.Y) * (b2.X - b1.X);
 
 
 			// A zero denominator means parallel or collinear segments. These return false, even
 			// when they overlap.
-			if (num2 == 0) return false;
+			if (denominator == 0) return false;
 
-			float r = num / num2;
+			float r = numerator / denominator;
 
-			num = (a1.Y - b1.Y) * (a2.X - a1.X) - (a1.X - b1.X) * (a2.Y - a1.Y);
+			numerator = (a1.Y - b1.Y) * (a2.X - a1.X) - (a1.X - b1.X) * (a2.Y - a1.Y);
 
 
-			float s = num / num2;
+			float s = numerator / denominator;
 
 
 			if (r < 0 || r > 1 || s < 0 || s > 1)

@@ -65,10 +65,10 @@ namespace GamedevUtility {
 		public int CompareTo(Deg other) {
 			// Compares against the Deg converted to radians with an epsilon tolerance, so nearly
 			// equal angles compare as equal.
-			var num = Geometry.Rad(other.AngleAsDeg);
-			if(Utility.Abs(num - angle) < float.Epsilon)
+			var otherAngle = Geometry.Rad(other.AngleAsDeg);
+			if(Utility.Abs(otherAngle - angle) < float.Epsilon)
 				return 0;
-			if(num < angle)
+			if(otherAngle < angle)
 				return 1;
 			return -1;
 		}
@@ -221,9 +221,9 @@ namespace GamedevUtility {
 			{ return (Geometry.AngleDistance(Angle, other.Angle) < closeness); }
 
 		public bool Equals(Deg other) {
-			var num = Geometry.Rad(other.AngleAsDeg);
+			var otherAngle = Geometry.Rad(other.AngleAsDeg);
 
-			return (Utility.Abs(angle - num) < float.Epsilon);
+			return (Utility.Abs(angle - otherAngle) < float.Epsilon);
 		}
 
 		/// <summary>
