@@ -47,18 +47,18 @@ namespace Owlboy
 		/// </summary>
 		public void Load()
 		{
-			int num = 0;
+			int bodyLength = 0;
 			byte[] headerBytes = FileExt.ReadAllBytes(@"Data\Events\Pack-header.pak");
 			using (MemoryStream input = new MemoryStream(headerBytes))
 			using (BinaryReader binaryReader = new BinaryReader(input))
 			{
 				headerLength = binaryReader.ReadInt32();
-				num = binaryReader.ReadInt32();
-				int num2 = binaryReader.ReadInt32();
-				for (int i = 0; i < num2; i++)
+				bodyLength = binaryReader.ReadInt32();
+				int entryCount = binaryReader.ReadInt32();
+				for (int i = 0; i < entryCount; i++)
 				{
-					int num3 = binaryReader.ReadInt32();
-					byte[] bytes = binaryReader.ReadBytes(num3);
+					int nameLength = binaryReader.ReadInt32();
+					byte[] bytes = binaryReader.ReadBytes(nameLength);
 					int length = binaryReader.ReadInt32();
 					int start = binaryReader.ReadInt32();
 					EventPackMeta metadata = new EventPackMeta

@@ -53,7 +53,7 @@ namespace Owlboy
 		/// </summary>
 		public void Load()
 		{
-			int num = 0;
+			int bodyLength = 0;
             Stopwatch sw = Stopwatch.StartNew();
               byte[] headerBytes = FileExt.ReadAllBytes(@"Data\Textures\Pack-header.pak");
 			using (MemoryStream input = new MemoryStream(headerBytes))
@@ -62,12 +62,12 @@ namespace Owlboy
 				// Entry order must match the writer: name length, name, byte length, width,
 				// height, start.
 				headerLength = binaryReader.ReadInt32();
-				num = binaryReader.ReadInt32();
-				int num2 = binaryReader.ReadInt32();
-				for (int i = 0; i < num2; i++)
+				bodyLength = binaryReader.ReadInt32();
+				int entryCount = binaryReader.ReadInt32();
+				for (int i = 0; i < entryCount; i++)
 				{
-					int num3 = binaryReader.ReadInt32();
-					byte[] bytes = binaryReader.ReadBytes(num3);
+					int nameLength = binaryReader.ReadInt32();
+					byte[] bytes = binaryReader.ReadBytes(nameLength);
 					int length = binaryReader.ReadInt32();
 					int width = binaryReader.ReadInt32();
 					int height = binaryReader.ReadInt32();
