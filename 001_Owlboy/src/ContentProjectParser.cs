@@ -138,9 +138,9 @@ namespace Owlboy
                 {
                     if (lower.Contains(".png") && lower.Contains(@"content\textures\"))
                     {
-                        int num = lower.IndexOf('\"') + 1;
-                        int num2 = lower.IndexOf('\"', num);
-                        string item = lower.Substring(num, num2 - num);
+                        int pathStart = lower.IndexOf('\"') + 1;
+                        int pathEnd = lower.IndexOf('\"', pathStart);
+                        string item = lower.Substring(pathStart, pathEnd - pathStart);
                         texturePaths.Add(item);
                     }
                 }

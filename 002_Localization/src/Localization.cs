@@ -89,7 +89,7 @@ namespace Localization {
 				using (var sw = new StreamWriter(savePath, append: false))
 				{
 					string lastFile = null;
-					int num = 0;
+					int lineCount = 0;
 					foreach (var fileinfo in result)
 					{
 						// A file name is written only on its first entry; later entries from the
@@ -104,7 +104,7 @@ namespace Localization {
 						foreach (var line in fileinfo.originalLines)
 						{
 							sw.WriteLine(line);
-							num++;
+							lineCount++;
 						}
 						sw.WriteLine();
 
@@ -112,7 +112,7 @@ namespace Localization {
 					}
 
 					// Counts dialogue lines only, not speakers, headers or blank separators.
-					sw.WriteLine("Number of lines: "+num);
+					sw.WriteLine("Number of lines: "+lineCount);
 				}
 			}
 			catch (Exception e) {
