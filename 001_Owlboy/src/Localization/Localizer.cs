@@ -327,8 +327,7 @@ namespace Owlboy.Localization
                 sB.Append(c);
             }
 
-            var str = sB.ToString();
-            return str;
+            return sB.ToString();
         }
 
         public string GetCharSet()
