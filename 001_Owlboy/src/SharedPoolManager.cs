@@ -53,9 +53,9 @@ namespace Owlboy
 				this.recyclerPools[name] = pool;
 				return pool;
 			}
-			Pool<T> pool2 = (Pool<T>)maybe.Value;
-			this.GrowPoolTo<T>(pool2, capacity);
-			return pool2;
+			Pool<T> existingPool = (Pool<T>)maybe.Value;
+			this.GrowPoolTo<T>(existingPool, capacity);
+			return existingPool;
 		}
 
 		public Pool<ReuseSprite> Get(string name, int capacity, Func<Pool<ReuseSprite>, ReuseSprite> createFunction)
@@ -67,8 +67,8 @@ namespace Owlboy
 				this.namedPools[name] = pool;
 				return pool;
 			}
-			Pool<ReuseSprite> value = maybe.Value;
-			this.GrowPoolTo<ReuseSprite>(value, capacity);
+			Pool<ReuseSprite> existingPool = maybe.Value;
+			this.GrowPoolTo<ReuseSprite>(existingPool, capacity);
 			return maybe.Value;
 		}
 
@@ -81,9 +81,9 @@ namespace Owlboy
 				this.recyclerPools[name] = pool;
 				return pool;
 			}
-			Pool<T> pool2 = (Pool<T>)maybe.Value;
-			this.GrowPoolTo<T>(pool2, capacity);
-			return pool2;
+			Pool<T> existingPool = (Pool<T>)maybe.Value;
+			this.GrowPoolTo<T>(existingPool, capacity);
+			return existingPool;
 		}
 
 		/// <summary>
