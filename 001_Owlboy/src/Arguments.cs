@@ -263,7 +263,7 @@ namespace Owlboy {
       Type firstType = GetVar(firstArg).Item1;
       Type listType = typeof(List<>).MakeGenericType(firstType);
       object listOb = Activator.CreateInstance(listType);
-      System.Collections.IList list1 = (System.Collections.IList) Convert.ChangeType(listOb, listType);
+      System.Collections.IList typedList = (System.Collections.IList) Convert.ChangeType(listOb, listType);
 
       foreach (string l in list) {
         var typeAndValue = GetVar(l);
@@ -272,10 +272,10 @@ namespace Owlboy {
         object convertedValue = Convert.ChangeType(value, firstType);
         if (firstType != itemType)
           throw new ArgumentException("Don't populate a list with more than one type of variable.");
-        list1.Add(convertedValue);
+        typedList.Add(convertedValue);
       }
 
-      return new Tuple<Type, object>(listType, list1);
+      return new Tuple<Type, object>(listType, typedList);
     }
 
 
