@@ -137,16 +137,16 @@ namespace Owlboy
                     for (int i = 0; i < rightWall.Length; i++)
                     {
                         var spr = rightWall[i];
-                        var orig2 = orig[i];
-                        var pos = orig2 + rightWallOffset.ToVector(160.Rad());
+                        var startPos = orig[i];
+                        var pos = startPos + rightWallOffset.ToVector(160.Rad());
                         spr.SetPosition(pos);
                     }
 
                     for (int i = 0; i < rightWallBack.Length; i++)
                     {
                         var spr = rightWallBack[i];
-                        var orig2 = origBack[i];
-                        var pos = orig2 + (rightWallOffset * 0.6f).ToVector(160.Rad());
+                        var startPos = origBack[i];
+                        var pos = startPos + (rightWallOffset * 0.6f).ToVector(160.Rad());
                         spr.SetPosition(pos);
                     }
                 }
