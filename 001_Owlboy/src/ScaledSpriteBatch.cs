@@ -1020,10 +1020,10 @@ namespace Owlboy
 		private static void PrepareFullScreenMode(GraphicsDeviceManager graphics, ScreenManager screenManager)
 		{
 			DisplayMode currentDisplayMode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
-			int width = currentDisplayMode.Width;
-			int height = currentDisplayMode.Height;
-			int width2 = 1280 + ScreenManager.ScreenPadding.X;
-			int height2 = 720 + ScreenManager.ScreenPadding.Y;
+			int displayWidth = currentDisplayMode.Width;
+			int displayHeight = currentDisplayMode.Height;
+			int surfaceWidth = 1280 + ScreenManager.ScreenPadding.X;
+			int surfaceHeight = 720 + ScreenManager.ScreenPadding.Y;
 			if (ScreenManager.gameSurface != null)
 			{
 				ScreenManager.gameSurface.Dispose();
@@ -1036,11 +1036,11 @@ namespace Owlboy
 			{
 				screenManager.ShaderRenderTarget.Dispose();
 			}
-			ScreenManager.gameSurface = new RenderTarget2D(graphics.GraphicsDevice, width2, height2);
-			screenManager.ShaderTexture = new RenderTarget2D(graphics.GraphicsDevice, width2, height2);
-			screenManager.ShaderRenderTarget = new RenderTarget2D(graphics.GraphicsDevice, width2, height2);
-			graphics.PreferredBackBufferWidth = width;
-			graphics.PreferredBackBufferHeight = height;
+			ScreenManager.gameSurface = new RenderTarget2D(graphics.GraphicsDevice, surfaceWidth, surfaceHeight);
+			screenManager.ShaderTexture = new RenderTarget2D(graphics.GraphicsDevice, surfaceWidth, surfaceHeight);
+			screenManager.ShaderRenderTarget = new RenderTarget2D(graphics.GraphicsDevice, surfaceWidth, surfaceHeight);
+			graphics.PreferredBackBufferWidth = displayWidth;
+			graphics.PreferredBackBufferHeight = displayHeight;
 		}
 
 		public void toggleFullscreen(GraphicsDeviceManager graphics, ScreenManager screenManager)
