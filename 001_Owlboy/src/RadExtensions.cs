@@ -10,9 +10,9 @@ namespace Owlboy
         /// </summary>
         public static Rad Direction(this Sprite from, Sprite to)
         {
-            Point center = from.Center;
-            Point center2 = to.Center;
-            return Rad.Direction(center.X, center.Y, center2.X, center2.Y);
+            Point fromCenter = from.Center;
+            Point toCenter = to.Center;
+            return Rad.Direction(fromCenter.X, fromCenter.Y, toCenter.X, toCenter.Y);
         }
 
         public static Rad RadDirTo(this Sprite from, Sprite to)
