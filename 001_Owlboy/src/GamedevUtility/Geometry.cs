@@ -922,8 +922,8 @@ namespace GamedevUtility
 
 		public static void MoveInDirection(ref Vector2 pos, float speed, float angle)
 		{
-			pos.X += (float)(speed * InternalCos(angle));
-			pos.Y += (float)(speed * InternalSin(angle));
+			pos.X += speed * InternalCos(angle);
+			pos.Y += speed * InternalSin(angle);
 		}
 
 		public static void MoveInDirectionFast(ref Vector2 pos, float speed, float angle)
@@ -991,17 +991,17 @@ namespace GamedevUtility
 		[Obsolete()]
 		public static float LengthDirX(float length, float angle)
 		{
-			return (float)(InternalSin(angle) * length);
+			return InternalSin(angle) * length;
 		}
 
 		public static float LengthDirX2(float length, float angle)
 		{
-			return (float)(InternalCos(angle) * length);
+			return InternalCos(angle) * length;
 		}
 
 		public static float LengthDirY2(float length, float angle)
 		{
-			return (float)(InternalSin(angle) * length);
+			return InternalSin(angle) * length;
 		}
 
 		/// <summary>
@@ -1161,7 +1161,7 @@ namespace GamedevUtility
 		[Obsolete()]
 		public static float LengthDirY(float length, float angle)
 		{
-			return (float)(InternalCos(angle) * length);
+			return InternalCos(angle) * length;
 		}
 
 		public static void SetRectangleCenter(int x, int y, ref Rectangle rect)
