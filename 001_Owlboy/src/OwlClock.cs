@@ -367,7 +367,7 @@ namespace Owlboy
 								// as the sound's pitch.
 								lightRadAngle = (currentAngle - minAngle) / (maxAngle - minAngle);
 								AudioManager.PlaySound("OwlClockHandleSpun2", "guardianPullAway");
-								AudioManager.PlaySoundPitched("OwlClockHandleSpun3", "shieldBreak1", (float)lightRadAngle);
+								AudioManager.PlaySoundPitched("OwlClockHandleSpun3", "shieldBreak1", lightRadAngle);
 								angleSpeed = 3.0f;
 								level.cam.SetWildShake(16, 0.5f, 3);
 							}
@@ -432,7 +432,7 @@ namespace Owlboy
 							AudioManager.PlaySound("OwlboyClockHandlePull", "sndHit");
 							AudioManager.PlaySound("OwlboyClockHandlePull2", "guardianPullAway");
 							float lightRadAngle = (currentAngle - minAngle) / (maxAngle - minAngle);
-							AudioManager.PlaySoundPitched("OwlboyClockHandlePull3", "shieldBreak1", (float)lightRadAngle);
+							AudioManager.PlaySoundPitched("OwlboyClockHandlePull3", "shieldBreak1", lightRadAngle);
 
 							// A pull sets a forward speed in proportion to its strength.
 							// angleAccel then sets how fast Update drags it back below zero.
