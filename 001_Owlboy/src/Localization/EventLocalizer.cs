@@ -286,15 +286,15 @@ namespace Owlboy.Localization
         /// </summary>
         public void CompareTranslations(string eventName, string[] eventLines)
         {
-            string[] orgLines1 = new string[eventLines.Length], orgLines2 = new string[eventLines.Length];
-            System.Array.Copy(eventLines, orgLines2, eventLines.Length);
-            System.Array.Copy(eventLines, orgLines1, eventLines.Length);
-            TranslateDirect(eventName, orgLines2);
+            string[] originalLines = new string[eventLines.Length], directLines = new string[eventLines.Length];
+            System.Array.Copy(eventLines, directLines, eventLines.Length);
+            System.Array.Copy(eventLines, originalLines, eventLines.Length);
+            TranslateDirect(eventName, directLines);
             Translate(eventName, eventLines);
             for (int i = 0; i < eventLines.Length; i++)
             {
                 string l = eventLines[i];
-                string d = orgLines2[i];
+                string d = directLines[i];
                 if (!l.Equals(d))
                 {
                     System.Diagnostics.Debugger.Break();
