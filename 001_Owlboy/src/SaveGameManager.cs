@@ -184,14 +184,14 @@ namespace Owlboy
 						autosaves.Add(saveGameStructure);
 					}
 				}
-				catch (Exception arg)
+				catch (Exception ex)
 				{
 					GameInfo.AddLog(string.Concat(new object[]
 					{
 						"Couldn't parse autosave file at path: ",
 						text,
 						"\nThe error was: ",
-						arg
+						ex
 					}));
 				}
 			}
@@ -251,7 +251,7 @@ namespace Owlboy
 					Directory.CreateDirectory(text);
 				}
 			}
-			catch (Exception arg)
+			catch (Exception ex)
 			{
 				GameInfo.AddLog(string.Concat(new object[]
 				{
@@ -260,7 +260,7 @@ namespace Owlboy
 					"\nat path: ",
 					text,
 					". The error was:\n",
-					arg
+					ex
 				}));
 			}
 			return text;
@@ -414,8 +414,8 @@ namespace Owlboy
 			string platform = SDL.SDL_GetPlatform();
 			if (platform.Equals("Windows"))
 			{
-				int hrforException = Marshal.GetHRForException(ex);
-				int errorCode = hrforException & 65535;
+				int hresult = Marshal.GetHRForException(ex);
+				int errorCode = hresult & 65535;
 				return errorCode == 39 || errorCode == 112;
 			}
 			return false;
