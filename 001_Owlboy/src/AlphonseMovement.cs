@@ -327,7 +327,7 @@ namespace Owlboy
                 case Status.Falling:
                     // Lands only while still in the falling animation, so this branch runs once
                     // per fall.
-                    if (gravity.collision[3] && animations.CurrentAnimation == 10)
+                    if (gravity.collision[Gravity.DOWN] && animations.CurrentAnimation == 10)
                     {
                         animations.setAnimation(4, force: false);
                         // The first fall plays the beaten cutscene once. Once the skip flag is

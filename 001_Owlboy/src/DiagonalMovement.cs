@@ -66,7 +66,7 @@ public class DiagonalMovement : ScriptInstruction
             {
                 level.col.CheckRight(parent, Context.Gravity);
 
-                if (Context.Gravity.collision[0])
+                if (Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.RIGHT])
                 {
                     Context.CumulativeX = origCumX;
                     parent.X = origX;
@@ -105,7 +105,7 @@ public class DiagonalMovement : ScriptInstruction
             // Y is rolled back only on the bottom flag, which is not refreshed in this method.
             if (Context.Gravity != null)
             {
-                if (Context.Gravity != null && Context.Gravity.collision[3])
+                if (Context.Gravity != null && Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.DOWN])
                 {
                     parent.Y = origY;
                     Context.CumulativeY = origCumY;

@@ -348,7 +348,7 @@ namespace Owlboy
                                         {
                                             i--;
                                             level.col.CheckRight(tParent, gravity);
-                                            if (gravity.collision[0])
+                                            if (gravity.collision[Gravity.RIGHT])
                                             {
                                                 break;
                                             }
@@ -359,7 +359,7 @@ namespace Owlboy
                                         {
                                             i++;
                                             level.col.CheckLeft(tParent, gravity);
-                                            if (gravity.collision[2])
+                                            if (gravity.collision[Gravity.LEFT])
                                             {
                                                 break;
                                             }
@@ -383,9 +383,9 @@ namespace Owlboy
                                     currentDelay = 35;
                                     fForce = -4;
                                 }
-                                // collision[3] is the side CheckBottom sets; on ground contact the
+                                // collision[DOWN] is the side CheckBottom sets; on ground contact the
                                 // enemy flaps immediately to take off.
-                                if (gravity.collision[3])
+                                if (gravity.collision[Gravity.DOWN])
                                 {
                                     currentDelay = -2;
                                     flyDelay = 0;

@@ -246,7 +246,7 @@ namespace Owlboy
                     // The respawn point is the first spot where the jug rests on the floor. Being
                     // at (0,0) means it is not recorded yet, so a real rest at (0,0) would be
                     // recorded again.
-                    if (originalY == 0 && originalX == 0 && grav.collision[3])
+                    if (originalY == 0 && originalX == 0 && grav.collision[Gravity.DOWN])
                     {
                         originalX = parent.X; originalY = parent.Y;
                     }

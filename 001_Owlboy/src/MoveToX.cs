@@ -27,7 +27,7 @@ public class MoveToX: ScriptInstruction
                 level.col.CheckLeft(parent, Context.Gravity);
             }
 
-            if (Context.Gravity != null && !Context.Gravity.collision[2])
+            if (Context.Gravity != null && !Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.LEFT])
             {
                 float origCumX = Context.CumulativeX;
                 var origX = parent.X;
@@ -44,7 +44,7 @@ public class MoveToX: ScriptInstruction
                 // Re-checks after moving; hitting a wall rolls back both position and remainder.
                 level.col.CheckLeft(parent, Context.Gravity);
 
-                if (Context.Gravity != null && Context.Gravity.collision[2])
+                if (Context.Gravity != null && Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.LEFT])
                 {
                     Context.CumulativeX = origCumX;
                     parent.X = origX;
@@ -76,7 +76,7 @@ public class MoveToX: ScriptInstruction
             }
 
             // Index 0 holds the right-side collision flag, 2 the left.
-            if (Context.Gravity != null && !Context.Gravity.collision[0])
+            if (Context.Gravity != null && !Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.RIGHT])
             {
                 float origCumX = Context.CumulativeX;
                 var origX = parent.X;
@@ -89,7 +89,7 @@ public class MoveToX: ScriptInstruction
 
                 level.col.CheckRight(parent, Context.Gravity);
 
-                if (Context.Gravity != null && Context.Gravity.collision[0])
+                if (Context.Gravity != null && Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.RIGHT])
                 {
                     Context.CumulativeX = origCumX;
                     parent.X = origX;

@@ -26,7 +26,7 @@ public class MoveToY: ScriptInstruction
             }
 
             // Index 1 is the top collision flag, 3 the bottom.
-            if(Context.Gravity != null && !Context.Gravity.collision[1])
+            if(Context.Gravity != null && !Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.UP])
             {
                 float origCumY = Context.CumulativeY;
                 var origY = parent.Y;
@@ -38,7 +38,7 @@ public class MoveToY: ScriptInstruction
 
                 level.col.CheckTop(parent, Context.Gravity);
 
-                if(Context.Gravity != null && Context.Gravity.collision[1])
+                if(Context.Gravity != null && Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.UP])
                 {
                     Context.CumulativeY = origCumY;
                     parent.Y = origY;
@@ -67,7 +67,7 @@ public class MoveToY: ScriptInstruction
         {
             // Downward moves skip the collision refresh, so the rollback below reacts only to
             // flags already set.
-            if(Context.Gravity != null && !Context.Gravity.collision[3])
+            if(Context.Gravity != null && !Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.DOWN])
             {
                 float origCumY = Context.CumulativeY;
                 var origY = parent.Y;
@@ -76,7 +76,7 @@ public class MoveToY: ScriptInstruction
                 parent.Y += (int)Context.CumulativeY;
                 Context.CumulativeY -= (int)Context.CumulativeY;
 
-                if (Context.Gravity != null && Context.Gravity.collision[3])
+                if (Context.Gravity != null && Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.DOWN])
                 {
                     Context.CumulativeY = origCumY;
                     parent.Y = origY;

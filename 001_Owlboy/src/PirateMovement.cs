@@ -103,9 +103,9 @@ namespace Owlboy
                     }
                     if (!gawkPickedUp)
                     {
-                        // collision[3] is read here as "on ground"; falling while airborne shows
+                        // collision[DOWN] is read here as "on ground"; falling while airborne shows
                         // animation 1, and animation 2 is followed by 3 once that no longer holds.
-                        if (!gravity.collision[3] && gravity.force > 0)
+                        if (!gravity.collision[Gravity.DOWN] && gravity.force > 0)
                         {
                             animations.setAnimation(1, false);
                         }
