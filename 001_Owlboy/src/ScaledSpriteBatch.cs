@@ -564,8 +564,8 @@ namespace Owlboy
 				font.DynamicFont.DrawStringIgnoreScale(this, text, position, color);
 				return;
 			}
-			Vector2 vector = new Vector2(0f, font.offset);
-			base.DrawString(font.XnaFont, text, position + new Vector2(0.1f, 0.1f) + vector, color);
+			Vector2 fontOffset = new Vector2(0f, font.offset);
+			base.DrawString(font.XnaFont, text, position + new Vector2(0.1f, 0.1f) + fontOffset, color);
 		}
 
 		public void DrawStringIgnoreScale(SpriteFont font, string text, Vector2 position, Color color)
@@ -576,8 +576,8 @@ namespace Owlboy
 				font.DynamicFont.DrawStringIgnoreScale(this, text, position, color);
 				return;
 			}
-			Vector2 vector = new Vector2(0f, font.offset);
-			base.DrawString(font.XnaFont, text, position + new Vector2(0.1f, 0.1f) + vector, color);
+			Vector2 fontOffset = new Vector2(0f, font.offset);
+			base.DrawString(font.XnaFont, text, position + new Vector2(0.1f, 0.1f) + fontOffset, color);
 		}
 
 		public void DrawStringIgnoreScale(SpriteFont font, string text, Vector2 position, Color color, float scale)
@@ -588,8 +588,8 @@ namespace Owlboy
 				font.DynamicFont.DrawStringIgnoreScale(this, text, position, color, scale);
 				return;
 			}
-			Vector2 vector = new Vector2(0f, font.offset);
-			base.DrawString(font.XnaFont, text, position + vector, color, 0f, Vector2.Zero, new Vector2(scale, scale), SpriteEffects.None, 0f);
+			Vector2 fontOffset = new Vector2(0f, font.offset);
+			base.DrawString(font.XnaFont, text, position + fontOffset, color, 0f, Vector2.Zero, new Vector2(scale, scale), SpriteEffects.None, 0f);
 		}
 
 		/// <summary>
