@@ -243,12 +243,12 @@ namespace Owlboy
 		public string GetAutosaveFolder(int slotNumber)
 		{
 			string saveFolder = SaveGameManager.GetSaveFolder();
-			string text = Path.Combine(saveFolder, "AutoSaves" + slotNumber.ToString());
+			string autosaveFolder = Path.Combine(saveFolder, "AutoSaves" + slotNumber.ToString());
 			try
 			{
-				if (!Directory.Exists(text))
+				if (!Directory.Exists(autosaveFolder))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(autosaveFolder);
 				}
 			}
 			catch (Exception ex)
@@ -258,12 +258,12 @@ namespace Owlboy
 					"Couldn't create autosave folder for slot ",
 					slotNumber,
 					"\nat path: ",
-					text,
+					autosaveFolder,
 					". The error was:\n",
 					ex
 				}));
 			}
-			return text;
+			return autosaveFolder;
 		}
 
 		public string GetAutosavePath(string order, string checkpointName, int slotNumber)
