@@ -379,7 +379,7 @@ namespace Owlboy
 
 		Option<object> TryReadField(INI ini, FieldInfo field)
 		{
-			Option<object> something = default(Option<object>);
+			Option<object> none = default(Option<object>);
 
 			if (field.FieldType == typeof(bool))
 			{
@@ -445,12 +445,12 @@ namespace Owlboy
 				}
 			}
 
-			return something;
+			return none;
 		}
 
 		Option<object> TryReadProperty(INI ini, PropertyInfo field)
 		{
-			Option<object> something = default(Option<object>);
+			Option<object> none = default(Option<object>);
 
 			if(field.PropertyType == typeof(bool))
 			{
@@ -478,7 +478,7 @@ namespace Owlboy
 				}
 			}
 
-			return something;
+			return none;
 		}
 
 		/// <summary>
