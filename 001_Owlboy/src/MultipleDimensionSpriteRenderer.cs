@@ -39,14 +39,14 @@ namespace Owlboy
 			int traversePosition = 0;
 			int textureIndex = 0;
 			
-			int width = sprites[0].Width;
-			int height = sprites[0].Height;
+			int firstWidth = sprites[0].Width;
+			int firstHeight = sprites[0].Height;
 			
 			// Each frame row is found by stepping down one sprite height at a time through every
 			// texture of each sheet in turn, so rows carry on from one texture into the next and
 			// then into the next sheet.
-			int xOff = SourceRect.X / width;
-			int yOff = SourceRect.Y / height;
+			int xOff = SourceRect.X / firstWidth;
+			int yOff = SourceRect.Y / firstHeight;
 			
 			var currentSprite = sprites[traverseWorldLevel];
 			var currentRenderer = ((TextureSpriteRenderer)currentSprite.SpriteRenderer);
@@ -85,15 +85,15 @@ namespace Owlboy
 			// width, so the sheets are meant to share a column layout.
 			var xOffset = xOff * currentSprite.Width;
 			
-			var width1 = currentSprite.Width;
-			var height1 = currentSprite.Height;
+			var currentWidth = currentSprite.Width;
+			var currentHeight = currentSprite.Height;
 			
-			destWidth = width1;
-			destHeight = height1;
+			destWidth = currentWidth;
+			destHeight = currentHeight;
 			
 			textureToDraw = traverseTexture2d;
 			currentOrigin = currentSprite.origin;
-			currentSourceRect = new Rectangle(xOffset, traversePosition, width1, height1);
+			currentSourceRect = new Rectangle(xOffset, traversePosition, currentWidth, currentHeight);
 		}
 		
 		/// <summary>
