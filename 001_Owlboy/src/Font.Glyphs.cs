@@ -612,9 +612,9 @@ namespace Owlboy
                             {
                                 if (charIndexIsDecimal)
                                 {
-                                    Vector2 drawPosition2 = new Vector2(x, y);
+                                    Vector2 exactPos = new Vector2(x, y);
                                     Vector2 drawSize = new Vector2(clampedDestRect.Width, clampedDestRect.Height);
-                                    spriteBatch.GetDrawPosition(ref drawPos, ref scaleVec, drawPosition2, drawSize, srcRect, this.highres ? 1 : 2);
+                                    spriteBatch.GetDrawPosition(ref drawPos, ref scaleVec, exactPos, drawSize, srcRect, this.highres ? 1 : 2);
                                 }
                                 else
                                 {
