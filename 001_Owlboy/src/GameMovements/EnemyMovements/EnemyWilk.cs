@@ -98,11 +98,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             origPos = Utility.AsVector2(self.Position);
             pos = origPos;
             anchor1 = a;
-            float num = Geometry.PointDirection(self.X, self.Y, anchor1.X, anchor1.Y);
+            float web1Angle = Geometry.PointDirection(self.X, self.Y, anchor1.X, anchor1.Y);
             SpriteList layerDictionary = level.layerDictionary["webLayer"];
             sprWeb1 = TextureSprite.CreateSprite(level, "Characters\\Twig\\web_128x8", 128, 8, self.X, self.Y, layerDictionary);
             sprWeb1.origin = new Vector2(0f, 4f);
-            sprWeb1.angle = num;
+            sprWeb1.angle = web1Angle;
             // Thread length is the straight distance to the anchor. The source width is matched to
             // it so the repeating texture tiles instead of stretching.
             sprWeb1.SetDestinationRectWidth((int)Geometry.PointDistance(self.X, self.Y, anchor1.X, anchor1.Y));
@@ -141,15 +141,14 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Spin attacks only land while the flash from the previous hit has run out, so one
             // spin cannot hit on every frame.
-            bool flag = true;
+            bool canHit = true;
             if (bullet.self != null && bullet.bulletType == BulletType.HeroSpinAttack)
             {
-                flag = (flashDelay <= 0);
+                canHit = (flashDelay <= 0);
             }
             // Hits from hostile bullets, from AlphonseLighter, or on an already dead enemy are
             // ignored entirely, including the base handler.
-            bool flag2 = flag && !bullet.HurtHero && bullet.GetBulletType != BulletType.AlphonseLighter && health > 0;
-            if (flag2)
+            if (canHit && !bullet.HurtHero && bullet.GetBulletType != BulletType.AlphonseLighter && health > 0)
             {
                 bulletCollision = BulletCollisionType.Destroy;
                 float angle = bullet.Angle;
@@ -178,11 +177,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 bulletMovement.powerValue = 9;
                                 self.AddAnimator(bulletMovement);
                                 level.AddToBulletList(self);
-                                float num = 8f + Utility.Randomize(2f);
+                                float flingSpeed = 8f + Utility.Randomize(2f);
                                 // Flung away from the shooter with a random spread of ±45 degrees
                                 // and a speed of 8 to 10.
-                                float num2 = Geometry.PointDirection(bullet.self.Center, self.Center) + Geometry.Rad(45f - Utility.Randomize(90f));
-                                velocity = Geometry.ToVector(num, num2);
+                                float flingAngle = Geometry.PointDirection(bullet.self.Center, self.Center) + Geometry.Rad(45f - Utility.Randomize(90f));
+                                velocity = Geometry.ToVector(flingSpeed, flingAngle);
                                 // The vertical speed goes into the gravity force, because in
                                 // flight only velocity.X is applied directly to the position.
                                 gravity.force = velocity.Y;
@@ -261,8 +260,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             bulletMovement.powerValue = 9;
             self.AddAnimator(bulletMovement);
             level.AddToBulletList(self);
-            float num = 8f + Utility.Randomize(2f);
-            velocity = Geometry.ToVector(num, angle);
+            float flingSpeed = 8f + Utility.Randomize(2f);
+            velocity = Geometry.ToVector(flingSpeed, angle);
             gravity.force = velocity.Y;
             igniteEffect = new EnemyIgniteEffect(level, self, true);
             self.AddAnimator(igniteEffect);
@@ -280,18 +279,17 @@ namespace Owlboy.GameMovements.EnemyMovements
         public override bool HurtEnemy(int damage, string action, SpriteAnimator otherMovement)
         {
             // A missing action or source means the hit is not handled, and false is returned.
-            bool flag = otherMovement != null && action != null;
-            if (flag)
+            if (otherMovement != null && action != null)
             {
-                float num3 = Geometry.PointDirection(otherMovement.self.Pos, self.Pos);
+                float hitAngle = Geometry.PointDirection(otherMovement.self.Pos, self.Pos);
                 if (action == "twigWeb" || action == "twigSwish")
                 {
                     self.Animator.setAnimation("webbed", false, 0);
-                    float num2 = otherMovement.self.PointDirection(self);
-                    velocity += Geometry.ToVector(6f, num2);
+                    float pushAngle = otherMovement.self.PointDirection(self);
+                    velocity += Geometry.ToVector(6f, pushAngle);
                     AudioManager.PlaySound("EnemyWilkWebbed", "sndHit");
                     SetShakeAmount(3f, 0f, true);
-                    CreateHitSteamEffect((int)self.X, (int)self.CenterY, num2, 180f, 2, 8, null);
+                    CreateHitSteamEffect((int)self.X, (int)self.CenterY, pushAngle, 180f, 2, 8, null);
                     flashDelay = 7;
                     CheckSpot();
                     // Setting this to -1 keeps it out of the cooldown countdown while webbed. The
@@ -303,37 +301,35 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 if (action == "explode")
                 {
-                    ExplodeInDirection(num3);
+                    ExplodeInDirection(hitAngle);
                     return true;
                 }
                 if (action == "rolledOver" || action == "breakablerock")
                 {
-                    bool flag2 = flashDelay <= 0;
-                    if (flag2)
+                    if (flashDelay <= 0)
                     {
                         // A roll or a rock kills outright but does not fling it, so it stays on
                         // its threads and swings hard.
-                        FinalPunch(num3);
-                        velocity = Geometry.ToVector(8f, num3);
+                        FinalPunch(hitAngle);
+                        velocity = Geometry.ToVector(8f, hitAngle);
                         return true;
                     }
                 }
                 if (action.Contains("fruit"))
                 {
-                    bool flag3 = flashDelay <= 0;
-                    if (flag3)
+                    if (flashDelay <= 0)
                     {
-                        float num = otherMovement.self.PointDirection(self);
-                        velocity += Geometry.ToVector(6f, num);
+                        float pushAngle = otherMovement.self.PointDirection(self);
+                        velocity += Geometry.ToVector(6f, pushAngle);
                         AudioManager.PlaySound("EnemyWilkHitByFruit", "sndHit");
                         SetShakeAmount(3f, 0f, true);
-                        CreateHitSteamEffect((int)self.X, (int)self.CenterY, num, 180f, 2, 8, null);
+                        CreateHitSteamEffect((int)self.X, (int)self.CenterY, pushAngle, 180f, 2, 8, null);
                         flashDelay = 7;
                         CheckSpot();
                         self.Animator.setAnimation("hurt", false, 0);
                         // Being hit by fruit stuns it for 120 frames before it can spit again.
                         spitCooldown = 120;
-                        (otherMovement as PickUpItem).SetVelocity(4f, num + Geometry.Rad(180f));
+                        (otherMovement as PickUpItem).SetVelocity(4f, pushAngle + Geometry.Rad(180f));
                         return true;
                     }
                 }
@@ -343,13 +339,11 @@ namespace Owlboy.GameMovements.EnemyMovements
         public override void Update(Sprite parent)
         {
             base.Update(parent);
-            bool flag = active;
-            if (flag)
+            if (active)
             {
                 if (!gravity.active)
                 {
-                    bool flag2 = sprWeb1 != null;
-                    if (flag2)
+                    if (sprWeb1 != null)
                     {
                         // Only the spring moves the body while it hangs. The threads are then
                         // re-aimed and resized to follow it every frame.
@@ -358,17 +352,17 @@ namespace Owlboy.GameMovements.EnemyMovements
                         sprWeb2.SetPosition(self.Position);
                         float lenX = anchor1.X - self.X;
                         float lenY = anchor1.Y - self.Y;
-                        float num = (float)Math.Atan2(lenY, lenX);
-                        sprWeb1.angle = num;
-                        int num2 = (int)Math.Sqrt(Math.Pow(self.X - anchor1.X, 2.0) + Math.Pow(self.Y - anchor1.Y, 2.0));
-                        sprWeb1.SetDestinationRectWidth(num2);
+                        float web1Angle = (float)Math.Atan2(lenY, lenX);
+                        sprWeb1.angle = web1Angle;
+                        int web1Length = (int)Math.Sqrt(Math.Pow(self.X - anchor1.X, 2.0) + Math.Pow(self.Y - anchor1.Y, 2.0));
+                        sprWeb1.SetDestinationRectWidth(web1Length);
                         sprWeb1.TexRenderer.SetSourceRectWidth(sprWeb1.DestinationRect.Width);
                         float lenX2 = anchor2.X - self.X;
                         float lenY2 = anchor2.Y - self.Y;
-                        float num3 = (float)Math.Atan2(lenY2, lenX2);
-                        sprWeb2.angle = num3;
-                        int num4 = (int)Math.Sqrt(Math.Pow(self.X - anchor2.X, 2.0) + Math.Pow(self.Y - anchor2.Y, 2.0));
-                        sprWeb2.SetDestinationRectWidth(num4);
+                        float web2Angle = (float)Math.Atan2(lenY2, lenX2);
+                        sprWeb2.angle = web2Angle;
+                        int web2Length = (int)Math.Sqrt(Math.Pow(self.X - anchor2.X, 2.0) + Math.Pow(self.Y - anchor2.Y, 2.0));
+                        sprWeb2.SetDestinationRectWidth(web2Length);
                         sprWeb2.TexRenderer.SetSourceRectWidth(sprWeb2.DestinationRect.Width);
                     }
                 }
@@ -379,8 +373,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // In flight the sprite faces back along its motion. Adding 180 degrees turns
                     // it toward the direction it came from.
                     self.angle = Geometry.GetAngle(new Vector2(velocity.X, gravity.force)) + Utility.ToRadians(180);
-                    bool flag3 = gravity.CheckAll(self);
-                    if (flag3)
+                    if (gravity.CheckAll(self))
                     {
                         // Landing against a wall ends the flight. It puts out the flames, shows
                         // the body again and starts the 75-frame countdown to the final explosion.
@@ -394,8 +387,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         overlayMove.Hide();
                         self.Visible = true;
                         self.Animator.setAnimation("hurt", false, 0);
-                        bool flag4 = igniteEffect != null;
-                        if (flag4)
+                        if (igniteEffect != null)
                         {
                             igniteEffect.ExtinguishFlames();
                         }
@@ -425,39 +417,33 @@ namespace Owlboy.GameMovements.EnemyMovements
                 sprLight.SetPosition(position);
                 sprLight.angle = self.angle;
 
-                bool flag5 = flashDelay > 0;
-                if (flag5)
+                if (flashDelay > 0)
                 {
                     flashDelay--;
                     // The flash effect turns off on the frame the delay reaches zero.
                     bool useEffect = flashDelay > 0;
                     parent.SpriteRenderer.SetUseEffect(useEffect);
                 }
-                bool flag8 = health > 0;
-                if (flag8)
+                if (health > 0)
                 {
                     TextureSprite hero = level.hero;
-                    bool flag9 = false;
-                    bool flag10 = !level.CutsceneIsPlaying;
-                    if (flag10)
+                    bool heroInSight = false;
+                    if (!level.CutsceneIsPlaying)
                     {
-                        float num11 = Geometry.PointDirection(self.Pos, hero.Pos);
-                        float num12 = Geometry.AngleDistance(num11, self.angle);
+                        float heroAngle = Geometry.PointDirection(self.Pos, hero.Pos);
+                        float angleFromFacing = Geometry.AngleDistance(heroAngle, self.angle);
                         // It only notices the hero within 90 degrees of its facing angle.
-                        bool flag11 = num12 < Geometry.Rad(90f);
-                        if (flag11)
+                        if (angleFromFacing < Geometry.Rad(90f))
                         {
                             // Defined rectangles replace the radius check as the wake zone when
                             // they are present.
-                            bool flag12 = self.definedRectangles != null;
-                            if (flag12)
+                            if (self.definedRectangles != null)
                             {
                                 foreach (Rectangle rectangle in self.definedRectangles)
                                 {
-                                    bool flag13 = hero.collisionRect.Intersects(rectangle);
-                                    if (flag13)
+                                    if (hero.collisionRect.Intersects(rectangle))
                                     {
-                                        flag9 = true;
+                                        heroInSight = true;
                                         CheckSpot();
                                         break;
                                     }
@@ -465,10 +451,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                             }
                             else
                             {
-                                bool flag14 = Geometry.PointDistance(hero.X, hero.Y, self.X, self.Y) < (float)dangerZoneRadius;
-                                if (flag14)
+                                if (Geometry.PointDistance(hero.X, hero.Y, self.X, self.Y) < (float)dangerZoneRadius)
                                 {
-                                    flag9 = true;
+                                    heroInSight = true;
                                     CheckSpot();
                                 }
                             }
@@ -477,11 +462,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // Animation index 5 is "hurt" by definition order. While hurt or webbed, the
                     // cooldown acts as a stun timer. When the timer ends it resets to 60 and the
                     // enemy goes back to sleep.
-                    bool flag15 = self.Animator.CurrentAnimation == 5 || self.Animator.IsAnimationPlaying("webbed");
-                    if (flag15)
+                    bool isStunned = self.Animator.CurrentAnimation == 5 || self.Animator.IsAnimationPlaying("webbed");
+                    if (isStunned)
                     {
-                        bool flag16 = spitCooldown > 0;
-                        if (flag16)
+                        if (spitCooldown > 0)
                         {
                             spitCooldown--;
                             if (spitCooldown <= 0)
@@ -493,26 +477,24 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     // A started cooldown keeps the spit cycle going even after the hero leaves
                     // sight.
-                    bool flag17 = flag9 || spitCooldown > 0;
-                    if (flag17)
+                    bool isSpitting = heroInSight || spitCooldown > 0;
+                    if (isSpitting)
                     {
-                        bool flag18 = !flag15;
-                        if (flag18)
+                        if (!isStunned)
                         {
                             spitCooldown--;
                             // Above 30 it tracks the hero's center. The angle is wrapped into 0 to
                             // 2π.
-                            bool flag20 = spitCooldown > 30;
-                            if (flag20)
+                            if (spitCooldown > 30)
                             {
                                 float lenX = hero.collisionRect.X + (hero.collisionRect.Width / 2) - self.X;
                                 float lenY = hero.collisionRect.Y + (hero.collisionRect.Height / 2) - self.Y;
-                                float num8 = (float)Math.Atan2(lenY, lenX) % 6.28318548f;
-                                while (num8 < 0f)
+                                float aimAngle = (float)Math.Atan2(lenY, lenX) % 6.28318548f;
+                                while (aimAngle < 0f)
                                 {
-                                    num8 += 6.28318548f;
+                                    aimAngle += 6.28318548f;
                                 }
-                                self.angle = num8;
+                                self.angle = aimAngle;
                             }
                             else
                             {
@@ -521,8 +503,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 velocity.X = (float)(1.0 * Math.Cos(self.angle));
                                 velocity.Y = (float)(1.0 * Math.Sin(self.angle));
                             }
-                            bool flag21 = spitCooldown == 30;
-                            if (flag21)
+                            if (spitCooldown == 30)
                             {
                                 AudioManager.PlaySound("EnemyWilkReadyWeb", "readyWeb");
                                 
@@ -532,13 +513,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                             }
 
 
-                            bool flag22 = spitCooldown > 0;
-                            if (!flag22)
+                            bool hasCooldownLeft = spitCooldown > 0;
+                            if (!hasCooldownLeft)
                             {
                                 self.Animator.setAnimation("spit", false, 0);
 
-                                bool flag23 = flag9;
-                                if (flag23)
+                                if (heroInSight)
                                 {
                                     // The 120-frame cooldown restarts only if the hero is still in
                                     // sight. Otherwise it stays at 0, and the enemy falls back to
@@ -546,29 +526,29 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     spitCooldown = 120; // shoot spit every 2 seconds
                                 }
                                 AudioManager.PlaySound("EnemyWilkSpit", "sndWebSwish");
-                                TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Bullets\\webBullet_17x14", 17, 14, self.X, self.Y, level.spriteLayer);
-                                textureSprite2.setOriginMiddle();
-                                textureSprite2.SetCollisionDefinition(-8, -8, 16, 16);
+                                TextureSprite spitSprite = TextureSprite.CreateSprite(level, "Bullets\\webBullet_17x14", 17, 14, self.X, self.Y, level.spriteLayer);
+                                spitSprite.setOriginMiddle();
+                                spitSprite.SetCollisionDefinition(-8, -8, 16, 16);
                                 // A running counter keeps each spit's sprite ID unique for this
                                 // enemy.
-                                textureSprite2.spriteID = self.spriteID + "Spit" + currentSpitId;
-                                textureSprite2.angle = self.angle;
+                                spitSprite.spriteID = self.spriteID + "Spit" + currentSpitId;
+                                spitSprite.angle = self.angle;
                                 currentSpitId++;
                                 Vector2 flairPosition = Utility.AsVector2(self.Position);
                                 Geometry.MoveInDirection(ref flairPosition, 24f, self.angle);
-                                TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "Effects\\flair_35x37_strip13", 35, 37, Utility.Floor(flairPosition.X), Utility.Floor(flairPosition.Y), level.spriteLayer);
-                                textureSprite3.setOriginMiddle();
-                                LightweightAnimator animator = new LightweightAnimator(level, textureSprite3, 13, 0.05f, true, false);
-                                textureSprite3.AddAnimator(animator);
-                                textureSprite3.zOrder = 10000000;
-                                EnemyBulletMovement enemyBulletMovement = new EnemyBulletMovement(level, textureSprite2, 8f, textureSprite2.angle, 15);
+                                TextureSprite flairSprite = TextureSprite.CreateSprite(level, "Effects\\flair_35x37_strip13", 35, 37, Utility.Floor(flairPosition.X), Utility.Floor(flairPosition.Y), level.spriteLayer);
+                                flairSprite.setOriginMiddle();
+                                LightweightAnimator animator = new LightweightAnimator(level, flairSprite, 13, 0.05f, true, false);
+                                flairSprite.AddAnimator(animator);
+                                flairSprite.zOrder = 10000000;
+                                EnemyBulletMovement enemyBulletMovement = new EnemyBulletMovement(level, spitSprite, 8f, spitSprite.angle, 15);
                                 enemyBulletMovement.leaveTrail = false;
                                 enemyBulletMovement.IgnoreWallCollisions = false;
                                 enemyBulletMovement.InvulnerableToPunch = true;
                                 enemyBulletMovement.SetCollisionEffect(BulletCollisionEffect.Web);
-                                textureSprite2.AddAnimator(enemyBulletMovement);
-                                level.AddToEnemyList(textureSprite2);
-                                textureSprite2.AddAnimator(new DestroyOutsideView(level, textureSprite2, 128));
+                                spitSprite.AddAnimator(enemyBulletMovement);
+                                level.AddToEnemyList(spitSprite);
+                                spitSprite.AddAnimator(new DestroyOutsideView(level, spitSprite, 128));
                                 // Recoil throws it backward by 4, opposite to the shot.
                                 velocity.X = (float)(-4.0 * Math.Cos(self.angle));
                                 velocity.Y = (float)(-4.0 * Math.Sin(self.angle));
@@ -577,24 +557,21 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     // When the hero is gone or it is stunned, an awake idle enemy goes back to
                     // sleep.
-                    if ((!flag17 || flag15) && self.Animator.AnimationPlaying == "idleWake")
+                    if ((!isSpitting || isStunned) && self.Animator.AnimationPlaying == "idleWake")
                     {
                         self.Animator.setAnimation("idleSleep", false, 0);
                     }
                 }
-                bool flag25 = deathTimer > 0 && !gravity.active;
-                if (flag25)
+                if (deathTimer > 0 && !gravity.active)
                 {
                     deathTimer--;
-                    bool flag26 = deathTimer <= 0;
-                    if (flag26)
+                    if (deathTimer <= 0)
                     {
                         level.effects.CreateExplosionCentered(Utility.AsVector2(self.Center), self.Layer, new Color?(new Color(211, 118, 78)), self, true);
 
                         overlayMove.Hide();
 
-                        bool flag28 = sprWeb1 != null;
-                        if (flag28)
+                        if (sprWeb1 != null)
                         {
                             CreateWebDestroyEffect();
                             sprWeb1.destroy();
@@ -627,13 +604,13 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
         private void CreateWebEffect(Vector2 point)
         {
-            int num = 1 + Utility.Randomize(5);
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\Webpieces\\webPiece" + num, 4, 6, point, self.Layer);
+            int pieceIndex = 1 + Utility.Randomize(5);
+            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\Webpieces\\webPiece" + pieceIndex, 4, 6, point, self.Layer);
             textureSprite.setOriginMiddle();
             textureSprite.angle = Utility.ToRadians(Utility.Randomize(360));
-            float num2 = 3f + Utility.Randomize(1f);
-            float num3 = Utility.ToRadians(Utility.Randomize(360));
-            Vector2 v = Geometry.ToVector(num2, num3);
+            float speed = 3f + Utility.Randomize(1f);
+            float moveAngle = Utility.ToRadians(Utility.Randomize(360));
+            Vector2 v = Geometry.ToVector(speed, moveAngle);
             ParticleMovement particleMovement = new ParticleMovement(level, textureSprite, false, v.X, v.Y, 0f, 0.12f);
             particleMovement.gravity = 0f;
             particleMovement.frictionX = 0.25f;
@@ -647,8 +624,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
         private void CheckSpot()
         {
-            bool flag = self.Animator.AnimationPlaying == "idleSleep";
-            if (flag)
+            if (self.Animator.AnimationPlaying == "idleSleep")
             {
                 AudioManager.PlaySound("EnemyWilkCheckSpot", "spot2");
                 self.Animator.setAnimation("wake", false, 0);
@@ -664,16 +640,15 @@ namespace Owlboy.GameMovements.EnemyMovements
             Vector2 zero = Vector2.Zero;
             // The rest point is the midpoint between the two anchors.
             Vector2 b = new Vector2((anchor1.X + anchor2.X) / 2f, (anchor1.Y + anchor2.Y) / 2f);
-            float num = Geometry.PointDistance(pos, b);
+            float distanceToRest = Geometry.PointDistance(pos, b);
             float dir = Geometry.PointDirection(pos, b);
             // Spring pull is 1/25 of the distance while alive. When dead it is 1/5, so a dead body
             // snaps back faster. For example, 50 pixels away gives a pull of 2 while alive, or 10
             // when dead.
-            float length = num / 25f;
-            bool flag = health <= 0;
-            if (flag)
+            float length = distanceToRest / 25f;
+            if (health <= 0)
             {
-                length = num / 5f;
+                length = distanceToRest / 5f;
             }
             Vector2 vector = Geometry.ToVector(length, dir);
             float angle = Geometry.ToAngle(velocity) + Geometry.Rad(180f);
@@ -682,10 +657,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             vector += zero;
             velocity += vector;
             pos += velocity;
-            float num2 = Geometry.PointDistance(pos.X, pos.Y, b.X, b.Y);
+            float distanceAfterMove = Geometry.PointDistance(pos.X, pos.Y, b.X, b.Y);
             // Once it is nearly still and within 1 pixel, it snaps to rest so it does not jitter
             // forever.
-            if (Utility.Abs(velocity.X) < 0.1f && Utility.Abs(velocity.Y) < 0.1f && num2 < 1f)
+            if (Utility.Abs(velocity.X) < 0.1f && Utility.Abs(velocity.Y) < 0.1f && distanceAfterMove < 1f)
             {
                 velocity = new Vector2(0f, 0f);
                 pos = b;
