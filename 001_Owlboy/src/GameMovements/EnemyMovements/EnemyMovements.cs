@@ -79,12 +79,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.flashEffect = new FullColorShader(base._spriteHandler, Color.White);
 			this.flashEffect.LoadEffect();
 			this.health = 6;
-			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\surpriseEffect_39x30_strip5", 39, 30, self.X, self.Y, self.Layer, true);
-			this.spotEffect = new SpotEffect(level, textureSprite);
-			this.spotEffect.AddTo(textureSprite);
-			TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\DazeStar\\dazeStar_25x17", 25, 17, self.X, self.Y, self.Layer, true);
-			this.dazeEffect = new DazeStarEffect(level, textureSprite2, self, 4, -26);
-			this.dazeEffect.AddTo(textureSprite2);
+			TextureSprite spotSprite = TextureSprite.CreateSprite(level, "Effects\\surpriseEffect_39x30_strip5", 39, 30, self.X, self.Y, self.Layer, true);
+			this.spotEffect = new SpotEffect(level, spotSprite);
+			this.spotEffect.AddTo(spotSprite);
+			TextureSprite dazeSprite = TextureSprite.CreateSprite(level, "Effects\\DazeStar\\dazeStar_25x17", 25, 17, self.X, self.Y, self.Layer, true);
+			this.dazeEffect = new DazeStarEffect(level, dazeSprite, self, 4, -26);
+			this.dazeEffect.AddTo(dazeSprite);
 		}
 
 		public override void LoadAdditionalContent()
@@ -106,7 +106,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				// Health as it was on entry. The boss bar is lowered by the difference, so it only
 				// moves when health actually changes.
-				int num = this.health;
+				int healthBefore = this.health;
 				// A spin attack only deflects once flashDelay has run out, so one spin lasting
 				// several frames cannot flip the angle back and forth. It does no damage itself;
 				// it exposes the weak spot.
@@ -146,12 +146,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (bulletType == BulletType.GeddyHammer || bulletType == BulletType.AlphonseShotgunBlast)
 					{
 						this.Kill();
-						num = this.health;
-						// Kill has already reported and zeroed health, so num equals health by now
+						healthBefore = this.health;
+						// Kill has already reported and zeroed health, so healthBefore equals health by now
 						// and this block never adds a second decrease.
-						if (this.hpBarBoss != null && num != this.health)
+						if (this.hpBarBoss != null && healthBefore != this.health)
 						{
-							int amount = num - this.health;
+							int amount = healthBefore - this.health;
 							this.hpBarBoss.DecreaseHp(amount);
 						}
 						return;
@@ -165,12 +165,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 						if (this.health <= 0)
 						{
 							this.Kill();
-							if (this.hpBarBoss != null && num != this.health)
+							if (this.hpBarBoss != null && healthBefore != this.health)
 							{
-								int amount2 = num - this.health;
-								this.hpBarBoss.DecreaseHp(amount2);
+								int amount = healthBefore - this.health;
+								this.hpBarBoss.DecreaseHp(amount);
 							}
-							num = this.health;
+							healthBefore = this.health;
 						}
 						else
 						{
@@ -194,11 +194,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 				}
 				// A single weak-spot hit lands here as a decrease of 1. On a weak-spot kill, the
-				// block above has already reported it, so num equals health.
-				if (this.hpBarBoss != null && num != this.health)
+				// block above has already reported it, so healthBefore equals health.
+				if (this.hpBarBoss != null && healthBefore != this.health)
 				{
-					int amount3 = num - this.health;
-					this.hpBarBoss.DecreaseHp(amount3);
+					int amount = healthBefore - this.health;
+					this.hpBarBoss.DecreaseHp(amount);
 				}
 			}
 			base.bulletDamage(bullet, parent, damage, isProjectile, newBullet);
@@ -283,11 +283,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.rotateSpeed = 0f;
 			this.self.Animator.CurrentFrame = 0;
 			this.self.Animator.active = false;
-			int num = this.health;
+			int healthBefore = this.health;
 			this.health = 0;
-			if (this.hpBarBoss != null && num != this.health)
+			if (this.hpBarBoss != null && healthBefore != this.health)
 			{
-				int amount = num - this.health;
+				int amount = healthBefore - this.health;
 				this.hpBarBoss.DecreaseHp(amount);
 			}
 			FullColorShader fullColorShader = this.flashEffect;
@@ -422,13 +422,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 				this.self.Visible = false;
 				// Each axis has a 1-in-6 chance of reversing every tick, which gives the random
 				// wandering inside wallRect.
-				int num = Utility.Randomize(6);
-				if (num == 0)
+				if (Utility.Randomize(6) == 0)
 				{
 					this.shuffleSpeed.X = -this.shuffleSpeed.X;
 				}
-				int num2 = Utility.Randomize(6);
-				if (num2 == 0)
+				if (Utility.Randomize(6) == 0)
 				{
 					this.shuffleSpeed.Y = -this.shuffleSpeed.Y;
 				}
@@ -436,9 +434,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (this.level.ticks % 7U == 0U)
 				{
 					Owlboy.ScreenManagement.AudioManager.PlaySound("barbDig", "digging");
-					int num3 = 1 + Utility.Randomize(2);
+					int dustIndex = 1 + Utility.Randomize(2);
 					// This picks directDust1 or directDust2.
-					TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\directDust" + num3.ToString() + "_40x26_strip6", 40, 26, this.shufflePos, this.self.Layer);
+					TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\directDust" + dustIndex.ToString() + "_40x26_strip6", 40, 26, this.shufflePos, this.self.Layer);
 					textureSprite.angle = this.launchAngle + Geometry.Rad(90f);
 					switch (this.direction)
 					{
@@ -617,9 +615,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			// StepTowards moves the counter one step toward 0, so a velocity of 5 gives five
 			// 1-pixel moves. Fractional velocity below 1 produces no movement.
-			for (int num2 = (int)this.velocity.X; num2 != 0; num2 = Utility.StepTowards(num2, 1, 0))
+			for (int stepsX = (int)this.velocity.X; stepsX != 0; stepsX = Utility.StepTowards(stepsX, 1, 0))
 			{
-				if (num2 > 0)
+				if (stepsX > 0)
 				{
 					Sprite sprite = this.self;
 					num = sprite.X;
@@ -627,7 +625,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (this.grav.CheckRight(this.self))
 					{
 						this.HitWallEffect();
-						num2 = 0;
+						stepsX = 0;
 						// The sprite is turned to face the wall it struck, so the submerge
 						// animation digs into that surface.
 						this.self.angle = Utility.ToRadians(270f);
@@ -641,14 +639,14 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (this.grav.CheckLeft(this.self))
 					{
 						this.HitWallEffect();
-						num2 = 0;
+						stepsX = 0;
 						this.self.angle = Utility.ToRadians(90f);
 					}
 				}
 			}
-			for (int num3 = (int)this.velocity.Y; num3 != 0; num3 = Utility.StepTowards(num3, 1, 0))
+			for (int stepsY = (int)this.velocity.Y; stepsY != 0; stepsY = Utility.StepTowards(stepsY, 1, 0))
 			{
-				if (num3 > 0)
+				if (stepsY > 0)
 				{
 					Sprite sprite3 = this.self;
 					num = sprite3.Y;
@@ -656,7 +654,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (this.grav.CheckBottom(this.self))
 					{
 						this.HitWallEffect();
-						num3 = 0;
+						stepsY = 0;
 						this.self.angle = Utility.ToRadians(0f);
 					}
 				}
@@ -668,7 +666,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					if (this.grav.CheckTop(this.self))
 					{
 						this.HitWallEffect();
-						num3 = 0;
+						stepsY = 0;
 						this.self.angle = Utility.ToRadians(180f);
 					}
 				}
@@ -811,8 +809,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (this.vertical)
 			{
 				this.pos.X = (float)(this.wallRect.Left + Utility.Randomize(this.wallRect.Width));
-				int num = Utility.Randomize(2);
-				if (num == 0)
+				if (Utility.Randomize(2) == 0)
 				{
 					this.pos.Y = (float)this.wallRect.Top;
 					this.direction = BarbWallEffect.Direction.Down;
@@ -827,8 +824,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			else
 			{
 				this.pos.Y = (float)(this.wallRect.Top + Utility.Randomize(this.wallRect.Height));
-				int num2 = Utility.Randomize(2);
-				if (num2 == 0)
+				if (Utility.Randomize(2) == 0)
 				{
 					this.pos.X = (float)this.wallRect.Left;
 					this.direction = BarbWallEffect.Direction.Right;
@@ -855,8 +851,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (this.vertical)
 				{
 					this.pos.X = (float)(this.wallRect.Left + Utility.Randomize(this.wallRect.Width));
-					int num = Utility.Randomize(2);
-					if (num == 0)
+					if (Utility.Randomize(2) == 0)
 					{
 						this.pos.Y = (float)this.wallRect.Top;
 						this.direction = BarbWallEffect.Direction.Down;
@@ -871,8 +866,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				else
 				{
 					this.pos.Y = (float)(this.wallRect.Top + Utility.Randomize(this.wallRect.Height));
-					int num2 = Utility.Randomize(2);
-					if (num2 == 0)
+					if (Utility.Randomize(2) == 0)
 					{
 						this.pos.X = (float)this.wallRect.Left;
 						this.direction = BarbWallEffect.Direction.Right;
@@ -893,21 +887,19 @@ namespace Owlboy.GameMovements.EnemyMovements
 				this.pos.X = Utility.Clamp(this.pos.X, (float)this.wallRect.Left, (float)this.wallRect.Right);
 				this.pos.Y = Utility.Clamp(this.pos.Y, (float)this.wallRect.Top, (float)this.wallRect.Bottom);
 				this.self.SetPosition(this.pos);
-				int num3 = Utility.Randomize(6);
-				if (num3 == 0)
+				if (Utility.Randomize(6) == 0)
 				{
 					this.speed.X = -this.speed.X;
 				}
-				int num4 = Utility.Randomize(6);
-				if (num4 == 0)
+				if (Utility.Randomize(6) == 0)
 				{
 					this.speed.Y = -this.speed.Y;
 				}
 				if (this.level.ticks % 7U == 0U)
 				{
 					Owlboy.ScreenManagement.AudioManager.PlaySound("barbWallEffectDig", "digging");
-					int num5 = 1 + Utility.Randomize(2);
-					TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\directDust" + num5.ToString() + "_40x26_strip6", 40, 26, this.pos, this.self.Layer);
+					int dustIndex = 1 + Utility.Randomize(2);
+					TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\directDust" + dustIndex.ToString() + "_40x26_strip6", 40, 26, this.pos, this.self.Layer);
 					switch (this.direction)
 					{
 					case BarbWallEffect.Direction.Left:
