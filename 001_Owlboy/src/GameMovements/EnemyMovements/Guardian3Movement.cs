@@ -385,10 +385,10 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// </summary>
         private void CheckPlatformCollision(Rectangle checkRect)
         {
-            bool flag = true;
-            while (flag)
+            bool platformRemoved = true;
+            while (platformRemoved)
             {
-                flag = false;
+                platformRemoved = false;
                 // Items are removed from platformList while it is enumerated, which is only safe
                 // because of the break right after the removal.
                 foreach (Guardian3Platform current in this.platformList)
@@ -399,7 +399,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // can't be matched again on the restarted pass.
                         this.platformList.Remove(current);
                         current.DestroyPlatform();
-                        flag = true;
+                        platformRemoved = true;
                         break;
                     }
                 }
@@ -615,24 +615,24 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 {
                                     this.CreateReadyBeam();
                                 }
-                                Vector2 v3 = Utility.AsVector2(this.sprBeamEnd.Position);
-                                float num2 = Utility.ToRadians(315f);
+                                Vector2 pixelPos = Utility.AsVector2(this.sprBeamEnd.Position);
+                                float pixelAngle = Utility.ToRadians(315f);
                                 if (this.beamRight)
                                 {
-                                    num2 = Utility.ToRadians(225f);
+                                    pixelAngle = Utility.ToRadians(225f);
                                 }
                                 // Each pixel starts within ±8 px of the beam end, then is pushed
                                 // 16 to 271 px out along the start angle of the sweep.
-                                v3.X += (float)(8 - Utility.Randomize(16));
-                                v3.Y += (float)(8 - Utility.Randomize(16));
-                                Geometry.MoveInDirection(ref v3, (float)(16 + Utility.Randomize(256)), num2);
-                                TextureSprite textureSprite2 = TextureSprite.CreateSprite(this.level, "spr_whitePixel_2x2", 2, 2, Utility.Floor(v3.X), Utility.Floor(v3.Y), this.level.spriteLayer, true);
-                                textureSprite2.AddAnimator(new FadeOutAndDestroy(this.level, textureSprite2, 0.01f, 0, false));
-                                textureSprite2.Alpha = 1f;
-                                textureSprite2.zOrder = 999999999;
-                                textureSprite2.SetScale(1 + Utility.Randomize(1));
-                                textureSprite2.angle = Utility.ToRadians(Utility.Randomize(360));
-                                textureSprite2.AddAnimator(new AcceleratedMovement(this.level, textureSprite2, 0f, num2, 0.01f, 1f));
+                                pixelPos.X += (float)(8 - Utility.Randomize(16));
+                                pixelPos.Y += (float)(8 - Utility.Randomize(16));
+                                Geometry.MoveInDirection(ref pixelPos, (float)(16 + Utility.Randomize(256)), pixelAngle);
+                                TextureSprite pixelSprite = TextureSprite.CreateSprite(this.level, "spr_whitePixel_2x2", 2, 2, Utility.Floor(pixelPos.X), Utility.Floor(pixelPos.Y), this.level.spriteLayer, true);
+                                pixelSprite.AddAnimator(new FadeOutAndDestroy(this.level, pixelSprite, 0.01f, 0, false));
+                                pixelSprite.Alpha = 1f;
+                                pixelSprite.zOrder = 999999999;
+                                pixelSprite.SetScale(1 + Utility.Randomize(1));
+                                pixelSprite.angle = Utility.ToRadians(Utility.Randomize(360));
+                                pixelSprite.AddAnimator(new AcceleratedMovement(this.level, pixelSprite, 0f, pixelAngle, 0.01f, 1f));
                             }
                             // The 120-tick hold only starts after the readyBeam animation has
                             // finished. Checking actionCooldown <= 0 stops it from being reset
@@ -656,31 +656,31 @@ namespace Owlboy.GameMovements.EnemyMovements
                     this.sprBeam.Offset = new Vector2((float)(-2 + Utility.Randomize(4)), (float)(-2 + Utility.Randomize(4)));
                     // The angle in degrees is read before this tick's rotation, so the end check
                     // lags the rotation by one tick.
-                    float num = Geometry.ToDegrees(this.sprBeam.angle);
-                    bool flag = false;
+                    float beamDegrees = Geometry.ToDegrees(this.sprBeam.angle);
+                    bool reachedEnd = false;
                     // beamRotateSpeed steps toward -2, so for beamRight, subtracting it raises the
                     // angle from 225 toward 270. For the other side, adding it lowers the angle
                     // from 315 toward 270. Both sweep toward 270.
                     if (this.beamRight)
                     {
                         this.sprBeam.angle -= Utility.ToRadians(this.beamRotateSpeed);
-                        if (num >= 270f)
+                        if (beamDegrees >= 270f)
                         {
-                            flag = true;
+                            reachedEnd = true;
                         }
                     }
                     else
                     {
                         this.sprBeam.angle += Utility.ToRadians(this.beamRotateSpeed);
-                        if (num <= 270f)
+                        if (beamDegrees <= 270f)
                         {
-                            flag = true;
+                            reachedEnd = true;
                         }
                     }
                     // Once 270 is reached or passed, the rotation eases to a stop and the beam
                     // fades 0.02 per tick. From full alpha that takes about 50 ticks, during which
                     // the beam keeps drifting past 270.
-                    if (flag)
+                    if (reachedEnd)
                     {
                         this.beamRotateSpeed = Utility.StepTowards(this.beamRotateSpeed, 0.02f, 0f);
                         this.sprBeam.Alpha = Utility.StepTowards(this.sprBeam.Alpha, 0.02f, 0f);
@@ -742,17 +742,17 @@ namespace Owlboy.GameMovements.EnemyMovements
             Vector2 v = Utility.AsVector2(this.partList[0].Position);
             v.Y -= 12f;
             this.chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
-            textureSprite.origin = new Vector2(0f, 0f);
-            textureSprite.angle = this.chargeOffsetAngle;
+            TextureSprite chargeStreak = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
+            chargeStreak.origin = new Vector2(0f, 0f);
+            chargeStreak.angle = this.chargeOffsetAngle;
             this.chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
-            textureSprite2.origin = new Vector2(0f, 0f);
-            textureSprite2.angle = this.chargeOffsetAngle;
-            textureSprite.AddAnimator(new LightweightAnimator(this.level, textureSprite, 12, 0.06f, true, true));
-            textureSprite2.AddAnimator(new LightweightAnimator(this.level, textureSprite2, 12, 0.06f, true, true));
-            textureSprite.zOrder = 999999999;
-            textureSprite2.zOrder = 999999999;
+            TextureSprite oppositeStreak = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
+            oppositeStreak.origin = new Vector2(0f, 0f);
+            oppositeStreak.angle = this.chargeOffsetAngle;
+            chargeStreak.AddAnimator(new LightweightAnimator(this.level, chargeStreak, 12, 0.06f, true, true));
+            oppositeStreak.AddAnimator(new LightweightAnimator(this.level, oppositeStreak, 12, 0.06f, true, true));
+            chargeStreak.zOrder = 999999999;
+            oppositeStreak.zOrder = 999999999;
         }
 
         public void FocusOnGuardian()
@@ -842,19 +842,19 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void CreateHeadBreakEffect(int amount)
         {
             AudioManager.PlaySound("Guardian3HeadBreakEffect", "sndSand");
-            int num = 0;
+            int sourceX = 0;
             for (int i = 0; i < amount; i++)
             {
                 TextureSprite textureSprite = new TextureSprite(this.level.sprites, "Levels\\Dungeon3\\Guardian\\spr_GuardianDebris_13x9_strip7", true, 0, 0, -1, SpriteEffects.None);
                 textureSprite.SpriteRenderer.loadTexture();
                 textureSprite.setOriginMiddle();
                 TextureSpriteRenderer textureSpriteRenderer = textureSprite.SpriteRenderer as TextureSpriteRenderer;
-                num = i * textureSpriteRenderer.SourceRect.Width;
-                if (num >= 91)
+                sourceX = i * textureSpriteRenderer.SourceRect.Width;
+                if (sourceX >= 91)
                 {
-                    num -= 91;
+                    sourceX -= 91;
                 }
-                textureSpriteRenderer.SetSourceRectX(num);
+                textureSpriteRenderer.SetSourceRectX(sourceX);
                 textureSprite.X = this.partList[1].X + (50 - this._spriteHandler.RandomGenerator.Next(100));
                 textureSprite.Y = this.partList[1].Y + (50 - this._spriteHandler.RandomGenerator.Next(100));
                 ParticleMovement particleMovement = new ParticleMovement(this._spriteHandler, textureSprite);
@@ -1035,9 +1035,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                             this.defeatedCooldown = 10;
                         }
                         // Explosions land within ±100 px horizontally and 50 to 249 px above self.
-                        int num = this.self.X - 100 + GameInfo.random.Next(200);
-                        int num2 = this.self.Y - (50 + GameInfo.random.Next(200));
-                        this.level.effects.CreateExplosionEffect((float)num, (float)num2, this.level.spriteLayer);
+                        int explosionX = this.self.X - 100 + GameInfo.random.Next(200);
+                        int explosionY = this.self.Y - (50 + GameInfo.random.Next(200));
+                        this.level.effects.CreateExplosionEffect((float)explosionX, (float)explosionY, this.level.spriteLayer);
                         this.flashDelay = 5;
                         this.SetUseEffect(true);
                         // Restarting the sound lets every explosion be heard, even when the
@@ -1248,9 +1248,9 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void PlayMoveAnim(float speed)
         {
             int maxFrame = 9;
-            int num = (int)this.currentFrame;
-            this.UpdateFrame(ref num, maxFrame, speed);
-            switch (num)
+            int frame = (int)this.currentFrame;
+            this.UpdateFrame(ref frame, maxFrame, speed);
+            switch (frame)
             {
                 case 0:
                     // Frame 0 is also the frame on entry, so the lift only happens when the frame
@@ -1819,11 +1819,11 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void PlayRoarAnim(float speed)
         {
             int maxFrame = 19;
-            int num = (int)this.currentFrame;
-            if (num < 19)
+            int frame = (int)this.currentFrame;
+            if (frame < 19)
             {
-                this.UpdateFrame(ref num, maxFrame, speed);
-                switch (num)
+                this.UpdateFrame(ref frame, maxFrame, speed);
+                switch (frame)
                 {
                     case 0:
                         this.partList[0].X = this.self.X;
@@ -2870,13 +2870,13 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void PlayHitFallAnim(float speed)
         {
             int maxFrame = 8;
-            int num = (int)this.currentFrame;
-            this.UpdateFrame(ref num, maxFrame, speed);
-            if (num <= 6)
+            int frame = (int)this.currentFrame;
+            this.UpdateFrame(ref frame, maxFrame, speed);
+            if (frame <= 6)
             {
                 self.Y += 2;
             }
-            switch (num)
+            switch (frame)
             {
                 case 0:
                     this.partList[0].X = this.self.X;
@@ -3407,11 +3407,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                 this.level.spriteLayer.AddSprite(textureSprite);
                 textureSprite.X = x + maxRadius - GameInfo.random.Next(maxRadius * 2);
                 textureSprite.Y = y + maxRadius - GameInfo.random.Next(maxRadius * 2);
-                float num = 1f + (float)GameInfo.random.NextDouble();
-                float value = 37f * num;
-                float value2 = 25f * num;
-                textureSprite.SetDestinationRectWidth((int)value);
-                textureSprite.SetDestinationRectHeight((int)value2);
+                float scale = 1f + (float)GameInfo.random.NextDouble();
+                float width = 37f * scale;
+                float height = 25f * scale;
+                textureSprite.SetDestinationRectWidth((int)width);
+                textureSprite.SetDestinationRectHeight((int)height);
                 TextureSpriteAnimator textureSpriteAnimator = new TextureSpriteAnimator(this._spriteHandler, 1);
                 textureSpriteAnimator.setAnimationDetails(0, 7, -1, 0, 0.12f, -1, "", 0, null);
                 textureSpriteAnimator.active = true;
