@@ -94,8 +94,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
 		}
 
 		private void UpdateCheats() {
-			bool flag = level.heroMove.cheats || GameInfo.CheatsEnabled;
-			if (!flag) {
+			bool cheatsOn = level.heroMove.cheats || GameInfo.CheatsEnabled;
+			if (!cheatsOn) {
 				return;
 			}
 			if (Input.State.KeyPressed(Keys.P)) {
@@ -183,25 +183,25 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				pos = Tween.ByFunction(previousPos, targetPos, moveRatio, Tween.EaseOutSine);
 				// At 0.012 per tick a leg between corners takes about 84 ticks.
 				moveRatio = Utility.StepTowards(moveRatio, 0.012f, 1f);
-				float num = 0f;
+				float midMoveFactor = 0f;
 				// Triangle wave over the move: 0 at both ends, 1 at moveRatio 0.5. It drives both
 				// the pitch bump and the tilt.
 				if (moveRatio < 0.5f) {
-					num = moveRatio*2f;
+					midMoveFactor = moveRatio*2f;
 				} else {
-					num = 1f - (moveRatio - 0.5f)*2f;
+					midMoveFactor = 1f - (moveRatio - 0.5f)*2f;
 				}
 				// Base pitch rises as health falls: 7 health gives 0.15, 2 health gives 0.4. The
 				// eased leg adds up to 0.5 more at the midpoint of a move.
-				float num2 = (1f - health/10f)*0.5f;
-				float num3 = num2 + num/2f;
-				oo.SetPitch(num3);
+				float basePitch = (1f - health/10f)*0.5f;
+				float pitch = basePitch + midMoveFactor/2f;
+				oo.SetPitch(pitch);
 				// Only legs that start from these two corners tilt; the other legs fly level.
 				if (currentCornerId == CornerId.BottomLeft || currentCornerId == CornerId.TopRight) {
 					if (targetPos.X > previousPos.X) {
-						self.angle = num*Geometry.Rad(20f);
+						self.angle = midMoveFactor*Geometry.Rad(20f);
 					} else {
-						self.angle = num*-Geometry.Rad(20);
+						self.angle = midMoveFactor*-Geometry.Rad(20);
 					}
 				}
 				// Faces toward the room's centre line, which also picks which side the cannon
@@ -337,10 +337,10 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Levels\\Level2\\molt-fire", 55, 55, (int)centerPos.X, (int)centerPos.Y, null, true);
 			textureSprite.setOriginMiddle();
 			textureSprite.angle = Geometry.Rad(270);
-			bool flag = centerPos.X > self.X;
-			float num = flag ? Geometry.Rad(225) : -Geometry.Rad(45);
-			num = self.angle + num - Geometry.Rad(40) + GamedevUtility.Utility.Randomize(Geometry.Rad(80));
-			Vector2 vector = Geometry.ToVector(2f, num);
+			bool centerIsRight = centerPos.X > self.X;
+			float smokeAngle = centerIsRight ? Geometry.Rad(225) : -Geometry.Rad(45);
+			smokeAngle = self.angle + smokeAngle - Geometry.Rad(40) + GamedevUtility.Utility.Randomize(Geometry.Rad(80));
+			Vector2 vector = Geometry.ToVector(2f, smokeAngle);
 			textureSprite.AddAnimator(new ParticleMovement(level, textureSprite) {
 				hspeed = vector.X,
 				vspeed = vector.Y,
@@ -529,51 +529,49 @@ namespace Owlboy.GameMovements.EnemyMovements {
 			}
 			Vector2 vector = Vector2.Zero;
 			// All waypoints reached: braking phase.
-			bool flag = currentPoint == points.Length;
-			if (flag) {
-				float num = 0.1f;
+			if (currentPoint == points.Length) {
+				float brakeForce = 0.1f;
 				// Applies a push opposite to velocity of at least 0.1, or the whole speed when
 				// larger, so it stops within a tick once moving faster than 0.1.
-				num = Utility.Max(num, velocity.Length());
-				float num2 = Geometry.GetAngle(velocity)+Geometry.Rad(180f);
-				vector = Geometry.ToVector(num, num2);
+				brakeForce = Utility.Max(brakeForce, velocity.Length());
+				float brakeAngle = Geometry.GetAngle(velocity)+Geometry.Rad(180f);
+				vector = Geometry.ToVector(brakeForce, brakeAngle);
 				velocity += vector;
 				pos += velocity;
 				self.SetPosition(pos);
-				bool flag2 = velocity.Length() < 0.1f;
-				if (flag2) {
+				if (velocity.Length() < 0.1f) {
 					Done = true;
 				}
 			} else {
-				Vector2 vector2 = points[currentPoint];
-				float num3 = 0.1f;
-				float direction = Geometry.PointDirection(self.Pos, vector2);
-				vector = Geometry.ToVector(num3, direction);
+				Vector2 waypoint = points[currentPoint];
+				float steerForce = 0.1f;
+				float direction = Geometry.PointDirection(self.Pos, waypoint);
+				vector = Geometry.ToVector(steerForce, direction);
 				velocity += vector;
 				// Speed is capped at 2 while steering between waypoints.
 				velocity = Utility.Clamp(velocity, 2f);
 				pos += velocity;
 				self.SetPosition(pos);
 				// A waypoint counts as reached within 50 pixels, so the path cuts corners.
-				if (Geometry.PointDistance(self.Pos, vector2) < 50f) {
+				if (Geometry.PointDistance(self.Pos, waypoint) < 50f) {
 					currentPoint++;
 				}
 			}
-			float num4 = vector.X;
-			float num5;
-			float num6;
+			float pushX = vector.X;
+			float maxTilt;
+			float baseTilt;
 			if (vector.X > 0f) {
-				num5 = Geometry.Rad(30f);
-				num6 = 0f;
+				maxTilt = Geometry.Rad(30f);
+				baseTilt = 0f;
 			} else {
-				num6 = 0f;
-				num5 = -Geometry.Rad(30f);
+				baseTilt = 0f;
+				maxTilt = -Geometry.Rad(30f);
 			}
 			// Tilt scales with this tick's horizontal push: a full 0.1 push gives half of 30
 			// degrees, and the angle moves toward it by at most 0.025 radians per tick.
-			float num7 = num4/0.2f;
-			float num8 = num6 + (num5 - num6)*num7;
-			self.angle = Utility.StepTowards(self.angle, 0.025f, num8);
+			float tiltRatio = pushX/0.2f;
+			float targetTilt = baseTilt + (maxTilt - baseTilt)*tiltRatio;
+			self.angle = Utility.StepTowards(self.angle, 0.025f, targetTilt);
 		}
 
 		private readonly Vector2[] points;
