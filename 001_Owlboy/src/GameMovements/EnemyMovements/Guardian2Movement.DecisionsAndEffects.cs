@@ -81,29 +81,29 @@ namespace Owlboy.GameMovements.EnemyMovements
 			case Action.ReadyForEmerge:
 				{
 					emergeDelay--;
-					int num3 = 43610;
-					int num4 = 1137;
-					float num5 = 180f;
+					int emergeX = 43610;
+					int emergeY = 1137;
+					float emergeAngle = 180f;
 					if (OnLeftSide)
 					{
-						num3 = 42983;
-						num4 = 1137;
-						num5 = 0f;
+						emergeX = 42983;
+						emergeY = 1137;
+						emergeAngle = 0f;
 					}
 					// Rubble spawns every 3rd tick, rocks every 6th and explosions every 5th,
 					// which staggers the dust before the emerge.
 					if (level.ticks % 3u == 0)
 					{
-						CreateRubbleEffect(num3, num4, 32f, 8f, 12f, num5 - 15f, num5 + 15f);
+						CreateRubbleEffect(emergeX, emergeY, 32f, 8f, 12f, emergeAngle - 15f, emergeAngle + 15f);
 					}
 					if (level.ticks % 6u == 0)
 					{
-						CreateRockEffect(num3, num4, 32f, 6f, 10f, num5 - 15f, num5 + 15f);
+						CreateRockEffect(emergeX, emergeY, 32f, 6f, 10f, emergeAngle - 15f, emergeAngle + 15f);
 					}
 					if (level.ticks % 5u == 0)
 					{
-						Vector2 position2 = new Vector2(num3, num4) + Geometry.ToVector(16f + Utility.Randomize(32f), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(emergeX, emergeY) + Geometry.ToVector(16f + Utility.Randomize(32f), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 					// When the countdown ends, the shake and the 15 rocks, 15 rubble pieces and 15
 					// explosions all fire in the same tick as the switch to Emerge.
@@ -111,16 +111,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						State = Action.Emerge;
 						level.cam.SetWildShake(24, 0.5f, 3);
-						Vector2 vector2 = new Vector2(num3, num4);
+						Vector2 emergePoint = new Vector2(emergeX, emergeY);
 						for (int l = 0; l < 15; l++)
 						{
-							CreateRockEffect(num3, num4, 16f, 4f, 8f, num5 - 35f, num5 + 35f);
-							CreateRubbleEffect(num3, num4, 16f, 6f, 10f, num5 - 35f, num5 + 35f);
+							CreateRockEffect(emergeX, emergeY, 16f, 4f, 8f, emergeAngle - 35f, emergeAngle + 35f);
+							CreateRubbleEffect(emergeX, emergeY, 16f, 6f, 10f, emergeAngle - 35f, emergeAngle + 35f);
 						}
 						for (int m = 0; m < 15; m++)
 						{
-							Vector2 position3 = vector2 + Geometry.ToVector(32f + Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
-							level.effects.CreateSmallExplosion(position3, aboveLayer);
+							Vector2 explosionPos = emergePoint + Geometry.ToVector(32f + Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
+							level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 						}
 					}
 					break;
@@ -217,16 +217,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// Spawn on a circle of radius posRadius around (x, y). The speed and angle are picked
 			// at random from their given ranges. If the pool has no free particle, nothing is
 			// spawned.
-			Vector2 vector = new Vector2(x, y) + Geometry.ToVector(posRadius, Geometry.Rad(Utility.Randomize(360)));
-			float num = minSpeed + Utility.Randomize(maxSpeed - minSpeed);
+			Vector2 spawnPos = new Vector2(x, y) + Geometry.ToVector(posRadius, Geometry.Rad(Utility.Randomize(360)));
+			float speed = minSpeed + Utility.Randomize(maxSpeed - minSpeed);
 			float angle = minAngle + Utility.Randomize(maxAngle - minAngle);
-			Vector2 vector2 = Geometry.ToVector(num, Geometry.Rad(angle));
-			Option<ReuseSprite> option = rockPool.PlaceParticle(vector, aboveLayer);
+			Vector2 launchVelocity = Geometry.ToVector(speed, Geometry.Rad(angle));
+			Option<ReuseSprite> option = rockPool.PlaceParticle(spawnPos, aboveLayer);
 			if (option.HasValue)
 			{
 				ParticleMovement particleMovement = option.Value.MustGetAnimator<ParticleMovement>();
-				particleMovement.hspeed = vector2.X;
-				particleMovement.vspeed = vector2.Y;
+				particleMovement.hspeed = launchVelocity.X;
+				particleMovement.vspeed = launchVelocity.Y;
 				// The initial vertical speed is also given to the gravity force.
 				particleMovement.grav.force = particleMovement.vspeed;
 				particleMovement.rotateSpeed = -10f + Utility.Randomize(20f);
@@ -235,16 +235,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		private void CreateRubbleEffect(int x, int y, float posRadius, float minSpeed, float maxSpeed, float minAngle, float maxAngle)
 		{
-			Vector2 vector = new Vector2(x, y) + Geometry.ToVector(posRadius, Geometry.Rad(Utility.Randomize(360)));
-			float num = minSpeed + Utility.Randomize(maxSpeed - minSpeed);
+			Vector2 spawnPos = new Vector2(x, y) + Geometry.ToVector(posRadius, Geometry.Rad(Utility.Randomize(360)));
+			float speed = minSpeed + Utility.Randomize(maxSpeed - minSpeed);
 			float angle = minAngle + Utility.Randomize(maxAngle - minAngle);
-			Vector2 vector2 = Geometry.ToVector(num, Geometry.Rad(angle));
-			Option<ReuseSprite> option = rubblePool.PlaceParticle(vector, aboveLayer);
+			Vector2 launchVelocity = Geometry.ToVector(speed, Geometry.Rad(angle));
+			Option<ReuseSprite> option = rubblePool.PlaceParticle(spawnPos, aboveLayer);
 			if (option.HasValue)
 			{
 				ParticleMovement particleMovement = option.Value.MustGetAnimator<ParticleMovement>();
-				particleMovement.hspeed = vector2.X;
-				particleMovement.vspeed = vector2.Y;
+				particleMovement.hspeed = launchVelocity.X;
+				particleMovement.vspeed = launchVelocity.Y;
 				particleMovement.grav.force = particleMovement.vspeed;
 				particleMovement.rotateSpeed = -10f + Utility.Randomize(20f);
 			}
@@ -273,10 +273,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 				for (int i = 0; i < headShotPoints.Length; i++)
 				{
 					Point point = headShotPoints[i];
-					int num = -point.X;
+					int mirroredX = -point.X;
 					// The shot point X is mirrored, and each point's angle is 5 degrees further
 					// than the last, starting at -120.
-					PixelParticleEffect pixelParticleEffect = new PixelParticleEffect(level, self.X + num, self.Y + point.Y, Utility.ToRadians(-120 + i * 5));
+					PixelParticleEffect pixelParticleEffect = new PixelParticleEffect(level, self.X + mirroredX, self.Y + point.Y, Utility.ToRadians(-120 + i * 5));
 					pixelParticleEffect.Amount = 2;
 					pixelParticleEffect.OffsetAngle = 30f;
 					pixelParticleEffect.Colors = colors;
@@ -308,12 +308,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 			TextureSprite textureSprite = new TextureSprite(_spriteHandler, 55, 55, "levels\\level2\\molt-fire");
 			textureSprite.SpriteRenderer.loadTexture();
 			Point point = headShotPoints[index];
-			Vector2 vector = Utility.AsVector2(point);
-			float angle = Geometry.ToAngle(vector);
+			Vector2 offset = Utility.AsVector2(point);
+			float angle = Geometry.ToAngle(offset);
 			// Rotate the shot point offset by the head angle, 180 degrees minus self.angle, so the
 			// flame follows the turning head.
-			Vector2 vector2 = Geometry.ToVector(vector.Length(), angle + (Geometry.Rad(180) - self.angle));
-			point = Utility.AsPoint(vector2);
+			Vector2 rotatedOffset = Geometry.ToVector(offset.Length(), angle + (Geometry.Rad(180) - self.angle));
+			point = Utility.AsPoint(rotatedOffset);
 			textureSprite.X = self.X - point.X;
 			textureSprite.Y = self.Y + point.Y;
 			textureSprite.setOriginMiddle();
@@ -382,12 +382,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 					break;
 				case 5:
 				{
-					TextureSprite[] array = neckParts;
-					foreach (TextureSprite textureSprite in array)
+					foreach (TextureSprite neckPart in neckParts)
 					{
-						if (textureSprite.Animator != null)
+						if (neckPart.Animator != null)
 						{
-							textureSprite.Animator.PlayAnimation(0);
+							neckPart.Animator.PlayAnimation(0);
 						}
 					}
 					anims.PlayAnimation(0);
@@ -429,15 +428,14 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		private void CheckCollisions()
 		{
-			TextureSprite[] array = neckParts;
-			foreach (TextureSprite textureSprite in array)
+			foreach (TextureSprite neckPart in neckParts)
 			{
 				TextureSprite hero = level.hero;
 				// Contact damage comes from neck parts other than the anchor and the head. It is
 				// off during Slam and after frame 5 of snake animation 5.
-				if (textureSprite != anchor && textureSprite != self && State != Action.Slam && (snakeAnims.CurrentAnimation != 5 || snakeAnims.CurrentFrame <= 5) && Geometry.PointDistance(textureSprite.X, textureSprite.Y, hero.X, hero.CenterY) < (float)textureSprite.Height / 2f)
+				if (neckPart != anchor && neckPart != self && State != Action.Slam && (snakeAnims.CurrentAnimation != 5 || snakeAnims.CurrentFrame <= 5) && Geometry.PointDistance(neckPart.X, neckPart.Y, hero.X, hero.CenterY) < (float)neckPart.Height / 2f)
 				{
-					level.heroMove.HurtPlayer(20, true, false, true, 30, textureSprite, 30, 0, 0, 0, false, "sndHit", false);
+					level.heroMove.HurtPlayer(20, true, false, true, 30, neckPart, 30, 0, 0, 0, false, "sndHit", false);
 				}
 			}
 		}
@@ -584,10 +582,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						roamDelay = 30;
 					}
-					TextureSprite[] array = neckParts;
-					foreach (TextureSprite textureSprite in array)
+					foreach (TextureSprite neckPart in neckParts)
 					{
-						textureSprite.flipped = SpriteEffects.None;
+						neckPart.flipped = SpriteEffects.None;
 					}
 					TurnUp();
 					anims.PlayAnimation(5);
@@ -604,10 +601,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						roamDelay = 30;
 					}
-					TextureSprite[] array2 = neckParts;
-					foreach (TextureSprite textureSprite2 in array2)
+					foreach (TextureSprite neckPart in neckParts)
 					{
-						textureSprite2.flipped = SpriteEffects.None;
+						neckPart.flipped = SpriteEffects.None;
 					}
 					TurnUp();
 					anims.PlayAnimation(5);
@@ -626,10 +622,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 						roamDelay = 30;
 					}
 					self.flipped = SpriteEffects.FlipVertically;
-					TextureSprite[] array3 = neckParts;
-					foreach (TextureSprite textureSprite3 in array3)
+					foreach (TextureSprite neckPart in neckParts)
 					{
-						textureSprite3.flipped = SpriteEffects.FlipVertically;
+						neckPart.flipped = SpriteEffects.FlipVertically;
 					}
 					level.cam.SetStirAmount(4);
 					roam.ResetDistanceMeasure();
@@ -677,19 +672,19 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			roamActionIndex = 0;
 			Utility.Shuffle(roamActions);
-			int num = 0;
+			int noneIndex = 0;
 			for (int i = 0; i < roamActions.Length; i++)
 			{
 				if (roamActions[i] == RoamingAction.None)
 				{
-					num = i;
+					noneIndex = i;
 					break;
 				}
 			}
 			// Move whichever entry is None into slot 2, so after every shuffle the third roam step
-			// is the one that sends the serpent back underground. If roamActions has no None, num
+			// is the one that sends the serpent back underground. If roamActions has no None, noneIndex
 			// stays 0 and slot 0 is swapped with slot 2.
-			Utility.Swap(roamActions, num, 2);
+			Utility.Swap(roamActions, noneIndex, 2);
 		}
 
 		private RoamingAction RandomRoamingAction()
