@@ -38,25 +38,25 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			this.interval = args.GetMaybe<int>("interval").OrElse(20);
 			this.delay = args.GetMaybe<int>("delay").OrElse(0);
-			int num = args.GetMaybe<int>("beams").OrElse(3);
-			int num2 = args.GetMaybe<int>("angleDeg").OrElse(120);
-			Option<string> maybe = args.GetMaybe<string>("deathEvent");
-			bool flag = args.GetMaybe<bool>("extraBoom").OrElse(false);
-			Option<List<string>> option = args.GetMaybe<List<string>>("toDestroy");
-			Deg deg = new Deg(num2);
+			int beamCount = args.GetMaybe<int>("beams").OrElse(3);
+			int angleDeg = args.GetMaybe<int>("angleDeg").OrElse(120);
+			Option<string> deathEvent = args.GetMaybe<string>("deathEvent");
+			bool extraBoom = args.GetMaybe<bool>("extraBoom").OrElse(false);
+			Option<List<string>> toDestroy = args.GetMaybe<List<string>>("toDestroy");
+			Deg deg = new Deg(angleDeg);
 			Rad angle = deg.Rad;
-			beams = new AdventAttackExplosion.Beam[num];
+			beams = new AdventAttackExplosion.Beam[beamCount];
 			activeOnes = new List<AdventAttackExplosion.Beam>();
 			insideRect = self.definedRectangles[0];
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < beamCount; i++)
 			{
 				TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Levels\\DungeonPirate\\sprHyperBeam_19x112", 19, 112, self.X, self.Y, level.spriteLayer, true);
 				textureSprite.Alpha = 0f;
 				textureSprite.setOriginBottom();
 				level.spriteLayer.Remove(textureSprite);
-				AdventAttackExplosion.Beam item = new AdventAttackExplosion.Beam(level, textureSprite, 40f, angle, maybe)
+				AdventAttackExplosion.Beam item = new AdventAttackExplosion.Beam(level, textureSprite, 40f, angle, deathEvent)
 				{
-					ExtraBoom = flag
+					ExtraBoom = extraBoom
 				};
 				beams[i] = item;
 			}
@@ -68,27 +68,27 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (level.IsQualified(self, 1))
 			{
 				self.destroy();
-				if (option.HasValue)
+				if (toDestroy.HasValue)
 				{
-					List<string> value = option.Value;
+					List<string> entries = toDestroy.Value;
 					// The first entry of "toDestroy" names the layer; every later entry is a tile
 					// suffix looked up as "layer-suffix".
-					string value2 = value[0];
-					using (var enumerator = value.Skip(1).GetEnumerator())
+					string layerName = entries[0];
+					using (var enumerator = entries.Skip(1).GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							string text = enumerator.Current;
-							int index = level.storedBackdrops[value2 + "-" + text];
-							level.layerDictionary[value2].tiles[index].visible = false;
+							int index = level.storedBackdrops[layerName + "-" + text];
+							level.layerDictionary[layerName].tiles[index].visible = false;
 						}
 					}
 				}
 				Option<Rectangle> maybeRect = Option.GetMaybe(self.definedRectangles, 2);
 				if (maybeRect.HasValue)
 				{
-					Rectangle value3 = maybeRect.Value;
-					level.col.RemoveCollisionArea(value3);
+					Rectangle removedArea = maybeRect.Value;
+					level.col.RemoveCollisionArea(removedArea);
 				}
 			}
 		}
@@ -103,11 +103,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 		public override void Update(Sprite parent)
 		{
 			TextureSprite hero = level.hero;
-			bool flag;
+			bool running;
 			// Once the hero has touched the area the sequence keeps running even after the hero
 			// leaves.
-			this.started = flag = (this.started || this.insideRect.Intersects(hero.collisionRect));
-			if (flag)
+			this.started = running = (this.started || this.insideRect.Intersects(hero.collisionRect));
+			if (running)
 			{
 				level.Flag((Sprite)this.self, 1);
 				this.timer++;
@@ -119,9 +119,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.Place(beam);
 				}
 			}
-			foreach (AdventAttackExplosion.Beam beam2 in activeOnes)
+			foreach (AdventAttackExplosion.Beam activeBeam in activeOnes)
 			{
-				beam2.Update(beam2.self);
+				activeBeam.Update(activeBeam.self);
 			}
 		}
 
@@ -189,17 +189,17 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// cannot pass through a thin wall between frames.
 				if (this.collideArea.SuchThat((Rectangle rect) => rect.Contains(Utility.Floor(this.pos.X), Utility.Floor(this.pos.Y))))
 				{
-					bool flag = level.col.HasObstacleTile(Utility.Floor(this.pos.X), Utility.Floor(this.pos.Y));
-					float num = 0f;
+					bool hitWall = level.col.HasObstacleTile(Utility.Floor(this.pos.X), Utility.Floor(this.pos.Y));
+					float stepped = 0f;
 					Vector2 vector = this.move;
 					vector.Normalize();
-					while (num < this.movePerStep && !flag)
+					while (stepped < this.movePerStep && !hitWall)
 					{
 						this.pos += vector;
-						num += 1f;
-						flag |= level.col.HasObstacleTile(Utility.Floor(this.pos.X), Utility.Floor(this.pos.Y));
+						stepped += 1f;
+						hitWall |= level.col.HasObstacleTile(Utility.Floor(this.pos.X), Utility.Floor(this.pos.Y));
 					}
-					if (flag)
+					if (hitWall)
 					{
 						this.maybeDeathEvent.Try(delegate(string str)
 						{
@@ -266,22 +266,22 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.CreateSmoke(10, 0f, 2f, -Geometry.Rad(90));
 					this.self.X -= 100;
 				}
-				TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, this.self.X, this.self.Y, this.self.Layer, true);
-				textureSprite.origin = new Vector2(56f, 57f);
-				Vector2 value = Utility.AsVector2(textureSprite.Position);
-				textureSprite.SetPosition(value);
-				textureSprite.angle = this.self.angle + Geometry.Rad(90);
-				LightweightAnimator lightweightAnimator = new LightweightAnimator(level, textureSprite, 8, 0.06f, false, true);
-				textureSprite.AddAnimator(lightweightAnimator);
-				textureSprite.AddAnimator(new LightweightAnimatorDestroyer(level, textureSprite, lightweightAnimator, 8));
-				textureSprite.zOrder = 10000000;
-				TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\explosionCloud_104x128_strip18", 104, 128, this.self.X, this.self.Y, this.self.Layer, true);
-				textureSprite2.setOriginBottom();
-				textureSprite2.angle = this.self.angle;
-				lightweightAnimator = new LightweightAnimator(level, textureSprite2, 18, 0.06f, false, true);
-				textureSprite2.AddAnimator(lightweightAnimator);
-				textureSprite2.AddAnimator(new LightweightAnimatorDestroyer(level, textureSprite2, lightweightAnimator, 18));
-				textureSprite2.zOrder = 10000000;
+				TextureSprite fireSprite = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, this.self.X, this.self.Y, this.self.Layer, true);
+				fireSprite.origin = new Vector2(56f, 57f);
+				Vector2 value = Utility.AsVector2(fireSprite.Position);
+				fireSprite.SetPosition(value);
+				fireSprite.angle = this.self.angle + Geometry.Rad(90);
+				LightweightAnimator lightweightAnimator = new LightweightAnimator(level, fireSprite, 8, 0.06f, false, true);
+				fireSprite.AddAnimator(lightweightAnimator);
+				fireSprite.AddAnimator(new LightweightAnimatorDestroyer(level, fireSprite, lightweightAnimator, 8));
+				fireSprite.zOrder = 10000000;
+				TextureSprite cloudSprite = TextureSprite.CreateSprite(level, "Effects\\explosionCloud_104x128_strip18", 104, 128, this.self.X, this.self.Y, this.self.Layer, true);
+				cloudSprite.setOriginBottom();
+				cloudSprite.angle = this.self.angle;
+				lightweightAnimator = new LightweightAnimator(level, cloudSprite, 18, 0.06f, false, true);
+				cloudSprite.AddAnimator(lightweightAnimator);
+				cloudSprite.AddAnimator(new LightweightAnimatorDestroyer(level, cloudSprite, lightweightAnimator, 18));
+				cloudSprite.zOrder = 10000000;
 				this.hitlineCreator.PutSpriteOnLayer(this.self.X, this.self.Y, this.self.Layer, 4);
 				this.self.destroy();
 				AudioManager.PlaySound("DreadnoughtBeamImpact", "sndExplosionSmall");
@@ -303,7 +303,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					sprite.setOriginMiddle();
 					sprite.Alpha = 1f;
 					sprite.UpdateOffscreen = true;
-					int amount2 = 4 + Utility.Randomize(4);
+					int speed = 4 + Utility.Randomize(4);
 					// Rocks spray backward along the beam within ±22.5 degrees; a given origin
 					// point reverses them.
 					float angle = self.angle + Geometry.Rad(90) + Geometry.Rad(180) + Geometry.Rad(22.5f) - Utility.Randomize(Geometry.Rad(45));
@@ -311,7 +311,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					{
 						angle += Geometry.Rad(180);
 					}
-					Vector2 vector = Geometry.ToVector(amount2, angle);
+					Vector2 vector = Geometry.ToVector(speed, angle);
 					ParticleMovement particleMovement = new ParticleMovement(level, sprite, false, vector.X, vector.Y, Utility.Randomize(0.5f), 0.16f + Utility.Randomize(0.04f))
 					{
 						rotateSpeed = -10f + Utility.Randomize(20f),
@@ -328,7 +328,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				for (int i = 0; i < amount; i++)
 				{
-					float num = minForce + Utility.Randomize(randomForce);
+					float force = minForce + Utility.Randomize(randomForce);
 					float s = 0.3f + Utility.Randomize(1f);
 					TextureSprite textureSprite = new TextureSprite(level.sprites, "Effects\\sprYellowSmoke_37x25", 37, 25);
 					textureSprite.SpriteRenderer.loadTexture();
@@ -345,7 +345,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					};
 					textureSprite.AddAnimator(oldZoomOutAndDestroy);
 					ParticleMovement particleMovement = new ParticleMovement(level, textureSprite);
-					Vector2 vector = Geometry.ToVector(num, angle);
+					Vector2 vector = Geometry.ToVector(force, angle);
 					particleMovement.gravity = -0.01f;
 					particleMovement.frictionX = 0.01f;
 					particleMovement.vspeed = vector.Y;
