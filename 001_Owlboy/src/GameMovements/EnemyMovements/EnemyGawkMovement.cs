@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			canBeTangled = true;
 			health = 3;
 			accelX = 0.1f;
-			var flag = !self.Texture.StartsWith("enemies\\gawk\\spr_gawk_81x70");
+			var startsUpsideDown = !self.Texture.StartsWith("enemies\\gawk\\spr_gawk_81x70");
 			if (self.Texture.StartsWith("enemies\\gawk\\spr_gawkupsidedown_81x70_strip2") || self.Texture.StartsWith("enemies\\gawk\\spr_gawk_81x70"))
 			{
 				self.SetNewTexture("Enemies\\Gawk\\", 81, 70, new[]
@@ -76,7 +76,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (self.Animator == null)
 			{
 				AnimationCreator.CreateNewGawkAnims(level, self);
-				if (flag)
+				if (startsUpsideDown)
 				{
 					self.Animator.setAnimation("upsideDown", true, 0);
 				}
@@ -185,12 +185,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		private void CreateSurpriseEffect()
 		{
-			var num = self.X - 22;
+			var effectX = self.X - 22;
 			if (!self.IsFlipped)
 			{
-				num = self.X + 22;
+				effectX = self.X + 22;
 			}
-			var maybe = surprisePool.PlaceParticle(num, self.Y - 12, level.spriteLayer);
+			var maybe = surprisePool.PlaceParticle(effectX, self.Y - 12, level.spriteLayer);
 			if (maybe.HasValue)
 			{
 				var value = maybe.Value;
@@ -266,10 +266,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 							if (flashDelay <= 0)
 							{
 								flashDelay = 12;
-								var textureSprite = EffectCreator.CreateSpriteAnimationEffect(level, "Bullets\\sprReflect_36x52_strip4", self.CenterX, self.CenterY, 0.06f, level.spriteLayer, 0f, false, 0f, true);
-								textureSprite.setOriginMiddle();
-								textureSprite.flipped = ((bullet.self.X > parent.X) ? SpriteEffects.None : SpriteEffects.FlipHorizontally);
-								textureSprite.zOrder = 10000000;
+								var reflectSprite = EffectCreator.CreateSpriteAnimationEffect(level, "Bullets\\sprReflect_36x52_strip4", self.CenterX, self.CenterY, 0.06f, level.spriteLayer, 0f, false, 0f, true);
+								reflectSprite.setOriginMiddle();
+								reflectSprite.flipped = ((bullet.self.X > parent.X) ? SpriteEffects.None : SpriteEffects.FlipHorizontally);
+								reflectSprite.zOrder = 10000000;
 								grav.active = true;
 								// grav.collision[3] is treated as the floor contact, so a grounded
 								// gawk gets a small upward hop before the launch.
@@ -280,9 +280,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 								pickup.active = true;
 								// The launch goes up and away from the attacker at 315 or 225
 								// degrees, with up to 2.5 degrees of random spread either way.
-								float num = (bullet.self.X < self.X) ? Geometry.Rad(315) : Geometry.Rad(225);
-								num += Geometry.Rad(2.5f - Utility.Randomize(5f));
-								pickup.Launch(num, 1.25f + Utility.Randomize(0.25f));
+								float launchAngle = (bullet.self.X < self.X) ? Geometry.Rad(315) : Geometry.Rad(225);
+								launchAngle += Geometry.Rad(2.5f - Utility.Randomize(5f));
+								pickup.Launch(launchAngle, 1.25f + Utility.Randomize(0.25f));
 								grav.MaxPull = 0.25f;
 								grav.PullDelay = 0.25f;
 								knockBackAmount = 0.25f;
@@ -299,10 +299,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 							dazeDelay = 180;
 							self.Animator.setAnimation("hurt");
 							knockBackAmount = 2f;
-							var textureSprite2 = EffectCreator.CreateSpriteAnimationEffect(level, "Bullets\\sprReflect_36x52_strip4", self.CenterX, self.CenterY, 0.06f, level.spriteLayer, 0f, false, 0f, true);
-							textureSprite2.setOriginMiddle();
-							textureSprite2.flipped = ((bullet.self.X > parent.X) ? SpriteEffects.None : SpriteEffects.FlipHorizontally);
-							textureSprite2.zOrder = 10000000;
+							var reflectSprite = EffectCreator.CreateSpriteAnimationEffect(level, "Bullets\\sprReflect_36x52_strip4", self.CenterX, self.CenterY, 0.06f, level.spriteLayer, 0f, false, 0f, true);
+							reflectSprite.setOriginMiddle();
+							reflectSprite.flipped = ((bullet.self.X > parent.X) ? SpriteEffects.None : SpriteEffects.FlipHorizontally);
+							reflectSprite.zOrder = 10000000;
 							knockBackSpeed = 8f;
 							knockBackAngle = Geometry.PointDirection(bullet.self.CenterX, bullet.self.CenterY, self.CenterX, self.CenterY);
 							Geometry.MoveInDirection(ref pos, knockBackSpeed, knockBackAngle);
@@ -605,8 +605,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				}
 				else
 				{
-					var num = self.Animator.CurrentChangedFrame();
-					if (num == 4 && self.IsInsideView(level))
+					var changedFrame = self.Animator.CurrentChangedFrame();
+					if (changedFrame == 4 && self.IsInsideView(level))
 					{
 						AudioManager.PlaySound("EnemyGawkBigFlap", "gawkBigflap");
 					}
@@ -736,11 +736,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 				return;
 			}
 			// Chicks drop one after another, 15 frames apart.
-			var num = 15;
+			var dropDelay = 15;
 			foreach (var peek in peekList)
 			{
-				peek.SetDropDelay(num);
-				num += 15;
+				peek.SetDropDelay(dropDelay);
+				dropDelay += 15;
 			}
 		}
 
@@ -838,14 +838,14 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				if (action == "fruit")
 				{
-					var num = 2;
+					var fruitDamage = 2;
 					var fruit = otherMovement as Fruit;
 					// Fruit deals 2 damage, or 6 when its throw damage is above 3.
 					if (fruit != null && fruit.GetThrowDamage() > 3)
 					{
-						num = 6;
+						fruitDamage = 6;
 					}
-					health -= num;
+					health -= fruitDamage;
 					if (health <= 0)
 					{
 						Kill();
@@ -961,16 +961,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 						// The gawk spots the hero only while facing the hero's side. Surprise
 						// effects play only when it had a target before, that is, when it was not
 						// already chasing.
-						bool flag;
+						bool facingHero;
 						if (self.X < level.hero.X)
 						{
-							flag = !self.IsFlipped;
+							facingHero = !self.IsFlipped;
 						}
 						else
 						{
-							flag = self.IsFlipped;
+							facingHero = self.IsFlipped;
 						}
-						if (!dontChaseOtus && flag)
+						if (!dontChaseOtus && facingHero)
 						{
 							if (Target != Option<Point>.None)
 							{
