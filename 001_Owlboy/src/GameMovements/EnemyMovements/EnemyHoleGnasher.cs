@@ -87,10 +87,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 			self.AddAnimator(anims);
 			self.SpriteRenderer.shader = new FullColorShader(base._spriteHandler, "solidColor", Color.White);
 			self.SpriteRenderer.shader.LoadEffect();
-			int num = Utility.Round(Geometry.ToDegrees(self.angle));
+			int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
 			// Vertical holes get a tall collision box, horizontal ones a wide box; only 90 and 270
 			// degrees count as vertical.
-			if (num == 90 || num == 270)
+			if (angleDeg == 90 || angleDeg == 270)
 			{
 				self.SetCollisionDefinition(-16, -42, 32, 84);
 			}
@@ -163,13 +163,13 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					// A fruit only bounces back and stuns the creature; it never deals damage, and
 					// the return stays false.
-					float num = GeometryExtensions.PointDirection(self, otherMovement.self);
+					float bounceAngle = GeometryExtensions.PointDirection(self, otherMovement.self);
 					PickUpItem obj = otherMovement as PickUpItem;
 					// Assumes any action containing "fruit" comes from a PickUpItem; anything else
 					// would throw here.
-					obj.SetVelocity(4f, num);
-					int num2 = Utility.Round(Geometry.ToDegrees(self.angle));
-					if (num2 == 0 || num2 == 180)
+					obj.SetVelocity(4f, bounceAngle);
+					int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
+					if (angleDeg == 0 || angleDeg == 180)
 					{
 						SetShakeAmount(0f, 3f);
 					}
@@ -178,7 +178,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						SetShakeAmount(3f, 0f);
 					}
 					AudioManager.PlaySound("EnemyHoleGnasherHit", "sndHit");
-					CreateHitSteamEffect(self.X, self.CenterY, num, 180f, 2, 8);
+					CreateHitSteamEffect(self.X, self.CenterY, bounceAngle, 180f, 2, 8);
 					flashDelay = 7;
 					anims.CurrentFrame = 0;
 					anims.active = false;
@@ -230,9 +230,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// to some flies gives a 90-frame delay before the first lunge.
 					if (flyList.Count > 0)
 					{
-						int num = numberOfFlies;
+						int previousFlyCount = numberOfFlies;
 						numberOfFlies = flyList.Count;
-						if (num == 0 && numberOfFlies > 0)
+						if (previousFlyCount == 0 && numberOfFlies > 0)
 						{
 							attackCooldown = 90;
 						}
@@ -330,9 +330,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 						{
 							// Extends at 8 per frame; the dust, shake and sound fire once, when
 							// crossing 48 on the way out.
-							bool num2 = currentOffset < 48f;
+							bool wasShallow = currentOffset < 48f;
 							currentOffset += 8f;
-							if (num2 && currentOffset >= 48f)
+							if (wasShallow && currentOffset >= 48f)
 							{
 								TextureSprite textureSprite = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01BrightFade_52x36_strip9", self.X, self.Y, 0.1f, level.spriteLayer);
 								textureSprite.angle = self.angle + Utility.ToRadians(90f);
@@ -434,8 +434,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					// Shake runs across the lunge axis: vertical shake for 0/180 degrees,
 					// horizontal otherwise.
-					int num = Utility.Round(Geometry.ToDegrees(self.angle));
-					if (num == 0 || num == 180)
+					int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
+					if (angleDeg == 0 || angleDeg == 180)
 					{
 						SetShakeAmount(0f, 3f);
 					}
@@ -458,8 +458,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			deathTimer = 60;
 			sprLight.destroy();
 			overlayMove.Show();
-			int num = Utility.Round(Geometry.ToDegrees(self.angle));
-			if (num == 0 || num == 180)
+			int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
+			if (angleDeg == 0 || angleDeg == 180)
 			{
 				SetShakeAmount(0f, 6f);
 			}
@@ -510,8 +510,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			deadSprite.Animator.setAnimation(1);
 			deadSprite.Animator.CurrentFrame = 1;
 			deadSprite.Animator.active = false;
-			int num = Utility.Round(Geometry.ToDegrees(self.angle));
-			if (num == 0 || num == 180)
+			int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
+			if (angleDeg == 0 || angleDeg == 180)
 			{
 				SetShakeAmount(0f, 6f);
 			}
