@@ -34,14 +34,14 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// Rectangle 0 sets the floor line and centre plus the full-brightness half-width;
 			// rectangle 1 only sets where the fade reaches zero.
-			Rectangle rectangle = self.definedRectangles[0];
-			Rectangle rectangle2 = self.definedRectangles[1];
-			floorLevel = rectangle.Y;
-			middle = rectangle.Center.X;
+			Rectangle floorRect = self.definedRectangles[0];
+			Rectangle fadeRect = self.definedRectangles[1];
+			floorLevel = floorRect.Y;
+			middle = floorRect.Center.X;
 			// Both distances are measured from the centre of rectangle 0, so rectangle 1 should
 			// extend further right than rectangle 0 or the fade range is zero or negative.
-			fullBrightnessDist = rectangle.Right - middle;
-			maxDist = rectangle2.Right - middle;
+			fullBrightnessDist = floorRect.Right - middle;
+			maxDist = fadeRect.Right - middle;
 			toDelete = new FastClearList<Reflection>(10);
 			reflectableSprites = new List<Reflection>(20);
 			self.Visible = true;
@@ -105,22 +105,22 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (!reflection.Disabled)
 				{
 					TextureSprite self = reflection.self;
-					int num = self.Y;
+					int spriteY = self.Y;
 					// Distance from the sprite's drawn position down to the floor line; drawing at
 					// twice this offset mirrors the sprite about the floor.
-					int num2 = floorLevel - num - self.offsetY;
+					int distToFloor = floorLevel - spriteY - self.offsetY;
 					SpriteEffects flipped = self.flipped;
 					float alpha = self.Alpha;
 					float angle = self.angle;
 					int x = 0;
-					float angle2 = -(float)Rad.Pi + self.angle;
+					float flippedAngle = -(float)Rad.Pi + self.angle;
 					float reflectedAlpha = this.GetReflectedAlpha(self);
 					// Flip, angle and alpha are changed only for this draw and put back afterwards
 					// so the real sprite is unaffected.
 					self.IsFlipped = !self.IsFlipped;
-					self.UnsafeSetAngle(-angle2);
+					self.UnsafeSetAngle(-flippedAngle);
 					self.Alpha = reflectedAlpha;
-					self.TexRenderer.DrawSprite(sb, self, x, num2 + num2);
+					self.TexRenderer.DrawSprite(sb, self, x, distToFloor + distToFloor);
 					self.flipped = flipped;
 					self.Alpha = alpha;
 					self.angle = angle;
@@ -130,22 +130,22 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		private float GetReflectedAlpha(Sprite sprite)
 		{
-			float num = 0.565f;
-			int num2 = Utility.Abs(sprite.X - middle);
-			float num3;
-			if (num2 < fullBrightnessDist)
+			float maxAlpha = 0.565f;
+			int distFromMiddle = Utility.Abs(sprite.X - middle);
+			float reflectedAlpha;
+			if (distFromMiddle < fullBrightnessDist)
 			{
-				num3 = num;
+				reflectedAlpha = maxAlpha;
 			}
 			else
 			{
 				// Linear fade, e.g. fullBrightnessDist 40 and maxDist 120 at distance 80 gives
 				// amount 0.5 and alpha about 0.28 before multiplying by the sprite's own alpha.
-				float amount = (float)(num2 - fullBrightnessDist) / (float)(maxDist - fullBrightnessDist);
-				num3 = Tween.ByFunction(num, 0f, amount, Tween.LinearTween);
+				float amount = (float)(distFromMiddle - fullBrightnessDist) / (float)(maxDist - fullBrightnessDist);
+				reflectedAlpha = Tween.ByFunction(maxAlpha, 0f, amount, Tween.LinearTween);
 			}
-			num3 *= sprite.Alpha;
-			return num3;
+			reflectedAlpha *= sprite.Alpha;
+			return reflectedAlpha;
 		}
 	}
 
