@@ -7,7 +7,7 @@ using Owlboy.ScreenManagement.Animators;
 namespace Owlboy.GameMovements.EnemyMovements
 {
     /// <summary>
-    /// Runs num copies of one sprite, each following its own copy of the same script and its own
+    /// Runs bladeCount copies of one sprite, each following its own copy of the same script and its own
     /// animator, spaced evenly along the path.
     /// </summary>
     public class CongaBlades : SpriteAnimator
@@ -22,19 +22,19 @@ namespace Owlboy.GameMovements.EnemyMovements
         public CongaBlades(Level level, TextureSprite self, string[] args) : base(level, self)
         {
             // args[0] is the count, args[1] the animator name, and the rest are script arguments.
-            int num = Parse.ExtractInt(args[0]);
+            int bladeCount = Parse.ExtractInt(args[0]);
             string movementName = Parse.ExtractString(args[1]);
 
             args = args.Skip(2).ToArray();
 
-            blades = MakeAllBlades(num);
-            scripts = MakeAllScripts(level, args, blades, num);
-            animators = MakeAllAnimators(blades, movementName, num);
+            blades = MakeAllBlades(bladeCount);
+            scripts = MakeAllScripts(level, args, blades, bladeCount);
+            animators = MakeAllAnimators(blades, movementName, bladeCount);
 
             int totalDistance = scripts[0].CalculateTotalDistance();
             // Integer division, so a 1000 pixel path with 3 blades spaces them 333 apart. A count
             // of zero throws here.
-            int distanceBetweenEach = totalDistance / num;
+            int distanceBetweenEach = totalDistance / bladeCount;
 
             PositionBladesAlongScript(distanceBetweenEach);
         }
@@ -75,10 +75,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        private List<SpriteAnimator> MakeAllAnimators(List<TextureSprite> clones, string movementName, int num)
+        private List<SpriteAnimator> MakeAllAnimators(List<TextureSprite> clones, string movementName, int bladeCount)
         {
             var animators = new List<SpriteAnimator>();
-            for(int i = 0; i < num; i++) {
+            for(int i = 0; i < bladeCount; i++) {
                 TextureSprite clone = clones[i];
                 SpriteAnimator animator = InstanceCreator.GetAnimator(level, clone, movementName);
                 animators.Add(animator);
@@ -87,23 +87,23 @@ namespace Owlboy.GameMovements.EnemyMovements
             return animators;
         }
 
-        private static List<ScriptedMovement> MakeAllScripts(Level level, string[] args, List<TextureSprite> clones, int num)
+        private static List<ScriptedMovement> MakeAllScripts(Level level, string[] args, List<TextureSprite> clones, int bladeCount)
         {
             var scripts = new List<ScriptedMovement>();
-            for(int i = 0; i < num; i++) {
+            for(int i = 0; i < bladeCount; i++) {
                 var script = new ScriptedMovement(level, clones[i], args);
                 scripts.Add(script);
             }
             return scripts;
         }
 
-        private List<TextureSprite> MakeAllBlades(int num)
+        private List<TextureSprite> MakeAllBlades(int bladeCount)
         {
             var clones = new List<TextureSprite>();
             // The owner sprite is the first blade and starts at distance 0.
             self.setOriginMiddle();
             clones.Add(self);
-            for(int i = 1; i < num; i++) {
+            for(int i = 1; i < bladeCount; i++) {
                 TextureSprite clone = MakeNewBlade();
                 clone.setOriginMiddle();
                 clones.Add(clone);
