@@ -111,9 +111,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             // value below 1 would divide by zero.
             smokeSpawnRate = 1f;
         }
-        void CreateFireSpread(int num)
+        void CreateFireSpread(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 // The burst offset is mirrored by the ship's facing, so effects always appear
                 // about 500 pixels off the same side of the hull.
@@ -132,9 +132,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 fireDelay = 10 + (int)Utility.Randomize(10);
             }
         }
-        void CreateWoodDebris(int num)
+        void CreateWoodDebris(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 TextureSprite bit = new TextureSprite(_spriteHandler, "Levels\\DungeonVellie\\sprRottenTreeParts_15x16_strip3", 15, 16);
                 // Debris starts 350 to 550 pixels out on the ship's facing side.
@@ -165,9 +165,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 bit.AddToLayer(layer);
             }
         }
-        void CreateSmokeParticle(int num)
+        void CreateSmokeParticle(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 TextureSprite smoke = new TextureSprite(_spriteHandler, "sprSmoke_37x25", 37, 25);
                 int targetX = self.IsFlipped ? 350 : -350;
@@ -195,9 +195,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 smoke.AddToLayer(level);
             }
         }
-        void CreateFireball(int num)
+        void CreateFireball(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 TextureSprite fireball = new TextureSprite(_spriteHandler, "Levels\\Dungeon2\\sprGuardianFireball_26x28_strip5", 26, 28);
                 int targetX = self.IsFlipped ? 430 - (int)Utility.Randomize(30) : -430 + (int)Utility.Randomize(30);
