@@ -421,13 +421,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 		private void TurnUp()
 		{
 			anims.PlayAnimation(5);
-			TextureSprite[] array = neckParts;
-			foreach (TextureSprite textureSprite in array)
+			foreach (TextureSprite neckPart in neckParts)
 			{
-				FlipVertical(textureSprite);
-				if (textureSprite.Animator != null)
+				FlipVertical(neckPart);
+				if (neckPart.Animator != null)
 				{
-					textureSprite.Animator.PlayAnimation(2);
+					neckPart.Animator.PlayAnimation(2);
 				}
 			}
 		}
@@ -438,37 +437,37 @@ namespace Owlboy.GameMovements.EnemyMovements
 		/// </summary>
 		private void UpdateWallSmoke(float angle = float.MinValue)
 		{
-			Vector2 vector = Utility.AsVector2(self.Position);
+			Vector2 smokePos = Utility.AsVector2(self.Position);
 			float distance = 0f;
 			// Runs only every 6th tick, and only while the body is outside the room. It steps from
 			// the body in 16-pixel moves until it hits a wall tile, up to 200 pixels, which is
 			// about 13 steps.
 			if (timer % 6 == 0 && !roomRect.Contains(self.collisionRect))
 			{
-				while (!level.col.IsObstacleTile(Utility.Floor(vector.X), Utility.Floor(vector.Y)) && distance < 200f)
+				while (!level.col.IsObstacleTile(Utility.Floor(smokePos.X), Utility.Floor(smokePos.Y)) && distance < 200f)
 				{
 					if (angle == float.MinValue)
 					{
-						angle = Geometry.PointDirection(vector, Utility.AsVector2(roomRect.Center));
+						angle = Geometry.PointDirection(smokePos, Utility.AsVector2(roomRect.Center));
 					}
-					Geometry.MoveInDirection(ref vector, 16f, angle);
+					Geometry.MoveInDirection(ref smokePos, 16f, angle);
 					distance += 16f;
 				}
 				float direction = angle + Geometry.Rad(90);
 				// A random sideways offset of up to ±32 along the wall.
 				int sideOffset = 32 - Utility.Randomize(64);
-				Geometry.MoveInDirection(ref vector, sideOffset, direction);
-				TextureSprite textureSprite = TextureSprite.CreateSprite("levels\\dungeon2\\sprStalagmiteParticle_13x10_strip4", 13, 10, Utility.Floor(vector.X), Utility.Floor(vector.Y), "aboveLayer", level);
+				Geometry.MoveInDirection(ref smokePos, sideOffset, direction);
+				TextureSprite textureSprite = TextureSprite.CreateSprite("levels\\dungeon2\\sprStalagmiteParticle_13x10_strip4", 13, 10, Utility.Floor(smokePos.X), Utility.Floor(smokePos.Y), "aboveLayer", level);
 				textureSprite.AddAnimator(new FadeOutAndDestroy(level.sprites, 0.02f, textureSprite));
 				// The particle leaves within ±15 degrees of the wall direction at speed 3 to 4,
 				// under light gravity.
-				float direction2 = angle - Geometry.Rad(15) + Utility.Randomize(Geometry.Rad(30));
+				float particleAngle = angle - Geometry.Rad(15) + Utility.Randomize(Geometry.Rad(30));
 				int speed = 3 + Utility.Randomize(2);
-				Vector2 vector2 = Geometry.ToVector(speed, direction2);
+				Vector2 smokeVelocity = Geometry.ToVector(speed, particleAngle);
 				textureSprite.AddAnimator(new ParticleMovement(level, textureSprite)
 				{
-					hspeed = vector2.X,
-					vspeed = vector2.Y,
+					hspeed = smokeVelocity.X,
+					vspeed = smokeVelocity.Y,
 					gravity = 0.08f
 				});
 			}
@@ -740,9 +739,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (OnLeftSide)
 				{
 					Point p = new Point(-30, -15);
-					Vector2 vector = Utility.AsVector2(p);
-					Vector2 vector2 = Geometry.ToVector(vector.Length(), self.angle + Geometry.Rad(40));
-					p = Utility.AsPoint(vector2);
+					Vector2 offset = Utility.AsVector2(p);
+					Vector2 rotatedOffset = Geometry.ToVector(offset.Length(), self.angle + Geometry.Rad(40));
+					p = Utility.AsPoint(rotatedOffset);
 					shockwave.Visible = true;
 					shockwave.Animator.PlayAnimation(0);
 					shockwave.X = self.X - p.X;
@@ -751,10 +750,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 				else
 				{
 					Point p = new Point(30, -15);
-					Vector2 vector = Utility.AsVector2(p);
+					Vector2 offset = Utility.AsVector2(p);
 					float direction = self.angle - Geometry.Rad(215);
-					Vector2 vector2 = Geometry.ToVector(vector.Length(), direction);
-					p = Utility.AsPoint(vector2);
+					Vector2 rotatedOffset = Geometry.ToVector(offset.Length(), direction);
+					p = Utility.AsPoint(rotatedOffset);
 					shockwave.Visible = true;
 					shockwave.Animator.PlayAnimation(0);
 					shockwave.X = self.X + p.X;
