@@ -79,14 +79,14 @@ public class EnemyLevigateBloomManager : SpriteAnimator
 					Rectangle rectangle = self.definedRectangles[1];
 					// Picks one of the two edges; the timer then waits 60 to 90 frames before the
 					// next spawn.
-					int num = Utility.Randomize(2);
+					int edge = Utility.Randomize(2);
 					spawnTimer = 60 + Utility.Randomize(30);
 					TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Enemies\\LevigateBloom\\spr_LevigateBloom_62x44_strip8", 62, 44, self.X, self.Y, level.spriteLayer);
 					EnemyLevigateBloomOneTime enemyLevigateBloomOneTime = new(level, textureSprite);
 					textureSprite.AddAnimator(enemyLevigateBloomOneTime);
 					if (verticalSpawn)
 					{
-						if (num == 0)
+						if (edge == 0)
 						{
 							textureSprite.SetPosition(rectangle.X + Utility.Randomize(rectangle.Width), rectangle.Top);
 							enemyLevigateBloomOneTime.Spawn(Utility.ToRadians(180));
@@ -97,7 +97,7 @@ public class EnemyLevigateBloomManager : SpriteAnimator
 							enemyLevigateBloomOneTime.Spawn(0f);
 						}
 					}
-					else if (num == 0)
+					else if (edge == 0)
 					{
 						textureSprite.SetPosition(rectangle.Left, rectangle.Y + Utility.Randomize(rectangle.Height));
 						enemyLevigateBloomOneTime.Spawn(Utility.ToRadians(90));
@@ -114,16 +114,16 @@ public class EnemyLevigateBloomManager : SpriteAnimator
 
 			// Removing during foreach would break the enumeration, so the scan restarts after each
 			// removal until a pass finds nothing to remove.
-			bool flag = true;
-			while (flag)
+			bool bloomRemoved = true;
+			while (bloomRemoved)
 			{
-				flag = false;
+				bloomRemoved = false;
 				foreach (EnemyLevigateBloomOneTime bloom in bloomList)
 				{
 					if (bloom.self.ShouldDelete())
 					{
 						bloomList.Remove(bloom);
-						flag = true;
+						bloomRemoved = true;
 						break;
 					}
 				}
