@@ -51,19 +51,19 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			if (bombsToSpawn > 0)
 			{
-				Option<ReuseSprite> option = bombPool.PlaceParticle(self.X, self.Y, aboveLayer);
+				Option<ReuseSprite> maybeBomb = bombPool.PlaceParticle(self.X, self.Y, aboveLayer);
 				// When the pool is exhausted the count is kept, so the next frame retries.
-				if (option.HasValue)
+				if (maybeBomb.HasValue)
 				{
-					ReuseSprite value = option.Value;
-					ChaseBomb chaseBomb = value.MustGetAnimator<ChaseBomb>();
+					ReuseSprite bombSprite = maybeBomb.Value;
+					ChaseBomb chaseBomb = bombSprite.MustGetAnimator<ChaseBomb>();
 					// Speed 1 to 2 and an angle within 20 degrees either side of the hole's down
 					// direction (angle + 90 degrees), so bombs fan out below it.
-					Vector2 vector = Geometry.ToVector(1f + Utility.Randomize(1f), self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
+					Vector2 spread = Geometry.ToVector(1f + Utility.Randomize(1f), self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
 					// Bombs unfold 60 to 120 pixels out from the hole centre, e.g. speed 1.5
 					// straight down gives 90 pixels below.
-					Vector2 vector2 = self.Pos + vector * 60f;
-					chaseBomb.UnfoldAt(vector2);
+					Vector2 unfoldPos = self.Pos + spread * 60f;
+					chaseBomb.UnfoldAt(unfoldPos);
 					chaseBomb.SetState("Appearing");
 					chaseBomb.SetVelocity(Vector2.Zero);
 					bombsToSpawn--;
@@ -77,16 +77,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 				timer--;
 				if (timer <= 0)
 				{
-					Option<ReuseSprite> option2 = alarmSystem.GetMaybeBomb(self.X, self.Y, aboveLayer);
-					if (option2.HasValue)
+					Option<ReuseSprite> maybeBomb = alarmSystem.GetMaybeBomb(self.X, self.Y, aboveLayer);
+					if (maybeBomb.HasValue)
 					{
-						ReuseSprite value2 = option2.Value;
-						ChaseBomb chaseBomb2 = value2.MustGetAnimator<ChaseBomb>();
-						Vector2 vector3 = Geometry.ToVector(1f + Utility.Randomize(1f), self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
-						Vector2 vector4 = self.Pos + vector3 * 60f;
-						chaseBomb2.UnfoldAt(vector4);
-						chaseBomb2.SetState("Appearing");
-						chaseBomb2.SetVelocity(Vector2.Zero);
+						ReuseSprite bombSprite = maybeBomb.Value;
+						ChaseBomb chaseBomb = bombSprite.MustGetAnimator<ChaseBomb>();
+						Vector2 spread = Geometry.ToVector(1f + Utility.Randomize(1f), self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
+						Vector2 unfoldPos = self.Pos + spread * 60f;
+						chaseBomb.UnfoldAt(unfoldPos);
+						chaseBomb.SetState("Appearing");
+						chaseBomb.SetVelocity(Vector2.Zero);
 					}
 					timer = 45;
 					// Returning skips the else branch, so the 45-frame countdown restarts only
