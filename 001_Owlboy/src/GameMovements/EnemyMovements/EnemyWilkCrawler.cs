@@ -121,14 +121,14 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 if (searchCooldown <= 0)
                 {
-                    float num = Geometry.PointDirection(self.X, self.Y, origPos.X, origPos.Y);
-                    float angle = num + Utility.ToRadians(22.5f - Utility.Randomize(45f));
+                    float aimAngle = Geometry.PointDirection(self.X, self.Y, origPos.X, origPos.Y);
+                    float angle = aimAngle + Utility.ToRadians(22.5f - Utility.Randomize(45f));
                     // definedRectangles[0] is the roaming zone. If the hero is inside it, the
                     // heading aims at the hero instead of the spawn point.
                     if (level.hero.collisionRect.Intersects(self.definedRectangles[0]))
                     {
-                        num = Geometry.PointDirection(self.X, self.Y, hero.CenterX, hero.CenterY);
-                        angle = num + Utility.ToRadians(22.5f - Utility.Randomize(45f));
+                        aimAngle = Geometry.PointDirection(self.X, self.Y, hero.CenterX, hero.CenterY);
+                        angle = aimAngle + Utility.ToRadians(22.5f - Utility.Randomize(45f));
                     }
                     targetPos = new Vector2(self.X, self.Y);
                     // Target is 48 px away, clamped into the zone. At 2 px per tick that takes
@@ -141,9 +141,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             else if (hurtDelay <= 0 && deathTimer <= 0)
             {
-                float num2 = Geometry.PointDirection(self.X, self.Y, targetPos.X, targetPos.Y);
+                float moveAngle = Geometry.PointDirection(self.X, self.Y, targetPos.X, targetPos.Y);
                 int pixelsPerFrame = 2;
-                Geometry.MoveInDirection(ref pos, pixelsPerFrame, num2);
+                Geometry.MoveInDirection(ref pos, pixelsPerFrame, moveAngle);
                 // The 4 px stop radius is larger than the 2 px step, so arrival is always
                 // detected.
                 if (Geometry.PointDistance(self.X, self.Y, targetPos.X, targetPos.Y) < 4f)
