@@ -86,9 +86,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				if (anims.CurrentAnimation == 1 || anims.CurrentAnimation == 4)
 				{
-					Vector2 value = new Vector2(hero.X, hero.Y);
-					Vector2 value2 = new Vector2(self.X, self.Y);
-					if (Vector2.Distance(value, value2) < 128f)
+					Vector2 heroPos = new Vector2(hero.X, hero.Y);
+					Vector2 batPos = new Vector2(self.X, self.Y);
+					if (Vector2.Distance(heroPos, batPos) < 128f)
 					{
 						anims.setAnimation(3, true, 0);
 					}
@@ -157,9 +157,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					walkCooldown--;
 					return;
 				}
-				Vector2 value3 = new Vector2(hero.X, hero.Y);
-				Vector2 value4 = new Vector2(self.X, self.Y);
-				if (Vector2.Distance(value3, value4) < 128f)
+				Vector2 heroPos = new Vector2(hero.X, hero.Y);
+				Vector2 batPos = new Vector2(self.X, self.Y);
+				if (Vector2.Distance(heroPos, batPos) < 128f)
 				{
 					anims.setAnimation(2, true, 0);
 					walkCooldown = 120;
