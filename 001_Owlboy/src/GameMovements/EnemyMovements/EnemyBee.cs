@@ -169,11 +169,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 				parent.SpriteRenderer.SetUseEffect(flashDelay > 0);
 			}
 			TextureSprite hero = level.hero;
-			Vector2 vector = new Vector2((float)patrolArea.Center.X, (float)patrolArea.Center.Y);
+			Vector2 patrolCenter = new Vector2((float)patrolArea.Center.X, (float)patrolArea.Center.Y);
 			// This distance is measured from the patrol-area centre, not from the bee; for bees
 			// not from a hive the area is the default rectangle.
-			float num = Geometry.PointDistance(hero.Pos, vector);
-			if (beehive != null && num < 150f)
+			float heroDistFromPatrol = Geometry.PointDistance(hero.Pos, patrolCenter);
+			if (beehive != null && heroDistFromPatrol < 150f)
 			{
 				WarnBeehive();
 				maxSpeed = 5f;
@@ -205,7 +205,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			case EnemyBee.Status.Idle:
 				if (returnTimer <= 0)
 				{
-					if (num < 150f)
+					if (heroDistFromPatrol < 150f)
 					{
 						StartAttack();
 					}
@@ -282,7 +282,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 						self.angle = 0f;
 						// Near the patrol area it waits 60 frames before another attack.
-						if (num < 150f)
+						if (heroDistFromPatrol < 150f)
 						{
 							returnTimer = 60;
 						}
@@ -347,10 +347,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 			speed = 0f;
 			direction = Geometry.PointDirection(Utility.AsVector2(self.Position), Utility.AsVector2(level.hero.Center));
 			velocity = new Vector2(0f, 0f);
-			float num = Geometry.ToDegrees(direction);
+			float directionDeg = Geometry.ToDegrees(direction);
 			// Direction is in degrees in either the range -180 to 180 or 0 to 360; the bee is left
 			// unflipped, facing left, for any angle on the left side.
-			if ((num > 90f && num <= 270f) || num < -90f)
+			if ((directionDeg > 90f && directionDeg <= 270f) || directionDeg < -90f)
 			{
 				self.IsFlipped = false;
 				return;
