@@ -145,26 +145,26 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Refreshes gravity.collision[3] (ground contact) before DoDamage reads it.
             this.level.col.CheckBottom(self, gravity);
-            int num = 0;
+            int hitCount = 0;
             switch (bullet.GetBulletType)
             {
                 case BulletType.GeddyBullet:
-                    num = 1;
+                    hitCount = 1;
                     break;
                 case BulletType.AlphonseShotgunBlast:
                     // A shotgun blast counts as 10 hits, but at most once every 120 frames, so one
                     // blast hitting several times is not counted again.
                     if (alphonseHitCooldown <= 0)
                     {
-                        num = 10;
+                        hitCount = 10;
                         alphonseHitCooldown = 120;
                     }
                     break;
             }
 
-            if ( num > 0 )
+            if ( hitCount > 0 )
             {
-                this.DoDamage( bullet.Angle.AsRad(), num );
+                this.DoDamage( bullet.Angle.AsRad(), hitCount );
             }
             // newBullet is not forwarded; the base call always gets its default.
             base.bulletDamage(bullet, parent, damage, isProjectile);
