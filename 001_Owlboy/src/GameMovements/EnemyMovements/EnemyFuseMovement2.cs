@@ -534,15 +534,15 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			// Break may change the interactive object list, so the scan restarts after every
 			// boulder broken until none are left in range.
-			bool flag = true;
-			while (flag) {
-				flag = false;
+			bool boulderBroken = true;
+			while (boulderBroken) {
+				boulderBroken = false;
 				foreach (SpriteAnimator interactiveObject in level.interactiveObjectList) {
 					if (interactiveObject is BoulderBlockMovement boulderBlockMovement) {
 						if (!boulderBlockMovement.broken && Vector2.Distance (new Vector2 ((float)this.self.X, (float)this.self.Y), new Vector2 ((float)boulderBlockMovement.self.X, (float)boulderBlockMovement.self.Y)) < 128f) {
 							this.createBoulderCrashEffect (boulderBlockMovement.self.X, boulderBlockMovement.self.Y);
 							boulderBlockMovement.Break (this.self);
-							flag = true;
+							boulderBroken = true;
 							break;
 						}
 					}
