@@ -239,20 +239,20 @@ namespace Owlboy.GameMovements.EnemyMovements
             sprLightningBall.CreateAnimations(level, 1, true);
             sprLightningBall.DefineAnimation(8, -1, 0, 0.08f, -1);
             sprLightningBall.X = self.X - 48;
-            float num = 180f;
+            float shotAngleDeg = 180f;
             if (self.IsFlipped)
             {
                 sprLightningBall.X = self.X + 48;
-                num = 0f;
+                shotAngleDeg = 0f;
                 sprLightningBall.flipped = SpriteEffects.FlipHorizontally;
             }
             sprLightningBall.Y = self.Y - 96;
-            sprLightningBall.AddAnimator(new EnemyBulletMovement(level, sprLightningBall, 0f, Geometry.Rad(num), 999, effectColorList)
+            sprLightningBall.AddAnimator(new EnemyBulletMovement(level, sprLightningBall, 0f, Geometry.Rad(shotAngleDeg), 999, effectColorList)
             {
                 IgnoreWallCollisions = true,
                 InvulnerableToPunch = true
             });
-            sprLightningBall.AddAnimator(new AcceleratedMovement(level, sprLightningBall, 0f, Geometry.Rad(num), 0.02f, 6f));
+            sprLightningBall.AddAnimator(new AcceleratedMovement(level, sprLightningBall, 0f, Geometry.Rad(shotAngleDeg), 0.02f, 6f));
             sprLightningBall.AddAnimator(new RumbleMovement(level, sprLightningBall, 512f));
             // The ball gets the Aegis's first rectangle as its border, and it bursts once it
             // leaves that horizontal span.
