@@ -78,10 +78,10 @@ namespace Owlboy.GameMovements.EnemyMovements
       get { return numParticles; }
     }
 
-    private IEnumerable<IRecycler> CreateParticles(int num)
+    private IEnumerable<IRecycler> CreateParticles(int count)
     {
       partsPerMaskFrame = PartsPerMaskFrame;
-      for (var i = 0; i < num; i++)
+      for (var i = 0; i < count; i++)
       {
         var splinter = TextureSprite.FromSameTexturedSprite(level, self, true);
         splinter.destroy();
