@@ -15,8 +15,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			: base(level, self)
 		{
 			GameSession gameSession = GameInfo.ScreenManager.GameSession;
-			bool flag = gameSession.IsEventPreviouslySeen(args[0]);
-			if (flag)
+			if (gameSession.IsEventPreviouslySeen(args[0]))
 			{
 				level.CurrentPlayerInfo.heroHealth = level.CurrentPlayerInfo.MaxHealth;
 			}
