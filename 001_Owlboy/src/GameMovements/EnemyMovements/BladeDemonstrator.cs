@@ -100,9 +100,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
             }
 
-            private void CreateDebris(int num)
+            private void CreateDebris(int count)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                 {
                     TextureSprite debris = TextureSprite.CreateSprite(level, "barb-debris", 12, 13, self.X, self.Y, base.self.Layer, true);
                     debris.SetSourceRect(Utility.Randomize(4),0,12,13);

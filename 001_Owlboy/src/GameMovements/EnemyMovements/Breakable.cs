@@ -46,9 +46,9 @@ namespace Owlboy.GameMovements.EnemyMovements
       get { return numParticles; }
     }
 
-    private IEnumerable<IRecycler> CreateParticles(int num)
+    private IEnumerable<IRecycler> CreateParticles(int count)
     {
-      for (var i = 0; i < num; i++)
+      for (var i = 0; i < count; i++)
       {
         // The splinter is destroyed at once so it stays hidden in the pool until PlacePart
         // recovers it.

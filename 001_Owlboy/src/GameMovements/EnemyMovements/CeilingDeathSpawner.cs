@@ -22,9 +22,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.parts = new Queue<IRecycler>(CreateParts(50));
         }
 
-        private IEnumerable<IRecycler> CreateParts(int num)
+        private IEnumerable<IRecycler> CreateParts(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 var part = TextureSprite.CreateSprite(level, "white", 32, 32, self.X, self.Y, self.Layer);
                 part.setOriginMiddle();

@@ -66,8 +66,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         public int NumSimultaneous { get; set; }
 
-        private IEnumerable<TextureSprite> GetSetPiecesFromParent(SetPiece parent, int num, int queueIndex) {
-            for (var i = 0; i < num; i++) {
+        private IEnumerable<TextureSprite> GetSetPiecesFromParent(SetPiece parent, int count, int queueIndex) {
+            for (var i = 0; i < count; i++) {
                 TextureSprite spawned = parent.GetSprite();
                 spawned.Tint = Tint.HasValue ? Tint.Value : Color.White;
 

@@ -185,9 +185,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
         }
 
-        private IEnumerable<IRecycler> CreateParticles(int num)
+        private IEnumerable<IRecycler> CreateParticles(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 SpriteHandler spriteH = _spriteHandler;
 

@@ -200,14 +200,14 @@ namespace Owlboy.GameMovements.EnemyMovements
         }
 
 
-        private void SpawnLavaDroplets(int num)
+        private void SpawnLavaDroplets(int count)
         {
             // Spawn offset is 20 pixels along the boss angle plus 90 degrees; velocity angles from
             // -45 to -135 degrees spray upward.
             Rad headAngle = new Rad(boss.angle + Geometry.Rad(90));
             Vector2 fromCenter = Geometry.ToVector(20, headAngle);
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 Vector2 origin = self.Pos + fromCenter;
 

@@ -42,8 +42,8 @@ namespace Owlboy.GameMovements.EnemyMovements {
             }
         }
 
-        private IEnumerable<GaurdianLevigateChain> CreateChains(int num) {
-            for (var i = 0; i < num; i++) {
+        private IEnumerable<GaurdianLevigateChain> CreateChains(int count) {
+            for (var i = 0; i < count; i++) {
                 var sprite = new TextureSprite(_spriteHandler);
                 sprite.Visible = false;
                 sprite.UpdateOffscreen = true;
