@@ -105,9 +105,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			textureSprite.setOriginMiddle();
 			ChaseBomb chaseBomb = new ChaseBomb(level, textureSprite);
 			textureSprite.AddAnimator(chaseBomb);
-			float num = 1f + Utility.Randomize(1f);
-			float num2 = self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40));
-			Vector2 velocity = Geometry.ToVector(num, num2);
+			float speed = 1f + Utility.Randomize(1f);
+			float spawnAngle = self.angle + Geometry.Rad(90) - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40));
+			Vector2 velocity = Geometry.ToVector(speed, spawnAngle);
 			chaseBomb.SetVelocity(velocity);
 			return chaseBomb;
 		}

@@ -66,12 +66,12 @@ namespace Owlboy.GameMovements.EnemyMovements
             currentLightLevel = Utility.StepTowards(currentLightLevel, 0.02f, baseLightLevel);
             // Screen fade in the 0–255 range. For example, 0.1 plus a variance of 0.05 gives 255 ×
             // 0.15 = 38. Negative results are clamped to 0 on the next line.
-            int num = (int)(255f * (currentLightLevel + Utility.Randomize(maxVariance)));
-            num = System.Math.Max(num, 0);
+            int screenFade = (int)(255f * (currentLightLevel + Utility.Randomize(maxVariance)));
+            screenFade = System.Math.Max(screenFade, 0);
             // Written every tick while the effect runs, so the red glow persists only as long as
             // this keeps being set.
             level.MainGameFrame.BackBufferColor = tint;
-            level.MainGameFrame.ScreenFade = num;
+            level.MainGameFrame.ScreenFade = screenFade;
             if (lightMove != null)
             {
                 lightMove.self.SetPosition(self.Pos);

@@ -286,9 +286,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			angleFactor = 0f;
 			targetAngle = gravAngle - GamedevUtility.Utility.ToRadians(90);
 			origAngle = self.angle;
-			int num = GamedevUtility.Utility.Ceil(GamedevUtility.Geometry.ToDegrees(gravAngle));
+			int angleDeg = GamedevUtility.Utility.Ceil(GamedevUtility.Geometry.ToDegrees(gravAngle));
 			Rectangle rectangle = self.definedRectangles[0];
-			if (num == 90 || num == 270)
+			if (angleDeg == 90 || angleDeg == 270)
 			{
 				pos.X = GamedevUtility.Utility.Clamp(pos.X, (float)rectangle.Left, (float)rectangle.Right);
 				return;

@@ -841,8 +841,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private IEnumerable<ReuseSprite> PremakeHitSteam(Pool<ReuseSprite> pool)
         {
-            const int num = 20;
-            for (int i = 0; i < num; i++)
+            const int steamCount = 20;
+            for (int i = 0; i < steamCount; i++)
             {
                 var steam = level.effects.PremakeHitSteam(pool);
                 var smoke = new LeapingParticle(level, steam);
