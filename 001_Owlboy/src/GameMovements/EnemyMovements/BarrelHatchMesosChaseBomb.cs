@@ -45,10 +45,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 				}
 				if(spawnDelay <= 0)
 				{
-					Option<ReuseSprite> obj = chaseBombPool.PlaceParticle(self.X, self.Y - 66, level.spriteLayer);
-					if (obj.HasValue)
+					Option<ReuseSprite> maybeBomb = chaseBombPool.PlaceParticle(self.X, self.Y - 66, level.spriteLayer);
+					if (maybeBomb.HasValue)
 					{
-						chaseBomb = obj.Value.MustGetAnimator<ChaseBombMesos>();
+						chaseBomb = maybeBomb.Value.MustGetAnimator<ChaseBombMesos>();
 						chaseBomb.self.Visible = true;
 						chaseBomb.self.zOrder = int.MinValue;
 						chaseBomb.Reset();

@@ -164,10 +164,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// A fruit only bounces back and stuns the creature; it never deals damage, and
 					// the return stays false.
 					float bounceAngle = GeometryExtensions.PointDirection(self, otherMovement.self);
-					PickUpItem obj = otherMovement as PickUpItem;
+					PickUpItem pickUp = otherMovement as PickUpItem;
 					// Assumes any action containing "fruit" comes from a PickUpItem; anything else
 					// would throw here.
-					obj.SetVelocity(4f, bounceAngle);
+					pickUp.SetVelocity(4f, bounceAngle);
 					int angleDeg = Utility.Round(Geometry.ToDegrees(self.angle));
 					if (angleDeg == 0 || angleDeg == 180)
 					{
