@@ -55,8 +55,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					if (level.ticks % 5 == 0)
 					{
-						Vector2 position2 = new Vector2(43026f, 815f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(43026f, 815f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 				}
 				// Computed once, before the steering below changes the angle, so every test in
@@ -116,8 +116,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 						for (int i = 0; i < 15; i++)
 						{
-							Vector2 position2 = new Vector2(43538f, 843f) + Geometry.ToVector(Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
-							level.effects.CreateSmallExplosion(position2, aboveLayer);
+							Vector2 explosionPos = new Vector2(43538f, 843f) + Geometry.ToVector(Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
+							level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 						}
 					}
 					currentEffectPos = new Vector2(43538f, 843f);
@@ -149,8 +149,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					if (level.ticks % 5 == 0)
 					{
-						Vector2 position2 = new Vector2(43575f, 1180f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(43575f, 1180f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 				}
 				// Once the body rises above this height, point it back down so the wave arcs and
@@ -197,8 +197,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 						for (int i = 0; i < 15; i++)
 						{
-							Vector2 position2 = new Vector2(43017f, 1154f) + Geometry.ToVector(Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
-							level.effects.CreateSmallExplosion(position2, aboveLayer);
+							Vector2 explosionPos = new Vector2(43017f, 1154f) + Geometry.ToVector(Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
+							level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 						}
 					}
 					MaintainBurrowHole(43048, 1192, 90f);
@@ -242,8 +242,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					if (level.ticks % 5 == 0)
 					{
-						Vector2 position2 = new Vector2(42969f, 885f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(42969f, 885f) + Geometry.ToVector(Utility.Randomize(64), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 				}
 				// Angles are in degrees here, with 0 as right, 90 as down and 180 as left.
@@ -306,8 +306,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 						}
 						for (int i = 0; i < 15; i++)
 						{
-							Vector2 position2 = new Vector2(43580f, 1150f) + Geometry.ToVector(Utility.Randomize(64f), Geometry.Rad(Utility.Randomize(360f)));
-							level.effects.CreateSmallExplosion(position2, aboveLayer);
+							Vector2 explosionPos = new Vector2(43580f, 1150f) + Geometry.ToVector(Utility.Randomize(64f), Geometry.Rad(Utility.Randomize(360f)));
+							level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 						}
 					}
 					CreateHoleDebris(43577 - Utility.Randomize(40), roomRect.Bottom - 20, 225f);
@@ -336,8 +336,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					if (level.ticks % 5 == 0)
 					{
-						Vector2 position2 = new Vector2(43296f, 822f) + Geometry.ToVector(Utility.Randomize(32), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(43296f, 822f) + Geometry.ToVector(Utility.Randomize(32), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 				}
 				// The hole is re-placed every frame while the body crosses this band at the
@@ -378,8 +378,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					for (int i = 0; i < 15; i++)
 					{
-						Vector2 position2 = new Vector2(43296f, 1150f) + Geometry.ToVector(16f + Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
-						level.effects.CreateSmallExplosion(position2, aboveLayer);
+						Vector2 explosionPos = new Vector2(43296f, 1150f) + Geometry.ToVector(16f + Utility.Randomize(96f), Geometry.Rad(Utility.Randomize(360f)));
+						level.effects.CreateSmallExplosion(explosionPos, aboveLayer);
 					}
 				}
 				PlaceGuardianHole(self.X, roomRect.Bottom, 90f);
