@@ -575,12 +575,12 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             // The beam end sits 8 px along the body's angle minus 90 degrees, measured from the
             // upper body's position.
-            Vector2 v = Utility.AsVector2(this.partList[0].Position);
-            Geometry.MoveInDirection(ref v, 8f, this.partList[0].angle - Utility.ToRadians(90f));
-            this.sprBeamEnd.SetPosition(v);
-            // v2 is taken before the switch and used both for the fading trail copies and, after
+            Vector2 endPos = Utility.AsVector2(this.partList[0].Position);
+            Geometry.MoveInDirection(ref endPos, 8f, this.partList[0].angle - Utility.ToRadians(90f));
+            this.sprBeamEnd.SetPosition(endPos);
+            // beamEndPos is taken before the switch and used both for the fading trail copies and, after
             // the switch, to offset the beam 30 px along its own angle.
-            Vector2 v2 = Utility.AsVector2(this.sprBeamEnd.Position);
+            Vector2 beamEndPos = Utility.AsVector2(this.sprBeamEnd.Position);
             string text = animationPlaying;
             if (text != null)
             {
@@ -714,7 +714,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         textureSprite.TexRenderer.SetSourceRectWidth(512);
                         textureSprite.origin = new Vector2(0f, 16f);
                         textureSprite.zOrder = 9999998;
-                        textureSprite.SetPosition(v2);
+                        textureSprite.SetPosition(beamEndPos);
                         textureSprite.Alpha = this.sprBeam.Alpha;
                         textureSprite.angle = this.sprBeam.angle;
                         textureSprite.AddAnimator(new FadeOutAndDestroy(this.level, textureSprite, 0.05f, 0, false));
@@ -722,8 +722,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
             }
             // The live beam starts 30 px out from the beam end along its own angle.
-            Geometry.MoveInDirection(ref v2, 30f, this.sprBeam.angle);
-            this.sprBeam.SetPosition(v2);
+            Geometry.MoveInDirection(ref beamEndPos, 30f, this.sprBeam.angle);
+            this.sprBeam.SetPosition(beamEndPos);
             this.sprBeamEnd.Alpha = this.sprBeam.Alpha;
             this.sprBeamEnd.Offset = this.sprBeam.Offset;
             this.sprBeamEnd.angle = this.sprBeam.angle;
