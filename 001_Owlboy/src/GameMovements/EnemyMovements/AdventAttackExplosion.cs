@@ -241,10 +241,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.CreateRock(10, null);
 					this.self.X -= 100;
 				}
-				float time = 0.05f;
-				int time2 = 10;
-				level.cam.SetWildShake(time2, 0.8f, 3, null);
-				level.MainGameFrame.SetScreenFlashEffect(Color.White, 1f, time);
+				float flashTime = 0.05f;
+				int shakeTime = 10;
+				level.cam.SetWildShake(shakeTime, 0.8f, 3, null);
+				level.MainGameFrame.SetScreenFlashEffect(Color.White, 1f, flashTime);
 				if (!this.ExtraBoom)
 				{
 					this.CreateSmoke(10, 0f, 2f, this.self.angle);

@@ -230,10 +230,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 					AudioManager.PlaySound("EnemyBeeCharge", "sndBeeCharge");
 					status = EnemyBee.Status.Attack;
 					targetPos = Utility.AsVector2(self.Position);
-					float direction2 = Geometry.PointDirection(targetPos, Utility.AsVector2(level.hero.Center));
+					float chargeAngle = Geometry.PointDirection(targetPos, Utility.AsVector2(level.hero.Center));
 					// The charge aims at a point 600 pixels beyond the hero along the line from
 					// the bee.
-					Geometry.MoveInDirection(ref targetPos, 600f, direction2);
+					Geometry.MoveInDirection(ref targetPos, 600f, chargeAngle);
 					speed = 12f;
 					slowDownTimer = 5;
 				}

@@ -274,12 +274,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 				}
 				if (eatFly && eatCooldown <= 0 && targetOffset >= 64f)
 				{
-					List<ShrubberyFlyMovement> flyList2 = flyFeedPoint.flyList;
-					if (flyList2.Count > 0)
+					List<ShrubberyFlyMovement> flyList = flyFeedPoint.flyList;
+					if (flyList.Count > 0)
 					{
 						// Eats at most one fly near the feed point per pass. The break also exits
 						// before the loop sees the changed list.
-						foreach (ShrubberyFlyMovement item in flyList2)
+						foreach (ShrubberyFlyMovement item in flyList)
 						{
 							if (Geometry.PointDistance(flyFeedPoint.self.X, flyFeedPoint.self.Y, item.self.X, item.self.Y) < 8f)
 							{
@@ -287,9 +287,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 								anims.setAnimation("eat");
 								anims.CurrentFrame = 0;
 								item.Kill();
-								flyList2.Remove(item);
-								numberOfFlies = flyList2.Count;
-								if (flyList2.Count <= 0)
+								flyList.Remove(item);
+								numberOfFlies = flyList.Count;
+								if (flyList.Count <= 0)
 								{
 									// The last fly eaten starts the retract; otherwise the next
 									// bite waits 120 frames.
