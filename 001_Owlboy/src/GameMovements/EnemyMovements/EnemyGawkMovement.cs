@@ -377,16 +377,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 							Kill();
 							if (stunned)
 							{
-								var bendyTwigWebController2 = webController as BendyTwigWebController;
-								bendyTwigWebController2.Wiggle(16f, bullet.Angle);
+								var bendyTwigWebController = webController as BendyTwigWebController;
+								bendyTwigWebController.Wiggle(16f, bullet.Angle);
 							}
 						}
 						else
 						{
 							if (stunned)
 							{
-								var bendyTwigWebController3 = webController as BendyTwigWebController;
-								bendyTwigWebController3.Wiggle(9f, bullet.Angle);
+								var bendyTwigWebController = webController as BendyTwigWebController;
+								bendyTwigWebController.Wiggle(9f, bullet.Angle);
 							}
 							SetShakeAmount(3f);
 							AudioManager.PlaySound("EnemyGawkHit", "sndHit");
@@ -651,16 +651,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 								{
 									grav.force = -(4f + Utility.Randomize(1f));
 									var throwSpeed = 2f + Utility.Randomize(1f);
-									var bulletDir2 = 335;
+									var bulletDir = 335;
 									if (sprite.X > self.X)
 									{
-										bulletDir2 = 205;
+										bulletDir = 205;
 									}
 									if (health <= 0)
 									{
 										throwSpeed = 6f + Utility.Randomize(2f);
 									}
-									pickup.SetVelocity(throwSpeed, Geometry.Rad(bulletDir2));
+									pickup.SetVelocity(throwSpeed, Geometry.Rad(bulletDir));
 									pickup.thrown = true;
 									hurtDelay = 0;
 								}
@@ -874,15 +874,15 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					Geometry.MoveInDirection(ref pos, knockBackSpeed, knockBackAngle);
 				}
-				var fruit2 = otherMovement as Fruit;
-				if (fruit2 != null)
+				var hitFruit = otherMovement as Fruit;
+				if (hitFruit != null)
 				{
 					knockBackAmount = 2f;
 					knockBackSpeed = 4f + Utility.Randomize(2f);
 					if (grav.collision[3] && stunHp <= 0)
 					{
 						knockBackAngle = 315f;
-						if (fruit2.self.X > self.X)
+						if (hitFruit.self.X > self.X)
 						{
 							knockBackAngle = 225f;
 						}
@@ -895,7 +895,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 					else
 					{
-						knockBackAngle = Geometry.PointDirection(fruit2.self.Center, self.Center);
+						knockBackAngle = Geometry.PointDirection(hitFruit.self.Center, self.Center);
 						knockBackSpeed = 4f + Utility.Randomize(2f);
 					}
 				}
