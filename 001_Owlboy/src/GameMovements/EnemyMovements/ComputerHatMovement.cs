@@ -489,10 +489,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // A stomp is only possible when no stomp is already playing out.
                             if (hatAnims.AnimationPlaying != "pressed" && hatAnims.AnimationPlaying != "boom" )
                             {
-                                Rectangle rect2 = self.collisionRect.WithInflate( 8, 8 );
+                                Rectangle inflatedRect = self.collisionRect.WithInflate( 8, 8 );
                                 // The hero is checked before gunners; only when the hero does not
                                 // touch the hat does the loop try every gunner touching it.
-                                if (level.hero.CollidesWith(rect2))
+                                if (level.hero.CollidesWith(inflatedRect))
                                 {
                                     level.hero.X = parent.X;
                                     level.hero.PlaceOnTopOf(parent.collisionRect);
@@ -518,7 +518,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 {
                                     foreach (Sprite spr in level.gunnerList)
                                     {
-                                        if (spr.Intersects(rect2))
+                                        if (spr.Intersects(inflatedRect))
                                         {
                                             spr.X = parent.X;
                                             spr.PlaceOnTopOf(parent.collisionRect);
@@ -549,11 +549,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     else
                     {
-                        Rectangle rect2 = self.collisionRect.WithInflate( 8, 8 );
+                        Rectangle inflatedRect = self.collisionRect.WithInflate( 8, 8 );
                         if (hatAnims.AnimationPlaying == "pressed")
                         {
                             // Stepping off the pressed hat sets off the boom.
-                            if (this.sprOnTop != null && !this.sprOnTop.CollidesWith(rect2))
+                            if (this.sprOnTop != null && !this.sprOnTop.CollidesWith(inflatedRect))
                             {
                                 base.SetShakeAmount(0, 3, true);
                                 AudioManager.PlaySound("StepOffHat", "crush2");

@@ -883,12 +883,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 					int diff = (int)(distance - MaxArmPartWidth);
 					firstPart.SetDestinationRectWidth(MaxArmPartWidth);
 					AddNewPart();
-					TextureSprite firstPart2 = parts.First.Value.self;
-					float angle = firstPart2.PointDirection(firstPart);
+					TextureSprite newFirstPart = parts.First.Value.self;
+					float angle = newFirstPart.PointDirection(firstPart);
 					Color tint = NewArmMonster.MonsterColor;
-					level.effects.CreatePixelParticleEffect(firstPart2.X, firstPart2.Y, 10, angle, 34f, 50, tint, 0f, 3f, 0.02f, 0.025f, 0.05f, 0);
-					firstPart2.SetDestinationRectWidth(diff);
-					firstPart2.angle = angle;
+					level.effects.CreatePixelParticleEffect(newFirstPart.X, newFirstPart.Y, 10, angle, 34f, 50, tint, 0f, 3f, 0.02f, 0.025f, 0.05f, 0);
+					newFirstPart.SetDestinationRectWidth(diff);
+					newFirstPart.angle = angle;
 				}
 			}
 		}
