@@ -466,10 +466,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (anims.AnimationFinished == true)
                         {
                             // Leads the target by 30 times the hero's latest per-frame movement.
-                            float dist = (hero.collisionRect.X + hero.collisionRect.Width / 2 + (hero.EarlierX - hero.EarliestX) * 30) - (parent.collisionRect.X + parent.collisionRect.Width / 2);
-                            float dist2 = hero.collisionRect.Y + (hero.EarlierY - hero.EarliestY) * 30 - (parent.collisionRect.Y + parent.collisionRect.Height / 2);
+                            float distX = (hero.collisionRect.X + hero.collisionRect.Width / 2 + (hero.EarlierX - hero.EarliestX) * 30) - (parent.collisionRect.X + parent.collisionRect.Width / 2);
+                            float distY = hero.collisionRect.Y + (hero.EarlierY - hero.EarliestY) * 30 - (parent.collisionRect.Y + parent.collisionRect.Height / 2);
 
-                            float newAngle = (float)Math.Atan2(dist2, dist);
+                            float newAngle = (float)Math.Atan2(distY, distX);
 
                             // The new aim is kept only if it points steeply (|sin| or |cos| > 0.8,
                             // about 53°) out of the wall rather than into or along it. Otherwise
@@ -553,10 +553,10 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// </summary>
         private void LaunchAttack(Sprite parent, bool isHorizontal)
         {
-            float dist = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 30 - parent.collisionRect.Center.X;
-            float dist2 = hero.collisionRect.Y + (hero.EarlierY - hero.EarliestY) * 30 - (parent.collisionRect.Y + parent.collisionRect.Height / 2);
+            float distX = hero.collisionRect.Center.X + (hero.EarlierX - hero.EarliestX) * 30 - parent.collisionRect.Center.X;
+            float distY = hero.collisionRect.Y + (hero.EarlierY - hero.EarliestY) * 30 - (parent.collisionRect.Y + parent.collisionRect.Height / 2);
 
-            angle = (float)Math.Atan2(dist2, dist);
+            angle = (float)Math.Atan2(distY, distX);
 
             // For a manual shot, a shallow aim is clamped to a sine or cosine of ±0.9, keeping the
             // side (left/right or up/down) the hero is on.
