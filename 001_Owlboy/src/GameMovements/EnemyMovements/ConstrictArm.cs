@@ -356,16 +356,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// Four back arms are spread evenly from 100° to 260°, shifted by -10°, giving 90°,
 			// 143.3°, 196.7° and 250°.
-			Deg angle = new Deg(100f);
-			Deg angle2 = new Deg(260f);
+			Deg startAngle = new Deg(100f);
+			Deg endAngle = new Deg(260f);
 			for (int i = 0; i < 4; i++)
 			{
 				float coef = i / 3f;
-				Deg angle3 = angle + (angle2 - angle) * coef - new Deg(10f);
+				Deg armAngle = startAngle + (endAngle - startAngle) * coef - new Deg(10f);
 				List<TextureSprite> arm = BackgroundArm.CreateSimpleArmSprites(level, self, MonsterColor, armLayer);
 				var backArm = new BackgroundArm(level, arm, this)
 				{
-					BaseAngle = angle3.Rad,
+					BaseAngle = armAngle.Rad,
 					WaveSpeed = 0.2f
 				};
 				self.AddAnimator(backArm);
