@@ -684,8 +684,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			particleAngle = (onLeftSide ? (shootAngle + Geometry.Rad(28)) : (shootAngle - Geometry.Rad(29)));
 			Vector2 position = Utility.AsVector2(new Point(-50, -23));
 			Vector2 vector = Geometry.ToVector(position.Length(), particleAngle);
-			Point result = Utility.AsPoint(self.Pos + vector);
-			return result;
+			return Utility.AsPoint(self.Pos + vector);
 		}
 
 		private void CreateFireBreatheEffect(float shootAngle, float seed)
