@@ -211,7 +211,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         velocity += Geometry.ToVector(5f, angle);
                         AudioManager.PlaySound("EnemyWilkHit", "sndHit");
                         SetShakeAmount(3f, 0f, true);
-                        CreateHitSteamEffect((int)self.X, (int)self.CenterY, bullet.Angle, 180f, 2, 8, null);
+                        CreateHitSteamEffect(self.X, self.CenterY, bullet.Angle, 180f, 2, 8, null);
                         // Being hit wakes a sleeping enemy.
                         CheckSpot();
                     }
@@ -239,8 +239,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             health = 0;
             flashDelay = 12;
             this.self.Animator.setAnimation("hurt", false, 0);
-            CreateWhiteCircleEffect((int)self.X, (int)self.CenterY, 1f);
-            CreateHitSteamEffect((int)self.X, (int)self.CenterY, angle, 180f, 5, 8, null);
+            CreateWhiteCircleEffect(self.X, self.CenterY, 1f);
+            CreateHitSteamEffect(self.X, self.CenterY, angle, 180f, 5, 8, null);
             FullColorShader fullColorShader = this.self.TexRenderer.shader as FullColorShader;
             fullColorShader.SetColor(Color.Red);
             sprLight.destroy();
@@ -289,7 +289,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     velocity += Geometry.ToVector(6f, pushAngle);
                     AudioManager.PlaySound("EnemyWilkWebbed", "sndHit");
                     SetShakeAmount(3f, 0f, true);
-                    CreateHitSteamEffect((int)self.X, (int)self.CenterY, pushAngle, 180f, 2, 8, null);
+                    CreateHitSteamEffect(self.X, self.CenterY, pushAngle, 180f, 2, 8, null);
                     flashDelay = 7;
                     CheckSpot();
                     // Setting this to -1 keeps it out of the cooldown countdown while webbed. The
@@ -323,7 +323,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         velocity += Geometry.ToVector(6f, pushAngle);
                         AudioManager.PlaySound("EnemyWilkHitByFruit", "sndHit");
                         SetShakeAmount(3f, 0f, true);
-                        CreateHitSteamEffect((int)self.X, (int)self.CenterY, pushAngle, 180f, 2, 8, null);
+                        CreateHitSteamEffect(self.X, self.CenterY, pushAngle, 180f, 2, 8, null);
                         flashDelay = 7;
                         CheckSpot();
                         self.Animator.setAnimation("hurt", false, 0);
