@@ -152,7 +152,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 this.SetShakeAmount(3f, 0f, true);
                 AudioManager.PlaySound("EnemyPeekHit", "sndHit");
-                CreateHitSteamEffect((int)this.self.CenterX, (int)this.self.CenterY, angle, 180f, 2, 8);
+                CreateHitSteamEffect(this.self.CenterX, this.self.CenterY, angle, 180f, 2, 8);
             }
         }
         public override void Update(Sprite parent)
