@@ -147,7 +147,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     self.Alpha = 0;
                     health = 0;
 
-                    level.effects.CreateHitLines((int) self.CenterX, (int) self.CenterY, 4);
+                    level.effects.CreateHitLines(self.CenterX, self.CenterY, 4);
                     AudioManager.PlaySound("chargeG2Death", "sndChargeShort");
 
                     // Time stops one tick before the head explodes, so the freeze screen is up
@@ -169,7 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             
                 headShaker.Hit();
 
-                CreateHitSteamEffect((int)headShaker.self.X, (int)headShaker.self.Y, 0, 360, 6, 32, layer: self.Layer);
+                CreateHitSteamEffect(headShaker.self.X, headShaker.self.Y, 0, 360, 6, 32, layer: self.Layer);
 
                 // Animation 2 is a hurt reaction and only interrupts the idle extended animation.
                 if (self.Animator.CurrentAnimation == 0)
