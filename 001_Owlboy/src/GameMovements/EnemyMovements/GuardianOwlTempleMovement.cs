@@ -436,9 +436,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     this.landedAfterTransform = true;
                     MainGameFrame.cameraMain.SetShakeAmount(8, .5f);
-                    CreateDustCloud((int)self.X - 64, (int)self.Y - 48, 15, 48);
-                    CreateDustCloud((int)self.X, (int)self.Y - 48, 15, 48);
-                    CreateDustCloud((int)self.X + 64, (int)self.Y - 48, 15, 48);
+                    CreateDustCloud(self.X - 64, self.Y - 48, 15, 48);
+                    CreateDustCloud(self.X, self.Y - 48, 15, 48);
+                    CreateDustCloud(self.X + 64, self.Y - 48, 15, 48);
 
                 }
 
