@@ -26,8 +26,8 @@ namespace Owlboy.GameMovements
 			{
 				if (mouseControl)
 				{
-					bool flag = GameInfo.Options.EnableDebugging && State.KeyHeld(Keys.V);
-					return KeyReleased(Keys.Space) || LTReleased || XReleased || AReleased || BReleased || flag;
+					bool debugContinue = GameInfo.Options.EnableDebugging && State.KeyHeld(Keys.V);
+					return KeyReleased(Keys.Space) || LTReleased || XReleased || AReleased || BReleased || debugContinue;
 				}
 				return RB || XPressed || APressed || BPressed;
 			}
@@ -964,11 +964,11 @@ namespace Owlboy.GameMovements
 			Vector2 right4 = Input.padStateP2.ThumbSticks.Right;
 
 			Input.State = new Input(Input.mouseState, Input.buttonsP1, Input.buttonsP2, Input.buttonsP3, Input.buttonsP4, Input.mousePos, left, right, Input.adjustedMousePos, left2, right2, left3, right3, left4, right4);
-			bool flag2 = level != null && level.heroMove != null;
+			bool hasHero = level != null && level.heroMove != null;
 
 			// Only one lock-on system is active at a time. The other one's target is cleared so
 			// that switching device never leaves a stale focus behind.
-			if (flag2)
+			if (hasHero)
 			{
 				if (mouseControl)
 				{
@@ -988,25 +988,25 @@ namespace Owlboy.GameMovements
 				// The raw window pixels are divided by the batch scale, stretched to the render
 				// size, and then have the letterbox offset and scale removed. Example: X=800,
 				// Scale=2, stretch=1, offset=0, scale=1 gives 400.
-				Input.mousePos = new Vector2(((float)Input.mouseState.X / (float)ScaledSpriteBatch.Scale * screenStretch.X - (float)Input._xOffset) / Input._scale, ((float)Input.mouseState.Y / (float)ScaledSpriteBatch.Scale * screenStretch.Y - (float)Input._yOffset) / Input._scale);
+				Input.mousePos = new Vector2(((float)Input.mouseState.X / ScaledSpriteBatch.Scale * screenStretch.X - (float)Input._xOffset) / Input._scale, ((float)Input.mouseState.Y / ScaledSpriteBatch.Scale * screenStretch.Y - (float)Input._yOffset) / Input._scale);
 				if (camera != null)
 				{
 					Vector2 vector = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
-					float num = 1f * (1f / batch.layerScale);
-					Input.adjustedMousePos = new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
-					if (flag2 && FocusedEnemy != null)
+					float inverseLayerScale = 1f * (1f / batch.layerScale);
+					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
+					if (hasHero && FocusedEnemy != null)
 					{
 						int leftScreenX = Input.camera.getLeftScreenX();
 						int topScreenY = Input.camera.getTopScreenY();
 						Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX) * Input.cam.LayerScale;
 						Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY) * Input.cam.LayerScale;
-						int num2 = Utility.Abs(Input.mouseState.X - Input.lastMouseState.X);
-						int num3 = Utility.Abs(Input.mouseState.Y - Input.lastMouseState.Y);
+						int mouseDeltaX = Utility.Abs(Input.mouseState.X - Input.lastMouseState.X);
+						int mouseDeltaY = Utility.Abs(Input.mouseState.Y - Input.lastMouseState.Y);
 						// Both axes must jump by more than 150 pixels in one frame to count as the
 						// player pulling away. Until then the OS cursor is pinned to the focused
 						// enemy.
-						bool flag3 = num2 > 150 && num3 > 150;
-						if (FocusedEnemy.EarliestX != FocusedEnemy.X && !flag3)
+						bool pulledAway = mouseDeltaX > 150 && mouseDeltaY > 150;
+						if (FocusedEnemy.EarliestX != FocusedEnemy.X && !pulledAway)
 						{
 							Input.SetMousePosFromMapCoordinates(level, batch, FocusedEnemy.CenterX, FocusedEnemy.CenterY);
 						}
@@ -1015,7 +1015,7 @@ namespace Owlboy.GameMovements
 			}
 			else
 			{
-				if (flag2)
+				if (hasHero)
 				{
 					PlatformMovement platformMovement = level.heroMove;
 					Sprite sprite = platformMovement.self;
@@ -1055,17 +1055,17 @@ namespace Owlboy.GameMovements
 							// Y is negated because the stick's up is positive while screen Y grows
 							// downward.
 							float value = (float)Math.Atan2(-(double)Input.padState.ThumbSticks.Right.Y, (double)Input.padState.ThumbSticks.Right.X);
-							float num4 = Geometry.TurnDistance(Input.currentMouseAngle, value);
+							float turnDistance = Geometry.TurnDistance(Input.currentMouseAngle, value);
 							// Aim turns by at most 15 degrees per frame toward the stick
 							// direction. A target 90 degrees away takes 6 frames, and anything
 							// within 15 degrees is reached at once.
-							if (Utility.Abs(num4) < Utility.ToRadians(15))
+							if (Utility.Abs(turnDistance) < Utility.ToRadians(15))
 							{
 								Input.currentMouseAngle = value;
 							}
 							else
 							{
-								if (num4 < 0f)
+								if (turnDistance < 0f)
 								{
 									Input.currentMouseAngle -= Utility.ToRadians(15);
 								}
@@ -1074,22 +1074,22 @@ namespace Owlboy.GameMovements
 									Input.currentMouseAngle += Utility.ToRadians(15);
 								}
 							}
-							float num5 = ((float)sprite.X - (float)camera.getLeftScreenX()) * camera.LayerScale;
+							float orbitCenterX = ((float)sprite.X - (float)camera.getLeftScreenX()) * camera.LayerScale;
 							// The crosshair orbits 128 units from a point 32 units above the
 							// sprite's X/Y, scaled into screen space by LayerScale.
-							float num6 = ((float)sprite.Y - 32f - (float)camera.getTopScreenY()) * camera.LayerScale;
-							Input.mousePos.X = num5 + (float)(global::System.Math.Cos((double)Input.currentMouseAngle) * 128.0);
-							Input.mousePos.Y = num6 + (float)(global::System.Math.Sin((double)Input.currentMouseAngle) * 128.0);
+							float orbitCenterY = ((float)sprite.Y - 32f - (float)camera.getTopScreenY()) * camera.LayerScale;
+							Input.mousePos.X = orbitCenterX + (float)(global::System.Math.Cos((double)Input.currentMouseAngle) * 128.0);
+							Input.mousePos.Y = orbitCenterY + (float)(global::System.Math.Sin((double)Input.currentMouseAngle) * 128.0);
 						}
 						Input.oldMouseAngle = Input.currentMouseAngle;
 					}
 				}
 				if (Input.camera != null && batch != null)
 				{
-					float num7 = 1f * (1f / batch.layerScale);
+					float inverseLayerScale = 1f * (1f / batch.layerScale);
 					// The adjusted position is recomputed from the updated mousePos so that
 					// world-space aiming follows the stick or lock-on cursor.
-					Input.adjustedMousePos = new Vector2(Input.mousePos.X * num7 + (float)Input.camera.getLeftScreenX(), Input.mousePos.Y * num7 + (float)Input.camera.getTopScreenY());
+					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + (float)Input.camera.getLeftScreenX(), Input.mousePos.Y * inverseLayerScale + (float)Input.camera.getTopScreenY());
 				}
 			}
 		}
@@ -1118,8 +1118,8 @@ namespace Owlboy.GameMovements
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam)
 		{
 			Vector2 vector = new Vector2((float)currentCam.Left(1f), (float)currentCam.Top(1f));
-			float num = 1f / currentCam.LayerScale;
-			return new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
+			float inverseLayerScale = 1f / currentCam.LayerScale;
+			return new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
 		}
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam, SpriteList layer)
@@ -1127,19 +1127,19 @@ namespace Owlboy.GameMovements
 			int x = currentCam.Left(layer.scrollingCoeff.X);
 			int y = currentCam.Top(layer.scrollingCoeff.Y);
 			Vector2 vector = new Vector2((float)x, (float)y);
-			float num = 1f / currentCam.LayerScale;
-			return new Vector2(Input.mousePos.X * num + vector.X, Input.mousePos.Y * num + vector.Y);
+			float inverseLayerScale = 1f / currentCam.LayerScale;
+			return new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
 		}
 
 		public static void SetMousePosFromMapCoordinates(Level level, ScaledSpriteBatch batch, int x, int y)
 		{
 			// This is the inverse of the mapping in UpdateCurrentInputs. World coordinates become
 			// camera-relative and are then scaled up to window pixels for the OS cursor.
-			float num = (float)(x - level.cam.Left(1f));
-			float num2 = (float)(y - level.cam.Top(1f));
-			float num3 = num * (float)ScaledSpriteBatch.Scale * level.cam.LayerScale;
-			float num4 = num2 * (float)ScaledSpriteBatch.Scale * level.cam.LayerScale;
-			Microsoft.Xna.Framework.Input.Mouse.SetPosition((int)num3, (int)num4);
+			float relativeX = (float)(x - level.cam.Left(1f));
+			float relativeY = (float)(y - level.cam.Top(1f));
+			float windowX = relativeX * ScaledSpriteBatch.Scale * level.cam.LayerScale;
+			float windowY = relativeY * ScaledSpriteBatch.Scale * level.cam.LayerScale;
+			Microsoft.Xna.Framework.Input.Mouse.SetPosition((int)windowX, (int)windowY);
 		}
 
 		public static void SetInternalMousePosition(int x, int y)
@@ -1169,10 +1169,10 @@ namespace Owlboy.GameMovements
 			if (camera != null)
 			{
 				MouseState state = Microsoft.Xna.Framework.Input.Mouse.GetState();
-				Vector2 vector = new Vector2(((float)state.X / (float)ScaledSpriteBatch.Scale - (float)Input._xOffset) / Input._scale, ((float)state.Y / (float)ScaledSpriteBatch.Scale - (float)Input._yOffset) / Input._scale);
-				Vector2 vector2 = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
-				float num = 1f * (1f / Input.currentBatch.layerScale);
-				result = new Vector2(vector.X * num + vector2.X, vector.Y * num + vector2.Y);
+				Vector2 screenPos = new Vector2(((float)state.X / ScaledSpriteBatch.Scale - (float)Input._xOffset) / Input._scale, ((float)state.Y / ScaledSpriteBatch.Scale - (float)Input._yOffset) / Input._scale);
+				Vector2 cameraTopLeft = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
+				float inverseLayerScale = 1f * (1f / Input.currentBatch.layerScale);
+				result = new Vector2(screenPos.X * inverseLayerScale + cameraTopLeft.X, screenPos.Y * inverseLayerScale + cameraTopLeft.Y);
 			}
 
 			return result;
