@@ -34,8 +34,8 @@ namespace Owlboy.GameMovements.PlayerMovements
       animator.active = true;
       animator.setAnimation(0, true, 0);
       textureSprite.AddAnimator(animator);
-      float num = 0.015f;
-      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, (float) num, (Sprite) textureSprite);
+      float alphaPerStep = 0.015f;
+      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, alphaPerStep, (Sprite) textureSprite);
       textureSprite.AddAnimator((SpriteAnimator) fadeOutAndDestroy);
     }
 
@@ -83,11 +83,11 @@ namespace Owlboy.GameMovements.PlayerMovements
         textureSprite.X = x + radius - GameInfo.random.Next(radius * 2);
         textureSprite.Y = y + radius - GameInfo.random.Next(radius * 2);
         // Scale is 0.5 to 1, so puffs range from 18x12 to 37x25 px.
-        float num1 = 0.5f + (float) GameInfo.random.NextDouble() * 0.5f;
-        float num2 = 37f * num1;
-        float num3 = 25f * num1;
-        textureSprite.SetDestinationRectWidth((int) num2);
-        textureSprite.SetDestinationRectHeight((int) num3);
+        float puffScale = 0.5f + (float) GameInfo.random.NextDouble() * 0.5f;
+        float puffWidth = 37f * puffScale;
+        float puffHeight = 25f * puffScale;
+        textureSprite.SetDestinationRectWidth((int) puffWidth);
+        textureSprite.SetDestinationRectHeight((int) puffHeight);
         TextureSpriteAnimator animator = new TextureSpriteAnimator(this._spriteHandler, 1);
         animator.setAnimationDetails(0, 7, -1, 0, 0.12f, -1, string.Empty, 0, (EnemyMovements.Action) null);
         animator.active = true;
@@ -177,14 +177,14 @@ namespace Owlboy.GameMovements.PlayerMovements
     protected void PlaySounds()
     {
       int currentFrame = this.animator.CurrentFrame;
-      bool flag = this.animator.CurrentAnimation == 66 && currentFrame == 4;
+      bool isTurnStep = this.animator.CurrentAnimation == 66 && currentFrame == 4;
       bool isTirebagJump = this.animator.CurrentAnimation == 67 && currentFrame == 4;
-      if (this.animator.CurrentAnimation == 1 || this.animator.CurrentAnimation == 72 || (flag || isTirebagJump))
+      if (this.animator.CurrentAnimation == 1 || this.animator.CurrentAnimation == 72 || (isTurnStep || isTirebagJump))
       {
         // Frames 2 and 6 of the walk cycles are footfalls. _stepSoundPlayed latches, so one step
         // plays per footfall even while the frame stays the same over several updates. It clears
         // on any other frame or animation.
-        if (this.animator.CurrentFrame == 2 || this.animator.CurrentFrame == 6 || (flag || isTirebagJump))
+        if (this.animator.CurrentFrame == 2 || this.animator.CurrentFrame == 6 || (isTurnStep || isTirebagJump))
         {
           if (!this._stepSoundPlayed && this.stepSounds.Length > 0)
           {
@@ -211,12 +211,12 @@ namespace Owlboy.GameMovements.PlayerMovements
             }
             if (this.stepSounds[0] == "waterStep")
             {
-              int num = 8;
+              int splashOffsetX = 8;
               // The splash goes 8 px to the side the hero faces and is drawn above almost
               // everything through its high zOrder.
               if (this.self.IsFlipped)
-                num = -8;
-              TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\waterSplash_34x20_strip4", 34, 20, this.self.X + num, this.self.Y - 38, (NonNull<SpriteList>) this.level.spriteLayer);
+                splashOffsetX = -8;
+              TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\waterSplash_34x20_strip4", 34, 20, this.self.X + splashOffsetX, this.self.Y - 38, (NonNull<SpriteList>) this.level.spriteLayer);
               textureSprite.AddAnimator((SpriteAnimator) new LightweightAnimator(this.level, textureSprite, 4, 0.12f, true));
               textureSprite.zOrder = 100000;
               textureSprite.IsFlipped = !this.self.IsFlipped;
@@ -375,8 +375,8 @@ namespace Owlboy.GameMovements.PlayerMovements
       // next call on.
       if (Utility.Abs(breakSpeed) > 0.0)
       {
-        float num1 = breakSpeed / 12f;
-        float num2 = Utility.Abs(num1);
+        float speedFactor = breakSpeed / 12f;
+        float absSpeedFactor = Utility.Abs(speedFactor);
         if (!this._speedLinesVisible)
         {
           this._speedLinesVisible = true;
@@ -387,16 +387,16 @@ namespace Owlboy.GameMovements.PlayerMovements
         {
           // Alpha is half of |breakSpeed|/12, capped at 0.5. For example, breakSpeed 6 gives 0.25
           // and breakSpeed 30 gives 0.5.
-          float num3 = num2 * 0.5f;
-          float num4 = Utility.Clamp(num3, 0.0f, 0.5f);
+          float unclampedAlpha = absSpeedFactor * 0.5f;
+          float alpha = Utility.Clamp(unclampedAlpha, 0.0f, 0.5f);
           // This equals breakSpeed again, clamped to ±16. For example, 30 becomes 16 and -6 stays
           // -6.
-          float velocity = num1 * 12f;
-          float num5 = Utility.Clamp(velocity, -16f, 16f);
+          float velocity = speedFactor * 12f;
+          float clampedVelocity = Utility.Clamp(velocity, -16f, 16f);
           foreach (SpeedlineMovement t in this.speedLineList)
           {
-            t.SetVelocityY(num5);
-            t.self.Alpha = num4;
+            t.SetVelocityY(clampedVelocity);
+            t.self.Alpha = alpha;
             t.self.Active = true;
           }
         }
@@ -423,15 +423,15 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     private void UseItemSpecial()
     {
-      bool flag = true;
+      bool shouldThrow = true;
       if (this.carryingSprite == null)
         return;
       Option<PickUpItem> optionAnimator = this.carryingSprite.TryGetAnimator<PickUpItem>();
       if (!optionAnimator.HasValue)
         return;
       // The item is thrown only when its special action reports true.
-      flag = optionAnimator.Value.SpecialAction();
-      if (!flag)
+      shouldThrow = optionAnimator.Value.SpecialAction();
+      if (!shouldThrow)
         return;
       this.Throw(true);
     }
@@ -497,8 +497,8 @@ namespace Owlboy.GameMovements.PlayerMovements
     public Rad GetThrowAngle()
     {
       Vector2 adjustedMousePos = Input.adjustedMousePos;
-      Vector2 vector2 = Utility.AsVector2(this.self.collisionRect.Center);
-      return new Rad(Geometry.PointDirection(vector2, adjustedMousePos));
+      Vector2 heroCenter = Utility.AsVector2(this.self.collisionRect.Center);
+      return new Rad(Geometry.PointDirection(heroCenter, adjustedMousePos));
     }
 
     public TextureSprite Drop()
@@ -577,27 +577,27 @@ namespace Owlboy.GameMovements.PlayerMovements
       if (this.enableWingDust && this.owlTemple && (double) this.gravity.force > 1.0)
       {
         int y = -1;
-        bool flag = false;
+        bool foundGround = false;
         // Ground is probed at the feet, then 16 and 32 px below. If the feet probe misses, the
         // loop steps down 2 px at a time, at most 8 times, and stops at the first obstacle tile.
         if (this.level.col.IsObstacleTile(this.self.X, this.self.Y))
         {
           y = this.self.Y;
           this.CreateFlappingDust(this.self.X, y);
-          flag = true;
+          foundGround = true;
         }
         else if (this.level.col.IsObstacleTile(this.self.X, this.self.Y + 16))
           y = this.self.Y;
         else if (this.level.col.IsObstacleTile(this.self.X, this.self.Y + 32))
           y = this.self.Y - 16;
-        int num = 0;
-        while (!flag && num < 16)
+        int probedDistance = 0;
+        while (!foundGround && probedDistance < 16)
         {
           y += 2;
-          num += 2;
+          probedDistance += 2;
           if (this.level.col.IsObstacleTile(this.self.X, y))
           {
-            flag = true;
+            foundGround = true;
             this.CreateFlappingDust(this.self.X, y);
           }
         }
@@ -652,7 +652,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     public int TryUseItem(string itemName, int itemIndex)
     {
-      int num = 0;
+      int quantityLeft = 0;
       // Only the first item with a matching name is used. Returns the quantity left, or 0 when no
       // item matches. At quantity 0 nothing is used and 0 is returned.
       for (int index = 0; index < this.level.CurrentPlayerInfo.CurrentItems.Count; ++index)
@@ -665,11 +665,11 @@ namespace Owlboy.GameMovements.PlayerMovements
             this.UseItem(itemName);
             --currentItem.quantity;
           }
-          num = currentItem.quantity;
+          quantityLeft = currentItem.quantity;
           break;
         }
       }
-      return num;
+      return quantityLeft;
     }
   }
 }
