@@ -431,9 +431,9 @@ namespace Owlboy.GameMovements.BulletMovements
 			Vector2 zero = Vector2.Zero;
 			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
 			self.SetPosition(pos + zero);
-			float num = 1f;
-			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * num));
-			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / num));
+			float stretch = 1f;
+			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
+			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
 			base.Update(parent);
 		}
 	}
@@ -507,20 +507,20 @@ namespace Owlboy.GameMovements.BulletMovements
 					this.self.destroy();
 				}
 			}
-			float num = Vector2.Distance(origPos, pos);
+			float distanceTravelled = Vector2.Distance(origPos, pos);
 			// This is a distance ratio rather than the tween progress, because an ease-out path
 			// covers half the distance well before progress reaches 0.5.
-			float num2 = num / totalDistanceToTravel;
-			if (num2 <= 0.5f)
+			float distanceRatio = distanceTravelled / totalDistanceToTravel;
+			if (distanceRatio <= 0.5f)
 			{
-				factor = Tween.ByFunction(0f, 1f, num2 * 2f, Tween.EaseOutSine);
+				factor = Tween.ByFunction(0f, 1f, distanceRatio * 2f, Tween.EaseOutSine);
 			}
 			Vector2 zero = Vector2.Zero;
 			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
 			self.SetPosition(pos + zero);
-			float num3 = 1f;
-			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * num3));
-			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / num3));
+			float stretch = 1f;
+			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
+			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
 			base.Update(parent);
 		}
 	}
@@ -595,17 +595,17 @@ namespace Owlboy.GameMovements.BulletMovements
 					this.self.destroy();
 				}
 			}
-			float num = Vector2.Distance(origPos, pos);
-			float num2 = num / totalDistanceToTravel;
-			if (num2 <= 0.5f)
+			float distanceTravelled = Vector2.Distance(origPos, pos);
+			float distanceRatio = distanceTravelled / totalDistanceToTravel;
+			if (distanceRatio <= 0.5f)
 			{
-				factor = Tween.ByFunction(0f, 1f, num2 * 2f, Tween.EaseOutSine);
+				factor = Tween.ByFunction(0f, 1f, distanceRatio * 2f, Tween.EaseOutSine);
 			}
 			else
 			{
 				// Past the midpoint, 2r - 1 runs from 0 to 1 as the offset shrinks. The shot is
 				// destroyed once the offset reaches 0.
-				factor = Tween.ByFunction(1f, 0f, num2 * 2f - 1f, Tween.EaseInSine);
+				factor = Tween.ByFunction(1f, 0f, distanceRatio * 2f - 1f, Tween.EaseInSine);
 				if (this.factor <= 0f)
 				{
 					this.self.destroy();
@@ -614,9 +614,9 @@ namespace Owlboy.GameMovements.BulletMovements
 			Vector2 zero = Vector2.Zero;
 			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
 			self.SetPosition(pos + zero);
-			float num3 = 1f;
-			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * num3));
-			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / num3));
+			float stretch = 1f;
+			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
+			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
 			base.Update(parent);
 		}
 	}
