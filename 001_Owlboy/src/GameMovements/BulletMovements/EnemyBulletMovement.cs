@@ -129,31 +129,31 @@ namespace Owlboy.GameMovements.BulletMovements
 			}
 			else
 			{
-				bool flag = false;
+				bool hit = false;
 				if (!this.IgnoreWallCollisions)
 				{
 					// Flooring means a small negative velocity such as -0.3 still tests left,
 					// while +0.3 tests no side at all.
 					if (Utility.Floor(this.velocity.X) > 0)
 					{
-						flag |= this.grav.CheckRight(null);
+						hit |= this.grav.CheckRight(null);
 					}
 					else if (Utility.Floor(this.velocity.X) < 0)
 					{
-						flag |= this.grav.CheckLeft(null);
+						hit |= this.grav.CheckLeft(null);
 					}
 					if (Utility.Floor(this.velocity.Y) > 0)
 					{
-						flag |= this.grav.CheckBottom(null);
+						hit |= this.grav.CheckBottom(null);
 					}
 					else if (Utility.Floor(this.velocity.Y) < 0)
 					{
-						flag |= this.grav.CheckTop(null);
+						hit |= this.grav.CheckTop(null);
 					}
 				}
 				// Interaction checks run even when wall collisions are turned off.
-				flag |= this.CheckForInteractions();
-				if (flag)
+				hit |= this.CheckForInteractions();
+				if (hit)
 				{
 					if (this.colorList != null)
 					{
@@ -193,10 +193,10 @@ namespace Owlboy.GameMovements.BulletMovements
 			case BulletCollisionEffect.Firebolt:
 			{
 				AudioManager.PlaySoundPitched("bulletImpact", "crush2", 0.25f + Utility.Randomize(0.2f), -8f, true);
-				TextureSprite textureSprite = TextureSprite.CreateSprite(base.level, "Bullets\\fireBoltExplode_27x38_strip9", 27, 38, this.self.X, this.self.Y, this.self.Layer, true);
-				textureSprite.AddAnimator(new LightweightAnimator(base.level, textureSprite, 9, 0.06f, true, true));
-				textureSprite.setOriginMiddle();
-				textureSprite.angle = this.self.angle;
+				TextureSprite explosion = TextureSprite.CreateSprite(base.level, "Bullets\\fireBoltExplode_27x38_strip9", 27, 38, this.self.X, this.self.Y, this.self.Layer, true);
+				explosion.AddAnimator(new LightweightAnimator(base.level, explosion, 9, 0.06f, true, true));
+				explosion.setOriginMiddle();
+				explosion.angle = this.self.angle;
 				return;
 			}
 			case BulletCollisionEffect.Web:
@@ -205,16 +205,16 @@ namespace Owlboy.GameMovements.BulletMovements
 				int x = this.self.X;
 				int y = this.self.Y;
 				SpriteList layer = this.self.Layer;
-				TextureSprite textureSprite2 = TextureSprite.CreateSprite(base.level, "Effects\\flair_35x37_strip13", 35, 37, x, y, layer, true);
-				textureSprite2.setOriginMiddle();
-				textureSprite2.AddAnimator(new LightweightAnimator(base.level, textureSprite2, 13, 0.06f, true, false));
-				textureSprite2.zOrder = 10000000;
+				TextureSprite flair = TextureSprite.CreateSprite(base.level, "Effects\\flair_35x37_strip13", 35, 37, x, y, layer, true);
+				flair.setOriginMiddle();
+				flair.AddAnimator(new LightweightAnimator(base.level, flair, 13, 0.06f, true, false));
+				flair.zOrder = 10000000;
 				for (int i = 1; i < 6; i++)
 				{
-					TextureSprite textureSprite3 = TextureSprite.CreateSprite(base.level, "Effects\\Webpieces\\webPiece" + i.ToString(), 4, 6, x, y, layer, true);
-					textureSprite3.angle = this.self.angle + Utility.ToRadians(180) - Utility.ToRadians(70 + Utility.Randomize(140));
-					textureSprite3.AddAnimator(new DecceleratedMovement(base.level, textureSprite3, 6f, textureSprite3.angle, 0.75f));
-					textureSprite3.AddAnimator(new FadeOutAndDestroy(base.level, textureSprite3, 0.025f, 0, false));
+					TextureSprite webPiece = TextureSprite.CreateSprite(base.level, "Effects\\Webpieces\\webPiece" + i.ToString(), 4, 6, x, y, layer, true);
+					webPiece.angle = this.self.angle + Utility.ToRadians(180) - Utility.ToRadians(70 + Utility.Randomize(140));
+					webPiece.AddAnimator(new DecceleratedMovement(base.level, webPiece, 6f, webPiece.angle, 0.75f));
+					webPiece.AddAnimator(new FadeOutAndDestroy(base.level, webPiece, 0.025f, 0, false));
 				}
 				return;
 			}
