@@ -136,30 +136,30 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			List<WindComponent> list = new List<WindComponent>();
 			foreach (WindComponent component in components)
 			{
-				int num = component.startDuration - component.duration;
-				int num2 = component.duration;
-				float num3;
+				int elapsed = component.startDuration - component.duration;
+				int remaining = component.duration;
+				float easeFactor;
 				// The ease-in term is the elapsed ticks divided by 60, which is below 1; at
 				// 30 ticks it halves the gust.
-				if (num < 60)
+				if (elapsed < 60)
 				{
-					num3 = (float)num / 60f;
+					easeFactor = (float)elapsed / 60f;
 				}
-				else if (num2 < 60 && num2 != 0)
+				else if (remaining < 60 && remaining != 0)
 				{
 					// In its last 60 ticks a gust scales down linearly, for example 30 ticks left
 					// gives 0.5.
-					num3 = (float)num2 / 60f;
+					easeFactor = (float)remaining / 60f;
 				}
 				else
 				{
-					num3 = 1f;
+					easeFactor = 1f;
 				}
-				Vector2 a2 = component.vector * num3;
-				a += a2;
+				Vector2 gustVector = component.vector * easeFactor;
+				a += gustVector;
 				// Gusts are collected and removed after the loop, because changing the list while
 				// enumerating it throws.
-				if (num2 <= 0)
+				if (remaining <= 0)
 				{
 					list.Add(component);
 				}
