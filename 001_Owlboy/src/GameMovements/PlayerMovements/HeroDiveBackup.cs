@@ -570,11 +570,11 @@ namespace Owlboy.GameMovements.PlayerMovements
             {
                 if (cam.LayerScale < comparisonZoom)
                 {
-                    float num = Utility.Abs(cam.LayerScale - comparisonZoom);
-                    num /= 30;
-                    num = Utility.Clamp(num, .005f, .5f);
+                    float zoomStep = Utility.Abs(cam.LayerScale - comparisonZoom);
+                    zoomStep /= 30;
+                    zoomStep = Utility.Clamp(zoomStep, .005f, .5f);
 
-                    cam.LayerScale += num;
+                    cam.LayerScale += zoomStep;
                     if (cam.LayerScale >= comparisonZoom)
                     {
                         cam.LayerScale = comparisonZoom;
@@ -582,11 +582,11 @@ namespace Owlboy.GameMovements.PlayerMovements
                 }
                 else
                 {
-                    float num = cam.LayerScale - comparisonZoom;
-                    num /= 15;
-                    num = Utility.Clamp(num, .001f, .5f);
+                    float zoomStep = cam.LayerScale - comparisonZoom;
+                    zoomStep /= 15;
+                    zoomStep = Utility.Clamp(zoomStep, .001f, .5f);
                     
-                    cam.LayerScale -= num;
+                    cam.LayerScale -= zoomStep;
                     if (cam.LayerScale <= comparisonZoom)
                     {
                         cam.LayerScale = comparisonZoom;
