@@ -43,17 +43,17 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			{
 				// Each argument looks like "Direction:r;g;b;brightness;saturation", with direction
 				// names matched ignoring case and values from 0 to 255.
-				string[] split = str.Split(new char[1] { ':' });
-				string parserString = split[0];
+				string[] parts = str.Split(new char[1] { ':' });
+				string parserString = parts[0];
 				Direction direction = GetDirection<Direction>(parserString);
 				directionList.Add(direction);
-				string[] split2 = split[1].Split(new char[1] { ';' });
-				float num = Parse.AsInt(split2[0]);
-				float num2 = Parse.AsInt(split2[1]);
-				float num3 = Parse.AsInt(split2[2]);
-				float num4 = Parse.AsInt(split2[3]);
-				float num5 = Parse.AsInt(split2[4]);
-				HueShaderValue item = new HueShaderValue(num / 255f, num2 / 255f, num3 / 255f, num4 / 255f, num5 / 255f);
+				string[] channels = parts[1].Split(new char[1] { ';' });
+				float red = Parse.AsInt(channels[0]);
+				float green = Parse.AsInt(channels[1]);
+				float blue = Parse.AsInt(channels[2]);
+				float brightness = Parse.AsInt(channels[3]);
+				float saturation = Parse.AsInt(channels[4]);
+				HueShaderValue item = new HueShaderValue(red / 255f, green / 255f, blue / 255f, brightness / 255f, saturation / 255f);
 				shaderValueList.Add(item);
 				self.UpdateOffscreen = true;
 			}
