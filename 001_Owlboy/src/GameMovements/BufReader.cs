@@ -354,12 +354,12 @@ namespace Owlboy.GameMovements
         /// </summary>
         public static unsafe float ReadFloat(byte[] buffer)
         {
-            uint num = (uint)buffer[index];
-            num |= (uint)((uint)buffer[index + 1] << 8);
-            num |= (uint)((uint)buffer[index + 2] << 16);
-            num |= (uint)((uint)buffer[index + 3] << 24);
+            uint bits = (uint)buffer[index];
+            bits |= (uint)buffer[index + 1] << 8;
+            bits |= (uint)buffer[index + 2] << 16;
+            bits |= (uint)buffer[index + 3] << 24;
             index += 4;
-            return *(float*)(&num);
+            return *(float*)(&bits);
         }
         public static bool ReadBool(byte[] buffer)
         {
