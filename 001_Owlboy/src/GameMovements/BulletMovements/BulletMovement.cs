@@ -224,41 +224,41 @@ namespace Owlboy.GameMovements.BulletMovements
 					}
 					if (!this.IgnoreNPCs && this.level.npcList != null && !this.Destroyed)
 					{
-						FastClearList<Sprite> closeSprites2 = this.level.npcSearcher.GetCloseSprites(parent.collisionRect);
-						for (int k = 0; k < closeSprites2.Count; k++)
+						FastClearList<Sprite> closeNpcs = this.level.npcSearcher.GetCloseSprites(parent.collisionRect);
+						for (int k = 0; k < closeNpcs.Count; k++)
 						{
-							Sprite sprite2 = closeSprites2[k];
-							if (sprite2.Visible && parent.collisionRect.Intersects(sprite2.collisionRect))
+							Sprite npc = closeNpcs[k];
+							if (npc.Visible && parent.collisionRect.Intersects(npc.collisionRect))
 							{
-								foreach (SpriteAnimator spriteAnimator2 in sprite2.SpriteAnimators)
+								foreach (SpriteAnimator npcAnimator in npc.SpriteAnimators)
 								{
 									// Only the two spore plant kinds react to bullets; any other
 									// NPC is passed through.
-									bool flag = false;
-									Movements.SporePlantMovement2 sporePlantMovement = spriteAnimator2 as Movements.SporePlantMovement2;
+									bool hitSporePlant = false;
+									Movements.SporePlantMovement2 sporePlantMovement = npcAnimator as Movements.SporePlantMovement2;
 									if (sporePlantMovement != null)
 									{
 										sporePlantMovement.Disable();
-										flag = true;
+										hitSporePlant = true;
 									}
 									else
 									{
-										Movements.SporePlantDudMovement sporePlantDudMovement = spriteAnimator2 as Movements.SporePlantDudMovement;
+										Movements.SporePlantDudMovement sporePlantDudMovement = npcAnimator as Movements.SporePlantDudMovement;
 										if (sporePlantDudMovement != null)
 										{
 											sporePlantDudMovement.Disable();
-											flag = true;
+											hitSporePlant = true;
 										}
 									}
-									if (flag)
+									if (hitSporePlant)
 									{
-										foreach (SpriteAnimator spriteAnimator3 in textureSprite.SpriteAnimators)
+										foreach (SpriteAnimator spriteAnimator in textureSprite.SpriteAnimators)
 										{
-											Movements.BulletAnimation bulletAnimation2 = spriteAnimator3 as Movements.BulletAnimation;
-											if (bulletAnimation2 != null)
+											Movements.BulletAnimation bulletAnimation = spriteAnimator as Movements.BulletAnimation;
+											if (bulletAnimation != null)
 											{
-												bulletAnimation2.DestroyAnimation(textureSprite);
-												bulletAnimation2.PlayImpactSound();
+												bulletAnimation.DestroyAnimation(textureSprite);
+												bulletAnimation.PlayImpactSound();
 											}
 										}
 										if (!this.pierce)
