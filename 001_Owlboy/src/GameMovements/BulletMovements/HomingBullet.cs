@@ -21,17 +21,17 @@ namespace Owlboy.GameMovements.BulletMovements
 			if (this.level.enemyList.Values.Count > 0)
 			{
 				// The first enemy is the starting candidate even when it is hidden or off screen.
-				Sprite sprite = this.level.enemyList.Values[0];
-				Vector2 vector = new Vector2((float)sprite.X, (float)sprite.Y);
-				foreach (Sprite sprite2 in this.level.enemyList.Values)
+				Sprite target = this.level.enemyList.Values[0];
+				Vector2 targetPos = new Vector2((float)target.X, (float)target.Y);
+				foreach (Sprite enemy in this.level.enemyList.Values)
 				{
-					if (sprite2.Visible && sprite2.IsInsideView(this.level))
+					if (enemy.Visible && enemy.IsInsideView(this.level))
 					{
-						Vector2 value = new Vector2((float)sprite2.X, (float)sprite2.Y);
-						if (Vector2.Distance(this.pos, value) < Vector2.Distance(this.pos, vector))
+						Vector2 enemyPos = new Vector2((float)enemy.X, (float)enemy.Y);
+						if (Vector2.Distance(this.pos, enemyPos) < Vector2.Distance(this.pos, targetPos))
 						{
-							vector = value;
-							sprite = sprite2;
+							targetPos = enemyPos;
+							target = enemy;
 						}
 					}
 				}
