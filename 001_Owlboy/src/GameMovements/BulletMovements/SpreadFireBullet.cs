@@ -34,8 +34,8 @@ namespace Owlboy.GameMovements.BulletMovements
 			}
 			// Collision square of 160 × scale; actual hits use the 80 × scale radius, which
 			// matches its half-width.
-			int num = (int)(160f * self.GetScale());
-			self.SetCollisionDefinition(-num / 2, -num / 2, num, num);
+			int collisionSize = (int)(160f * self.GetScale());
+			self.SetCollisionDefinition(-collisionSize / 2, -collisionSize / 2, collisionSize, collisionSize);
 			this.indestructable = true;
 			this.canReflect = false;
 			this.ignoreView = true;
@@ -61,14 +61,14 @@ namespace Owlboy.GameMovements.BulletMovements
 				{
 					if (sprite.Visible)
 					{
-						float num = GeometryExtensions.PointDistance(self, sprite);
-						if (num < 80f * self.GetScale())
+						float distance = GeometryExtensions.PointDistance(self, sprite);
+						if (distance < 80f * self.GetScale())
 						{
 							var animator = sprite.TryGetAnimator<IShootable>();
 							// With AlphonseHitsOnce each sprite is hit once per blast; otherwise
 							// it takes damage on every damaging frame.
-							bool flag = !GameInfo.AlphonseHitsOnce || !this.collidedWith.Contains(sprite);
-							if (animator.HasValue && flag)
+							bool canHit = !GameInfo.AlphonseHitsOnce || !this.collidedWith.Contains(sprite);
+							if (animator.HasValue && canHit)
 							{
 								animator.Value.bulletDamage(this.bulletMove, sprite, this.damage, true, this);
 								animator.Value.HurtEnemy(0, "fireBlast", this);
