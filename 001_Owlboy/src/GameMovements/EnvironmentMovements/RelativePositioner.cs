@@ -25,9 +25,9 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 		{
 			get
 			{
-				float num = OrigAngle + relativeTo.angle;
-				Vector2 a = Geometry.ToVector(distance, num);
-				Vector2 value = relativeTo.Pos + a;
+				float currentAngle = OrigAngle + relativeTo.angle;
+				Vector2 offset = Geometry.ToVector(distance, currentAngle);
+				Vector2 value = relativeTo.Pos + offset;
 				return Utility.AsPoint(value);
 			}
 		}
@@ -36,10 +36,10 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			: base(level, self)
 		{
 			this.relativeTo = relativeTo;
-			Vector2 pos = relativeTo.Pos;
-			Vector2 pos2 = self.Pos;
-			distance = Geometry.PointDistance(pos, pos2);
-			OrigAngle = Geometry.PointDirection(pos, pos2);
+			Vector2 anchorPos = relativeTo.Pos;
+			Vector2 selfPos = self.Pos;
+			distance = Geometry.PointDistance(anchorPos, selfPos);
+			OrigAngle = Geometry.PointDirection(anchorPos, selfPos);
 		}
 
 		/// <summary>
@@ -47,10 +47,10 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 		/// </summary>
 		public void RecalculatePosition()
 		{
-			Vector2 pos = relativeTo.Pos;
-			Vector2 pos2 = self.Pos;
-			distance = Geometry.PointDistance(pos, pos2);
-			OrigAngle = Geometry.PointDirection(pos, pos2);
+			Vector2 anchorPos = relativeTo.Pos;
+			Vector2 selfPos = self.Pos;
+			distance = Geometry.PointDistance(anchorPos, selfPos);
+			OrigAngle = Geometry.PointDirection(anchorPos, selfPos);
 		}
 
 		public override void Update(Sprite parent)
@@ -58,9 +58,9 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			base.Update(parent);
 			if (active)
 			{
-				float num = OrigAngle + relativeTo.angle;
-				Vector2 a = Geometry.ToVector(distance, num);
-				Vector2 position = relativeTo.Pos + a;
+				float currentAngle = OrigAngle + relativeTo.angle;
+				Vector2 offset = Geometry.ToVector(distance, currentAngle);
+				Vector2 position = relativeTo.Pos + offset;
 				self.SetPosition(position);
 			}
 		}
