@@ -72,7 +72,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			{
 				return;
 			}
-			float num = 0f;
+			float volumeFraction = 0f;
 			for (int i = 0; i < self.definedRectangles.Count; i++)
 			{
 				Rectangle rectangle = self.definedRectangles[i];
@@ -85,24 +85,24 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 					case Direction.Left:
 						// The fraction is measured from the named edge, so for Left the volume is
 						// full at the left edge and 0 at the right.
-						num = 1f - (float)(level.hero.X - rectangle.Left) / (float)rectangle.Width;
+						volumeFraction = 1f - (float)(level.hero.X - rectangle.Left) / (float)rectangle.Width;
 						break;
 					case Direction.Right:
-						num = 1f - (float)(rectangle.Right - level.hero.X) / (float)rectangle.Width;
+						volumeFraction = 1f - (float)(rectangle.Right - level.hero.X) / (float)rectangle.Width;
 						break;
 					case Direction.Up:
-						num = 1f - (float)(level.hero.Y - rectangle.Top) / (float)rectangle.Height;
+						volumeFraction = 1f - (float)(level.hero.Y - rectangle.Top) / (float)rectangle.Height;
 						break;
 					case Direction.Down:
-						num = 1f - (float)(rectangle.Bottom - level.hero.Y) / (float)rectangle.Height;
+						volumeFraction = 1f - (float)(rectangle.Bottom - level.hero.Y) / (float)rectangle.Height;
 						break;
 					case Direction.Instant:
-						num = 1f;
+						volumeFraction = 1f;
 						break;
 				}
 			}
 			// Zero outside every rectangle, which stops the cue immediately.
-			if (num > 0f)
+			if (volumeFraction > 0f)
 			{
 				if (!cue.IsPlaying)
 				{
@@ -110,8 +110,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 					cue = AudioManager.GetCue(soundName);
 					cue.Play();
 				}
-				// The Volume variable goes from -10 to 6 as num goes from 0 to 1.
-				cue.SetVariable("Volume", -10f + 16f * num);
+				// The Volume variable goes from -10 to 6 as volumeFraction goes from 0 to 1.
+				cue.SetVariable("Volume", -10f + 16f * volumeFraction);
 			}
 			else if (cue.IsPlaying)
 			{
