@@ -38,12 +38,12 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			{
 				return;
 			}
-			bool flag = true;
+			bool heroInside = true;
 			if (self.definedRectangles != null)
 			{
-				flag = level.hero.CollidesWith(self.definedRectangles[0]);
+				heroInside = level.hero.CollidesWith(self.definedRectangles[0]);
 			}
-			if (!flag)
+			if (!heroInside)
 			{
 				return;
 			}
