@@ -32,21 +32,21 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 		{
 			// With an odd argument count the last value is dropped, because the arrays hold Length
 			// / 2 items.
-			string[] array = new string[args.Length / 2];
-			string[] array2 = new string[args.Length / 2];
+			string[] blendArgs = new string[args.Length / 2];
+			string[] colorArgs = new string[args.Length / 2];
 			for (int i = 0; i < args.Length; i++)
 			{
 				if ((i & 1) == 0)
 				{
-					array[i / 2] = args[i];
+					blendArgs[i / 2] = args[i];
 				}
 				else
 				{
-					array2[i / 2] = args[i];
+					colorArgs[i / 2] = args[i];
 				}
 			}
-			colors = Parse.ToColorArray(array2).ToList();
-			blendCoefficients = Parse.ToFloatArray(array).ToList();
+			colors = Parse.ToColorArray(colorArgs).ToList();
+			blendCoefficients = Parse.ToFloatArray(blendArgs).ToList();
 			layers = new List<SpriteList>();
 			// The layer count must not exceed the number of colour pairs given, or colors[j] is
 			// out of range.
