@@ -45,8 +45,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                 {
                     // A colour is written "color:r;g;b" with integer channels. The per-layer count
                     // defaults to 3.
-                    string num = args[argStart].Replace("mistsPerLayer:","");
-                    mpl = Parse.AsInt(num);
+                    string countText = args[argStart].Replace("mistsPerLayer:","");
+                    mpl = Parse.AsInt(countText);
                 }
             }
             args = args.Skip(argStart).ToArray();
