@@ -109,10 +109,10 @@ namespace Owlboy.GameMovements {
             GetCloud(11).SetVelocityWithDeg(speed * 0.5f, 0f);
         }
 
-        EOWCloudPiece GetCloud(int num) {
+        EOWCloudPiece GetCloud(int cloudNumber) {
             // Clouds are looked up by the stored sprite names "cloud-" followed by the number; a
             // missing name throws.
-            return level.storedSprites["cloud-" + num].MustGetAnimator<EOWCloudPiece>();
+            return level.storedSprites["cloud-" + cloudNumber].MustGetAnimator<EOWCloudPiece>();
         }
 
         public void DestroyHangarWall() {
