@@ -298,12 +298,12 @@ namespace Owlboy.GameMovements.BulletMovements
 					}
 					if (this.level.collisions != null && !this.ignoreCollisionWithWalls && this.level.col.IsObstacleTile((int)textureSprite.X, (int)textureSprite.Y, this.level.collisions))
 					{
-						foreach (SpriteAnimator spriteAnimator4 in textureSprite.SpriteAnimators)
+						foreach (SpriteAnimator spriteAnimator in textureSprite.SpriteAnimators)
 						{
-							Movements.BulletAnimation bulletAnimation3 = spriteAnimator4 as Movements.BulletAnimation;
-							if (bulletAnimation3 != null)
+							Movements.BulletAnimation bulletAnimation = spriteAnimator as Movements.BulletAnimation;
+							if (bulletAnimation != null)
 							{
-								bulletAnimation3.DestroyAnimation(textureSprite);
+								bulletAnimation.DestroyAnimation(textureSprite);
 							}
 						}
 						if (!this.DoActualDestroy)
