@@ -62,10 +62,10 @@ namespace Owlboy.GameMovements.BulletMovements
 					list.Add(kernelleMineBullet);
 				}
 			}
-			foreach (KernelleMineBullet kernelleMineBullet2 in list)
+			foreach (KernelleMineBullet kernelleMineBullet in list)
 			{
-				this.level.interactiveObjectList.Remove(kernelleMineBullet2);
-				kernelleMineBullet2.Explode();
+				this.level.interactiveObjectList.Remove(kernelleMineBullet);
+				kernelleMineBullet.Explode();
 			}
 			// Only one time-stop at a time, so chained blasts don't stack freezes.
 			if (!GameInfo.ScreenManager.ContainsScreen(typeof(StopTimeScreen)))
