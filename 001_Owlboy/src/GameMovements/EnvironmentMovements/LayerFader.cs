@@ -80,18 +80,18 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 
 		public override void Update(Sprite parent)
 		{
-			Rectangle a = self.definedRectangles[0];
-			if (level.hero.CollidesWith(a))
+			Rectangle fadeArea = self.definedRectangles[0];
+			if (level.hero.CollidesWith(fadeArea))
 			{
 				// Fraction of the rectangle's width to the hero's X; for example Left 100, width
 				// 200, hero at 150 gives 0.25 before clamping.
-				float time = (float)(level.hero.X - a.Left) / (float)(a.Right - a.Left);
+				float time = (float)(level.hero.X - fadeArea.Left) / (float)(fadeArea.Right - fadeArea.Left);
 				time = Utility.Clamp(time, 0f, 1f);
 				Color c = Tween.ByFunction(origColor, targetColor, time, Tween.LinearTween);
-				float a2 = Tween.ByFunction((float)origA, (float)targetA, time, Tween.LinearTween);
+				float alpha = Tween.ByFunction((float)origA, (float)targetA, time, Tween.LinearTween);
 				// A new shader is created and loaded every tick while the hero is inside the
 				// rectangle.
-				layer.LayerShader = new BlendColorShader(_spriteHandler, c, a2 / 255f);
+				layer.LayerShader = new BlendColorShader(_spriteHandler, c, alpha / 255f);
 				layer.LayerShader.LoadEffect();
 				layer.LayerShader.Active = true;
 			}
