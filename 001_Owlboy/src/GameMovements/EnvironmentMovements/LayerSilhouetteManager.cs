@@ -100,9 +100,9 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			}
 			else
 			{
-				foreach (SpriteList layer2 in layers)
+				foreach (SpriteList layer in layers)
 				{
-					layer2.LayerShader.Active = true;
+					layer.LayerShader.Active = true;
 				}
 			}
 			for (int i = 0; i < layers.Count; i++)
