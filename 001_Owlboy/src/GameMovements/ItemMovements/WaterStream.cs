@@ -77,20 +77,20 @@ namespace Owlboy.GameMovements.ItemMovements
                 {
                     overlaySplashes.PlaceParticle(splashX, splashYOffset, self.Layer);
                 }
-                foreach (var submerged2 in submergableList)
+                foreach (var submergable in submergableList)
                 {
-                    if (!submerged2.self.collisionRect.Intersects(self.definedRectangles[0]))
+                    if (!submergable.self.collisionRect.Intersects(self.definedRectangles[0]))
                     {
-                        submerged2.Emerge();
+                        submergable.Emerge();
                         // The break is needed because removing an item while the foreach is still
                         // running would throw. It also means at most one sprite leaves the list
                         // per frame.
-                        submergableList.Remove(submerged2);
+                        submergableList.Remove(submergable);
                         break;
                     }
-                    if (submerged2.self.ShouldDelete())
+                    if (submergable.self.ShouldDelete())
                     {
-                        submergableList.Remove(submerged2);
+                        submergableList.Remove(submergable);
                         break;
                     }
                 }
