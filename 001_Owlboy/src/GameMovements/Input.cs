@@ -1035,19 +1035,19 @@ namespace Owlboy.GameMovements
 						if (FocusedEnemy != null)
 						{
 							currentMouseAngle = Geometry.PointDirection(sprite.Center, FocusedEnemy.Center);
-							int leftScreenX2 = Input.camera.getLeftScreenX();
-							int topScreenY2 = Input.cam.getTopScreenY();
+							int leftScreenX = Input.camera.getLeftScreenX();
+							int topScreenY = Input.cam.getTopScreenY();
 							Option<ILockOn> option = FocusedEnemy.TryGetAnimator<ILockOn>();
 							if (option.HasValue)
 							{
 								Vector2 lockOnPoint = option.Value.GetLockOnPoint();
-								Input.mousePos.X = (lockOnPoint.X - (float)leftScreenX2) * Input.cam.LayerScale;
-								Input.mousePos.Y = (lockOnPoint.Y - (float)topScreenY2) * Input.cam.LayerScale;
+								Input.mousePos.X = (lockOnPoint.X - (float)leftScreenX) * Input.cam.LayerScale;
+								Input.mousePos.Y = (lockOnPoint.Y - (float)topScreenY) * Input.cam.LayerScale;
 							}
 							else
 							{
-								Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX2) * Input.cam.LayerScale;
-								Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY2) * Input.cam.LayerScale;
+								Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX) * Input.cam.LayerScale;
+								Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY) * Input.cam.LayerScale;
 							}
 						}
 						else
