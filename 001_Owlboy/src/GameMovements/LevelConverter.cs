@@ -1639,10 +1639,10 @@ namespace Owlboy.GameMovements
 			/// </summary>
 			public static void Write(byte[] buffer, string ascii)
 			{
-				string ascii2 = ascii ?? "";
-				int length = System.Text.Encoding.UTF8.GetByteCount(ascii2);
+				string text = ascii ?? "";
+				int length = System.Text.Encoding.UTF8.GetByteCount(text);
 				Write(buffer, length);
-				System.Text.Encoding.UTF8.GetBytes(ascii2.ToCharArray(), 0, ascii2.Length, buffer, index);
+				System.Text.Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length, buffer, index);
 				index += length;
 			}
 		}
