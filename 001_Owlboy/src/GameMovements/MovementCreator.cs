@@ -1134,12 +1134,12 @@ namespace Owlboy.GameMovements {
 						// x and y give the sprite's offset inside the tile as a fraction of the
 						// tile size. w and h give the tile size relative to the sprite. The shader
 						// index is the list position just added.
-						var r2 = new Rectangle(ts.X - (int)ts.origin.X, ts.Y - (int)ts.origin.Y, ts.DestinationRect.Width, ts.DestinationRect.Height);
-                        if(rect.Intersects(r2)) {
-							float x = (float)(r2.X - rect.X)/(float)layer.tiles[i].destRect.Width;
-							float y = (float)(r2.Y - rect.Y)/(float)layer.tiles[i].destRect.Height;
-							float w = (float)rect.Width/(float)r2.Width;
-							float h = (float)rect.Height/(float)r2.Height;
+						var spriteRect = new Rectangle(ts.X - (int)ts.origin.X, ts.Y - (int)ts.origin.Y, ts.DestinationRect.Width, ts.DestinationRect.Height);
+                        if(rect.Intersects(spriteRect)) {
+							float x = (float)(spriteRect.X - rect.X)/(float)layer.tiles[i].destRect.Width;
+							float y = (float)(spriteRect.Y - rect.Y)/(float)layer.tiles[i].destRect.Height;
+							float w = (float)rect.Width/(float)spriteRect.Width;
+							float h = (float)rect.Height/(float)spriteRect.Height;
 
 							var renderer = ts.SpriteRenderer as TextureSpriteRenderer;
 							SpriteShader shader = new CutoutShader(buildingLevel.sprites,"cutout",renderer.textureName[0], x,y,w,h);
