@@ -273,12 +273,12 @@ namespace Owlboy.GameMovements.PlayerMovements
         Option<ReuseSprite> optionSprite = (Option<ReuseSprite>) this.snowflakePool.PlaceParticle(this.self.X, this.self.Y - 19, (NonNull<SpriteList>) this.level.spriteLayer);
         if (optionSprite.HasValue)
         {
-          SnowFlakeResettable animator1 = optionSprite.Value.MustGetAnimator<SnowFlakeResettable>();
+          SnowFlakeResettable snowFlake = optionSprite.Value.MustGetAnimator<SnowFlakeResettable>();
           Vector2 velocity = new Vector2(0.5f + Utility.Randomize(1f), -Utility.Randomize(1f));
           // The flakes are kicked out behind the hero: X is negated when the hero is not flipped.
           if (!this.self.IsFlipped)
             velocity.X = -velocity.X;
-          animator1.SetVelocity(velocity);
+          snowFlake.SetVelocity(velocity);
         }
       }
     }
