@@ -445,15 +445,15 @@ namespace Owlboy.GameMovements.ScreenManagement
 
                 // SwitchToRenderTarget hands back the target it replaces, which here is the page
                 // just drawn, so its pixels are read from that value.
-                var oldRenderTarget2 = spriteBatch.SwitchToRenderTarget(oldRenderTarget);
-                var area2 = new Rectangle(0, 0, width, height);
+                var pageTarget = spriteBatch.SwitchToRenderTarget(oldRenderTarget);
+                var usedArea = new Rectangle(0, 0, width, height);
 
                 // Copies only the used top-left area: a page 300 wide and 200 high moves 60000
                 // colors.
-                var numColors = area2.Width * area2.Height;
+                var numColors = usedArea.Width * usedArea.Height;
 
-                oldRenderTarget2.GetData(0, area2, textureColorArray, 0, numColors);
-                texture.SetData(0, area2, textureColorArray, 0, numColors);
+                pageTarget.GetData(0, usedArea, textureColorArray, 0, numColors);
+                texture.SetData(0, usedArea, textureColorArray, 0, numColors);
 
                 return new TextureAtlas(texture, drawInfos);
             }
