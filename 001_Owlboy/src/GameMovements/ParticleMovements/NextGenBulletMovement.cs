@@ -43,8 +43,8 @@ namespace Owlboy.GameMovements.ParticleMovements
                 // Position is recomputed from the origin and the tick count each frame instead of
                 // being added up, so rounding errors do not build up; Angle is turned a quarter
                 // turn before use.
-                self.X = origPos.X - (int)(Geometry.LengthDirX(Speed, Angle - (float)MathHelper.PiOver2) * ticks);
-                self.Y = origPos.Y + (int)(Geometry.LengthDirY(Speed, Angle - (float)MathHelper.PiOver2) * ticks);
+                self.X = origPos.X - (int)(Geometry.LengthDirX(Speed, Angle - MathHelper.PiOver2) * ticks);
+                self.Y = origPos.Y + (int)(Geometry.LengthDirY(Speed, Angle - MathHelper.PiOver2) * ticks);
 
                 if (HurtsPlayer && Geometry.CircleCollision(self.CenterX, self.CenterY, HurtDistance, level.hero.collisionRect))
                 {
