@@ -66,7 +66,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
             if (input.XPressed) {
                 var mouseAngle = Geometry.PointDirection(200, 150, Input.mousePos.X, Input.mousePos.Y);
-                perperdicularToHeadingVelocity = Geometry.ToVector(2, (float)mouseAngle);
+                perperdicularToHeadingVelocity = Geometry.ToVector(2, mouseAngle);
             }
 
             self.angle = rad;
@@ -440,7 +440,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             // force maps flySpeed from 0 to 28 onto 0 to 1. The animation speed then falls
             // linearly from 0.2 to 0, so at speed 14 it plays at 0.1 and at 28 or more it stops.
             var force = (flySpeed - minForce) / (maxForce - minForce);
-            force = Utility.Clamp((float)force, 0, 1f);
+            force = Utility.Clamp(force, 0, 1f);
 
             var speed = min + (max - min) * force;
 
