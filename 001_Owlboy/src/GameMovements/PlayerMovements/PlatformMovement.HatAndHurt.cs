@@ -1260,7 +1260,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                     {
                         dead = true;
                         GameInfo.heroPos = new Vector2((float)self.X, (float)self.Y);
-                        GameInfo.cameraPos = new Vector2((float)level.cam.x, (float)level.cam.y);
+                        GameInfo.cameraPos = new Vector2(level.cam.x, level.cam.y);
                         screenManager.AddScreen(new DeathScreen(level, deathEffect), -1);
                     }
                 }
