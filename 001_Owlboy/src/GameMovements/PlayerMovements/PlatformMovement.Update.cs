@@ -110,7 +110,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         CheckPowerupCooldowns();
 
                         //Fix some collision bugs
-                        if ((int)position.X != (int)parent.X) position.X = (int)parent.X;
+                        if ((int)position.X != parent.X) position.X = parent.X;
 
                         //Make crashing animation speed at its lowest value  
                         if (animator.CurrentAnimation == 37)
@@ -843,7 +843,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                             if (_speedLinesVisible && animator.CurrentAnimation == 32)
                                             {
                                                 level.cam.SetShakeAmount(4, 0.5f);
-                                                CreateLandingDust((int)self.X, (int)self.Y);
+                                                CreateLandingDust(self.X, self.Y);
                                                 CreateFeetDust(parent.collisionRect.Center.X, parent.collisionRect.Bottom, 0);
                                                 AudioManager.PlaySound("HeroDashIntoWall", "sndBoulderLand");
                                                 isDashing = false;
@@ -964,15 +964,15 @@ namespace Owlboy.GameMovements.PlayerMovements
 
                         if (useCustomAnimation)
                         {
-                            position.X = (int)parent.X;
-                            position.Y = (int)parent.Y;
+                            position.X = parent.X;
+                            position.Y = parent.Y;
                         }
 
                         UpdateHat(parent);
 
                         // Marks the 1000×1000 world cell the hero is in as discovered. For
                         // example, position (2500, 1200) marks cell (2, 1).
-                        Point point = new Point((int)self.X / 1000, (int)self.Y / 1000);
+                        Point point = new Point(self.X / 1000, self.Y / 1000);
                         if (!level.discoveredCoords.Contains(point))
                             level.discoveredCoords.Add(point);
 
