@@ -165,7 +165,7 @@ namespace Owlboy.GameMovements.PlayerMovements {
                 {
                     angle = 270;
                 }
-                spectreAttackMove.PerformAttack((int)self.X, (int)self.CenterY, angle, 0.25f);
+                spectreAttackMove.PerformAttack(self.X, self.CenterY, angle, 0.25f);
             }
         }
 
@@ -388,7 +388,7 @@ namespace Owlboy.GameMovements.PlayerMovements {
             {
                 AudioManager.PlaySound("EquipCloak", "");
 
-                spectreAttackMove.PerformAttack((int)self.X, (int)self.Y -32, 0, 0.25f);
+                spectreAttackMove.PerformAttack(self.X, self.Y -32, 0, 0.25f);
 
                 spectreShaderAlpha = 1.0f;
                 spectreShaderDelay = 30;
