@@ -192,7 +192,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
 		public bool CheckCollisionWalls()
 		{
-			return this.level.collisions != null && this.level.col.IsObstacleTile((int)this.self.X, (int)this.self.Y, this.level.collisions);
+			return this.level.collisions != null && this.level.col.IsObstacleTile(this.self.X, this.self.Y, this.level.collisions);
 		}
 
 		/// <summary>
