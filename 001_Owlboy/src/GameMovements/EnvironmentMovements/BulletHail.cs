@@ -77,8 +77,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             var min = new Point(-900, -1800);
             // X lands anywhere from 900 left to 2900 right of this sprite, always 1800 above it.
             min.X += Utility.Randomize(3800);
-            int x1 = (int)self.X + min.X;
-            int y1 = (int)self.Y + min.Y;
+            int x1 = self.X + min.X;
+            int y1 = self.Y + min.Y;
 
             // Adjust the position so that it looks as though it's behind one tile, and in front of the next tile
             x1 = (int)(x1 * backLayer.scrollingCoeff.X);
