@@ -149,23 +149,23 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             {
                 default:
                 case 0:
-                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_99x22", 99, 22, (int) x, (int) y, layer, true);
+                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_99x22", 99, 22, x, y, layer, true);
                     break;
 
                 case 1:
-                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_533x265", 533, 265, (int) x, (int) y, layer, true);
+                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_533x265", 533, 265, x, y, layer, true);
                     break;
 
                 case 2:
-                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_60x11", 60, 11, (int) x, (int) y, layer, true);
+                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_60x11", 60, 11, x, y, layer, true);
                     break;
 
                 case 3:
-                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_628x314", 628, 314, (int) x, (int) y, layer, true);
+                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_628x314", 628, 314, x, y, layer, true);
                     break;
 
                 case 4:
-                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_50x10", 50, 10, (int) x, (int) y, layer, true);
+                    mist = TextureSprite.CreateSprite(level, "Levels\\Misc\\_Mist\\mist_50x10", 50, 10, x, y, layer, true);
                     break;
             }
             
