@@ -72,8 +72,7 @@ namespace Owlboy.GameMovements.ParticleMovements
 						var r = self.RealDestRect;
 						// A roof spark explodes when its bottom edge passes the floor; a floor
 						// spark when its top passes the ceiling.
-						bool b = r.Bottom > bossRoom.Bottom;
-						if (b)
+						if (r.Bottom > bossRoom.Bottom)
 							Explode();
 					}
 					else
