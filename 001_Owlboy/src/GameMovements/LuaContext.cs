@@ -155,8 +155,7 @@ namespace Owlboy.GameMovements {
         private LuaCompileResult RegisterConstructorOrUpdate(string functionized, string identifier, string name) {
             Closure fn = RegisterFunction(functionized, identifier);
             // Always reports not crashed; compile errors reach the caller as exceptions instead.
-            var ret = new LuaCompileResult(fn, false, functionized);
-            return ret;
+            return new LuaCompileResult(fn, false, functionized);
         }
 
         public void CallFunction(string functionName, params object[] args) {
