@@ -32,12 +32,12 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 
 		public override void Update(Sprite parent)
 		{
-			Rectangle a = self.definedRectangles[0];
+			Rectangle fadeArea = self.definedRectangles[0];
 			// The ceiling moves by 1 per tick, so FadeOut from -16 takes 80 ticks.
 			maxVol = Utility.StepTowards(maxVol, 1f, targetMaxVol);
-			if (level.hero.CollidesWith(a))
+			if (level.hero.CollidesWith(fadeArea))
 			{
-				ratio = (float)(level.hero.X - a.Left) / (float)(a.Right - a.Left);
+				ratio = (float)(level.hero.X - fadeArea.Left) / (float)(fadeArea.Right - fadeArea.Left);
 				ratio = Utility.Clamp(ratio, 0f, 1f);
 			}
 			float volume = Tween.ByFunction(-96f, maxVol, ratio, Tween.LinearTween);
