@@ -48,9 +48,9 @@ namespace Owlboy.GameMovements.ParticleMovements
 			this.pos = self.Pos;
 			this.self.Alpha = 1;
 			this.self.angle = -Geometry.Rad(90);
-			var s = 6 + Utility.Randomize(2f);
-			var a = 225 + Utility.Randomize(90f);
-			this.velocity = Geometry.ToVector(s, Geometry.Rad(a));
+			var throwSpeed = 6 + Utility.Randomize(2f);
+			var throwAngle = 225 + Utility.Randomize(90f);
+			this.velocity = Geometry.ToVector(throwSpeed, Geometry.Rad(throwAngle));
 			// Spins 15 to 20 degrees per update, in a random direction.
 			this.rotateSpeed = 15 + Utility.Randomize(5f);
 			if (Utility.Randomize(100) < 50)
