@@ -49,11 +49,11 @@ namespace Owlboy.GameMovements.ParticleMovements
 			self.UpdateOffscreen = true;
 			this.pos = self.Pos;
 			this.self.Alpha = 1;
-			var s = 6 + Utility.Randomize(2f);
+			var throwSpeed = 6 + Utility.Randomize(2f);
 			// 225 to 315 degrees aims the throw into the upper half, straight up plus or minus 45
 			// degrees.
-			var a = 225 + Utility.Randomize(90f);
-			this.velocity = Geometry.ToVector(s, Geometry.Rad(a));
+			var throwAngle = 225 + Utility.Randomize(90f);
+			this.velocity = Geometry.ToVector(throwSpeed, Geometry.Rad(throwAngle));
 			// Spins 2 to 4 degrees per update, in a random direction.
 			this.rotateSpeed = 2 + Utility.Randomize(2f);
 			if (Utility.Randomize(100) < 50)
