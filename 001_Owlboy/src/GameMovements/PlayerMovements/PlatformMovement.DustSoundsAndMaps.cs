@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       // such checks.
       if (Underwater || !enableLandDust)
         return;
-      TextureSprite textureSprite = new TextureSprite((SpriteHandler) this._spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
+      TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
       textureSprite.SpriteRenderer.loadTexture();
       textureSprite.setOriginBottom();
       this.level.spriteLayer.AddSprite((Sprite) textureSprite);
@@ -65,7 +65,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       textureSprite.setOriginBottom();
       // rotation is given in degrees.
       textureSprite.angle = MathHelper.ToRadians(rotation);
-      textureSprite.CreateAnimations(this.level, 1, true, (SpriteHandler) this._spriteHandler);
+      textureSprite.CreateAnimations(this.level, 1, true, this._spriteHandler);
       textureSprite.DefineAnimation(8, 0, 0, 0.12f, -1, string.Empty);
       textureSprite.AddAnimator((SpriteAnimator) new FadeOutAndDestroy(this._spriteHandler, 0.015f, (Sprite) textureSprite));
     }
@@ -74,7 +74,7 @@ namespace Owlboy.GameMovements.PlayerMovements
     {
       for (int index = 0; index < amount; ++index)
       {
-        TextureSprite textureSprite = new TextureSprite((SpriteHandler) this._spriteHandler, "sprSmoke_37x25", 37, 25);
+        TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprSmoke_37x25", 37, 25);
         textureSprite.SpriteRenderer.loadTexture();
         textureSprite.setOriginBottom();
         this.level.spriteLayer.AddSprite((Sprite) textureSprite);
@@ -247,7 +247,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     private void CreateSnowTrace()
     {
-      TextureSprite textureSprite = new TextureSprite((SpriteHandler) this._spriteHandler, "sprSnowTrack_8x2", 8, 2);
+      TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprSnowTrack_8x2", 8, 2);
       textureSprite.SpriteRenderer.loadTexture();
       textureSprite.X = this.self.X;
       textureSprite.Y = this.self.Y - 18;
@@ -270,7 +270,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       this.snowflakePool = this.level.sharedPools.Get<ReuseSprite>("snowflake", 50, new Func<Pool<ReuseSprite>, ReuseSprite>(this.level.effects.PremakeSnowFlake));
       for (int index = 0; index < 3; ++index)
       {
-        Option<ReuseSprite> optionSprite = (Option<ReuseSprite>) this.snowflakePool.PlaceParticle(this.self.X, this.self.Y - 19, (NonNull<SpriteList>) this.level.spriteLayer);
+        Option<ReuseSprite> optionSprite = this.snowflakePool.PlaceParticle(this.self.X, this.self.Y - 19, (NonNull<SpriteList>) this.level.spriteLayer);
         if (optionSprite.HasValue)
         {
           SnowFlakeResettable snowFlake = optionSprite.Value.MustGetAnimator<SnowFlakeResettable>();
