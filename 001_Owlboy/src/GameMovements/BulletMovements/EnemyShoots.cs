@@ -428,9 +428,9 @@ namespace Owlboy.GameMovements.BulletMovements
 				}
 			}
 			float factor = Tween.ByFunction(0f, 1f, positionFactor, Tween.LinearTween);
-			Vector2 zero = Vector2.Zero;
-			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
-			self.SetPosition(pos + zero);
+			Vector2 sideOffset = Vector2.Zero;
+			Geometry.MoveInDirection(ref sideOffset, maxOffset * factor, angleToTarget + angleOffset);
+			self.SetPosition(pos + sideOffset);
 			float stretch = 1f;
 			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
 			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
@@ -515,9 +515,9 @@ namespace Owlboy.GameMovements.BulletMovements
 			{
 				factor = Tween.ByFunction(0f, 1f, distanceRatio * 2f, Tween.EaseOutSine);
 			}
-			Vector2 zero = Vector2.Zero;
-			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
-			self.SetPosition(pos + zero);
+			Vector2 sideOffset = Vector2.Zero;
+			Geometry.MoveInDirection(ref sideOffset, maxOffset * factor, angleToTarget + angleOffset);
+			self.SetPosition(pos + sideOffset);
 			float stretch = 1f;
 			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
 			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
@@ -611,9 +611,9 @@ namespace Owlboy.GameMovements.BulletMovements
 					this.self.destroy();
 				}
 			}
-			Vector2 zero = Vector2.Zero;
-			Geometry.MoveInDirection(ref zero, maxOffset * factor, angleToTarget + angleOffset);
-			self.SetPosition(pos + zero);
+			Vector2 sideOffset = Vector2.Zero;
+			Geometry.MoveInDirection(ref sideOffset, maxOffset * factor, angleToTarget + angleOffset);
+			self.SetPosition(pos + sideOffset);
 			float stretch = 1f;
 			self.SetDestinationRectWidth(Utility.Floor(self.TexRenderer.SourceRect.Width * stretch));
 			self.SetDestinationRectHeight(Utility.Floor(self.TexRenderer.SourceRect.Height / stretch));
