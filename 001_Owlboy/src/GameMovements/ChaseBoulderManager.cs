@@ -123,8 +123,8 @@ namespace Owlboy.GameMovements {
 
         float GetSafeX() {
             var randomLane     = Utility.Randomize(2);
-            var one            = -20;
-            var guardianX      = guardian.BasePosition.X + one;
+            var guardianOffsetX = -20;
+            var guardianX      = guardian.BasePosition.X + guardianOffsetX;
             var laneWidth      = guardian.LaneWidth;
 
             var foundLane      = 0;
