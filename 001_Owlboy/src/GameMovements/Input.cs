@@ -991,9 +991,9 @@ namespace Owlboy.GameMovements
 				Input.mousePos = new Vector2(((float)Input.mouseState.X / ScaledSpriteBatch.Scale * screenStretch.X - (float)Input._xOffset) / Input._scale, ((float)Input.mouseState.Y / ScaledSpriteBatch.Scale * screenStretch.Y - (float)Input._yOffset) / Input._scale);
 				if (camera != null)
 				{
-					Vector2 vector = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
+					Vector2 cameraTopLeft = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
 					float inverseLayerScale = 1f * (1f / batch.layerScale);
-					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
+					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 					if (hasHero && FocusedEnemy != null)
 					{
 						int leftScreenX = Input.camera.getLeftScreenX();
@@ -1117,18 +1117,18 @@ namespace Owlboy.GameMovements
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam)
 		{
-			Vector2 vector = new Vector2((float)currentCam.Left(1f), (float)currentCam.Top(1f));
+			Vector2 cameraTopLeft = new Vector2((float)currentCam.Left(1f), (float)currentCam.Top(1f));
 			float inverseLayerScale = 1f / currentCam.LayerScale;
-			return new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
+			return new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 		}
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam, SpriteList layer)
 		{
 			int x = currentCam.Left(layer.scrollingCoeff.X);
 			int y = currentCam.Top(layer.scrollingCoeff.Y);
-			Vector2 vector = new Vector2((float)x, (float)y);
+			Vector2 cameraTopLeft = new Vector2((float)x, (float)y);
 			float inverseLayerScale = 1f / currentCam.LayerScale;
-			return new Vector2(Input.mousePos.X * inverseLayerScale + vector.X, Input.mousePos.Y * inverseLayerScale + vector.Y);
+			return new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 		}
 
 		public static void SetMousePosFromMapCoordinates(Level level, ScaledSpriteBatch batch, int x, int y)
