@@ -710,9 +710,9 @@ namespace Owlboy.GameMovements
             {
                 // Each dust lands at a random offset within the box from (x, y) to (x2, y2). x2
                 // and y2 are expected to be at or beyond x and y.
-                var randomize1 = Utility.Randomize(x2 - x);
-                var randomize2 = Utility.Randomize(y2 - y);
-                CreateDustEffect(x + randomize1, y + randomize2, 20, layer);
+                var offsetX = Utility.Randomize(x2 - x);
+                var offsetY = Utility.Randomize(y2 - y);
+                CreateDustEffect(x + offsetX, y + offsetY, 20, layer);
             }
         }
 
