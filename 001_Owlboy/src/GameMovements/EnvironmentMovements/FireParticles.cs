@@ -82,10 +82,10 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             Point spriteOffset = (self.Pos + xyOffset).AsPoint();
 
             var creator = creators.GetRandomItem();
-            FireParticle particle4 = creator.RecycleParticle(spriteOffset.X, spriteOffset.Y, _spriteHandler.AcceleratedList);
-            particle4.WindManager = WindManager;
+            FireParticle particle = creator.RecycleParticle(spriteOffset.X, spriteOffset.Y, _spriteHandler.AcceleratedList);
+            particle.WindManager = WindManager;
             // The wandering angle field is used here, not the public Angle.
-            particle4.SetVelocity(Force, angle.AsRad());
+            particle.SetVelocity(Force, angle.AsRad());
         }
 
         [System.Diagnostics.Conditional("DEBUG")]
