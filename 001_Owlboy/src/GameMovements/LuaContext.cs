@@ -96,8 +96,8 @@ namespace Owlboy.GameMovements {
 
             // Files run in directory order, so one script cannot rely on another loaded later.
             foreach (var file in files) {
-                var file1 = File.ReadAllText(file.FullName);
-                lua.DoString(file1);
+                var script = File.ReadAllText(file.FullName);
+                lua.DoString(script);
             }
         }
 
