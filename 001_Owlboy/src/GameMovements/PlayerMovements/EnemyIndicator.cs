@@ -126,10 +126,10 @@ namespace Owlboy.GameMovements.PlayerMovements
                     // The arrow sits 20 units back from the target along the hero-to-target line
                     // and is turned 180 degrees so it points at the target.
                     float angle = Owlboy.ScreenManagement.GeometryExtensions.PointDirection(hero, target);
-                    Vector2 v1 = target.Center.AsVector2();
-                    Vector2 v2 = Geometry.ToVector(-20, angle);
+                    Vector2 targetCenter = target.Center.AsVector2();
+                    Vector2 arrowOffset = Geometry.ToVector(-20, angle);
                     CameraMovement cam = level.cam;
-                    arrowSprite.SetPosition(v1 + v2);
+                    arrowSprite.SetPosition(targetCenter + arrowOffset);
                     // Converts world position to screen space: subtract the camera, scale by the
                     // layer, then shift by half the screen.
                     arrowSprite.X = (int)((arrowSprite.X - cam.x) * cam.LayerScale + cam.getRealScreenWidth() / 2f * cam.LayerScale);
