@@ -372,7 +372,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                     // Items that deal more than 10 damage knock the player out and
                                     // pass the item sprite to HurtPlayer. Weaker items only cause
                                     // a plain hurt.
-                                    TextureSprite textureSprite =
+                                    TextureSprite knockOutSource =
                                         pickUpItem.HeroDamage > 10 ?
                                             pickup as TextureSprite :
                                             null;
@@ -384,7 +384,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                         false,
                                         knockOut,
                                         30,
-                                        textureSprite);
+                                        knockOutSource);
                                     // destroyOnImpact only applies when the item hit the player. A
                                     // reflected item keeps going.
                                     if (pickUpItem.destroyOnImpact)
@@ -416,7 +416,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                         self.Tint =
                                             Color.Gold;
                                         TextureSprite
-                                             textureSprite =
+                                             reflectEffect =
                                                  EffectCreator.
                                                  CreateSpriteAnimationEffect(
                                                     level,
@@ -425,15 +425,15 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                     pickUpItem.self.Y,
                                                     0.06f,
                                                     level.spriteLayer);
-                                        textureSprite.setOriginMiddle();
-                                        textureSprite.flipped =
+                                        reflectEffect.setOriginMiddle();
+                                        reflectEffect.flipped =
                                             self.X < pickUpItem.self.X ?
                                                 SpriteEffects.None :
                                                 SpriteEffects.
                                                 FlipHorizontally;
                                         // A very large zOrder keeps the reflect effect drawn above
                                         // the sprites on its layer.
-                                        textureSprite.zOrder =
+                                        reflectEffect.zOrder =
                                             10000000;
                                         level.cam.SetWildShake(
                                             6,
