@@ -404,17 +404,17 @@ namespace Owlboy.GameMovements.PlayerMovements
         /// Shifts each sprite by half the real screen size in both axes; MoveBackAcrossScreen must
         /// later be called on the same sprites to undo the shift.
         /// </summary>
-        private void MoveHalfwayAcrossScreen(params TextureSprite[] textureSprite)
+        private void MoveHalfwayAcrossScreen(params TextureSprite[] textureSprites)
         {
-            foreach(var sprite in textureSprite)
+            foreach(var sprite in textureSprites)
             {
                 MoveHalfwayAcrossScreen(sprite);
             }
         }
 
-        private void MoveBackAcrossScreen(params TextureSprite[] textureSprite)
+        private void MoveBackAcrossScreen(params TextureSprite[] textureSprites)
         {
-            foreach(var sprite in textureSprite)
+            foreach(var sprite in textureSprites)
             {
                 MoveBackAcrossScreen(sprite);
             }
