@@ -134,7 +134,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			this.CreateReflectEffect(reflecter);
 			// Sends the bullet back roughly the way it came: a half turn plus a random offset of
 			// up to 0.2 radians either way.
-			this.Angle += 3.1415927f - (float)GamedevUtility.Rad.Between(-0.2f, 0.2f);
+			this.Angle += MathHelper.Pi - (float)GamedevUtility.Rad.Between(-0.2f, 0.2f);
 			this.reflected = true;
 			this.self.angle = this.Angle;
 		}
@@ -285,7 +285,7 @@ namespace Owlboy.GameMovements.BulletMovements
 							{
 								// Reflection off the hero turns the bullet a quarter turn rather
 								// than a half turn, and happens only once per bullet.
-								this.Angle += 1.5707964f;
+								this.Angle += MathHelper.PiOver2;
 								this.reflected = true;
 								textureSprite.angle = this.Angle;
 								AudioManager.PlaySound("bulletRicochet", "ricochet");
