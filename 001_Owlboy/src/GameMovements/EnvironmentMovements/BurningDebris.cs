@@ -31,8 +31,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             this.pos = self.Pos;
             // Starts moving at a speed between 3 and 5 in a random direction; the sine phase is
             // random too, so pieces do not wobble in step.
-            this.velocity = Geometry.ToVector(3f + Utility.Randomize(2f), Utility.Randomize (6.2831855f));
-            this.sinStep = Utility.Randomize(6.2831855f);
+            this.velocity = Geometry.ToVector(3f + Utility.Randomize(2f), Utility.Randomize (MathHelper.TwoPi));
+            this.sinStep = Utility.Randomize(MathHelper.TwoPi);
             DarknessControlMovement darknessControl = level.darknessControl;
             TextureSprite texture = new TextureSprite(base._spriteHandler, "spr_light_circle", 256, 256);
             texture.LoadTexture();
