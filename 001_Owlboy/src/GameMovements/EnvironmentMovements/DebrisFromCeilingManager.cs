@@ -255,7 +255,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             }
 
             var s = TextureSprite.CreateSprite(level, asset, width, height, x, y, self.Layer);
-            s.angle = Utility.Randomize(6.2831855f);
+            s.angle = Utility.Randomize(MathHelper.TwoPi);
             s.IsFlipped = GamedevUtility.Utility.Randomize(1f) < 0.5f;
             var g = MovementCreator.CreateGravityMovement(s, level);
             // Debris ignores collisions and falls through the floor, while the fade removes it.
