@@ -197,7 +197,7 @@ namespace Owlboy.GameMovements
                     controlActive = controlT;
                     if (Input.ActiveLevel.sprGunner != null)
                     {
-                        Sprite temp = Input.ActiveLevel.sprGunner;
+                        Sprite gunner = Input.ActiveLevel.sprGunner;
                         float angle;
 
                         // A centred stick keeps the previous aim angle instead of snapping to
@@ -216,8 +216,8 @@ namespace Owlboy.GameMovements
 
 
                         // The 32-pixel offset aims from above the gunner sprite's position.
-                        double xPos = (temp.X - camera.getLeftScreenX()) * camera.LayerScale;
-                        double yPos = ((temp.Y - 32) - camera.getTopScreenY()) * camera.LayerScale;
+                        double xPos = (gunner.X - camera.getLeftScreenX()) * camera.LayerScale;
+                        double yPos = ((gunner.Y - 32) - camera.getTopScreenY()) * camera.LayerScale;
 
                         // The virtual cursor is placed 64 pixels from the gunner along the aim
                         // angle.
@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements
                     controlActive = controlO;
                     if (Input.ActiveLevel.sprGunner != null)
                     {
-                        Sprite temp = Input.ActiveLevel.sprGunner;
+                        Sprite gunner = Input.ActiveLevel.sprGunner;
                         float angle;
 
                         if (controlActive.ThumbSticks.Right.X == 0 && controlActive.ThumbSticks.Right.Y == 0)
@@ -244,8 +244,8 @@ namespace Owlboy.GameMovements
                         }
 
 
-                        double xPos = (temp.X - camera.getLeftScreenX()) * camera.LayerScale;
-                        double yPos = ((temp.Y - 32) - camera.getTopScreenY()) * camera.LayerScale;
+                        double xPos = (gunner.X - camera.getLeftScreenX()) * camera.LayerScale;
+                        double yPos = ((gunner.Y - 32) - camera.getTopScreenY()) * camera.LayerScale;
 
                         Mouse.X = (float)(xPos + (System.Math.Cos(angle) * 64));
                         Mouse.Y = (float)(yPos + (System.Math.Sin(angle) * 64));
