@@ -147,10 +147,10 @@ namespace Owlboy.GameMovements.BulletMovements
                     // Jolts are rarer and weaker than in the edgy web: strength 1 to 2, every 120
                     // to 239 frames.
                     squiggleCooldown = 120 + GameInfo.random.Next(120);
-                    float a = MathHelper.ToRadians(GameInfo.random.Next(360));
+                    float joltAngle = MathHelper.ToRadians(GameInfo.random.Next(360));
                     double force = 1 + GameInfo.random.NextDouble();
-                    velocity.X += (float)(force * Math.Cos(a));
-                    velocity.Y += (float)(force * Math.Sin(a));
+                    velocity.X += (float)(force * Math.Cos(joltAngle));
+                    velocity.Y += (float)(force * Math.Sin(joltAngle));
                 }
             }
 
