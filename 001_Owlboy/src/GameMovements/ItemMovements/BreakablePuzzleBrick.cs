@@ -124,10 +124,10 @@ namespace Owlboy.GameMovements.ItemMovements
 
                 if (this.self.Layer != null)
                 {
-                    var c = backdrop.RealDestRect.Center.AsVector2();
+                    var center = backdrop.RealDestRect.Center.AsVector2();
 
                     this.level.effects.CreateSmallExplosion(
-                        c, 
+                        center, 
                         this.self.Layer,
                         0f, -1f);
 
@@ -136,7 +136,7 @@ namespace Owlboy.GameMovements.ItemMovements
                         // Leaves fly out at 225 degrees plus a random extra of up to 90 degrees.
                         var rotation = Geometry.Rad(225 + Utility.Randomize(90));
 
-                        var p = c + Geometry.ToVector(Utility.Randomize(8f), rotation);
+                        var p = center + Geometry.ToVector(Utility.Randomize(8f), rotation);
                         var leaf = this.leafParticles.PlaceParticle(p, this.self.Layer);
 
                         if (leaf.HasValue)
