@@ -91,12 +91,12 @@ namespace Owlboy.GameMovements.PlayerMovements
 
             float perpendicularVelocityAngle = 0;
 
-            Rad a = new Rad(forward);
-            Rad b = new Deg(90).Rad;
+            Rad heading = new Rad(forward);
+            Rad quarterTurn = new Deg(90).Rad;
 
             float variance = input.Up ? Geometry.Rad(60) : Geometry.Rad(90);
 
-            if (a > b)
+            if (heading > quarterTurn)
             {
                 perpendicularVelocityAngle = forward + variance;
             }
