@@ -729,33 +729,33 @@ namespace Owlboy.GameMovements.ItemMovements
             npcs.Add("Bomboman", level.npcList.Values.OfType<TextureSprite>().First(ts => ts.spriteID == "Bomboman"));
             npcs.Add("Professor", level.npcList.Values.OfType<TextureSprite>().First(ts => ts.spriteID == "Professor"));
 
-            foreach (TextureSprite thingie in npcs.Values)
+            foreach (TextureSprite npc in npcs.Values)
             {
                 // Stops every behaviour except frame animation, so the NPCs freeze in place but
                 // keep animating.
-                foreach (SpriteAnimator sa in thingie.SpriteAnimators.Where(sa => !(sa is TextureSpriteAnimator)))
+                foreach (SpriteAnimator sa in npc.SpriteAnimators.Where(sa => !(sa is TextureSpriteAnimator)))
                 {
                     sa.active = false;
                 }
 
-                thingie.Tint = new Color(40, 40, 40);
-                thingie.Alpha = 0.7f;
-                thingie.zOrder = int.MinValue;
+                npc.Tint = new Color(40, 40, 40);
+                npc.Alpha = 0.7f;
+                npc.zOrder = int.MinValue;
 
-                WaveShader shader = new WaveShader(this._spriteHandler, thingie, 0.01f);
+                WaveShader shader = new WaveShader(this._spriteHandler, npc, 0.01f);
                 shader.Darken = true;
-                thingie.TexRenderer.shader = shader;
-                thingie.TexRenderer.shader.LoadEffect();
-                thingie.TexRenderer.SetUseEffect(true);
+                npc.TexRenderer.shader = shader;
+                npc.TexRenderer.shader.LoadEffect();
+                npc.TexRenderer.SetUseEffect(true);
 
                 Rectangle collisionDef = self.collisionDefinition;
                 // Adds a thin 1 px wide, 100 px tall obstacle above each NPC, offset by the
                 // creator's own collision X. This fails if the spriteID is already a key in the
                 // list.
-                level.heroMove.PlayerGravity.ObstacleList.Add(thingie.spriteID, (Sprite) thingie);
-                thingie.ObstacleCollisionList = new Rectangle[1];
-                thingie.ObstacleEnabled = true;
-                thingie.ObstacleCollisionList[0] = new Rectangle(collisionDef.X + 2, -100, 1, 100);
+                level.heroMove.PlayerGravity.ObstacleList.Add(npc.spriteID, (Sprite) npc);
+                npc.ObstacleCollisionList = new Rectangle[1];
+                npc.ObstacleEnabled = true;
+                npc.ObstacleCollisionList[0] = new Rectangle(collisionDef.X + 2, -100, 1, 100);
             }
 
             foreach (Sprite sprite in level.npcList.Values)
@@ -764,9 +764,9 @@ namespace Owlboy.GameMovements.ItemMovements
                 {
                     TextureSprite after = TextureSprite.CreateSprite(level, "white", (sprite as TextureSprite).Width, (sprite as TextureSprite).Height, 0, 0, level.spriteLayer, true);
                     after.UpdateOffscreen = true;
-                    Afterimage thingie = new Afterimage(level, after, sprite as TextureSprite);
-                    sprite.AddAnimator(thingie);
-                    thingie.LoadAdditionalContent();
+                    Afterimage afterimage = new Afterimage(level, after, sprite as TextureSprite);
+                    sprite.AddAnimator(afterimage);
+                    afterimage.LoadAdditionalContent();
                 }
             }
 
