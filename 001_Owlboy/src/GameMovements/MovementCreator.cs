@@ -1532,13 +1532,13 @@ namespace Owlboy.GameMovements {
 
 			t.Animator = Anims;
 
-			JugMovement foo = isDreamJug
+			JugMovement jugMovement = isDreamJug
 				? new DreamJug(level, t, npcGravity, jugParticles, dust, waterParticles)
 				: new JugMovement(level, t, npcGravity, jugParticles, dust, waterParticles, Anims);
 			// Only the exact argument "false" stops the jug respawning.
 			if(args.Length>0 && args[0]=="false")
-				foo.Respawn = false;
-			t.AddAnimator(foo);
+				jugMovement.Respawn = false;
+			t.AddAnimator(jugMovement);
 
 			level.AddToPickupList(t);
 		}
