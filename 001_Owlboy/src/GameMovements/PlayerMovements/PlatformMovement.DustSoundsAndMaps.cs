@@ -252,16 +252,16 @@ namespace Owlboy.GameMovements.PlayerMovements
       textureSprite.X = this.self.X;
       textureSprite.Y = this.self.Y - 18;
       textureSprite.setOriginBottom();
-      TextureSpriteAnimator animator = new TextureSpriteAnimator(this._spriteHandler, 1);
-      animator.setAnimationDetails(0, 2, 0, 0, 0.0f, -1, string.Empty, 0, (EnemyMovements.Action) null);
-      animator.setAnimation(0, false, 0);
-      animator.CurrentFrame = 0;
+      TextureSpriteAnimator trackAnimator = new TextureSpriteAnimator(this._spriteHandler, 1);
+      trackAnimator.setAnimationDetails(0, 2, 0, 0, 0.0f, -1, string.Empty, 0, (EnemyMovements.Action) null);
+      trackAnimator.setAnimation(0, false, 0);
+      trackAnimator.CurrentFrame = 0;
       // A footfall on frame 6 uses the second track frame, placed one pixel higher, so left and
       // right prints differ.
       if (this.animator.CurrentFrame == 6)
       {
         --textureSprite.Y;
-        animator.CurrentFrame = 1;
+        trackAnimator.CurrentFrame = 1;
       }
       textureSprite.AddAnimator((SpriteAnimator) new SnowTraceMovement(this.level, textureSprite));
       this.level.spriteLayer.AddSprite((Sprite) textureSprite);
