@@ -562,14 +562,14 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         feetDustEffect.SetAngle(0f, self.IsFlipped);
                                     }
                                 }
-                                float num = 12f;
+                                float maxRunSpeed = 12f;
                                 // Animation speed falls as running speed rises: 0.2 standing
                                 // still, and 0.02 at the 12 px cap.
-                                float speed = 0.2f - 0.18f * (Utility.Abs(velocity.X) / num);
+                                float speed = 0.2f - 0.18f * (Utility.Abs(velocity.X) / maxRunSpeed);
                                 anims.setAnimationSpeed(7, speed);
                                 if (!self.IsFlipped)
                                 {
-                                    if (velocity.X < num)
+                                    if (velocity.X < maxRunSpeed)
                                     {
                                         velocity.X += 0.25f;
                                     }
@@ -580,7 +580,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 }
                                 else
                                 {
-                                    if (velocity.X > 0f - num)
+                                    if (velocity.X > 0f - maxRunSpeed)
                                     {
                                         velocity.X -= 0.25f;
                                     }
@@ -678,8 +678,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         // Beam spawn interval in ticks: 10 when the overlay alpha
                                         // is 0 and 1 at alpha 0.9. At full alpha it is 0, so beams
                                         // stop.
-                                        int num2 = Utility.Floor(10f - sprChargeOverlay.Alpha * 10f);
-                                        if (num2 > 0 && level.ticks % (ulong)num2 == 0L)
+                                        int beamInterval = Utility.Floor(10f - sprChargeOverlay.Alpha * 10f);
+                                        if (beamInterval > 0 && level.ticks % (ulong)beamInterval == 0L)
                                         {
                                             CreateChargeBeam();
                                         }
@@ -711,16 +711,16 @@ namespace Owlboy.GameMovements.EnemyMovements
                                             sprChargeOverlay.Alpha = 0f;
                                         }
                                     }
-                                    // Flicker: the overlay blinks every num3 ticks, steadying as
+                                    // Flicker: the overlay blinks every flickerInterval ticks, steadying as
                                     // alpha rises. After the reset to 0 it blinks every 10 ticks.
-                                    int num3 = 10 - Utility.Floor(sprChargeOverlay.Alpha * 10f);
-                                    if (num3 <= 1)
+                                    int flickerInterval = 10 - Utility.Floor(sprChargeOverlay.Alpha * 10f);
+                                    if (flickerInterval <= 1)
                                     {
                                         sprChargeOverlay.Visible = true;
                                     }
                                     else
                                     {
-                                        sprChargeOverlay.Visible = (level.ticks % (ulong)num3 == 0L);
+                                        sprChargeOverlay.Visible = (level.ticks % (ulong)flickerInterval == 0L);
                                     }
                                 }
                                 else
@@ -759,61 +759,61 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 // Moves one pixel at a time on each axis so a 24 px per tick
                                 // charge cannot tunnel through a wall. The first blocking side
                                 // sets the impact angle.
-                                int num5 = (int)velocity.X;
-                                int num4 = (int)velocity.Y;
-                                bool flag = false;
-                                while (num5 != 0)
+                                int stepsX = (int)velocity.X;
+                                int stepsY = (int)velocity.Y;
+                                bool hitSurface = false;
+                                while (stepsX != 0)
                                 {
-                                    if (num5 > 0)
+                                    if (stepsX > 0)
                                     {
                                         self.X++;
-                                        num5--;
+                                        stepsX--;
                                         if (gravity.CheckRight(self))
                                         {
                                             self.X--;
-                                            num5 = 0;
+                                            stepsX = 0;
                                             self.angle = Geometry.Rad(90);
-                                            flag = true;
+                                            hitSurface = true;
                                         }
                                     }
                                     else
                                     {
                                         self.X--;
-                                        num5++;
+                                        stepsX++;
                                         if (gravity.CheckLeft(self))
                                         {
                                             self.X++;
-                                            num5 = 0;
+                                            stepsX = 0;
                                             self.angle = Geometry.Rad(270);
-                                            flag = true;
+                                            hitSurface = true;
                                         }
                                     }
                                 }
-                                while (num4 != 0)
+                                while (stepsY != 0)
                                 {
-                                    if (num4 > 0)
+                                    if (stepsY > 0)
                                     {
                                         self.Y++;
-                                        num4--;
+                                        stepsY--;
                                         if (gravity.CheckBottom(self))
                                         {
                                             self.Y--;
-                                            num4 = 0;
+                                            stepsY = 0;
                                             self.angle = Geometry.Rad(180);
-                                            flag = true;
+                                            hitSurface = true;
                                         }
                                     }
                                     else
                                     {
                                         self.Y--;
-                                        num4++;
+                                        stepsY++;
                                         // The upward move checks the top side.
                                         if (gravity.CheckTop(self))
                                         {
                                             self.Y++;
-                                            num4 = 0;
+                                            stepsY = 0;
                                             self.angle = 0f;
-                                            flag = true;
+                                            hitSurface = true;
                                         }
                                     }
                                 }
@@ -821,7 +821,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 // Impact: the boss snaps back to last tick's position and enters
                                 // the Hurt sequence at the post-crash pause (animation hitWall, 60
                                 // ticks), with the original collision box restored.
-                                if (flag)
+                                if (hitSurface)
                                 {
                                     CreateLandingDust(self.CenterX, self.CenterY, Geometry.ToDegrees(self.angle));
                                     
@@ -928,9 +928,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 // is clamped to at least 1.
                                 if (velocity.Y > 0f)
                                 {
-                                    int num6 = 15 - (int)(velocity.Y * 4f);
-                                    num6 = Utility.Clamp(num6, 1, 15);
-                                    if (level.ticks % (ulong)num6 == 0L)
+                                    int dustInterval = 15 - (int)(velocity.Y * 4f);
+                                    dustInterval = Utility.Clamp(dustInterval, 1, 15);
+                                    if (level.ticks % (ulong)dustInterval == 0L)
                                     {
                                         CreateSlideDust();
                                     }
@@ -1005,9 +1005,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                         case Status.WallSlide:
                             if (velocity.Y > 0f)
                             {
-                                int num7 = 15 - (int)(velocity.Y * 4f);
-                                num7 = Utility.Clamp(num7, 1, 15);
-                                if (level.ticks % (ulong)num7 == 0L)
+                                int dustInterval = 15 - (int)(velocity.Y * 4f);
+                                dustInterval = Utility.Clamp(dustInterval, 1, 15);
+                                if (level.ticks % (ulong)dustInterval == 0L)
                                 {
                                     CreateSlideDust();
                                 }
@@ -1080,15 +1080,15 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     if (anims.ChangedFrameTo(8))
                     {
-                        int num8 = 1 + Utility.Randomize(4);
-                        string id = "spark" + num8;
-                        AudioManager.PlaySound("RastaPirateBattleSparks", id, -6f);
+                        int sparkNumber = 1 + Utility.Randomize(4);
+                        string sparkSoundId = "spark" + sparkNumber;
+                        AudioManager.PlaySound("RastaPirateBattleSparks", sparkSoundId, -6f);
                     }
                     if (anims.ChangedFrameTo(10))
                     {
-                        int num9 = 1 + Utility.Randomize(4);
-                        string id2 = "spark" + num9;
-                        AudioManager.PlaySound("RastaPirateBattleSparks", id2, -6f);
+                        int sparkNumber = 1 + Utility.Randomize(4);
+                        string sparkSoundId = "spark" + sparkNumber;
+                        AudioManager.PlaySound("RastaPirateBattleSparks", sparkSoundId, -6f);
                     }
                 }
                 // Shared horizontal mover for the running, jumping and dashing states. It moves
@@ -1096,12 +1096,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // and Dashing states consume next tick. Charge and Hurt position themselves.
                 if (currentStatus != Status.ChargeJump && currentStatus != Status.Hurt)
                 {
-                    int num10 = (int)velocity.X;
-                    while (num10 != 0)
+                    int stepsX = (int)velocity.X;
+                    while (stepsX != 0)
                     {
-                        if (num10 > 0)
+                        if (stepsX > 0)
                         {
-                            num10--;
+                            stepsX--;
                             self.X++;
                             if (gravity.CheckRight(self))
                             {
@@ -1111,7 +1111,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         else
                         {
-                            num10++;
+                            stepsX++;
                             self.X--;
                             if (gravity.CheckLeft(self))
                             {
@@ -1121,7 +1121,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         if (collided)
                         {
-                            num10 = 0;
+                            stepsX = 0;
                         }
                     }
                     pos.X = self.X;
@@ -1266,8 +1266,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             // Aims from the dagger spawn point at the hero centre, with offsetAngle added in
             // radians.
-            float num = Geometry.PointDirection(textureSprite.Pos, level.hero.CenterPos) + offsetAngle;
-            textureSprite.AddAnimator(new ThrownDagger(level, textureSprite, num, speed));
+            float aimAngle = Geometry.PointDirection(textureSprite.Pos, level.hero.CenterPos) + offsetAngle;
+            textureSprite.AddAnimator(new ThrownDagger(level, textureSprite, aimAngle, speed));
         }
 
         /// <summary>
@@ -1366,10 +1366,10 @@ namespace Owlboy.GameMovements.EnemyMovements
         private void CreateLightningEffect()
         {
             // Ticks before the circle lightning dies and the hue fade begins.
-            int num = 100;
+            int effectDuration = 100;
             TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\circle_320x320", 320, 320, self.X, self.Y, self.Layer, addToLayer: true);
             CircleLightningEffect circleLightningEffect = new CircleLightningEffect(level, textureSprite);
-            circleLightningEffect.SetDeathDelay(num);
+            circleLightningEffect.SetDeathDelay(effectDuration);
             circleLightningEffect.AddTo(textureSprite);
             TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\sprLightningBurst_216x100", 216, 100, self.X, self.Y - 22, self.Layer, addToLayer: true);
             textureSprite2.setOriginMiddle();
@@ -1383,7 +1383,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "white", 32, 32, self.Pos, self.Layer);
             textureSprite3.Visible = false;
             HueFadeEffect hueFadeEffect = new HueFadeEffect(level, textureSprite3, -32f, -4f, 56f, -32f, -20f);
-            hueFadeEffect.SetFadeDelay(num);
+            hueFadeEffect.SetFadeDelay(effectDuration);
             hueFadeEffect.SetFadePerStep(0.02f);
             hueFadeEffect.AddTo(textureSprite3);
             AudioManager.PlaySound("RastaPirateBattleLightningEffect", "disturbance", 4f);
@@ -1393,21 +1393,21 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // The dust is placed 16 px toward the wall side and 48 px above centre; it is mirrored
             // vertically when the boss is flipped.
-            int num = -16;
+            int dustOffsetX = -16;
             float rotation = 90f;
-            bool flag = false;
+            bool flipDust = false;
             if (self.IsFlipped)
             {
-                num = 16;
+                dustOffsetX = 16;
                 rotation = 90f;
-                flag = true;
+                flipDust = true;
             }
-            GamedevUtility.Option<ReuseSprite> option = feetDustPool.PlaceParticle(self.CenterX + num, self.CenterY - 48, self.Layer);
+            GamedevUtility.Option<ReuseSprite> option = feetDustPool.PlaceParticle(self.CenterX + dustOffsetX, self.CenterY - 48, self.Layer);
             if (option.HasValue)
             {
                 FeetDustEffect feetDustEffect = option.Value.MustGetAnimator<FeetDustEffect>();
                 feetDustEffect.SetAngle(Geometry.Rad(rotation), false);
-                if (flag)
+                if (flipDust)
                 {
                     feetDustEffect.self.flipped = SpriteEffects.FlipVertically;
                 }
