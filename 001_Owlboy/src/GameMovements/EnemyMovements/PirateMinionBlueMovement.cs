@@ -109,23 +109,21 @@ namespace Owlboy.GameMovements.EnemyMovements
             // the starting flip.
             if (self.flipped == SpriteEffects.FlipHorizontally)
             {
-                float angle = sprArm.angle;
-                sprArm.angle = -angle;
+                sprArm.angle = -sprArm.angle;
             }
             else if (self.flipped == SpriteEffects.None)
             {
-                float angle2 = sprArm.angle;
-                sprArm.angle = -angle2;
+                sprArm.angle = -sprArm.angle;
             }
-            int num = 1;
+            int facingSign = 1;
             if (self.flipped == SpriteEffects.FlipHorizontally)
             {
-                num = -1;
+                facingSign = -1;
             }
             sprArm.flipped = self.flipped;
             // The arm sits 12 px behind the body centre on the facing side and 58 px up, drawn one
             // zOrder below the body; Update repeats this placement every frame.
-            sprArm.X = self.X - 12 * num;
+            sprArm.X = self.X - 12 * facingSign;
             sprArm.Y = self.Y - 58;
             sprArm.zOrder = self.zOrder - 1;
             level.spriteLayer.AddSprite(sprArm);
@@ -205,20 +203,20 @@ namespace Owlboy.GameMovements.EnemyMovements
             // The arm angle is relative to the sprite's mirroring; facing left (None) needs a 180
             // degree turn to point the bullet the right way. Then a spread of -4 to +5 degrees is
             // added, e.g. Randomize(10)=7 gives -2 degrees.
-            float num = sprArm.angle;
+            float bulletAngle = sprArm.angle;
             if (self.flipped == SpriteEffects.None)
             {
-                num = sprArm.angle + Utility.ToRadians(180);
+                bulletAngle = sprArm.angle + Utility.ToRadians(180);
             }
-            num += Utility.ToRadians(5 - Utility.Randomize(10));
-            textureSprite.angle = num;
+            bulletAngle += Utility.ToRadians(5 - Utility.Randomize(10));
+            textureSprite.angle = bulletAngle;
             Vector2 newPos = new Vector2(textureSprite.X, textureSprite.Y);
             // Start the bullet 38 px along the firing direction so it leaves from the muzzle, not
             // the shoulder.
-            Geometry.MoveInDirection(ref newPos, 38f, num);
+            Geometry.MoveInDirection(ref newPos, 38f, bulletAngle);
             textureSprite.SetPosition(newPos);
             textureSprite.spriteID = "BulletPirateMinion" + GameInfo.UniqueSpriteId;
-            EnemyBulletMovement enemyBulletMovement = new EnemyBulletMovement(level, textureSprite, 14f, num, 75, new List<Color>
+            EnemyBulletMovement enemyBulletMovement = new EnemyBulletMovement(level, textureSprite, 14f, bulletAngle, 75, new List<Color>
             {
                 Color.Black,
                 Color.DarkGray
@@ -247,10 +245,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                 }
                 TextureSprite hero = level.hero;
-                int num = self.X - hero.X;
+                int heroDistanceX = self.X - hero.X;
                 // Facing before this frame's logic, used below to mirror the arm angle when the
                 // facing changes.
-                SpriteEffects spriteEffects = self.flipped;
+                SpriteEffects facingBefore = self.flipped;
                 // Frame 2 of the gun animation is the firing frame; bulletHasBeenShot latches so
                 // one bullet is made per pass through that frame, not one per update while the
                 // frame is held.
@@ -267,15 +265,15 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     bulletHasBeenShot = false;
                 }
-                bool flag = false;
-                bool flag2 = false;
+                bool heroInSightZone = false;
+                bool newlySpotted = false;
                 // Index 0 is the patrol range; rectangles 1 and up are sight zones the hero must
                 // stand in.
                 for (int i = 1; i < self.definedRectangles.Count; i++)
                 {
                     if (hero.collisionRect.Intersects(self.definedRectangles[i]))
                     {
-                        flag = true;
+                        heroInSightZone = true;
                         break;
                     }
                 }
@@ -289,11 +287,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 // A spot needs the hero in a sight zone, in front of the enemy (None faces left,
                 // toward smaller X) and the on-screen wait elapsed.
-                if (flag && ((self.flipped == SpriteEffects.None && hero.X < self.X) || (self.flipped == SpriteEffects.FlipHorizontally && hero.X > self.X)) && spotCooldown <= 0)
+                if (heroInSightZone && ((self.flipped == SpriteEffects.None && hero.X < self.X) || (self.flipped == SpriteEffects.FlipHorizontally && hero.X > self.X)) && spotCooldown <= 0)
                 {
-                    flag2 = true;
+                    newlySpotted = true;
                 }
-                if (flag2 || HeroSpotted)
+                if (newlySpotted || HeroSpotted)
                 {
                     sprArm.Visible = true;
                     HeroSpotted = true;
@@ -304,7 +302,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // base class or other code setting it.
                     if (chaseCooldown <= 0)
                     {
-                        if (Utility.Abs(num) <= 320)
+                        if (Utility.Abs(heroDistanceX) <= 320)
                         {
                             // shootTimer counts 30 frames between shots; when it reaches zero
                             // while off the close view, it stays at zero and the else branch
@@ -346,7 +344,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
                         // Stop when close to the hero or once past the patrol range edge in the
                         // facing direction, so the chase never leaves the range.
-                        if (Utility.Abs(num) <= 128 || (self.flipped == SpriteEffects.FlipHorizontally && self.X > self.definedRectangles[0].Right) || (self.flipped == SpriteEffects.None && self.X < self.definedRectangles[0].Left))
+                        if (Utility.Abs(heroDistanceX) <= 128 || (self.flipped == SpriteEffects.FlipHorizontally && self.X > self.definedRectangles[0].Right) || (self.flipped == SpriteEffects.None && self.X < self.definedRectangles[0].Left))
                         {
                             anims.setAnimation(8, false);
                             SlowDown();
@@ -482,28 +480,26 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 // When facing flips this frame, negate the arm angle so the gun stays pointed the
                 // same way in world space under the new mirroring.
-                if (spriteEffects == SpriteEffects.None)
+                if (facingBefore == SpriteEffects.None)
                 {
                     if (self.flipped == SpriteEffects.FlipHorizontally)
                     {
-                        float angle = sprArm.angle;
-                        sprArm.angle = -angle;
+                        sprArm.angle = -sprArm.angle;
                     }
                 }
                 else if (self.flipped == SpriteEffects.None)
                 {
-                    float angle2 = sprArm.angle;
-                    sprArm.angle = -angle2;
+                    sprArm.angle = -sprArm.angle;
                 }
                 pos.X += velocity.X;
                 parent.X = (int)pos.X;
-                int num2 = 1;
+                int facingSign = 1;
                 if (parent.flipped == SpriteEffects.FlipHorizontally)
                 {
-                    num2 = -1;
+                    facingSign = -1;
                 }
                 sprArm.flipped = self.flipped;
-                sprArm.X = self.X - 12 * num2;
+                sprArm.X = self.X - 12 * facingSign;
                 sprArm.Y = self.Y - 58;
                 sprArm.zOrder = self.zOrder - 1;
             }
