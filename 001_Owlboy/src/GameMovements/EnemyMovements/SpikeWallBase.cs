@@ -172,8 +172,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			// Whole degrees modulo 360; C# % keeps the sign, so -270 and 90 are both listed for
 			// the left wall.
-			int num = Geometry.ToDegrees(this.self.angle).Round() % 360;
-			if (num == this.fallAngle1 || num == this.fallAngle2)
+			int angleDegrees = Geometry.ToDegrees(this.self.angle).Round() % 360;
+			if (angleDegrees == this.fallAngle1 || angleDegrees == this.fallAngle2)
 			{
 				if (this.spikeTimer > 0)
 				{
@@ -204,44 +204,44 @@ namespace Owlboy.GameMovements.EnemyMovements
 				}
 				if (!this.pushedBack)
 				{
-					int num2 = 0;
+					int handlesPulled = 0;
 					if (this.handle1.IsPulled)
 					{
-						num2++;
+						handlesPulled++;
 					}
 					if (this.handle2.IsPulled)
 					{
-						num2++;
+						handlesPulled++;
 					}
 					// With no handle pulled, the wall advances quickly (0.05 per tick) up to 0.55,
 					// then stops until a handle is pulled.
-					float num3 = 0.55f;
-					if (num2 == 0)
+					float factorLimit = 0.55f;
+					if (handlesPulled == 0)
 					{
 						this.factorPerStep = 0f;
-						if (this.factor <= num3)
+						if (this.factor <= factorLimit)
 						{
 							this.factorPerStep = 0.05f;
 						}
 					}
-					if (num2 == 1)
+					if (handlesPulled == 1)
 					{
-						num3 = 1f;
+						factorLimit = 1f;
 						// Pulling one handle lets the wall creep at 0.0006 per tick, all the way
 						// to 1.
 						this.factorPerStep = 0.0006f;
 					}
-					if (num2 == 2)
+					if (handlesPulled == 2)
 					{
-						num3 = 1f;
+						factorLimit = 1f;
 						// With both handles pulled, the step eases toward 0.00025 by 0.02 per
 						// tick, so from 0.05 it reaches the minimum within 3 ticks.
 						this.factorPerStep = this.factorPerStep.StepTowards(0.00025f, 0.02f);
 					}
-					if (this.factor < 1f && this.factor < num3 && this.factorPerStep > 0f)
+					if (this.factor < 1f && this.factor < factorLimit && this.factorPerStep > 0f)
 					{
-						float num4 = this.factor;
-						this.factor = this.factor.StepTowards(this.factorPerStep, num3);
+						float previousFactor = this.factor;
+						this.factor = this.factor.StepTowards(this.factorPerStep, factorLimit);
 						// Hurt fires on the tick the factor first reaches 1. After that the guard
 						// factor < 1 stops any further advance.
 						if (this.factor >= 1f)
@@ -249,7 +249,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							this.shakeMove.SetShake(0f, 6f);
 							this._molstromBattle.Hurt();
 						}
-						else if (this.factor >= num3 && num4 < num3)
+						else if (this.factor >= factorLimit && previousFactor < factorLimit)
 						{
 							this.shakeMove.SetShake(0f, 3f);
 						}
@@ -279,12 +279,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 			}
 			else
 			{
-				float num5 = 15f.Rad();
-				float num6 = Geometry.TurnDistance(this.self.angle, this.fallAngle1.Rad());
-				float num7 = Geometry.TurnDistance(this.self.angle, this.fallAngle2.Rad());
+				float fallAngleTolerance = 15f.Rad();
+				float turnToFallAngle1 = Geometry.TurnDistance(this.self.angle, this.fallAngle1.Rad());
+				float turnToFallAngle2 = Geometry.TurnDistance(this.self.angle, this.fallAngle2.Rad());
 				// More than 15° away from both fall angles, the wall slides back toward origPos
 				// and jitters.
-				if (num6.Abs() > num5 && num7.Abs() > num5 && this.factor > 0f)
+				if (turnToFallAngle1.Abs() > fallAngleTolerance && turnToFallAngle2.Abs() > fallAngleTolerance && this.factor > 0f)
 				{
 					this.factor = this.factor.StepTowards(0.05f, 0f);
 					this.self.Offset = new Vector2((float)(1 - 2.Randomize()), (float)(1 - 2.Randomize()));
