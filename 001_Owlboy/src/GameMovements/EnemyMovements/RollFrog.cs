@@ -145,28 +145,26 @@ public class RollFrog : BaseEnemyMovement
 						self.angle -= Geometry.Rad(3);
 					}
 
-					int num3;
-					bool flag;
+					int jumpSteps;
 					// Moves one pixel per step toward the truncated speed, so a speed of 2.7 gives
 					// 2 pixel moves and a wall is hit exactly; a blocked step reverses
 					// direction once and ends the loop.
-					for (num3 = (int)hspeed; Utility.Abs(num3) > 0; num3 = Utility.StepTowards(num3, 1))
+					for (jumpSteps = (int)hspeed; Utility.Abs(jumpSteps) > 0; jumpSteps = Utility.StepTowards(jumpSteps, 1))
 					{
-						flag = Move(num3);
-						if (flag)
+						if (Move(jumpSteps))
 						{
 							continue;
 						}
 
 						self.IsFlipped = !self.IsFlipped;
 						hspeed = -hspeed;
-						num3 = 0;
+						jumpSteps = 0;
 						AudioManager.PlaySound("RollFrogCollidedWithWall", "crush");
 						level.cam.SetWildShake(3, 0.5f);
-						ReuseSprite reuseSprite = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
-						if (reuseSprite != null)
+						ReuseSprite landingDust = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
+						if (landingDust != null)
 						{
-							reuseSprite.zOrder = int.MaxValue;
+							landingDust.zOrder = int.MaxValue;
 						}
 					}
 
@@ -175,10 +173,10 @@ public class RollFrog : BaseEnemyMovement
 						status = Status.Roll;
 						AudioManager.PlaySound("RollFrogRoll", "crush");
 						level.cam.SetWildShake(3, 0.5f);
-						ReuseSprite reuseSprite2 = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
-						if (reuseSprite2 != null)
+						ReuseSprite landingDust = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
+						if (landingDust != null)
 						{
-							reuseSprite2.zOrder = int.MaxValue;
+							landingDust.zOrder = int.MaxValue;
 						}
 
 						if (self.IsFlipped)
@@ -207,23 +205,21 @@ public class RollFrog : BaseEnemyMovement
 						hspeed = Utility.StepTowards(hspeed, 0.15f, -2f);
 					}
 
-					int num4;
-					bool flag2;
-					for (num4 = (int)hspeed; Utility.Abs(num4) > 0; num4 = Utility.StepTowards(num4, 1))
+					int rollSteps;
+					for (rollSteps = (int)hspeed; Utility.Abs(rollSteps) > 0; rollSteps = Utility.StepTowards(rollSteps, 1))
 					{
-						flag2 = Move(num4);
-						if (!flag2)
+						if (!Move(rollSteps))
 						{
 							self.IsFlipped = !self.IsFlipped;
 							hspeed = -hspeed;
 							// Setting the counter to 0 ends the loop after one bounce per frame.
-							num4 = 0;
+							rollSteps = 0;
 							AudioManager.PlaySound("RollFrogCollidedWithWall", "crush");
 							level.cam.SetWildShake(3, 0.5f);
-							ReuseSprite reuseSprite3 = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
-							if (reuseSprite3 != null)
+							ReuseSprite landingDust = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
+							if (landingDust != null)
 							{
-								reuseSprite3.zOrder = int.MaxValue;
+								landingDust.zOrder = int.MaxValue;
 							}
 						}
 						else if (!jumpedThisFall && Geometry.Distance(self.X, hero.X) < 128f && self.Y + 48 > hero.Y)
@@ -263,7 +259,7 @@ public class RollFrog : BaseEnemyMovement
 						else
 						{
 							status = Status.Fall;
-							num4 = 0;
+							rollSteps = 0;
 							hspeed = 0.0f;
 						}
 					}
@@ -278,10 +274,10 @@ public class RollFrog : BaseEnemyMovement
 						jumpedThisFall = false;
 						AudioManager.PlaySound("RollFrogRoll", "crush");
 						level.cam.SetWildShake(3, 0.5f);
-						ReuseSprite reuseSprite4 = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
-						if (reuseSprite4 != null)
+						ReuseSprite landingDust = level.effects.CreateLandingDust(self.X, self.Y + 40, self.Layer);
+						if (landingDust != null)
 						{
-							reuseSprite4.zOrder = int.MaxValue;
+							landingDust.zOrder = int.MaxValue;
 						}
 
 						// On landing it turns to face the hero before rolling again.
@@ -320,13 +316,13 @@ public class RollFrog : BaseEnemyMovement
 		AudioManager.PlaySound("RollFrogSpotEffect", "spot");
 
 		// Puts the surprise marker 22 pixels to the side the frog faces.
-		int num = self.X - 22;
+		int markerX = self.X - 22;
 		if (self.IsFlipped)
 		{
-			num = self.X + 22;
+			markerX = self.X + 22;
 		}
 
-		TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\surpriseEffect_39x30_strip5", 39, 30, num, self.Y - 60, self.Layer);
+		TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\surpriseEffect_39x30_strip5", 39, 30, markerX, self.Y - 60, self.Layer);
 		textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 5, 0.1f, false, false));
 		textureSprite.AddAnimator(new FadeOutAndDestroy(level, textureSprite, 0.05f, 30));
 		textureSprite.IsFlipped = !self.IsFlipped;
@@ -361,10 +357,10 @@ public class RollFrog : BaseEnemyMovement
 		status = Status.Jump;
 		// The origin changes to the curled pose, so Y is moved by the same origin
 		// difference to keep the sprite from jumping on screen.
-		float num = self.origin.Y;
+		float oldOriginY = self.origin.Y;
 		self.SetOrigin(41, 37);
-		float num2 = self.origin.Y - num;
-		self.Y += (int)num2;
+		float originShift = self.origin.Y - oldOriginY;
+		self.Y += (int)originShift;
 		grav.force = force;
 		self.Animator.setAnimation("curl", true);
 		self.IsFlipped = hero.X > self.X;
