@@ -493,22 +493,22 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
         /// round.
         /// </summary>
         private void MoveTowardTarget(float targetAngle, float currentAngle, RelativePositioner p, float turnSpeed) {
-            float num = targetAngle - currentAngle;
-            if (num < -Geometry.Rad(180)) {
-                num += Geometry.Rad(360);
+            float angleToTarget = targetAngle - currentAngle;
+            if (angleToTarget < -Geometry.Rad(180)) {
+                angleToTarget += Geometry.Rad(360);
             }
-            if (num > Geometry.Rad(180)) {
-                num -= Geometry.Rad(360);
+            if (angleToTarget > Geometry.Rad(180)) {
+                angleToTarget -= Geometry.Rad(360);
             }
-            if (Utility.Abs(num) > turnSpeed) {
-                float num2 = turnSpeed;
-                if (num < 0f) {
-                    num2 = -turnSpeed;
+            if (Utility.Abs(angleToTarget) > turnSpeed) {
+                float turnStep = turnSpeed;
+                if (angleToTarget < 0f) {
+                    turnStep = -turnSpeed;
                 }
-                p.OrigAngle += num2;
+                p.OrigAngle += turnStep;
                 return;
             }
-            p.OrigAngle += num;
+            p.OrigAngle += angleToTarget;
         }
 
 		public void TangleInWeb (TwigWebAnchor _webAnchor)
@@ -632,14 +632,14 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             base.elements = new List<ChainPart>();
             if (!inflexible) {
                 foreach (TextureSprite self in sprites) {
-                    var item = new VelocityChainPart(level, self);
-                    base.elements.Add(item);
+                    var chainPart = new VelocityChainPart(level, self);
+                    base.elements.Add(chainPart);
                 }
             }
             else {
                 foreach (TextureSprite self in sprites) {
-                    var item2 = new InflexibleChainPart(self);
-                    base.elements.Add(item2);
+                    var chainPart = new InflexibleChainPart(self);
+                    base.elements.Add(chainPart);
                 }
             }
             // Links point back to the previous part, the reverse of the arm's normal chain.
