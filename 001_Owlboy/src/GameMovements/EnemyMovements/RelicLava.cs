@@ -156,19 +156,19 @@ namespace Owlboy.GameMovements.EnemyMovements
                 this.glowFactor = 0f;
             }
 
-            float num;
+            float glowAlpha;
             if (this.glowFactor > 1f)
             {
                 // The second half mirrors the first, so 1.5 gives the same input as 0.5.
-                num = Tween.ByFunction(0f, 1f, 2f - this.glowFactor, Tween.EaseInSine);
+                glowAlpha = Tween.ByFunction(0f, 1f, 2f - this.glowFactor, Tween.EaseInSine);
             }
             else
             {
-                num = Tween.ByFunction(0f, 1f, this.glowFactor, Tween.EaseOutSine);
+                glowAlpha = Tween.ByFunction(0f, 1f, this.glowFactor, Tween.EaseOutSine);
             }
 
-            this.sprOverlay.Alpha = num;
-            this.sprGlowOrb.Alpha = num * 0.5f;
+            this.sprOverlay.Alpha = glowAlpha;
+            this.sprGlowOrb.Alpha = glowAlpha * 0.5f;
             // The statue shares the orb's half-strength alpha.
             this.sprGlowStatue.Alpha = this.sprGlowOrb.Alpha;
         }
@@ -180,18 +180,18 @@ namespace Owlboy.GameMovements.EnemyMovements
                 this.beamFactor = 0f;
             }
 
-            float num;
+            float beamAlpha;
             if (this.beamFactor > 1f)
             {
-                num = Tween.ByFunction(0f, 1f, 2f - this.beamFactor, Tween.EaseInSine);
+                beamAlpha = Tween.ByFunction(0f, 1f, 2f - this.beamFactor, Tween.EaseInSine);
             }
             else
             {
-                num = Tween.ByFunction(0f, 1f, this.beamFactor, Tween.EaseOutSine);
+                beamAlpha = Tween.ByFunction(0f, 1f, this.beamFactor, Tween.EaseOutSine);
             }
 
             // The beam peaks at 0.4 alpha.
-            this.sprGlowBeam.Alpha = num * 0.4f;
+            this.sprGlowBeam.Alpha = beamAlpha * 0.4f;
             if (this.beamFactor >= 2f)
             {
                 this.beamFactor = 0f;
