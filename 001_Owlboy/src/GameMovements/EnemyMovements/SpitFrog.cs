@@ -148,12 +148,10 @@ public class SpitFrog : BaseEnemyMovement
 						hspeed = Utility.StepTowards(hspeed, 0.15f, -6f);
 					}
 
-					int num;
-					bool flag;
-					for (num = (int)hspeed; Utility.Abs(num) > 0; num = Utility.StepTowards(num, 1))
+					int rollSteps;
+					for (rollSteps = (int)hspeed; Utility.Abs(rollSteps) > 0; rollSteps = Utility.StepTowards(rollSteps, 1))
 					{
-						flag = Move(num);
-						if (flag)
+						if (Move(rollSteps))
 						{
 							continue;
 						}
@@ -166,18 +164,18 @@ public class SpitFrog : BaseEnemyMovement
 						AudioManager.PlaySoundPitched("SpitFrogSpit", "squawk3", 0.2f + Utility.Randomize(0.1f), -4f, true);
 						SetShakeAmount(3.0f, 0f, true);
 						attackDelay = 60 + Utility.Randomize(30);
-						num = 0;
+						rollSteps = 0;
 						hspeed = 0f;
 						// Aims up and back from the side it was rolling toward, 225 or 315
 						// degrees.
-						float num2 = Geometry.Rad(225);
+						float spitAngle = Geometry.Rad(225);
 						if (self.IsFlipped)
 						{
-							num2 = Geometry.Rad(315);
+							spitAngle = Geometry.Rad(315);
 						}
 
 						TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Bullets\\spitBall_40x41_strip8", 40, 41, self.X, self.Y, self.Layer);
-						textureSprite.AddAnimator(new SpitBall(level, textureSprite, 5.0f + Utility.Randomize(2f), num2));
+						textureSprite.AddAnimator(new SpitBall(level, textureSprite, 5.0f + Utility.Randomize(2f), spitAngle));
 					}
 
 					self.angle += Geometry.Rad(hspeed) * 2.0f;
