@@ -40,13 +40,13 @@ namespace Owlboy.GameMovements.EnemyMovements
             base.Update(parent);
             // Scales elapsed time by frame length relative to 17 ms, so the step delay holds
             // across frame rates.
-            float num = GameInfo.FPS.Milliseconds / 17f;
-            double num2 = (_spriteHandler.CurrentElapsedTime - StartSeconds) / num;
-            if (num2 >= DelaySeconds)
+            float frameTimeScale = GameInfo.FPS.Milliseconds / 17f;
+            double scaledElapsed = (_spriteHandler.CurrentElapsedTime - StartSeconds) / frameTimeScale;
+            if (scaledElapsed >= DelaySeconds)
             {
                 // The target is the last frame when open and frame 0 when closed.
-                int num3 = (open ? (self.Animator.CurrentMaxFrame - 1) : 0);
-                currentFrame = Utility.StepTowards(currentFrame, 1, num3);
+                int targetFrame = (open ? (self.Animator.CurrentMaxFrame - 1) : 0);
+                currentFrame = Utility.StepTowards(currentFrame, 1, targetFrame);
                 self.Animator.CurrentFrame = currentFrame;
             }
         }
