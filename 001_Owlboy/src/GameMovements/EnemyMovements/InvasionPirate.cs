@@ -449,20 +449,20 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (self.CollidesWith(level.hero) && distanceFallen == 0)
             {
                 Dictionary<string, int> alterableValues = level.hero.AlterableValues;
-                bool flag = false;
+                bool heroIsFree = false;
                 if (alterableValues.ContainsKey("grabbedByPirate"))
                 {
                     if (alterableValues["grabbedByPirate"] == 0)
                     {
-                        flag = true;
+                        heroIsFree = true;
                     }
                 }
                 else
                 {
-                    flag = true;
+                    heroIsFree = true;
                 }
 
-                if (flag)
+                if (heroIsFree)
                 {
                     CurrentState = State.FallingWithHero;
                 }
