@@ -71,9 +71,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // Launches at 25 degrees above horizontal, mirrored by the hero's facing, at speed
                 // 5; the X part becomes momentum and the Y part the gravity force.
                 Rad bulletAngle = hero.IsFlipped ? Rad.FromDeg(-155) : Rad.FromDeg(-25);
-                Vector2 vector2 = Geometry.ToVector(5, bulletAngle);
-                momentum = vector2.X;
-                gravity.force = vector2.Y;
+                Vector2 launchVelocity = Geometry.ToVector(5, bulletAngle);
+                momentum = launchVelocity.X;
+                gravity.force = launchVelocity.Y;
                 CurrentState = State.Smacked;
             }
         }
