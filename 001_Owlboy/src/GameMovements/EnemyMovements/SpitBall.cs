@@ -69,8 +69,8 @@ public class SpitBall : SpriteAnimator
 
 	private void CreateDestroyEffect()
 	{
-		int num = 1 + Utility.Randomize(1);
-		string textureName = "Effects\\sprSpit" + num + "_103x87_strip6";
+		int spitVariant = 1 + Utility.Randomize(1);
+		string textureName = "Effects\\sprSpit" + spitVariant + "_103x87_strip6";
 		TextureSprite textureSprite = TextureSprite.CreateSprite(level, textureName, 103, 87, self.X, self.Y, self.Layer);
 		textureSprite.setOriginMiddle();
 		textureSprite.angle = self.angle;
