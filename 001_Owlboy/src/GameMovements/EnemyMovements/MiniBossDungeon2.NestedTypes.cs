@@ -123,7 +123,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // True while a shield exists and is not pending deletion. Hits then only play the
                 // shield animation, with no blobs.
-                bool flag = this.miniboss.lightningShield != null && !this.miniboss.lightningShield.ShouldDelete();
+                bool shieldActive = this.miniboss.lightningShield != null && !this.miniboss.lightningShield.ShouldDelete();
 
                 // Damage registers only in the second stage while the boss is damageable and the
                 // stun counter is above zero. Otherwise the hit is cosmetic.
@@ -143,7 +143,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         base.SetShakeAmount(6f, 0f, true);
                     }
                 }
-                else if (!flag && this.miniboss.BossAnims.CurrentAnimation != 23 && this.miniboss.BossAnims.CurrentAnimation != 24)
+                else if (!shieldActive && this.miniboss.BossAnims.CurrentAnimation != 23 && this.miniboss.BossAnims.CurrentAnimation != 24)
                 {
                     base.SetShakeAmount(3f, 0f, true);
                     AudioManager.PlaySound("MinibossDungeon2Blobb", "blobb", -10f);
@@ -158,7 +158,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     this.miniboss.stepAfterIdle = ActionAfterIdle.Punch;
                 }
 
-                if (flag)
+                if (shieldActive)
                 {
                     this.miniboss.lightningShield.Animator.PlayAnimation(0);
                     // Flips the shield to face the side the bullet came from.
@@ -175,47 +175,47 @@ namespace Owlboy.GameMovements.EnemyMovements
                 for (int i = 0; i < number; i++)
                 {
                     // Picks one of five blob textures, numbered 1 to 5.
-                    int num = GamedevUtility.Utility.Randomize(5) + 1;
+                    int blobNumber = GamedevUtility.Utility.Randomize(5) + 1;
                     var blob = TextureSprite.CreateSprite(level, string.Concat(new object[]
                     {
                         "Effects\\BlobParticles\\",
-                        num
+                        blobNumber
                     }), 7, 6, self.X, self.Y, self.Layer);
                     blob.SetCollisionDefinition(-3, -3, 6, 6);
                     OldZoomOutAndDestroy zoomOut = new OldZoomOutAndDestroy(level, blob, 0.025f);
                     // Blobs last 60 frames before zooming out unless fadeOutDelay is given.
                     zoomOut.ZoomOutDelay = fadeOutDelay ?? 60;
                     blob.AddAnimator(zoomOut);
-                    float num3 = (angleOffset ?? 30f);
-                    float angle = baseAngle - GamedevUtility.Geometry.Rad(num3) + GamedevUtility.Utility.Randomize(GamedevUtility.Geometry.Rad(num3 * 2f));
-                    Vector2 zero = Vector2.Zero;
+                    float spreadAngle = (angleOffset ?? 30f);
+                    float angle = baseAngle - GamedevUtility.Geometry.Rad(spreadAngle) + GamedevUtility.Utility.Randomize(GamedevUtility.Geometry.Rad(spreadAngle * 2f));
+                    Vector2 spawnOffset = Vector2.Zero;
                     if (radius != null)
                     {
                         // With a radius, the spawn point is pushed out a random distance along the
                         // flight angle.
-                        zero = GamedevUtility.Geometry.ToVector(GamedevUtility.Utility.Rand(radius.Value), angle);
+                        spawnOffset = GamedevUtility.Geometry.ToVector(GamedevUtility.Utility.Rand(radius.Value), angle);
                     }
 
                     if (xOffset != null)
                     {
-                        zero.X += (float)xOffset;
+                        spawnOffset.X += (float)xOffset;
                     }
 
                     if (yOffset != null)
                     {
-                        zero.Y += (float)yOffset;
+                        spawnOffset.Y += (float)yOffset;
                     }
 
-                    float num4;
+                    float extraScale;
                     if (scale != null)
                     {
                         // Scale is taken as an upper bound. For example, 1.5 gives a random scale
                         // from 1 to 1.5.
-                        num4 = scale.Value - 1f;
-                        blob.SetScale(1f + GamedevUtility.Utility.Randomize(num4));
+                        extraScale = scale.Value - 1f;
+                        blob.SetScale(1f + GamedevUtility.Utility.Randomize(extraScale));
                     }
 
-                    blob.SetPosition(blob.Pos + zero);
+                    blob.SetPosition(blob.Pos + spawnOffset);
                     // Launch speed is 3 to 5 along the chosen angle.
                     Vector2 unit = GamedevUtility.Geometry.ToVector(3f + GamedevUtility.Utility.Randomize(2f), angle);
                     var blobMovement = new ParticleMovement(level, blob, true, unit.X, unit.Y, GamedevUtility.Utility.Randomize(0.5f), 0.12f);
