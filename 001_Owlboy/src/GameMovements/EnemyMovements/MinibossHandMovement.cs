@@ -115,9 +115,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                         Color col = colors[rand];
                         sprite.Tint = col;
                         sprite.SetScale(1f + Utility.Randomize(1.0f));
-                        var vector = Geometry.ToVector(0.6f + Utility.Randomize(0.6f), dir - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
-                        var particleSpeed = new GameMovements.Movements.ParticleMovement(level, sprite, false, vector.X, vector.Y, 0, 0.12f);
-                        sprite.AddAnimator(particleSpeed);
+                        var particleVelocity = Geometry.ToVector(0.6f + Utility.Randomize(0.6f), dir - Geometry.Rad(20) + Utility.Randomize(Geometry.Rad(40)));
+                        var particleMovement = new GameMovements.Movements.ParticleMovement(level, sprite, false, particleVelocity.X, particleVelocity.Y, 0, 0.12f);
+                        sprite.AddAnimator(particleMovement);
                         sprite.AddAnimator(new DestroyBelow(level, sprite, 3448));
                         sprite.AddAnimator(new FadeOutAndDestroy(level, sprite, 0.02f, 40, false));
                     }
