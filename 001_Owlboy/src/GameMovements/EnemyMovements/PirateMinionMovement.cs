@@ -1759,10 +1759,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // The pool holds 20 bullets shared by every pirate in the level. When the pool is
             // exhausted nothing is fired.
-            Option<ReuseSprite> obj = this.bullets.PlaceParticle(target, this.level.spriteLayer);
-            if (obj.HasValue)
+            Option<ReuseSprite> placedBullet = this.bullets.PlaceParticle(target, this.level.spriteLayer);
+            if (placedBullet.HasValue)
             {
-                var shot = obj.Value;
+                var shot = placedBullet.Value;
                 PirateBullet movement = shot.MustGetAnimator<PirateBullet>();
                 // 14 is the bullet speed passed to the bullet. The spread offset is added to the
                 // arm's firing angle.
