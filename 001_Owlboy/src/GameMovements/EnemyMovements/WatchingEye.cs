@@ -74,8 +74,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			float length;
 			GetAngles(out angle, out length);
 			whites.Alpha = 0.6f;
-			var vector = Geometry.ToVector(length, angle);
-			pupil.SetPosition(whites.Pos + vector);
+			var pupilOffset = Geometry.ToVector(length, angle);
+			pupil.SetPosition(whites.Pos + pupilOffset);
 		}
 
 		/// <summary>
