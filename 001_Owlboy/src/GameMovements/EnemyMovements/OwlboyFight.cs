@@ -398,8 +398,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Torrent setup depends on the phase. With one hitpoint or fewer, the boss
                         // uses the super dive with afterimages and a target speed of 30. Before
                         // that it uses a plain dive with a target speed of 8.
-                        bool hex3 = health <= 1;
-                        if (hex3)
+                        bool onLastHitPoint = health <= 1;
+                        if (onLastHitPoint)
                         {
                             torrentAfterImage.Spawning = true;
                             anims.PlayAnimation("superDive");
@@ -922,11 +922,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                         }
 
                         // The cyclone is hidden once the boss comes within 30 pixels of the spin
-                        // point it is moving toward. & binds tighter than |, so cic2 on its own is
-                        // enough to trigger this.
-                        bool cic1 = self.X <= spinPoints[1].X + 30 && xSpeed < 0f;
-                        bool cic2 = self.X >= spinPoints[0].X - 30 && xSpeed > 0f;
-                        if (cycloneMove.active & cic1 | cic2)
+                        // point it is moving toward. & binds tighter than |, so closingOnSpinPoint0
+                        // on its own is enough to trigger this.
+                        bool closingOnSpinPoint1 = self.X <= spinPoints[1].X + 30 && xSpeed < 0f;
+                        bool closingOnSpinPoint0 = self.X >= spinPoints[0].X - 30 && xSpeed > 0f;
+                        if (cycloneMove.active & closingOnSpinPoint1 | closingOnSpinPoint0)
                         {
                             cycloneMove.Hide();
                         }
@@ -1103,18 +1103,18 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (xSpeed.Abs() > StandardXSpeed / 2f) { EnemyDamage = 30; }
 
                         bool flipped = self.IsFlipped;
-                        bool isHex3 = health <= 1;
+                        bool onLastHitPoint = health <= 1;
                         if (flipped)
                         {
                             // Afterimages show only while the body is still on screen in the
                             // direction of travel, and only in the final phase.
                             int left = level.cam.Left();
-                            torrentAfterImage.Spawning = (isHex3 && self.RealDestRect.Right > left);
+                            torrentAfterImage.Spawning = (onLastHitPoint && self.RealDestRect.Right > left);
                         }
                         else
                         {
                             int right = level.cam.Right();
-                            torrentAfterImage.Spawning = (isHex3 && self.RealDestRect.Left < right);
+                            torrentAfterImage.Spawning = (onLastHitPoint && self.RealDestRect.Left < right);
                         }
 
                         self.IsFlipped = xSpeed < 0f;
@@ -1913,22 +1913,22 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // The boss is moved to 0,0 while hidden so it does not collide during the
                     // clone attack.
                     self.SetPosition(0, 0);
-                    Vector2 start2, start3;
-                    CloneDirection direction = GetStartAndEndPoints(out start2, out start3);
+                    Vector2 wallStart, wallEnd;
+                    CloneDirection direction = GetStartAndEndPoints(out wallStart, out wallEnd);
 
-                    Vector2 dist = start2 - start3;
+                    Vector2 dist = wallStart - wallEnd;
                     // Clones are spaced 40 pixels apart along the room edge, with one extra slot.
                     // For example, a 400-pixel edge gives 11 clones.
                     float length = dist.Length() + 40f;
 
-                    Vector2 dir2 = start3 - start2;
-                    dir2.Normalize();
-                    dir2 *= 40f;
+                    Vector2 cloneStep = wallEnd - wallStart;
+                    cloneStep.Normalize();
+                    cloneStep *= 40f;
                     // The first wall waits 120 ticks and the second waits 60. Each clone starts
                     // one tick after the one before it, so the wall sweeps in along the edge.
                     int soundDelay = remaining == 2 ? 120 : 60;
-                    bool hex3 = health <= 1;
-                    string delayedSound = hex3 ?
+                    bool onLastHitPoint = health <= 1;
+                    string delayedSound = onLastHitPoint ?
                         "solusVoidCloneAttack" :
                         "solusCloneAttack";
 
@@ -1946,8 +1946,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
 
                     PlaySoundAfterDelay(soundDelay, delayedSound);
-                    Vector2 place = start2;
-                    for (int j = 0; length > 0f; length -= 40f, place += dir2, j++)
+                    Vector2 place = wallStart;
+                    for (int j = 0; length > 0f; length -= 40f, place += cloneStep, j++)
                     {
                         Option<ShadowClone> sc = clones.PlaceParticle(place, self.Layer);
                         if (sc.HasValue)
