@@ -313,8 +313,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 							SetShakeAmount(0f, 3f);
 							AudioManager.PlaySound("TorqueReflectRock", "break", 3f);
 							anims.setAnimation("throw", true, 0);
-							float dir2 = Geometry.PointDirection(self.CenterPos, level.hero.CenterPos);
-							currentRock.Throw(6f + (float)reflectTimes, dir2);
+							float dir = Geometry.PointDirection(self.CenterPos, level.hero.CenterPos);
+							currentRock.Throw(6f + (float)reflectTimes, dir);
 							currentRock.PerformReflect();
 						}
 					}
@@ -521,9 +521,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 					self.SetDestinationRectBounds(self.Width, self.Height);
 					return;
 				}
-				int destValue = (int)Tween.ByFunction(self.Width, self.Width - 10, Utility.Clamp(spotFactor * 1.2f, 0f, 1f), Tween.Hop);
-				int destValue2 = (int)Tween.ByFunction(self.Height, self.Height + 10, spotFactor, Tween.Hop);
-				self.SetDestinationRectBounds(destValue, destValue2);
+				int width = (int)Tween.ByFunction(self.Width, self.Width - 10, Utility.Clamp(spotFactor * 1.2f, 0f, 1f), Tween.Hop);
+				int height = (int)Tween.ByFunction(self.Height, self.Height + 10, spotFactor, Tween.Hop);
+				self.SetDestinationRectBounds(width, height);
 			}
 		}
 
@@ -811,16 +811,16 @@ namespace Owlboy.GameMovements.EnemyMovements
 					CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 180f, 3, 8, null, 99999, -1f);
 					actionDelay = 90;
 					CurrentState = State.Stunned;
-					PickUpItem pickUpItem2 = CreatePickupRock(currentRock.self.Pos);
-					int rockAnglePhi2 = 265 - Utility.Randomize(15);
+					PickUpItem pickUpItem = CreatePickupRock(currentRock.self.Pos);
+					int rockAnglePhi = 265 - Utility.Randomize(15);
 					if (otherMovement.self.X < self.X)
 					{
-						rockAnglePhi2 = 275 + Utility.Randomize(15);
+						rockAnglePhi = 275 + Utility.Randomize(15);
 					}
-					pickUpItem2.PerformEnemyThrow(null, 5f, Geometry.Rad(rockAnglePhi2));
-					pickUpItem2.grav.MaxPull = 0.15f;
-					pickUpItem2.grav.PullDelay = 0.15f;
-					pickUpItem2.grav.IgnorePlatforms = false;
+					pickUpItem.PerformEnemyThrow(null, 5f, Geometry.Rad(rockAnglePhi));
+					pickUpItem.grav.MaxPull = 0.15f;
+					pickUpItem.grav.PullDelay = 0.15f;
+					pickUpItem.grav.IgnorePlatforms = false;
 					currentRock.self.destroy();
 					currentRock = null;
 				}
