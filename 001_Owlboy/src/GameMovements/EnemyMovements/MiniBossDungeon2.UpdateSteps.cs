@@ -641,13 +641,13 @@ namespace Owlboy.GameMovements.EnemyMovements
             var center = Boss.Center.AsVector2();
 			var dir = center.PointDirection(pos) + (10-Utility.Randomize(20)).ToRadians();
 
-            var center2 = center + Geometry.ToVector(64, dir);
+            var sparkCenter = center + Geometry.ToVector(64, dir);
 
 			var rand = 1 + Utility.Randomize(3);
 			const int spriteWidth = 16;
 			const int spriteHeight = 16;
 			var path = $@"Effects\Sparks\spark{rand}_16x16_strip3";
-			var strip = TextureSprite.CreateSprite(level, path, spriteWidth, spriteHeight, center2, self.Layer);
+			var strip = TextureSprite.CreateSprite(level, path, spriteWidth, spriteHeight, sparkCenter, self.Layer);
 			strip.setOriginMiddle();
 			strip.zOrder = 300001;
 			strip.AddAnimator(new LightweightAnimator(level, strip, 3, 0.12f, false, false));
@@ -655,11 +655,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 			strip.AddAnimator(new DeleteOffScreen(level, strip));
 			const float speedPerSecond = 5f;
 			const float randomPerSecond = 3f;
-			var speed2 = Geometry.ToVector(speedPerSecond + Utility.Randomize(randomPerSecond), dir);
+			var sparkVelocity = Geometry.ToVector(speedPerSecond + Utility.Randomize(randomPerSecond), dir);
 			var movement = new ParticleMovement(level.sprites, strip)
 			{
-				hspeed = speed2.X,
-				vspeed = speed2.Y,
+				hspeed = sparkVelocity.X,
+				vspeed = sparkVelocity.Y,
 				frictionX = 0.5f,
 				frictionY = 0.5f,
 				gravity = 0
