@@ -149,15 +149,15 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
           var r = rub.Value;
 
-          var spd2 = Geometry.ToVector(2 + Utility.Randomize(5f), angle);
+          var rubbleVelocity = Geometry.ToVector(2 + Utility.Randomize(5f), angle);
 
           var m = r.MustGetAnimator<ParticleMovement>();
 
           m.rotateSpeed = -10f + Utility.Randomize(20f);
 
-          m.hspeed = spd2.X;
+          m.hspeed = rubbleVelocity.X;
 
-          m.vspeed = spd2.Y;
+          m.vspeed = rubbleVelocity.Y;
 
           // Gravity force begins at the initial vertical speed.
           m.grav.force = m.vspeed;

@@ -62,11 +62,11 @@ namespace Owlboy.GameMovements.EnemyMovements
       // succeeds, so an empty pool skews the spread.
       for (var i = 0; i < 3; i++)
       {
-        var ot1 = bullets.PlaceParticle(pos, gun.Layer);
+        var placedBullet = bullets.PlaceParticle(pos, gun.Layer);
 
-        if (ot1.HasValue)
+        if (placedBullet.HasValue)
         {
-          var b = ot1.Value;
+          var b = placedBullet.Value;
 
           b.SetAngle(Parse.AsRad(angle));
 
