@@ -190,11 +190,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                                            // this level must contain that NPC.
                                            sprAlphonseArm = level.npcList["Alphonse"].GetAnimator<NPCMovements.PickUpNPC>().GunnerParts[0];
                                         }
-                                        float dir1 = sprAlphonseArm.Pos.PointDirection(self.Pos) % MathHelper.TwoPi;
-                                        float dir2 = sprAlphonseArm.Pos.PointDirection(bullet.Pos);
+                                        float bloomDir = sprAlphonseArm.Pos.PointDirection(self.Pos) % MathHelper.TwoPi;
+                                        float shotDir = sprAlphonseArm.Pos.PointDirection(bullet.Pos);
                                         // A shot within 25 degrees of the gunner-to-bloom line
                                         // counts as aimed at the bloom.
-                                        if (Utility.IsWithinRange(dir2, dir1 - Utility.ToRadians(25), dir1 + Utility.ToRadians(25)))
+                                        if (Utility.IsWithinRange(shotDir, bloomDir - Utility.ToRadians(25), bloomDir + Utility.ToRadians(25)))
                                         {                                            
                                             // Moves the target 200 pixels past the bloom on the
                                             // side away from the hero and raises acceleration, so

@@ -41,9 +41,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				// The first unnamed argument is the tile layer. Every argument after it is a
 				// backdrop name.
-				var args2 = args.UnnamedArgs;
-				this.layerName = args2[0];
-				this.backdrops = args2.Skip(1).ToArray();
+				var unnamedArgs = args.UnnamedArgs;
+				this.layerName = unnamedArgs[0];
+				this.backdrops = unnamedArgs.Skip(1).ToArray();
 			}
 			PermanentDeath = true;
 		}

@@ -533,10 +533,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         public void SetWalkAnimDelay(float spd)
         {
-            var id = anims.GetAnimNum("walk");
-            var id2 = anims.GetAnimNum("walk2");
-            anims.setAnimationSpeed(id, spd);
-            anims.setAnimationSpeed(id2, spd);
+            var walkAnim = anims.GetAnimNum("walk");
+            var walk2Anim = anims.GetAnimNum("walk2");
+            anims.setAnimationSpeed(walkAnim, spd);
+            anims.setAnimationSpeed(walk2Anim, spd);
         }
 
         public void AddMarchAction(int x, string action)

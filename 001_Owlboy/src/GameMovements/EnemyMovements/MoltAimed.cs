@@ -1142,9 +1142,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				currentDirection = baseDirectionSpeed;
 				self.flipped = SpriteEffects.None;
 			}
-			float ca = Math.Abs((float)(Math.PI / 2) - aimAngle);
-			float as2 = (float)(Math.PI / 10);
-			int number = (int)(ca / as2);
+			float aimOffset = Math.Abs((float)(Math.PI / 2) - aimAngle);
+			float angleStep = (float)(Math.PI / 10);
+			int number = (int)(aimOffset / angleStep);
 			anims.setAnimation(9 - number, false, 0);
 			anims.CurrentFrame = 0;
 		}
