@@ -1399,20 +1399,20 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                         yOrigin = 18;
                     }
                 }
-                var s2 = TextureSprite.CreateSprite(level, path, width, height, self.X, self.Y,
+                var partSprite = TextureSprite.CreateSprite(level, path, width, height, self.X, self.Y,
                     self.Layer, true);
                 // Parts are centred horizontally. The vertical origin is set for each image so the
                 // vine's axis lines up across images of different heights.
-                s2.origin = new Vector2(s2.Width / 2f, yOrigin);
-                parts.Add(s2);
+                partSprite.origin = new Vector2(partSprite.Width / 2f, yOrigin);
+                parts.Add(partSprite);
                 // Only the tip carries the ArmWebPoint animator.
                 if (i == amount - 1)
                 {
-                    s2.AddAnimator(new ArmWebPoint(level, s2, this, positioner));
+                    partSprite.AddAnimator(new ArmWebPoint(level, partSprite, this, positioner));
                 }
-                ArmPart p = new ArmPart(level, s2, this);
+                ArmPart p = new ArmPart(level, partSprite, this);
                 armParts.Add(p);
-                s2.AddAnimator(p);
+                partSprite.AddAnimator(p);
             }
         }
         public bool AttackTimerStarted
@@ -1594,8 +1594,8 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                         // TurnDistance keeps the turn on the short way round the circle, so an
                         // angle near ±π does not spin the long way during the tween.
                         var newangle = Geometry.TurnDistance(s.angle, armAnims.Angle-pointAngle+Geometry.Rad(180));
-                        var newangle2 = Tween.ByFunction(newangle, s.angle, qb, Tween.EaseOutSine);
-                        s.angle = newangle2;
+                        var tweenedAngle = Tween.ByFunction(newangle, s.angle, qb, Tween.EaseOutSine);
+                        s.angle = tweenedAngle;
                     }
                 }
             }
@@ -1784,10 +1784,10 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             if (diff.Abs() > turnSpeed2)
             {
                 //need the sign
-                float removev = turnSpeed2;
+                float turnStep = turnSpeed2;
                 if (diff < 0)
-                    removev = -turnSpeed2;
-                p.OrigAngle += removev;
+                    turnStep = -turnSpeed2;
+                p.OrigAngle += turnStep;
             }
             else
             {
