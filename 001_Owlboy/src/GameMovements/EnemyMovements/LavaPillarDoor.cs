@@ -88,46 +88,46 @@ namespace Owlboy.GameMovements.EnemyMovements
                         rotatedVector += Geometry.ToVector(180 - Utility.Randomize(8), self.angle + Utility.ToRadians(270));
                         int x = (int)rotatedVector.X;
                         int y = (int)rotatedVector.Y;
-                        TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\sprYellowSmoke_37x25", 37, 25, x, y, self.Layer);
-                        textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 7, 0.06f + Utility.Randomize(0.06f))
+                        TextureSprite smoke = TextureSprite.CreateSprite(level, "Effects\\sprYellowSmoke_37x25", 37, 25, x, y, self.Layer);
+                        smoke.AddAnimator(new LightweightAnimator(level, smoke, 7, 0.06f + Utility.Randomize(0.06f))
                         {
                             CurrentFrame = Utility.Randomize(7)
                         });
-                        textureSprite.AddAnimator(new FadeOutAndDestroy(level, textureSprite, 0.05f, 15 + Utility.Randomize(10)));
-                        textureSprite.AddAnimator(new DecceleratedMovement(level, textureSprite, 3f, self.angle + Utility.ToRadians(90), 0.05f + Utility.Randomize(0.25f)));
+                        smoke.AddAnimator(new FadeOutAndDestroy(level, smoke, 0.05f, 15 + Utility.Randomize(10)));
+                        smoke.AddAnimator(new DecceleratedMovement(level, smoke, 3f, self.angle + Utility.ToRadians(90), 0.05f + Utility.Randomize(0.25f)));
                     }
                     for (int j = 0; j < 10; j++)
                     {
                         Vector2 rotatedVector = self.Pos;
                         rotatedVector += Geometry.ToVector(55 - Utility.Randomize(110), self.angle);
                         rotatedVector += Geometry.ToVector(180 + Utility.Randomize(8), self.angle + Utility.ToRadians(270));
-                        int x2 = (int)rotatedVector.X;
-                        int y2 = (int)rotatedVector.Y;
-                        TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\sprBrownWallDebris_8x7_strip4", 8, 7, x2, y2, self.Layer);
-                        LightweightAnimator lightweightAnimator = new LightweightAnimator(level, textureSprite2, 4, 0.12f);
+                        int x = (int)rotatedVector.X;
+                        int y = (int)rotatedVector.Y;
+                        TextureSprite debris = TextureSprite.CreateSprite(level, "Effects\\sprBrownWallDebris_8x7_strip4", 8, 7, x, y, self.Layer);
+                        LightweightAnimator lightweightAnimator = new LightweightAnimator(level, debris, 4, 0.12f);
                         lightweightAnimator.active = false;
                         lightweightAnimator.CurrentFrame = Utility.Randomize(3);
-                        textureSprite2.AddAnimator(lightweightAnimator);
-                        textureSprite2.AddAnimator(new FadeOutAndDestroy(level, textureSprite2, 0.025f, 0));
-                        textureSprite2.setOriginMiddle();
-                        textureSprite2.SetCollisionDefinition(-4, -4, 8, 8);
+                        debris.AddAnimator(lightweightAnimator);
+                        debris.AddAnimator(new FadeOutAndDestroy(level, debris, 0.025f, 0));
+                        debris.setOriginMiddle();
+                        debris.SetCollisionDefinition(-4, -4, 8, 8);
                         // The debris launches at 65 to 115 degrees relative to the door, with a
                         // random speed of 2 to 6.
                         float angleInRadians = Utility.ToRadians(65 + Utility.Randomize(50));
-                        Vector2 rotatedVector2 = Geometry.ToVector(2f + Utility.Randomize(4f), self.angle + angleInRadians);
-                        ParticleMovement particleMovement = new ParticleMovement(level, textureSprite2, true, rotatedVector2.X, rotatedVector2.Y, Utility.Randomize(0.5f), 0.12f);
+                        Vector2 debrisVelocity = Geometry.ToVector(2f + Utility.Randomize(4f), self.angle + angleInRadians);
+                        ParticleMovement particleMovement = new ParticleMovement(level, debris, true, debrisVelocity.X, debrisVelocity.Y, Utility.Randomize(0.5f), 0.12f);
                         particleMovement.bounceFromGround = true;
                         particleMovement.grav.active = true;
                         particleMovement.grav.PullDelay = particleMovement.grav.MaxPull = 0.3f;
                         particleMovement.grav.force = particleMovement.vspeed;
                         particleMovement.grav.FloatingPointPrecision = true;
                         particleMovement.grav.Bounce = true;
-                        particleMovement.grav.RecalculateDetectors(textureSprite2);
+                        particleMovement.grav.RecalculateDetectors(debris);
                         particleMovement.IgnoreObstacles = true;
                         particleMovement.rotateSpeed = -10f + Utility.Randomize(20f);
                         particleMovement.frictionX = 0.02f;
                         particleMovement.PlaySound = false;
-                        textureSprite2.AddAnimator(particleMovement);
+                        debris.AddAnimator(particleMovement);
                     }
                 }
                 anims.setAnimation(2, false, 0);
