@@ -1352,40 +1352,40 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Each beam adds 160 to 200 to the angle, placing the pair on roughly opposite sides.
             // The value is passed straight to the sprite angle.
             chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
-            textureSprite.origin = new Vector2(0f, 0f);
-            textureSprite.angle = chargeOffsetAngle;
+            TextureSprite firstBeam = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
+            firstBeam.origin = new Vector2(0f, 0f);
+            firstBeam.angle = chargeOffsetAngle;
             chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
-            textureSprite2.origin = new Vector2(0f, 0f);
-            textureSprite2.angle = chargeOffsetAngle;
-            textureSprite.AddAnimator(new LightweightAnimator(level, textureSprite, 12, 0.06f, true, true));
-            textureSprite2.AddAnimator(new LightweightAnimator(level, textureSprite2, 12, 0.06f, true, true));
+            TextureSprite secondBeam = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
+            secondBeam.origin = new Vector2(0f, 0f);
+            secondBeam.angle = chargeOffsetAngle;
+            firstBeam.AddAnimator(new LightweightAnimator(level, firstBeam, 12, 0.06f, true, true));
+            secondBeam.AddAnimator(new LightweightAnimator(level, secondBeam, 12, 0.06f, true, true));
         }
 
         private void CreateLightningEffect()
         {
             // Ticks before the circle lightning dies and the hue fade begins.
             int effectDuration = 100;
-            TextureSprite textureSprite = TextureSprite.CreateSprite(level, "Effects\\circle_320x320", 320, 320, self.X, self.Y, self.Layer, addToLayer: true);
-            CircleLightningEffect circleLightningEffect = new CircleLightningEffect(level, textureSprite);
+            TextureSprite circleSprite = TextureSprite.CreateSprite(level, "Effects\\circle_320x320", 320, 320, self.X, self.Y, self.Layer, addToLayer: true);
+            CircleLightningEffect circleLightningEffect = new CircleLightningEffect(level, circleSprite);
             circleLightningEffect.SetDeathDelay(effectDuration);
-            circleLightningEffect.AddTo(textureSprite);
-            TextureSprite textureSprite2 = TextureSprite.CreateSprite(level, "Effects\\sprLightningBurst_216x100", 216, 100, self.X, self.Y - 22, self.Layer, addToLayer: true);
-            textureSprite2.setOriginMiddle();
-            textureSprite2.CreateAnimations(level, 2, active: true);
-            textureSprite2.DefineAnimation(8, 0, 0, 0.08f, 1);
-            textureSprite2.DefineAnimation(5, 0, 0, 0.08f, -1);
-            textureSprite2.UpdateOffscreen = true;
-            textureSprite2.AddAnimator(new DestroyAfterAnimation(_spriteHandler, textureSprite2.Animator));
-            textureSprite2.zOrder = int.MaxValue;
+            circleLightningEffect.AddTo(circleSprite);
+            TextureSprite burstSprite = TextureSprite.CreateSprite(level, "Effects\\sprLightningBurst_216x100", 216, 100, self.X, self.Y - 22, self.Layer, addToLayer: true);
+            burstSprite.setOriginMiddle();
+            burstSprite.CreateAnimations(level, 2, active: true);
+            burstSprite.DefineAnimation(8, 0, 0, 0.08f, 1);
+            burstSprite.DefineAnimation(5, 0, 0, 0.08f, -1);
+            burstSprite.UpdateOffscreen = true;
+            burstSprite.AddAnimator(new DestroyAfterAnimation(_spriteHandler, burstSprite.Animator));
+            burstSprite.zOrder = int.MaxValue;
             // Invisible carrier sprite for the hue fade effect.
-            TextureSprite textureSprite3 = TextureSprite.CreateSprite(level, "white", 32, 32, self.Pos, self.Layer);
-            textureSprite3.Visible = false;
-            HueFadeEffect hueFadeEffect = new HueFadeEffect(level, textureSprite3, -32f, -4f, 56f, -32f, -20f);
+            TextureSprite hueFadeCarrier = TextureSprite.CreateSprite(level, "white", 32, 32, self.Pos, self.Layer);
+            hueFadeCarrier.Visible = false;
+            HueFadeEffect hueFadeEffect = new HueFadeEffect(level, hueFadeCarrier, -32f, -4f, 56f, -32f, -20f);
             hueFadeEffect.SetFadeDelay(effectDuration);
             hueFadeEffect.SetFadePerStep(0.02f);
-            hueFadeEffect.AddTo(textureSprite3);
+            hueFadeEffect.AddTo(hueFadeCarrier);
             AudioManager.PlaySound("RastaPirateBattleLightningEffect", "disturbance", 4f);
         }
 
