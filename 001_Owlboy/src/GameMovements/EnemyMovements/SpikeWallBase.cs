@@ -303,7 +303,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (this.spikeList[i] != null)
 				{
 					Vector2 vec = new Vector2((float)this.self.X, (float)this.self.Y);
-					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, (float)(this.spikesPositions[i].Y + this.self.angle));
+					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, this.spikesPositions[i].Y + this.self.angle);
 					this.spikeList[i].SetPosition(vec);
 					this.spikeList[i].angle = this.self.angle + angleOffset;
 					this.spikeList[i].Offset = this.self.Offset;
@@ -324,7 +324,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		protected void UpdateBackPos(int dist, float angleOffset)
 		{
 			Vector2 vec = this.pos;
-			Geometry.MoveInDirection(ref vec, (float)dist, (float)(this.self.angle + angleOffset));
+			Geometry.MoveInDirection(ref vec, (float)dist, this.self.angle + angleOffset);
 			this.sprBack.SetPosition(vec);
 			this.sprBack.angle = this.self.angle;
 			this.sprBack.Offset = this.self.Offset;

@@ -90,7 +90,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			base.Update(parent);
 			// The target lies 410 units from the origin along the wall angle. With factor 0.5 the
 			// wall sits 205 units along that line.
-			Geometry.MoveInDirection(ref this.targetPos, 410f, (float)this.self.angle);
+			Geometry.MoveInDirection(ref this.targetPos, 410f, this.self.angle);
 			base.UpdateWallMovement();
 			// The back plate is drawn 400 units away at 180°, which puts it on the side of the
 			// wall facing away from the spikes.
@@ -107,19 +107,19 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				return;
 			}
-			Vector2 vec = this.pos;
-			Vector2 vec2 = this.pos;
+			Vector2 firstDustPos = this.pos;
+			Vector2 secondDustPos = this.pos;
 			// Each dust puff lands 270 to 526 units behind the wall face (if Randomize returns
 			// 0..n), and then 165 or 180 units to either side of it.
-			Geometry.MoveInDirection(ref vec, (float)(270 + 256.Randomize()), (float)(this.self.angle - 180.ToRadians()));
-			Geometry.MoveInDirection(ref vec, 165f, (float)(this.self.angle - 90.ToRadians()));
-			Geometry.MoveInDirection(ref vec2, (float)(270 + 256.Randomize()), (float)(this.self.angle - 180.ToRadians()));
-			Geometry.MoveInDirection(ref vec2, 180f, (float)(this.self.angle + 90.ToRadians()));
-			TextureSprite textureSprite = base.CreateDust(vec);
-			textureSprite.angle += 90.ToRadians();
-			TextureSprite textureSprite2 = base.CreateDust(vec2);
-			textureSprite2.angle -= 90.ToRadians();
-			textureSprite2.flipped = SpriteEffects.FlipHorizontally;
+			Geometry.MoveInDirection(ref firstDustPos, (float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
+			Geometry.MoveInDirection(ref firstDustPos, 165f, this.self.angle - 90.ToRadians());
+			Geometry.MoveInDirection(ref secondDustPos, (float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
+			Geometry.MoveInDirection(ref secondDustPos, 180f, this.self.angle + 90.ToRadians());
+			TextureSprite firstDust = base.CreateDust(firstDustPos);
+			firstDust.angle += 90.ToRadians();
+			TextureSprite secondDust = base.CreateDust(secondDustPos);
+			secondDust.angle -= 90.ToRadians();
+			secondDust.flipped = SpriteEffects.FlipHorizontally;
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			base.Update(parent);
 			// The target direction is turned 180° from the left wall, so this wall advances the
 			// opposite way.
-			Geometry.MoveInDirection(ref this.targetPos, 410f, (float)(this.self.angle + 180.ToRadians()));
+			Geometry.MoveInDirection(ref this.targetPos, 410f, this.self.angle + 180.ToRadians());
 			base.UpdateWallMovement();
 			// The back plate shares the wall's own position, so the distance is zero.
 			base.UpdateBackPos(0, 0f);
@@ -104,20 +104,20 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				return;
 			}
-			Vector2 vec = this.pos;
-			Vector2 vec2 = this.pos;
+			Vector2 firstDustPos = this.pos;
+			Vector2 secondDustPos = this.pos;
 			// The negated distance means the dust moves forward along the angle, where the left
 			// wall's dust moves backward. This mirrors the left wall.
-			Geometry.MoveInDirection(ref vec, (float)(-(float)(270 + 256.Randomize())), (float)(this.self.angle - 180.ToRadians()));
+			Geometry.MoveInDirection(ref firstDustPos, -(float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
 			// The side offsets 156 and 172 differ from the left wall's 165 and 180.
-			Geometry.MoveInDirection(ref vec, 156f, (float)(this.self.angle - 90.ToRadians()));
-			Geometry.MoveInDirection(ref vec2, (float)(-(float)(270 + 256.Randomize())), (float)(this.self.angle - 180.ToRadians()));
-			Geometry.MoveInDirection(ref vec2, 172f, (float)(this.self.angle + 90.ToRadians()));
-			TextureSprite textureSprite = base.CreateDust(vec);
-			textureSprite.angle += 90.ToRadians();
-			TextureSprite textureSprite2 = base.CreateDust(vec2);
-			textureSprite2.angle -= 90.ToRadians();
-			textureSprite2.flipped = SpriteEffects.FlipHorizontally;
+			Geometry.MoveInDirection(ref firstDustPos, 156f, this.self.angle - 90.ToRadians());
+			Geometry.MoveInDirection(ref secondDustPos, -(float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
+			Geometry.MoveInDirection(ref secondDustPos, 172f, this.self.angle + 90.ToRadians());
+			TextureSprite firstDust = base.CreateDust(firstDustPos);
+			firstDust.angle += 90.ToRadians();
+			TextureSprite secondDust = base.CreateDust(secondDustPos);
+			secondDust.angle -= 90.ToRadians();
+			secondDust.flipped = SpriteEffects.FlipHorizontally;
 		}
 	}
 }

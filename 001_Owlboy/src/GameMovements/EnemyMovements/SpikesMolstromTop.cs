@@ -131,7 +131,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					Vector2 vec = new Vector2((float)this.self.X, (float)this.self.Y);
 					// The stored polar offset is rotated by the sprite's angle, so the whole row
 					// turns around the sprite's origin.
-					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, (float)(this.spikesPositions[i].Y + this.self.angle));
+					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, this.spikesPositions[i].Y + this.self.angle);
 					this.spikeList[i].SetPosition(vec);
 					this.spikeList[i].angle = this.self.angle + 90.ToRadians();
 				}
