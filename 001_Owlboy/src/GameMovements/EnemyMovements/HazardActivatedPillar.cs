@@ -44,8 +44,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.flipped = flipped ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
             // Both offsets come from LengthDirY of the height, with opposite signs; they place the
             // web sprite and also shrink the hitbox below.
-            this.OffsetX = (int) Geometry.LengthDirY((int) this.self.Height, self.angle);
-            this.OffsetY = -(int)Geometry.LengthDirY((int)this.self.Height, self.angle);
+            this.OffsetX = (int) Geometry.LengthDirY(this.self.Height, self.angle);
+            this.OffsetY = -(int)Geometry.LengthDirY(this.self.Height, self.angle);
             // The box is cut by 10 in width and 20 in height, rotated with the sprite, then moved
             // so it is relative to the origin.
             Rectangle collisionDef = new Rectangle(0, 0, this.self.DestinationRect.Width - 10, this.self.DestinationRect.Height-20);

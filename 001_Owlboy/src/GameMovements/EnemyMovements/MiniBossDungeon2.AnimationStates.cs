@@ -675,9 +675,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // Twenty explosions spread up to 220 pixels in front of the boss, on
                             // whichever side it faces. The fixed Y of 3460 places them at one
                             // fixed height in the room.
-                            int xPos = (int)self.X - GamedevUtility.Utility.Randomize(220);
+                            int xPos = self.X - GamedevUtility.Utility.Randomize(220);
                             if (Boss.IsFlipped)
-                                xPos = (int)self.X + GamedevUtility.Utility.Randomize(220);
+                                xPos = self.X + GamedevUtility.Utility.Randomize(220);
 
                             Vector2 pos = new Vector2(xPos, 3460 - GamedevUtility.Utility.Randomize(32));
                             level.effects.CreateSmallExplosion(pos, level.spriteLayer);

@@ -432,7 +432,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                                     // A straight jump keeps the current X and rises to Y 380,
                                     // where the boss grabs the ceiling.
-                                    SetJumpPosition((int)self.X, 380, 380);
+                                    SetJumpPosition(self.X, 380, 380);
                                     status = Status.JumpStraight;
 
                                     roomFocus2.active = false;
@@ -459,7 +459,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 case 5:
                                     molstromRoom.SetNewAngle(90);
 
-                                    SetJumpPosition((int)self.X, 380, 380);
+                                    SetJumpPosition(self.X, 380, 380);
                                     status = Status.JumpStraight;
                                     // Stage 5 wraps back to 2, so the ceiling grab and the pulls
                                     // repeat until health runs out.

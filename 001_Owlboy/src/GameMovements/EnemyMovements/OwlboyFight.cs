@@ -1406,7 +1406,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (timer <= 120 && timer > 60)
                         {
                             level.effects.CreateHitLines(
-                                (int)self.CenterX, (int)self.CenterY, 2);
+                                self.CenterX, self.CenterY, 2);
                         }
 
                         if (timer > 60)
@@ -2383,7 +2383,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // goes to a relic.
             if (sparks && !relicManager.RelicsShown)
             {
-                CreateHitSteamEffect((int)self.CenterX, (int)self.CenterY,
+                CreateHitSteamEffect(self.CenterX, self.CenterY,
                     bullet.Angle, 40f, 1, 0, self.Layer);
                 flashDelay = 7;
             }
@@ -2410,7 +2410,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     self.Animator.PlayAnimation("takeDamage", true);
                     thisStageHealth--;
 
-                    CreateHitSteamEffect((int)self.CenterX, (int)self.CenterY,
+                    CreateHitSteamEffect(self.CenterX, self.CenterY,
                         tm.Angle, 40f, 2, 0, self.Layer);
 
                     SetShakeAmount(2f, 2f, true);
@@ -2453,7 +2453,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 flashDelay = 7;
                 SetShakeAmount(2f, 2f, true);
 
-                CreateHitSteamEffect((int)self.CenterX, (int)self.CenterY,
+                CreateHitSteamEffect(self.CenterX, self.CenterY,
                     otherMovement.self.angle, 40f, 2, 0, self.Layer);
 
                 AudioManager.PlaySound("OwlboyFightHit", "sndHit");
@@ -2473,7 +2473,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             thisStageHealth -= damage;
             flashDelay = 7;
 
-            CreateHitSteamEffect((int)self.CenterX, (int)self.CenterY,
+            CreateHitSteamEffect(self.CenterX, self.CenterY,
                 angle, 40f, 2, 0, self.Layer);
         }
 

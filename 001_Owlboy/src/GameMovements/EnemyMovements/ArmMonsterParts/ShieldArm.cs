@@ -33,7 +33,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                 gravities.Add(grav);
             }
 
-            shield = TextureSprite.CreateSprite(level, "Enemies\\ArmMonster\\ArmParts\\shield_41x70_strip8", 41, 70, (int)self.X, (int)self.Y, self.Layer, true);
+            shield = TextureSprite.CreateSprite(level, "Enemies\\ArmMonster\\ArmParts\\shield_41x70_strip8", 41, 70, self.X, self.Y, self.Layer, true);
             shield.setOriginMiddle();
             shield.SetCollisionDefinition(-32, -32, 64, 64);
             shield.spriteID = self.spriteID + "Arm" + GameInfo.UniqueSpriteId;
@@ -102,7 +102,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                     originY = 11;
                 }
 
-                TextureSprite armPart = TextureSprite.CreateSprite(level, spriteName, width, height, (int)self.X, (int)self.Y, self.Layer, true);
+                TextureSprite armPart = TextureSprite.CreateSprite(level, spriteName, width, height, self.X, self.Y, self.Layer, true);
                 armPart.origin = new Vector2(0, originY);
 
                 parts.Add(armPart);

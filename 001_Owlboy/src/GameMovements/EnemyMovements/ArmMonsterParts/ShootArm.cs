@@ -333,7 +333,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                     }
                 }
 
-                TextureSprite armPart = TextureSprite.CreateSprite(level, spriteName, width, height, (int)self.X, (int)self.Y, self.Layer, true);
+                TextureSprite armPart = TextureSprite.CreateSprite(level, spriteName, width, height, self.X, self.Y, self.Layer, true);
                 armPart.origin = new Vector2(0, originY);
 
                 parts.Add(armPart);
