@@ -1040,7 +1040,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Minions spawn around (210, 510) with a random offset from Randomize(20).
             int y = 510 + GamedevUtility.Utility.Randomize(20);
 
-            TextureSprite minion = TextureSprite.CreateSprite(level, minionTexture, (int)100, (int)82, x, y, level.spriteLayer);
+            TextureSprite minion = TextureSprite.CreateSprite(level, minionTexture, 100, 82, x, y, level.spriteLayer);
             minion.setOriginBottom();
 
             pirateSpawned++;
