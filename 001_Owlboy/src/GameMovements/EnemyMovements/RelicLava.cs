@@ -47,8 +47,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Once the "dungeon2/guardianStart" flag is set, the relic is gone for good, so the
             // glow sprites are never created.
-            bool falsee = level.Flags.ContainsKey("dungeon2/guardianStart");
-            if (falsee)
+            bool guardianStarted = level.Flags.ContainsKey("dungeon2/guardianStart");
+            if (guardianStarted)
             {
                 self.destroy();
                 return;
