@@ -27,8 +27,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			for (int i = 2; i < this.args.Count; i++)
 			{
 				string enemyId = this.args[i];
-				PirateSpotterProxyBomb item = this.level.enemyList[enemyId].MustGetAnimator<PirateSpotterProxyBomb>();
-				this.pirateList.Add(item);
+				PirateSpotterProxyBomb pirate = this.level.enemyList[enemyId].MustGetAnimator<PirateSpotterProxyBomb>();
+				this.pirateList.Add(pirate);
 			}
 			base.LoadAdditionalContent();
 		}
@@ -39,12 +39,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				while (enumerator.MoveNext())
 				{
-					PirateSpotterProxyBomb item = enumerator.Current;
-					if (item.self.ShouldDelete())
+					PirateSpotterProxyBomb pirate = enumerator.Current;
+					if (pirate.self.ShouldDelete())
 					{
 						// At most one deleted pirate is dropped per frame, so that removing it
 						// cannot break the running enumerator.
-						this.pirateList.Remove(item);
+						this.pirateList.Remove(pirate);
 						if (this.pirateList.Count <= 0 && this.isSpotted)
 						{
 							this.isSpotted = false;

@@ -71,8 +71,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					while (enumerator.MoveNext())
 					{
 						string enemyId = enumerator.Current;
-						PirateSpotterProxyBomb item = this.level.enemyList[enemyId].MustGetAnimator<PirateSpotterProxyBomb>();
-						this.fellowPirateList.Add(item);
+						PirateSpotterProxyBomb fellowPirate = this.level.enemyList[enemyId].MustGetAnimator<PirateSpotterProxyBomb>();
+						this.fellowPirateList.Add(fellowPirate);
 					}
 				}
 			}
