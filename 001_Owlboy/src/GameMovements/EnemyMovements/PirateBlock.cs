@@ -170,17 +170,17 @@ namespace Owlboy.GameMovements.EnemyMovements
             textureSprite.zOrder = int.MaxValue - 1;
             textureSprite.angle = MathHelper.ToRadians((float)GameInfo.random.Next(360));
             this.level.spriteLayer.AddSprite(textureSprite);
-            FadeOutAndDestroy animator = new FadeOutAndDestroy(this._spriteHandler, 0.025f, textureSprite);
-            textureSprite.AddAnimator(animator);
+            FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(this._spriteHandler, 0.025f, textureSprite);
+            textureSprite.AddAnimator(fadeOut);
             textureSprite.X = p.X - 25 + GameInfo.random.Next(50);
             textureSprite.Y = p.Y - GameInfo.random.Next(10);
-            ParticleMovement animator2 = new ParticleMovement(this._spriteHandler, textureSprite)
+            ParticleMovement crumbleMovement = new ParticleMovement(this._spriteHandler, textureSprite)
             {
                 rotateSpeed = (float)(-2.0 + 4.0 * GameInfo.random.NextDouble()),
                 vspeed = (float)(1.0 + 2.0 * GameInfo.random.NextDouble()),
                 gravity = 0.1f
             };
-            textureSprite.AddAnimator(animator2);
+            textureSprite.AddAnimator(crumbleMovement);
         }
 
         public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)

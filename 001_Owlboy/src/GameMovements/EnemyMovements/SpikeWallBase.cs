@@ -117,8 +117,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					TextureSprite textureSprite = array[i];
 					if (textureSprite != null)
 					{
-						TextureSpriteAnimator animator2 = textureSprite.GetAnimator<TextureSpriteAnimator>();
-						animator2.setAnimationDetails(1, 4, 0, 0, 0.06f, -1, "", 0, null);
+						TextureSpriteAnimator animator = textureSprite.GetAnimator<TextureSpriteAnimator>();
+						animator.setAnimationDetails(1, 4, 0, 0, 0.06f, -1, "", 0, null);
 					}
 				}
 				this.handle1.self.Animator.setAnimationDetails(1, 5, 0, 0, 0.06f, -1, "", 0, null);
