@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                             xSpeed = CurrentSpeed;
                                         else
                                             xSpeed = -CurrentSpeed;
-                                        BossAnims.setAnimation(1, false);
+                                        BossAnims.setAnimation((int)Dungeon2Miniboss.Jumping, false);
 
                                         jumpBottom = Boss.Y;
                                         AudioManager.PlaySound("MinibossDungeon2Jump", "Flame", 3);
@@ -155,12 +155,12 @@ namespace Owlboy.GameMovements.EnemyMovements
                                             if (!diagonalPunchNext && remainingPunches <= 0)
                                             {
                                                 AudioManager.PlaySound("MinibossDungeon2StraightPunch", "electricSwing");
-                                                ArmAnims.ShowAndPlayAnimation(0, true);
+                                                ArmAnims.ShowAndPlayAnimation((int)ArmAnimations.StretchUp, true);
                                             }
                                             else
                                             {
                                                 AudioManager.PlaySound("MinibossDungeon2DiagonalPunch", "electricSwing");
-                                                ArmAnims.ShowAndPlayAnimation(3, true);
+                                                ArmAnims.ShowAndPlayAnimation((int)ArmAnimations.StiffToOpen, true);
                                             }
 
                                             FaceSprite(level.hero);
@@ -340,16 +340,16 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // This is the same arm-state test as in CheckAnimationFinished. While the arm
                     // is mid-swing, the body switches to the hat/arm pose, animation 8. Once the
                     // straight punch finishes, it returns to idle.
-                    bool isntAtTheBeginning = (ArmAnims.CurrentAnimation != 0 && ArmAnims.CurrentAnimation != 3);
-                    bool isBeforePunchEnd = ArmAnims.CurrentAnimation == 0 && ArmAnims.CurrentFrame > 4 && ArmAnims.CurrentFrame < 16;
-                    bool isBeforeDiagonalEnd = ArmAnims.CurrentAnimation == 3 && ArmAnims.CurrentFrame > 13;
+                    bool isntAtTheBeginning = (ArmAnims.CurrentAnimation != (int)ArmAnimations.StretchUp && ArmAnims.CurrentAnimation != (int)ArmAnimations.StiffToOpen);
+                    bool isBeforePunchEnd = ArmAnims.CurrentAnimation == (int)ArmAnimations.StretchUp && ArmAnims.CurrentFrame > 4 && ArmAnims.CurrentFrame < 16;
+                    bool isBeforeDiagonalEnd = ArmAnims.CurrentAnimation == (int)ArmAnimations.StiffToOpen && ArmAnims.CurrentFrame > 13;
 
                     if (isntAtTheBeginning || isBeforePunchEnd || isBeforeDiagonalEnd)
                     {
 
                         BossAnims.setAnimation(8, false);
                     }
-                    else if (ArmAnims.CurrentAnimation == 0 && ArmAnims.AnimationFinished)
+                    else if (ArmAnims.CurrentAnimation == (int)ArmAnimations.StretchUp && ArmAnims.AnimationFinished)
                     {
                         ArmAnims.SetPartsAlpha(0);
                         BossAnims.setAnimation(0, false);
@@ -388,7 +388,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     // combo. Only that punch gets the slowed wind-up below.
                     bool notLastPosition = remainingPunches == 2;
 
-                    if (ArmAnims.CurrentAnimation == 3 && notLastPosition)
+                    if (ArmAnims.CurrentAnimation == (int)ArmAnimations.StiffToOpen && notLastPosition)
                     {
                         float automaticSpeed = 0.3f;
                         int currentFrameStart = 7;
@@ -461,7 +461,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // afterwards, so the event and arm setup do not repeat.
                             StartEvent("Dungeon2Lava/hatAttacked");
 
-                            ArmAnims.ShowAndPlayAnimation(1, true);
+                            ArmAnims.ShowAndPlayAnimation((int)ArmAnimations.OpenToStiff, true);
                             ArmAnims.active = true;
                             ArmAnims.SetPartsAlpha(1);
                             FaceSprite(hat);
@@ -472,7 +472,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (ArmAnims.active)
                         {
 
-                            if (ArmAnims.CurrentAnimation == 1 || ArmAnims.CurrentAnimation == 2)
+                            if (ArmAnims.CurrentAnimation == (int)ArmAnimations.OpenToStiff || ArmAnims.CurrentAnimation == (int)ArmAnimations.Stretch)
                             {
                                 if (ArmAnims.CurrentFrame > 1)
                                 {
@@ -507,7 +507,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             }
                         }
                     }
-                    if (ArmAnims.active && ArmAnims.CurrentAnimation == 3 && ArmAnims.AnimationFinished && !armFadeOuts[0].active)
+                    if (ArmAnims.active && ArmAnims.CurrentAnimation == (int)ArmAnimations.StiffToOpen && ArmAnims.AnimationFinished && !armFadeOuts[0].active)
                     {
                         BossAnims.setAnimation(0, false);
                         ArmAnims.SetPartsAlpha(0);
@@ -665,7 +665,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             switch (ArmAnims.CurrentAnimation)
             {
-                case 0:
+                case (int)ArmAnimations.StretchUp:
                     // Comparing with LastFrame makes the impact fire only on entry to frame 9,
                     // even when the frame lasts several ticks.
                     if (ArmAnims.CurrentFrame == 9 && ArmAnims.LastFrame != 9)
@@ -687,7 +687,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     }
                     break;
 
-                case 3:
+                case (int)ArmAnimations.StiffToOpen:
                     if (ArmAnims.CurrentFrame == 16 && ArmAnims.LastFrame != 16)
                     {
                         AudioManager.PlaySound("MinibossDungeon2DiagonalPunchImpact", "hitWall2");
@@ -756,15 +756,15 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     case 5://HAND ANIMATION
 
-                        bool isntAtTheBeginning = (ArmAnims.CurrentAnimation != 0 && ArmAnims.CurrentAnimation != 3);
-                        bool isBeforePunchEnd = ArmAnims.CurrentAnimation == 0 && ArmAnims.CurrentFrame > 4 && ArmAnims.CurrentFrame < 16;
-                        bool isBeforeDiagonalEnd = ArmAnims.CurrentAnimation == 3 && ArmAnims.CurrentFrame > 13;
+                        bool isntAtTheBeginning = (ArmAnims.CurrentAnimation != (int)ArmAnimations.StretchUp && ArmAnims.CurrentAnimation != (int)ArmAnimations.StiffToOpen);
+                        bool isBeforePunchEnd = ArmAnims.CurrentAnimation == (int)ArmAnimations.StretchUp && ArmAnims.CurrentFrame > 4 && ArmAnims.CurrentFrame < 16;
+                        bool isBeforeDiagonalEnd = ArmAnims.CurrentAnimation == (int)ArmAnimations.StiffToOpen && ArmAnims.CurrentFrame > 13;
 
                         if (isntAtTheBeginning || isBeforePunchEnd || isBeforeDiagonalEnd)
                         {
                             BossAnims.setAnimation(8, false);
                         }
-                        else if (ArmAnims.CurrentAnimation == 0 && ArmAnims.AnimationFinished)
+                        else if (ArmAnims.CurrentAnimation == (int)ArmAnimations.StretchUp && ArmAnims.AnimationFinished)
                         {
                             ArmAnims.SetPartsAlpha(0);
                             BossAnims.setAnimation(0, false);
@@ -779,7 +779,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                     case 8://HAT ANIMATION
 
-                        if (ArmAnims.CurrentAnimation == 0 && ArmAnims.AnimationFinished)
+                        if (ArmAnims.CurrentAnimation == (int)ArmAnimations.StretchUp && ArmAnims.AnimationFinished)
                         {
                             ArmAnims.SetPartsAlpha(0);
                             BossAnims.setAnimation(0, false);
@@ -818,7 +818,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                         if (stunnedTimer < 3)
                         {
-                            BossAnims.setAnimation(13, false);
+                            BossAnims.setAnimation((int)Dungeon2Miniboss.Stunned, false);
                             stunnedTimer++;
                         }
                         else
