@@ -127,7 +127,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     velocity.X = 0;
                     velocity.Y = 0;
-                    anims.setAnimation(1, false, 0);
+                    anims.setAnimation((int)MonochromePodAnims.EXPLODE, false, 0);
                     playSoundPop();
                 }
 
@@ -135,7 +135,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     velocity.X = 0;
                     velocity.Y = 0;
-                    anims.setAnimation(1, false, 0);
+                    anims.setAnimation((int)MonochromePodAnims.EXPLODE, false, 0);
                     playSoundPop();
                 }
 
@@ -167,7 +167,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Clears the hero's vertical force so the hit does not keep its jump or
                         // fall going.
                         hero.gravity.force = 0;
-                        anims.setAnimation(1, false, 0);
+                        anims.setAnimation((int)MonochromePodAnims.EXPLODE, false, 0);
                         playSoundPop();
                         AudioManager.PlaySound("SporeDudHitHero", "punch");
                     }
@@ -184,7 +184,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         (20, true, false, true, 30, null,
                         30, 0, 0, 0, false, "sndHit", false);
                     level.heroMove.gravity.force = 0;
-                    anims.setAnimation(1, false, 0);
+                    anims.setAnimation((int)MonochromePodAnims.EXPLODE, false, 0);
                     playSoundPop();
                     AudioManager.PlaySound("SporeDudHitGunner", "punch");
                 }
