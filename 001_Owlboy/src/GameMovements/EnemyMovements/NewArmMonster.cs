@@ -178,13 +178,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                         if (hitHero)
                         {
                             var r = hero.collisionRect;
-                            var matrix1 =             Matrix.CreateTranslation(r.X, r.Y, 0);
+                            var heroMatrix =             Matrix.CreateTranslation(r.X, r.Y, 0);
 
 
-                            var rect = self.DestinationRect;
+                            var partRect = self.DestinationRect;
                             // The part's pixels come from data, which is filled with black, not
                             // from the texture. The hero side passes null.
-                            if (Collisions.IntersectPixels(matrix1, r.Width, r.Height, null, matrix, rect.Width, rect.Height, data, true))
+                            if (Collisions.IntersectPixels(heroMatrix, r.Width, r.Height, null, matrix, partRect.Width, partRect.Height, data, true))
                                 heroMovement.HurtPlayer(20, true, false, true, 30, null, 30, 0, 0, 0, false, "sndHit", false);
                         }
 
@@ -192,18 +192,18 @@ namespace Owlboy.GameMovements.EnemyMovements
                         {
                             var s = bullet.Value;
 
-                            var matrix2 = Matrix.CreateTranslation(s.X, s.Y, 0);
+                            var bulletMatrix = Matrix.CreateTranslation(s.X, s.Y, 0);
 
                             
 
 
-                            var rect = s.DestinationRect;
-                            var rect2 = self.DestinationRect;
-                            if (Collisions.IntersectPixels(matrix2, rect.Width, rect.Height, null, matrix,
-                                rect2.Width, rect2.Height, data, true))
+                            var bulletRect = s.DestinationRect;
+                            var partRect = self.DestinationRect;
+                            if (Collisions.IntersectPixels(bulletMatrix, bulletRect.Width, bulletRect.Height, null, matrix,
+                                partRect.Width, partRect.Height, data, true))
                             {
-                                var bullet1 = s.MustGetAnimator<LightweightBullet>().AsBulletMovement;
-                                InternalBulletDamage(bullet1, self, 1, true);
+                                var hitBullet = s.MustGetAnimator<LightweightBullet>().AsBulletMovement;
+                                InternalBulletDamage(hitBullet, self, 1, true);
                                 // The bullet is destroyed only on pixel contact, not just on
                                 // rectangle overlap.
                                 s.destroy();
