@@ -21,24 +21,24 @@ namespace Owlboy.GameMovements.EnemyMovements
 	        {
 		        // World transform of the wave: move origin to zero, rotate, scale, then place at
 		        // the sprite position.
-		        var t1 = Matrix.CreateTranslation(-self.origin.X, -self.origin.Y, 0)
+		        var waveTransform = Matrix.CreateTranslation(-self.origin.X, -self.origin.Y, 0)
 		                  * Matrix.CreateRotationZ(self.angle)
 		                  * Matrix.CreateScale(self.GetScale())
 		                  * Matrix.CreateTranslation(self.X, self.Y, 0);
-		        var t2 = Matrix.CreateTranslation(-other.origin.X, -other.origin.Y, 0)
+		        var otherTransform = Matrix.CreateTranslation(-other.origin.X, -other.origin.Y, 0)
 		                 * Matrix.CreateRotationZ(other.angle)
 		                 * Matrix.CreateScale(other.GetScale())
 		                 * Matrix.CreateTranslation(other.X, other.Y, 0);
-		        var f = self.TexRenderer._texture[0];
+		        var waveTexture = self.TexRenderer._texture[0];
 		        // Reads the whole texture to the CPU on every overlapping frame; the array size
 		        // assumes the texture matches the sprite's Width and Height.
-		        var data1 = new Color[self.Width * self.Height];
-		        f.GetData(data1);
+		        var wavePixels = new Color[self.Width * self.Height];
+		        waveTexture.GetData(wavePixels);
 		        
 		        // The hero is passed with no pixel data, so only the wave's pixels are tested
 		        // against its area.
-		        var intersection = Collisions.IntersectPixels(t2, other.Width, other.Height, null, t1, self.Width,
-			        self.Height, data1);
+		        var intersection = Collisions.IntersectPixels(otherTransform, other.Width, other.Height, null, waveTransform, self.Width,
+			        self.Height, wavePixels);
 		        if (intersection)
 		        {
 			        pixelCollision = true;
