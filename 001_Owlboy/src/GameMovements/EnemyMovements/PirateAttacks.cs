@@ -414,8 +414,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             const int maxSpeed = 8;
             if (velocity.Length() > maxSpeed)
             {
-                var velAngle2 = Geometry.ToAngle(velocity);
-                velocity = Geometry.ToVector(maxSpeed, velAngle2);
+                var direction = Geometry.ToAngle(velocity);
+                velocity = Geometry.ToVector(maxSpeed, direction);
 
             }
 
@@ -427,9 +427,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             pos += velocity;
             self.SetPosition(pos);
-            var velAngle3 = Geometry.GetAngle(velocity);
+            var newVelAngle = Geometry.GetAngle(velocity);
             // Accumulates signed turning per step; TurnAround reads it to detect a full loop.
-            turned += Geometry.TurnDistance(velAngle, velAngle3);
+            turned += Geometry.TurnDistance(velAngle, newVelAngle);
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var bouncePos = pos;
             var unit = Geometry.ToVector(1, velocity.GetAngle());
 
-            var pos1 = 0;
+            var stepsTaken = 0;
             // Box swept by this frame's motion, so the enemy search covers the whole step.
             var boundingRect = GetBoundingRect(self.collisionRect, velocity);
             var closeSprites = level.enemySearcher.GetCloseSprites(boundingRect);
@@ -61,17 +61,17 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Moves force+1 one-pixel steps so that hits and walls cannot be skipped at high
                 // speed.
-                while (pos1 < force + 1)
+                while (stepsTaken < force + 1)
                 {
-                    pos1++;
+                    stepsTaken++;
                     bouncePos += unit;
                     self.SetPosition(bouncePos);
 
                     // Check for enemy collisions
                     for (int j = 0; j < closeSprites.Count; j++) {
-                        var s1 = closeSprites[j];
-                        if (s1.CollidesWith(self)) {
-                            var enemyMovement = s1.TryGetAnimator<BaseEnemyMovement>();
+                        var closeSprite = closeSprites[j];
+                        if (closeSprite.CollidesWith(self)) {
+                            var enemyMovement = closeSprite.TryGetAnimator<BaseEnemyMovement>();
                             if (enemyMovement.HasValue) {
                                 enemyMovement.Value.HurtEnemy(20, "PirateBullet", this);
                                 // At most one enemy is hurt per step.
@@ -133,8 +133,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             else
             {
-                while (pos1 < force + 1) {
-                    pos1++;
+                while (stepsTaken < force + 1) {
+                    stepsTaken++;
                     bouncePos += unit;
                     self.SetPosition(bouncePos);
                     // Without bounces any wall contact destroys it.
