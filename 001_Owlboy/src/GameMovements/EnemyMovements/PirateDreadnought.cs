@@ -324,10 +324,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             // Once 7 flames exist, any further flame uses the larger 62x58 sprite.
             if (flames.Count >= 7)
             {
-                var y1 = y + self.Y;
+                var worldY = y + self.Y;
 
                 x += self.X;
-                TextureSprite flame = TextureSprite.CreateSprite("Effects\\flame_62x58_strip8", 62, 58, x, y1, "laserLayer",
+                TextureSprite flame = TextureSprite.CreateSprite("Effects\\flame_62x58_strip8", 62, 58, x, worldY, "laserLayer",
                     level);
                 flame.AddAnimator(new LightweightAnimator(level, flame, 8, 0.06f, false, true));
                 flame.AddAnimator(new RelativePositioner(level, flame, self));
@@ -335,10 +335,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             else
             {
-                var y1 = y + self.Y;
+                var worldY = y + self.Y;
 
                 x += self.X;
-                TextureSprite flame = TextureSprite.CreateSprite("Effects\\flame_30x47_strip8", 30, 47, x, y1, "laserLayer",
+                TextureSprite flame = TextureSprite.CreateSprite("Effects\\flame_30x47_strip8", 30, 47, x, worldY, "laserLayer",
                     level);
                 flame.AddAnimator(new LightweightAnimator(level, flame, 8, 0.06f, false, true));
                 flame.AddAnimator(new RelativePositioner(level, flame, self));
@@ -348,10 +348,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private void CreateFireSource(int x, int y, WindManager windSource, float radius, float force, float angle)
         {
-            var y1 = y + self.Y;
+            var worldY = y + self.Y;
             x += self.X;
 
-            var fireParticle = TextureSprite.CreateSprite("white", 32, 32, x, y1, "laserLayer", level);
+            var fireParticle = TextureSprite.CreateSprite("white", 32, 32, x, worldY, "laserLayer", level);
             fireParticle.AddAnimator(new FireParticleSource(level, fireParticle)
             {
                 WindManager = windSource,
