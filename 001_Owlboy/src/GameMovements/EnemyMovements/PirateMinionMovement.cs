@@ -339,15 +339,15 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.posOfInterest = spotPos;
 
             var posAngle = Rad.Direction(this.self.Pos, spotPos);
-            var angle1 = Rad.FromDeg(225);
-            var angle2 = Rad.FromDeg(315);
+            var upwardArcStart = Rad.FromDeg(225);
+            var upwardArcEnd = Rad.FromDeg(315);
 
             this.State = Move.Suspicious;
 
             // Roughly above the pirate (225 to 315 degrees): the pirate aims upward and keeps
             // checking through the aim-up danger box. No object of interest is kept, so the
             // Suspicious update only looks.
-            if (posAngle > angle1 && posAngle < angle2)
+            if (posAngle > upwardArcStart && posAngle < upwardArcEnd)
             {
                 this.anims.setAnimation(7);
                 this.chaseDelay = 60;
