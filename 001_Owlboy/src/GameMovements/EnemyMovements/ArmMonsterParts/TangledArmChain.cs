@@ -97,20 +97,20 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
         public void AdjustPrevious()
         {
             // Previous must be set; Update never calls this on index 0.
-            var p1 = Previous.self;
-            var p2 = self;
+            var prevSprite = Previous.self;
+            var thisSprite = self;
 
-            var dist = GamedevUtility.Geometry.PointDistance((float)p2.X, (float)p2.Y, (float)p1.X, (float)p1.Y);
+            var dist = GamedevUtility.Geometry.PointDistance((float)thisSprite.X, (float)thisSprite.Y, (float)prevSprite.X, (float)prevSprite.Y);
 
             if (dist > chain.MaxDistance)
             {
-                var angle = GamedevUtility.Geometry.PointDirection((float)p1.X, (float)p1.Y, (float)p2.X, (float)p2.Y);
+                var angle = GamedevUtility.Geometry.PointDirection((float)prevSprite.X, (float)prevSprite.Y, (float)thisSprite.X, (float)thisSprite.Y);
 
                 cumulative.X += GamedevUtility.Geometry.LengthDirX2(dist - chain.MaxDistance, angle);
                 cumulative.Y += GamedevUtility.Geometry.LengthDirY2(dist - chain.MaxDistance, angle);
 
-                p1.X += (int)cumulative.X;
-                p1.Y += (int)cumulative.Y;
+                prevSprite.X += (int)cumulative.X;
+                prevSprite.Y += (int)cumulative.Y;
 
                 cumulative.X -= (int)cumulative.X;
                 cumulative.Y -= (int)cumulative.Y;
@@ -119,47 +119,47 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
 
         public void AdjustAngle()
         {
-            TextureSprite p1 = null, p2 = null;
+            TextureSprite prevSprite = null, nextSprite = null;
 
             if (Next != null)
             {
-                p2 = Next.self;
+                nextSprite = Next.self;
             }
 
             if (Previous != null)
             {
-                p1 = Previous.self;
+                prevSprite = Previous.self;
             }
 
-            if (p2 != null)
+            if (nextSprite != null)
             {
-                self.angle = GamedevUtility.Geometry.PointDirection((float)p2.X, (float)p2.Y, (float)self.X, (float)self.Y);
+                self.angle = GamedevUtility.Geometry.PointDirection((float)nextSprite.X, (float)nextSprite.Y, (float)self.X, (float)self.Y);
             }
 
             // When both neighbours exist, the previous one wins, as it is set last.
-            if (p1 != null)
+            if (prevSprite != null)
             {
-                self.angle = GamedevUtility.Geometry.PointDirection((float)self.X, (float)self.Y, (float)p1.X, (float)p1.Y);
+                self.angle = GamedevUtility.Geometry.PointDirection((float)self.X, (float)self.Y, (float)prevSprite.X, (float)prevSprite.Y);
             }
         }
 
         public void AdjustNext()
         {
-            var p1 = self;
+            var thisSprite = self;
             // Next must be set; Update never calls this on the last link.
-            var p2 = Next.self;
+            var nextSprite = Next.self;
 
-            var dist = GamedevUtility.Geometry.PointDistance((float)p1.X, (float)p1.Y, (float)p2.X, (float)p2.Y);
+            var dist = GamedevUtility.Geometry.PointDistance((float)thisSprite.X, (float)thisSprite.Y, (float)nextSprite.X, (float)nextSprite.Y);
 
             if (dist > chain.MaxDistance)
             {
-                var angle = GamedevUtility.Geometry.PointDirection((float)p2.X, (float)p2.Y, (float)p1.X, (float)p1.Y);
+                var angle = GamedevUtility.Geometry.PointDirection((float)nextSprite.X, (float)nextSprite.Y, (float)thisSprite.X, (float)thisSprite.Y);
 
                 cumulative.X += GamedevUtility.Geometry.LengthDirX2(dist - chain.MaxDistance, angle);
                 cumulative.Y += GamedevUtility.Geometry.LengthDirY2(dist - chain.MaxDistance, angle);
 
-                p2.X += (int)cumulative.X;
-                p2.Y += (int)cumulative.Y;
+                nextSprite.X += (int)cumulative.X;
+                nextSprite.Y += (int)cumulative.Y;
 
                 cumulative.X -= (int)cumulative.X;
                 cumulative.Y -= (int)cumulative.Y;
