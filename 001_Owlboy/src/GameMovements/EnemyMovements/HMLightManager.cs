@@ -84,8 +84,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             float b_y = b.self.Y / b.self.Layer.scrollingCoeff.Y;
 
             // The arguments are reversed so the order is descending.
-            var ret = b_y.CompareTo(a_y);
-            return ret;
+            return b_y.CompareTo(a_y);
         }
 
         public void Finished()
