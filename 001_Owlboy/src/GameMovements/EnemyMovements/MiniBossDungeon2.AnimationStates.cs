@@ -428,16 +428,16 @@ namespace Owlboy.GameMovements.EnemyMovements
                             {
                                 for (int j = 0; j < 3; j++)
                                 {
-                                    TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, Boss.X, Boss.Y - 155);
-                                    t.setOriginMiddle();
+                                    TextureSprite spark = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, Boss.X, Boss.Y - 155);
+                                    spark.setOriginMiddle();
 
                                     AudioManager.PlaySound("MinibossDungeon2FireAimedSpark", "sndLaser01");
 
-                                    t.AddAnimator(new LightweightAnimator(level, t, 9, 0.06f));
+                                    spark.AddAnimator(new LightweightAnimator(level, spark, 9, 0.06f));
                                     // The three sparks get offsets of -0.2, 0 and 0.2, which gives
                                     // a spread fan centred on the aim.
-                                    t.AddAnimator(new MinibossAimedSpark(level, t, this, 0.2f * j - 0.2f, poolSpark));
-                                    t.AddAnimator(new DeleteOffScreen(level, t));
+                                    spark.AddAnimator(new MinibossAimedSpark(level, spark, this, 0.2f * j - 0.2f, poolSpark));
+                                    spark.AddAnimator(new DeleteOffScreen(level, spark));
 
                                 }
                             }
@@ -588,8 +588,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                                     for (int j = 0; SecondStage == false && ActiveShocks < 9 && j <= 1; j++)
                                     {
-                                        TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
-                                        t.AddAnimator(new LightweightAnimator(level, t, 9, 0.06f));
+                                        TextureSprite spark = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
+                                        spark.AddAnimator(new LightweightAnimator(level, spark, 9, 0.06f));
                                         // Sparks are spread evenly around the first-stage path,
                                         // with a 0.05 offset. Example: the 4th spark (ActiveShocks
                                         // 3) starts at 3/9 + 0.05 ≈ 0.383. The value is mirrored
@@ -600,8 +600,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         if ((self.X < Boss.X && !flipShockPattern) || (flipShockPattern && self.X >= Boss.X))
                                             initialValue = 1 - initialValue;
 
-                                        t.AddAnimator(new MinibossFirstStageSpark(level, t, this, self.definedRectangles[0], initialValue, j == 0, poolSpark));
-                                        t.AddAnimator(new DeleteOffScreen(level, t));
+                                        spark.AddAnimator(new MinibossFirstStageSpark(level, spark, this, self.definedRectangles[0], initialValue, j == 0, poolSpark));
+                                        spark.AddAnimator(new DeleteOffScreen(level, spark));
 
                                         ActiveShocks++;
                                     }
@@ -612,16 +612,16 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     for (int j = 0; SecondStage && chaseSparks.Count <= 9 && j <= 1; j++) //2 per spin
                                     {
 
-                                        TextureSprite t = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
-                                        t.AddAnimator(new LightweightAnimator(level, t, 9, 0.06f));
+                                        TextureSprite spark = TextureSprite.CreateSprite(level, "Bullets\\sprLightningBall_36x36_strip9", 36, 36, 0, 0);
+                                        spark.AddAnimator(new LightweightAnimator(level, spark, 9, 0.06f));
 
                                         float initialValue = chaseSparks.Count / 9f;
                                         // Chase sparks are spread across an arc of BaseDarkness
                                         // degrees, starting at 225 degrees.
                                         float angle = initialValue * GamedevUtility.Geometry.Rad(BaseDarkness) + GamedevUtility.Geometry.Rad(225);
 
-                                        MinibossSecondStageSpark movement = new MinibossSecondStageSpark(level, t, self.definedRectangles[0], angle, poolSpark);
-                                        t.AddAnimator(movement);
+                                        MinibossSecondStageSpark movement = new MinibossSecondStageSpark(level, spark, self.definedRectangles[0], angle, poolSpark);
+                                        spark.AddAnimator(movement);
                                         chaseSparks.Add(movement);
                                         ActiveShocks++;
                                     }
