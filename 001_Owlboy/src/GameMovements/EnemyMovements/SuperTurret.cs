@@ -230,7 +230,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
       /// box's width or height goes negative.
       /// </summary>
       Point? CheckHeroCollision() {
-        Rectangle temp = new Rectangle(
+        Rectangle beamBox = new Rectangle(
             Utility.Floor( x ),
             Utility.Floor( y ),
             Utility.Floor( checkVector.X ),
@@ -238,7 +238,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 
         Rectangle rect = level.hero.collisionRect;
         rect.Inflate( 5, 5 ); // Widen the hit area a bit, make the beam feel deadlier.
-        return rect.Intersects( temp ) ?
+        return rect.Intersects( beamBox ) ?
             new Point( 0, 0 )
             : ( Point? )null;
       }
@@ -785,9 +785,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
     void MaintainChargeEffect() {
       // The charge glow sits 65 units out along the barrel, just beyond where the beam spawns at
       // 60.
-      Vector2 a = Geometry.ToVector( 65, self.angle + Geometry.Rad( 90 ) );
-      Vector2 c = Utility.AsVector2( self.Position ) + a;
-      chargeEffect.SetPosition( c );
+      Vector2 barrelOffset = Geometry.ToVector( 65, self.angle + Geometry.Rad( 90 ) );
+      Vector2 glowPos = Utility.AsVector2( self.Position ) + barrelOffset;
+      chargeEffect.SetPosition( glowPos );
       chargeEffect.angle = self.angle + Geometry.Rad( 90 );
 
       chargeEffect.Alpha = Utility.StepTowards( chargeEffect.Alpha, 0.1f, 0.8f );
