@@ -488,20 +488,20 @@ namespace Owlboy.GameMovements.EnemyMovements {
             // Update the reflect boxes!
             if (self.IsFlipped)
             {
-                Vector2 p = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(180));
-                reflectBox.X = (int)p.X - 16;
-                reflectBox.Y = (int)p.Y - 16;
-                Vector2 h = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(0));
-                hitBox.X = (int)h.X - 16;
-                hitBox.Y = (int)h.Y - 16;
+                Vector2 reflectCenter = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(180));
+                reflectBox.X = (int)reflectCenter.X - 16;
+                reflectBox.Y = (int)reflectCenter.Y - 16;
+                Vector2 hitCenter = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(0));
+                hitBox.X = (int)hitCenter.X - 16;
+                hitBox.Y = (int)hitCenter.Y - 16;
             } else
             {
-                Vector2 p = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(0));
-                reflectBox.X = (int)p.X - 16;
-                reflectBox.Y = (int)p.Y - 16;
-                Vector2 h = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(180));
-                hitBox.X = (int)h.X - 16;
-                hitBox.Y = (int)h.Y - 16;
+                Vector2 reflectCenter = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(0));
+                reflectBox.X = (int)reflectCenter.X - 16;
+                reflectBox.Y = (int)reflectCenter.Y - 16;
+                Vector2 hitCenter = self.CenterPos + Geometry.ToVector(24f, self.angle + Geometry.Rad(180));
+                hitBox.X = (int)hitCenter.X - 16;
+                hitBox.Y = (int)hitCenter.Y - 16;
             }
 
             // A falling wall or ceiling Molt rotates by a quarter of its fall speed each tick,
@@ -583,21 +583,21 @@ namespace Owlboy.GameMovements.EnemyMovements {
 				bool checkDistance = distance < 300;
 				bool shootDistance = distance < 200;
 				if (self.definedRectangles != null) {
-					Rectangle temp = self.definedRectangles[0];
-					checkDistance = temp.Intersects(hero.collisionRect);
+					Rectangle zone = self.definedRectangles[0];
+					checkDistance = zone.Intersects(hero.collisionRect);
 					if (self.definedRectangles.Count > 1) {
-						temp = self.definedRectangles[1];
-						shootDistance = temp.Intersects(hero.collisionRect);
+						zone = self.definedRectangles[1];
+						shootDistance = zone.Intersects(hero.collisionRect);
 					}
 				}
 
 				Color tint = self.Tint;
 				float douseFactor = waterChecker.GetDouseFactor();
 				if (douseFactor > 0 && status != Status.Petrified) {
-					// Blue tint grows with douse; f goes from 1 down to 0.5 as the factor goes
-					// from 0 to 1.
-					float f = 1f - (waterChecker.GetDouseFactor() * 0.5f);
-					self.Tint = new Color(f, f, 1);
+					// Blue tint grows with douse; tintLevel goes from 1 down to 0.5 as the factor
+					// goes from 0 to 1.
+					float tintLevel = 1f - (waterChecker.GetDouseFactor() * 0.5f);
+					self.Tint = new Color(tintLevel, tintLevel, 1);
 					// The douse reaction and its 5 steam puffs only play when the Molt first
 					// enters Doused, and never while stunned.
 					if (status != Status.Doused && status != Status.Stunned) {
@@ -611,9 +611,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
                             if (plume.HasValue)
                             {
                                 CloudParticle cp = plume.Value.MustGetAnimator<CloudParticle>();
-                                float s = 0.1f + Utility.Randomize(0.5f);
-                                float a = Geometry.Rad(270);
-                                cp.SetVelocity(s, a);
+                                float steamSpeed = 0.1f + Utility.Randomize(0.5f);
+                                float steamAngle = Geometry.Rad(270);
+                                cp.SetVelocity(steamSpeed, steamAngle);
                             }
 
                         }
@@ -663,9 +663,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
 							Option<ReuseSprite> plume = cloudParticles.PlaceParticle(self.collisionRect, self.Layer);
 							if (plume.HasValue) {
 								CloudParticle cp = plume.Value.MustGetAnimator<CloudParticle>();
-								float s = 0.1f + Utility.Randomize(0.5f);
-								float a = Geometry.Rad(270);
-								cp.SetVelocity(s, a);
+								float steamSpeed = 0.1f + Utility.Randomize(0.5f);
+								float steamAngle = Geometry.Rad(270);
+								cp.SetVelocity(steamSpeed, steamAngle);
 							}
 							
 						}
@@ -699,9 +699,9 @@ namespace Owlboy.GameMovements.EnemyMovements {
 								Option<ReuseSprite> plume = cloudParticles.PlaceParticle(self.collisionRect, self.Layer);
 								if (plume.HasValue) {
 									CloudParticle cp = plume.Value.MustGetAnimator<CloudParticle>();
-									float s = 0.5f + Utility.Randomize(0.5f);
-									float a = Geometry.Rad(270);
-									cp.SetVelocity(s, a);
+									float steamSpeed = 0.5f + Utility.Randomize(0.5f);
+									float steamAngle = Geometry.Rad(270);
+									cp.SetVelocity(steamSpeed, steamAngle);
 								}
 							}
 							if (tick % 15 == 0) {
