@@ -293,23 +293,23 @@ namespace Owlboy.GameMovements.EnemyMovements
 		
 		public void CreateLandingDust (int x, int y)
 		{
-			TextureSprite e = new TextureSprite(_spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
-			e.SpriteRenderer.loadTexture();
-			e.setOriginBottom();
-			level.spriteLayer.AddSprite(e);
+			TextureSprite dustSprite = new TextureSprite(_spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
+			dustSprite.SpriteRenderer.loadTexture();
+			dustSprite.setOriginBottom();
+			level.spriteLayer.AddSprite(dustSprite);
 
-			e.X = x;
-			e.Y = y;
+			dustSprite.X = x;
+			dustSprite.Y = y;
 
 			TextureSpriteAnimator dust = new TextureSpriteAnimator(_spriteHandler, 1);
 			dust.setAnimationDetails(0, 8, 0, 0, 0.12f, -1);
 			dust.active = true;
 			dust.setAnimation(0, true);
-            e.AddAnimator(dust);
+            dustSprite.AddAnimator(dust);
 
 			float fadeSpeed = 0.015f;
-            FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(_spriteHandler, fadeSpeed, e);
-			e.AddAnimator(fadeOut);
+            FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(_spriteHandler, fadeSpeed, dustSprite);
+			dustSprite.AddAnimator(fadeOut);
 		}
 
 		public override void bulletDamage (BulletMovements.BulletMovement bullet, Sprite parent, 

@@ -119,17 +119,17 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
 
 
-                var n = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
-                foreach(var s in n)
+                var closeSprites = this.level.enemySearcher.GetCloseSprites(this.self.collisionRect);
+                foreach(var s in closeSprites)
                 {
                     if(s.CollidesWith(this.self))
                     {
-                        var a = s.TryGetAnimator<BaseEnemyMovement>();
-                        if(a.HasValue)
+                        var enemyMovement = s.TryGetAnimator<BaseEnemyMovement>();
+                        if(enemyMovement.HasValue)
                         {
                             // Zero damage with the "moltFlame" action; the enemy decides how it
                             // reacts.
-                            a.Value.HurtEnemy(0, "moltFlame", this);
+                            enemyMovement.Value.HurtEnemy(0, "moltFlame", this);
                         }
                     }
                 }

@@ -86,8 +86,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 for(int i = 0; i < 5; i++)
                 {
-                    Vector2 v = new Vector2((float)(this.self.X - 16 + 32.Randomize()), (float)(this.self.Y - 16 + 32.Randomize()));
-                    this.level.effects.CreateSmallExplosion(v, this.self.Layer, 0f, -1f);
+                    Vector2 explosionPos = new Vector2((float)(this.self.X - 16 + 32.Randomize()), (float)(this.self.Y - 16 + 32.Randomize()));
+                    this.level.effects.CreateSmallExplosion(explosionPos, this.self.Layer, 0f, -1f);
                 }
                 this.hp--;
                 this.flashDelay = 7;
@@ -153,8 +153,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             for(int i = 0; i < 10; i++)
             {
-                Vector2 a = this.self.CenterPos + Geometry.ToVector(32.Randomize(), Geometry.Rad((360).Randomize()));
-                this.level.effects.CreateSmallExplosion(a, this.self.Layer, 0f, -1f);
+                Vector2 explosionPos = this.self.CenterPos + Geometry.ToVector(32.Randomize(), Geometry.Rad((360).Randomize()));
+                this.level.effects.CreateSmallExplosion(explosionPos, this.self.Layer, 0f, -1f);
             }
             this.level.effects.CreateDustCloud(this.self.X, this.self.Y, 20, 32);
             this.self.destroy();
