@@ -604,8 +604,8 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             foreach (var particle in wreath.ActiveParticles)
             {
-                var a = particle.MustGetAnimator<Wreath>();
-                a.Fade();
+                var wreathMovement = particle.MustGetAnimator<Wreath>();
+                wreathMovement.Fade();
             }
         }
 

@@ -74,16 +74,16 @@ namespace Owlboy.GameMovements.EnemyMovements
                     var bOpt = bombPool.PlaceParticle(self.X, self.Y, self.Layer);
                     if (bOpt.HasValue)
                     {
-                        var b = bOpt.Value.MustGetAnimator<ProxBomb>();
+                        var bomb = bOpt.Value.MustGetAnimator<ProxBomb>();
                         var targetX = self.definedRectangles[currentBomb].X;
                         var target = self.definedRectangles[currentBomb];
                         var heightDistance = (float)(self.definedRectangles[0].Y - self.Y);
                         var heightDifference = target.Y - self.Y;
                         var heightAdjust = heightDifference / heightDistance;
-                        b.ShootTowardsTarget(targetX, bombSpeedY * heightAdjust);
+                        bomb.ShootTowardsTarget(targetX, bombSpeedY * heightAdjust);
                         // The barrel is turned to follow the bomb's launch velocity rather than
                         // pointing at the target.
-                        self.angle = Geometry.GetAngle(b.GetVelocity());
+                        self.angle = Geometry.GetAngle(bomb.GetVelocity());
                         level.cam.SetWildShake(6, 0.5f, 3);
                         AudioManager.PlaySound("ProxBombCannonBurst", "sndHeavyShot2", 10);
                         shakeMove.SetShake(6f, 6f);

@@ -38,10 +38,10 @@ namespace Owlboy.GameMovements.EnemyMovements {
             if (rest != null) {
                 backdrops = rest.ToArray();
             } else if (name.HasValue && min.HasValue && max.HasValue) {
-                var a = min.Value;
-                var b = max.Value;
-                var n = name.Value;
-                backdrops = Parse.GetNameRange(n, a, b);
+                var minIndex = min.Value;
+                var maxIndex = max.Value;
+                var baseName = name.Value;
+                backdrops = Parse.GetNameRange(baseName, minIndex, maxIndex);
             } else {
                 throw new System.ArgumentException(
                     "Specify a list of backdrops that are part of the set piece, or specify a name for the backdrop, along with a min and max index for the backdrops.");

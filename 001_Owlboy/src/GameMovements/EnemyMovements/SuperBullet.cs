@@ -88,11 +88,11 @@ namespace Owlboy.GameMovements.EnemyMovements
       }
       else
       {
-        var res = level.enemySearcher.FindCollidingSprite(self);
+        var collidingSprite = level.enemySearcher.FindCollidingSprite(self);
 
-        if (res.HasValue)
+        if (collidingSprite.HasValue)
         {
-          var ani = res.Value.TryGetAnimator<IShootable>();
+          var ani = collidingSprite.Value.TryGetAnimator<IShootable>();
 
           if (ani.HasValue)
           {
@@ -100,9 +100,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             // If the target does not accept HurtEnemy, it is hit through bulletDamage with a
             // power-20 BulletMovement instead.
-            var b = s.HurtEnemy(25, "SuperPirateBullet", this);
+            var hurt = s.HurtEnemy(25, "SuperPirateBullet", this);
 
-            if (!b)
+            if (!hurt)
             {
               var bm = new BulletMovements.BulletMovement(level, self, BulletType.None);
 
