@@ -46,8 +46,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 ratio = 1;
             }
 
-            float setX = Geometry.Sin(shipRatioX) * (float)ratio * 0.75f;
-            float setY = Geometry.Sin(shipRatioY) * (float)ratio / 2;
+            float setX = Geometry.Sin(shipRatioX) * ratio * 0.75f;
+            float setY = Geometry.Sin(shipRatioY) * ratio / 2;
 
             level.cam.UpdateSway(setX, setY);
         }
