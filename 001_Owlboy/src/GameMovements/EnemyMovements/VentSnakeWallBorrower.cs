@@ -374,8 +374,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             dir.X /= xScale;
             dir.Y /= yScale;
-            part.X += (int)Utility.Floor(dir.X);
-            part.Y += (int)Utility.Floor(dir.Y);
+            part.X += Utility.Floor(dir.X);
+            part.Y += Utility.Floor(dir.Y);
 
             //Calculate-Momentum based on enemy direction
             minDirection -= angle;
@@ -410,7 +410,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         void CreateBurrowParticle(float x, float y, float angle)
         {
-            var part = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprBoulderParticle_19x19_strip1", 19, 19, (int) Utility.Floor(x), (int) Utility.Floor(y), particleLayer, true);
+            var part = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\sprBoulderParticle_19x19_strip1", 19, 19, Utility.Floor(x), Utility.Floor(y), particleLayer, true);
             part.setOriginMiddle();
             part.SetCollisionDefinition(-5, -5, 10, 10);
 
@@ -422,8 +422,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             // angle, and are thrown that way at 3 to 5.
             var dir = Geometry.ToVector(24, minDirection);
 
-            part.X += (int)Utility.Floor(dir.X);
-            part.Y += (int)Utility.Floor(dir.Y);
+            part.X += Utility.Floor(dir.X);
+            part.Y += Utility.Floor(dir.Y);
 
 
             

@@ -199,7 +199,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                     x += velocity;
                     // The fractional position is kept in x so slow speeds still add up; only the
                     // floored value goes to the sprite.
-                    self.X = (int)Utility.Floor(x);
+                    self.X = Utility.Floor(x);
 
                     if (IsHeroSpotted()) {
                         CurrentState = Action.SpottedHero;
