@@ -183,7 +183,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					int width = self.Width;
 					int height = self.Height;
 					float ang = self.angle;
-					Vec2f horiz = Geometry.ToVector(width / 2 - (int)width.Randomize(), ang);
+					Vec2f horiz = Geometry.ToVector(width / 2 - width.Randomize(), ang);
 					Vec2f vert = Geometry.ToVectorFastWrapped(height / 2 - (int)height.Randomize(), ang + Geometry.Rad(90));
 
 					var debrisPos = (self.Pos + horiz + vert).AsPoint();
