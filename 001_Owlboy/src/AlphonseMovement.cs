@@ -351,7 +351,7 @@ namespace Owlboy
                             {
                                 // Turret waves grow each round. Round 1 gives 2 shots at 0.075,
                                 // and round 2 gives 3 shots at 0.05.
-                                pirateShipCrash.SetTurretShots(1 + cutsceneId, 0.1f - (float)cutsceneId * 0.025f);
+                                pirateShipCrash.SetTurretShots(1 + cutsceneId, 0.1f - cutsceneId * 0.025f);
                                 pirateShipCrash.ActivateTurret();
                             }
 
@@ -704,7 +704,7 @@ namespace Owlboy
 
             // The muzzle flash is 92 px out along the drawn arm angle. It is added as a bullet and
             // destroyed when its 8 frames finish.
-            Vector2 muzzlePos = new Vector2((float)(sprArms.X + (int)((float)flipSign * 92f * Math.Cos(sprArms.angle))), (float)(sprArms.Y + (int)((float)flipSign * 92f * Math.Sin(sprArms.angle))));
+            Vector2 muzzlePos = new Vector2(sprArms.X + (int)(flipSign * 92f * Math.Cos(sprArms.angle)), sprArms.Y + (int)(flipSign * 92f * Math.Sin(sprArms.angle)));
             TextureSprite muzzleFlash = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, (int)muzzlePos.X, (int)muzzlePos.Y, currentLayer, addToLayer: true);
             muzzleFlash.angle = sprArms.angle + Geometry.Rad(180);
             muzzleFlash.setOriginMiddle();

@@ -532,7 +532,7 @@ namespace Owlboy
             Color outlineColor = Color.Black;
             if (pad)
             {
-                float alpha = (float)(tint.A) / 255.0f;
+                float alpha = tint.A / 255.0f;
                 // The outline alpha is cubed so it fades faster than the text. For example, a tint
                 // alpha of 128 gives an outline at about 0.125.
                 outlineColor = Color.Black * alpha * alpha * alpha;

@@ -115,8 +115,8 @@ namespace Owlboy {
           bd.Origin = input.ReadVector2();
           // Each optional repeat flag is a presence bool followed by a value bool. It stays null
           // when absent, so the value byte is read only if the flag was written.
-          bd.RepeatX = input.ReadBoolean() ? (bool?) input.ReadBoolean() : null;
-          bd.RepeatY = input.ReadBoolean() ? (bool?) input.ReadBoolean() : null;
+          bd.RepeatX = input.ReadBoolean() ?  input.ReadBoolean() : null;
+          bd.RepeatY = input.ReadBoolean() ?  input.ReadBoolean() : null;
           bd.FlippedHoriz = input.ReadBoolean();
           bd.FlippedVert = input.ReadBoolean();
           bd.Animations = input.ReadInt32();

@@ -523,7 +523,7 @@ namespace Owlboy
 					SaveGameStructure saveGameStructure = SaveGameStructure.ReadSaveFile(stream);
 					if (saveGameStructure != null && !pure)
 					{
-						GameInfo.lastCheckpoint.position = new Vector2((float)saveGameStructure.savedX, (float)saveGameStructure.savedY);
+						GameInfo.lastCheckpoint.position = new Vector2(saveGameStructure.savedX, saveGameStructure.savedY);
 						GameInfo.lastCheckpoint.levelName = saveGameStructure.mapfileName;
 					}
 					return (saveGameStructure, null);

@@ -282,8 +282,8 @@ namespace Owlboy
 			// one-pixel gaps.
 			target.X = Utility.Ceil(vector.X);
 			target.Y = Utility.Ceil(vector.Y);
-			target.Width = (int)Math.Ceiling((float)source.Width * realCurrentLayerScale);
-			target.Height = (int)Math.Ceiling((float)source.Height * realCurrentLayerScale);
+			target.Width = (int)Math.Ceiling(source.Width * realCurrentLayerScale);
+			target.Height = (int)Math.Ceiling(source.Height * realCurrentLayerScale);
 		}
 
 		public static Point OnScreenPoint(int x, int y, CameraMovement cam, SpriteList list)
@@ -295,12 +295,12 @@ namespace Owlboy
 		{
 			// The factor of 2 converts from game units to GameResolution pixels, because
 			// originalWidth and originalHeight are half of GameResolution.
-			return (int)(((float)x - cam.x * list.scrollingCoeff.X) * (2f * cam.LayerScale) + (float)(cam.getRealScreenWidth() / 2) * cam.LayerScale * 2f);
+			return (int)((x - cam.x * list.scrollingCoeff.X) * (2f * cam.LayerScale) + (cam.getRealScreenWidth() / 2) * cam.LayerScale * 2f);
 		}
 
 		public static int OnScreenY(int y, CameraMovement cam, SpriteList list)
 		{
-			return (int)(((float)y - cam.y * list.scrollingCoeff.Y) * (2f * cam.LayerScale) + (float)(cam.getRealScreenHeight() / 2) * cam.LayerScale * 2f);
+			return (int)((y - cam.y * list.scrollingCoeff.Y) * (2f * cam.LayerScale) + (cam.getRealScreenHeight() / 2) * cam.LayerScale * 2f);
 		}
 
 		public void ScaleVector(ref Vector2 target, Vector2 source)
@@ -314,13 +314,13 @@ namespace Owlboy
 			{
 				// Without perspective, the global scale alone positions the sprite, and the result
 				// is rounded to whole pixels.
-				targetPosition.X = (int)Math.Round((targetPosition.X - cameraPosX) * _scale + (float)_xoffset);
-				targetPosition.Y = (int)Math.Round((targetPosition.Y - cameraPosY) * _scale + (float)_yoffset);
+				targetPosition.X = (int)Math.Round((targetPosition.X - cameraPosX) * _scale + _xoffset);
+				targetPosition.Y = (int)Math.Round((targetPosition.Y - cameraPosY) * _scale + _yoffset);
 			}
 			else
 			{
-				targetPosition.X = (targetPosition.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-				targetPosition.Y = (targetPosition.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+				targetPosition.X = (targetPosition.X - cameraPosX) * totalScale + _xoffset + camW;
+				targetPosition.Y = (targetPosition.Y - cameraPosY) * totalScale + _yoffset + camH;
 			}
 			// scale is multiplied in place, so the caller's value comes back already scaled.
 			scale *= totalScale;
@@ -330,8 +330,8 @@ namespace Owlboy
 		{
 			if (sourceRect.HasValue)
 			{
-				targetScale.X = widthAndHeight.X / (float)sourceRect.Value.Width;
-				targetScale.Y = widthAndHeight.Y / (float)sourceRect.Value.Height;
+				targetScale.X = widthAndHeight.X / sourceRect.Value.Width;
+				targetScale.Y = widthAndHeight.Y / sourceRect.Value.Height;
 			}
 			else
 			{
@@ -340,17 +340,17 @@ namespace Owlboy
 			}
 			targetScale.X *= scale;
 			targetScale.Y *= scale;
-			targetPosition.X = (pos.X - cameraPosX) * totalScale + (float)_xoffset + camW;
+			targetPosition.X = (pos.X - cameraPosX) * totalScale + _xoffset + camW;
 			// Y is truncated to a whole game unit before scaling; X is not.
-			targetPosition.Y = ((int)pos.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.Y = ((int)pos.Y - cameraPosY) * totalScale + _yoffset + camH;
 		}
 
 		public void GetDrawPosition(ref Vector2 targetPosition, ref Vector2 targetScale, Rectangle dest, Rectangle? sourceRect, float scale)
 		{
 			if (sourceRect.HasValue)
 			{
-				targetScale.X = (float)dest.Width / (float)sourceRect.Value.Width;
-				targetScale.Y = (float)dest.Height / (float)sourceRect.Value.Height;
+				targetScale.X = (float)dest.Width / sourceRect.Value.Width;
+				targetScale.Y = (float)dest.Height / sourceRect.Value.Height;
 			}
 			else
 			{
@@ -359,8 +359,8 @@ namespace Owlboy
 			}
 			targetScale.X *= scale;
 			targetScale.Y *= scale;
-			targetPosition.X = ((float)dest.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-			targetPosition.Y = ((float)dest.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.X = (dest.X - cameraPosX) * totalScale + _xoffset + camW;
+			targetPosition.Y = (dest.Y - cameraPosY) * totalScale + _yoffset + camH;
 		}
 
 		public void NewScaleVector(ref Vector2 targetPosition, ref Vector2 targetScale, Rectangle source, Rectangle? sourceRect)
@@ -369,8 +369,8 @@ namespace Owlboy
 			{
 				if (sourceRect.HasValue)
 				{
-					targetScale.X = (float)source.Width / (float)sourceRect.Value.Width;
-					targetScale.Y = (float)source.Height / (float)sourceRect.Value.Height;
+					targetScale.X = (float)source.Width / sourceRect.Value.Width;
+					targetScale.Y = (float)source.Height / sourceRect.Value.Height;
 				}
 				else
 				{
@@ -379,14 +379,14 @@ namespace Owlboy
 				}
 				targetScale.X *= realCurrentLayerScale;
 				targetScale.Y *= realCurrentLayerScale;
-				targetPosition.X = (int)Math.Round(((float)source.X - cameraPosX) * _scale + (float)_xoffset);
-				targetPosition.Y = (int)Math.Round(((float)source.Y - cameraPosY) * _scale + (float)_yoffset);
+				targetPosition.X = (int)Math.Round((source.X - cameraPosX) * _scale + _xoffset);
+				targetPosition.Y = (int)Math.Round((source.Y - cameraPosY) * _scale + _yoffset);
 				return;
 			}
 			if (sourceRect.HasValue)
 			{
-				targetScale.X = (float)source.Width / (float)sourceRect.Value.Width;
-				targetScale.Y = (float)source.Height / (float)sourceRect.Value.Height;
+				targetScale.X = (float)source.Width / sourceRect.Value.Width;
+				targetScale.Y = (float)source.Height / sourceRect.Value.Height;
 			}
 			else
 			{
@@ -395,20 +395,20 @@ namespace Owlboy
 			}
 			targetScale.X *= totalScale;
 			targetScale.Y *= totalScale;
-			targetPosition.X = ((float)source.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-			targetPosition.Y = ((float)source.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.X = (source.X - cameraPosX) * totalScale + _xoffset + camW;
+			targetPosition.Y = (source.Y - cameraPosY) * totalScale + _yoffset + camH;
 		}
 
 		public void NewScaleVector(ref Vector2 targetPosition, ref Vector2 targetScale, ref Rectangle source, ref Rectangle origDestinationRect, Rectangle? sourceRect)
 		{
 			if (ZoomWithoutPerspective)
 			{
-				targetPosition.X = (int)Math.Round(((float)source.X - cameraPosX) * _scale + (float)_xoffset);
-				targetPosition.Y = (int)Math.Round(((float)source.Y - cameraPosY) * _scale + (float)_yoffset);
+				targetPosition.X = (int)Math.Round((source.X - cameraPosX) * _scale + _xoffset);
+				targetPosition.Y = (int)Math.Round((source.Y - cameraPosY) * _scale + _yoffset);
 				if (sourceRect.HasValue)
 				{
-					targetScale.X = (float)origDestinationRect.Width / (float)sourceRect.Value.Width;
-					targetScale.Y = (float)origDestinationRect.Height / (float)sourceRect.Value.Height;
+					targetScale.X = (float)origDestinationRect.Width / sourceRect.Value.Width;
+					targetScale.Y = (float)origDestinationRect.Height / sourceRect.Value.Height;
 				}
 				else
 				{
@@ -421,8 +421,8 @@ namespace Owlboy
 			}
 			if (sourceRect.HasValue)
 			{
-				targetScale.X = (float)source.Width / (float)sourceRect.Value.Width;
-				targetScale.Y = (float)source.Height / (float)sourceRect.Value.Height;
+				targetScale.X = (float)source.Width / sourceRect.Value.Width;
+				targetScale.Y = (float)source.Height / sourceRect.Value.Height;
 			}
 			else
 			{
@@ -431,8 +431,8 @@ namespace Owlboy
 			}
 			targetScale.X *= totalScale;
 			targetScale.Y *= totalScale;
-			targetPosition.X = ((float)source.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-			targetPosition.Y = ((float)source.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.X = (source.X - cameraPosX) * totalScale + _xoffset + camW;
+			targetPosition.Y = (source.Y - cameraPosY) * totalScale + _yoffset + camH;
 		}
 
 		[Obsolete]
@@ -450,8 +450,8 @@ namespace Owlboy
 
 		public void NewScaleVector(ref Vector2 targetPosition, ref Vector2 targetScale, Vector2 source, Rectangle? sourceRect, float scale)
 		{
-			targetPosition.X = (source.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-			targetPosition.Y = (source.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.X = (source.X - cameraPosX) * totalScale + _xoffset + camW;
+			targetPosition.Y = (source.Y - cameraPosY) * totalScale + _yoffset + camH;
 			// At layer scale 1, positions are cut to whole pixels so unscaled sprites stay crisp.
 			if (currentLayerScale == 1f)
 			{
@@ -474,7 +474,7 @@ namespace Owlboy
 		/// </summary>
 		private Vector2 CalculatePositionVector(float x, float y)
 		{
-			return new Vector2((x - currentLayerLeft) * realCurrentLayerScale + (float)_xoffset - base.GraphicsDevice.Viewport.X, (y - currentLayerTop) * realCurrentLayerScale + (float)_yoffset - base.GraphicsDevice.Viewport.Y);
+			return new Vector2((x - currentLayerLeft) * realCurrentLayerScale + _xoffset - base.GraphicsDevice.Viewport.X, (y - currentLayerTop) * realCurrentLayerScale + _yoffset - base.GraphicsDevice.Viewport.Y);
 		}
 
 		private void CheckDisposed(SpriteFont font)
@@ -534,11 +534,11 @@ namespace Owlboy
 			Vector2 textSize = font.MeasureString(text) * realCurrentLayerScale * scale;
 			// Text is skipped when its scaled box lies fully outside the area inside the letterbox
 			// offsets.
-			if (_destVector.X + textSize.X > (float)_xoffset)
+			if (_destVector.X + textSize.X > _xoffset)
 			{
-				if (_destVector.X < (float)(base.GraphicsDevice.Viewport.Width - _xoffset) && _destVector.Y + textSize.Y > (float)_yoffset)
+				if (_destVector.X < (base.GraphicsDevice.Viewport.Width - _xoffset) && _destVector.Y + textSize.Y > _yoffset)
 				{
-					if (_destVector.Y < (float)(base.GraphicsDevice.Viewport.Height - _yoffset))
+					if (_destVector.Y < (base.GraphicsDevice.Viewport.Height - _yoffset))
 					{
 						if (font.isDynamic)
 						{
@@ -662,7 +662,7 @@ namespace Owlboy
 			// place. This needs a source rectangle: with src null, reading .Value throws.
 			if (effects == SpriteEffects.FlipHorizontally)
 			{
-				origin = new Vector2((float)src.Value.Width - origin.X, origin.Y);
+				origin = new Vector2(src.Value.Width - origin.X, origin.Y);
 			}
 			if (texture.IsDisposed)
 			{
@@ -678,8 +678,8 @@ namespace Owlboy
 			{
 				if (sourceRect.HasValue)
 				{
-					targetScale.X = (float)dWidth / (float)sourceRect.Value.Width;
-					targetScale.Y = (float)dHeight / (float)sourceRect.Value.Height;
+					targetScale.X = (float)dWidth / sourceRect.Value.Width;
+					targetScale.Y = (float)dHeight / sourceRect.Value.Height;
 				}
 				else
 				{
@@ -688,14 +688,14 @@ namespace Owlboy
 				}
 				targetScale.X *= realCurrentLayerScale;
 				targetScale.Y *= realCurrentLayerScale;
-				targetPosition.X = (int)Math.Round((sourcePos.X - cameraPosX) * _scale + (float)_xoffset);
-				targetPosition.Y = (int)Math.Round((sourcePos.Y - cameraPosY) * _scale + (float)_yoffset);
+				targetPosition.X = (int)Math.Round((sourcePos.X - cameraPosX) * _scale + _xoffset);
+				targetPosition.Y = (int)Math.Round((sourcePos.Y - cameraPosY) * _scale + _yoffset);
 				return;
 			}
 			if (sourceRect.HasValue)
 			{
-				targetScale.X = (float)dWidth / (float)sourceRect.Value.Width;
-				targetScale.Y = (float)dHeight / (float)sourceRect.Value.Height;
+				targetScale.X = (float)dWidth / sourceRect.Value.Width;
+				targetScale.Y = (float)dHeight / sourceRect.Value.Height;
 			}
 			else
 			{
@@ -704,8 +704,8 @@ namespace Owlboy
 			}
 			targetScale.X *= totalScale;
 			targetScale.Y *= totalScale;
-			targetPosition.X = (sourcePos.X - cameraPosX) * totalScale + (float)_xoffset + camW;
-			targetPosition.Y = (sourcePos.Y - cameraPosY) * totalScale + (float)_yoffset + camH;
+			targetPosition.X = (sourcePos.X - cameraPosX) * totalScale + _xoffset + camW;
+			targetPosition.Y = (sourcePos.Y - cameraPosY) * totalScale + _yoffset + camH;
 		}
 
 		public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth)
@@ -714,7 +714,7 @@ namespace Owlboy
 			// throws.
 			if (effects == SpriteEffects.FlipHorizontally)
 			{
-				origin = new Vector2((float)sourceRectangle.Value.Width - origin.X, origin.Y);
+				origin = new Vector2(sourceRectangle.Value.Width - origin.X, origin.Y);
 			}
 			if (texture.IsDisposed)
 			{
@@ -728,7 +728,7 @@ namespace Owlboy
 		{
 			if (effects == SpriteEffects.FlipHorizontally)
 			{
-				origin = new Vector2((float)sourceRectangle.Value.Width - origin.X, origin.Y);
+				origin = new Vector2(sourceRectangle.Value.Width - origin.X, origin.Y);
 			}
 			ObsoleteNewScaleVector(ref _destVector, ref _destScaleVector, position, sourceRectangle, scale);
 			if (!texture.IsDisposed)
@@ -741,7 +741,7 @@ namespace Owlboy
 		{
 			if (effects == SpriteEffects.FlipHorizontally)
 			{
-				origin = new Vector2((float)sourceRectangle.Value.Width - origin.X, origin.Y);
+				origin = new Vector2(sourceRectangle.Value.Width - origin.X, origin.Y);
 			}
 			if (texture.IsDisposed)
 			{
@@ -799,7 +799,7 @@ namespace Owlboy
 			Vector2 origin = parent.origin;
 			if (parent.effects == SpriteEffects.FlipHorizontally)
 			{
-				origin = new Vector2((float)parent.destRect.Width - origin.X, origin.Y);
+				origin = new Vector2(parent.destRect.Width - origin.X, origin.Y);
 			}
 			// An unrotated tile is tested with its plain rectangle moved by the origin.
 			if (parent.angle == 0f)
@@ -830,10 +830,10 @@ namespace Owlboy
 				Viewport viewport = default(Viewport);
 				// The viewport is given in game units and is converted with the same scale and
 				// letterbox offset as the sprites.
-				viewport.X = (int)((float)Viewport.X * _scale + (float)_xoffset);
-				viewport.Y = (int)((float)Viewport.Y * _scale + (float)_yoffset);
-				viewport.Width = (int)((float)Viewport.Width * _scale);
-				viewport.Height = (int)((float)Viewport.Height * _scale);
+				viewport.X = (int)(Viewport.X * _scale + _xoffset);
+				viewport.Y = (int)(Viewport.Y * _scale + _yoffset);
+				viewport.Width = (int)(Viewport.Width * _scale);
+				viewport.Height = (int)(Viewport.Height * _scale);
 				base.GraphicsDevice.Viewport = viewport;
 				_viewportOverride = true;
 			}
@@ -898,7 +898,7 @@ namespace Owlboy
 			// Resets to the base offset first, so repeated calls never add up the small-room
 			// shift.
 			_xoffset = _originalxoffset;
-			if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < (float)originalWidth)
+			if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < originalWidth)
 			{
 				float widthShortfall = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
 				widthShortfall *= _scale;
@@ -916,7 +916,7 @@ namespace Owlboy
 			RenderTarget2D gameSurface = ScreenManager.gameSurface;
 			float fitWidth = gameSurface.Width - ScreenManager.ScreenPadding.X;
 			float fitHeight = gameSurface.Height - ScreenManager.ScreenPadding.Y;
-			if ((float)gameSurface.Width != camera.OldWindowSize.X || (float)gameSurface.Height != camera.OldWindowSize.Y)
+			if (gameSurface.Width != camera.OldWindowSize.X || gameSurface.Height != camera.OldWindowSize.Y)
 			{
 				camera.OldWindowSize.X = fitWidth;
 				camera.OldWindowSize.Y = fitHeight;
@@ -926,26 +926,26 @@ namespace Owlboy
 				// side is too long. For example, an area of 1600x1000 with a 640x360 original is
 				// too tall, because 1000 * 640/360 is about 1777, which is more than 1600. Height
 				// becomes 1600 * 360/640 = 900 and the scale becomes 1600/640 = 2.5.
-				if (fitWidth >= fitHeight * ((float)originalSize.Width / (float)originalSize.Height))
+				if (fitWidth >= fitHeight * ((float)originalSize.Width / originalSize.Height))
 				{
-					fitWidth = fitHeight * ((float)originalSize.Width / (float)originalSize.Height);
+					fitWidth = fitHeight * ((float)originalSize.Width / originalSize.Height);
 				}
 				else
 				{
-					fitHeight = fitWidth * ((float)originalSize.Height / (float)originalSize.Width);
+					fitHeight = fitWidth * ((float)originalSize.Height / originalSize.Width);
 				}
 				// Centres the scaled picture on the whole surface, padding included, so the
 				// letterbox bars split evenly. The result is rounded up.
-				_xoffset = (int)Math.Ceiling(((float)ScreenManager.gameSurface.Width - fitWidth * manualScale) / 2f);
-				_yoffset = (int)Math.Ceiling(((float)ScreenManager.gameSurface.Height - fitHeight * manualScale) / 2f);
+				_xoffset = (int)Math.Ceiling((ScreenManager.gameSurface.Width - fitWidth * manualScale) / 2f);
+				_yoffset = (int)Math.Ceiling((ScreenManager.gameSurface.Height - fitHeight * manualScale) / 2f);
 				// Keeps the centred offset before any small-room shift, so fixRoomSize can start
 				// again from it.
 				_originalxoffset = _xoffset;
-				_scale = fitWidth / (float)originalSize.Width * manualScale;
+				_scale = fitWidth / originalSize.Width * manualScale;
 				// Rooms narrower than the game view are centred horizontally. For example, a room
 				// 400 wide against an originalWidth of 640 at scale 2 is shifted by (240 * 2) / 2
 				// = 240 pixels.
-				if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < (float)originalWidth)
+				if ((float)(camera.currentRoom.maxX - camera.currentRoom.minX) < originalWidth)
 				{
 					float widthShortfall = originalWidth - (camera.currentRoom.maxX - camera.currentRoom.minX);
 					widthShortfall *= _scale;
@@ -1080,8 +1080,8 @@ namespace Owlboy
 		{
 			camX = (int)camera.x;
 			camY = (int)camera.y;
-			camW = (float)(camera.getRealScreenWidth() / 2) * camera.LayerScale * _scale;
-			camH = (float)(camera.getRealScreenHeight() / 2) * camera.LayerScale * _scale;
+			camW = (camera.getRealScreenWidth() / 2) * camera.LayerScale * _scale;
+			camH = (camera.getRealScreenHeight() / 2) * camera.LayerScale * _scale;
 			totalScale = _scale * camera.LayerScale;
 		}
 

@@ -1281,7 +1281,7 @@ namespace Owlboy
             if (this._drawingColor.R != this.Tint.R || this._drawingColor.G != this.Tint.G || 
                 this._drawingColor.B != this.Tint.B || this._drawingColor.A != this.AlphaAsByte)
             {
-                this._drawingColor = new Color((int)this.Tint.R, (int)this.Tint.G, (int)this.Tint.B, (int)this.AlphaAsByte);
+                this._drawingColor = new Color(this.Tint.R, this.Tint.G, this.Tint.B, this.AlphaAsByte);
             }
         }
 

@@ -224,7 +224,7 @@ public class SpriteHandler
             for (var i = 0; i < list.Count; i++)
             {
                 // Load all the renderer's textures
-                var sprite = (Sprite)list[i];
+                var sprite = list[i];
                 if (sprite == null) continue;
                 var r = sprite.SpriteRenderer;
                 if (r != null)
@@ -270,7 +270,7 @@ public class SpriteHandler
             for (var i = 0; i < list.Count; i++)
             {
                 // Unload all the renderer's locked textures
-                var sprite = (Sprite)list[i];
+                var sprite = list[i];
                 if (sprite != null)
                 {
                     foreach (var animator in sprite.SpriteAnimators) 

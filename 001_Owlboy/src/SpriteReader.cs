@@ -96,7 +96,7 @@ namespace Owlboy
                 int goToIfFinish = input.ReadInt32();
                 // The stored speed is whole milliseconds; dividing by 1000 gives seconds, so 250
                 // becomes 0.25f.
-                AnimInfo animInfo = new AnimInfo(numFrames, repeatFrame, repeatTimes, ((float)speed)/1000f, goToIfFinish);
+                AnimInfo animInfo = new AnimInfo(numFrames, repeatFrame, repeatTimes, (speed)/1000f, goToIfFinish);
                 spriteInfo.anims[i] = animInfo;
             }
             spriteInfo.texture = input.ReadRawObject<Texture2D>();
