@@ -132,8 +132,8 @@ namespace Owlboy.GameEvents.EventClasses
 					int arrowY = speech.YOffset - 17;
 					// Arrows are placed just outside the bubble edges: 12 px left of it and 14 px
 					// right of it, 17 px above its offset.
-					up.SetPosition(speech.self.Pos.WithOffset((float)(xOffset - speech.Width / 2 - 12), (float)arrowY));
-					down.SetPosition(speech.self.Pos.WithOffset((float)(xOffset + speech.Width / 2 + 14), (float)arrowY));
+					up.SetPosition(speech.self.Pos.WithOffset(xOffset - speech.Width / 2 - 12, arrowY));
+					down.SetPosition(speech.self.Pos.WithOffset(xOffset + speech.Width / 2 + 14, arrowY));
 				}
 				bool isSelectPressed = (state.XPressed || state.APressed) ? true : false;
 				if (GameMovements.Input.mouseControl)
@@ -327,10 +327,10 @@ namespace Owlboy.GameEvents.EventClasses
 					renderer.DrawSprite(spriteBatch, self, 0, 0);
 					// The red underline grows to 40% of the text width on each side as hover
 					// rises.
-					int underlineHalfWidth = (int)Tween.ByFunction(0f, (float)self.Width * 0.4f, hoverRatio, Tween.EaseOutSine);
-					Rectangle destinationRectangle = self.Pos.WithInflate((float)underlineHalfWidth, 0f).WithHeight(1).WithOffset(0, 7);
+					int underlineHalfWidth = (int)Tween.ByFunction(0f, self.Width * 0.4f, hoverRatio, Tween.EaseOutSine);
+					Rectangle destinationRectangle = self.Pos.WithInflate(underlineHalfWidth, 0f).WithHeight(1).WithOffset(0, 7);
 					Rectangle value = new Rectangle(0, 0, 32, 32);
-					spriteBatch.Draw(white, destinationRectangle, value, new Color(255, 0, 0, (int)self.AlphaAsByte));
+					spriteBatch.Draw(white, destinationRectangle, value, new Color(255, 0, 0, self.AlphaAsByte));
 				}
 			}
 

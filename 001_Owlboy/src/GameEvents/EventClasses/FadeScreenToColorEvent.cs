@@ -27,7 +27,7 @@ namespace Owlboy.GameEvents.EventClasses
             base.createEvent();
             // Only RGB is copied, so the backbuffer colour takes full alpha; fading is carried by
             // ScreenFade instead.
-            level.MainGameFrame.BackBufferColor = new Color((int)color.R, (int)color.G, (int)color.B);
+            level.MainGameFrame.BackBufferColor = new Color(color.R, color.G, color.B);
         }
 
         public override void update(GameTime gameTime)

@@ -27,7 +27,7 @@ namespace Owlboy.GameEvents.EventClasses {
                     target.Y += 2;
                     grav.MaxHeight = target.Y + Tile.tileHeight - 6;
                     grav.force = 1;
-                    level.col.FixBottom(target, grav, (FastClearList<Sprite>)null);
+                    level.col.FixBottom(target, grav, null);
                 }
             }
 

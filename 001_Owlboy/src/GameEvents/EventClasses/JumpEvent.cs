@@ -98,7 +98,7 @@ namespace Owlboy.GameEvents.EventClasses {
                         return;
                     }
                 } else {
-                    level.col.CheckBottom(target, targetGravity, (FastClearList<Sprite>)null);
+                    level.col.CheckBottom(target, targetGravity, null);
                     // Landing means the sprite is no longer rising and the bottom collision is
                     // set. This needs a Gravity animator on the sprite.
                     if (targetGravity.force >= 0 && targetGravity.collision[3]) {

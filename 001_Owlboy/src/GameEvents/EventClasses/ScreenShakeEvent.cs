@@ -23,7 +23,7 @@ namespace Owlboy.GameEvents.EventClasses
             camera = thisQueue.GetCamera();
             // The decay per update is strength divided by duration. For example, 10 over 20 gives
             // 0.5. A duration of 0 makes it infinite.
-            camera.SetShakeAmount(strength, (float)strength / (float)maxDuration);
+            camera.SetShakeAmount(strength, (float)strength / maxDuration);
             this.onFinish(this, new EventFinishedArgs());
             this.destroy();
         }

@@ -46,7 +46,7 @@ namespace Owlboy.GameEvents.EventClasses
             base.createEvent();
             target = thisQueue.GetSprite(spriteName);
             newY = EvaluatePosition(targetY);
-            this.currentY = (float)target.Y;
+            this.currentY = target.Y;
             foreach(SpriteAnimator sa in target.SpriteAnimators)
             {
                 if(sa is Gravity)
