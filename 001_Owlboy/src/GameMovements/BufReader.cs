@@ -354,7 +354,7 @@ namespace Owlboy.GameMovements
         /// </summary>
         public static unsafe float ReadFloat(byte[] buffer)
         {
-            uint bits = (uint)buffer[index];
+            uint bits = buffer[index];
             bits |= (uint)buffer[index + 1] << 8;
             bits |= (uint)buffer[index + 2] << 16;
             bits |= (uint)buffer[index + 3] << 24;

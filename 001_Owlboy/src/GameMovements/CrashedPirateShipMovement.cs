@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements {
             hero = level.hero;
             // The screw and cannon sit 53 right of and 152 above the ship's position and share its
             // layer.
-            Vector2 pos = new Vector2((float)(self.X + 53), (float)(self.Y - 152));
+            Vector2 pos = new Vector2(self.X + 53, self.Y - 152);
             TextureSprite screw = TextureSprite.CreateSprite(level, "Misc\\PirateCannon\\sprScrew_109x40", 109, 40, pos, self.Layer);
             TextureSprite cannon = TextureSprite.CreateSprite(level, "Misc\\PirateCannon\\spr_PirateCannon_109x40", 109, 40, pos, self.Layer);
             cannonMove = new PirateCannon(level, cannon);

@@ -988,18 +988,18 @@ namespace Owlboy.GameMovements
 				// The raw window pixels are divided by the batch scale, stretched to the render
 				// size, and then have the letterbox offset and scale removed. Example: X=800,
 				// Scale=2, stretch=1, offset=0, scale=1 gives 400.
-				Input.mousePos = new Vector2(((float)Input.mouseState.X / ScaledSpriteBatch.Scale * screenStretch.X - (float)Input._xOffset) / Input._scale, ((float)Input.mouseState.Y / ScaledSpriteBatch.Scale * screenStretch.Y - (float)Input._yOffset) / Input._scale);
+				Input.mousePos = new Vector2((Input.mouseState.X / ScaledSpriteBatch.Scale * screenStretch.X - Input._xOffset) / Input._scale, (Input.mouseState.Y / ScaledSpriteBatch.Scale * screenStretch.Y - Input._yOffset) / Input._scale);
 				if (camera != null)
 				{
-					Vector2 cameraTopLeft = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
+					Vector2 cameraTopLeft = new Vector2(camera.Left(1f), camera.Top(1f));
 					float inverseLayerScale = 1f * (1f / batch.layerScale);
 					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 					if (hasHero && FocusedEnemy != null)
 					{
 						int leftScreenX = Input.camera.getLeftScreenX();
 						int topScreenY = Input.camera.getTopScreenY();
-						Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX) * Input.cam.LayerScale;
-						Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY) * Input.cam.LayerScale;
+						Input.mousePos.X = ((float)FocusedEnemy.CenterX - leftScreenX) * Input.cam.LayerScale;
+						Input.mousePos.Y = ((float)FocusedEnemy.CenterY - topScreenY) * Input.cam.LayerScale;
 						int mouseDeltaX = Utility.Abs(Input.mouseState.X - Input.lastMouseState.X);
 						int mouseDeltaY = Utility.Abs(Input.mouseState.Y - Input.lastMouseState.Y);
 						// Both axes must jump by more than 150 pixels in one frame to count as the
@@ -1041,20 +1041,20 @@ namespace Owlboy.GameMovements
 							if (option.HasValue)
 							{
 								Vector2 lockOnPoint = option.Value.GetLockOnPoint();
-								Input.mousePos.X = (lockOnPoint.X - (float)leftScreenX) * Input.cam.LayerScale;
-								Input.mousePos.Y = (lockOnPoint.Y - (float)topScreenY) * Input.cam.LayerScale;
+								Input.mousePos.X = (lockOnPoint.X - leftScreenX) * Input.cam.LayerScale;
+								Input.mousePos.Y = (lockOnPoint.Y - topScreenY) * Input.cam.LayerScale;
 							}
 							else
 							{
-								Input.mousePos.X = ((float)FocusedEnemy.CenterX - (float)leftScreenX) * Input.cam.LayerScale;
-								Input.mousePos.Y = ((float)FocusedEnemy.CenterY - (float)topScreenY) * Input.cam.LayerScale;
+								Input.mousePos.X = ((float)FocusedEnemy.CenterX - leftScreenX) * Input.cam.LayerScale;
+								Input.mousePos.Y = ((float)FocusedEnemy.CenterY - topScreenY) * Input.cam.LayerScale;
 							}
 						}
 						else
 						{
 							// Y is negated because the stick's up is positive while screen Y grows
 							// downward.
-							float value = (float)Math.Atan2(-(double)Input.padState.ThumbSticks.Right.Y, (double)Input.padState.ThumbSticks.Right.X);
+							float value = (float)Math.Atan2(-(double)Input.padState.ThumbSticks.Right.Y, Input.padState.ThumbSticks.Right.X);
 							float turnDistance = Geometry.TurnDistance(Input.currentMouseAngle, value);
 							// Aim turns by at most 15 degrees per frame toward the stick
 							// direction. A target 90 degrees away takes 6 frames, and anything
@@ -1074,12 +1074,12 @@ namespace Owlboy.GameMovements
 									Input.currentMouseAngle += Utility.ToRadians(15);
 								}
 							}
-							float orbitCenterX = ((float)sprite.X - (float)camera.getLeftScreenX()) * camera.LayerScale;
+							float orbitCenterX = ((float)sprite.X - camera.getLeftScreenX()) * camera.LayerScale;
 							// The crosshair orbits 128 units from a point 32 units above the
 							// sprite's X/Y, scaled into screen space by LayerScale.
-							float orbitCenterY = ((float)sprite.Y - 32f - (float)camera.getTopScreenY()) * camera.LayerScale;
-							Input.mousePos.X = orbitCenterX + (float)(global::System.Math.Cos((double)Input.currentMouseAngle) * 128.0);
-							Input.mousePos.Y = orbitCenterY + (float)(global::System.Math.Sin((double)Input.currentMouseAngle) * 128.0);
+							float orbitCenterY = (sprite.Y - 32f - camera.getTopScreenY()) * camera.LayerScale;
+							Input.mousePos.X = orbitCenterX + (float)(global::System.Math.Cos(Input.currentMouseAngle) * 128.0);
+							Input.mousePos.Y = orbitCenterY + (float)(global::System.Math.Sin(Input.currentMouseAngle) * 128.0);
 						}
 						Input.oldMouseAngle = Input.currentMouseAngle;
 					}
@@ -1089,7 +1089,7 @@ namespace Owlboy.GameMovements
 					float inverseLayerScale = 1f * (1f / batch.layerScale);
 					// The adjusted position is recomputed from the updated mousePos so that
 					// world-space aiming follows the stick or lock-on cursor.
-					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + (float)Input.camera.getLeftScreenX(), Input.mousePos.Y * inverseLayerScale + (float)Input.camera.getTopScreenY());
+					Input.adjustedMousePos = new Vector2(Input.mousePos.X * inverseLayerScale + Input.camera.getLeftScreenX(), Input.mousePos.Y * inverseLayerScale + Input.camera.getTopScreenY());
 				}
 			}
 		}
@@ -1117,7 +1117,7 @@ namespace Owlboy.GameMovements
 
 		public static Vector2 GetAdjustedMousePos(CameraMovement currentCam)
 		{
-			Vector2 cameraTopLeft = new Vector2((float)currentCam.Left(1f), (float)currentCam.Top(1f));
+			Vector2 cameraTopLeft = new Vector2(currentCam.Left(1f), currentCam.Top(1f));
 			float inverseLayerScale = 1f / currentCam.LayerScale;
 			return new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 		}
@@ -1126,7 +1126,7 @@ namespace Owlboy.GameMovements
 		{
 			int x = currentCam.Left(layer.scrollingCoeff.X);
 			int y = currentCam.Top(layer.scrollingCoeff.Y);
-			Vector2 cameraTopLeft = new Vector2((float)x, (float)y);
+			Vector2 cameraTopLeft = new Vector2(x, y);
 			float inverseLayerScale = 1f / currentCam.LayerScale;
 			return new Vector2(Input.mousePos.X * inverseLayerScale + cameraTopLeft.X, Input.mousePos.Y * inverseLayerScale + cameraTopLeft.Y);
 		}
@@ -1135,8 +1135,8 @@ namespace Owlboy.GameMovements
 		{
 			// This is the inverse of the mapping in UpdateCurrentInputs. World coordinates become
 			// camera-relative and are then scaled up to window pixels for the OS cursor.
-			float relativeX = (float)(x - level.cam.Left(1f));
-			float relativeY = (float)(y - level.cam.Top(1f));
+			float relativeX = x - level.cam.Left(1f);
+			float relativeY = y - level.cam.Top(1f);
 			float windowX = relativeX * ScaledSpriteBatch.Scale * level.cam.LayerScale;
 			float windowY = relativeY * ScaledSpriteBatch.Scale * level.cam.LayerScale;
 			Microsoft.Xna.Framework.Input.Mouse.SetPosition((int)windowX, (int)windowY);
@@ -1169,8 +1169,8 @@ namespace Owlboy.GameMovements
 			if (camera != null)
 			{
 				MouseState state = Microsoft.Xna.Framework.Input.Mouse.GetState();
-				Vector2 screenPos = new Vector2(((float)state.X / ScaledSpriteBatch.Scale - (float)Input._xOffset) / Input._scale, ((float)state.Y / ScaledSpriteBatch.Scale - (float)Input._yOffset) / Input._scale);
-				Vector2 cameraTopLeft = new Vector2((float)camera.Left(1f), (float)camera.Top(1f));
+				Vector2 screenPos = new Vector2((state.X / ScaledSpriteBatch.Scale - Input._xOffset) / Input._scale, (state.Y / ScaledSpriteBatch.Scale - Input._yOffset) / Input._scale);
+				Vector2 cameraTopLeft = new Vector2(camera.Left(1f), camera.Top(1f));
 				float inverseLayerScale = 1f * (1f / Input.currentBatch.layerScale);
 				result = new Vector2(screenPos.X * inverseLayerScale + cameraTopLeft.X, screenPos.Y * inverseLayerScale + cameraTopLeft.Y);
 			}

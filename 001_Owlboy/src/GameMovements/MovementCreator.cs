@@ -772,8 +772,8 @@ namespace Owlboy.GameMovements {
 				explosionLayer.AddSprite(ts);
 				// Next(2r) returns 0 to 2r-1, so each puff lands from r px on one side to r-1 px
 				// on the other of (x,y). A maxRadius of 0 places every puff exactly at (x,y).
-				ts.X = (int)(x + maxRadius - GameInfo.random.Next(maxRadius*2));
-				ts.Y = (int)(y + maxRadius - GameInfo.random.Next(maxRadius*2));
+				ts.X = x + maxRadius - GameInfo.random.Next(maxRadius*2);
+				ts.Y = y + maxRadius - GameInfo.random.Next(maxRadius*2);
 				// Scale is 1 to just under 2. Example: 1.5 makes a 55×37 puff from the 37×25
 				// frame.
 				var scaleMultiplier = 1.0f + (float)GameInfo.random.NextDouble();
@@ -1136,10 +1136,10 @@ namespace Owlboy.GameMovements {
 						// index is the list position just added.
 						var spriteRect = new Rectangle(ts.X - (int)ts.origin.X, ts.Y - (int)ts.origin.Y, ts.DestinationRect.Width, ts.DestinationRect.Height);
                         if(rect.Intersects(spriteRect)) {
-							float x = (float)(spriteRect.X - rect.X)/(float)layer.tiles[i].destRect.Width;
-							float y = (float)(spriteRect.Y - rect.Y)/(float)layer.tiles[i].destRect.Height;
-							float w = (float)rect.Width/(float)spriteRect.Width;
-							float h = (float)rect.Height/(float)spriteRect.Height;
+							float x = (float)(spriteRect.X - rect.X)/layer.tiles[i].destRect.Width;
+							float y = (float)(spriteRect.Y - rect.Y)/layer.tiles[i].destRect.Height;
+							float w = (float)rect.Width/spriteRect.Width;
+							float h = (float)rect.Height/spriteRect.Height;
 
 							var renderer = ts.SpriteRenderer as TextureSpriteRenderer;
 							SpriteShader shader = new CutoutShader(buildingLevel.sprites,"cutout",renderer.textureName[0], x,y,w,h);

@@ -24,8 +24,8 @@ namespace Owlboy.GameMovements
 			anims.active = true;
 			// Both animations are defined identically here, so the swap in Update only restarts
 			// the same four-frame strip.
-			anims.setAnimationDetails(0, 4, 0, 0, 0.12f, -1, "", 0, (Action)null);
-			anims.setAnimationDetails(1, 4, 0, 0, 0.12f, -1, "", 0, (Action)null);
+			anims.setAnimationDetails(0, 4, 0, 0, 0.12f, -1, "", 0, null);
+			anims.setAnimationDetails(1, 4, 0, 0, 0.12f, -1, "", 0, null);
 			self.AddAnimator(anims);
 		}
 
