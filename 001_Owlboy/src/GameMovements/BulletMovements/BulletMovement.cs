@@ -19,8 +19,8 @@ namespace Owlboy.GameMovements.BulletMovements
 		public BulletMovement(Level level, SortedList<string, Sprite> enemList, int lifeSpan, int damage, float speed, float angle, Sprite bullet, Tile[,] collisionMap) : base(level, bullet as TextureSprite)
 		{
 			this.enemyList = enemList;
-			this.lifeCounter = (double)lifeSpan;
-			this.lifeSpan = (double)lifeSpan;
+			this.lifeCounter = lifeSpan;
+			this.lifeSpan = lifeSpan;
 			// A negative life span turns off timed destruction; zero or more keeps it on.
 			this.doDestroy = (lifeSpan >= 0);
 			this.acceleration = 1f;
@@ -32,8 +32,8 @@ namespace Owlboy.GameMovements.BulletMovements
 			this.active = true;
 			// The position is kept as doubles so sub-pixel movement builds up between frames even
 			// though the sprite stores whole pixels.
-			this.x = (double)bullet.X;
-			this.y = (double)bullet.Y;
+			this.x = bullet.X;
+			this.y = bullet.Y;
 			this.Hero = level.hero;
 			this.DestroyedByHero = true;
 			this.self.UpdateOffscreen = true;
@@ -75,7 +75,7 @@ namespace Owlboy.GameMovements.BulletMovements
 		{
 			set
 			{
-				this.lifeSpan = (double)value;
+				this.lifeSpan = value;
 				this.doDestroy = (this.lifeSpan >= 0.0);
 			}
 		}
@@ -172,7 +172,7 @@ namespace Owlboy.GameMovements.BulletMovements
 				}
 				// Until DelaySeconds have passed since StartSeconds the bullet neither moves nor
 				// collides, though the effect check below still runs.
-				if (this._spriteHandler.CurrentElapsedTime - (double)this.StartSeconds >= (double)this.DelaySeconds)
+				if (this._spriteHandler.CurrentElapsedTime - this.StartSeconds >= (double)this.DelaySeconds)
 				{
 					this.Move(textureSprite);
 					// A reflected bullet no longer damages enemies.
@@ -296,7 +296,7 @@ namespace Owlboy.GameMovements.BulletMovements
 							this.destroyNextUpdate = true;
 						}
 					}
-					if (this.level.collisions != null && !this.ignoreCollisionWithWalls && this.level.col.IsObstacleTile((int)textureSprite.X, (int)textureSprite.Y, this.level.collisions))
+					if (this.level.collisions != null && !this.ignoreCollisionWithWalls && this.level.col.IsObstacleTile(textureSprite.X, textureSprite.Y, this.level.collisions))
 					{
 						foreach (SpriteAnimator spriteAnimator in textureSprite.SpriteAnimators)
 						{
@@ -368,11 +368,11 @@ namespace Owlboy.GameMovements.BulletMovements
 				// that movement is not lost.
 				if (p.X != (int)this.x || p.Y != (int)this.y)
 				{
-					this.x = (double)p.X;
-					this.y = (double)p.Y;
+					this.x = p.X;
+					this.y = p.Y;
 				}
-				this.x += (double)this.realSpeedValue * Math.Cos((double)this.movementAngle);
-				this.y += (double)this.realSpeedValue * Math.Sin((double)this.movementAngle);
+				this.x += this.realSpeedValue * Math.Cos(this.movementAngle);
+				this.y += this.realSpeedValue * Math.Sin(this.movementAngle);
 				p.X = (int)this.x;
 				p.Y = (int)this.y;
 			}

@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.BulletMovements
 		public EnemyBulletMovement(Level level, TextureSprite self, float speed, float angle, int damage, List<Color> colorList = null) : base(level, self)
 		{
 			base.enemyDamage = damage;
-			this.pos = new Vector2((float)self.X, (float)self.Y);
+			this.pos = new Vector2(self.X, self.Y);
 			// The gravity component is used only for its wall tests; a max pull of 0 keeps it from
 			// changing the shot's path.
 			this.grav = MovementCreator.CreateGravityMovement(level, self, 0);
@@ -176,7 +176,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			}
 			else if (this.leaveTrail && this.colorList != null)
 			{
-				this.level.effects.CreatePixelParticleEffect((float)this.self.X, (float)this.self.Y, 1, 0f, 0f, 0, this.colorList, 0f, 0f, 0f, 0.1f, 0f, 0, 2f, 0f);
+				this.level.effects.CreatePixelParticleEffect(this.self.X, this.self.Y, 1, 0f, 0f, 0, this.colorList, 0f, 0f, 0f, 0.1f, 0f, 0, 2f, 0f);
 			}
 			base.Update(parent);
 		}

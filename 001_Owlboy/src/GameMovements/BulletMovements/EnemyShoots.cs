@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			int height = this.self.DestinationRect.Height;
 			// Squash the sprite to 60% height, pivot it near its right end and spin it, so the
 			// bounced shot tumbles.
-			this.self.SetDestinationRectHeight((int)((float)height * 0.6f));
+			this.self.SetDestinationRectHeight((int)(height * 0.6f));
 			this.rotateSpeed = 0.2f;
 			this.self.setOriginMidRight();
 			this.self.AddOriginX(-5);
@@ -319,7 +319,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			this.roamMove.TurnSpeed = Utility.ToRadians(7);
 			self.AddAnimator(this.roamMove);
 			this.sprTarget = sprTarget;
-			this.offsetTarget = new Vector2((float)(12 - Utility.Randomize(24)), (float)(12 - Utility.Randomize(24)));
+			this.offsetTarget = new Vector2(12 - Utility.Randomize(24), 12 - Utility.Randomize(24));
 			self.SetCollisionDefinition(-8, -8, 16, 16);
 		}
 
@@ -328,7 +328,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			// With no target the blob does no steering, speeding up or pickup, and just drifts.
 			if (this.sprTarget != null)
 			{
-				float rad = Geometry.PointDirection((float)this.self.CenterX, (float)this.self.CenterY, (float)this.sprTarget.CenterX + this.offsetTarget.X, (float)this.sprTarget.CenterY + this.offsetTarget.Y);
+				float rad = Geometry.PointDirection(this.self.CenterX, this.self.CenterY, this.sprTarget.CenterX + this.offsetTarget.X, this.sprTarget.CenterY + this.offsetTarget.Y);
 				this.roamMove.TargetAngle = Geometry.ToDegrees(rad);
 				this.self.angle = Utility.ToRadians(this.roamMove.CurrentAngle);
 				// The blob speeds up by 0.1 per frame up to about 6. This means a blob that starts
@@ -386,7 +386,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
 		public BulletSpreadNormal(Level level, TextureSprite self, Vector2 targetPos) : base(level, self)
 		{
-			pos = new Vector2((float)self.X, (float)self.Y);
+			pos = new Vector2(self.X, self.Y);
 			origPos = pos;
 			self.SetCollisionDefinition(-16, -16, 32, 32);
 			self.setOriginMiddle();
@@ -397,7 +397,7 @@ namespace Owlboy.GameMovements.BulletMovements
 				CurrentFrame = Utility.Randomize(4)
 			};
 			self.AddAnimator(animator);
-			angleToTarget = Geometry.PointDirection((float)self.X, (float)self.Y, targetPos.X, targetPos.Y);
+			angleToTarget = Geometry.PointDirection(self.X, self.Y, targetPos.X, targetPos.Y);
 			totalDistanceToTravel = Vector2.Distance(pos, targetPos);
 			endPos = targetPos;
 			// Progress goes up by 0.025 to 0.05 per frame, so the flight takes about 20 to 40
@@ -469,7 +469,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
 		public BulletSpreadConverge(Level level, TextureSprite self, Vector2 targetPos) : base(level, self)
 		{
-			pos = new Vector2((float)self.X, (float)self.Y);
+			pos = new Vector2(self.X, self.Y);
 			origPos = pos;
 			self.SetCollisionDefinition(-16, -16, 32, 32);
 			self.setOriginMiddle();
@@ -480,7 +480,7 @@ namespace Owlboy.GameMovements.BulletMovements
 				CurrentFrame = Utility.Randomize(4)
 			};
 			self.AddAnimator(animator);
-			angleToTarget = Geometry.PointDirection((float)self.X, (float)self.Y, targetPos.X, targetPos.Y);
+			angleToTarget = Geometry.PointDirection(self.X, self.Y, targetPos.X, targetPos.Y);
 			totalDistanceToTravel = Vector2.Distance(pos, targetPos);
 			endPos = targetPos;
 			speed = 0.025f + Utility.Randomize(0.025f);
@@ -555,7 +555,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
 		public BulletSpreadX(Level level, TextureSprite self, Vector2 targetPos) : base(level, self)
 		{
-			pos = new Vector2((float)self.X, (float)self.Y);
+			pos = new Vector2(self.X, self.Y);
 			origPos = pos;
 			self.SetCollisionDefinition(-16, -16, 32, 32);
 			self.setOriginMiddle();
@@ -566,14 +566,14 @@ namespace Owlboy.GameMovements.BulletMovements
 				CurrentFrame = Utility.Randomize(4)
 			};
 			self.AddAnimator(animator);
-			angleToTarget = Geometry.PointDirection((float)self.X, (float)self.Y, targetPos.X, targetPos.Y);
+			angleToTarget = Geometry.PointDirection(self.X, self.Y, targetPos.X, targetPos.Y);
 			totalDistanceToTravel = Vector2.Distance(pos, targetPos);
 			endPos = targetPos;
 			speed = 0.025f + Utility.Randomize(0.025f);
 			self.SetPosition(pos);
 			// The offset is scaled to distance: 8 to 40 pixels for each 150 pixels of distance.
 			// For example, 300 pixels away gives 16 to 80.
-			maxOffset = (float)(8 + Utility.Randomize(32)) * (totalDistanceToTravel / 150f);
+			maxOffset = (8 + Utility.Randomize(32)) * (totalDistanceToTravel / 150f);
 			angleOffset = Utility.ToRadians(90);
 			if (Utility.Round(Utility.Randomize(1)) == 0)
 			{

@@ -11,7 +11,7 @@ namespace Owlboy.GameMovements.BulletMovements
 	{
 		public HomingBullet(Level level, TextureSprite self, Vector2 endPos) : base(level, self)
 		{
-			this.origPos = new Vector2((float)self.X, (float)self.Y);
+			this.origPos = new Vector2(self.X, self.Y);
 			this.pos = this.origPos;
 			this.endPos = endPos;
 		}
@@ -22,12 +22,12 @@ namespace Owlboy.GameMovements.BulletMovements
 			{
 				// The first enemy is the starting candidate even when it is hidden or off screen.
 				Sprite target = this.level.enemyList.Values[0];
-				Vector2 targetPos = new Vector2((float)target.X, (float)target.Y);
+				Vector2 targetPos = new Vector2(target.X, target.Y);
 				foreach (Sprite enemy in this.level.enemyList.Values)
 				{
 					if (enemy.Visible && enemy.IsInsideView(this.level))
 					{
-						Vector2 enemyPos = new Vector2((float)enemy.X, (float)enemy.Y);
+						Vector2 enemyPos = new Vector2(enemy.X, enemy.Y);
 						if (Vector2.Distance(this.pos, enemyPos) < Vector2.Distance(this.pos, targetPos))
 						{
 							targetPos = enemyPos;

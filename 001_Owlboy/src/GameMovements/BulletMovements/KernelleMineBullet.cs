@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			this.ignoreWalls = true;
 			this.ignoreEnemies = true;
 			this.ignoreView = true;
-			this.pos = new Vector2((float)self.X, (float)self.Y);
+			this.pos = new Vector2(self.X, self.Y);
 			this.velocity = velocity;
 			self.SetNewTexture("Bullets\\KernelleMine\\", 59, 46, new string[]
 			{

@@ -22,7 +22,7 @@ namespace Owlboy.GameMovements.BulletMovements
 
 		public TweenToPositionEaseOut(Level level, TextureSprite self, Vector2 endPos, float factorPerStep = 0.025f) : base(level, self)
 		{
-			this.origPos = new Vector2((float)self.X, (float)self.Y);
+			this.origPos = new Vector2(self.X, self.Y);
 			this.pos = this.origPos;
 			this.endPos = endPos;
 			this.factorPerStep = factorPerStep;
@@ -45,7 +45,7 @@ namespace Owlboy.GameMovements.BulletMovements
 		/// </summary>
 		public void Reset(Vector2 endPos, float factorPerStep = 0.025f)
 		{
-			this.origPos = new Vector2((float)this.self.X, (float)this.self.Y);
+			this.origPos = new Vector2(this.self.X, this.self.Y);
 			this.pos = this.origPos;
 			this.endPos = endPos;
 			this.factorPerStep = factorPerStep;

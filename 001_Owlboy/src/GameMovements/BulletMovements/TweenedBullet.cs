@@ -11,7 +11,7 @@ namespace Owlboy.GameMovements.BulletMovements
 	{
 		public TweenedBullet(Level level, TextureSprite self, Vector2 endPos, float factorPerStep = 0.025f) : base(level, self)
 		{
-			this.origPos = new Vector2((float)self.X, (float)self.Y);
+			this.origPos = new Vector2(self.X, self.Y);
 			this.pos = this.origPos;
 			this.endPos = endPos;
 			this.factorPerStep = factorPerStep;

@@ -206,13 +206,13 @@ namespace Owlboy.GameMovements.BulletMovements
             while (Geometry.PointDistance(p1, pStart) > 32)
             {
                 Geometry.MoveInDirection(ref p1, 16, pointDirection1);
-                level.effects.CreateDustEffect((int)Utility.Floor(p1.X), (int)Utility.Floor(p1.Y), 0, level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
+                level.effects.CreateDustEffect(Utility.Floor(p1.X), Utility.Floor(p1.Y), 0, level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
             }
 
             while (Geometry.PointDistance(p2, pStart) > 32)
             {
                 Geometry.MoveInDirection(ref p2, 16, pointDirection2);
-                level.effects.CreateDustEffect((int)Utility.Floor(p2.X), (int)Utility.Floor(p2.Y), 0, level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
+                level.effects.CreateDustEffect(Utility.Floor(p2.X), Utility.Floor(p2.Y), 0, level.spriteLayer, 0.005f, -1, -3, -2, 2, 1, 1);
             }
         }
 

@@ -336,7 +336,7 @@ namespace Owlboy.GameMovements.BulletMovements
         {
             // An item is dropped only while being pulled and only if the hero's carried sprite is
             // that item. It is pushed away along the direction from the target to this anchor.
-            if (this.status == Status.PullItem && (Sprite)this.level.heroMove.CarryingSprite == this.pickupItem.self)
+            if (this.status == Status.PullItem && this.level.heroMove.CarryingSprite == this.pickupItem.self)
             {
                 var dir = Geometry.PointDirection(this.target.Pos, this.self.Pos);
                 this.pickupItem.Drop(dir, false);
