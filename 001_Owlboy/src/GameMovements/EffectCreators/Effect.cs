@@ -82,7 +82,7 @@ namespace Owlboy.GameMovements.EffectCreators {
 
                 // An unset Type is picked randomly once and then kept for every later particle and
                 // any later Create call.
-                Type = Type ?? (int)(Utility.Randomize(5));
+                Type = Type ?? (Utility.Randomize(5));
 
                 switch (Type) {
                     case 0:
