@@ -104,7 +104,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 if (Anims)
                 {
-                    var anim = (TextureSpriteAnimator)self.Animator;
+                    var anim = self.Animator;
                     if (anim.CurrentAnimation == 1 && anim.AnimationFinished)
                     {
                         anim.PlayAnimation(2);
@@ -156,7 +156,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private void Explode()
         {
-            level.effects.CreateExplosionEffect((float)self.X, (float)self.Y, self.Layer);
+            level.effects.CreateExplosionEffect(self.X, self.Y, self.Layer);
             // Debris and sound only when the bomb is on screen; the explosion effect always plays.
             if (self.IsInsideView(level))
             {

@@ -109,7 +109,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.started = running = (this.started || this.insideRect.Intersects(hero.collisionRect));
 			if (running)
 			{
-				level.Flag((Sprite)this.self, 1);
+				level.Flag(this.self, 1);
 				this.timer++;
 				// Beams go out in array order, one every interval frames after delay, until all
 				// have been placed.
@@ -165,8 +165,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// event-triggering beams land exactly.
 				if (!deathEvent.HasValue)
 				{
-					vector.X += (float)(-100 + Utility.Randomize(200));
-					vector.Y += (float)(-100 + Utility.Randomize(200));
+					vector.X += -100 + Utility.Randomize(200);
+					vector.Y += -100 + Utility.Randomize(200);
 				}
 				this.pos = vector;
 				self.SetPosition(this.pos);

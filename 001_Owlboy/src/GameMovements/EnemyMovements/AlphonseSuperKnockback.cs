@@ -142,7 +142,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         public void Knockback(float speed, Rad angle)
         {
             pos = self.Pos;
-            velocity = GamedevUtility.Geometry.ToVector(speed, (Rad) angle);
+            velocity = GamedevUtility.Geometry.ToVector(speed,  angle);
             self.Animator.PlayAnimation("fall", force: false);
             level.effects.CreateHitLines(self.X, self.Y, 3);
             level.cam.SetWildShake(10, 0.2f, 3);

@@ -350,8 +350,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                         hideDelay = 120;
 
                         // Back up then Do creation of Barb-Dust
-                        x = (float)parent.X;
-                        y = (float)parent.Y;
+                        x = parent.X;
+                        y = parent.Y;
 
                         // Moves 20 pixels along the lunge angle before crawling on.
                         x += 20 * (float)Math.Cos(angle);

@@ -493,7 +493,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             self.IsFlipped = origX > middle;
             moveRatio += 0.08f * factor;
 
-            self.X = (int)Utility.Floor(Tween.ByFunction(origX, middle, moveRatio, Tween.EaseOutSine));
+            self.X = Utility.Floor(Tween.ByFunction(origX, middle, moveRatio, Tween.EaseOutSine));
             if(moveRatio >= 1) {
                 Action = State.ShockPattern;
             }

@@ -128,7 +128,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			level.HideBackdrop("backlayer", "backCenterTower");
 			this.attackManager.HideGunner(0);
 			// The gunner is placed at the top of the tower, using the sprite's origin height.
-			this.sprawlingGunner.PlaceParticle((float)self.X, self.Y - self.origin.Y, level.spriteLayer);
+			this.sprawlingGunner.PlaceParticle(self.X, self.Y - self.origin.Y, level.spriteLayer);
 			base.PartialCollapse();
 			SpriteList layer = level.layerDictionary["topMostLayer"];
 			for (int i = 0; i < 50; i++)
@@ -203,12 +203,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// Rotates the area's stored offset by the tower angle, then adds a random point within
 			// the area's width and height along the rotated axes.
-			Vector2 offset = new Vector2((float)area.X, (float)area.Y);
+			Vector2 offset = new Vector2(area.X, area.Y);
 			float direction = offset.GetAngle();
 			float distance = offset.Length();
 			Vector2 xOffset = Geometry.ToVector(distance, direction + self.angle);
-			Vector2 extraX = Geometry.ToVector((float)area.Width.Randomize(), self.angle);
-			Vector2 extraY = Geometry.ToVector((float)area.Height.Randomize(), self.angle + (float)Rad.PiOverTwo);
+			Vector2 extraX = Geometry.ToVector(area.Width.Randomize(), self.angle);
+			Vector2 extraY = Geometry.ToVector(area.Height.Randomize(), self.angle + (float)Rad.PiOverTwo);
 			Point spawnPoint = (self.Pos + xOffset + extraX + extraY).AsPoint();
 			return spawnPoint;
 		}
@@ -291,10 +291,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			public SprawlingGunner(Level level, TextureSprite self) : base(level, self)
 			{
-				self.CreateAnimations(level, 3, true, (SpriteHandler)null);
-				self.DefineAnimation(0, -1, 0, 0.12f, -1, "", (Action)null);
-				self.DefineAnimation(0, -1, 0, 0.12f, -1, "", (Action)null);
-				self.DefineAnimation(10, -1, 0, 0.12f, -1, "", (Action)null);
+				self.CreateAnimations(level, 3, true, null);
+				self.DefineAnimation(0, -1, 0, 0.12f, -1, "", null);
+				self.DefineAnimation(0, -1, 0, 0.12f, -1, "", null);
+				self.DefineAnimation(10, -1, 0, 0.12f, -1, "", null);
 				self.Animator.AddNamedFreezeFrame("beaten", 2, 8);
 				self.Animator.PlayAnimation("beaten", false, 0);
 				this.ob = self.Pos;

@@ -26,8 +26,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		public BrokenTowerLeft(Level level, TextureSprite self, Arguments args) : base(level, self, args)
 		{
-			self.CreateAnimations(level, 1, true, (SpriteHandler)null);
-			self.DefineAnimation(2, -1, 0, 0.12f, -1, "", (Action)null);
+			self.CreateAnimations(level, 1, true, null);
+			self.DefineAnimation(2, -1, 0, 0.12f, -1, "", null);
 			self.Animator.active = false;
 		}
 

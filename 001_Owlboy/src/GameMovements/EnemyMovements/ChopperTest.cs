@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             else
                 velocity.Y = velocity.Y + acceleration;
 
-            self.angle = Geometry.Rad((float) velocity.X * 6);
+            self.angle = Geometry.Rad( velocity.X * 6);
 
             // Speed over the cap is cut by one acceleration step only, so it eases back instead of
             // clamping.

@@ -110,7 +110,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					}
 				}
 
-				var color = new Color((int)t, (int)t, 255);
+				var color = new Color(t, t, 255);
 				level.hero.Tint = color;
 				level.guiUpdater.healthBar.SetBarTint(t, t, 255);
 			}
@@ -129,7 +129,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					// Fades back at 2 per step, so 150 to 255 takes 53 frames.
 					t = Utility.StepTowards(t, (byte)2, (byte)255);
-					var color = new Color((int)t, (int)t, 255);
+					var color = new Color(t, t, 255);
 					level.guiUpdater.healthBar.SetBarTint(t, t, 255);
 					level.hero.Tint = color;
 				}

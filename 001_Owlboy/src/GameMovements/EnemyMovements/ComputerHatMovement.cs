@@ -267,8 +267,8 @@ namespace Owlboy.GameMovements.EnemyMovements
             int bez_target_x = dst_x;
             // Control points sit at 25% and 75% of the way across, 50 pixels above the start. For
             // example, going from x 1000 to 1400 gives control x values 1100 and 1300.
-            int bez_start_x = Utility.Floor( Geometry.Lerp((float)bez_center_x, (float)bez_target_x, 0.25f) );
-            int bez_end_x = Utility.Floor( Geometry.Lerp((float)bez_center_x, (float)bez_target_x, 0.75f) );
+            int bez_start_x = Utility.Floor( Geometry.Lerp(bez_center_x, bez_target_x, 0.25f) );
+            int bez_end_x = Utility.Floor( Geometry.Lerp(bez_center_x, bez_target_x, 0.75f) );
             int bez_y = self.Y - 50;
 
             Point start = new Point( self.X, self.Y );

@@ -172,7 +172,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			health -= amount;
 			SetShakeAmount(2f, 2f, true);
 			flashDelay = 7;
-			if (!((string) self.Animator.AnimationPlaying).Is("death", "suck", "endSuck"))
+			if (!( self.Animator.AnimationPlaying).Is("death", "suck", "endSuck"))
 			{
 				self.Animator.PlayAnimation("suck", false, 0);
 			}

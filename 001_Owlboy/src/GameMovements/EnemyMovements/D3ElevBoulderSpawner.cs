@@ -608,7 +608,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 					public void SetAngle(Rad angle, Rad moveAngle) {
 						// Initial speed is 2 plus a random amount along the direction from the
 						// statue centre.
-						velocity = Geometry.ToVector((float)(2 + Utility.Randomize(2)), moveAngle);
+						velocity = Geometry.ToVector(2 + Utility.Randomize(2), moveAngle);
 						self.angle = (float)angle;
 						rotateSpeed = new Rad(0);
 					}

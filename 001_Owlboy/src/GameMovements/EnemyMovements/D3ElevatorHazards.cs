@@ -271,7 +271,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         private bool CheckCollision(Sprite other)
         {
-            return Geometry.CircleCollision((float)this.self.X, (float)this.self.Y, 40, other.collisionRect);
+            return Geometry.CircleCollision(this.self.X, this.self.Y, 40, other.collisionRect);
         }
     }
 

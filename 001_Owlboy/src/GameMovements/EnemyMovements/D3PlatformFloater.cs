@@ -47,7 +47,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					// Cycles through six evenly spaced positions across the spawn width; with X
 					// 100 and width 200 they are 100, 140 to 300.
-					int x = (int)((float)spawnArea.X + spawnArea.Width * spawnPattern.GetNext());
+					int x = (int)(spawnArea.X + spawnArea.Width * spawnPattern.GetNext());
 					platforms.PlaceParticle(x, spawnArea.Y, this);
 					timer = 40;
 				}

@@ -119,8 +119,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                 // about 500 pixels off the same side of the hull.
                 int targetX = self.IsFlipped ? 500 : -500;
                 int targetY = 0;
-                int x = self.X + 10 + targetX + (int)Utility.Randomize(10);
-                int y = self.Y + targetY + (int)Utility.Randomize(10);
+                int x = self.X + 10 + targetX + Utility.Randomize(10);
+                int y = self.Y + targetY + Utility.Randomize(10);
                 TextureSprite dirt = TextureSprite.CreateSprite(level, "Effects\\fireSpread_56x114_strip8", 56, 114, x, y, self.Layer, true);
                 dirt.IsFlipped = true;
                 dirt.setOriginMiddle();
@@ -129,7 +129,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 float rotation = Geometry.Rad(20) - Geometry.Rad(10) + Utility.Randomize(Geometry.Rad(20));
                 dirt.angle = rotation;
                 dirt.AddAnimator(new LightweightAnimator(level, dirt, 8, 0.12f, true));
-                fireDelay = 10 + (int)Utility.Randomize(10);
+                fireDelay = 10 + Utility.Randomize(10);
             }
         }
         void CreateWoodDebris(int count)
@@ -138,10 +138,10 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 TextureSprite bit = new TextureSprite(_spriteHandler, "Levels\\DungeonVellie\\sprRottenTreeParts_15x16_strip3", 15, 16);
                 // Debris starts 350 to 550 pixels out on the ship's facing side.
-                int targetX = self.IsFlipped ? 350 + (int)Utility.Randomize(200) : -350 - (int)Utility.Randomize(200);
+                int targetX = self.IsFlipped ? 350 + Utility.Randomize(200) : -350 - Utility.Randomize(200);
                 bit.X = self.X + 10 + targetX;
-                bit.Y = self.Y - 40 + (int)Utility.Randomize(60);
-                bit.SetSourceRect((int)Utility.Randomize(3) * bit.Width, 0, 15, 16);
+                bit.Y = self.Y - 40 + Utility.Randomize(60);
+                bit.SetSourceRect(Utility.Randomize(3) * bit.Width, 0, 15, 16);
                 bit.LoadTexture();
                 bit.spriteID = GameInfo.UniqueSpriteId;
                 bit.setOriginMiddle();
@@ -200,7 +200,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             for (int i = 0; i < count; i++)
             {
                 TextureSprite fireball = new TextureSprite(_spriteHandler, "Levels\\Dungeon2\\sprGuardianFireball_26x28_strip5", 26, 28);
-                int targetX = self.IsFlipped ? 430 - (int)Utility.Randomize(30) : -430 + (int)Utility.Randomize(30);
+                int targetX = self.IsFlipped ? 430 - Utility.Randomize(30) : -430 + Utility.Randomize(30);
                 fireball.X = self.X + 10 + targetX;
                 fireball.Y = self.Y - 40;
                 fireball.LoadTexture();

@@ -916,11 +916,11 @@ namespace Owlboy.GameMovements.EnemyMovements
 
             if (self.flipped == SpriteEffects.None)
             {
-                level.effects.CreatePixelParticleEffect((float)sprLightningBall.X, (float)sprLightningBall.Y, 25, (180).ToRadians(), 35, 16, effectColorList, 1, 4, 0.1f, 0.02f, 0.0f, 0, 2, 0);
+                level.effects.CreatePixelParticleEffect(sprLightningBall.X, sprLightningBall.Y, 25, (180).ToRadians(), 35, 16, effectColorList, 1, 4, 0.1f, 0.02f, 0.0f, 0, 2, 0);
             }
             else
             {
-                level.effects.CreatePixelParticleEffect((float)sprLightningBall.X, (float)sprLightningBall.Y, 25, (0).ToRadians(), 35, 16, effectColorList, 1, 4, 0.15f, 0.02f, 0.0f, 0, 2, 0);
+                level.effects.CreatePixelParticleEffect(sprLightningBall.X, sprLightningBall.Y, 25, (0).ToRadians(), 35, 16, effectColorList, 1, 4, 0.15f, 0.02f, 0.0f, 0, 2, 0);
             }
         }
 
@@ -1057,11 +1057,11 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 if (!self.IsFlipped)
                 {
-                    level.effects.CreatePixelParticleEffect((float)sprBullet.X, (float)sprBullet.Y, 25, (180).ToRadians(), 35, 16, effectColorList, 1, 4, 0.1f, 0.02f, 0.0f, 0, 2, 0);
+                    level.effects.CreatePixelParticleEffect(sprBullet.X, sprBullet.Y, 25, (180).ToRadians(), 35, 16, effectColorList, 1, 4, 0.1f, 0.02f, 0.0f, 0, 2, 0);
                 }
                 else
                 {
-                    level.effects.CreatePixelParticleEffect((float)sprBullet.X, (float)sprBullet.Y, 25, (0).ToRadians(), 35, 16, effectColorList, 1, 4, 0.15f, 0.02f, 0.0f, 0, 2, 0);
+                    level.effects.CreatePixelParticleEffect(sprBullet.X, sprBullet.Y, 25, (0).ToRadians(), 35, 16, effectColorList, 1, 4, 0.15f, 0.02f, 0.0f, 0, 2, 0);
                 }
             }
 

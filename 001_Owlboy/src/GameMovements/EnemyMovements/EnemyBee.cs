@@ -169,7 +169,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				parent.SpriteRenderer.SetUseEffect(flashDelay > 0);
 			}
 			TextureSprite hero = level.hero;
-			Vector2 patrolCenter = new Vector2((float)patrolArea.Center.X, (float)patrolArea.Center.Y);
+			Vector2 patrolCenter = new Vector2(patrolArea.Center.X, patrolArea.Center.Y);
 			// This distance is measured from the patrol-area centre, not from the bee; for bees
 			// not from a hive the area is the default rectangle.
 			float heroDistFromPatrol = Geometry.PointDistance(hero.Pos, patrolCenter);

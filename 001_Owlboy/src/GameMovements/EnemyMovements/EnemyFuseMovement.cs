@@ -143,7 +143,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             this.AlwaysPush = false;
             this.InvulnerableToPunch = true;
             this.IgnoreCollision = false;
-            this.originalPos = new Vector2((float) self.X, (float) self.Y);
+            this.originalPos = new Vector2( self.X,  self.Y);
             this.targetPos = this.originalPos;
             this.pos = originalPos;
             this.bulletCollision = BulletCollisionType.Reflect;
@@ -862,13 +862,13 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 level.heroMove.HurtPlayer(50, true, true, true, 30, self, 30);
             }
             foreach (GrassDryMovement grassDryMovement in this.level.grassList) {
-                if (Vector2.Distance(new Vector2((float) p.X, (float) p.Y), new Vector2((float) grassDryMovement.self.X, (float) grassDryMovement.self.Y)) < 64.0) {
+                if (Vector2.Distance(new Vector2( p.X,  p.Y), new Vector2( grassDryMovement.self.X,  grassDryMovement.self.Y)) < 64.0) {
                     grassDryMovement.CatchFire();
                 }
             }
 
             foreach (VineMovement vineMovement in this.level.vineList) {
-                if (Vector2.Distance(new Vector2((float) p.X, (float) p.Y), new Vector2((float) vineMovement.self.X, (float) vineMovement.self.Y)) < 128.0) {
+                if (Vector2.Distance(new Vector2( p.X,  p.Y), new Vector2( vineMovement.self.X,  vineMovement.self.Y)) < 128.0) {
                     vineMovement.CatchFire();
                 }
             }
@@ -881,7 +881,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
                 hasLoopedBoulders = false;
                 foreach (SpriteAnimator interactiveObject in this.level.interactiveObjectList) {
                     if (interactiveObject is BoulderBlockMovement boulder &&
-                        !boulder.broken && Vector2.Distance(new Vector2((float) this.self.X, (float) this.self.Y), new Vector2((float) boulder.self.X, (float) boulder.self.Y)) < 128.0) {
+                        !boulder.broken && Vector2.Distance(new Vector2( this.self.X,  this.self.Y), new Vector2( boulder.self.X,  boulder.self.Y)) < 128.0) {
                         this.createBoulderCrashEffect(boulder.self.X, boulder.self.Y);
                         boulder.Break(this.self);
                         hasLoopedBoulders = true;

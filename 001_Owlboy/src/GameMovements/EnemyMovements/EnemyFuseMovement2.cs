@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.AlwaysPush = false;
 			this.InvulnerableToPunch = true;
 			this.IgnoreCollision = false;
-			this.originalPos = new Vector2 ((float)self.X, (float)self.Y);
+			this.originalPos = new Vector2 (self.X, self.Y);
 			this.position = this.originalPos;
 			this.bulletCollision = BulletCollisionType.Reflect;
 			this.fuseLength = 180;
@@ -180,7 +180,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						new Color(121, 175, 219, 255),
 						new Color(60, 89, 119, 255)
 					};
-					this.level.effects.CreatePixelParticleEffect((float)this.self.X, (float)this.self.Y, 25, 0, 360, 16, colorChoice, 3f, 6f, 0.2f, 0.025f, 0.05f, 0, 2f, 0f);
+					this.level.effects.CreatePixelParticleEffect(this.self.X, this.self.Y, 25, 0, 360, 16, colorChoice, 3f, 6f, 0.2f, 0.025f, 0.05f, 0, 2f, 0f);
 					// The hero is frozen and the camera follows the creature until the steam
 					// sequence ends in Update.
 					this.level.heroMove.DisableMovement ("fuse");
@@ -253,7 +253,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						this.level.col.CheckLeft (p, this.gravity, null);
 						this.level.col.CheckRight (p, this.gravity, null);
 						this.level.col.CheckTop (p, this.gravity, null);
-						this.level.col.CheckBottom ((Sprite)p, this.gravity, null);
+						this.level.col.CheckBottom (p, this.gravity, null);
 					}
 					if (this.pickup.PlayerThrown) {
 						if (!this.thrown) {
@@ -372,9 +372,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 									if (this.willAttack) { 
 										if (this.searchForHeroCooldown > 0) {
 											this.searchForHeroCooldown--;
-										} else if (Vector2.Distance (this.position, new Vector2 ((float)this.level.hero.X, (float)this.level.hero.Y)) < 192) {
+										} else if (Vector2.Distance (this.position, new Vector2 (this.level.hero.X, this.level.hero.Y)) < 192) {
 											// Aims 32 pixels above the hero's origin.
-											this.attackAngle = (float)Math.Atan2 ((double)(this.level.hero.Y - 32 - this.self.Y), (double)(this.level.hero.X - this.self.X)) % 6.28318548f;
+											this.attackAngle = (float)Math.Atan2 (this.level.hero.Y - 32 - this.self.Y, this.level.hero.X - this.self.X) % 6.28318548f;
 											this.self.angle = this.attackAngle + 3.14159274f;
 											this.animations.setAnimation (1, false, 0);
 											// Sprite faces left or right, so it is rotated by pi
@@ -400,12 +400,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 									break;
 								case 2:
 									this.gravity.gravity = 0f;
-									this.position.X += this.attackSpeed * (float)Math.Cos ((double)this.attackAngle);
-									this.position.Y += this.attackSpeed * (float)Math.Sin ((double)this.attackAngle);
+									this.position.X += this.attackSpeed * (float)Math.Cos (this.attackAngle);
+									this.position.Y += this.attackSpeed * (float)Math.Sin (this.attackAngle);
 									this.level.col.CheckLeft (this.self, this.gravity, null);
 									this.level.col.CheckRight (this.self, this.gravity, null);
 									this.level.col.CheckTop (this.self, this.gravity, null);
-									this.level.col.CheckBottom ((Sprite)this.self, this.gravity, null);
+									this.level.col.CheckBottom (this.self, this.gravity, null);
 									// Hitting a wall stuns it: carryable, under gravity, with the
 									// 400-frame fuse running, and knocked back from the wall.
 									if (this.gravity.collision [0] || this.gravity.collision [2] || this.gravity.collision [1] || this.gravity.collision [3]) {
@@ -523,12 +523,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.enemyDamage = 25;
 			// Dry grass burns within 64 pixels, vines within 128.
 			foreach (GrassDryMovement gd in level.grassList) {
-				if (Vector2.Distance (new Vector2 ((float)p.X, (float)p.Y), new Vector2 ((float)gd.self.X, (float)gd.self.Y)) < 64f) {
+				if (Vector2.Distance (new Vector2 (p.X, p.Y), new Vector2 (gd.self.X, gd.self.Y)) < 64f) {
 					gd.CatchFire ();
 				}
 			}
 			foreach (VineMovement vine in level.vineList) {
-				if (Vector2.Distance (new Vector2 ((float)p.X, (float)p.Y), new Vector2 ((float)vine.self.X, (float)vine.self.Y)) < 128f) {
+				if (Vector2.Distance (new Vector2 (p.X, p.Y), new Vector2 (vine.self.X, vine.self.Y)) < 128f) {
 					vine.CatchFire ();
 				}
 			}
@@ -539,7 +539,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				boulderBroken = false;
 				foreach (SpriteAnimator interactiveObject in level.interactiveObjectList) {
 					if (interactiveObject is BoulderBlockMovement boulderBlockMovement) {
-						if (!boulderBlockMovement.broken && Vector2.Distance (new Vector2 ((float)this.self.X, (float)this.self.Y), new Vector2 ((float)boulderBlockMovement.self.X, (float)boulderBlockMovement.self.Y)) < 128f) {
+						if (!boulderBlockMovement.broken && Vector2.Distance (new Vector2 (this.self.X, this.self.Y), new Vector2 (boulderBlockMovement.self.X, boulderBlockMovement.self.Y)) < 128f) {
 							this.createBoulderCrashEffect (boulderBlockMovement.self.X, boulderBlockMovement.self.Y);
 							boulderBlockMovement.Break (this.self);
 							boulderBroken = true;

@@ -47,8 +47,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				this.status = BarbBoomerang.Status.Shuffling;
 				this.shuffleSpeed = new Vector2(2f, 2f);
-				this.shufflePos.X = (float)(this.wallRect.X + Utility.Randomize(this.wallRect.Width));
-				this.shufflePos.Y = (float)(this.wallRect.Y + Utility.Randomize(this.wallRect.Height));
+				this.shufflePos.X = this.wallRect.X + Utility.Randomize(this.wallRect.Width);
+				this.shufflePos.Y = this.wallRect.Y + Utility.Randomize(this.wallRect.Height);
 			}
 			// Set again after the move above, so the origin is in place before gravity and
 			// placement use the sprite's position.
@@ -322,7 +322,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.self.SetPosition(this.pos);
 					// A webbed enemy falling 64 px below the camera view is destroyed without any
 					// explosion.
-					if (this.pos.Y > (float)(this.level.cam.ViewRect.Bottom + 64))
+					if (this.pos.Y > (this.level.cam.ViewRect.Bottom + 64))
 					{
 						this.self.destroy();
 					}
@@ -416,8 +416,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					break;
 				}
 				this.shufflePos += this.shuffleSpeed;
-				this.shufflePos.X = Utility.Clamp(this.shufflePos.X, (float)this.wallRect.Left, (float)this.wallRect.Right);
-				this.shufflePos.Y = Utility.Clamp(this.shufflePos.Y, (float)this.wallRect.Top, (float)this.wallRect.Bottom);
+				this.shufflePos.X = Utility.Clamp(this.shufflePos.X, this.wallRect.Left, this.wallRect.Right);
+				this.shufflePos.Y = Utility.Clamp(this.shufflePos.Y, this.wallRect.Top, this.wallRect.Bottom);
 				this.self.SetPosition(this.shufflePos);
 				this.self.Visible = false;
 				// Each axis has a 1-in-6 chance of reversing every tick, which gives the random
@@ -808,30 +808,30 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.wallRect = self.definedRectangles[0];
 			if (this.vertical)
 			{
-				this.pos.X = (float)(this.wallRect.Left + Utility.Randomize(this.wallRect.Width));
+				this.pos.X = this.wallRect.Left + Utility.Randomize(this.wallRect.Width);
 				if (Utility.Randomize(2) == 0)
 				{
-					this.pos.Y = (float)this.wallRect.Top;
+					this.pos.Y = this.wallRect.Top;
 					this.direction = BarbWallEffect.Direction.Down;
 				}
 				else
 				{
-					this.pos.Y = (float)this.wallRect.Bottom;
+					this.pos.Y = this.wallRect.Bottom;
 					this.direction = BarbWallEffect.Direction.Up;
 				}
 				this.speed.X = 2f;
 			}
 			else
 			{
-				this.pos.Y = (float)(this.wallRect.Top + Utility.Randomize(this.wallRect.Height));
+				this.pos.Y = this.wallRect.Top + Utility.Randomize(this.wallRect.Height);
 				if (Utility.Randomize(2) == 0)
 				{
-					this.pos.X = (float)this.wallRect.Left;
+					this.pos.X = this.wallRect.Left;
 					this.direction = BarbWallEffect.Direction.Right;
 				}
 				else
 				{
-					this.pos.X = (float)this.wallRect.Right;
+					this.pos.X = this.wallRect.Right;
 					this.direction = BarbWallEffect.Direction.Left;
 				}
 				this.speed.Y = 2f;
@@ -850,30 +850,30 @@ namespace Owlboy.GameMovements.EnemyMovements
 				this.hideTimer = 45 + Utility.Randomize(15);
 				if (this.vertical)
 				{
-					this.pos.X = (float)(this.wallRect.Left + Utility.Randomize(this.wallRect.Width));
+					this.pos.X = this.wallRect.Left + Utility.Randomize(this.wallRect.Width);
 					if (Utility.Randomize(2) == 0)
 					{
-						this.pos.Y = (float)this.wallRect.Top;
+						this.pos.Y = this.wallRect.Top;
 						this.direction = BarbWallEffect.Direction.Down;
 					}
 					else
 					{
-						this.pos.Y = (float)this.wallRect.Bottom;
+						this.pos.Y = this.wallRect.Bottom;
 						this.direction = BarbWallEffect.Direction.Up;
 					}
 					this.speed.X = 2f;
 				}
 				else
 				{
-					this.pos.Y = (float)(this.wallRect.Top + Utility.Randomize(this.wallRect.Height));
+					this.pos.Y = this.wallRect.Top + Utility.Randomize(this.wallRect.Height);
 					if (Utility.Randomize(2) == 0)
 					{
-						this.pos.X = (float)this.wallRect.Left;
+						this.pos.X = this.wallRect.Left;
 						this.direction = BarbWallEffect.Direction.Right;
 					}
 					else
 					{
-						this.pos.X = (float)this.wallRect.Right;
+						this.pos.X = this.wallRect.Right;
 						this.direction = BarbWallEffect.Direction.Left;
 					}
 					this.speed.Y = 2f;
@@ -884,8 +884,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 			if (!this.hide && this.self.IsInsideView(this.level))
 			{
 				this.pos += this.speed;
-				this.pos.X = Utility.Clamp(this.pos.X, (float)this.wallRect.Left, (float)this.wallRect.Right);
-				this.pos.Y = Utility.Clamp(this.pos.Y, (float)this.wallRect.Top, (float)this.wallRect.Bottom);
+				this.pos.X = Utility.Clamp(this.pos.X, this.wallRect.Left, this.wallRect.Right);
+				this.pos.Y = Utility.Clamp(this.pos.Y, this.wallRect.Top, this.wallRect.Bottom);
 				this.self.SetPosition(this.pos);
 				if (Utility.Randomize(6) == 0)
 				{

@@ -59,7 +59,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.anims.setAnimation(0);
             this.anims.active = true;
             self.AddAnimator(this.anims);
-            this.pos = new Vector2((float)self.X, (float)self.Y);
+            this.pos = new Vector2(self.X, self.Y);
             this.dropChance = 20;
             this.maxVelocity = 2f + Utility.Randomize(1f);
             this.health = hp;
@@ -133,7 +133,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             this.anims.setAnimation(3, false, 0);
             this.velocity.Y = 0f;
             // The particles fly opposite to the hit angle.
-            CreatePixelParticle((int)(this.self.CenterX), (int)(this.self.CenterY), angle + Utility.ToRadians(180), 35f, 8, 8, pixelColorList);
+            CreatePixelParticle(this.self.CenterX, this.self.CenterY, angle + Utility.ToRadians(180), 35f, 8, 8, pixelColorList);
             if (this.health <= 0)
             {
                 // It leaves the enemy list right away but stays on screen, tinted red and
@@ -222,7 +222,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 if (this.gawkMotherMovement != null)
                 {
-                    this.targetPos = new Vector2((float)this.gawkMotherMovement.self.X, (float)this.gawkMotherMovement.self.Y - 32) + Geometry.ToVector(this.targetOffsetL, this.targetOffsetA);
+                    this.targetPos = new Vector2(this.gawkMotherMovement.self.X, (float)this.gawkMotherMovement.self.Y - 32) + Geometry.ToVector(this.targetOffsetL, this.targetOffsetA);
                     // Once the mother is being deleted, this frame still aims at it. From the next
                     // frame on, the flier follows the hero.
                     if (this.gawkMotherMovement.self.ShouldDelete())
@@ -233,7 +233,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 else
                 {
                     TextureSprite targetSprite = level.hero;
-                    this.targetPos = new Vector2((float)targetSprite.X, (float)targetSprite.Y - 48f) + Geometry.ToVector(this.targetOffsetL, this.targetOffsetA);
+                    this.targetPos = new Vector2(targetSprite.X, targetSprite.Y - 48f) + Geometry.ToVector(this.targetOffsetL, this.targetOffsetA);
                 }
 
                 // Each axis accelerates toward the target by 0.1 to 0.15 per frame, clamped to

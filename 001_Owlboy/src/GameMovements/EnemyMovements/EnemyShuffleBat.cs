@@ -290,10 +290,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 			Rectangle rectangle = self.definedRectangles[0];
 			if (angleDeg == 90 || angleDeg == 270)
 			{
-				pos.X = GamedevUtility.Utility.Clamp(pos.X, (float)rectangle.Left, (float)rectangle.Right);
+				pos.X = GamedevUtility.Utility.Clamp(pos.X, rectangle.Left, rectangle.Right);
 				return;
 			}
-			pos.Y = GamedevUtility.Utility.Clamp(pos.Y, (float)rectangle.Top, (float)rectangle.Bottom);
+			pos.Y = GamedevUtility.Utility.Clamp(pos.Y, rectangle.Top, rectangle.Bottom);
 		}
 
 		private void MakeMove(float maxSpeed)

@@ -168,7 +168,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				level.col.CheckLeft(self, gravity, null);
 				level.col.CheckRight(self, gravity, null);
 				level.col.CheckTop(self, gravity, null);
-				level.col.CheckBottom((Sprite)self, gravity, (FastClearList<Sprite>)null);
+				level.col.CheckBottom(self, gravity, null);
 				// Every overlapping turner flips the bat each frame while the overlap lasts.
 				foreach (EnemyTurner enemyTurner in level.enemyTurnerList)
 				{

@@ -78,7 +78,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             itemName = "GREEN_ISH";
             dropChance = 25;
             Tile[,] col = level.collisions;
-            Vector2 a = new Vector2((float)self.X, (float)self.Y);
+            Vector2 a = new Vector2(self.X, self.Y);
             // Steps 2 pixels at a time along the facing angle until a solid tile is found, so a
             // thread always ends on a wall. If no obstacle lies in that direction this loop never
             // ends, so the enemy must be placed facing solid tiles on both sides.
@@ -89,7 +89,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             // The second thread is traced in the exact opposite direction from the first.
             float angle = self.angle + MathHelper.ToRadians(180);
-            Vector2 b = new Vector2((float)self.X, (float)self.Y);
+            Vector2 b = new Vector2(self.X, self.Y);
             while (!level.col.IsObstacleTile((int)b.X, (int)b.Y))
             {
                 b.X += Geometry.LengthDirX(2, angle);
@@ -451,7 +451,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             }
                             else
                             {
-                                if (Geometry.PointDistance(hero.X, hero.Y, self.X, self.Y) < (float)dangerZoneRadius)
+                                if (Geometry.PointDistance(hero.X, hero.Y, self.X, self.Y) < dangerZoneRadius)
                                 {
                                     heroInSight = true;
                                     CheckSpot();

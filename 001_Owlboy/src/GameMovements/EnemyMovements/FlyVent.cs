@@ -260,7 +260,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Example: intervalLength 200, activeAfter 120 gives blowing on ticks 121..199 of
                 // every 200-tick cycle and still on ticks 0..120.
-                long remainder = (long)level.ticks % intervalLength;
+                long remainder = level.ticks % intervalLength;
 
                 blowing = (remainder > activeAfter);
             }

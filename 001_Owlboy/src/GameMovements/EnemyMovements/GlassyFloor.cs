@@ -141,7 +141,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				// Linear fade, e.g. fullBrightnessDist 40 and maxDist 120 at distance 80 gives
 				// amount 0.5 and alpha about 0.28 before multiplying by the sprite's own alpha.
-				float amount = (float)(distFromMiddle - fullBrightnessDist) / (float)(maxDist - fullBrightnessDist);
+				float amount = (float)(distFromMiddle - fullBrightnessDist) / (maxDist - fullBrightnessDist);
 				reflectedAlpha = Tween.ByFunction(maxAlpha, 0f, amount, Tween.LinearTween);
 			}
 			reflectedAlpha *= sprite.Alpha;

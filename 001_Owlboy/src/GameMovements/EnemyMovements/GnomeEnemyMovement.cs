@@ -364,8 +364,8 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         }
 
                                         Sprite closestGnome = parent;
-                                        Vector2 pointA = new Vector2((float)level.hero.X, (float)level.hero.Y);
-                                        Vector2 pointB = new Vector2((float)parent.X, (float)parent.Y);
+                                        Vector2 pointA = new Vector2(level.hero.X, level.hero.Y);
+                                        Vector2 pointB = new Vector2(parent.X, parent.Y);
                                         float closestDistanceToGnome = Vector2.Distance(pointA, pointB);
 
                                         // The first gnome to notice the hero puts every gnome into
@@ -380,7 +380,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                                 {
                                                     gnome.status = 1;
                                                     gnome.animations.setAnimation(6);
-                                                    pointB = new Vector2((float)enem.X, (float)enem.Y);
+                                                    pointB = new Vector2(enem.X, enem.Y);
                                                     float distanceToGnome = Vector2.Distance(pointA, pointB);
                                                     if (distanceToGnome < closestDistanceToGnome)
                                                     {

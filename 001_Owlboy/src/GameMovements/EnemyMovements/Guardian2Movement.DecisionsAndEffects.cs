@@ -433,7 +433,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				TextureSprite hero = level.hero;
 				// Contact damage comes from neck parts other than the anchor and the head. It is
 				// off during Slam and after frame 5 of snake animation 5.
-				if (neckPart != anchor && neckPart != self && State != Action.Slam && (snakeAnims.CurrentAnimation != 5 || snakeAnims.CurrentFrame <= 5) && Geometry.PointDistance(neckPart.X, neckPart.Y, hero.X, hero.CenterY) < (float)neckPart.Height / 2f)
+				if (neckPart != anchor && neckPart != self && State != Action.Slam && (snakeAnims.CurrentAnimation != 5 || snakeAnims.CurrentFrame <= 5) && Geometry.PointDistance(neckPart.X, neckPart.Y, hero.X, hero.CenterY) < neckPart.Height / 2f)
 				{
 					level.heroMove.HurtPlayer(20, true, false, true, 30, neckPart, 30, 0, 0, 0, false, "sndHit", false);
 				}

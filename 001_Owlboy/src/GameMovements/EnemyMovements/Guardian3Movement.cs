@@ -623,9 +623,9 @@ namespace Owlboy.GameMovements.EnemyMovements
                                 }
                                 // Each pixel starts within ±8 px of the beam end, then is pushed
                                 // 16 to 271 px out along the start angle of the sweep.
-                                pixelPos.X += (float)(8 - Utility.Randomize(16));
-                                pixelPos.Y += (float)(8 - Utility.Randomize(16));
-                                Geometry.MoveInDirection(ref pixelPos, (float)(16 + Utility.Randomize(256)), pixelAngle);
+                                pixelPos.X += 8 - Utility.Randomize(16);
+                                pixelPos.Y += 8 - Utility.Randomize(16);
+                                Geometry.MoveInDirection(ref pixelPos, 16 + Utility.Randomize(256), pixelAngle);
                                 TextureSprite pixelSprite = TextureSprite.CreateSprite(this.level, "spr_whitePixel_2x2", 2, 2, Utility.Floor(pixelPos.X), Utility.Floor(pixelPos.Y), this.level.spriteLayer, true);
                                 pixelSprite.AddAnimator(new FadeOutAndDestroy(this.level, pixelSprite, 0.01f, 0, false));
                                 pixelSprite.Alpha = 1f;
@@ -653,7 +653,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 {
                     // A jitter of up to ±2 px on each axis is applied every tick, and the beam end
                     // copies it below.
-                    this.sprBeam.Offset = new Vector2((float)(-2 + Utility.Randomize(4)), (float)(-2 + Utility.Randomize(4)));
+                    this.sprBeam.Offset = new Vector2(-2 + Utility.Randomize(4), -2 + Utility.Randomize(4));
                     // The angle in degrees is read before this tick's rotation, so the end check
                     // lags the rotation by one tick.
                     float beamDegrees = Geometry.ToDegrees(this.sprBeam.angle);
@@ -741,11 +741,11 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             Vector2 v = Utility.AsVector2(this.partList[0].Position);
             v.Y -= 12f;
-            this.chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
+            this.chargeOffsetAngle += 180 + (20 - Utility.Randomize(40));
             TextureSprite chargeStreak = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
             chargeStreak.origin = new Vector2(0f, 0f);
             chargeStreak.angle = this.chargeOffsetAngle;
-            this.chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
+            this.chargeOffsetAngle += 180 + (20 - Utility.Randomize(40));
             TextureSprite oppositeStreak = TextureSprite.CreateSprite(this.level, "Effects\\chargeBeam_70x1_strip12", 70, 1, Utility.Floor(v.X), Utility.Floor(v.Y), this.level.spriteLayer, true);
             oppositeStreak.origin = new Vector2(0f, 0f);
             oppositeStreak.angle = this.chargeOffsetAngle;
@@ -1037,7 +1037,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         // Explosions land within ±100 px horizontally and 50 to 249 px above self.
                         int explosionX = this.self.X - 100 + GameInfo.random.Next(200);
                         int explosionY = this.self.Y - (50 + GameInfo.random.Next(200));
-                        this.level.effects.CreateExplosionEffect((float)explosionX, (float)explosionY, this.level.spriteLayer);
+                        this.level.effects.CreateExplosionEffect(explosionX, explosionY, this.level.spriteLayer);
                         this.flashDelay = 5;
                         this.SetUseEffect(true);
                         // Restarting the sound lets every explosion be heard, even when the

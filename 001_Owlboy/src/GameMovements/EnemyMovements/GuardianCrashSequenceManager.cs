@@ -150,7 +150,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 this.setPieceManager.RemoveIce();
                 this.chaseWindParticles.Destroy();
 
-                this.level.cam.setTarget((ICameraTarget)this.level.npcList["CrashCam"]);
+                this.level.cam.setTarget(this.level.npcList["CrashCam"]);
                 this.level.cam.fixTarget();
 
                 this.speedlineManager.active = false;

@@ -922,7 +922,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                     status = "grabHero";
                     heroMovement.TeleportGunnerOut();
                     AudioManager.PlaySound("LavaMonkeyYellowGrabHero", "sndGrab");
-                    CreateWhiteCircleEffect((int)hero.collisionRect.Center.X, (int)hero.collisionRect.Center.Y, 1f);
+                    CreateWhiteCircleEffect(hero.collisionRect.Center.X, hero.collisionRect.Center.Y, 1f);
                     animations.setAnimation(1, true);
                     hero.IsFlipped = self.IsFlipped;
                     hero.Y = self.CenterY + 40;

@@ -1219,7 +1219,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
 		/// </summary>
 		public Vector2 GetLockOnPoint()
 		{
-			return new Vector2((float)hitBox.Center.X, (float)hitBox.Center.Y);
+			return new Vector2(hitBox.Center.X, hitBox.Center.Y);
 		}
 	}
 }

@@ -348,27 +348,27 @@ End animation playback: Escape
 			var input = Input.State;
 			if (input.KeyPressed(Keys.NumPad0))
 			{
-				return (TweenFunction)Tween.LinearTween;
+				return Tween.LinearTween;
 			}
 
 			if (input.KeyPressed(Keys.NumPad1))
 			{
-				return (TweenFunction)Tween.EaseInSine;
+				return Tween.EaseInSine;
 			}
 
 			if (input.KeyPressed(Keys.NumPad2))
 			{
-				return (TweenFunction)Tween.EaseOutSine;
+				return Tween.EaseOutSine;
 			}
 
 			if (input.KeyPressed(Keys.NumPad3))
 			{
-				return (TweenFunction)Tween.EaseInOutSine;
+				return Tween.EaseInOutSine;
 			}
 
 			if (input.KeyPressed(Keys.NumPad4))
 			{
-				return (TweenFunction)Tween.PopOut;
+				return Tween.PopOut;
 			}
 
 			return (TweenFunction)null;

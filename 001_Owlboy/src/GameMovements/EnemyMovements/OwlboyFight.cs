@@ -512,7 +512,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                         SetShakeAmount(4f, 4f, true);
                         self.IsFlipped = velocity.X < 0f;
                         baseAlpha = 1f;
-                        CreateHitSteamEffect((int)self.Center.X, (int)self.Center.Y, 0f, 180f, 10, 0, self.Layer);
+                        CreateHitSteamEffect(self.Center.X, self.Center.Y, 0f, 180f, 10, 0, self.Layer);
 
                         // On the hit that ends the fight (health reaching 0) the cutscene bars are
                         // not requested here. The Beaten setup requests them instead.
@@ -1137,7 +1137,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             // Slot 0 to 5 becomes a height ratio from 0 to 1 inside a 120-pixel
                             // band centered on the hero. The band is shifted so it stays between
                             // ymin and ymax. For example, slot 5 gives the bottom of the band.
-                            float heightRatio = (float)currentAttack / 5f;
+                            float heightRatio = currentAttack / 5f;
                             int heroy = level.hero.Y;
                             int min = heroy - 60;
                             int max = heroy + 60;

@@ -120,7 +120,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 else
                 {
-                    var chopperSprites = level.enemySearcher.GetCloseSprites((Sprite)self);
+                    var chopperSprites = level.enemySearcher.GetCloseSprites(self);
                     foreach (var sprite in chopperSprites)
                     {
                         // Unlike TryToDamageEnemies, no parent protection applies here, so a
@@ -219,7 +219,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
         void TryToDamageEnemies()
         {
-            var chopperSprites = level.enemySearcher.GetCloseSprites((Sprite)self);
+            var chopperSprites = level.enemySearcher.GetCloseSprites(self);
             foreach (var sprite in chopperSprites)
             {
                 // The whole scan stops, not just this sprite, once the protected parent chopper is
@@ -851,7 +851,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             }
             ratio += 0.02f;
             ratio = Utility.Clamp(ratio, 0f, 1f);
-            var newHeight = Tween.ByFunction((float)height, (float)maxHeight, ratio, Tween.Hop);
+            var newHeight = Tween.ByFunction(height, maxHeight, ratio, Tween.Hop);
             self.SetDestinationRectHeight((int)newHeight);
         }
     }

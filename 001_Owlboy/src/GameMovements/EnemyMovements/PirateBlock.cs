@@ -86,7 +86,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 }
                 for(int i = 0; i < 5; i++)
                 {
-                    Vector2 explosionPos = new Vector2((float)(this.self.X - 16 + 32.Randomize()), (float)(this.self.Y - 16 + 32.Randomize()));
+                    Vector2 explosionPos = new Vector2(this.self.X - 16 + 32.Randomize(), this.self.Y - 16 + 32.Randomize());
                     this.level.effects.CreateSmallExplosion(explosionPos, this.self.Layer, 0f, -1f);
                 }
                 this.hp--;
@@ -168,7 +168,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             textureSprite.SpriteRenderer.loadTexture();
             textureSprite.setOriginMiddle();
             textureSprite.zOrder = int.MaxValue - 1;
-            textureSprite.angle = MathHelper.ToRadians((float)GameInfo.random.Next(360));
+            textureSprite.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
             this.level.spriteLayer.AddSprite(textureSprite);
             FadeOutAndDestroy fadeOut = new FadeOutAndDestroy(this._spriteHandler, 0.025f, textureSprite);
             textureSprite.AddAnimator(fadeOut);

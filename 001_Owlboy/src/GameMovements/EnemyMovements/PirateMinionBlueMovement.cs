@@ -435,13 +435,13 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     stepSoundPlayed = false;
                                 }
                             }
-                            if ((float)self.X > targetX)
+                            if (self.X > targetX)
                             {
                                 velocity.X -= 0.05f;
                                 self.flipped = SpriteEffects.None;
                                 // Snap to the edge when the next step would reach or pass it, so
                                 // the enemy never overshoots the range; then idle 140 frames.
-                                if ((float)self.X + velocity.X <= targetX)
+                                if (self.X + velocity.X <= targetX)
                                 {
                                     self.X = (int)targetX;
                                     pos.X = self.X;
@@ -451,11 +451,11 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     velocity.X = 0f;
                                 }
                             }
-                            else if ((float)self.X < targetX)
+                            else if (self.X < targetX)
                             {
                                 self.flipped = SpriteEffects.FlipHorizontally;
                                 velocity.X += 0.05f;
-                                if ((float)self.X + velocity.X >= targetX)
+                                if (self.X + velocity.X >= targetX)
                                 {
                                     self.X = (int)targetX;
                                     pos.X = self.X;

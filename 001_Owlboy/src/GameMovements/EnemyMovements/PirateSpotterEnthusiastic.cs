@@ -37,7 +37,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// Lines advance every 120 on-screen ticks while status is 0. Past the last line
 			// nothing more is shown. Any other status stops the lines for good and removes the
 			// current bubble.
-			if ((int)status == 0)
+			if (status == 0)
 			{
 				if (self.IsInsideView(level))
 				{

@@ -392,7 +392,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			case PirateMinionSpotterBase.SpotterStatus.Throw:
 				foreach (Sprite gunner in this.level.gunnerList)
 				{
-					if (this.level.gameEvents.isEmpty() && (object)this.level.heroMove.CarryingSprite != gunner && this.self.DestinationRect.WithInflate(100, 40).Intersects(gunner.collisionRect))
+					if (this.level.gameEvents.isEmpty() && this.level.heroMove.CarryingSprite != gunner && this.self.DestinationRect.WithInflate(100, 40).Intersects(gunner.collisionRect))
 					{
 						Gravity gravity = gunner.GetAnimator<Gravity>();
 						if (gravity != null && gravity.CheckBottom(null))
@@ -496,7 +496,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// spotting together show a single cutscene.
 					if (this.level.cam.getTarget() == this.level.heroMove.focusPoint)
 					{
-						this.level.cam.setTarget((float)this.self.X, (float)(this.self.Y - 64));
+						this.level.cam.setTarget(this.self.X, this.self.Y - 64);
 						this.level.cam.SetWildShake(12, 0.5f, 3, null);
 						this.level.CutsceneManager.RequestCutsceneBars("proxybomb");
 						this.level.heroMove.DisableMovement("proxybomb");

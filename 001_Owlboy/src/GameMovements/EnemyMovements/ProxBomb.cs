@@ -288,7 +288,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// Spreads the distance over 45 frames, the same time as openDelay, then clamps to 6 or
 			// 7 pixels per frame; for example, a target 600 away gives 13.3 and is clamped.
-			this.velocity.X = (float)(targetX - this.self.X) / 45f;
+			this.velocity.X = (targetX - this.self.X) / 45f;
 			float maxSpeed = 6f + Utility.Randomize(1f);
 			this.velocity.X = Utility.Clamp(this.velocity.X, -maxSpeed, maxSpeed);
 			this.velocity.Y = velocityY;
@@ -297,7 +297,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 
 		public void ShootTowardsTarget(int targetX, float velocityY)
 		{
-			this.velocity.X = (float)(targetX - this.self.X) / 45f;
+			this.velocity.X = (targetX - this.self.X) / 45f;
 			this.velocity.Y = velocityY;
 			this.openDelay = 45;
 		}

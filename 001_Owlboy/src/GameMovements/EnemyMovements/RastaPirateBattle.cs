@@ -293,7 +293,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             // on the right half.
             float angle = 335f;
             float strength = 8f;
-            if ((float)self.X > 380f)
+            if (self.X > 380f)
             {
                 self.IsFlipped = true;
                 angle = 205f;
@@ -336,7 +336,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (invinsiDelay > 0)
             {
                 invinsiDelay--;
-                if ((ulong)level.ticks % 3uL == 0L)
+                if (level.ticks % 3uL == 0L)
                 {
                     if (self.Alpha > 0f)
                     {
@@ -432,7 +432,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                         AudioManager.PlaySound("RastaPirateBattleWallCrash", "crush");
                                         // The boss falls toward the arena side it crashed on: 247
                                         // on the left, 513 on the right, split at x = 380.
-                                        if ((float)self.X < 380f)
+                                        if (self.X < 380f)
                                         {
                                             targetPos.X = 247f;
                                         }
@@ -486,7 +486,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     {
                                         break;
                                     }
-                                    if ((float)self.X > 380f)
+                                    if (self.X > 380f)
                                     {
                                         self.IsFlipped = true;
                                     }
@@ -944,10 +944,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                         case Status.Dashing:
                             if (self.IsFlipped)
                             {
-                                if ((float)self.X < 508f && anims.CurrentAnimation != 23)
+                                if (self.X < 508f && anims.CurrentAnimation != 23)
                                 {
                                     anims.setAnimation(23);
-                                    if ((float)self.Y < (float)level.hero.Y)
+                                    if ((float)self.Y < level.hero.Y)
                                     {
                                         ThrowDaggerInDirection(Utility.ToRadians(135));
                                         ThrowDaggerInDirection(Utility.ToRadians(150));
@@ -965,10 +965,10 @@ namespace Owlboy.GameMovements.EnemyMovements
                                     }
                                 }
                             }
-                            else if ((float)self.X > 252f && anims.CurrentAnimation != 23)
+                            else if (self.X > 252f && anims.CurrentAnimation != 23)
                             {
                                 anims.setAnimation(23);
-                                if ((float)self.Y < (float)level.hero.Y)
+                                if ((float)self.Y < level.hero.Y)
                                 {
                                     ThrowDaggerInDirection(Utility.ToRadians(45));
                                     ThrowDaggerInDirection(Utility.ToRadians(60));
@@ -1050,7 +1050,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                             {
                                 velocity.X = 24f;
                             }
-                            if ((float)self.Y < 400f)
+                            if (self.Y < 400f)
                             {
                                 anims.setAnimation(22);
                                 currentStatus = Status.Dashing;
@@ -1293,7 +1293,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			textureSprite.flipped = SpriteEffects.FlipVertically;
 			// Aims from 32 px left of the boss at 48 px above the hero centre; the dagger sticks
 			// into the wall instead of passing through.
-			ThrownDagger thrownDagger=new ThrownDagger(level, textureSprite, Geometry.PointDirection((float)(self.X - 32), (float)self.CenterY, (float)level.hero.X, (float)(level.hero.CenterY - 48)), 16f);
+			ThrownDagger thrownDagger=new ThrownDagger(level, textureSprite, Geometry.PointDirection(self.X - 32, self.CenterY, level.hero.X, level.hero.CenterY - 48), 16f);
             thrownDagger.stickToWall = true;
             textureSprite.AddAnimator(thrownDagger);
         }
@@ -1351,11 +1351,11 @@ namespace Owlboy.GameMovements.EnemyMovements
         {
             // Each beam adds 160 to 200 to the angle, placing the pair on roughly opposite sides.
             // The value is passed straight to the sprite angle.
-            chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
+            chargeOffsetAngle += 180 + (20 - Utility.Randomize(40));
             TextureSprite firstBeam = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
             firstBeam.origin = new Vector2(0f, 0f);
             firstBeam.angle = chargeOffsetAngle;
-            chargeOffsetAngle += (float)(180 + (20 - Utility.Randomize(40)));
+            chargeOffsetAngle += 180 + (20 - Utility.Randomize(40));
             TextureSprite secondBeam = TextureSprite.CreateSprite(level, "Effects\\chargeBeam_70x1_strip12", 70, 1, self.X, self.CenterY + 8, self.Layer, addToLayer: true);
             secondBeam.origin = new Vector2(0f, 0f);
             secondBeam.angle = chargeOffsetAngle;

@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			// elsewhere.
 			self.UpdateOffscreen = true;
 			this.anims.setAnimation("idle");
-			this.posX = (float) self.X;
+			this.posX =  self.X;
 		}
 
 		public override void Update(Sprite parent)
@@ -62,12 +62,12 @@ namespace Owlboy.GameMovements.EnemyMovements
 					// "run", so this check stops repeating.
 					if (self.IsFlipped)
 					{
-						if (this.posX < (float) this.targetX)
+						if (this.posX <  this.targetX)
 						{
 							this.Jump();
 						}
 					}
-					else if (this.posX > (float) this.targetX)
+					else if (this.posX >  this.targetX)
 					{
 						this.Jump();
 					}
@@ -105,7 +105,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			// posX must be reset along with the sprite, or the next Update would write the stale
 			// posX back into self.X.
-			this.posX = (float)x;
+			this.posX = x;
 			this.self.SetPosition(x, y);
 			this.anims.setAnimation("idle");
 			this.self.Visible = true;
@@ -163,7 +163,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		{
 			AudioManager.PlaySound("RastaPirateDungeon2LavaThrowKnife", "throw");
 			this.sprDagger = TextureSprite.CreateSprite(this.level, "Characters\\RastaPirate\\sprThrowingDagger_45x22", 45, 22, this.self.X, this.self.CenterY, this.level.spriteLayer, true);
-			this.sprDagger.AddAnimator(new RastaThrowingDagger(this.level, this.sprDagger, new Vector2((float)xTarget, (float)yTarget), hitableMove));
+			this.sprDagger.AddAnimator(new RastaThrowingDagger(this.level, this.sprDagger, new Vector2(xTarget, yTarget), hitableMove));
 			// Flipped horizontally regardless of the pirate's facing.
 			this.sprDagger.flipped = SpriteEffects.FlipHorizontally;
 		}
@@ -174,7 +174,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.25f, 0.05f);
 			TextureSprite hero = this.level.hero;
 			// Shoves the hero 24 px to the left with an ease-out tween; Twig gets 16 px below.
-			hero.AddAnimator(new TweenToPositionEaseOut(this.level, hero, new Vector2((float)(hero.X - 24), (float)hero.Y), 0.05f));
+			hero.AddAnimator(new TweenToPositionEaseOut(this.level, hero, new Vector2(hero.X - 24, hero.Y), 0.05f));
 		}
 
 		public void PushTwigAside()
@@ -183,7 +183,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			this.level.MainGameFrame.SetScreenFlashEffect(Color.White, 0.25f, 0.05f);
 			// Assumes "Twig" is stored and is a TextureSprite; the as-cast gives null otherwise.
 			TextureSprite textureSprite = this.level.storedSprites["Twig"] as TextureSprite;
-			textureSprite.AddAnimator(new TweenToPositionEaseOut(this.level, textureSprite, new Vector2((float)(textureSprite.X - 16), (float)textureSprite.Y), 0.05f));
+			textureSprite.AddAnimator(new TweenToPositionEaseOut(this.level, textureSprite, new Vector2(textureSprite.X - 16, textureSprite.Y), 0.05f));
 		}
 	}
 }

@@ -44,7 +44,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         ship.HasBeenUpdated = true;
       }
 
-      self.Y = (int)(ship.Y + offsetY);
+      self.Y = ship.Y + offsetY;
     }
   }
 }

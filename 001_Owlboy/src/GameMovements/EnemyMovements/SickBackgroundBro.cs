@@ -586,7 +586,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             {
                 // Volume ramps over 50 frames, linearly between -96 and the maximum. For example,
                 // halfway sits at (-96 + max) / 2.
-                volRatio = volRatio.StepTowards(0.02f, (float)(Show ? 1 : 0));
+                volRatio = volRatio.StepTowards(0.02f, Show ? 1 : 0);
                 var min = -96f;
                 var max = AudioManager.MaxVolume;
                 var volume = min + (max - min) * volRatio;

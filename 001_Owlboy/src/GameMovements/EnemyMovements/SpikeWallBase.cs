@@ -42,8 +42,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 		protected void CreateHandle(int x, int y)
 		{
 			TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Levels\\MolstromsCabin\\AnchorPoint\\idle", 25, 25, x, y, this.self.Layer, true);
-			float distance = Geometry.PointDistance((float)this.self.X, (float)this.self.Y, (float)textureSprite.X, (float)textureSprite.Y);
-			float direction = Geometry.PointDirection((float)this.self.X, (float)this.self.Y, (float)textureSprite.X, (float)textureSprite.Y);
+			float distance = Geometry.PointDistance(this.self.X, this.self.Y, textureSprite.X, textureSprite.Y);
+			float direction = Geometry.PointDirection(this.self.X, this.self.Y, textureSprite.X, textureSprite.Y);
 			Vector2 moveVector = new Vector2(distance, direction);
 			SpikeWallWebHandle spikeWallWebHandle = new SpikeWallWebHandle(this.level, textureSprite, moveVector, this);
 			spikeWallWebHandle.AddTo(textureSprite);
@@ -257,7 +257,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						{
 							AudioManager.PlaySound("SpikeWallBaseQuake", "earthquake");
 						}
-						this.self.Offset = new Vector2((float)(2 - 4.Randomize()), (float)(2 - 4.Randomize()));
+						this.self.Offset = new Vector2(2 - 4.Randomize(), 2 - 4.Randomize());
 						this.CreateDustEffect();
 					}
 					else if (AudioManager.isSoundPlaying("earthquake"))
@@ -287,7 +287,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (turnToFallAngle1.Abs() > fallAngleTolerance && turnToFallAngle2.Abs() > fallAngleTolerance && this.factor > 0f)
 				{
 					this.factor = this.factor.StepTowards(0.05f, 0f);
-					this.self.Offset = new Vector2((float)(1 - 2.Randomize()), (float)(1 - 2.Randomize()));
+					this.self.Offset = new Vector2(1 - 2.Randomize(), 1 - 2.Randomize());
 				}
 			}
 			// The position is recomputed here from the current factor on every branch outside the
@@ -302,7 +302,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				if (this.spikeList[i] != null)
 				{
-					Vector2 vec = new Vector2((float)this.self.X, (float)this.self.Y);
+					Vector2 vec = new Vector2(this.self.X, this.self.Y);
 					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, this.spikesPositions[i].Y + this.self.angle);
 					this.spikeList[i].SetPosition(vec);
 					this.spikeList[i].angle = this.self.angle + angleOffset;
@@ -324,7 +324,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		protected void UpdateBackPos(int dist, float angleOffset)
 		{
 			Vector2 vec = this.pos;
-			Geometry.MoveInDirection(ref vec, (float)dist, this.self.angle + angleOffset);
+			Geometry.MoveInDirection(ref vec, dist, this.self.angle + angleOffset);
 			this.sprBack.SetPosition(vec);
 			this.sprBack.angle = this.self.angle;
 			this.sprBack.Offset = this.self.Offset;

@@ -72,8 +72,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 				// Each spike is stored as a polar offset from the wall: X holds the distance and Y
 				// the direction. When the wall rotates, UpdateSpikes adds the wall angle to the
 				// direction and so keeps the layout.
-				float distance = Geometry.PointDistance((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
-				float direction = Geometry.PointDirection((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
+				float distance = Geometry.PointDistance(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
+				float direction = Geometry.PointDirection(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
 				this.spikesPositions[i] = new Vector2(distance, direction);
 			}
 			// Animators are added to the room list in reverse order. The right wall adds them in
@@ -111,9 +111,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 			Vector2 secondDustPos = this.pos;
 			// Each dust puff lands 270 to 526 units behind the wall face (if Randomize returns
 			// 0..n), and then 165 or 180 units to either side of it.
-			Geometry.MoveInDirection(ref firstDustPos, (float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
+			Geometry.MoveInDirection(ref firstDustPos, 270 + 256.Randomize(), this.self.angle - 180.ToRadians());
 			Geometry.MoveInDirection(ref firstDustPos, 165f, this.self.angle - 90.ToRadians());
-			Geometry.MoveInDirection(ref secondDustPos, (float)(270 + 256.Randomize()), this.self.angle - 180.ToRadians());
+			Geometry.MoveInDirection(ref secondDustPos, 270 + 256.Randomize(), this.self.angle - 180.ToRadians());
 			Geometry.MoveInDirection(ref secondDustPos, 180f, this.self.angle + 90.ToRadians());
 			TextureSprite firstDust = base.CreateDust(firstDustPos);
 			firstDust.angle += 90.ToRadians();

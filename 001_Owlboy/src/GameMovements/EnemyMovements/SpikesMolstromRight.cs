@@ -72,8 +72,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.spikeList[i].angle += 180.ToRadians();
 					this.spikeList[i].setOriginMiddle();
 					this.spikeList[i].AddAnimator(new SpikeDeath(level, this.spikeList[i]));
-					float distance = Geometry.PointDistance((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
-					float direction = Geometry.PointDirection((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
+					float distance = Geometry.PointDistance(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
+					float direction = Geometry.PointDirection(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
 					this.spikesPositions[i] = new Vector2(distance, direction);
 				}
 			}

@@ -70,8 +70,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 					this.spikeList[i].DefineAnimation(4, 0, 0, 0.1f, 0, "", null);
 					this.spikeList[i].setOriginMiddle();
 					this.spikeList[i].angle = 90.ToRadians();
-					float distance = Geometry.PointDistance((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
-					float direction = Geometry.PointDirection((float)self.X, (float)self.Y, (float)this.spikeList[i].X, (float)this.spikeList[i].Y);
+					float distance = Geometry.PointDistance(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
+					float direction = Geometry.PointDirection(self.X, self.Y, this.spikeList[i].X, this.spikeList[i].Y);
 					this.spikesPositions[i] = new Vector2(distance, direction);
 					// Only spikes that exist are registered with the room.
 					molstromRoom.spikeAnims.Add(this.spikeList[i].Animator);
@@ -128,7 +128,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 			{
 				if (this.spikeList[i] != null)
 				{
-					Vector2 vec = new Vector2((float)this.self.X, (float)this.self.Y);
+					Vector2 vec = new Vector2(this.self.X, this.self.Y);
 					// The stored polar offset is rotated by the sprite's angle, so the whole row
 					// turns around the sprite's origin.
 					Geometry.MoveInDirection(ref vec, this.spikesPositions[i].X, this.spikesPositions[i].Y + this.self.angle);

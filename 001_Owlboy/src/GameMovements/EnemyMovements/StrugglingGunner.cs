@@ -114,7 +114,7 @@ namespace Owlboy.GameMovements.EnemyMovements
         /// </summary>
         public void Knockback(float force, Rad angle)
         {
-            Vector2 forceVector = GamedevUtility.Geometry.ToVector(force, (Rad) angle);
+            Vector2 forceVector = GamedevUtility.Geometry.ToVector(force,  angle);
             gravity.force = forceVector.Y;
             xSpeed = GamedevUtility.Utility.Round(forceVector.X);
 

@@ -54,7 +54,7 @@ namespace Owlboy.GameMovements.EnemyMovements
       gun.Animator.PlayAnimation(0, true);
 
       // Muzzle position is 3 pixels short of the gun's full length along its angle.
-      var pos = gun.Pos + Geometry.ToVector((float)(gun.Width - 3), gun.angle);
+      var pos = gun.Pos + Geometry.ToVector(gun.Width - 3, gun.angle);
 
       var angle = gun.angle - Geometry.Rad(10);
 

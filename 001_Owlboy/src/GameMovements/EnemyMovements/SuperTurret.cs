@@ -240,7 +240,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
         rect.Inflate( 5, 5 ); // Widen the hit area a bit, make the beam feel deadlier.
         return rect.Intersects( beamBox ) ?
             new Point( 0, 0 )
-            : ( Point? )null;
+            : null;
       }
 
       bool Collision( Vector2 pos ) {

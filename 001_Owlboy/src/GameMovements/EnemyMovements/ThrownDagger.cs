@@ -156,7 +156,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				else if (this.grav.collision[1])
 				{
 					this.collided = true;
-					this.CollideWithWall(this.velocity.X / 4f, (float)(4 + 2.Randomize()));
+					this.CollideWithWall(this.velocity.X / 4f, 4 + 2.Randomize());
 				}
 			}
 			// This also runs for a stuck dagger, so one left off screen is removed before its

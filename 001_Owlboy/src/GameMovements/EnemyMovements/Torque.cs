@@ -314,7 +314,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 							AudioManager.PlaySound("TorqueReflectRock", "break", 3f);
 							anims.setAnimation("throw", true, 0);
 							float dir = Geometry.PointDirection(self.CenterPos, level.hero.CenterPos);
-							currentRock.Throw(6f + (float)reflectTimes, dir);
+							currentRock.Throw(6f + reflectTimes, dir);
 							currentRock.PerformReflect();
 						}
 					}

@@ -184,7 +184,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 					int height = self.Height;
 					float ang = self.angle;
 					Vec2f horiz = Geometry.ToVector(width / 2 - width.Randomize(), ang);
-					Vec2f vert = Geometry.ToVectorFastWrapped(height / 2 - (int)height.Randomize(), ang + Geometry.Rad(90));
+					Vec2f vert = Geometry.ToVectorFastWrapped(height / 2 - height.Randomize(), ang + Geometry.Rad(90));
 
 					var debrisPos = (self.Pos + horiz + vert).AsPoint();
 

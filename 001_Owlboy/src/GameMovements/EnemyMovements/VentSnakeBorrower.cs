@@ -117,8 +117,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 										// begins on the far side and moves toward the hero.
 										if (hero.Y < (float)(this.guardRect.Y + this.guardRect.Height / 2))
 										{
-											this.borrowPos = ((gravityDegrees == 0) ? new Vector2((float)(this.guardRect.Right - 8), (float)this.guardRect.Bottom) : new Vector2((float)(this.guardRect.Left + 8), (float)this.guardRect.Bottom));
-											this.borrowTargetVelocity = new Vector2(0f, (float)(-(3 + Utility.Randomize(2))));
+											this.borrowPos = ((gravityDegrees == 0) ? new Vector2(this.guardRect.Right - 8, this.guardRect.Bottom) : new Vector2(this.guardRect.Left + 8, this.guardRect.Bottom));
+											this.borrowTargetVelocity = new Vector2(0f, -(3 + Utility.Randomize(2)));
 											if (gravityDegrees == 0)
 											{
 												this.borrowPartAngle = 270f;
@@ -132,8 +132,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 										}
 										else
 										{
-											this.borrowPos = ((gravityDegrees == 0) ? new Vector2((float)(this.guardRect.Right - 8), (float)this.guardRect.Top) : new Vector2((float)(this.guardRect.Left + 8), (float)this.guardRect.Top));
-											this.borrowTargetVelocity = new Vector2(0f, (float)(3 + Utility.Randomize(2)));
+											this.borrowPos = ((gravityDegrees == 0) ? new Vector2(this.guardRect.Right - 8, this.guardRect.Top) : new Vector2(this.guardRect.Left + 8, this.guardRect.Top));
+											this.borrowTargetVelocity = new Vector2(0f, 3 + Utility.Randomize(2));
 											if (gravityDegrees == 0)
 											{
 												this.borrowPartAngle = 270f;
@@ -148,8 +148,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 											// The start point is scattered up to 64 pixels in from
 											// the edge, and 8 pixels inside the wall the gravity
 											// points at.
-											this.borrowPos = ((gravityDegrees == 90) ? new Vector2((float)(this.guardRect.Right - Utility.Randomize(64)), (float)(this.guardRect.Bottom - 8)) : new Vector2((float)(this.guardRect.Right - Utility.Randomize(64)), (float)(this.guardRect.Top + 8)));
-											this.borrowTargetVelocity = new Vector2((float)(-(3 + Utility.Randomize(2))), 0f);
+											this.borrowPos = ((gravityDegrees == 90) ? new Vector2(this.guardRect.Right - Utility.Randomize(64), this.guardRect.Bottom - 8) : new Vector2(this.guardRect.Right - Utility.Randomize(64), this.guardRect.Top + 8));
+											this.borrowTargetVelocity = new Vector2(-(3 + Utility.Randomize(2)), 0f);
 											this.borrowPartAngle = 0f;
 											if (gravityDegrees == 90)
 											{
@@ -162,8 +162,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 										}
 										else
 										{
-											this.borrowPos = ((gravityDegrees == 90) ? new Vector2((float)(this.guardRect.Left + Utility.Randomize(64)), (float)(this.guardRect.Bottom - 8)) : new Vector2((float)(this.guardRect.Left + Utility.Randomize(64)), (float)(this.guardRect.Top + 8)));
-											this.borrowTargetVelocity = new Vector2((float)(3 + Utility.Randomize(2)), 0f);
+											this.borrowPos = ((gravityDegrees == 90) ? new Vector2(this.guardRect.Left + Utility.Randomize(64), this.guardRect.Bottom - 8) : new Vector2(this.guardRect.Left + Utility.Randomize(64), this.guardRect.Top + 8));
+											this.borrowTargetVelocity = new Vector2(3 + Utility.Randomize(2), 0f);
 											if (gravityDegrees == 90)
 											{
 												this.borrowPartFlip = SpriteEffects.FlipHorizontally;
@@ -180,7 +180,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 								// A random lead of up to 128 pixels lets the snake surface before
 								// it is level with the hero, so the leap is not always aimed at
 								// the same spot.
-								this.borrowOffset = (float)Utility.Randomize(128);
+								this.borrowOffset = Utility.Randomize(128);
 								// Only the first rectangle the hero overlaps becomes the guarded
 								// one.
 								break;
@@ -198,28 +198,28 @@ namespace Owlboy.GameMovements.EnemyMovements
 							// The snake surfaces on whichever comes first: reaching the hero minus
 							// the lead, or running past the guarded rectangle's edge. This means
 							// it surfaces even when the hero has left.
-							if (this.borrowPos.X > hero.X - this.borrowOffset || this.borrowPos.X > (float)this.guardRect.Right)
+							if (this.borrowPos.X > hero.X - this.borrowOffset || this.borrowPos.X > this.guardRect.Right)
 							{
 								this.status = VentSnakeBorrower.Status.Emerging;
 							}
 						}
 						if (this.borrowTargetVelocity.X < 0f)
 						{
-							if (this.borrowPos.X < hero.X + this.borrowOffset || this.borrowPos.X < (float)this.guardRect.Left)
+							if (this.borrowPos.X < hero.X + this.borrowOffset || this.borrowPos.X < this.guardRect.Left)
 							{
 								this.status = VentSnakeBorrower.Status.Emerging;
 							}
 						}
 						if (this.borrowTargetVelocity.Y > 0f)
 						{
-							if (this.borrowPos.Y > hero.Y - this.borrowOffset || this.borrowPos.Y > (float)this.guardRect.Bottom)
+							if (this.borrowPos.Y > hero.Y - this.borrowOffset || this.borrowPos.Y > this.guardRect.Bottom)
 							{
 								this.status = VentSnakeBorrower.Status.Emerging;
 							}
 						}
 						if (this.borrowTargetVelocity.Y < 0f)
 						{
-							if (this.borrowPos.Y < hero.Y + this.borrowOffset || this.borrowPos.Y < (float)this.guardRect.Top)
+							if (this.borrowPos.Y < hero.Y + this.borrowOffset || this.borrowPos.Y < this.guardRect.Top)
 							{
 								this.status = VentSnakeBorrower.Status.Emerging;
 							}
@@ -300,7 +300,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 						{
 							if (this.level.ticks % 7u == 0u)
 							{
-								Vector2 offset = new Vector2((float)(-8 + Utility.Randomize(16)), (float)(-8 + Utility.Randomize(16)));
+								Vector2 offset = new Vector2(-8 + Utility.Randomize(16), -8 + Utility.Randomize(16));
 								TextureSprite sprite = TextureSprite.CreateSprite(this.level, "steambomb-steam", 29, 31, this.borrowPos + offset, this.particleLayer);
 								// Steam is angled roughly perpendicular to the launch velocity set
 								// at the moment of surfacing, with ±15 degrees of spread.

@@ -163,7 +163,7 @@ namespace Owlboy.GameMovements.EnemyMovements {
             if (health <= 0) {
                 level.effects.CreateExplosionCentered(
                     self.Pos,
-                    (SpriteList)self.Layer, null, self,
+                    self.Layer, null, self,
                     makeSound: true
                 );
             }

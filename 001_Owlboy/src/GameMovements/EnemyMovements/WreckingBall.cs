@@ -371,7 +371,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             if (!pendulum.ConstantSpeed && (float)pendulum.Velocity.Abs() > 0.023f) {
                 this.ActivateEffect();
                 pendulum.Velocity = (float)pendulum.Velocity > 0 ? new Rad(0.023f) : new Rad(-0.023f);
-                level.effects.CreatePixelParticleEffect((float)self.X, (float)self.Y, 20, (float)Rad.Random, 0, 20, Color.White, 2, 7, 0.02f, 0.025f, 0.05f);
+                level.effects.CreatePixelParticleEffect(self.X, self.Y, 20, (float)Rad.Random, 0, 20, Color.White, 2, 7, 0.02f, 0.025f, 0.05f);
                 this.pendulum.ConstantSpeed = true;
                 this.flashDelay = 7;
             }
