@@ -261,7 +261,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                 var part = parts[i];
                 // t goes 0, 1/6 … 5/6, scaled by growthRatio, so the links start bunched at the
                 // base and spread out as the arm grows.
-                float t = (float)(i) / ((float)(ChainLength));
+                float t = (float)(i) / (ChainLength);
 
                 t *= growthRatio;
 

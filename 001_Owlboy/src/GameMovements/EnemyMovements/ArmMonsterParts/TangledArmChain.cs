@@ -100,11 +100,11 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             var prevSprite = Previous.self;
             var thisSprite = self;
 
-            var dist = GamedevUtility.Geometry.PointDistance((float)thisSprite.X, (float)thisSprite.Y, (float)prevSprite.X, (float)prevSprite.Y);
+            var dist = GamedevUtility.Geometry.PointDistance(thisSprite.X, thisSprite.Y, prevSprite.X, prevSprite.Y);
 
             if (dist > chain.MaxDistance)
             {
-                var angle = GamedevUtility.Geometry.PointDirection((float)prevSprite.X, (float)prevSprite.Y, (float)thisSprite.X, (float)thisSprite.Y);
+                var angle = GamedevUtility.Geometry.PointDirection(prevSprite.X, prevSprite.Y, thisSprite.X, thisSprite.Y);
 
                 cumulative.X += GamedevUtility.Geometry.LengthDirX2(dist - chain.MaxDistance, angle);
                 cumulative.Y += GamedevUtility.Geometry.LengthDirY2(dist - chain.MaxDistance, angle);
@@ -133,13 +133,13 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
 
             if (nextSprite != null)
             {
-                self.angle = GamedevUtility.Geometry.PointDirection((float)nextSprite.X, (float)nextSprite.Y, (float)self.X, (float)self.Y);
+                self.angle = GamedevUtility.Geometry.PointDirection(nextSprite.X, nextSprite.Y, self.X, self.Y);
             }
 
             // When both neighbours exist, the previous one wins, as it is set last.
             if (prevSprite != null)
             {
-                self.angle = GamedevUtility.Geometry.PointDirection((float)self.X, (float)self.Y, (float)prevSprite.X, (float)prevSprite.Y);
+                self.angle = GamedevUtility.Geometry.PointDirection(self.X, self.Y, prevSprite.X, prevSprite.Y);
             }
         }
 
@@ -149,11 +149,11 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
             // Next must be set; Update never calls this on the last link.
             var nextSprite = Next.self;
 
-            var dist = GamedevUtility.Geometry.PointDistance((float)thisSprite.X, (float)thisSprite.Y, (float)nextSprite.X, (float)nextSprite.Y);
+            var dist = GamedevUtility.Geometry.PointDistance(thisSprite.X, thisSprite.Y, nextSprite.X, nextSprite.Y);
 
             if (dist > chain.MaxDistance)
             {
-                var angle = GamedevUtility.Geometry.PointDirection((float)nextSprite.X, (float)nextSprite.Y, (float)thisSprite.X, (float)thisSprite.Y);
+                var angle = GamedevUtility.Geometry.PointDirection(nextSprite.X, nextSprite.Y, thisSprite.X, thisSprite.Y);
 
                 cumulative.X += GamedevUtility.Geometry.LengthDirX2(dist - chain.MaxDistance, angle);
                 cumulative.Y += GamedevUtility.Geometry.LengthDirY2(dist - chain.MaxDistance, angle);

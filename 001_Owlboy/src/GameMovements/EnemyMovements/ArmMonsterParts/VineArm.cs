@@ -1935,7 +1935,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
                 currentPart.TexRenderer.SetSourceRectWidth(width);
 
                 // Height is set from the shrunk width and the part's width-to-height ratio.
-                float ratio = (float)currentPart.Width / (float)currentPart.Height;
+                float ratio = (float)currentPart.Width / currentPart.Height;
                 int height = Utility.Floor(width * ratio);
                 currentPart.SetDestinationRectHeight(height);
                 currentPart.TexRenderer.SetSourceRectHeight(height);
