@@ -79,7 +79,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
             this.pos.X += 0.5f;
             // The wobble is added only to the drawn X and never stored in pos, so it swings up to
             // 20 pixels either way without accumulating.
-            this.self.X = (int)(this.pos.X + Math.Sin((double)this.sinStep) * 20d);
+            this.self.X = (int)(this.pos.X + Math.Sin(this.sinStep) * 20d);
             this.self.Y = (int)this.pos.Y;
             this.sinStep += 0.02f + Utility.Randomize(0.01f);
         }

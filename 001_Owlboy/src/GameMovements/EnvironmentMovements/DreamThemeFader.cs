@@ -37,7 +37,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			maxVol = Utility.StepTowards(maxVol, 1f, targetMaxVol);
 			if (level.hero.CollidesWith(fadeArea))
 			{
-				ratio = (float)(level.hero.X - fadeArea.Left) / (float)(fadeArea.Right - fadeArea.Left);
+				ratio = (float)(level.hero.X - fadeArea.Left) / (fadeArea.Right - fadeArea.Left);
 				ratio = Utility.Clamp(ratio, 0f, 1f);
 			}
 			float volume = Tween.ByFunction(-96f, maxVol, ratio, Tween.LinearTween);

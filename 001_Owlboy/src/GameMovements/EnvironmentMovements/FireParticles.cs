@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                 }
             }
 
-            Rectangle particleBounds = new Rectangle((int)ps.Pos.X, (int)ps.Pos.Y, (int)ps.Width, (int)ps.Height);
+            Rectangle particleBounds = new Rectangle((int)ps.Pos.X, (int)ps.Pos.Y, ps.Width, ps.Height);
             if (!level.cam.ViewRect.Intersects(particleBounds))
             {
                 ps.destroy();

@@ -21,7 +21,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			// The layer name must exist in the dictionary or this lookup throws.
 			SpriteList spriteList = level.layerDictionary[layerName];
 			Color value = Color.FromNonPremultiplied(r, g, b, 255);
-			spriteList.LayerShader = new BlendColorShader(_spriteHandler, value, (float)a / 255f);
+			spriteList.LayerShader = new BlendColorShader(_spriteHandler, value, a / 255f);
 			spriteList.LayerShader.LoadEffect();
 			spriteList.LayerShader.Active = true;
 		}
@@ -85,10 +85,10 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			{
 				// Fraction of the rectangle's width to the hero's X; for example Left 100, width
 				// 200, hero at 150 gives 0.25 before clamping.
-				float time = (float)(level.hero.X - fadeArea.Left) / (float)(fadeArea.Right - fadeArea.Left);
+				float time = (float)(level.hero.X - fadeArea.Left) / (fadeArea.Right - fadeArea.Left);
 				time = Utility.Clamp(time, 0f, 1f);
 				Color c = Tween.ByFunction(origColor, targetColor, time, Tween.LinearTween);
-				float alpha = Tween.ByFunction((float)origA, (float)targetA, time, Tween.LinearTween);
+				float alpha = Tween.ByFunction(origA, targetA, time, Tween.LinearTween);
 				// A new shader is created and loaded every tick while the hero is inside the
 				// rectangle.
 				layer.LayerShader = new BlendColorShader(_spriteHandler, c, alpha / 255f);

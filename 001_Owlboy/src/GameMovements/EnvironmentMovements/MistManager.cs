@@ -237,13 +237,13 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 
                     if (mist.Y < camTop - mist.Height)
                     {
-                        mist.Y = (int)(camBottom + mist.Height);
+                        mist.Y = camBottom + mist.Height;
                         mist.X = (int)((displayedRectReal.X + Utility.Randomize(displayedRectReal.Width)) * scroll.X);
                     }
 
                     if (mist.Y > camBottom + mist.Height)
                     {
-                        mist.Y = (int)(camTop - mist.Height);
+                        mist.Y = camTop - mist.Height;
                         mist.X = (int)((displayedRectReal.X + Utility.Randomize(displayedRectReal.Width)) * scroll.X);
                     }
 

@@ -85,16 +85,16 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 					case Direction.Left:
 						// The fraction is measured from the named edge, so for Left the volume is
 						// full at the left edge and 0 at the right.
-						volumeFraction = 1f - (float)(level.hero.X - rectangle.Left) / (float)rectangle.Width;
+						volumeFraction = 1f - (float)(level.hero.X - rectangle.Left) / rectangle.Width;
 						break;
 					case Direction.Right:
-						volumeFraction = 1f - (float)(rectangle.Right - level.hero.X) / (float)rectangle.Width;
+						volumeFraction = 1f - (float)(rectangle.Right - level.hero.X) / rectangle.Width;
 						break;
 					case Direction.Up:
-						volumeFraction = 1f - (float)(level.hero.Y - rectangle.Top) / (float)rectangle.Height;
+						volumeFraction = 1f - (float)(level.hero.Y - rectangle.Top) / rectangle.Height;
 						break;
 					case Direction.Down:
-						volumeFraction = 1f - (float)(rectangle.Bottom - level.hero.Y) / (float)rectangle.Height;
+						volumeFraction = 1f - (float)(rectangle.Bottom - level.hero.Y) / rectangle.Height;
 						break;
 					case Direction.Instant:
 						volumeFraction = 1f;

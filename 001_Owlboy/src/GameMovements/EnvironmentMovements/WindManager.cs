@@ -143,13 +143,13 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 				// 30 ticks it halves the gust.
 				if (elapsed < 60)
 				{
-					easeFactor = (float)elapsed / 60f;
+					easeFactor = elapsed / 60f;
 				}
 				else if (remaining < 60 && remaining != 0)
 				{
 					// In its last 60 ticks a gust scales down linearly, for example 30 ticks left
 					// gives 0.5.
-					easeFactor = (float)remaining / 60f;
+					easeFactor = remaining / 60f;
 				}
 				else
 				{
@@ -209,7 +209,7 @@ namespace Owlboy.GameMovements.EnvironmentMovements
 			WindComponent item = new WindComponent
 			{
 				vector = vector,
-				duration = (int)((float)duration * windStrengthMultiplier),
+				duration = (int)(duration * windStrengthMultiplier),
 				startDuration = duration
 			};
 			components.Add(item);
