@@ -752,7 +752,7 @@ namespace Owlboy.GameMovements.ItemMovements
                 // Adds a thin 1 px wide, 100 px tall obstacle above each NPC, offset by the
                 // creator's own collision X. This fails if the spriteID is already a key in the
                 // list.
-                level.heroMove.PlayerGravity.ObstacleList.Add(npc.spriteID, (Sprite) npc);
+                level.heroMove.PlayerGravity.ObstacleList.Add(npc.spriteID,  npc);
                 npc.ObstacleCollisionList = new Rectangle[1];
                 npc.ObstacleEnabled = true;
                 npc.ObstacleCollisionList[0] = new Rectangle(collisionDef.X + 2, -100, 1, 100);
@@ -1020,7 +1020,7 @@ namespace Owlboy.GameMovements.ItemMovements
 
             // The frame counter rises 0.2 per update, so each bucket lasts about five updates. The
             // offsets trace a bob of 1, 2, 2, 1, 0, -1, -2, -2, -1, 0 pixels around orgY.
-            switch ((int)Math.Floor((double)this.currentFrame))
+            switch ((int)Math.Floor(this.currentFrame))
             {
                 case 0:
                     this.drawY = 1;
