@@ -20,7 +20,7 @@ namespace Owlboy.GameMovements.LightMovements {
 
             // The origin is moved to the horizontal middle and X is shifted by the same amount, so
             // the on-screen position stays put.
-            int radius = (int)self.DestinationRect.Width / 2;
+            int radius = self.DestinationRect.Width / 2;
             self.SetOriginX(radius);
             self.X += radius;
 
