@@ -73,7 +73,7 @@ namespace Owlboy.GameMovements.MenuMovements
     {
       base.LoadAdditionalContent();
       var camTarget = screen.MenuSprites["CamTarget"];
-      screen.Camera.setTarget((ICameraTarget) camTarget);
+      screen.Camera.setTarget( camTarget);
       screen.Camera.fixTarget();
 
       var musicCheckbox = screen.MenuSprites["MusicToggle"].MustGetAnimator<CheckboxInput>();

@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			base.LoadAdditionalContent();
 			Sprite camTarget = screen.MenuSprites["CamTarget"];
-			screen.Camera.setTarget((ICameraTarget)camTarget);
+			screen.Camera.setTarget(camTarget);
 			screen.Camera.fixTarget();
 			overlay.setOriginMiddle();
 			overlay.SetPosition(camTarget.X, camTarget.Y);

@@ -63,7 +63,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			base.LoadAdditionalContent();
 			Sprite sprite = screen.MenuSprites["CamTarget"];
-			screen.Camera.setTarget((ICameraTarget)sprite);
+			screen.Camera.setTarget(sprite);
 			screen.Camera.fixTarget();
 			headline = screen.MenuSprites["Headline"].MustGetAnimator<Label>();
 			description = screen.MenuSprites["Description"].MustGetAnimator<Label>();

@@ -51,7 +51,7 @@ namespace Owlboy.GameMovements.MenuMovements
 				Rectangle destinationRect = self.DestinationRect;
 				int bubbleWidth = destinationRect.Width;
 				// Only the top 80% of the bubble is selectable; a 26-high bubble gives 20.
-				int topAreaHeight = (int)((float)destinationRect.Height * 0.8f);
+				int topAreaHeight = (int)(destinationRect.Height * 0.8f);
 				return destinationRect.WithWidth(bubbleWidth).WithHeight(topAreaHeight);
 			}
 		}
@@ -190,7 +190,7 @@ namespace Owlboy.GameMovements.MenuMovements
 				}
 				Rectangle destinationRect = self.DestinationRect;
 				int width = destinationRect.Width;
-				int topAreaHeight = (int)((float)destinationRect.Height * 0.8f);
+				int topAreaHeight = (int)(destinationRect.Height * 0.8f);
 				Vector2 vector = font.Measure(Text);
 				float x = vector.X;
 				float y = vector.Y;

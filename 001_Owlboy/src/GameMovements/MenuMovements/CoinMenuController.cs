@@ -19,7 +19,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			// Keeps the camera target updating while it is off-screen, so the camera can still
 			// follow it.
 			sprite.UpdateOffscreen = true;
-			screen.Camera.setTarget((ICameraTarget)sprite);
+			screen.Camera.setTarget(sprite);
 			screen.Camera.fixTarget();
 			camTarget = sprite.MustGetAnimator<MenuCamTarget>();
 		}

@@ -34,7 +34,7 @@ namespace Owlboy.GameMovements.MenuMovements
             base.LoadAdditionalContent();
             countdownLabel = screen.MenuSprites["Countdown"].MustGetAnimator<Label>();
             Sprite camTarget = screen.MenuSprites["CamTarget"];
-            screen.Camera.setTarget((ICameraTarget)camTarget);
+            screen.Camera.setTarget(camTarget);
             screen.Camera.fixTarget();
             startTime = DateTime.Now;
             SetMenuGroup("resdialog");

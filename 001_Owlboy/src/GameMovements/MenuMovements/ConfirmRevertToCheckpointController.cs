@@ -65,7 +65,7 @@ namespace Owlboy.GameMovements.MenuMovements
             base.LoadAdditionalContent();
 
             camTarget = screen.MenuSprites["CamTarget"];
-            screen.Camera.setTarget((ICameraTarget)camTarget);
+            screen.Camera.setTarget(camTarget);
             screen.Camera.fixTarget();
 
             // Scroll limits start at the camera target's own height and are widened below once

@@ -516,7 +516,7 @@ namespace Owlboy.GameMovements.MenuMovements {
 
             if( showDelay > 0 ) {
                 showDelay--;
-                float n = 1f - (float)showDelay / (float)200;
+                float n = 1f - (float)showDelay / 200;
                 // The fade runs across 200 frames; multiplying by 4 keeps alpha above 1 until the
                 // last quarter, so the message stays solid and then fades.
                 self.Alpha = Tween.ByFunction( 1, 0, n, Tween.EaseOutSine ) * 4;

@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		{
 			base.LoadAdditionalContent();
 			target = screen.MenuSprites["CamTarget"];
-			screen.Camera.setTarget((ICameraTarget)target);
+			screen.Camera.setTarget(target);
 			screen.Camera.fixTarget();
 			overlay.setOriginMiddle();
 			overlay.SetPosition(target.X, target.Y);

@@ -43,7 +43,7 @@ namespace Owlboy.GameMovements.MenuMovements
             base.LoadAdditionalContent();
             deleteButton = screen.MenuSprites["Delete save"].MustGetAnimator<TexturedButton>();
             Sprite camTarget = screen.MenuSprites["CamTarget"];
-            screen.Camera.setTarget((ICameraTarget)camTarget);
+            screen.Camera.setTarget(camTarget);
             screen.Camera.fixTarget();
             SetMenuGroup("confirm");
         }

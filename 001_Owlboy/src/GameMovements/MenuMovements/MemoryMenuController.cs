@@ -14,7 +14,7 @@ namespace Owlboy.GameMovements.MenuMovements
             base.LoadAdditionalContent();
             var targMenuSprite = screen.MenuSprites["CamTarget"];
             // The "CamTarget" menu sprite must implement ICameraTarget, or this cast throws.
-            screen.Camera.setTarget((ICameraTarget)targMenuSprite);
+            screen.Camera.setTarget(targMenuSprite);
             screen.Camera.fixTarget();
 
             // A short exit transition makes the map move in OnClose start soon after a choice.

@@ -14,7 +14,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			Cinema c = new Cinema (screen.GameLevel, self, args);
 			self.AddAnimator (c);
 
-			screen.Sprites.Camera.setTarget((ICameraTarget)self);
+			screen.Sprites.Camera.setTarget(self);
 			screen.Sprites.Camera.fixTarget();
 			self.Visible = true;
 		}

@@ -160,7 +160,7 @@ namespace Owlboy.GameMovements.MenuMovements
                     var clampedMouseX = Utility.Clamp(relMouseX, 0, self.DestinationRect.Width);
                     // Mouse X maps linearly across the bar: 55 pixels into a 222-wide bar gives
                     // about 0.25.
-                    sliderValue = Utility.Clamp(clampedMouseX / (float) self.DestinationRect.Width, 0, 1);
+                    sliderValue = Utility.Clamp(clampedMouseX /  self.DestinationRect.Width, 0, 1);
                     OnParameterChange(sliderValue);
                 }
                 else if (highlighted)

@@ -611,7 +611,7 @@ namespace Owlboy.GameMovements.MenuMovements
             // The intro text shows for 120 frames before the camera starts to pan.
             delay = 120;
 
-            screen.Camera.setTarget((ICameraTarget)self);
+            screen.Camera.setTarget(self);
             screen.Camera.fixTarget();
             screen.Camera.lockX = true;
             screen.Camera.lockY = true;

@@ -655,7 +655,7 @@ namespace Owlboy.GameMovements.MenuMovements
 							var dir = Rad.Random;
 							// Six particles are scattered up to 40 pixels around a point 10 pixels
 							// below the icon's center.
-							var pos2 = pos + GamedevUtility.Geometry.ToVector((float) Utility.Randomize(40), dir);
+							var pos2 = pos + GamedevUtility.Geometry.ToVector( Utility.Randomize(40), dir);
 							particles.PlaceParticle(pos2, self.Layer);
 						}
 
