@@ -80,7 +80,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 // Fade percentage is how far the hero has fallen; at 200 px into a 400 px span the
                 // screen is about half black (127).
-                float percent = (float)(level.hero.Y - top) / (float)(bottom - top);
+                float percent = (float)(level.hero.Y - top) / (bottom - top);
 
                 
                 if (percent > 0)
@@ -115,7 +115,7 @@ namespace Owlboy.GameMovements.Movements
             Color[] colors = new Color[30];
             for (int i = 0; i < 30; i++)
             {
-                float percent = (float)i / 30f; //from 0 to 1
+                float percent = i / 30f; //from 0 to 1
                 int alpha = (int)(255 * percent);
                 Color col = Color.FromNonPremultiplied(0, 0, 0, alpha);
                 colors[i] = col;

@@ -158,7 +158,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 // 0.005 per frame gives a 200 frame descent.
                 factor = Utility.StepTowards(factor, 0.005f, 1f);
-                self.Y = (int) Tween.ByFunction((float)(targetY - 300), (float)targetY, factor, Tween.EaseOutSine);
+                self.Y = (int) Tween.ByFunction(targetY - 300, targetY, factor, Tween.EaseOutSine);
                 if (factor >= 1f)
                 {
                     shakeMove.SetShake(0f, 3f);

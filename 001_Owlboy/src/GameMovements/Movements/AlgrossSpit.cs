@@ -9,7 +9,7 @@ namespace Owlboy.GameMovements.Movements
 		public AlgrossSpit(Level level, TextureSprite self) : base(level, self)
 		{
 			// Position is kept in floats so sub-pixel motion is not lost to the integer X/Y.
-			this.pos = new Vector2((float)self.X, (float)self.Y);
+			this.pos = new Vector2(self.X, self.Y);
 			self.SetCollisionDefinition(-16, -16, 32, 32);
 			self.setOriginMiddle();
 			self.UpdateOffscreen = true;
@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.Movements
 				angleOffset = -angleOffset;
 			}
 			this.origPos = self.Position;
-			this.targetAngle = GamedevUtility.Geometry.PointDirection((float)self.X, (float)self.Y, (float)level.hero.X, (float)level.hero.CenterY);
+			this.targetAngle = GamedevUtility.Geometry.PointDirection(self.X, self.Y, level.hero.X, level.hero.CenterY);
 			this.speed = 8 + GamedevUtility.Utility.Randomize(8);
 			this.angle = this.targetAngle + angleOffset;
 			this.distanceToTravel = GamedevUtility.Geometry.PointDistance(self.Position, level.hero.Position);

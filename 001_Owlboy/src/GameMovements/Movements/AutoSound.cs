@@ -45,11 +45,11 @@ namespace Owlboy.GameMovements.Movements {
 
 				// Progress runs 0 to 1 over the lifespan; with lifespan 60 and timer 30 a linear
 				// ramp from -40 to 0 gives -20.
-				float progress = (float)timer / (float)lifespan;
+				float progress = (float)timer / lifespan;
 				float volume;
 
 				if (VolumeFunction != null) {
-					volume = Tween.ByFunction((float)minVolume.Value, (float)maxVolume.Value, progress, VolumeFunction);
+					volume = Tween.ByFunction(minVolume.Value, maxVolume.Value, progress, VolumeFunction);
 				}
 				else {
 					volume = minVolume.Value + (maxVolume.Value - minVolume.Value) * progress;

@@ -38,7 +38,7 @@ namespace Owlboy.GameMovements.Movements
             collisionRect.Inflate(-4, -4);
             self.ObstacleCollisionList = new Microsoft.Xna.Framework.Rectangle[1] { collisionRect };
 
-            this.grav = (Gravity)MovementCreator.CreateGravityMovement(self, level);
+            this.grav = MovementCreator.CreateGravityMovement(self, level);
 
             self.AddAnimator(this.grav);
 

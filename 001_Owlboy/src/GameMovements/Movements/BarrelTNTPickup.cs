@@ -208,10 +208,10 @@ namespace Owlboy.GameMovements.Movements
             SpriteList layer = self.Layer;
             // Five bursts in a plus shape, spaced 32 pixels from the centre.
             level.effects.CreateExplosionEffect(self.X, self.CenterY, layer);
-            level.effects.CreateExplosionEffect((float)(self.X - 32), self.CenterY, layer);
-            level.effects.CreateExplosionEffect((float)(self.X + 32), self.CenterY, layer);
-            level.effects.CreateExplosionEffect(self.X, (float)(self.CenterY + 32), layer);
-            level.effects.CreateExplosionEffect(self.X, (float)(self.CenterY - 32), layer);
+            level.effects.CreateExplosionEffect(self.X - 32, self.CenterY, layer);
+            level.effects.CreateExplosionEffect(self.X + 32, self.CenterY, layer);
+            level.effects.CreateExplosionEffect(self.X, self.CenterY + 32, layer);
+            level.effects.CreateExplosionEffect(self.X, self.CenterY - 32, layer);
 
             //hurt hero
             if (self.DistanceTo(level.hero) < 128)

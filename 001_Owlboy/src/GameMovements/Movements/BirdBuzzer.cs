@@ -166,7 +166,7 @@ namespace Owlboy.GameMovements.Movements
                                 level.hero.collisionRect.Intersects(self.definedRectangles[0]);
                 // The bird is also scared when the sprite it sits on is about to be deleted.
                 var scare = sprSittingOn != null &&
-                            ((TextureSprite)sprSittingOn).ShouldDelete();
+                            (sprSittingOn).ShouldDelete();
 
                 if (dist <= 128 || intersect || scare) {
                     Scare();

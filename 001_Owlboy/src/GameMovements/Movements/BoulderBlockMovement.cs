@@ -194,7 +194,7 @@ namespace Owlboy.GameMovements.Movements
                     particle.SpriteRenderer.loadTexture();
                     particle.setOriginMiddle();
                     particle.zOrder = int.MaxValue - 1;
-                    particle.angle = MathHelper.ToRadians((float)GameInfo.random.Next(360));
+                    particle.angle = MathHelper.ToRadians(GameInfo.random.Next(360));
                     FadeOutAndDestroy particleFade = new FadeOutAndDestroy(_spriteHandler, 0.025f, particle);
                     particleFade.delaySteps = 15;
                     particle.AddAnimator(particleFade);

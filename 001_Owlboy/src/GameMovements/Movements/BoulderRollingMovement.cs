@@ -314,7 +314,7 @@ namespace Owlboy.GameMovements.Movements
                                 if(dustEffectCooldown <= 0) {
                                     dustEffectCooldown = 10;
 
-                                    TextureSprite dust = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01Dark_52x36_strip8", (int)(self.X), (int)(self.Y), 0.06f, level.spriteLayer, 0f, false, 0f, true, false);
+                                    TextureSprite dust = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01Dark_52x36_strip8", self.X, self.Y, 0.06f, level.spriteLayer, 0f, false, 0f, true, false);
                                     dust.SetRandomScale(0.5f, 1.5f);
                                     dust.zOrder = 10000;
                                 }
@@ -338,7 +338,7 @@ namespace Owlboy.GameMovements.Movements
                                 dustEffectCooldown--;
                                 if(dustEffectCooldown <= 0) {
                                     dustEffectCooldown = 10;
-                                    TextureSprite dust = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01Dark_52x36_strip8", (int)(self.X), (int)(self.Y + 48), 0.06f, level.spriteLayer, 0f, false, 0f, true, false);
+                                    TextureSprite dust = EffectCreator.CreateSpriteAnimationEffect(level, "Effects\\sprCenterDust01Dark_52x36_strip8", self.X, self.Y + 48, 0.06f, level.spriteLayer, 0f, false, 0f, true, false);
                                     dust.SetRandomScale(0.5f, 1.0f);
                                     dust.zOrder = 10000;
                                     dust.setOriginBottom();

@@ -69,7 +69,7 @@ public class BridgeCollapser : SpriteAnimator
 			TextureSprite piece = TextureSprite.CreateSprite(level, "Levels\\Level2\\imgRockBridgeMidSection", width, height, i + width / 2, bridgeArea.Top + bridgeArea.Height / 2);
 			int pieceOffset = i - bridgeArea.Left;
 			float bridgeWidth = bridgeArea.Width;
-			float phase = (float)pieceOffset / bridgeWidth;
+			float phase = pieceOffset / bridgeWidth;
 			phase *= (float)Math.PI;
 			ParticleMovement particleMovement = new ParticleMovement(level, piece, true, 0f, 0f, 0f, 0.12f);
 			particleMovement.bounceFromGround = true;

@@ -635,8 +635,8 @@ namespace Owlboy.GameMovements.Movements {
             float rX = level.cam.Right(sc.X);
             float bY = level.cam.Bottom(sc.Y);
 
-            var left = (int)Math.Min(lX, Utility.Floor(minX));
-            var top = (int)Math.Min(tY, Utility.Floor(minY));
+            var left = Math.Min(lX, Utility.Floor(minX));
+            var top = Math.Min(tY, Utility.Floor(minY));
             var width = Math.Max(rX, maxX) - left;
             var height = Math.Max(bY, maxY) - top;
 

@@ -103,7 +103,7 @@ namespace Owlboy.GameMovements.Movements {
 			// newCooldown is the number of updates to count down; 0 leaves the frame at 0 with no
 			// progress.
 			cooldownMax = newCooldown;
-			cooldown = (float)newCooldown;
+			cooldown = newCooldown;
 			anims.CurrentFrame = 0;
 		}
     }

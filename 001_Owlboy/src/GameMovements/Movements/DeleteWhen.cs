@@ -23,7 +23,7 @@ namespace Owlboy.GameMovements.Movements
 			if (!active)
 				return;
 
-			if (condition((Sprite)(this.self)))
+			if (condition(this.self))
 			{
 				self.destroy();
 			}

@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.Movements
 					// Shift sprite to center to fit gravity axis
 					self.SetOriginY(self.Height / 2);
 					// Compensates the origin shift so the sprite does not jump visually.
-					self.Y -= (int)self.origin.Y.Floor();
+					self.Y -= self.origin.Y.Floor();
 
 					//Reaccqire the collission size
 					Rectangle collRect = self.collisionDefinition;
@@ -102,7 +102,7 @@ namespace Owlboy.GameMovements.Movements
 					rotateSpeed = value;
 
 					// Move sprite back down, view will shake as the sprite lands back in place
-					self.Y += (int)self.origin.Y.Floor();
+					self.Y += self.origin.Y.Floor();
 					self.setOriginBottom();
 
 					// Reset damage timer from hoverboard

@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.Movements
         {
             // args[0] names the front piece in the npc list; the lookup only works once every npc
             // has been registered.
-            frontPiece = level.npcList[(string)args[0]].MustGetAnimator<DreamRockFrontPiece>();
+            frontPiece = level.npcList[args[0]].MustGetAnimator<DreamRockFrontPiece>();
             base.LoadAdditionalContent();
         }
 

@@ -128,7 +128,7 @@ namespace Owlboy.GameMovements.Movements
             leaf.X = rect.X;
             leaf.Y = rect.Y;
 
-            float angle = MathHelper.ToRadians((float)GameInfo.random.Next(360));
+            float angle = MathHelper.ToRadians(GameInfo.random.Next(360));
             float speed = (float)(1 + GameInfo.random.NextDouble());
             // Only the x part gets a fixed +1 bias, so leaves mostly drift to the right whatever
             // the random angle is.

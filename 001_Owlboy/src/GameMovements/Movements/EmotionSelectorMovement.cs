@@ -142,7 +142,7 @@ namespace Owlboy.GameMovements.Movements {
                             // screen-down.
                             if (state.LeftThumbstick.X != 0f || state.LeftThumbstick.Y != 0f)
                                 aimAngle = (float)Math.Atan2((double)(-1f * state.LeftThumbstick.Y),
-                                    (double)state.LeftThumbstick.X);
+                                    state.LeftThumbstick.X);
 
                             if (!emotionRenderer.IsFlipped) {
                                 // sin in [0, √3/2) is the band 0° to 60° below horizontal on each

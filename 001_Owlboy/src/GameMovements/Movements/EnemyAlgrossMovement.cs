@@ -589,7 +589,7 @@ namespace Owlboy.GameMovements.Movements
                                         self.Animator.setAnimation(2);
                                         // Rounding a 0 to 1 random value gives a roughly even pick
                                         // between a stream of spit shots and the slime thrower.
-                                        var rand = (int)Utility.Round(Utility.Randomize(1));
+                                        var rand = Utility.Round(Utility.Randomize(1));
                                         if(rand == 0)
                                         {
                                             currentStatus = Status.ChargeSpew;
@@ -724,7 +724,7 @@ namespace Owlboy.GameMovements.Movements
                             // loop animation.
                             if(self.Animator.CurrentAnimation == 4 && level.ticks % 1 == 0)
                             {
-                                var rand = (int)Utility.Round(Utility.Randomize(1));
+                                var rand = Utility.Round(Utility.Randomize(1));
                                 string texture = "slime_35x61_strip10";
                                 if(rand == 0)
                                 {

@@ -826,7 +826,7 @@ namespace Owlboy.GameMovements.Movements
 			// The angle is normalised to 0–2π before converting to degrees, so the range checks
 			// below work. Adding 180 degrees then points it from the bullet toward the hero, aimed
 			// 48 px above the hero's feet.
-			float d = GamedevUtility.Geometry.PointDirection((float)level.hero.X, (float)level.hero.Y - 48, bullet.X, bullet.Y); if (d < 0) d += (float)(Math.PI * 2); float dd = GamedevUtility.Geometry.ToDegrees(d);
+			float d = GamedevUtility.Geometry.PointDirection(level.hero.X, (float)level.hero.Y - 48, bullet.X, bullet.Y); if (d < 0) d += (float)(Math.PI * 2); float dd = GamedevUtility.Geometry.ToDegrees(d);
 			d += Utility.ToRadians(180);
 			float dir = 0;
 			// Facing right, the bolt is aimed at the hero only when the bearing falls in the
@@ -880,7 +880,7 @@ namespace Owlboy.GameMovements.Movements
 				bullet.SetPosition(self.X + (18 + xOffset), self.Y - 68);
 			}
 
-			float d = GamedevUtility.Geometry.PointDirection((float)level.hero.X, (float)level.hero.Y - 48, bullet.X, bullet.Y);
+			float d = GamedevUtility.Geometry.PointDirection(level.hero.X, (float)level.hero.Y - 48, bullet.X, bullet.Y);
 			if (d < 0) d += (float)(Math.PI * 2);
 			d += Utility.ToRadians(180);
 			Vector2 vel = GamedevUtility.Geometry.ToVector(4, d + Utility.ToRadians(5 - Utility.Randomize(10)));

@@ -121,7 +121,7 @@ namespace Owlboy.GameMovements.Movements
                     AudioManager.PlaySound("EnemyWardWebbed2", "hitWall1");
                     SetShakeAmount(3, 3f);
 
-                    CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 180f, 3, 8, (SpriteList)null, 99999, -1f);
+                    CreateHitSteamEffect(self.CenterX, self.CenterY, 0f, 180f, 3, 8, null, 99999, -1f);
                     level.effects.CreateHitLines(self.CenterX, self.CenterY, 3);
 
                     return true;
@@ -157,7 +157,7 @@ namespace Owlboy.GameMovements.Movements
                     hurtDelay = 15;
                     flashDelay = 7;
 
-                    level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0f, 180f, 3, 0, (SpriteList)null, 99999, -1f);
+                    level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0f, 180f, 3, 0, null, 99999, -1f);
                 }
             }
         }

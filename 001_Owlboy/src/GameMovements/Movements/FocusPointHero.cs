@@ -269,11 +269,11 @@ namespace Owlboy.GameMovements.Movements
 			{
 				// With a pad, full stick reach is midway between 150 and the room maximum. The y
 				// axis is negated because stick up is positive while screen y grows downward.
-				peekX = input.RightThumbstick.X * (150f + (float)(sightXMax - 150) / 2f);
-				peekY = input.RightThumbstick.Y * -(150f + (float)(sightYMax - 150) / 2f);
+				peekX = input.RightThumbstick.X * (150f + (sightXMax - 150) / 2f);
+				peekY = input.RightThumbstick.Y * -(150f + (sightYMax - 150) / 2f);
 			}
-			peekX = GamedevUtility.Utility.Clamp(peekX, -(float)sightXMin, (float)sightXMax);
-			peekY = GamedevUtility.Utility.Clamp(peekY, -(float)sightYMin, (float)sightYMax);
+			peekX = GamedevUtility.Utility.Clamp(peekX, -(float)sightXMin, sightXMax);
+			peekY = GamedevUtility.Utility.Clamp(peekY, -(float)sightYMin, sightYMax);
 			this.targetOffsetX = (int)(peekX / 2f);
 			this.targetOffsetY = (int)(peekY / 2f);
 		}
@@ -333,7 +333,7 @@ namespace Owlboy.GameMovements.Movements
 					float distance = GamedevUtility.Geometry.PointDistance(GamedevUtility.Utility.AsVector2(hero.Center), sprite.Pos);
 					int priority = current.priority;
 					Rectangle insideRect = current.insideRect;
-										if (distance < (float)current.insideRadius || (!insideRect.IsEmpty && insideRect.Contains(hero.Center)))
+										if (distance < current.insideRadius || (!insideRect.IsEmpty && insideRect.Contains(hero.Center)))
 					{
 						this.activeFocusPoints++;
 						if (centerX < focusMinX)

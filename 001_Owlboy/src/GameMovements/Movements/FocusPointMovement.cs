@@ -38,7 +38,7 @@ namespace Owlboy.GameMovements.Movements
 		public FocusPointMovement(SpriteHandler spriteHandler, TextureSprite self, int insideRadius, bool activeFromStart, int factor = 50, float zoom = -1f, bool limitToDefinedRect = true) : base(spriteHandler, self)
 		{
 			base.active = false;
-			this.focusPoint = this.level.heroMove.focusPoint.AddFocusPoint(self, insideRadius, (float)factor, 0, activeFromStart, zoom);
+			this.focusPoint = this.level.heroMove.focusPoint.AddFocusPoint(self, insideRadius, factor, 0, activeFromStart, zoom);
 			if (limitToDefinedRect && self.definedRectangles != null)
 			{
 				this.focusPoint.insideRect = this.self.definedRectangles[0];

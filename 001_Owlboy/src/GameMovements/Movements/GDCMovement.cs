@@ -93,7 +93,7 @@ public class GDCMovement : BaseEnemyMovement
 		float angle = Geometry.Rad((float)Utility.Randomize(360));
 		// Chunks start 16 to 23 pixels from the centre and fly outward along the same angle at
 		// speed 3 to 4.
-		Vector2 spawnPos = self.Pos + Geometry.ToVector((float)(16 + Utility.Randomize(8)), angle);
+		Vector2 spawnPos = self.Pos + Geometry.ToVector(16 + Utility.Randomize(8), angle);
 		TextureSprite particle = TextureSprite.CreateSprite(level, "Levels\\Misc\\GDCParticles_8x7_strip4", 8, 7, spawnPos, self.Layer);
 		particle.setOriginMiddle();
 		particle.SetCollisionDefinition(-4, -4, 4, 4);

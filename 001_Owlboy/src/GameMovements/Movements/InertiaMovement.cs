@@ -85,7 +85,7 @@ namespace Owlboy.GameMovements.Movements
                     level.col.CheckLeft(parent, gravity, null);
                     level.col.CheckRight(parent, gravity, null);
                     level.col.CheckTop(parent, gravity, null);
-                    level.col.CheckBottom(parent, gravity, (FastClearList<Sprite>)null);
+                    level.col.CheckBottom(parent, gravity, null);
 
                     if (xDist > 0) {
                         if (!gravity.collision[0] || this.IgnoreCollisions) {

@@ -39,7 +39,7 @@ namespace Owlboy.GameMovements.Movements
 
             // Camera X at creation; later camera travel times the layer coefficient gives the
             // parallax shift.
-            this.origCamX = (float)level.cam.x;
+            this.origCamX = level.cam.x;
         }
 
         public void SetPosOffset(float offsetLength, float offsetFactorPerStep)

@@ -284,7 +284,7 @@ namespace Owlboy.GameMovements.Movements
 
             // The surface always starts 128 pixels left of the screen edge, so the 1000-wide body
             // covers the view horizontally.
-            parent.X = (int)level.cam.getLeftScreenX() - 128;
+            parent.X = level.cam.getLeftScreenX() - 128;
 
             if (active)
             {

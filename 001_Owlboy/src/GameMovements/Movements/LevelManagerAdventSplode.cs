@@ -13,7 +13,7 @@ namespace Owlboy.GameMovements.Movements
             var camTarget = this.GetSprite("CamTarget");
             // The camera follows CamTarget with both axes locked. The cast throws if that sprite
             // is not an ICameraTarget.
-            level.cam.setTarget((ICameraTarget)camTarget);
+            level.cam.setTarget(camTarget);
             level.cam.lockX = true;
             level.cam.lockY = true;
         }

@@ -231,8 +231,8 @@ namespace Owlboy.GameMovements.Movements
             {
                 base.LoadAdditionalContent();
                 this.m_active = false;
-                this.posX = (float)this.self.X;
-                this.posY = (float)this.self.Y;
+                this.posX = this.self.X;
+                this.posY = this.self.Y;
                 this.velY = 2.0F;
                 // Read but never used. Requires at least one defined rectangle, or indexing
                 // throws.

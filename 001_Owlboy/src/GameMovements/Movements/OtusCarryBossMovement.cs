@@ -164,7 +164,7 @@ namespace Owlboy.GameMovements.Movements
             }
             else if (this.pinchTimer > 0)
             {
-                var time = (float)(this.pinchFor.Value - this.pinchTimer) / (float)this.pinchFor.Value;
+                var time = (float)(this.pinchFor.Value - this.pinchTimer) / this.pinchFor.Value;
                 this.currentLimit = Tween.ByFunction(Limit, 0, time, Tween.EaseOutSine);
                 this.pinchTimer--;
                 if (this.pinchTimer == 0 && !this.neverReset)

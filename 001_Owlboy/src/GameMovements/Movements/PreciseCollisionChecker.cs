@@ -50,10 +50,10 @@ namespace Owlboy.GameMovements.Movements
 			{
 				Rectangle destRect = self.DestinationRect;
 
-				int x = (int)self2BoundRect.X;
-				int y = (int)self2BoundRect.Y;
-				int width = (int)self2BoundRect.Width;
-				int height = (int)self2BoundRect.Height;
+				int x = self2BoundRect.X;
+				int y = self2BoundRect.Y;
+				int width = self2BoundRect.Width;
+				int height = self2BoundRect.Height;
 
 				Matrix otherTransform = Matrix.CreateTranslation(new Vector3(x, y, 0));
 

@@ -42,7 +42,7 @@ namespace Owlboy.GameMovements.Movements
                     if (ringMovement.Finished == 0)
                     {
                         timer = (timer + speed) % MathHelper.TwoPi;
-                        y = originalY + (float)System.Math.Sin((double)timer) * howMuch;
+                        y = originalY + (float)System.Math.Sin(timer) * howMuch;
                     }
                     // Y is truncated to an integer, so the motion moves in whole-pixel steps.
                     parent.Y = (int)y;

@@ -36,7 +36,7 @@ namespace Owlboy.GameMovements.Movements
 
 			var camera = level.storedSprites["Camera"];
 
-			level.cam.setTarget((ICameraTarget)camera);
+			level.cam.setTarget(camera);
 			level.cam.fixTarget();
 			
 			self.Animator.PlayAnimation("liftoff", false);

@@ -351,7 +351,7 @@ namespace Owlboy.GameMovements.Movements
         public void TintWater ()
         {
             // Keeps the layer's current alpha and only darkens its colour.
-            Color newColor = new Color ( 120, 120, 130, (int) topLayer.AlphaAsByte );
+            Color newColor = new Color ( 120, 120, 130,  topLayer.AlphaAsByte );
             topLayer.Tint = newColor;
         }
 

@@ -25,7 +25,7 @@ namespace Owlboy.GameMovements.Movements
             {
                 // shakeOffset alternates between 1 and -1, so with amount 4 the offset goes 4,
                 // then about -1.5 five ticks later, and so on as amount fades.
-                this.level.heroMove.camera.offsetY = ((float)this.shakeOffset * this.amount);
+                this.level.heroMove.camera.offsetY = (this.shakeOffset * this.amount);
                 this.shakeOffset *= -1;
                 this.shakeDelay = 5;
             }

@@ -60,7 +60,7 @@ namespace Owlboy.GameMovements.Movements
             self.DefineAnimation(6, -1, 0, 0.08f, -1, "", null);
             // currentY holds a fractional position because each tick moves only 0.3 pixels, which
             // would be lost if only the integer Y were stepped.
-            this.currentY = (float)self.Y;
+            this.currentY = self.Y;
             self.TexRenderer.shader = new FullColorShader(this._spriteHandler, "solidColor", Color.White);
             self.TexRenderer.shader.LoadEffect();
             this.shakeMove = new ShakerMovement(level, self);
@@ -178,13 +178,13 @@ namespace Owlboy.GameMovements.Movements
                             }
                             else
                             {
-                                float fromY = (float)this.topY;
-                                float toY = (float)this.targetY;
+                                float fromY = this.topY;
+                                float toY = this.targetY;
                                 float travel = toY - fromY;
                                 // position is 0 at topY and 1 at targetY; for example topY 100,
                                 // targetY 140 and Y 120 give 0.5 for the sound pitch. If topY
                                 // equals targetY this divides by zero.
-                                float position = ((float)this.self.Y - fromY) / travel;
+                                float position = (this.self.Y - fromY) / travel;
                                 AudioManager.PlaySoundPitched("ScrewButtonScrew", "crushSmall", position, 3f, true);
                             }
                         }
@@ -210,10 +210,10 @@ namespace Owlboy.GameMovements.Movements
                             }
                             else
                             {
-                                float sideFromY = (float)this.topY;
-                                float sideToY = (float)this.targetY;
+                                float sideFromY = this.topY;
+                                float sideToY = this.targetY;
                                 float sideTravel = sideToY - sideFromY;
-                                float sidePosition = ((float)this.self.Y - sideFromY) / sideTravel;
+                                float sidePosition = (this.self.Y - sideFromY) / sideTravel;
                                 AudioManager.PlaySoundPitched("ScrewButtonScrew", "crushSmall", sidePosition, 3f, true);
                                 if (!this.shakeMove.Shaking)
                                 {
@@ -235,7 +235,7 @@ namespace Owlboy.GameMovements.Movements
                                 this.self.Y = (int)this.currentY;
                                 if (this.self.Y >= this.targetY)
                                 {
-                                    this.currentY = (float)this.targetY;
+                                    this.currentY = this.targetY;
                                     this.self.Y = this.targetY;
                                     this.StartEvent(this.eventOnScrewed);
                                     this.self.Animator.active = false;
@@ -267,7 +267,7 @@ namespace Owlboy.GameMovements.Movements
                             this.self.Y = (int)this.currentY;
                             if (this.self.Y <= this.topY)
                             {
-                                this.currentY = (float)this.topY;
+                                this.currentY = this.topY;
                                 this.self.Y = this.topY;
                                 this.self.Animator.active = false;
                                 if (this.pickupAble)

@@ -116,7 +116,7 @@ namespace Owlboy.GameMovements.Movements
                     this.tweenFactor += 0.04f;
                     if (this.targetY != this.previousY)
                     {
-                        this.sprTop.Y = (int)Tween.ByFunction((float)this.previousY, (float)this.targetY, this.tweenFactor, Tween.EaseOutSine);
+                        this.sprTop.Y = (int)Tween.ByFunction(this.previousY, this.targetY, this.tweenFactor, Tween.EaseOutSine);
                         if (this.targetY < this.previousY)
                         {
                             // Raising plays frames 1 to 5 forward and lowering plays them

@@ -458,7 +458,7 @@ namespace Owlboy.GameMovements.Movements
                             // roundPercentage is the fraction of a full circle that fits in the
                             // remaining distance; for radius 10 (about 62.8 around) and 31
                             // remaining, that is about half a turn.
-                            double roundPercentage = ((double)distanceToMove / circleDistance);
+                            double roundPercentage = (distanceToMove / circleDistance);
                             this.endAngle = (float)((2 * MathHelper.Pi) * roundPercentage + this.circleMovementAngle);
                             Vector2 center = new Vector2(this.originX, this.originY);
                             Vector2 aroundCenter = Geometry.ToVector(this.radius, this.endAngle);
@@ -487,7 +487,7 @@ namespace Owlboy.GameMovements.Movements
 
                         if (distanceNeededInfinite > distanceToMove)
                         {
-                            double roundPercentageInfinite = ((double)distanceToMove /
+                            double roundPercentageInfinite = (distanceToMove /
                                                               circleDistanceInfinite);
                             this.endAngle = (float)((2 * MathHelper.Pi) * roundPercentageInfinite + this.circleMovementAngle);
                             Vector2 center = new Vector2(this.originX, this.originY);

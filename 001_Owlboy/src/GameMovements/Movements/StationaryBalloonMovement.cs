@@ -83,7 +83,7 @@ namespace Owlboy.GameMovements.Movements
             timer = (timer + speed) % ((float) Math.PI * 2f);
             // howMuch is added to the sine, so y runs from originalY to originalY + 2 * howMuch,
             // never above the start.
-            y = originalY + (float) howMuch + (float) Math.Sin((double) timer) * howMuch;
+            y = originalY +  howMuch + (float) Math.Sin( timer) * howMuch;
             parent.Y = (int) y;
 
             if (onLeftSide)

@@ -158,7 +158,7 @@ public class StratoBush : SpriteAnimator
 			ShrubberyFlyMovement closestFly = flyList[0];
 			foreach (ShrubberyFlyMovement fly in flyList)
 			{
-				float distance = Geometry.PointDistance((float)x, (float)y, (float)fly.self.X, (float)fly.self.Y);
+				float distance = Geometry.PointDistance(x, y, fly.self.X, fly.self.Y);
 				if (distance < closestDistance)
 				{
 					closestDistance = distance;

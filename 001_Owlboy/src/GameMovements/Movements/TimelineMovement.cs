@@ -177,7 +177,7 @@ namespace Owlboy.GameMovements.Movements
                             // The next step starts from where this step was meant to end, not from
                             // where the sprite actually is.
                             startPos = current.target;
-                            startAngle = current.targetAngle.HasValue ? MathHelper.WrapAngle(current.targetAngle.Value) : (float?)null;
+                            startAngle = current.targetAngle.HasValue ? MathHelper.WrapAngle(current.targetAngle.Value) : null;
                             current = steps[currentStep];
 
                             // startAngle was just set from the finished step's target angle, and

@@ -186,7 +186,7 @@ namespace Owlboy.GameMovements.Movements {
 
 				// sin(3π/2 + rπ/2) + 1: starts flat at 0 and reaches 1 at ratio 1, since sin(2π)
 				// is 0.
-				return (float)System.Math.Sin((float)3 * MathHelper.PiOver2 + ratio * MathHelper.PiOver2)+1;
+				return (float)System.Math.Sin(3 * MathHelper.PiOver2 + ratio * MathHelper.PiOver2)+1;
 			}
 		}
 

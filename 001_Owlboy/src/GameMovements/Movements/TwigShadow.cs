@@ -237,7 +237,7 @@ public class TwigShadow : SpriteAnimator
 		{
 			Vector2 startPos = jumpNodes[nodeIndex];
 			Vector2 nextNode = jumpNodes[nodeIndex + 1];
-			float progress = currentNode - (float)nodeIndex;
+			float progress = currentNode - nodeIndex;
 			pos = Tween.ByFunction(startPos, nextNode, progress, Tween.LinearTween);
 			self.SetPosition(pos);
 			return;

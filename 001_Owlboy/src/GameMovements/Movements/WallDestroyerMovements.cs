@@ -374,24 +374,24 @@ namespace Owlboy.GameMovements.Movements
 			switch(direction)
 			{
 			case 0:
-				CreateLandingDust((int)self.collisionRect.Right, self.CenterY, Utility.ToRadians(270f));
+				CreateLandingDust(self.collisionRect.Right, self.CenterY, Utility.ToRadians(270f));
 				level.cam.SetShakeAmount(1f, 0.25f);
 				AudioManager.PlaySound("WeightBigCollided", collisionSound, -3f);
 				break;
 			case 1:
-				CreateLandingDust(self.CenterX, (int)self.collisionRect.Top, Utility.ToRadians(180f));
+				CreateLandingDust(self.CenterX, self.collisionRect.Top, Utility.ToRadians(180f));
 				level.cam.SetShakeAmount(1f, 0.25f);
 				AudioManager.PlaySound("WeightBigCollided", collisionSound, -3f);
 				break;
 			case 2:
-				CreateLandingDust((int)self.collisionRect.Left, self.CenterY, Utility.ToRadians(90f));
+				CreateLandingDust(self.collisionRect.Left, self.CenterY, Utility.ToRadians(90f));
 				level.cam.SetShakeAmount(1f, 0.25f);
 				AudioManager.PlaySound("WeightBigCollided", collisionSound, -3f);
 				break;
 			case 3:
 				// A ground landing shakes harder (3 for 0.5) and plays at full volume. Side and
 				// top hits use a shake of 1 for 0.25 and -3 volume.
-				CreateLandingDust(self.CenterX, (int)self.collisionRect.Bottom, 0f);
+				CreateLandingDust(self.CenterX, self.collisionRect.Bottom, 0f);
 				level.cam.SetShakeAmount(3f, 0.5f);
 				AudioManager.PlaySound("WeightBigCollided", collisionSound, 0f);
 				break;

@@ -144,7 +144,7 @@ namespace Owlboy.GameMovements.Movements
                         hurtDelay = 15;
                         flashDelay = 7;
 
-                        level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0f, 180f, 3, 0, (SpriteList)null, 99999, -1f);
+                        level.effects.CreateHitSteamEffect(self.X, self.CenterY, 0f, 180f, 3, 0, null, 99999, -1f);
                     }
 
                     base.bulletDamage(bullet, parent, damage, isProjectile);
