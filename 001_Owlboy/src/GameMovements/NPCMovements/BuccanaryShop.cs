@@ -648,7 +648,7 @@ namespace Owlboy.GameMovements.NPCMovements
             {
                 return active
                     ? itemSelectList.GetMaybe(selectedItemIndex)
-                    : (Option<ShopItem>)(ShopItem)null;
+                    : (Option<ShopItem>)null;
             }
         }
 
@@ -1047,7 +1047,7 @@ namespace Owlboy.GameMovements.NPCMovements
                 var priceString = priceNumber.ToString() + " Buccanary Coins";
                 Vector2 priceStringSize = textFont.MeasureString(priceString);
                 Vector2 priceStringPos = priceVec.WithOffset((size / 2) - priceStringSize.X, -3f);
-                var step = (float)level.ticks * 0.2f;
+                var step = level.ticks * 0.2f;
                 var priceColor = Tween.ByFunction(Color.Green, Color.DarkGreen, Geometry.Sin(step), Tween.LinearTween);
 
                 Vector2 altDescPos = new Vector2(priceVec.X - 14f, descPos.Y);

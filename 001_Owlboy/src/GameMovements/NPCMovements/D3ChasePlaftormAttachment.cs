@@ -291,7 +291,7 @@ namespace Owlboy.GameMovements.NPCMovements {
                 }
                 // Buckle down adds up to 16 pixels of dip, eased as the hero stays on.
                 var yAddition = Geometry.Sin(this.step) * 16f + Tween.ByFunction(0, 16, buckleDownFactor, Tween.EaseInOutSine);
-                self.SetPosition((int) this.pos.X, (int) ((double) this.pos.Y + (double) yAddition));
+                self.SetPosition((int) this.pos.X, (int) ( this.pos.Y + (double) yAddition));
                 // Offscreen updates stop once it passes above Y 0, so it stops there.
                 if (self.Y < 0)
                     self.UpdateOffscreen = false;

@@ -91,15 +91,15 @@ namespace Owlboy.GameMovements.NPCMovements
                     debrisSpawnDelay = 5;
                     // Picks one parallax layer per spawn and uses that layer's scrolling factor,
                     // so the spawn span matches what that layer shows on screen.
-                    SpriteList depth = GamedevUtility.ListExtensions.GetRandomItem<SpriteList>((IList<SpriteList>) debrisLayers);
+                    SpriteList depth = GamedevUtility.ListExtensions.GetRandomItem<SpriteList>( debrisLayers);
                     float xOffset = depth.scrollingCoeff.X;
                     float yOffset = depth.scrollingCoeff.Y;
                     int left = level.cam.Left(xOffset);
                     int right = level.cam.Right(xOffset);
                     // Starts 20 pixels below the visible bottom so debris enters from off screen.
                     int y = level.cam.Bottom(yOffset) + 20;
-                    float x = left + (float) (right - left) * GamedevUtility.Utility.Randomize(1f);
-                    Option<Debris> debrisOption = debris.PlaceParticle(x, (float) y, (GamedevUtility.NonNull<SpriteList>) depth);
+                    float x = left +  (right - left) * GamedevUtility.Utility.Randomize(1f);
+                    Option<Debris> debrisOption = debris.PlaceParticle(x,  y, (GamedevUtility.NonNull<SpriteList>) depth);
                     if (debrisOption.HasValue)
                     {
                         Debris debris = debrisOption.Value;
@@ -119,9 +119,9 @@ namespace Owlboy.GameMovements.NPCMovements
                 int left = level.cam.Left() + 20;
                 int right = level.cam.Right() - 20;
                 int bottom = level.cam.Bottom() + 150;
-                float x = left + (float) (right - left) * GamedevUtility.Utility.Randomize(1f);
+                float x = left +  (right - left) * GamedevUtility.Utility.Randomize(1f);
                 Rad rotation = Rad.Between(0.02f, 0.04f);
-                this.PlaceSpinningPlatform(x, (float) bottom, (float) rotation, 0.0f);
+                this.PlaceSpinningPlatform(x,  bottom, (float) rotation, 0.0f);
                 // The delay resets from the current interval, so a new interval takes effect after
                 // the next spawn.
                 this.spawnDelay = this.timeBetweenSpawns;

@@ -807,7 +807,7 @@ namespace Owlboy.GameMovements.NPCMovements
 			// The charge glow's alpha rises as chargeCooldown falls from 120 toward 0. For
 			// example, a cooldown of 60 gives alpha 0.5 and a scale of 2 - 0.75 = 1.25. A negative
 			// cooldown could push alpha above 1, so it is clamped.
-			sprChargeEffect.Alpha = 1f - (float)chargeCooldown / 120f;
+			sprChargeEffect.Alpha = 1f - chargeCooldown / 120f;
 			if (sprChargeEffect.Alpha > 1f)
 			{
 				sprChargeEffect.Alpha = 1f;
@@ -1632,7 +1632,7 @@ namespace Owlboy.GameMovements.NPCMovements
 					glompTime--;
 					// The pulse runs from t = 0 to 1 over 40 frames, and the Hop tween raises the
 					// tint and brings it back down.
-					float t = 1f - (float)glompTime / 40f;
+					float t = 1f - glompTime / 40f;
 					blend.Alpha = Tween.ByFunction(0f, 1f, t, Tween.Hop);
 					self.Shader = blend;
 					self.UseEffect = true;

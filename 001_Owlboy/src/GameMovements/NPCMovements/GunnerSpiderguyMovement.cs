@@ -383,7 +383,7 @@ namespace Owlboy.GameMovements.NPCMovements
                     // factor runs from 1 for the first afterimage down to 1/15 for the last, so
                     // the trail thins out. Even-indexed images are fully transparent, which leaves
                     // visible gaps in the trail.
-                    var factor = (float)(15 - i) / 15f;
+                    var factor = (15 - i) / 15f;
 
                     // Each afterimage follows the previous one (the first follows the companion),
                     // forming a chain.
@@ -1494,7 +1494,7 @@ namespace Owlboy.GameMovements.NPCMovements
         {
             var pos = startPos;
             var distance = 0;
-            var directionForCollider = Geometry.ToVector((float)MaxGrappleDistance, angle);
+            var directionForCollider = Geometry.ToVector(MaxGrappleDistance, angle);
             
             var shift = Geometry.ToVector(16f, angle);
             var fine = Geometry.ToVector(1f, angle);

@@ -778,7 +778,7 @@ namespace Owlboy.GameMovements.NPCMovements {
         sprChargeEffect.Visible = false;
       }
       sprChargeEffect.angle += MathHelper.ToRadians(sprChargeEffect.Alpha * 20f);
-      sprChargeEffect.Alpha = (float)shotCooldown / 120f;
+      sprChargeEffect.Alpha = shotCooldown / 120f;
       if (sprChargeEffect.Alpha >= 1f) {
         sprChargeEffect.Alpha = 1f;
       }

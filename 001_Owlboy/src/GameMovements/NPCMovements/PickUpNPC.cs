@@ -296,7 +296,7 @@ namespace Owlboy.GameMovements.NPCMovements
                                 lastAimAngle = AimAngle;
                                 if (c.Up)
                                 {
-                                    aimAngle = (float)(-Geometry.Rad(45));
+                                    aimAngle = -Geometry.Rad(45);
                                     lastAimAngle = AimAngle;
                                 }
                                 else if (c.Down)

@@ -257,7 +257,7 @@ namespace Owlboy.GameMovements.NPCMovements
       TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
       textureSprite.SpriteRenderer.loadTexture();
       textureSprite.setOriginBottom();
-      this.level.spriteLayer.AddSprite((Sprite) textureSprite);
+      this.level.spriteLayer.AddSprite( textureSprite);
       textureSprite.X = x;
       textureSprite.Y = y;
       // rotation is in degrees and is converted to radians here.
@@ -266,11 +266,11 @@ namespace Owlboy.GameMovements.NPCMovements
       textureSpriteAnimator.setAnimationDetails(0, 8, 0, 0, 0.12f, -1, "");
       textureSpriteAnimator.active = true;
       textureSpriteAnimator.setAnimation(0, true);
-      textureSprite.AddAnimator((SpriteAnimator) textureSpriteAnimator);
+      textureSprite.AddAnimator( textureSpriteAnimator);
       // The dust fades at 0.015 alpha per update, so it is destroyed after about 67 updates.
       float alphaSpeed = 0.015f;
-      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, alphaSpeed, (Sprite) textureSprite);
-      textureSprite.AddAnimator((SpriteAnimator) fadeOutAndDestroy);
+      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, alphaSpeed,  textureSprite);
+      textureSprite.AddAnimator( fadeOutAndDestroy);
     }
 
     /// <summary>
@@ -306,13 +306,13 @@ namespace Owlboy.GameMovements.NPCMovements
         // X eases toward the target, while Y follows the gravity arc on its own. The drum can land
         // before or after X arrives.
         this.pos.X = Tween.ByFunction(this.origPos.X, this.drumTarget.self.X, this.throwFactor, Tween.EaseOutSine);
-        if ((double) this.grav < 12.0)
+        if ( this.grav < 12.0)
           this.grav += 0.2f;
         this.pos.Y += this.grav;
         this.self.SetPosition(this.pos);
         // Landing happens once the drum drops below 24 px above the target. The target then gets
         // its collision and obstacle shapes and recalculates its gravity detectors.
-        if ((double) this.pos.Y > this.drumTarget.self.Y - 24.0)
+        if ( this.pos.Y > this.drumTarget.self.Y - 24.0)
         {
           this.drumTarget.RotateSpeed = 1f;
           this.drumTarget.RotateSpeed = 0.0f;

@@ -13,7 +13,7 @@ namespace Owlboy.GameMovements.NPCMovements
     {
       self.SetOrigin(30, 64);
       self.SetCollisionDefinition(-14, -40, 28, 42);
-      self.AddAnimator((SpriteAnimator) MovementCreator.CreateGravityMovement(level, self, 0));
+      self.AddAnimator( MovementCreator.CreateGravityMovement(level, self, 0));
       self.CreateAnimations(level, 8, true);
       self.DefineAnimation(1, "idle", -1, 0, 0.12f, -1);
       self.DefineAnimation(9, "talk", -1, 0, 0.12f, -1);
