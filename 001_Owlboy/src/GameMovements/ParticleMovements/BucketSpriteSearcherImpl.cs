@@ -40,8 +40,8 @@ public class BucketSpriteSearcherImpl : SpriteSearcher, ISpriteWatcher {
         this.cellHeight = cellHeight;
         // Rounded up so a partial cell at the map edge still gets a bucket, e.g. mapWidth 1000 and
         // cellWidth 300 give 4 columns.
-        xCells = Utility.Ceil((float)mapWidth / (float)cellWidth);
-        yCells = Utility.Ceil((float)mapHeight / (float)cellHeight);
+        xCells = Utility.Ceil((float)mapWidth / cellWidth);
+        yCells = Utility.Ceil((float)mapHeight / cellHeight);
 
         InitializeBuckets();
         foreach (Sprite spr in source) {

@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.ParticleMovements
         {
             this.bossRoom = bossRoom;
             sheen = TextureSprite.CreateSprite(level, "Levels\\Dungeon2\\Miniboss\\sprLightningSheen_36x55", 36, 55, 0, 0);
-            sheen.origin = new Vector2((int)(sheen.Width / 2), 0);
+            sheen.origin = new Vector2(sheen.Width / 2, 0);
             sheen.CreateAnimations(level, 3, true);
             sheen.DefineAnimation(9, -1, 0, .09f, -1, "", null);
             sheen.DefineAnimation(9, -1, 0, .09f, -1, "", null);
