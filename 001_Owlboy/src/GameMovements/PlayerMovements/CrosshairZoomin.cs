@@ -146,7 +146,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                         part.Alpha -= 0.05f;
                     }
 
-                    dist = Tween.ByFunction(maxDist, minDist, ratio, (TweenFunction)new LinearBounce(0.6f, 0.97f));
+                    dist = Tween.ByFunction(maxDist, minDist, ratio, new LinearBounce(0.6f, 0.97f));
                     UpdateAngles();
                 }
 
@@ -160,7 +160,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                 return;
             }
 
-            dist = Tween.ByFunction(maxDist, minDist, ratio, (TweenFunction)new LinearBounce(0.6f, 0.97f));
+            dist = Tween.ByFunction(maxDist, minDist, ratio, new LinearBounce(0.6f, 0.97f));
             UpdateAngles();
         }
 

@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             /// Falls back to the previous target, then to an empty option, so the arrow keeps its
             /// position while it fades.
             /// </summary>
-            public Option<Sprite> CurrentTarget => target.HasValue ? target : previousTarget.HasValue ? previousTarget : (Option<Sprite>)(Sprite)null;
+            public Option<Sprite> CurrentTarget => target.HasValue ? target : previousTarget.HasValue ? previousTarget : (Option<Sprite>)null;
 
 
             public void SetTarget(Sprite target, bool targetNew)

@@ -61,7 +61,7 @@ namespace Owlboy.GameMovements.PlayerMovements
 			int frame = (int)currentFrame;
 			// Recovery only starts once the integer frame passes 16, so the factor briefly exceeds
 			// 1 before the hero snaps to endPos.
-			if ((float)frame > end)
+			if (frame > end)
 			{
 				pos = endPos;
 				Recover();

@@ -26,17 +26,17 @@ namespace Owlboy.GameMovements.PlayerMovements
       TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprLandingDust_79x50_strip8", 79, 50);
       textureSprite.SpriteRenderer.loadTexture();
       textureSprite.setOriginBottom();
-      this.level.spriteLayer.AddSprite((Sprite) textureSprite);
+      this.level.spriteLayer.AddSprite( textureSprite);
       textureSprite.X = x;
       textureSprite.Y = y;
       TextureSpriteAnimator animator = new TextureSpriteAnimator(this._spriteHandler, 1);
-      animator.setAnimationDetails(0, 8, 0, 0, 0.12f, -1, string.Empty, 0, (EnemyMovements.Action) null);
+      animator.setAnimationDetails(0, 8, 0, 0, 0.12f, -1, string.Empty, 0,  null);
       animator.active = true;
       animator.setAnimation(0, true, 0);
       textureSprite.AddAnimator(animator);
       float alphaPerStep = 0.015f;
-      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, alphaPerStep, (Sprite) textureSprite);
-      textureSprite.AddAnimator((SpriteAnimator) fadeOutAndDestroy);
+      FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, alphaPerStep,  textureSprite);
+      textureSprite.AddAnimator( fadeOutAndDestroy);
     }
 
     public void CreateRunDust() => this.CreateRunDust(this.self.X, this.self.Y - 30, 1f);
@@ -67,7 +67,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       textureSprite.angle = MathHelper.ToRadians(rotation);
       textureSprite.CreateAnimations(this.level, 1, true, this._spriteHandler);
       textureSprite.DefineAnimation(8, 0, 0, 0.12f, -1, string.Empty);
-      textureSprite.AddAnimator((SpriteAnimator) new FadeOutAndDestroy(this._spriteHandler, 0.015f, (Sprite) textureSprite));
+      textureSprite.AddAnimator( new FadeOutAndDestroy(this._spriteHandler, 0.015f,  textureSprite));
     }
 
     public void CreateDust(int x, int y, int amount, int radius)
@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         TextureSprite textureSprite = new TextureSprite(this._spriteHandler, "sprSmoke_37x25", 37, 25);
         textureSprite.SpriteRenderer.loadTexture();
         textureSprite.setOriginBottom();
-        this.level.spriteLayer.AddSprite((Sprite) textureSprite);
+        this.level.spriteLayer.AddSprite( textureSprite);
         // The offset is in (-radius, radius] on each axis. radius 0 always gives the exact point,
         // and a negative radius makes Next throw.
         textureSprite.X = x + radius - GameInfo.random.Next(radius * 2);
@@ -89,7 +89,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         textureSprite.SetDestinationRectWidth((int) puffWidth);
         textureSprite.SetDestinationRectHeight((int) puffHeight);
         TextureSpriteAnimator animator = new TextureSpriteAnimator(this._spriteHandler, 1);
-        animator.setAnimationDetails(0, 7, -1, 0, 0.12f, -1, string.Empty, 0, (EnemyMovements.Action) null);
+        animator.setAnimationDetails(0, 7, -1, 0, 0.12f, -1, string.Empty, 0,  null);
         animator.active = true;
         animator.setAnimation(0, true, 0);
         // A random start frame keeps puffs from animating in step.
@@ -97,15 +97,15 @@ namespace Owlboy.GameMovements.PlayerMovements
         textureSprite.AddAnimator(animator);
         float scale = 0.02f;
         textureSprite.Alpha = 0.5f;
-        FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, scale, (Sprite) textureSprite);
-        textureSprite.AddAnimator((SpriteAnimator) fadeOutAndDestroy);
+        FadeOutAndDestroy fadeOutAndDestroy = new FadeOutAndDestroy(this._spriteHandler, scale,  textureSprite);
+        textureSprite.AddAnimator( fadeOutAndDestroy);
         ParticleMovement particleMovement = new ParticleMovement(this._spriteHandler, textureSprite);
         // Negative gravity makes the puffs drift upward. hspeed is -4 to 4, damped by the
         // friction.
         particleMovement.gravity = -0.02f;
         particleMovement.frictionX = 0.1f;
         particleMovement.hspeed = (float) (4.0 - GameInfo.random.NextDouble() * 8.0);
-        textureSprite.AddAnimator((SpriteAnimator) particleMovement);
+        textureSprite.AddAnimator( particleMovement);
       }
     }
 
@@ -115,7 +115,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       // The cooldowns keep the same key press from also triggering an attack, a jump or the pause
       // menu.
       if (!this.screenManager.GetFirstScreen<DebugScreen>().HasValue)
-        this.screenManager.AddScreen((GameScreen) DebugScreen.Reflection(this.level, this.level.cam, TextureHandler.CreateAssetCache("debugScreen")));
+        this.screenManager.AddScreen( DebugScreen.Reflection(this.level, this.level.cam, TextureHandler.CreateAssetCache("debugScreen")));
       this.attackCooldown = 5;
       this.jumpCooldown = 10;
       this.pauseMenuCooldown = 30;
@@ -152,7 +152,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       if (!this.cheats && !GameInfo.CheatsEnabled)
         return;
       if (input.KeyPressed(Keys.Delete))
-        this.level.heroMove.HurtPlayer(1000, true, false, true, 30, (TextureSprite) null, 30, 0, 0, 0, false, "sndHit");
+        this.level.heroMove.HurtPlayer(1000, true, false, true, 30,  null, 30, 0, 0, 0, false, "sndHit");
       if (!GameInfo.Options.EnableDebugging)
         return;
       if (input.KeyHeld(Keys.LeftControl))
@@ -204,10 +204,10 @@ namespace Owlboy.GameMovements.PlayerMovements
             if (this.stepSounds[0] == "sndStepGrass01")
             {
               List<Color> colors = new List<Color>();
-              colors.Add(new Color((byte) 124, (byte) 211, (byte) 71));
-              colors.Add(new Color((byte) 93, (byte) 180, (byte) 88));
-              colors.Add(new Color((byte) 62, (byte) 149, (byte) 105));
-              this.level.effects.CreatePixelParticleEffect((float) this.self.X, (float) (this.self.Y - 18), 5, 180f, 25f, 0, colors, 1f, 2f, 0.075f, 0.03f, 0.0f, 0, 2f, 0.0f);
+              colors.Add(new Color( 124,  211,  71));
+              colors.Add(new Color( 93,  180,  88));
+              colors.Add(new Color( 62,  149,  105));
+              this.level.effects.CreatePixelParticleEffect( this.self.X,  (this.self.Y - 18), 5, 180f, 25f, 0, colors, 1f, 2f, 0.075f, 0.03f, 0.0f, 0, 2f, 0.0f);
             }
             if (this.stepSounds[0] == "waterStep")
             {
@@ -217,7 +217,7 @@ namespace Owlboy.GameMovements.PlayerMovements
               if (this.self.IsFlipped)
                 splashOffsetX = -8;
               TextureSprite textureSprite = TextureSprite.CreateSprite(this.level, "Effects\\waterSplash_34x20_strip4", 34, 20, this.self.X + splashOffsetX, this.self.Y - 38, (NonNull<SpriteList>) this.level.spriteLayer);
-              textureSprite.AddAnimator((SpriteAnimator) new LightweightAnimator(this.level, textureSprite, 4, 0.12f, true));
+              textureSprite.AddAnimator( new LightweightAnimator(this.level, textureSprite, 4, 0.12f, true));
               textureSprite.zOrder = 100000;
               textureSprite.IsFlipped = !this.self.IsFlipped;
               AudioManager.PlaySound("HeroWaterSplash", "splashShort");
@@ -253,7 +253,7 @@ namespace Owlboy.GameMovements.PlayerMovements
       textureSprite.Y = this.self.Y - 18;
       textureSprite.setOriginBottom();
       TextureSpriteAnimator trackAnimator = new TextureSpriteAnimator(this._spriteHandler, 1);
-      trackAnimator.setAnimationDetails(0, 2, 0, 0, 0.0f, -1, string.Empty, 0, (EnemyMovements.Action) null);
+      trackAnimator.setAnimationDetails(0, 2, 0, 0, 0.0f, -1, string.Empty, 0,  null);
       trackAnimator.setAnimation(0, false, 0);
       trackAnimator.CurrentFrame = 0;
       // A footfall on frame 6 uses the second track frame, placed one pixel higher, so left and
@@ -263,8 +263,8 @@ namespace Owlboy.GameMovements.PlayerMovements
         --textureSprite.Y;
         trackAnimator.CurrentFrame = 1;
       }
-      textureSprite.AddAnimator((SpriteAnimator) new SnowTraceMovement(this.level, textureSprite));
-      this.level.spriteLayer.AddSprite((Sprite) textureSprite);
+      textureSprite.AddAnimator( new SnowTraceMovement(this.level, textureSprite));
+      this.level.spriteLayer.AddSprite( textureSprite);
       // The pool is shared by name and holds 50 flakes. When it is exhausted PlaceParticle yields
       // nothing and that flake is skipped.
       this.snowflakePool = this.level.sharedPools.Get<ReuseSprite>("snowflake", 50, new Func<Pool<ReuseSprite>, ReuseSprite>(this.level.effects.PremakeSnowFlake));
@@ -327,7 +327,7 @@ namespace Owlboy.GameMovements.PlayerMovements
     {
       Dictionary<string, int> alterableValues = this.currentDoor.AlterableValues;
       string alterableString = this.currentDoor.AlterableStrings["mapFileName"];
-      string doorName = this.CarryingSprite != null ? this.CarryingSprite.spriteID : (string) null;
+      string doorName = this.CarryingSprite != null ? this.CarryingSprite.spriteID :  null;
       // The door must carry "mapFileName", "newX" and "newY", or the dictionary lookups throw. The
       // carried sprite's ID goes along as the pet, so whatever is held follows the hero into the
       // new map.
@@ -336,9 +336,9 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     public void MoveToMap(string mapName, int x, int y, bool hideOtus = false, float transitionSeconds = 1f)
     {
-      System.Action showDelayedLoadingScreen = (System.Action) (() =>
+      System.Action showDelayedLoadingScreen =  (() =>
       {
-        EventHandler<EventArgs> loaderTask = (EventHandler<EventArgs>) ((o, e) => LevelCreator.MoveToMap(mapName, this.level.CurrentPlayerInfo, new int?(), new int?(x), new int?(y), transitionType: Transitions.ColorFade, transitionSeconds: transitionSeconds));
+        EventHandler<EventArgs> loaderTask =  ((o, e) => LevelCreator.MoveToMap(mapName, this.level.CurrentPlayerInfo, new int?(), new int?(x), new int?(y), transitionType: Transitions.ColorFade, transitionSeconds: transitionSeconds));
         LoadingScreen.Load(GameInfo.ScreenManager, loaderTask, true, hideMusic: hideOtus, suppressSound: (!this.ContinueMusicOnDeath));
       });
       // The loader is hooked to OnClose, so the loading screen appears only after the current
@@ -351,9 +351,9 @@ namespace Owlboy.GameMovements.PlayerMovements
 
     public void MoveToMap(SaveGameStructure saveGame)
     {
-      System.Action showDelayedLoadingScreen = (System.Action) (() =>
+      System.Action showDelayedLoadingScreen =  (() =>
       {
-        EventHandler<EventArgs> loaderTask = (EventHandler<EventArgs>) ((o, e) => LevelCreator.MoveToMap(saveGame, transitionType: Transitions.CircleFade));
+        EventHandler<EventArgs> loaderTask =  ((o, e) => LevelCreator.MoveToMap(saveGame, transitionType: Transitions.CircleFade));
         LoadingScreen.Load(GameInfo.ScreenManager, loaderTask, true, suppressSound: (!this.ContinueMusicOnDeath));
       });
       // Same order as the other MoveToMap: flag the exit, close the screen, then load from the
@@ -470,7 +470,7 @@ namespace Owlboy.GameMovements.PlayerMovements
           if (!pickUpItem.DontDrop)
           {
             Rad throwAngle = this.GetThrowAngle();
-            pickUpItem.Throw((Rad) throwAngle);
+            pickUpItem.Throw( throwAngle);
             // Only items with a positive SpeedMax play the throw animation. Other items just
             // return the hero to flying.
             if ((double) pickUpItem.SpeedMax > 0.0)
@@ -486,7 +486,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         if (spriteAnimator is ICarryItem icarryItem)
         {
           Rad throwAngle = this.GetThrowAngle();
-          icarryItem.Throw((Rad) throwAngle);
+          icarryItem.Throw( throwAngle);
           this.RemoveCarriedItem();
           this.PlayThrowAnimation();
           break;
@@ -505,7 +505,7 @@ namespace Owlboy.GameMovements.PlayerMovements
     {
       if (Input.mouseControl)
         this.hasShot = false;
-      Sprite sprite = (Sprite) null;
+      Sprite sprite =  null;
       if (this.carryingSprite != null)
       {
         // The NPC drop is skipped while hasShot is set, but the item loop below still runs.
@@ -535,8 +535,8 @@ namespace Owlboy.GameMovements.PlayerMovements
           if (spriteAnimator is ICarryItem icarryItem)
           {
             Rad throwAngle = this.GetThrowAngle();
-            icarryItem.Throw((Rad) throwAngle);
-            this.carryingSprite = (Sprite) null;
+            icarryItem.Throw( throwAngle);
+            this.carryingSprite =  null;
             this.RemoveCarriedItem();
             break;
           }

@@ -1618,14 +1618,14 @@ namespace Owlboy.GameMovements.PlayerMovements
                                                 knockBackAngle =
                                                     Geometry.
                                                     PointDirection(
-                                                        (float)
+                                                        
                                                         self.CenterX,
-                                                        (float)
+                                                        
                                                         self.CenterY,
-                                                        (float)
+                                                        
                                                         targetSprite.
                                                         CenterX,
-                                                        (float)
+                                                        
                                                         targetSprite.
                                                         CenterY);
                                             knockBackAngle +=

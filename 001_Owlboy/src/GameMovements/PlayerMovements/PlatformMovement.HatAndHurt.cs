@@ -32,7 +32,7 @@ namespace Owlboy.GameMovements.PlayerMovements
             if (animator.CurrentAnimation == 28 && level.Flags["CurrentHat"] != 0)
             {
                 AudioManager.PlaySound("HeroDropHat", "hitWall1");
-                level.effects.CreateHitLines((float)self.X, self.Y - 64, 4);
+                level.effects.CreateHitLines(self.X, self.Y - 64, 4);
                 hat.DropHat(false);
             }
             // The hat mirrors the body's alpha and visibility, and draws 10000 layers in front of
@@ -1259,7 +1259,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                     if (!dead && !dontKill)
                     {
                         dead = true;
-                        GameInfo.heroPos = new Vector2((float)self.X, (float)self.Y);
+                        GameInfo.heroPos = new Vector2(self.X, self.Y);
                         GameInfo.cameraPos = new Vector2(level.cam.x, level.cam.y);
                         screenManager.AddScreen(new DeathScreen(level, deathEffect), -1);
                     }
@@ -1338,7 +1338,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                     // Carried items fly off away from the attacker: 315 degrees if the attacker is
                     // on the left, otherwise 225.
                     int deg = 225;
-                    if ((double)other.X < (double)self.X)
+                    if ((double)other.X < self.X)
                     {
                         deg = 315;
                     }
@@ -1423,18 +1423,18 @@ namespace Owlboy.GameMovements.PlayerMovements
             {
                 // The carry flight animation restarts only once it has finished or when another
                 // animation is showing.
-                if ((animator.CurrentAnimation == (int)Anim.fly_carry && animator.AnimationFinished) ||
-                    (animator.CurrentAnimation != (int)Anim.fly_carry))
+                if ((animator.CurrentAnimation == Anim.fly_carry && animator.AnimationFinished) ||
+                    (animator.CurrentAnimation != Anim.fly_carry))
                 {
                     SetAnim(Anim.fly_carry, true);
                     return;
                 }
             }
-            else if ((animator.CurrentAnimation == (int)Anim.fly && animator.AnimationFinished) ||
-                animator.CurrentAnimation != (int)Anim.fly)
+            else if ((animator.CurrentAnimation == Anim.fly && animator.AnimationFinished) ||
+                animator.CurrentAnimation != Anim.fly)
             {
                 // The idle flying animation is left alone rather than being replaced by the flap.
-                if (animator.CurrentAnimation != (int)Anim.flyIdle)
+                if (animator.CurrentAnimation != Anim.flyIdle)
                 {
                     SetAnim(Anim.fly, true);
                 }
@@ -1445,7 +1445,7 @@ namespace Owlboy.GameMovements.PlayerMovements
         {
             if (isCarrying)
             {
-                if (animator.CurrentAnimation == (int)Anim.fly || animator.CurrentAnimation == (int)Anim.fly_carry)
+                if (animator.CurrentAnimation == Anim.fly || animator.CurrentAnimation == Anim.fly_carry)
                 {
                     // When leaving a flap, the change waits until the flap cycles back to frame 0
                     // so the pose doesn't jump.
@@ -1454,20 +1454,20 @@ namespace Owlboy.GameMovements.PlayerMovements
                         SetAnim(Anim.descend_carry, true);
                     }
                 }
-                else if (animator.CurrentAnimation != (int)Anim.descend_carry)
+                else if (animator.CurrentAnimation != Anim.descend_carry)
                 {
                     SetAnim(Anim.descend_carry, true);
                     return;
                 }
             }
-            else if (animator.CurrentAnimation == (int)Anim.fly || animator.CurrentAnimation == (int)Anim.fly_carry)
+            else if (animator.CurrentAnimation == Anim.fly || animator.CurrentAnimation == Anim.fly_carry)
             {
                 if (animator.CurrentFrame == 0)
                 {
                     SetAnim(Anim.descend, true);
                 }
             }
-            else if (animator.CurrentAnimation != (int)Anim.descend)
+            else if (animator.CurrentAnimation != Anim.descend)
             {
                 SetAnim(Anim.descend, true);
             }

@@ -723,7 +723,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                 sprite.X = (int)(x + offsetCoord * Math.Cos(totalAngle));
                 sprite.Y = (int)(y + offsetCoord * Math.Sin(totalAngle));
                 // Each particle fades out and removes itself, so bursts leave nothing behind.
-                var fade = new FadeOutAndDestroy(level.sprites, 0.025f, (Sprite)sprite);
+                var fade = new FadeOutAndDestroy(level.sprites, 0.025f, sprite);
                 sprite.AddAnimator(fade);
                 level.spriteLayer.AddSprite(sprite);
                 sprite.zOrder = 200001;

@@ -131,14 +131,14 @@ namespace Owlboy.GameMovements.PlayerMovements
 								enemy.HurtEnemy(0, "spectreRoll", this);
 								// spunEnemies limits the "heroSpin" hit, or the bullet fallback,
 								// to once per enemy. "spectreRoll" is sent again on every pass.
-								if(!level.heroMove.spunEnemies.Contains((Sprite)enemySprite))
+								if(!level.heroMove.spunEnemies.Contains(enemySprite))
 								{
 
 									if(!enemy.HurtEnemy(0, "heroSpin", this))
 									{
-										enemy.bulletDamage(heroBullet, (Sprite)enemySprite, 0, false);
+										enemy.bulletDamage(heroBullet, enemySprite, 0, false);
 									}
-									level.heroMove.spunEnemies.Add((Sprite)enemySprite);
+									level.heroMove.spunEnemies.Add(enemySprite);
 								}
 							}
 						}

@@ -734,7 +734,7 @@ namespace Owlboy.GameMovements.PlayerMovements
                                     if (_speedLinesVisible && animator.CurrentAnimation == 32)
                                     {
                                         AudioManager.PlaySound("HeroDashIntoWall", "sndBoulderLand");
-                                        CreateLandingDust(texturedParent.X, (int)texturedParent.Y);
+                                        CreateLandingDust(texturedParent.X, texturedParent.Y);
                                         level.cam.SetShakeAmount(4, 0.5f);
                                         isDashing = false;
                                     }
