@@ -147,7 +147,7 @@ namespace Owlboy.ScreenManagement.Renderers
 
 		public Vector2 MeasureString(string text)
 		{
-			return new Vector2((float)getTextWidth(text), (float)getTextHeight(text));
+			return new Vector2(getTextWidth(text), getTextHeight(text));
 		}
 
 		/// <summary>

@@ -67,7 +67,7 @@ namespace Owlboy.ScreenManagement.Renderers
 
             // Darkness opacity follows the parent sprite's alpha. A 4x4 texel region is stretched
             // over each strip.
-            Color color = new Color(255, 255, 255, (int)parent.AlphaAsByte);
+            Color color = new Color(255, 255, 255, parent.AlphaAsByte);
             for (int i = 0; i < lights.Count; i++)
             {
                 LitTorchMovement ltm = lights[i];

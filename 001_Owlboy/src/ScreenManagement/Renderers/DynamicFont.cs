@@ -172,7 +172,7 @@ namespace Owlboy.ScreenManagement.Renderers
 				{
 					lineOffset += charHeight;
 					x = (int)pos.X;
-					y = (int)pos.Y + (int)((float)lineOffset * scale);
+					y = (int)pos.Y + (int)(lineOffset * scale);
 					continue;
 				}
 				int charIndex = charmap.IndexOf(c);
@@ -183,7 +183,7 @@ namespace Owlboy.ScreenManagement.Renderers
 					Rectangle sourceRectangle = sourceRects[charIndex];
 					if (onScreen)
 					{
-						Rectangle screenDestRect = new Rectangle(x, y, (int)((float)sourceRectangle.Width * scale), (int)((float)sourceRectangle.Height * scale));
+						Rectangle screenDestRect = new Rectangle(x, y, (int)(sourceRectangle.Width * scale), (int)(sourceRectangle.Height * scale));
 						spriteBatch.DrawIgnoreScaleAndCamera(_texture, screenDestRect, sourceRectangle, tint, 0f, Vector2.Zero, SpriteEffects.None, 0f);
 					}
 					else
@@ -192,8 +192,8 @@ namespace Owlboy.ScreenManagement.Renderers
 						spriteBatch.Draw(_texture, worldDestRect, sourceRectangle, tint);
 					}
 					// Kerning and advance are each truncated to int separately after scaling.
-					x += (int)((float)GetKerningOffset(charIndex, i, text) * scale);
-					x += (int)((float)(sourceRectangle.Width + horizontalSpacing) * scale);
+					x += (int)(GetKerningOffset(charIndex, i, text) * scale);
+					x += (int)((sourceRectangle.Width + horizontalSpacing) * scale);
 				}
 			}
 		}

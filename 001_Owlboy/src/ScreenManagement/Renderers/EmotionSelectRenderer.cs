@@ -176,7 +176,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			}
 			// Icons are centered with origin at half size, and y is offset 5 pixels. Source rows
 			// are: 0 happy, 1 angry, 2 sad.
-			spriteBatch.Draw(_texture[0], new Rectangle((int)((double)parent.X + Math.Cos(angleHappy) * (double)radius), (int)((double)parent.Y + 5.0 + Math.Sin(angle) * (double)radius), (int)((float)pictureWidth * scale), (int)((float)pictureHeight * scale)), new Rectangle(0, 0, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
+			spriteBatch.Draw(_texture[0], new Rectangle((int)(parent.X + Math.Cos(angleHappy) * radius), (int)(parent.Y + 5.0 + Math.Sin(angle) * radius), (int)(pictureWidth * scale), (int)(pictureHeight * scale)), new Rectangle(0, 0, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
 			if (selected == 2)
 			{
 				scale = zoomedScale;
@@ -192,7 +192,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			{
 				angle += (float)Math.PI;
 			}
-			spriteBatch.Draw(_texture[0], new Rectangle((int)((double)parent.X + Math.Cos(angleAngry) * (double)radius), (int)((double)parent.Y + 5.0 + Math.Sin(angle) * (double)radius), (int)((float)pictureWidth * scale), (int)((float)pictureHeight * scale)), new Rectangle(0, pictureHeight, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
+			spriteBatch.Draw(_texture[0], new Rectangle((int)(parent.X + Math.Cos(angleAngry) * radius), (int)(parent.Y + 5.0 + Math.Sin(angle) * radius), (int)(pictureWidth * scale), (int)(pictureHeight * scale)), new Rectangle(0, pictureHeight, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
 			// When hidden, the sad icon is skipped entirely, even if it is selected.
 			if (!showSad)
 			{
@@ -213,7 +213,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			{
 				angle += (float)Math.PI;
 			}
-			spriteBatch.Draw(_texture[0], new Rectangle((int)((double)parent.X + Math.Cos(angleSad) * (double)radius), (int)((double)parent.Y + 5.0 + Math.Sin(angle) * (double)radius), (int)((float)pictureWidth * scale), (int)((float)pictureHeight * scale)), new Rectangle(0, 2 * pictureHeight, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
+			spriteBatch.Draw(_texture[0], new Rectangle((int)(parent.X + Math.Cos(angleSad) * radius), (int)(parent.Y + 5.0 + Math.Sin(angle) * radius), (int)(pictureWidth * scale), (int)(pictureHeight * scale)), new Rectangle(0, 2 * pictureHeight, pictureWidth, pictureHeight), color, 0f, new Vector2(pictureWidth / 2, pictureHeight / 2), SpriteEffects.None, 0f);
 		}
 	}
 }

@@ -107,7 +107,7 @@ namespace Owlboy.ScreenManagement.Renderers
 			}
 			// Reports half the texture size, matching DrawString rather than
 			// DrawStringIgnoreScale.
-			return new Vector2((float)tex.Width / 2f, (float)tex.Height / 2f);
+			return new Vector2(tex.Width / 2f, tex.Height / 2f);
 		}
 
 		/// <summary>

@@ -65,7 +65,7 @@ namespace Owlboy.ScreenManagement.Renderers
                 // the rect, with 15 on the left and 7 on the right.
                 spriteBatch.Draw(_texture, new Rectangle(parent.DestinationRect.X + parent.DestinationRect.Width, parent.DestinationRect.Y, 7, 22), new Rectangle(15, 0, 7, 22), parent.DrawingColor, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 // Draw text
-                spriteBatch.DrawString(_font, tsprite.displayText, new Vector2(parent.DestinationRect.X, parent.DestinationRect.Y + 2), new Color((int)tsprite.textColor.R, (int)tsprite.textColor.G, (int)tsprite.textColor.B, (int)parent.DrawingColor.A), 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(_font, tsprite.displayText, new Vector2(parent.DestinationRect.X, parent.DestinationRect.Y + 2), new Color(tsprite.textColor.R, tsprite.textColor.G, tsprite.textColor.B, parent.DrawingColor.A), 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
             }
         }
     }
