@@ -46,10 +46,10 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 					int windowHeight = pSettings.BackBufferHeight;
 
 					// Calculate the scaling factors
-					float scaleX = ((float)(windowWidth * 1.0f)) / ((float)1280);
+					float scaleX = ((float)(windowWidth * 1.0f)) / (1280);
 					// Factors map the back buffer onto 1280x720, e.g. a 1920x1080 buffer gives
 					// 1.5, so a click at 960 becomes 640.
-					float scaleY = ((float)(windowHeight * 1.0f)) / ((float)720);
+					float scaleY = ((float)(windowHeight * 1.0f)) / (720);
 
 
 					// Guards against division by zero when the back buffer reports a zero size.

@@ -162,7 +162,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 				}
 
 				// Releasing the left button anywhere ends the drag.
-				if (!((System.Enum)m.Button).HasFlag(MouseButton.Left))
+				if (!(m.Button).HasFlag(MouseButton.Left))
 					this.EndResize(null, m);
 			}
 		}
@@ -171,7 +171,7 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 		{
 			Point mouse = me.Position;
 			// Non-left presses are forwarded as mouse-up and start nothing.
-			if (!((System.Enum)me.Button).HasFlag(MouseButton.Left))
+			if (!(me.Button).HasFlag(MouseButton.Left))
 			{
 				this.OnMouseUp(me);
 			}
