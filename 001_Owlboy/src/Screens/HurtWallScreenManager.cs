@@ -70,7 +70,7 @@ namespace Owlboy.Screens
 					if (this.shakeAmount.X > 0f)
 					{
 						this.shakeAmount.X = this.shakeAmount.X - 0.5f;
-						if ((float)this.sprHero.offsetX - this.origOffset.X > 0f)
+						if (this.sprHero.offsetX - this.origOffset.X > 0f)
 						{
 							this.sprHero.offsetX = (int)(this.origOffset.X - this.shakeAmount.X);
 						}
@@ -87,7 +87,7 @@ namespace Owlboy.Screens
 					if (this.shakeAmount.Y > 0f)
 					{
 						this.shakeAmount.Y = this.shakeAmount.Y - 0.5f;
-						if ((float)this.sprHero.offsetY - this.origOffset.Y > 0f)
+						if (this.sprHero.offsetY - this.origOffset.Y > 0f)
 						{
 							this.sprHero.offsetY = (int)(this.origOffset.Y - this.shakeAmount.Y);
 						}
