@@ -133,8 +133,8 @@ namespace Owlboy.Shaders {
 				if (dirtyMaxMin) {
 					// Bounds are in texture UV space across the whole strip: frame 1 of 4 frames
 					// gives minX 0.25 and maxX 0.5.
-					_maxX = (float) (_maskSrcX + _width) / (float) (mask.width * _numFrames);
-					_minX = (float) _maskSrcX / (float) (mask.width * _numFrames);
+					_maxX = (float) (_maskSrcX + _width) /  (mask.width * _numFrames);
+					_minX = (float) _maskSrcX /  (mask.width * _numFrames);
 						
 					
 					effect.Parameters["minY"].SetValue(0);

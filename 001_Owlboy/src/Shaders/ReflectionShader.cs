@@ -48,7 +48,7 @@ namespace Owlboy.Shaders {
 			spriteBatch.Draw( totalScreen, new Rectangle( 0, 0, totalScreen.Width, totalScreen.Height ), null, Color.White );
 
 			spriteBatch.GraphicsDevice.SetRenderTarget( totalScreen );
-			spriteBatch.Draw( (Texture2D) container, new Rectangle( 0, 0, totalScreen.Width, totalScreen.Height ), null,Color.White );
+			spriteBatch.Draw(  container, new Rectangle( 0, 0, totalScreen.Width, totalScreen.Height ), null,Color.White );
 			
 			spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone, effect);
