@@ -269,7 +269,7 @@ namespace Owlboy.Screens
             Input.camera = camera;
             arrow = new TextureSprite( sprites, "arrow", 14, 14 );
             arrow.Alpha = 0;
-            (arrow as Sprite).spriteID = "arrow";
+            arrow.spriteID = "arrow";
             camera.CrossHairSprite = arrow;
             TextureSpriteAnimator arrowAnims = new TextureSpriteAnimator( sprites, 4 );
             arrowAnims.setAnimationDetails( 0, 1, -1, 0, 0, -1, "", 0, null);

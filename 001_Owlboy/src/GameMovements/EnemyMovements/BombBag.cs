@@ -24,7 +24,7 @@ namespace Owlboy.GameMovements.EnemyMovements
             var self = TextureSprite.CreateSprite(
                 level, "Levels\\DungeonPirate\\sprBombBag_56x35", 56, 35, xSpawnPointOffset - 28,
                 parent.Y - 65, parent.Layer, true);
-            var ps = (parent as TextureSprite);
+            var ps = parent;
             if (ps != null) {
                 self.zOrder = ps.zOrder - 1;
             }

@@ -324,7 +324,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 				{
 					// A dead creature only moves if it is webbed, so a shot or rolled corpse stays
 					// fully out.
-					if (health > 0 || (deadSprite.Animator as TextureSpriteAnimator).CurrentAnimation == 1)
+					if (health > 0 || deadSprite.Animator.CurrentAnimation == 1)
 					{
 						if (currentOffset < targetOffset)
 						{
@@ -362,7 +362,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 								velocity = 0f;
 								enemyDamage = 0;
 								// A webbed creature is destroyed once it is back inside the hole.
-								if ((deadSprite.Animator as TextureSpriteAnimator).CurrentAnimation == 1)
+								if (deadSprite.Animator.CurrentAnimation == 1)
 								{
 									self.destroy();
 								}

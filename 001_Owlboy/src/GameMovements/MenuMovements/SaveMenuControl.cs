@@ -77,7 +77,7 @@ namespace Owlboy.GameMovements.MenuMovements
                 && this.selectedItem < maxItemCount
                 && this.IsDeleteMode)
             {
-                (this.MenuItems[this.selectedItem] as MenuItem).Self.Tint = new Microsoft.Xna.Framework.Color(255, 92, 103);
+                this.MenuItems[this.selectedItem].Self.Tint = new Microsoft.Xna.Framework.Color(255, 92, 103);
             }
         }
     }

@@ -84,7 +84,7 @@ namespace Owlboy.GameMovements.Movements
 					if (deathTimer <= 0)
 					{
 						AudioManager.PlaySound("ShootableObjectDeath", "sndExplosionSmall2");
-						DropItem(self as Sprite);
+						DropItem(self);
 						DestroyEffect();
 						self.destroy();
 					}
