@@ -148,5 +148,14 @@ namespace Tests
 
             Assert.Equal(new[] { "Start new game", "Start new game", "Options", "Languages", "Exit game", "Start new game", "Exit game" }, selected);
         }
+
+        [Fact]
+        public void EventPackFindsAnEventNamedWithTheDataEventsPrefixInForwardSlashes()
+        {
+            Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(RuleTests).Assembly.CodeBase).LocalPath);
+            var pack = new EventPack();
+
+            Assert.Equal(pack.LoadEvent("npc_egg"), pack.LoadEvent("Data/Events/npc_egg"));
+        }
     }
 }

@@ -171,13 +171,13 @@ namespace Owlboy
 		/// </summary>
 		public string[] LoadEvent(string eventName)
 		{
+            eventName = eventName.Replace("//", "\\");
+            eventName = eventName.Replace("/", "\\");
+
             if(eventName.StartsWith("Data\\Events\\"))
             {
                 eventName = eventName.Replace("Data\\Events\\", "");
             }
-
-            eventName = eventName.Replace("//", "\\");
-            eventName = eventName.Replace("/", "\\");
 
             if (eventLookup.TryGetValue(eventName, out EventPackMeta value))
 			{
