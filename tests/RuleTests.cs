@@ -157,5 +157,11 @@ namespace Tests
 
             Assert.Equal(pack.LoadEvent("npc_egg"), pack.LoadEvent("Data/Events/npc_egg"));
         }
+
+        [Fact]
+        public void ATileThatIsObstacleAndPlatformIsNoLadder()
+        {
+            Assert.False((CollisionType.Obstacle | CollisionType.Platform).HasFlag(CollisionType.Ladder));
+        }
     }
 }

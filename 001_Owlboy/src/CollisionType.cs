@@ -9,6 +9,6 @@ namespace Owlboy
     None = 0,
     Obstacle = 1,
     Platform = 2,
-    Ladder = 3,
+    Ladder = 4,
   }
 }
