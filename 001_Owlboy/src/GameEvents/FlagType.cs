@@ -1,14 +1,14 @@
 namespace Owlboy.GameEvents
 {
   /// <summary>
-  /// Numbers for the Vellie story flags. The values 2, 3, 13 and 14 are not defined in this class.
+  /// Numbers for the Vellie story flags. The values 3, 13 and 14 are not defined in this class.
   /// </summary>
   internal static class FlagType
   {
 
     public const int Vellie_AsioFliesOff = 1;
 
-    public const int Vellie_Bullied = 4;
+    public const int Vellie_Bullied = 2;
 
     public const int Vellie_ChasingTwig = 4;
 
