@@ -367,5 +367,30 @@ namespace Tests
             Assert.True(Achievement.achievements[(int)Achievements.ListenedToShell].unlocked);
             Assert.Equal(3, Achievement.achievements[(int)Achievements.TreasureSeeker].currentValue);
         }
+
+        [Fact]
+        public void ScriptedMovesOfASpriteWithGravityStepTowardTheirTargets()
+        {
+            // Each move is for a sprite in the air whose script has gravity, so it checks the
+            // walls of the sprite's level as it steps.
+            var moved = new List<bool>();
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                foreach (ScriptInstruction move in new ScriptInstruction[] { new DiagonalMovement(200, 400), new MoveToX(200), new MoveToX(0), new MoveToY(200) })
+                {
+                    var sprite = new TextureSprite(level.sprites, "white", 32, 32) { X = 100, Y = 300 };
+                    move.Context = new ScriptContext(new ScriptedMovement2(level, sprite, new string[0]), false) { Gravity = MovementCreator.CreateGravityMovement(level.sprites, sprite, level.collisions, null) };
+                    move.OnCreate(sprite);
+                    for (int i = 0; i < 3; i++)
+                        move.Update(sprite);
+                    moved.Add(sprite.X != 100 || sprite.Y != 300);
+                }
+                return true;
+            });
+
+            Assert.Equal(new[] { true, true, true, true }, moved);
+            Assert.False(Crashed(log));
+        }
     }
 }

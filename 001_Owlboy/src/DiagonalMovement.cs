@@ -64,6 +64,7 @@ public class DiagonalMovement : ScriptInstruction
             // Only the right-side flag is refreshed and checked here, whichever way X moves.
             if (Context.Gravity != null)
             {
+                level = Context.Gravity.level;
                 level.col.CheckRight(parent, Context.Gravity);
 
                 if (Context.Gravity.collision[Owlboy.GameMovements.Movements.Gravity.RIGHT])

@@ -23,6 +23,7 @@ public class MoveToX: ScriptInstruction
         {
             if (Context.Gravity != null)
             {
+                level = Context.Gravity.level;
                 // Refreshes collision flags before deciding whether the left side is blocked.
                 level.col.CheckLeft(parent, Context.Gravity);
             }
@@ -72,6 +73,7 @@ public class MoveToX: ScriptInstruction
         {
             if (Context.Gravity != null)
             {
+                level = Context.Gravity.level;
                 level.col.CheckRight(parent, Context.Gravity);
             }
 

@@ -22,6 +22,7 @@ public class MoveToY: ScriptInstruction
         {
             if (Context.Gravity != null)
             {
+                level = Context.Gravity.level;
                 level.col.CheckTop(parent, Context.Gravity);
             }
 
