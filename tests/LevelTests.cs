@@ -392,5 +392,25 @@ namespace Tests
             Assert.Equal(new[] { true, true, true, true }, moved);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void ABulletThatHitsNothingEndsAfterItsLifeSpanOfDistance()
+        {
+            // 100 pixels of life at 5 a frame: gone within 30 frames of flight through the air.
+            bool destroyed = false;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var sprite = new TextureSprite(level.sprites, "white", 8, 8) { X = 100, Y = 300 };
+                var bullet = new Owlboy.GameMovements.BulletMovements.BulletMovement(level, sprite, 100, 1, 5f, 0f);
+                for (int i = 0; i < 30; i++)
+                    bullet.Update(sprite);
+                destroyed = bullet.Destroyed;
+                return true;
+            });
+
+            Assert.True(destroyed);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace Owlboy.GameMovements.BulletMovements
 			this.enemyList = enemList;
 			this.lifeCounter = lifeSpan;
 			this.lifeSpan = lifeSpan;
-			// A negative life span turns off timed destruction; zero or more keeps it on.
+			// A negative life span turns off the distance limit; zero or more keeps it on.
 			this.doDestroy = (lifeSpan >= 0);
 			this.acceleration = 1f;
 			this.realSpeedValue = 0f;
@@ -69,7 +69,7 @@ namespace Owlboy.GameMovements.BulletMovements
 		}
 
 		/// <summary>
-		/// Setting a negative value also turns timed destruction off.
+		/// Setting a negative value also turns the distance limit off.
 		/// </summary>
 		public float LifeSpan
 		{
@@ -326,6 +326,22 @@ namespace Owlboy.GameMovements.BulletMovements
 						else
 						{
 							parent.destroy();
+						}
+					}
+					if (this.doDestroy)
+					{
+						// Life is spent as distance travelled, not as time.
+						this.lifeCounter -= this.realSpeedValue;
+						if (this.lifeCounter < 0.0)
+						{
+							if (!this.DoActualDestroy)
+							{
+								this.Destroyed = true;
+							}
+							else
+							{
+								parent.destroy();
+							}
 						}
 					}
 				}
