@@ -1412,12 +1412,11 @@ namespace Owlboy.GameMovements
 			if (gamePad.ThumbSticks.Left.X > 0.25f)
 				buttons.right = ButtonState.Pressed;
 
-			// Here negative stick Y sets up. This is the opposite of player 1's mapping, where
-			// positive Y means up.
-			if (gamePad.ThumbSticks.Left.Y < -0.25f)
+			// Positive stick Y sets up, as in player 1's mapping.
+			if (gamePad.ThumbSticks.Left.Y > 0.25f)
 				buttons.up = ButtonState.Pressed;
 
-			if (gamePad.ThumbSticks.Left.Y > 0.25f)
+			if (gamePad.ThumbSticks.Left.Y < -0.25f)
 				buttons.down = ButtonState.Pressed;
 
 			buttons.RB = gamePad.Buttons.RightShoulder;
