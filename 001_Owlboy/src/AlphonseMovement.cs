@@ -443,7 +443,7 @@ namespace Owlboy
                                 {
                                     xCarry = self.X + 16;
                                 }
-                                gawkMove.GetAlphonse(xCarry, 1200, hurry: false);
+                                gawkMove.GetAlphonse(xCarry, 1200, hurry: true);
                             }
                         }
                         if (gravity.active && gravity.CheckBottom(self) && animations.CurrentAnimation == 10)
