@@ -27,10 +27,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
       wallParts = new Breakable[0];
       // The iterator runs here while filling the queue, so partsPerMaskFrame must already be
-      // positive; at this point it is still zero, so the first decrement goes negative and the
-      // first mask frame takes more than its share.
-      parts = new Queue<IRecycler>(CreateParticles(this.numParticles));
+      // positive.
       partsPerMaskFrame = PartsPerMaskFrame;
+      parts = new Queue<IRecycler>(CreateParticles(this.numParticles));
       level.AddToEnemyList(self);
     }
 
