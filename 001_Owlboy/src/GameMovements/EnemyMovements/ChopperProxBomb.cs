@@ -140,11 +140,10 @@ namespace Owlboy.GameMovements.EnemyMovements
 				if (!oo.IsPlaying())
 				{
 					oo.Play();
+					// The loop starts at full volume (0) when the chopper comes on screen. Only
+					// the crash sequence raises its pitch and then fades it out.
+					oo.SetVolume(0f);
 				}
-
-				// The loop is kept playing but muted while the chopper is on screen. Only the
-				// crash sequence raises its pitch and then fades it out.
-				oo.SetVolume(0f);
 			}
 			else
 			{
