@@ -412,5 +412,20 @@ namespace Tests
             Assert.True(destroyed);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void ABarrelDispenserPutsItsFirstBarrelOnTheLayerItNames()
+        {
+            // The dispenser's second argument names the layer its barrels start on, behind the
+            // hero; the first barrel is made in its constructor and falls 464 pixels before it
+            // moves to the sprite layer.
+            bool behind = false;
+            int updates = 0;
+            List<string> log = RunMap("barrelLevel", level => level != null
+                && ((behind = level.layerDictionary["behindLayer"].Any(sprite => sprite.spriteID.StartsWith("dispenserBarrel"))) || ++updates > 10), bubbles: false);
+
+            Assert.True(behind);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -39,13 +39,6 @@ namespace Owlboy.GameMovements.Movements
             // they can fall out of the hatch.
             barrelLowestY = args[0].AsInt();
             barrelList = new List<BarrelTNTPickup>();
-            // With three or more args the barrels are existing pickups named from args[2] on, so
-            // none is spawned here.
-            if (args.Count < 3)
-            {
-                CreateBarrel();
-            }
-
             if (args.Count > 1)
             {
                 barrelLayer = level.layerDictionary[args[1]];
@@ -53,6 +46,13 @@ namespace Owlboy.GameMovements.Movements
             else
             {
                 barrelLayer = level.spriteLayer;
+            }
+
+            // With three or more args the barrels are existing pickups named from args[2] on, so
+            // none is spawned here.
+            if (args.Count < 3)
+            {
+                CreateBarrel();
             }
         }
 
