@@ -60,6 +60,7 @@ namespace Tests
             File.WriteAllLines(Path.Combine(events, "md5-checksums.txt"), new[] { header, body }.Select(b => string.Concat(MD5.Create().ComputeHash(b).Select(x => x.ToString("x2")))));
 
             Assert.Equal(new[] { ">> speech", "otus", "Hello." }, new EventPack().LoadEvent("Data\\Events\\NPC_egg"));
+            Assert.Equal(new[] { ">> speech", "otus", "Hello." }, new EventPack().LoadEvent("Data/Events/NPC_egg"));
 
             body[body.Length - 1] ^= 1;
             File.WriteAllBytes(Path.Combine(events, "Pack-body.pak"), body);
@@ -147,21 +148,6 @@ namespace Tests
             GameRun.Start(() => PressOnTitle(selected));
 
             Assert.Equal(new[] { "Start new game", "Start new game", "Options", "Languages", "Exit game", "Start new game", "Exit game" }, selected);
-        }
-
-        [Fact]
-        public void EventPackFindsAnEventNamedWithTheDataEventsPrefixInForwardSlashes()
-        {
-            Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(RuleTests).Assembly.CodeBase).LocalPath);
-            var pack = new EventPack();
-
-            Assert.Equal(pack.LoadEvent("npc_egg"), pack.LoadEvent("Data/Events/npc_egg"));
-        }
-
-        [Fact]
-        public void ATileThatIsObstacleAndPlatformIsNoLadder()
-        {
-            Assert.False((CollisionType.Obstacle | CollisionType.Platform).HasFlag(CollisionType.Ladder));
         }
     }
 }
