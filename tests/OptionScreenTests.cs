@@ -1,5 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Owlboy;
 using Owlboy.GameMovements.MenuMovements;
 using Owlboy.SavedGames;
@@ -96,6 +97,39 @@ namespace Tests
 
             GameRun.Start(() => true, again: true);
             Assert.Equal(new Vector2(1366, 768), Config.Resolution);
+        }
+
+        [Fact]
+        public void AKeyReboundAfterAPresetLeavesThePresetsKeyForItsNextUse()
+        {
+            int updates = 0, step = 0, after = 0;
+            Keys key = Keys.None;
+            // Controls, Keyboard, AZERTY puts "Move Up, Fly" on Z; the pad then enters the key grid,
+            // rebinds that row to K, leaves the grid and takes AZERTY again.
+            string[][] steps =
+            {
+                new[] { "Pad A" },
+                new[] { "Pad DPadDown", "Pad A" },
+                new[] { "Pad DPadDown", "Pad DPadDown", "Pad DPadDown", "Pad DPadDown", "Pad A", "Pad DPadDown", "Pad A", "K" },
+                new[] { "Pad B", "Pad DPadUp", "Pad DPadUp", "Pad DPadUp", "Pad DPadUp", "Pad A" },
+            };
+            GameRun.Start(() =>
+            {
+                MenuScreen options = Options();
+                if (options == null)
+                    return false;
+                string group = options.Controller.currentMenuGroup;
+                key = options.MenuSprites["keyInput0"].MustGetAnimator<KeymapInput>().keyMappingInfo.currentKey;
+                if (++updates == 120)
+                    GameRun.Type("Pad RightShoulder", "Pad RightShoulder", "Pad RightShoulder");
+                bool ready = step == 0 ? group == "controls" : step == 1 ? group == "keyboardcontrols"
+                    : step == 2 ? key == Keys.Z : step == 3 && key == Keys.K;
+                if (ready)
+                    GameRun.Type(steps[step++]);
+                return step == 4 && ++after == 120;
+            });
+            Assert.Equal(4, step);
+            Assert.Equal(Keys.Z, key);
         }
     }
 }

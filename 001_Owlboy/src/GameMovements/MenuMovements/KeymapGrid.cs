@@ -139,9 +139,9 @@ namespace Owlboy.GameMovements.MenuMovements
 
                 Input.RemapKey(defaults[i].defaultKey, key.currentKey, true);
 
-                // The preset row object is stored directly, so later rebinds change the currentKey
-                // of the static preset table.
-                input.SetKeyInput(key);
+                // The row gets a copy of the preset entry, so later rebinds leave the static preset
+                // table as it is.
+                input.SetKeyInput(new KeyMappingInfo(key.name, key.defaultKey, key.currentKey));
             }
         }
 
