@@ -23,8 +23,8 @@ namespace Owlboy.GameMovements.MenuMovements
         {
             self.SpriteRenderer = new GenericRenderer(self, Draw);
             texture = TextureHandler.GetTexture("GUI", CurrentLoadHandle);
-            // With no "width" argument the width is 2.6.
-            targetWidth = args.GetMaybe<float>("width").OrElse(2.6f);
+            // With no "width" argument the width is 208, which draws the bar at a scale of 2.6.
+            targetWidth = args.GetMaybe<float>("width").OrElse(208f);
 
         }
 
