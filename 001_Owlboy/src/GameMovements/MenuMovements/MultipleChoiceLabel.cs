@@ -55,7 +55,7 @@ namespace Owlboy.GameMovements.MenuMovements
 		}
 
 		public void SetChoice(int index) {
-			// Stores the choice from before the switch, and that is what Update shows after a
+			// Stores the choice from before the switch; Update shows the current one after a
 			// language change.
 			untranslated = CurrentChoice;
 			currentChoice = index;
@@ -69,7 +69,7 @@ namespace Owlboy.GameMovements.MenuMovements
 			base.Update(parent);
 
 			if (locale != Localizer.Lang.Language) 
-				Text = untranslated;
+				Text = CurrentChoice;
 
 		}
 
