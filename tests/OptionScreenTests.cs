@@ -113,23 +113,31 @@ namespace Tests
                 new[] { "Pad DPadDown", "Pad DPadDown", "Pad DPadDown", "Pad DPadDown", "Pad A", "Pad DPadDown", "Pad A", "K" },
                 new[] { "Pad B", "Pad DPadUp", "Pad DPadUp", "Pad DPadUp", "Pad DPadUp", "Pad A" },
             };
-            GameRun.Start(() =>
+            try
             {
-                MenuScreen options = Options();
-                if (options == null)
-                    return false;
-                string group = options.Controller.currentMenuGroup;
-                key = options.MenuSprites["keyInput0"].MustGetAnimator<KeymapInput>().keyMappingInfo.currentKey;
-                if (++updates == 120)
-                    GameRun.Type("Pad RightShoulder", "Pad RightShoulder", "Pad RightShoulder");
-                bool ready = step == 0 ? group == "controls" : step == 1 ? group == "keyboardcontrols"
-                    : step == 2 ? key == Keys.Z : step == 3 && key == Keys.K;
-                if (ready)
-                    GameRun.Type(steps[step++]);
-                return step == 4 && ++after == 120;
-            });
-            Assert.Equal(4, step);
-            Assert.Equal(Keys.Z, key);
+                GameRun.Start(() =>
+                {
+                    MenuScreen options = Options();
+                    if (options == null)
+                        return false;
+                    string group = options.Controller.currentMenuGroup;
+                    key = options.MenuSprites["keyInput0"].MustGetAnimator<KeymapInput>().keyMappingInfo.currentKey;
+                    if (++updates == 120)
+                        GameRun.Type("Pad RightShoulder", "Pad RightShoulder", "Pad RightShoulder");
+                    bool ready = step == 0 ? group == "controls" : step == 1 ? group == "keyboardcontrols"
+                        : step == 2 ? key == Keys.Z : step == 3 && key == Keys.K;
+                    if (ready)
+                        GameRun.Type(steps[step++]);
+                    return step == 4 && ++after == 120;
+                });
+                Assert.Equal(4, step);
+                Assert.Equal(Keys.Z, key);
+            }
+            finally
+            {
+                // The preset stays in the keyboard's remaps, which outlive the run.
+                Owlboy.GameMovements.Input.RevertToDefaultKeyMaps();
+            }
         }
     }
 }
