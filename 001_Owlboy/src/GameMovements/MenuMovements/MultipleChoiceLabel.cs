@@ -14,8 +14,6 @@ namespace Owlboy.GameMovements.MenuMovements
 		public readonly string[] choices;
 		private int currentChoice;
 
-		private string untranslated;
-
 		public MultipleChoiceLabel(MenuScreen screen, TextureSprite self, Arguments args) : base(screen, self) {
 			choices = args.UnnamedArgs;
 			currentChoice = 0;
@@ -55,9 +53,6 @@ namespace Owlboy.GameMovements.MenuMovements
 		}
 
 		public void SetChoice(int index) {
-			// Stores the choice from before the switch; Update shows the current one after a
-			// language change.
-			untranslated = CurrentChoice;
 			currentChoice = index;
 
 			Text = CurrentChoice;
