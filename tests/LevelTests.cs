@@ -427,5 +427,26 @@ namespace Tests
             Assert.True(behind);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void ADryVineShakenBy2SettlesBy05AfterFourUpdates()
+        {
+            // The vine's shake loses its decay of 0.5 every fourth update.
+            float shake = 0;
+            List<string> log = RunMap("vineFogLevel", level =>
+            {
+                if (level == null) return false;
+                Sprite sprite = level.storedSprites["dryVine"];
+                var vine = sprite.GetAnimator<Owlboy.GameMovements.Movements.DryVine>();
+                vine.SetShakeAmount(2, 0, false);
+                for (int i = 0; i < 4; i++)
+                    vine.Update(sprite);
+                shake = vine.shakeX;
+                return true;
+            });
+
+            Assert.Equal(1.5f, shake);
+            Assert.False(Crashed(log));
+        }
     }
 }

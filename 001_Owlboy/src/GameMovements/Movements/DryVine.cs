@@ -118,8 +118,6 @@ namespace Owlboy.GameMovements.Movements
 					}
 				}
 			}
-
-			base.Update(parent);
 		}
 
 		public override void bulletDamage(BulletMovements.BulletMovement bullet, Sprite parent, int damage, bool isProjectile, LightweightBullet newBullet = null)
