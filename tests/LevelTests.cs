@@ -448,5 +448,22 @@ namespace Tests
             Assert.Equal(1.5f, shake);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void AMorningFogAwayFromTheOriginIsMadeOf32PixelSprites()
+        {
+            // The fog sprites are 32 by 32 at scale 20, wherever the manager stands.
+            int width = 0, height = 0;
+            List<string> log = RunMap("vineFogLevel", level =>
+            {
+                if (level == null) return false;
+                TextureSprite fog = level.layerDictionary["above"].OfType<TextureSprite>().First();
+                (width, height) = (fog.Width, fog.Height);
+                return true;
+            });
+
+            Assert.Equal((32, 32), (width, height));
+            Assert.False(Crashed(log));
+        }
     }
 }

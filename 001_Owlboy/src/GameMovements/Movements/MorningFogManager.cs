@@ -27,7 +27,7 @@ namespace Owlboy.GameMovements.Movements
 			}
 
 			var backgroundlayer = level.layerDictionary["background"];
-			fogScreenBack = TextureSprite.CreateSprite(level, "white", self.X, self.Y, 32, 32, backgroundlayer, true);
+			fogScreenBack = TextureSprite.CreateSprite(level, "white", 32, 32, self.X, self.Y, backgroundlayer, true);
 			// A 32×32 white texture at scale 20 covers 640×640, placed 32 pixels up and to the
 			// left of the view.
 			fogScreenBack.SetScale(20);
@@ -35,7 +35,7 @@ namespace Owlboy.GameMovements.Movements
 			fogScreenBack.Tint = Color.Gray;
 
 			var abovelayer = level.layerDictionary["above"];
-			fogScreenFront = TextureSprite.CreateSprite(level, "white", self.X, self.Y, 32, 32, abovelayer, true);
+			fogScreenFront = TextureSprite.CreateSprite(level, "white", 32, 32, self.X, self.Y, abovelayer, true);
 			fogScreenFront.SetScale(20);
 			fogScreenFront.Alpha = 0.3f;
 			fogScreenFront.Tint = Color.Gray;
