@@ -465,5 +465,26 @@ namespace Tests
             Assert.Equal((32, 32), (width, height));
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void ASwitchHeldDownWhileAnEventRunsRaisesNoDustBeforeItsPressLands()
+        {
+            // The hero stands on the switch while Otus's talk, started with the level, waits for a key.
+            int dust = 0, updates = 0;
+            bool busy = false;
+            List<string> log = RunMap("switchLevel", level =>
+            {
+                if (level == null) return false;
+                if (updates++ == 0)
+                    level.storedSprites["switch"].GetAnimator<Owlboy.GameMovements.Movements.SwitchMovement>().AddSpriteThatCanPressButton(level.hero);
+                dust = level.spriteLayer.OfType<TextureSprite>().Count(sprite => sprite.Texture == "sprlandingdust_79x50_strip8");
+                busy = !level.gameEvents.isEmpty();
+                return updates > 30;
+            }, bubbles: false);
+
+            Assert.True(busy);
+            Assert.Equal(0, dust);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -127,9 +127,9 @@ namespace Owlboy.GameMovements.Movements
                         collision = true;
                     }
                 }
-                // Animation, dust and sound run on every frame that collision differs from
-                // isPressed. isPressed only changes when the event queue is empty, so while events
-                // are running these effects repeat each frame.
+                // The animation is set on every frame that collision differs from isPressed.
+                // isPressed only changes when the event queue is empty, so dust and sound come
+                // once, with the press that starts the event.
                 if (collision != isPressed)
                 {
                     if (collision)
@@ -138,10 +138,10 @@ namespace Owlboy.GameMovements.Movements
                         {
                             StartEvent(onEventName);
                             isPressed = true;
+                            CreateLandingDust(self.X, self.Y + 8, 0f);
+                            AudioManager.PlaySound("SwitchPressed", "sndEquip");
                         }
                         anims.setAnimation(1);
-                        CreateLandingDust(self.X, self.Y + 8, 0f);
-                        AudioManager.PlaySound("SwitchPressed", "sndEquip");
                     }
                     else
                     {
