@@ -233,6 +233,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AFinePlatformPixelBelowTheMaxHeightIsGroundForARectangle()
+        {
+            // A rectangle that came from y 10 rests on a platform tile whose pixels start at y 16.
+            var platform = new Tile("platform", 0, 0, CollisionType.Platform, true, false) { collisionMap = new bool[16, 16] };
+            platform.collisionMap[0, 0] = true;
+            var rect = new Microsoft.Xna.Framework.Rectangle(0, 16, 8, 8);
+
+            Assert.True(Owlboy.GameMovements.Movements.CollisionHandler.CheckBottom(ref rect, 10, null, new Tile[2, 1] { { null }, { platform } }));
+        }
+
+        [Fact]
         public void ASpriteSprayOfASprNamedSpriteFinishesItsEvent()
         {
             // "spr_pebble_8x7": the size follows the name part, as TextureSprite reads it.

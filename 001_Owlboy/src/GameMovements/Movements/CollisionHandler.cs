@@ -648,7 +648,7 @@ namespace Owlboy.GameMovements.Movements
                         int py = Math.Min(Math.Max(currentY - (y * Tile.tileHeight), 0), 15);
                         if (t.collisionMap[py, px]) {
                             if (t.colType == CollisionType.Obstacle ||
-                                (t.colType == CollisionType.Platform && (maxHeight + colRect.Y <= ((y * Tile.tileHeight) + py)))) {
+                                (t.colType == CollisionType.Platform && (maxHeight <= ((y * Tile.tileHeight) + py)))) {
                                 findMinYAtXforTile(t, px);
                                 collision = true;
                             }
