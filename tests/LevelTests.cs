@@ -5,6 +5,8 @@ using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Owlboy;
 using Owlboy.GameMovements;
+using Owlboy.GameMovements.Movements;
+using Owlboy.GameMovements.NPCMovements;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using Xunit;
@@ -495,6 +497,22 @@ namespace Tests
 
             Assert.True(busy);
             Assert.Equal(0, dust);
+            Assert.False(Crashed(log));
+        }
+
+        // Shops and prompts that a map's sprite holds, switched on as the level's events do.
+        [Fact]
+        public void AnActivatedBomboShopShowsItsItemsWithoutACrash()
+        {
+            int updates = 0;
+            List<string> log = RunMap("bomboShopLevel", level =>
+            {
+                if (level == null) return false;
+                if (updates++ == 0)
+                    level.GetAnimator<BomboShop>("bombo").Activate(0, 1, 2);
+                return updates > 30;
+            }, bubbles: false);
+
             Assert.False(Crashed(log));
         }
     }

@@ -38,6 +38,7 @@ namespace Owlboy.GameMovements.NPCMovements
       var leaveRow = 1;
       // The leave button uses the icon at column 9, row 1.
       leaveBtn.TexRenderer.SourceRect = new Rectangle(32 * leaveColumn, 32 * leaveRow, 30, 30);
+      focusPoint = new FocusPointMovement(level.sprites, self, 400, false);
     }
 
     public bool LeftShop
