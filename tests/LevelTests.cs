@@ -515,5 +515,23 @@ namespace Tests
 
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void AnActivePenguinShopStartsTheArriveEventOfItsArgumentsWhenTheHeroIsAtIt()
+        {
+            // The shop stands at the hero's spawn point.
+            int updates = 0;
+            bool arrived = false;
+            List<string> log = RunMap("penguinShopLevel", level =>
+            {
+                if (level == null) return false;
+                level.GetAnimator<PenguinShopMovement>("penguin").active = true;
+                arrived = level.Flags["penguinArrived"] == 1;
+                return arrived || ++updates > 120;
+            }, bubbles: false);
+
+            Assert.False(Crashed(log));
+            Assert.True(arrived);
+        }
     }
 }

@@ -975,6 +975,11 @@ namespace Owlboy.GameMovements.Movements
             this.anims.setAnimation(0, false);
             anims.active = false;
             TargetX = self.X;
+            // args needs two entries: the arrive event, then the leave event.
+            arriveEvent = args[0];
+            leaveEvent = args[1];
+            AddEvent(arriveEvent);
+            AddEvent(leaveEvent);
         }
 
         public override void Update(Sprite parent)
