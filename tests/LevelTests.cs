@@ -533,5 +533,23 @@ namespace Tests
             Assert.False(Crashed(log));
             Assert.True(arrived);
         }
+
+        [Fact]
+        public void AnActiveTooltipShowsItsActionAsTheText()
+        {
+            // The map gives the tooltip its button, then its action.
+            int updates = 0;
+            bool shown = false;
+            List<string> log = RunMap("tooltipLevel", level =>
+            {
+                if (level == null) return false;
+                level.GetAnimator<ShowTooltip>("sign").active = true;
+                shown = level.topmostLayer.OfType<BitmapFontSprite>().Any(text => text.displayText == "examine");
+                return shown || ++updates > 60;
+            }, bubbles: false);
+
+            Assert.False(Crashed(log));
+            Assert.True(shown);
+        }
     }
 }

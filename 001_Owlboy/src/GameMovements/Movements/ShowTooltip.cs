@@ -22,7 +22,7 @@ namespace Owlboy.GameMovements.Movements
             base.Update(parent);
 
             if(active == true)
-                updater.SetTooltipRight(button, action, "", false, false, false);
+                updater.SetTooltipRight(action, button, "", false, false, false);
         }
     }
 }
