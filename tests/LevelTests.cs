@@ -551,5 +551,24 @@ namespace Tests
             Assert.False(Crashed(log));
             Assert.True(shown);
         }
+
+        [Fact]
+        public void AnAtlasPageWithNoBakedImageIsDrawnAtRunTime()
+        {
+            // No BakedAtlases image ships, so the page is drawn from its frame: 8 by 8.
+            Owlboy.GameMovements.ScreenManagement.DrawInfo info = null;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var atlases = new Owlboy.GameMovements.ScreenManagement.TextureAtlasManager(level.sprites);
+                var texture = new Microsoft.Xna.Framework.Graphics.Texture2D(Game1.screenManager.GraphicsDevice, 8, 8);
+                info = atlases.AddFrame("test", new Owlboy.GameMovements.ScreenManagement.Frame(texture, new Microsoft.Xna.Framework.Rectangle(0, 0, 8, 8)));
+                atlases.RenderAtlases(Game1.screenManager.SpriteBatch);
+                return true;
+            });
+
+            Assert.Equal(8, info.texture.Width);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -365,7 +365,16 @@ namespace Owlboy.GameMovements.ScreenManagement
             public TextureAtlas Load(string name, int index)
             {
                 var assetPath = GetAssetPath(name, index);
-                var texture = TextureHandler.GetTexture(assetPath, spriteHandler.LoadHandle);
+                Texture2D texture;
+                try
+                {
+                    texture = TextureHandler.GetTexture(assetPath, spriteHandler.LoadHandle);
+                }
+                catch (IOException)
+                {
+                    // No baked image for this page: null lets RenderAtlases draw it at run time.
+                    return null;
+                }
 
                 var width = 0;
                 var height = 0;
