@@ -570,5 +570,26 @@ namespace Tests
             Assert.Equal(8, info.texture.Width);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void ALightWithATargetedRadiusGrowsItsDrawnSizeTowardTheTarget()
+        {
+            // From radius 0 to 40 at 2 a step, so the 32-wide light is drawn wider than 64.
+            int width = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var sprite = new TextureSprite(level.sprites, "white", 32, 32);
+                var light = new Owlboy.LightSystem.LightSources.LightWithTargetedRadius(level, sprite, false, 0, 2);
+                light.SetTargetRadius(40, 2);
+                for (int i = 0; i < 20; i++)
+                    light.Update(sprite);
+                width = sprite.DestinationRect.Width;
+                return true;
+            });
+
+            Assert.True(width > 64, "width " + width);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -69,6 +69,7 @@ namespace Owlboy.LightSystem.LightSources
                     radius = currentRadius;
                 }
             }
+            UpdateDestRect();
         }
     }
 }
