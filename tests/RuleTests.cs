@@ -41,7 +41,8 @@ namespace Tests
             (Environment.CurrentDirectory, GameInfo.Options, Localizer.Lang, TextureHandler.fontManager) = saved;
         }
 
-        // Core: the event pack ScreenManager loads, the options and the localizer Game1 starts with.
+        // Core: the event pack ScreenManager loads, the options and the localizer Game1 starts with,
+        // and the box of a backdrop tile.
 
         [Fact]
         public void EventPackReadsEventsByNameAndRefusesABodyThatDoesNotMatchItsChecksum()
@@ -103,6 +104,14 @@ namespace Tests
             File.AppendAllText(csv, "x,2,Broken\n");
             var reverted = Localizer.Lang = new Localizer("fr");
             Assert.Equal(("en", "en", "Start"), (reverted.Language, GameInfo.Options.Locale, reverted.GetString("Start")));
+        }
+
+        [Fact]
+        public void AFlippedRotatedBackdropTileGivesTheSameBoundingBoxEveryTime()
+        {
+            var tile = new BackdropTile { destRect = new Rectangle(0, 0, 32, 16), angle = MathHelper.PiOver2, effects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally };
+            Rectangle first = tile.GetRealBackdropBoundingBox();
+            Assert.Equal(first, tile.GetRealBackdropBoundingBox());
         }
 
         // Screens: the title map, which MenuScreen builds the title menu from.

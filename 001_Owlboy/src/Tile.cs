@@ -26,8 +26,9 @@ namespace Owlboy
         /// </summary>
         public Rectangle GetRealBackdropBoundingBox()
         {
-            // This writes back to origin; on a copy of the struct the change is lost, but on a
-            // stored value a second call flips origin back.
+            // A flipped tile mirrors a local copy of origin, so the stored origin stays as it is
+            // and every call gives the same box.
+            Vector2 origin = this.origin;
             if (effects == SpriteEffects.FlipHorizontally)
             {
                 origin = new Vector2(destRect.Width - origin.X, origin.Y);
