@@ -15,6 +15,7 @@ using Owlboy.Localization;
 using Owlboy.ScreenManagement;
 using Owlboy.Screens;
 using Xunit;
+using static GamedevUtility.Utility;
 
 namespace Tests
 {
@@ -42,7 +43,7 @@ namespace Tests
         }
 
         // Core: the event pack ScreenManager loads, the options and the localizer Game1 starts with,
-        // and the box of a backdrop tile.
+        // the box of a backdrop tile and the Move of a vector.
 
         [Fact]
         public void EventPackReadsEventsByNameAndRefusesABodyThatDoesNotMatchItsChecksum()
@@ -112,6 +113,14 @@ namespace Tests
             var tile = new BackdropTile { destRect = new Rectangle(0, 0, 32, 16), angle = MathHelper.PiOver2, effects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally };
             Rectangle first = tile.GetRealBackdropBoundingBox();
             Assert.Equal(first, tile.GetRealBackdropBoundingBox());
+        }
+
+        [Fact]
+        public void MovingAVectorByALengthAtAngleZeroShiftsItAlongX()
+        {
+            var position = new Vector2(1, 2);
+            position.Move(3, 0);
+            Assert.Equal(new Vector2(4, 2), position);
         }
 
         // Screens: the title map, which MenuScreen builds the title menu from.

@@ -210,9 +210,9 @@ namespace GamedevUtility
 
         #region Vector
         /// <summary>
-        /// The vector is passed by value, so the move never reaches the caller's variable.
+        /// The vector is passed by reference, so the move reaches the caller's variable.
         /// </summary>
-        public static void Move(this Vector2 vector, float length, float angle)
+        public static void Move(ref this Vector2 vector, float length, float angle)
         {
             Geometry.MoveInDirection(ref vector, length, angle);
         }
