@@ -257,6 +257,17 @@ namespace Tests
         }
 
         [Fact]
+        public void SetNpcDimensionsFinishesSoTheEventsNextLineRuns()
+        {
+            bool done = false;
+            int updates = 0;
+            List<string> log = RunMap("dimensionsLevel", level => level != null && ((done = level.Flags["dimensionsDone"] == 1) || ++updates > 300));
+
+            Assert.False(Crashed(log));
+            Assert.True(done);
+        }
+
+        [Fact]
         public void AHeldKeyWalksTheHero()
         {
             int start = 0, x = 0, updates = 0;

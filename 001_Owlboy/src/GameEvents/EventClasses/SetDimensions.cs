@@ -5,10 +5,8 @@ namespace Owlboy.GameEvents.EventClasses
     // Sets the width and height of the sprite
     public class SetDimensions : GameEvent
     {
-        /// <summary>
-        /// Does not declare onFinish and never signals the queue or calls destroy, so a queue
-        /// waiting on it does not move on.
-        /// </summary>
+        public override event EventFinishedHandler onFinish;
+
         string npcName; // Name of the NPC
         int width; // Width of the sprite
         int height; // Height of the sprite
@@ -34,6 +32,8 @@ namespace Owlboy.GameEvents.EventClasses
             Sprite npc = thisQueue.GetSprite(npcName); // Get the sprite of the npc
             npc.SetDestinationRectWidth(width); // Set Width of Rectangle
             npc.SetDestinationRectHeight(height); // Set Height of Rectangle
+            onFinish.Invoke(this, new EventFinishedArgs());
+            destroy();
         }
     }
 }
