@@ -89,6 +89,7 @@ namespace Owlboy {
 
       // Read next data (should be backdrop layer)
       int numberOfLayers = input.ReadInt32();
+      ld.Layers = new List<LayerData>(numberOfLayers);
       for (int k = 0; k < numberOfLayers; k++) {
         LayerData layer = new LayerData();
         bool useLayerTint = input.ReadBoolean();
@@ -102,6 +103,7 @@ namespace Owlboy {
         layer.ScrollY = input.ReadSingle();
 
         int n = input.ReadInt32();
+        layer.Backdrops = new List<BackdropData>(n);
         // Read data for this layer (every backdrop object)
         for (int i = 0; i < n; i++) {
           BackdropData bd = new BackdropData();
@@ -146,19 +148,23 @@ namespace Owlboy {
 
             bd.MaybeDefinedRects = rects;
           }
+
+          layer.Backdrops.Add(bd);
         }
 
-        // The layer is read completely, including this optional list type, but it is not stored in
-        // ld.
+        // The layer is read completely, including this optional list type, and then stored in ld.
         bool hasLayerSet = input.ReadBoolean();
         if (hasLayerSet) {
           string listType = input.ReadString();
           layer.ListType = listType;
         }
+
+        ld.Layers.Add(layer);
       }
 
       // Read sprite instance data
       int m = input.ReadInt32();
+      ld.Sprites = new List<SpriteData>(m);
       for (int i = 0; i < m; i++) {
         SpriteData sd = new SpriteData();
         sd.Texture = input.ReadString();
@@ -227,10 +233,13 @@ namespace Owlboy {
 
           sd.MaybeDefinedRectangles = catrectrange;
         }
+
+        ld.Sprites.Add(sd);
       }
 
       // Read doors.
       int doorCount = input.ReadInt32();
+      ld.Doors = new List<DoorData>(doorCount);
       for (int i = 0; i < doorCount; i++) {
         DoorData dd = new DoorData();
 
@@ -247,6 +256,7 @@ namespace Owlboy {
         dd.ExitCurrentMap = input.ReadInt32();
         dd.SaveMapState = input.ReadInt32();
         dd.Transition = input.ReadInt32();
+        ld.Doors.Add(dd);
       }
 
       // Read backdrop scripting locations.
