@@ -364,6 +364,30 @@ namespace Tests
             Assert.False(Crashed(log));
         }
 
+        [Fact]
+        public void AHitWhileTheCameraEasesToItsTargetLeavesTheCameraWhereItWas()
+        {
+            // The camera eases as after an event that eases it to a sprite (here the one it
+            // follows); the hurt screen that the hit opens keeps it there, not drifting off.
+            int updates = 0;
+            float x = 0, drift = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                if (++updates == 60)
+                {
+                    (x, level.cam.TargetSpeed, level.cam.EaseIn) = (level.cam.x, 3, true);
+                    level.heroMove.HurtPlayer(1);
+                }
+                if (updates > 60)
+                    drift = Math.Max(drift, Math.Abs(level.cam.x - x));
+                return updates > 120;
+            }, bubbles: false);
+
+            Assert.True(drift < 32, $"the camera moved {drift} pixels");
+            Assert.False(Crashed(log));
+        }
+
         static void ForgetAchievements()
         {
             foreach (Achievement entry in Achievement.achievements)

@@ -137,9 +137,9 @@ namespace Owlboy.Screens
 			}
 			this.sprites.Update(gameTime);
 			// The level camera sprite is placed so that the screen is centred on sprCamera's
-			// position. Half the real screen size is subtracted on each axis.
-			this.level.CameraSprite.X = this.sprCamera.X - this.cameraMovement.getRealScreenWidth() / 2;
-			this.level.CameraSprite.Y = this.sprCamera.Y - this.cameraMovement.getRealScreenHeight() / 2;
+			// position: the camera keeps its sprite at the centre of the screen, not at a corner.
+			this.level.CameraSprite.X = this.sprCamera.X;
+			this.level.CameraSprite.Y = this.sprCamera.Y;
 		}
 
 		public override void CreateRenderTargets(GameTime gameTime)
