@@ -147,10 +147,10 @@ namespace Owlboy.Screens
 
 			sprites.Update(gameTime);
 
-			// Converts the sprite's center to a top-left camera position by subtracting half the
-			// real screen size.
-			level.CameraSprite.X = sprCamera.X - cameraMovement.getRealScreenWidth() / 2;
-			level.CameraSprite.Y = sprCamera.Y - cameraMovement.getRealScreenHeight() / 2;
+			// The camera keeps its sprite at the centre of the screen, so the position is kept as
+			// it is.
+			level.CameraSprite.X = sprCamera.X;
+			level.CameraSprite.Y = sprCamera.Y;
 
 		}
 
