@@ -330,9 +330,9 @@ namespace Owlboy.Screens
             // Only one direction is shown; the order of checks decides between buttons held
             // together.
             if (state.DPadRight)
-                dPadFrame = 4;
-            else if (state.DPadLeft)
                 dPadFrame = 1;
+            else if (state.DPadLeft)
+                dPadFrame = 4;
             else if (state.DPadUp)
                 dPadFrame = 2;
             else if (state.DPadDown)
