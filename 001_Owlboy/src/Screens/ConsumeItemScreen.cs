@@ -122,8 +122,8 @@ namespace Owlboy.Screens
             if (!coveredByOtherScreen && !otherScreenHasFocus)
             {
                 sprites.Update(gameTime);
-                level.CameraSprite.X = sprCamera.X - cameraMovement.getRealScreenWidth() / 2;
-                level.CameraSprite.Y = sprCamera.Y - cameraMovement.getRealScreenHeight() / 2;
+                level.CameraSprite.X = sprCamera.X;
+                level.CameraSprite.Y = sprCamera.Y;
             }
         }
 

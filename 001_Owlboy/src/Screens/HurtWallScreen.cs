@@ -104,9 +104,9 @@ namespace Owlboy.Screens
 				return;
 			}
 			this.sprites.Update(gameTime);
-			// Centres the screen on sprCamera by subtracting half the real screen size.
-			this.level.CameraSprite.X = this.sprCamera.X - this.cameraMovement.getRealScreenWidth() / 2;
-			this.level.CameraSprite.Y = this.sprCamera.Y - this.cameraMovement.getRealScreenHeight() / 2;
+			// Centres the screen on sprCamera: the camera keeps its sprite at the centre of the screen, not at a corner.
+			this.level.CameraSprite.X = this.sprCamera.X;
+			this.level.CameraSprite.Y = this.sprCamera.Y;
 		}
 
 		public override void CreateRenderTargets(GameTime gameTime)
