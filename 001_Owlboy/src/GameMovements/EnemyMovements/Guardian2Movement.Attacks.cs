@@ -338,9 +338,9 @@ namespace Owlboy.GameMovements.EnemyMovements
             var sprite = guardianExitHole.self;
             sprite.X = x;
             sprite.Y = y;
-            // A hole that was hidden starts again at scale 0.05. Each call grows scaleIn toward
-            // 0.08. The scale that is applied is rounded down to steps of 0.2, so up to 0.08 it
-            // stays at 0.
+            // A hole that was hidden starts again at scale 0.05. Each call grows scaleIn by 0.08
+            // toward 1. The scale that is applied is rounded down to steps of 0.2, so the hole
+            // shows from 0.2 up to its full size.
             if (!sprite.Visible)
             {
                 sprite.SetScale(0.05f);
