@@ -167,5 +167,13 @@ namespace Tests
 
             Assert.Equal(new[] { "Start new game", "Start new game", "Options", "Languages", "Exit game", "Start new game", "Exit game" }, selected);
         }
+
+        [Fact]
+        public void LocalizerWithNoTranslationFileGivesTheEnglishText()
+        {
+            GameInfo.Options = new Options();
+            var french = Localizer.Lang = new Localizer("fr");
+            Assert.Equal(("fr", "Start"), (french.Language, french.GetString("Start")));
+        }
     }
 }

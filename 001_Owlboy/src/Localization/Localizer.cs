@@ -57,7 +57,7 @@ namespace Owlboy.Localization
 
         public Localizer(string language)
         {
-            availableLanguages = DetectLanguages();
+            availableLanguages = DetectLanguages() ?? new String[0];
 
             // IndexOf gives -1 for a language not in Translations.csv.
             currentLanguage = availableLanguages.ToList().IndexOf(language);
@@ -148,9 +148,9 @@ namespace Owlboy.Localization
                 ReloadTranslations = false;
             }
 
-            // English and null pass through unchanged. Any other language expects defaultUnit to
-            // be loaded.
-            if (englishString == null || Language == "en")
+            // English and null pass through unchanged, and so does every text while no
+            // translation file has loaded.
+            if (englishString == null || Language == "en" || defaultUnit == null)
                 return englishString;
 
             string result = defaultUnit.GetString(englishString);
