@@ -175,5 +175,25 @@ namespace Tests
             var french = Localizer.Lang = new Localizer("fr");
             Assert.Equal(("fr", "Start"), (french.Language, french.GetString("Start")));
         }
+
+        [Fact]
+        public void ARebuiltTexturePackReadsEachImageAndNamesItWithoutTheTextureFolder()
+        {
+            string textures = Directory.CreateDirectory(Path.Combine(folder, "Data", "Textures")).FullName;
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(3, 2))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, Path.Combine(textures, "dot.png"));
+            GameInfo.InContentProcessor = true;
+            try
+            {
+                typeof(TexturePack).GetMethod("InternalBuildTexturePack", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { new[] { @"Data\Textures\dot.png" }, folder, "Pack-header.pak", "Pack-body.pak", "md5-checksums.txt" });
+            }
+            finally { GameInfo.InContentProcessor = false; }
+
+            var pack = new TexturePack(null);
+            GameInfo.DebugStrings = GameInfo.DebugStrings ?? new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+            pack.Load();
+            Assert.Equal(("dot", 0), (pack.GetTextureName(0), pack.GetTextureNameIndex("dot")));
+        }
     }
 }

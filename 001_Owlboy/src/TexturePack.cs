@@ -407,7 +407,8 @@ namespace Owlboy
 
             Parallel.For(0, texturePaths.Length, (index) =>
             {
-                var texturePath = texturePaths[index];
+                // The paths carry the texture folder, which the names and the lookups leave out.
+                var texturePath = texturePaths[index].Replace(@"Data\Textures\", "");
                 var realPath = Path.Combine(basePath, "Data", "Textures", texturePath);
                 Bitmap bitmap = Image.Load<Rgba32>(realPath);
                 Texture2D tex1 = new Texture2D(null, bitmap.Width, bitmap.Height);
