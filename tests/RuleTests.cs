@@ -195,5 +195,16 @@ namespace Tests
             pack.Load();
             Assert.Equal(("dot", 0), (pack.GetTextureName(0), pack.GetTextureNameIndex("dot")));
         }
+
+        [Fact]
+        public void ASpriteNameWithAnXInItsNameGivesItsSizeAndFrames()
+        {
+            foreach (string name in new[] { @"Effects\explosionDust_85x85_strip7", "spr_box_85x85_strip7" })
+            {
+                SpriteInfo strict = name.AsSpriteInfo(), forgiving = name.TryAsSpriteInfo();
+                Assert.Equal((85, 85, 7), (strict.Width.Value, strict.Height.Value, strict.Frames.Value));
+                Assert.Equal((85, 85, 7), (forgiving.Width.Value, forgiving.Height.Value, forgiving.Frames.Value));
+            }
+        }
     }
 }

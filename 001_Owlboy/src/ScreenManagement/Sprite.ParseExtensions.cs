@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using GamedevUtility;
 
 namespace Owlboy.ScreenManagement
@@ -27,9 +28,9 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public static SpriteInfo TryAsSpriteInfo(this string sprName)
         {
-            // Splits on both '_' and 'x', so a name like "spr_name_32x16" gives the parts spr,
-            // name, 32, 16.
-            string[] splitted = sprName.Split('_', 'x');
+            // Splits on '_' and on the 'x' between the two sizes, so a name like "spr_name_32x16"
+            // gives the parts spr, name, 32, 16, and an 'x' in the name splits nothing.
+            string[] splitted = Regex.Split(sprName, @"_|(?<=_\d+)x(?=\d+(?:_|$))");
             int index = 0;
 
             var info = new SpriteInfo();
@@ -54,7 +55,7 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public static SpriteInfo AsSpriteInfo(this string sprName)
         {
-            string[] splitted = sprName.Split('_', 'x');
+            string[] splitted = Regex.Split(sprName, @"_|(?<=_\d+)x(?=\d+(?:_|$))");
 
             Option<int> frames = Option<int>.None;
 
