@@ -626,5 +626,23 @@ namespace Tests
             Assert.True(width > 64, "width " + width);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void AClockGivenOnlyItsFirstTorchDestroysThatTorchWhenItCompletes()
+        {
+            // The map gives the clock "null" for its second torch, as it may.
+            Sprite torch = null;
+            List<string> log = RunMap("owlClockLevel", level =>
+            {
+                if (level == null) return false;
+                var clock = level.GetAnimator<Owlboy.GameMovements.EnemyMovements.OwlClock>("clock");
+                torch = clock.torch1.self;
+                clock.clockHandle.SetCompleted();
+                return true;
+            }, bubbles: false);
+
+            Assert.True(torch.ShouldDelete());
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -684,11 +684,13 @@ namespace Owlboy
 					sprHandle.Animator.setAnimation(0);
 					handleLight.SetTargetRadius(0.0f, 5);
 
-					// Destroys torch2 whenever torch1 exists, so the clock needs either both
-					// torches or neither.
+					// Destroys each torch that the clock was given; either may be "null".
 					if(clock.torch1 != null)
 					{
 						clock.torch1.self.destroy();
+					}
+					if(clock.torch2 != null)
+					{
 						clock.torch2.self.destroy();
 					}
 				}
