@@ -206,5 +206,18 @@ namespace Tests
                 Assert.Equal((85, 85, 7), (forgiving.Width.Value, forgiving.Height.Value, forgiving.Frames.Value));
             }
         }
+
+        // Movements: the button helper, the bottom fix and obstacle query of collisions, and the
+        // scripted movement's instructions.
+
+        [Fact]
+        public void TheSweepObstacleQueryFindsAnObstacleThatHoldsOrCrossesTheArea()
+        {
+            var obstacle = new Sprite { ObstacleCollisionList = new[] { new Rectangle(0, 0, 200, 200) } };
+            var handler = new Owlboy.ScreenManagement.SpriteClasses.SAPObstacleHandlerImpl(new List<Sprite> { obstacle });
+
+            Assert.Equal(new[] { 1, 1, 0 }, new[] { new Rectangle(50, 50, 20, 20), new Rectangle(50, -10, 20, 300), new Rectangle(300, 50, 20, 20) }
+                .Select(area => handler.GetCollidableSprites(area).Count));
+        }
     }
 }

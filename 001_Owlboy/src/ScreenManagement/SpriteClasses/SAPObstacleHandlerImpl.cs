@@ -197,8 +197,9 @@ namespace Owlboy.ScreenManagement.SpriteClasses
         }
 
         /// <summary>
-        /// An obstacle is returned when one of its edges falls within the area on both axes; reuse
-        /// is not used and each call allocates.
+        /// An obstacle is returned when it overlaps the area on both axes: its near edge at or before
+        /// the area's far edge and its far edge at or after the area's near edge; reuse is not used
+        /// and each call allocates.
         /// </summary>
         public FastClearList<Sprite> GetCollidableSprites(Rectangle area, FastClearList<Sprite> reuse = null)
         {
@@ -212,18 +213,20 @@ namespace Owlboy.ScreenManagement.SpriteClasses
 
             FindAreaExtentPlacement(out topY, out botY, yExtents, area.Top, area.Bottom);
 
-            // higher is inclusive, hence rightX + 1.
-            for (var i = leftX; i < rightX + 1; i++)
+            // higher is inclusive, hence rightX + 1. Every edge up to it is read, as an obstacle
+            // holding or crossing the area has its near edge before the area.
+            for (var i = 0; i < rightX + 1; i++)
             {
                 var extent = xExtents[i];
-                candidates.Add(extent.Source);
+                if (obstacleInfos[extent.Source].RightExtentPos.Position >= area.Left)
+                    candidates.Add(extent.Source);
             }
 
-            for (var i = topY; i < botY + 1; i++)
+            for (var i = 0; i < botY + 1; i++)
             {
                 var extent = yExtents[i];
                 var spr = extent.Source;
-                if (candidates.Contains(spr) && !added.Contains(spr))
+                if (candidates.Contains(spr) && !added.Contains(spr) && obstacleInfos[spr].BottomExtentPos.Position >= area.Top)
                 {
                     added.Add(spr);
                     obstacles.Add(spr);
