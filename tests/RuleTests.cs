@@ -219,5 +219,19 @@ namespace Tests
             Assert.Equal(new[] { 1, 1, 0 }, new[] { new Rectangle(50, 50, 20, 20), new Rectangle(50, -10, 20, 300), new Rectangle(300, 50, 20, 20) }
                 .Select(area => handler.GetCollidableSprites(area).Count));
         }
+
+        [Fact]
+        public void AScriptRunsTheCreationHookOfEachInstructionItStarts()
+        {
+            var level = (Level)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Level));
+            level.sprites = new SpriteHandler(null);
+            var script = new ScriptedMovement2(level, null, new string[0]);
+            var context = new ScriptContext(script, false);
+            ((List<ScriptInstruction>)typeof(ScriptedMovement2).GetField("instructions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script))
+                .Add(new SetMoveSpeed(3) { Context = context });
+
+            script.Update(null);
+            Assert.Equal(3, context.MoveSpeed);
+        }
     }
 }

@@ -73,6 +73,8 @@ public class ScriptedMovement2 : SpriteAnimator
         currentTasks.Add(task);
         // Wraps past the last instruction back to 0, so the script loops.
         nextTask = (nextTask + 1).ExceedsTo(0, instructions.Count - 1);
+        // After the index moves on, so that a jump made here is kept.
+        task.OnCreate(self);
 
         // Keeps pulling instructions until a blocking one is added, or until the next one is
         // already running.
