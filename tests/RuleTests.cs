@@ -233,5 +233,20 @@ namespace Tests
             script.Update(null);
             Assert.Equal(3, context.MoveSpeed);
         }
+
+        [Fact]
+        public void FixBottomLeavesASpriteThatIgnoresPlatformsInAFinePlatformTile()
+        {
+            var tile = new Tile("platform", 0, 0, CollisionType.Platform, true, false) { collisionMap = new bool[16, 16] };
+            for (int y = 0; y < 16; y++)
+                for (int x = 0; x < 16; x++)
+                    tile.collisionMap[y, x] = true;
+            var gravity = new Owlboy.GameMovements.Movements.Gravity(new SpriteHandler(null), new Tile[2, 2] { { null, null }, { tile, null } })
+                { detectorBottom = new Rectangle(0, 0, 8, 2), IgnorePlatforms = true };
+            var sprite = new Sprite { Y = 21 };
+
+            Owlboy.GameMovements.Movements.CollisionHandler.FixBottom(sprite, gravity);
+            Assert.Equal(21, sprite.Y);
+        }
     }
 }

@@ -385,7 +385,7 @@ namespace Owlboy.GameMovements.Movements
                             if (t.collisionMap[py, px])
                             {
                                 if (t.colType == CollisionType.Obstacle ||
-                                    t.colType == CollisionType.Platform && g.MaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py))
+                                    t.colType == CollisionType.Platform && !g.IgnorePlatforms && g.MaxHeight + g.detectorBottom.Y <= ((y * Tile.tileHeight) + py))
                                 {
                                     keepGoing = true;
                                 }
