@@ -248,5 +248,12 @@ namespace Tests
             Owlboy.GameMovements.Movements.CollisionHandler.FixBottom(sprite, gravity);
             Assert.Equal(21, sprite.Y);
         }
+
+        [Fact]
+        public void ButtonPressedIsTrueForEachPressThatFollowsARelease()
+        {
+            Assert.Equal(new[] { true, false, false, true },
+                new[] { ButtonState.Pressed, ButtonState.Pressed, ButtonState.Released, ButtonState.Pressed }.Select(state => InputHandler.ButtonPressed(state)));
+        }
     }
 }

@@ -382,7 +382,7 @@ namespace Owlboy.GameMovements
 
         /// <summary>
         /// Returns true for the first pressed state while lastInput is Released; lastInput then
-        /// stays Pressed, as nothing shown sets it back.
+        /// stays Pressed until a call in which no state is pressed.
         /// </summary>
         public static bool ButtonPressed(params ButtonState[] current)
         {
@@ -396,6 +396,8 @@ namespace Owlboy.GameMovements
                     break;
                 }
             }
+            if (System.Array.IndexOf(current, ButtonState.Pressed) < 0)
+                lastInput = ButtonState.Released;
             return output;
         }
     }
