@@ -1002,10 +1002,10 @@ namespace Owlboy.GameMovements
 						Input.mousePos.Y = ((float)FocusedEnemy.CenterY - topScreenY) * Input.cam.LayerScale;
 						int mouseDeltaX = Utility.Abs(Input.mouseState.X - Input.lastMouseState.X);
 						int mouseDeltaY = Utility.Abs(Input.mouseState.Y - Input.lastMouseState.Y);
-						// Both axes must jump by more than 150 pixels in one frame to count as the
+						// Either axis jumping by more than 150 pixels in one frame counts as the
 						// player pulling away. Until then the OS cursor is pinned to the focused
 						// enemy.
-						bool pulledAway = mouseDeltaX > 150 && mouseDeltaY > 150;
+						bool pulledAway = mouseDeltaX > 150 || mouseDeltaY > 150;
 						if (FocusedEnemy.EarliestX != FocusedEnemy.X && !pulledAway)
 						{
 							Input.SetMousePosFromMapCoordinates(level, batch, FocusedEnemy.CenterX, FocusedEnemy.CenterY);
