@@ -642,6 +642,27 @@ namespace Tests
             }, bubbles: false);
 
             Assert.True(torch.ShouldDelete());
+        }
+
+        [Fact]
+        public void AFocusPointYWithItsDefaultPercentagePullsTheCameraHalfwayToIt()
+        {
+            // A point 200 px right of the hero moves the camera's focus 100 px.
+            int shift = 0, updates = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                if (updates++ == 0)
+                {
+                    var point = new TextureSprite(level.sprites, "white", 32, 32) { spriteID = "focus" };
+                    point.SetPosition(level.hero.X + 200, level.hero.CenterY);
+                    new FocusPointY(level, point);
+                }
+                shift = level.heroMove.focusPoint.self.X - level.hero.X;
+                return updates > 30;
+            }, bubbles: false);
+
+            Assert.InRange(shift, 95, 105);
             Assert.False(Crashed(log));
         }
     }

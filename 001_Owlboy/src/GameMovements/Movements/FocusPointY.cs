@@ -15,10 +15,9 @@ namespace Owlboy.GameMovements.Movements
 	{
 		private PointOfFocus focusPoint;
 
-		public FocusPointY(Level level, TextureSprite self, float insideRadius = 1200f, float percentage = 0.5f) : base(level, self)
+		public FocusPointY(Level level, TextureSprite self, float insideRadius = 1200f, float percentage = 50f) : base(level, self)
 		{
-			// Here percentage is used as the pull factor, where 50 means halfway, so the 0.5
-			// default pulls just 0.5 percent.
+			// Here percentage is used as the pull factor, where 50 means halfway.
 			this.focusPoint = level.heroMove.focusPoint.AddFocusPoint(self, (int)insideRadius, percentage, 0, true, 0.75f);
 			if (self.definedRectangles != null)
 			{
