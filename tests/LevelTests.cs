@@ -665,5 +665,39 @@ namespace Tests
             Assert.InRange(shift, 95, 105);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void FoodThrownOntoAVillagerStartsTheThanksEventAndGlows()
+        {
+            // The villagers stand together; the fruit is let go of on them. The test drives the
+            // manager, whose own sprite is destroyed at once.
+            int updates = 0, glows = 0;
+            bool fed = false;
+            FeedVillagerManager manager = null;
+            List<string> log = RunMap("villageLevel", level =>
+            {
+                if (level == null) return false;
+                if (updates++ == 0)
+                {
+                    manager = new FeedVillagerManager(level, new TextureSprite(level.sprites, "white", 32, 32));
+                    manager.LoadAdditionalContent();
+                    level.sprites.AddAndLoadEvent("Vellie/thanksForFood");
+                    var fruit = TextureSprite.CreateSprite(level, "white", 32, 32, level.storedSprites["Kid"].X, level.storedSprites["Kid"].Y, level.spriteLayer);
+                    fruit.AddAnimator(new Fruit(level, fruit));
+                    (level.heroMove.isCarrying, level.heroMove.CarryingSprite) = (true, fruit);
+                }
+                else
+                    (level.heroMove.isCarrying, level.heroMove.CarryingSprite) = (false, null);
+                if (updates < 3)
+                    manager.Update(manager.self);
+                glows = Math.Max(glows, level.layerDictionary["above1"].OfType<Sprite>().Count());
+                fed = level.Flags["fedVillager"] == 1;
+                return fed || updates > 60;
+            }, bubbles: false);
+
+            Assert.True(glows > 0);
+            Assert.True(fed);
+            Assert.False(Crashed(log));
+        }
     }
 }

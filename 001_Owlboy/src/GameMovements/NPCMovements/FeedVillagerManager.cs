@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using GamedevUtility;
 using Microsoft.Xna.Framework;
 using Owlboy.GameMovements.BulletMovements;
@@ -37,12 +38,17 @@ namespace Owlboy.GameMovements.NPCMovements {
 			AddEvent(thanksEvent);
 			toRemove = new FastClearList<Consumable>();
 			thrownFood = new HashSet<Consumable>();
+			glow = new Pool<ReuseSprite>(20, level.effects.PremakeGlowParticle);
 			// The manager's own sprite is destroyed at once; only the update logic is used.
 			self.destroy();
 		}
 
 		public override void LoadAdditionalContent() {
 			base.LoadAdditionalContent();
+			npcs = feedableNPCs.Select(mm).ToArray();
+			foreach (TextureSprite npc in npcs) {
+				npc.AddAnimator(new Blinker(level, npc));
+			}
 		}
 
 		public override void Update(Sprite parent) {
