@@ -699,5 +699,28 @@ namespace Tests
             Assert.True(fed);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void AFadingLavaAreaFadesBackToWhiteOnceTheViewLeavesIt()
+        {
+            // Inside, the tint is lava red (214); with the area gone it steps 0.8 a frame back to 255.
+            byte red = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var sprite = new TextureSprite(level.sprites, "white", 32, 32) { definedRectangles = new List<Microsoft.Xna.Framework.Rectangle> { new Microsoft.Xna.Framework.Rectangle(0, 0, 1280, 720) } };
+                var lava = new FadingLavaAreaEffectManager(level, sprite, new string[0]);
+                for (int i = 0; i < 10; i++)
+                    lava.Update(sprite);
+                sprite.definedRectangles.Clear();
+                for (int i = 0; i < 60; i++)
+                    lava.Update(sprite);
+                red = level.spriteLayer.LayerTint.Value.R;
+                return true;
+            }, bubbles: false);
+
+            Assert.Equal(255, red);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -302,9 +302,13 @@ namespace Owlboy.GameMovements.Movements
 
         public override void Update(Sprite parent)
         {
-            // Resets to the original tint every frame, so tint changes made from outside last no
-            // more than one frame.
-            SetOriginalTint();
+            // With fade-out disabled, the tint is reset to the original every frame, so it stays
+            // on after the view leaves the area and tint changes made from outside last no more
+            // than one frame.
+            if (DisableFadeOut)
+            {
+                SetOriginalTint();
+            }
             base.Update(parent);
         }
     }
