@@ -722,5 +722,28 @@ namespace Tests
             Assert.Equal(255, red);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void AGrateWallSetToFadeFadesAway()
+        {
+            float alpha = 1;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                // A darkness control that the hero is not inside (its shader does not ship).
+                var darkness = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Owlboy.LightMovements.DarknessControlMovement));
+                var wall = new TextureSprite(level.sprites, "white", 32, 32);
+                var grateWall = new GrateWall(level, wall);
+                typeof(GrateWall).GetField("darknessControl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(grateWall, darkness);
+                grateWall.fade = true;
+                for (int i = 0; i < 60; i++)
+                    grateWall.Update(wall);
+                alpha = wall.Alpha;
+                return true;
+            }, bubbles: false);
+
+            Assert.Equal(0f, alpha);
+            Assert.False(Crashed(log));
+        }
     }
 }

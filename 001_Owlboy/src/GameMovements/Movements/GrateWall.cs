@@ -7,8 +7,8 @@ using Owlboy.ScreenManagement.Animators;
 
 namespace Owlboy.GameMovements.Movements {
 	/// <summary>
-	/// Wall faded by grates when they pop off; Update computes alpha from the darkness control
-	/// only.
+	/// Wall faded by grates when they pop off; until then Update computes alpha from the darkness
+	/// control.
 	/// </summary>
 	public class GrateWall : SpriteAnimator {
 		public bool fade;
@@ -26,7 +26,10 @@ namespace Owlboy.GameMovements.Movements {
 			base.LoadAdditionalContent();
 		}
 		public override void Update(Sprite parent) {
-			if (darknessControl.IsInsideDarkness) {
+			if (fade) {
+				// Once a grate pops off, the wall fades away for good.
+				self.Alpha = Utility.StepTowards(self.Alpha, 0.02f, 0);
+			} else if (darknessControl.IsInsideDarkness) {
 				// Inside darkness the wall shows the inverse of the darkness alpha.
 				self.Alpha = 1 - darknessControl.self.Alpha;
 			} else {
