@@ -12,7 +12,7 @@ namespace Owlboy.GameMovements.Movements
             ActivateMapText();
             int vellieFlag = Flag("VellieProgress");
 
-            bool crisisOver = Flag("Vellie//pirateCrisisOver") == 1;
+            bool crisisOver = Flag("Vellie\\pirateCrisisOver") == 1;
 
             GetAnimator<MentorMainMovement>("Mentor").active = false;
             GetAnimator<LookAtHero>("Mentor").active = false;
