@@ -745,5 +745,26 @@ namespace Tests
             Assert.Equal(0f, alpha);
             Assert.False(Crashed(log));
         }
+
+        [Fact]
+        public void MistsInAnAreaGivenOnlyTheirSpacingSpawnInView()
+        {
+            int mists = 0, updates = 0;
+            List<string> log = RunMap("villageLevel", level =>
+            {
+                if (level == null) return false;
+                if (updates++ == 0)
+                {
+                    var sprite = TextureSprite.CreateSprite(level, "white", 32, 32, 0, 0, level.spriteLayer);
+                    sprite.definedRectangles = new List<Microsoft.Xna.Framework.Rectangle> { new Microsoft.Xna.Framework.Rectangle(0, 0, 1280, 720) };
+                    sprite.AddAnimator(new Owlboy.GameMovements.EnvironmentMovements.MistsInArea(level, sprite, new[] { "100" }));
+                }
+                mists = level.spriteLayer.Concat(level.layerDictionary["wallLayer"]).OfType<TextureSprite>().Count(mist => mist.Texture.Contains("dreammist"));
+                return mists > 0 || updates > 30;
+            }, bubbles: false);
+
+            Assert.True(mists > 0);
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -20,8 +20,8 @@ namespace Owlboy.GameMovements.EnvironmentMovements
         public MistsInArea(Level level, TextureSprite self, string[] args) : base(level)
         {
             Color tint = Color.White;
-            // The colour option is optional here, but the first argument is always skipped, so the
-            // spacing must come second even when no colour is given.
+            // The colour option is optional; when given it comes first and is skipped, so the
+            // spacing follows it.
             if (args[0].StartsWith("color:"))
             {
                 string removedPrefix = args[0].Replace("color:", "");
@@ -31,9 +31,9 @@ namespace Owlboy.GameMovements.EnvironmentMovements
                 int blue = Parse.AsInt(rgb[2]);
 
                 tint = new Color(red, green, blue);
+                args = args.Skip(1).ToArray();
             }
 
-            args = args.Skip(1).ToArray();
             int spacing = Parse.AsInt(args[0]);
 
             List<Rectangle> rectangles = self.definedRectangles;
