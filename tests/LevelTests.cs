@@ -764,6 +764,27 @@ namespace Tests
             }, bubbles: false);
 
             Assert.True(mists > 0);
+        }
+
+        [Fact]
+        public void AChopperFarFromTheCameraAimsItsRotorAtItsQuietestVolume()
+        {
+            // The rotor goes from 3 at 300 px from the camera to -40 at 500 px; at 1100 px it stays -40.
+            float target = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var sprite = new TextureSprite(level.sprites, "white", 32, 32);
+                sprite.SetPosition(level.cam.Pos + new Microsoft.Xna.Framework.Vector2(1100, 0));
+                var chopper = new Owlboy.GameMovements.EnemyMovements.CruisingChopper(level, sprite) { SpeedCoefficient = 0 };
+                chopper.Update(sprite);
+                const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                object sound = chopper.GetType().GetField("propellerSound", hidden).GetValue(chopper);
+                target = (float)sound.GetType().GetField("target", hidden).GetValue(sound);
+                return true;
+            });
+
+            Assert.Equal(-40f, target);
             Assert.False(Crashed(log));
         }
     }

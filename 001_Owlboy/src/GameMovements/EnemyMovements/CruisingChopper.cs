@@ -98,9 +98,9 @@ namespace Owlboy.GameMovements.EnemyMovements
 
                 int fadeDistanceStart = 300;
                 int fadeDistanceEnd = 500;
-                // The ratio is 1 at distance 300, 0 at 500, and goes outside that range beyond
-                // either end. For example, at 400 it is 0.5.
-                float fadeRatio = (fadeDistanceEnd - cameraDistance) / (fadeDistanceEnd - fadeDistanceStart);
+                // The ratio is 1 at distance 300 and nearer, 0 at 500 and farther. For example, at
+                // 400 it is 0.5.
+                float fadeRatio = Utility.Clamp((fadeDistanceEnd - cameraDistance) / (fadeDistanceEnd - fadeDistanceStart), 0f, 1f);
                 float maxVolume = 3.0f;
                 float minVolume = -40;
 
