@@ -787,5 +787,47 @@ namespace Tests
             Assert.Equal(-40f, target);
             Assert.False(Crashed(log));
         }
+
+        class SteppedGawkGray : Owlboy.GameMovements.EnemyMovements.GawkGray
+        {
+            public SteppedGawkGray(Level level, TextureSprite self) : base(level, self) { }
+
+            public float Step()
+            {
+                self.Animator.Update(self);
+                PerformMovement();
+                return velocity.Length();
+            }
+        }
+
+        [Fact]
+        public void AGrayGawkWaitsForItsFlapTimerBetweenFlaps()
+        {
+            // In flight, a flap shows as a rise in speed; after each flap the timer holds the next
+            // one back for at least 60 updates, longer than the flap animation (about 42).
+            var flaps = new List<int>();
+            SteppedGawkGray gawk = null;
+            float speed = 0;
+            int updates = 0;
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                if (gawk == null)
+                {
+                    var sprite = new TextureSprite(level.sprites, "white", 32, 32) { X = 300, Y = 300, spriteID = "grayGawk" };
+                    gawk = new SteppedGawkGray(level, sprite);
+                    sprite.Animator.setAnimation("fly", true);
+                }
+                float next = gawk.Step();
+                if (next > speed) flaps.Add(updates);
+                speed = next;
+                return ++updates > 400;
+            }, bubbles: false);
+
+            Assert.False(Crashed(log));
+            Assert.True(flaps.Count > 2, "flaps " + flaps.Count);
+            for (int i = 1; i < flaps.Count; i++)
+                Assert.True(flaps[i] - flaps[i - 1] >= 60, string.Join(",", flaps));
+        }
     }
 }

@@ -34,6 +34,7 @@ namespace Owlboy.GameMovements.EnemyMovements
                 if (flapTimer <= 0 && self.Animator.AnimationFinished)
                 {
                     self.Animator.setAnimation(0, true);
+                    flapTimer = 60 + Utility.Randomize(30);
 
                     if (self.IsInsideView(level))
                         AudioManager.PlaySound("GawkGrayFlap", "gawkFlap");
