@@ -829,5 +829,22 @@ namespace Tests
             for (int i = 1; i < flaps.Count; i++)
                 Assert.True(flaps[i] - flaps[i - 1] >= 60, string.Join(",", flaps));
         }
+
+        [Fact]
+        public void AHorizontalLavaPillarNearItsEndChecksItsCrushZoneWithoutACrash()
+        {
+            // Starting at its left end, the pillar waits 60 updates, then checks the left crush zone.
+            List<string> log = RunMap("stirLevel", level =>
+            {
+                if (level == null) return false;
+                var sprite = new TextureSprite(level.sprites, "white", 32, 32) { X = 100, Y = 300 };
+                var pillar = new Owlboy.GameMovements.EnemyMovements.MovingLavaPillarMovementHorizontal(level.sprites, sprite, null, new[] { "100", "400", "0", "100", "-1" });
+                for (int i = 0; i < 62; i++)
+                    pillar.Update(sprite);
+                return true;
+            }, bubbles: false);
+
+            Assert.False(Crashed(log));
+        }
     }
 }

@@ -17,8 +17,8 @@ namespace Owlboy.GameMovements.EnemyMovements
 	public class MovingLavaPillarMovementHorizontal : SpriteAnimator
 	{
 		/// <summary>
-		/// hero is never assigned in this class, so tryCrushHero needs it set before the pillar
-		/// reaches an end.
+		/// The level's hero, taken in the constructor; tryCrushHero tests its box against the
+		/// crush zones.
 		/// </summary>
 		private Sprite hero;
 		private float velocityX, xPos;
@@ -30,6 +30,7 @@ namespace Owlboy.GameMovements.EnemyMovements
 		                                          base(sprites)
 		{
 			this.active = true;
+			this.hero = this.level.hero;
 			this.xPos = parent.X;
 			this.xMin = int.Parse(movementArgs[0]);
 			this.xMax = int.Parse(movementArgs[1]);
