@@ -1501,7 +1501,7 @@ namespace Owlboy.GameMovements.EnemyMovements.ArmMonsterParts
 
                         // Adding the turn distance to the current angle stays continuous, so the
                         // tween does not wrap through ±π.
-                        var angle = s.angle + Geometry.TurnDistance(0, pointAngle + positioner.OrigAngle);
+                        var angle = s.angle + Geometry.TurnDistance(s.angle, pointAngle + positioner.OrigAngle);
                         angle = Tween.ByFunction(s.angle, angle, qb, Tween.EaseOutSine);
                         s.angle = angle;
                     }
