@@ -23,14 +23,16 @@ namespace Owlboy.ScreenManagement
 
     public static class ParseExtensions
     {
+        // Splits on '_' and on the 'x' between the two sizes, so an 'x' in the name splits nothing.
+        private static readonly Regex NameParts = new Regex(@"_|(?<=_\d+)x(?=\d+(?:_|$))");
+
         /// <summary>
         /// Forgiving version: parts that are absent or not numbers stay None instead of throwing.
         /// </summary>
         public static SpriteInfo TryAsSpriteInfo(this string sprName)
         {
-            // Splits on '_' and on the 'x' between the two sizes, so a name like "spr_name_32x16"
-            // gives the parts spr, name, 32, 16, and an 'x' in the name splits nothing.
-            string[] splitted = Regex.Split(sprName, @"_|(?<=_\d+)x(?=\d+(?:_|$))");
+            // A name like "spr_name_32x16" gives the parts spr, name, 32, 16.
+            string[] splitted = NameParts.Split(sprName);
             int index = 0;
 
             var info = new SpriteInfo();
@@ -55,7 +57,7 @@ namespace Owlboy.ScreenManagement
         /// </summary>
         public static SpriteInfo AsSpriteInfo(this string sprName)
         {
-            string[] splitted = Regex.Split(sprName, @"_|(?<=_\d+)x(?=\d+(?:_|$))");
+            string[] splitted = NameParts.Split(sprName);
 
             Option<int> frames = Option<int>.None;
 
